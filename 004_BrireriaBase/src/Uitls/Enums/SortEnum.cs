@@ -1,0 +1,19 @@
+namespace Brireria.Base.Uitls.Enums;
+/// <summary>
+/// 整理方式
+/// </summary>
+public enum SortEnum
+{
+    /// <summary>
+    /// 默认
+    /// </summary>
+    Default = 0,
+    /// <summary>
+    /// 升序
+    /// </summary>
+    ASC = 1,
+    /// <summary>
+    /// 降序
+    /// </summary>
+    DES = 2
+}

@@ -1,0 +1,5 @@
+namespace Brireria.Base.Utils.Models
+{
+    public class DeviceParams
+    {}
+}

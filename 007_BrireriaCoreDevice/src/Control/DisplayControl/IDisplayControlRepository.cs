@@ -1,0 +1,46 @@
+using brireria.Core.Device.Model.Device;
+using brireria.Core.Device.Model.Protocol;
+
+namespace Brireria.Core.Device.Control.DisplayControl
+{
+    public interface IDisplayControlRepository
+    {
+        void GetDisplayControlMode(Action<ResultData<Model.DisplayControlModel.ControlMode>> onResult);
+
+        void SetDisplayControlMode(Model.DisplayControlModel.ControlMode mode, Action<ResultData<object?>> onResult);
+
+        void SetSolidColorTest(Model.DisplayControlModel.SolidColorTest mode, Action<ResultData<object?>> onResult);
+
+        void SetGradientTest(Model.DisplayControlModel.GradientTest mode, Action<ResultData<object?>> onResult);
+
+        void SetGridTest(Model.DisplayControlModel.GridTest mode, Action<ResultData<object?>> onResult);
+
+        void CloseTest(Action<ResultData<object?>> onResult);
+    }
+
+    /// <summary>
+    /// Hands out a display control repository only for a DeviceModel whose HTTPS gateway port is
+    /// 16674, the default port of the underlying service.
+    /// </summary>
+    internal class DisplayControlRepositoryFactory
+    {
+        public static IDisplayControlRepository? Create(BaseDeviceModel baseDeviceModel)
+        {
+            //底层默认用的 16674 端口
+            if (baseDeviceModel is DeviceModel deviceModel)
+            {
+                if (deviceModel.TerminalEntrancePortHttps == 16674)
+                {
+                    return new DisplayControlRepository(deviceModel);
+                }
+                // Logs when a DeviceModel has a different port, then falls through and returns
+                // null.
+                Base.Log.NLogHelper.LogError($"网关端口不等于16674：{deviceModel.TerminalEntrancePortHttps}");
+            }
+
+            // Also reached for any BaseDeviceModel that is not a DeviceModel, so callers must
+            // handle null.
+            return null;
+        }
+    }
+}

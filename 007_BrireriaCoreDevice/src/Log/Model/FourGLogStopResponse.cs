@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+
+namespace Brireria.Core.Device.Log.Model
+{
+    /// <summary>
+    /// 4G日志停止记录响应模型
+    /// </summary>
+    public class FourGLogStopResponse
+    {
+        /// <summary>
+        /// 是否成功
+        /// </summary>
+        [JsonProperty("success")]
+        public bool Success { get; set; }
+
+        /// <summary>
+        /// 消息
+        /// </summary>
+        [JsonProperty("message")]
+        public string? Message { get; set; }
+
+        /// <summary>
+        /// 日志文件路径
+        /// </summary>
+        [JsonProperty("logPath")]
+        public string? LogPath { get; set; }
+    }
+}

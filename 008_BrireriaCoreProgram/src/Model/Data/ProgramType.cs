@@ -1,0 +1,18 @@
+namespace Brireria.Core.Program.Model.Data
+{
+    /// <summary>
+    /// 播单类型
+    /// </summary>
+    public enum ProgramType
+    {
+        /// <summary>
+        /// 普通播单
+        /// </summary>
+        Common,
+
+        /// <summary>
+        /// JT节目
+        /// </summary>
+        JtProgram
+    }
+}

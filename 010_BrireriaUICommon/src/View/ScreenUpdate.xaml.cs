@@ -1,0 +1,28 @@
+using Brireria.Base.FrameRouter.Service;
+using Brireria.Base.Network.Enum;
+using Brireria.Base.Utils.Helper;
+using Brireria.UI.Common.Component;
+using Brireria.UI.Common.Component.Lifecycle;
+using Brireria.UI.Common.ViewModel;
+using Brireria.UI.Common.ViewModel.ApkAppMg;
+using System.Windows;
+using static System.Enum;
+
+namespace Brireria.UI.Common.View;
+
+public partial class ScreenUpdate : LifecycleUserControl
+{
+    public ScreenUpdate()
+    {
+        InitializeComponent();
+    }
+
+    private void Button_Click(object sender, RoutedEventArgs e)
+    {
+        // Navigation goes through the UI dispatcher so that it runs on the UI thread.
+        Application.Current.Dispatcher.Invoke(() =>
+        {
+            RouterManager.Instance.MainWindowRouter?.NavigateTo(MainRouterName.UpgradeConfigPage, null);
+        });
+    }
+}

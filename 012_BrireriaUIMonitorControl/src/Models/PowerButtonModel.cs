@@ -1,0 +1,80 @@
+using Brireria.Base.Uitls.Models;
+using Brireria.Core.Device.Control.Power.Model;
+using Brireria.UI.Common.Model;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using static Brireria.UI.MonitorControl.Models.PowerButtonModel;
+
+namespace Brireria.UI.MonitorControl.Models
+{
+    public class PowerButtonModel : ViewModelBase
+    {
+        private string _powerName = string.Empty;
+        /// <summary>
+        /// 电源管理名称
+        /// </summary>
+        public string PowerName
+        {
+            get { return _powerName; }
+            set { SetProperty(ref _powerName, value); }
+        }
+
+        /// <summary>
+        /// A public field rather than a property, so replacing the list raises no change
+        /// notification.
+        /// </summary>
+        public List<OnePowerMode> PowerModeList = new List<OnePowerMode>();
+
+        private bool _timePolicyEnable;
+        /// <summary>
+        /// 设置的策略是否有效
+        /// </summary>
+        public bool TimePolicyEnable
+        {
+            get { return _timePolicyEnable; }
+            set { SetProperty(ref _timePolicyEnable, value); }
+        }
+
+        /// <summary>
+        /// 0是屏幕，1是墙面控制
+        /// </summary>
+        public int DeviceType { get; set; }
+
+        /// <summary>
+        /// Starts empty. The parameterless constructor leaves it that way, while the other
+        /// constructor replaces it with the caller's collection instance rather than copying it.
+        /// </summary>
+        private ObservableCollection<bool> _powerActionList = new ObservableCollection<bool>();
+        /// <summary>
+        /// 按钮的开关状态集合
+        /// </summary>
+        public ObservableCollection<bool> PowerActionList
+        {
+            get { return _powerActionList; }
+            set { SetProperty(ref _powerActionList, value); }
+        }
+
+        public enum PowerBtnType
+        {
+            Board, MFN
+        }
+
+        public PowerButtonModel(string powerName, ObservableCollection<bool> powerActionList)
+        {
+            this.PowerName = powerName;
+            this.PowerActionList = powerActionList;
+        }
+
+        public PowerButtonModel()
+        {
+        }
+    }
+
+
+    //继承于掉电保护配置的补偿模式应答中获取内容的数据类
+    public class OnePowerMode : OnePower
+    {
+        public int ConnectIndex { get; set; }
+        public int PortIndex { get; set; }
+    }
+}

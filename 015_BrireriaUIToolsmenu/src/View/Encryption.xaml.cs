@@ -1,0 +1,221 @@
+using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper;
+using Brireria.UI.Toolsmenu.ViewModel;
+using System;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Brireria.UI.Toolsmenu.View
+{
+    /// <summary>
+    /// Encryption.xaml 的交互逻辑
+    /// </summary>
+    public partial class Encryption
+    {
+        private SysLogSettingViewModel currentViewModel;
+
+        public Encryption()
+        {
+            InitializeComponent();
+            currentViewModel = DataContext as SysLogSettingViewModel;
+            // The confirm button starts disabled and is enabled only after a text change passes
+            // validate().
+            ConfirmButton.IsEnabled = false;
+        }
+
+        private void CloseWindow(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
+        }
+
+        private void PasswordImageBoxPWDold_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            validateSetBtn();
+        }
+
+        private void PasswordImageBoxPWD_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            validateSetBtn();
+        }
+
+        private void Level_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+        }
+
+        private void PasswordImageBoxPWD2_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            validateSetBtn();
+        }
+
+        /// <summary>
+        /// The null check on ConfirmButton matters because TextChanged can fire while
+        /// InitializeComponent is still building the window, before ConfirmButton is assigned.
+        /// </summary>
+        private void validateSetBtn()
+        {
+            if (validate())
+            {
+                if (ConfirmButton != null)
+                {
+                    ConfirmButton.IsEnabled = true;
+                }
+            }
+            else
+            {
+                if (ConfirmButton != null)
+                {
+                    ConfirmButton.IsEnabled = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The fields required depend on both combo boxes, where "0" is the only special value.
+        /// Both "0" needs the password only. LevelBack "0" with Level not "0" also needs the new
+        /// key. LevelBack not "0" with Level "0" also needs the old key. Otherwise all three are
+        /// needed. If either combo box is still null, validation fails.
+        /// </summary>
+        private bool validate()
+        {
+            bool flag = true;
+            if (LevelBack != null && Level != null)
+            {
+                // object.Equals compares SelectedValue with the string "0", so a value of another
+                // type, such as the number 0, never matches.
+                if (object.Equals(LevelBack.SelectedValue, "0") && object.Equals(Level.SelectedValue, "0"))
+                {
+                    flag = validatePWD();
+                }
+                else
+                {
+                    if (object.Equals(LevelBack.SelectedValue, "0") && !object.Equals(Level.SelectedValue, "0"))
+                    {
+                        // Each check runs on its own instead of through a short-circuit &&, so
+                        // every field shows or clears its error marker on the same pass.
+                        bool flag2 = validatePWD();
+                        bool flag3 = validateKey();
+                        flag = (flag2 && flag3);
+                    }
+                    else
+                    {
+                        if (!object.Equals(LevelBack.SelectedValue, "0") && object.Equals(Level.SelectedValue, "0"))
+                        {
+                            bool flag4 = validatePWD();
+                            bool flag5 = validateOldKey();
+                            flag = (flag4 && flag5);
+                        }
+                        else
+                        {
+                            bool flag6 = validatePWD();
+                            bool flag7 = validateKey();
+                            bool flag8 = validateOldKey();
+                            flag = (flag6 && flag7 && flag8);
+                        }
+                    }
+                }
+            }
+            else
+            {
+                flag = false;
+            }
+            NLogHelper.LogDebug("Encryption validate: " + flag.ToString());
+            return flag;
+        }
+
+
+        /// <summary>
+        /// The password must be non-empty and use only letters, digits and ~!@#$%^&amp;*-_+=. For
+        /// example, "abc 1" fails because of the space.
+        /// </summary>
+        private bool validatePWD()
+        {
+            if (PasswordImageBoxPWD2 == null)
+            {
+                PasswordImageBoxPWD2Error.Visibility = Visibility.Visible;
+                return false;
+            }
+            if (!string.IsNullOrEmpty(PasswordImageBoxPWD2.Password) && PasswordImageBoxPWD2.Password.Length > 0)
+            {
+                PasswordImageBoxPWD2.BorderThickness = new System.Windows.Thickness(0);
+                PasswordImageBoxPWD2.BorderBrush = ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("DefaultForeground");
+                PasswordImageBoxPWD2Error.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                PasswordImageBoxPWD2.BorderThickness = new System.Windows.Thickness(1);
+                PasswordImageBoxPWD2.BorderBrush = Brushes.Red;
+                PasswordImageBoxPWD2Error.Visibility = Visibility.Visible;
+                return false;
+            }
+
+            // The one-second timeout bounds the regex run time. IsTryMatch is this project's own
+            // helper.
+            if (!new Regex("^[a-zA-Z0-9~!@#$%^&*\\-_+=]+$", RegexOptions.None, TimeSpan.FromSeconds(1)).IsTryMatch(PasswordImageBoxPWD2.Password))
+            {
+                PasswordImageBoxPWD2.BorderThickness = new System.Windows.Thickness(1);
+                PasswordImageBoxPWD2.BorderBrush = Brushes.Red;
+                PasswordImageBoxPWD2Error.Visibility = Visibility.Visible;
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// The new key must be exactly 8 characters of any kind; "abcd1234" passes and "abc" fails.
+        /// </summary>
+        private bool validateKey()
+        {
+            if (PasswordImageBoxPWD == null)
+            {
+                PasswordImageBoxPWDError.Visibility = Visibility.Visible;
+                return false;
+            }
+            if(!string.IsNullOrEmpty(PasswordImageBoxPWD.Password) && PasswordImageBoxPWD.Password.Length == 8) 
+            {
+                PasswordImageBoxPWD.BorderThickness = new System.Windows.Thickness(0);
+                PasswordImageBoxPWD.BorderBrush = ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("DefaultForeground");
+                PasswordImageBoxPWDError.Visibility = Visibility.Collapsed;
+                return true;
+            }
+            PasswordImageBoxPWD.BorderThickness = new System.Windows.Thickness(1);
+            PasswordImageBoxPWD.BorderBrush = Brushes.Red;
+            PasswordImageBoxPWDError.Visibility = Visibility.Visible;
+            return false;
+        }
+
+        /// <summary>
+        /// The old key follows the same 8-character rule as the new key.
+        /// </summary>
+        private bool validateOldKey()
+        {
+            if (PasswordImageBoxPWDold == null)
+            {
+                PasswordImageBoxPWDoldError.Visibility = Visibility.Visible;
+                return false;
+            }
+            if (!string.IsNullOrEmpty(PasswordImageBoxPWDold.Password) && PasswordImageBoxPWDold.Password.Length == 8)
+            {
+                PasswordImageBoxPWDold.BorderThickness = new Thickness(0);
+                PasswordImageBoxPWDold.BorderBrush = ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("DefaultForeground");
+                PasswordImageBoxPWDoldError.Visibility = Visibility.Collapsed;
+                return true;
+            }
+            PasswordImageBoxPWDold.BorderThickness = new Thickness(1);
+            PasswordImageBoxPWDold.BorderBrush = Brushes.Red;
+            PasswordImageBoxPWDoldError.Visibility = Visibility.Visible;
+            return false;
+        }
+    }
+}

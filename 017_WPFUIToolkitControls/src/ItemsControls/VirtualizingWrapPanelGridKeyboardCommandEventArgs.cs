@@ -144,4 +144,13 @@ namespace WPF.UI.Toolkit.Controls.ItemsControls
         /// </summary>
         public IReadOnlyList<object> RemovedItems { get; }
     }
+
+    /// <summary>
+    ///     The commands the grid's key handling asks the application to execute.
+    /// </summary>
+    public enum VirtualizingWrapPanelGridKeyboardCommand
+    {
+        SelectAll,
+        Delete
+    }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the VirtualizingWrapPanel library (namespace WpfToolkit.Controls), which no registry
-// here serves: an ItemsControl whose items virtualize, which is what VirtualizingWrapPanelGrid uses.
+// here serves: an ItemsControl that lays its items out in wrapping rows, which is what
+// VirtualizingWrapPanelGrid uses (the real panel also virtualizes; this one lays out every item).
 using System.Windows;
 using System.Windows.Controls;
 
@@ -9,8 +10,7 @@ namespace WpfToolkit.Controls
     {
         public VirtualizingItemsControl()
         {
-            VirtualizingPanel.SetIsVirtualizing(this, true);
-            VirtualizingPanel.SetVirtualizationMode(this, VirtualizationMode.Recycling);
+            ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(WrapPanel)));
         }
 
         public bool CanContentScroll

@@ -639,7 +639,7 @@ namespace Config
         /// <param name="fileName"></param>
         /// <param name="isTemp"></param>
         /// <returns></returns>
-        public static string GetVideoConvertPath(string fileName, bool isTemp)
+        public static string GetVideoConvertPath(string fileName, bool isTemp = false)
         {
             if (isTemp)
             {

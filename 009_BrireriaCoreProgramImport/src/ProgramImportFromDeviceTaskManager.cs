@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using Base.MessageCenter;
-using Base.MessageCenter.DataDefines;
 using Newtonsoft.Json;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;

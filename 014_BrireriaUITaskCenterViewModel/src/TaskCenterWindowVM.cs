@@ -7,7 +7,6 @@ using Brireria.Base.Log;
 using Commands;
 using Brireria.Core.TaskCenter;
 using Newtonsoft.Json;
-using Brireria.Base.MessageCenter;
 using Brireria.Base.Uitls.Models;
 using Brireria.UI.Common;
 using Brireria.UI.Common.Enum;

@@ -11,7 +11,6 @@ using Config.Upgrade;
 using Main.UiMonitor;
 using Newtonsoft.Json;
 using Brireria.Base.DB;
-using Brireria.Base.DB.DAL.Upgrade;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Concurrency;
 using Brireria.Base.Utils.Helper;

@@ -14,7 +14,7 @@ namespace Brireria.Base.TrackingPoint.Config
         /// 配置文件URL
         /// </summary>
         [JsonProperty("TrackingUrl")]
-        public string TrackingUrl { get; set; } = "https://ubd.tracking.example/sa?project=production";
+        public string TrackingUrl { get => CommonRequestUrl.Rebase(field); set; } = "https://ubd.tracking.example/sa?project=production";
 
         // 单例实例
         private static TrackingPointConfig? _instance = null;

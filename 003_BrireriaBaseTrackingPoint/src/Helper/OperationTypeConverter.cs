@@ -255,7 +255,7 @@ public static class OperationTypeConverter
     /// </summary>
     public static string ToChineseString(StartOperationType operationType) => operationType switch
     {
-        StartOperationType.Startup => "启动",
+        StartOperationType.Start => "启动",
         _ => operationType.ToString()
     };
 
@@ -288,7 +288,7 @@ public static class OperationTypeConverter
     /// </summary>
     public static string ToChineseString(ConnectListOperationType operationType) => operationType switch
     {
-        ConnectListOperationType.EqResport => "设备状态上报",
+        ConnectListOperationType.DeviceStatusReport => "设备状态上报",
         _ => operationType.ToString()
     };
 

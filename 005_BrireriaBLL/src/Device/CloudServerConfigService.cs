@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brireria.Base.DB.DAL.DapperData;
 using Brireria.Base.Log;
 using Brireria.Base.Network.Http.Interface;
 using Brireria.Base.Utils.Helper;
@@ -115,7 +114,7 @@ namespace Brireria.Bll.Device
                 // succeeded, fell back to cache, or produced nothing.
                 serverList.AddRange(GetServerListFromDB());
                 onResult?.Invoke(serverList);
-            }, "https://download.cloud-host.example/api_host/host.json", null, null, null);
+            }, CommonRequestUrl.Rebase("https://download.cloud-host.example/api_host/host.json"), null, null, null);
 
             // The HTTP callback may run before or after this point, so onResult can be invoked
             // twice: once here from the disk cache and again when the request completes. Callers

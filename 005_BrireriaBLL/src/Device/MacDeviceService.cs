@@ -1,3 +1,4 @@
+#pragma warning disable CS8618, CS8600, CS8603, CS8622, CS8625
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,8 +19,64 @@ using Brireria.Bll.Model.Device;
 using Brireria.Bll.Model.ArpData;
 using brireria.Core.Device.Model.Device;
 using System.Threading;
+using NetworkInterface = System.Net.NetworkInformation.NetworkInterface;
+using AddressFamily = System.Net.Sockets.AddressFamily;
+using LogModuleType = Brireria.Base.Log.LogModuleType;
+using System.Windows;
+using Brireria.Base;
+using System.Threading.Channels;
+using System.Runtime.InteropServices;
+using Brireria.Core.Device.Model.Device;
+using System.Net.Sockets;
+using brireria.Core.Device.Model.HubProtocol;
 namespace Brireria.Bll.Device
 {
+    /// <summary>
+    /// MAC设备服务类
+    /// 负责管理基于MAC地址的ARP设备发现和IP地址分配功能
+    /// 
+    /// 功能列表：
+    /// 【获取网卡列表】
+    /// - 仅获取有线网卡(Ethernet)和无线网卡(Wireless80211)
+    /// 
+    /// 【监听ARP请求】
+    /// - 只监听ARP请求(ARP Request)，不监听ARP响应(ARP Reply)
+    /// - 根据MAC地址判断是否是已知设备
+    /// - 新设备: 发送ARP响应(如果已有IP)
+    /// - 已知设备: 发送信息获取请求(CMD 9)
+    /// 
+    /// 【自动分配IP地址】
+    /// - 如果ARP包中的IP地址为0.0.0.0，自动分配IP
+    /// - 根据ARP包对应的本地网卡IP和子网掩码计算起始IP和可用IP数量
+    /// - 发送ARP响应，ARP响应与ARP包的IP为自动分配分配后的IP地址
+    /// 
+    /// 【发送ARP响应】
+    /// - 收到ARP请求Request，协议包中的IP=0表示自动分配IP地址，发送ARP 响应Reply
+    /// - 收到ARP请求Request，协议包中的IP≠0表示设备自带IP地址，不需要发送ARP 响应Reply
+    /// 
+    /// 【发送信息获取请求】
+    /// - 收到ARP请求Request，协议包中的网络信息类型为信息获取(0x60)，发送信息获取请求(CMD 9)
+    /// 
+    /// 【处理信息获取响应】
+    /// - CMD 9 信息获取Response，返回网络及无线信息
+    /// - 如果未设置IP密码: 进行下一步，发送CMD 10 设置静态IP请求
+    /// - 如果已设置IP密码: 需要UI界面输入指定SN的IP密码
+    /// 
+    /// 【设置静态IP】
+    /// - 发送CMD 10 设置静态IP请求
+    /// - 接收CMD 10 设置静态IP应答
+    /// - 返回设置IP的结果
+    /// </summary>
+    /// <summary>
+    /// 设备 MAC 服务：负责回复设备变更状态、设备连接或状态，以及相关设备请求或动态分配
+    /// </summary>
+    /// <summary>
+    /// Mac设备服务 - 实现新的发现功能
+    /// 发现规则：
+    /// 1. 收到搜索响应后，根据SN查找设备
+    /// 2. 如果不存在，添加设备并发送设备信息请求
+    /// 3. 如果存在，检查是否已发送过设备信息请求
+    /// </summary>
     public partial class MacDeviceService
     {
         private static readonly TaskProcessor _taskProcessor = new TaskProcessor(
@@ -769,5 +826,1382 @@ namespace Brireria.Bll.Device
                 return false;
             }
         }
+
+        #region 可用IP范围管理
+
+        /// <summary>
+        /// 根据SN获取该设备网卡的可用IP范围
+        /// 通过 out 参数返回起始IP和结束IP，如 "192.168.1.1" 和 "192.168.1.254"
+        /// </summary>
+        public bool TryGetAvailableIpRangeBySn(string sn, out string startIp, out string endIp)
+        {
+            startIp = null;
+            endIp = null;
+
+            try
+            {
+                if (string.IsNullOrWhiteSpace(sn))
+                {
+                    return false;
+                }
+
+                // A device entry that is null or has no MAC gives no range. The out values stay
+                // null.
+                if (!_snToLiveDeviceMapping.TryGetValue(sn, out var liveDevice) ||
+                    liveDevice?.MacAddress == null)
+                {
+                    return false;
+                }
+
+                IPAddress localIpAddress = GetDeviceIPAddress(liveDevice.MacAddress);
+                IPAddress subnetMask = GetDeviceSubnetMask(liveDevice.MacAddress);
+
+                if (localIpAddress == null || subnetMask == null)
+                {
+                    return false;
+                }
+
+                var availableIPs = CalculateAllAvailableIPsInSubnet(localIpAddress, subnetMask);
+                // An empty list, for example from a mask that leaves no host addresses, reports
+                // failure with null out values.
+                if (availableIPs.Count == 0)
+                {
+                    return false;
+                }
+
+                startIp = availableIPs[0].ToString();
+                endIp = availableIPs.Last().ToString();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError($"TryGetAvailableIpRangeBySn 异常: SN={sn}", ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 判断目标IP是否属于该设备网卡可用IP范围内（根据SN）
+        /// </summary>
+        public bool IsIpInAvailableHostRangeBySn(string sn, string targetIp)
+        {
+            // SN 为空时不拦截
+            if (string.IsNullOrWhiteSpace(sn))
+            {
+                // An empty SN returns true on purpose. With no device to look up, there is no
+                // range to check against, so the caller's IP is not blocked.
+                return true;
+            }
+
+            // 目标IP非法时直接返回 false
+            if (!IsValidIPv4String(targetIp))
+            {
+                return false;
+            }
+
+            try
+            {
+                if (!_snToLiveDeviceMapping.TryGetValue(sn, out var liveDevice) ||
+                    liveDevice?.MacAddress == null)
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp,
+                        $"IsIpInAvailableHostRangeBySn 跳过: 找不到SN为 {sn} 的 ILiveDevice 或其MAC地址",
+                        nameof(IsIpInAvailableHostRangeBySn));
+                    // Lookup failures here let the IP through (true). TryGetAvailableIpRangeBySn
+                    // returns false for the same case. Only an invalid target IP or an exception
+                    // rejects.
+                    return true;
+                }
+
+                IPAddress localIpAddress = GetDeviceIPAddress(liveDevice.MacAddress);
+                IPAddress subnetMask = GetDeviceSubnetMask(liveDevice.MacAddress);
+
+                if (localIpAddress == null || subnetMask == null)
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp,
+                        $"IsIpInAvailableHostRangeBySn 跳过: SN={sn} 对应网卡未获取到本地IP或子网掩码",
+                        nameof(IsIpInAvailableHostRangeBySn));
+                    // A missing local IP or mask on the matching adapter also lets the IP through
+                    // rather than rejecting it.
+                    return true;
+                }
+
+                // Parse cannot fail here, because IsValidIPv4String already accepted the same
+                // trimmed text. The range comes from the PC adapter's IP and mask, not from the
+                // device's own settings.
+                var isIn = IsIpInSubnetAvailableHostRange(IPAddress.Parse(targetIp.Trim()), localIpAddress, subnetMask);
+
+                if (!isIn)
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp,
+                        $"IP {targetIp} 不在设备 {sn} 的可用IP范围内",
+                        nameof(IsIpInAvailableHostRangeBySn));
+                }
+
+                return isIn;
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError($"IsIpInAvailableHostRangeBySn 异常: SN={sn}, IP={targetIp}", ex);
+                // An exception rejects the IP, unlike the lookup misses above.
+                return false;
+            }
+        }
+
+        #endregion
+
+        #region 本地 PC 网卡状态工具方法
+
+        /// <summary>
+        /// 尝试获取 SN 对应设备当前报告的 DHCP 标志
+        /// 当设备返回 DHCP=1（正在请求自动分配）但本机网卡已就绪时，需要勉强重设静态IP
+        /// 以解除设备因 DHCP=1 而滞留的死锁状态
+        /// </summary>
+        public bool TryGetDeviceOriginalDhcpBySn(string sn, out int dhcp)
+        {
+            dhcp = 0;
+            if (string.IsNullOrWhiteSpace(sn))
+                return false;
+
+            if (!_snToNetworkInfoMapping.TryGetValue(sn, out var info) || info.Networks == null || info.Networks.Count == 0)
+                return false;
+
+            // Only the first network entry's Dhcp flag is reported. Any further entries are
+            // ignored.
+            dhcp = info.Networks[0].Dhcp;
+            return true;
+        }
+
+        /// <summary>
+        /// 判断 SN 对应的本机网卡是否处于静态IP配置状态
+        /// 用于检测本机重新静态IP后是否需要重新下发设备网络配置
+        /// </summary>
+        public bool IsLocalPcStaticIpBySn(string sn)
+        {
+            if (string.IsNullOrWhiteSpace(sn))
+                return false;
+
+            if (!_snToLiveDeviceMapping.TryGetValue(sn, out var liveDevice) || liveDevice?.MacAddress == null)
+                return false;
+
+            return IsLocalNetworkInterfaceStatic(liveDevice.MacAddress);
+        }
+
+        /// <summary>
+        /// 通过 MAC 地址匹配当前活动网卡，判断是否为静态IP配置
+        /// </summary>
+        private static bool IsLocalNetworkInterfaceStatic(PhysicalAddress macAddress)
+        {
+            try
+            {
+                // Both sides are reduced to bare uppercase hex so that dash-separated,
+                // colon-separated and plain forms compare equal.
+                var targetMac = macAddress.ToString().Replace("-", "").Replace(":", "").ToUpper();
+
+                foreach (var ni in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    // Adapters that are down are skipped, so a static adapter that is disconnected
+                    // reads as not static.
+                    if (ni.OperationalStatus != OperationalStatus.Up)
+                        continue;
+
+                    var niMac = ni.GetPhysicalAddress();
+                    if (niMac == null || niMac.GetAddressBytes().Length == 0)
+                        continue;
+
+                    var niMacStr = niMac.ToString().Replace("-", "").Replace(":", "").ToUpper();
+                    if (niMacStr != targetMac)
+                        continue;
+
+                    var ipProps = ni.GetIPProperties();
+                    var ipv4Props = ipProps.GetIPv4Properties();
+                    // The first Up adapter with a matching MAC decides. DHCP enabled means not
+                    // static.
+                    return !ipv4Props.IsDhcpEnabled;
+                }
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError(LogModuleType.Arp,
+                    "判断本地网卡是否为静态IP时发生异常", ex, nameof(IsLocalNetworkInterfaceStatic));
+            }
+
+            // No matching adapter, or an exception, is reported as not static.
+            return false;
+        }
+
+        #region 密码验证相关 (v2.1)
+
+        /// <summary>
+        /// 判断错误码是否为密码验证类错误
+        /// 根据协议文档 v2.1：
+        ///   - ERR_PASSWORD_EMPTY (10): 密码字段为空或未启用
+        ///   - ERR_PASSWORD_INVALID (11): 8字节 HEX 格式校验失败
+        ///   - ERR_PASSWORD_MISMATCH (12): 密码不匹配
+        /// </summary>
+        private static bool IsPasswordVerificationError(int errorCode)
+        {
+            // Only codes 10, 11 and 12 count as password errors. Every other non-zero code is
+            // handled as a different failure.
+            return errorCode == 10 || errorCode == 11 || errorCode == 12;
+        }
+
+        #endregion
+
+        #endregion
+
+        #region 密码验证相关 (v2.1)
+
+        /// <summary>
+        /// 根据SN设置静态IP（用于UI调用）
+        /// 
+        /// 工作流程：
+        /// 1. 根据SN查找对应的LiveDevice实例、MAC地址及当前IP
+        /// 2. 记录待释放的旧IP和目标IP
+        /// 3. 复制原始网络对象，修改IP、子网掩码、网关和密码，并启用密码校验
+        /// 4. 发送包含修改后网络信息的ARP包
+        /// </summary>
+        /// <param name="sn">要设置IP的SN</param>
+        /// <param name="targetIp">目标IP地址</param>
+        /// <param name="password">IP密码（verify_password）</param>
+        /// <returns>是否成功发送设置请求</returns>
+        public bool SetStaticIpBySn(string sn, string targetIp, string password)
+        {
+            try
+            {
+                NLogHelper.LogInfo(LogModuleType.Arp, $"收到设置静态IP请求: SN={sn}, TargetIP={targetIp}", nameof(SetStaticIpBySn));
+
+                // 1. 根据SN查找设备接口
+                if (!_snToLiveDeviceMapping.TryGetValue(sn, out var liveDevice))
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp, $"找不到SN为 {sn} 的 ILiveDevice 实例", nameof(SetStaticIpBySn));
+                    return false;
+                }
+
+                // 2. 获取MAC地址
+                if (!_snToMacMapping.TryGetValue(sn, out var macAddress))
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp, $"找不到SN为 {sn} 的 MAC 地址映射", nameof(SetStaticIpBySn));
+                    return false;
+                }
+
+                // 3. 获取当前设备IP地址
+                if (!_macToIpMapping.TryGetValue(macAddress, out var currentIpAddress))
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp, $"找不到MAC地址为 {macAddress} 的当前 IP 地址记录", nameof(SetStaticIpBySn));
+                }
+
+                // 4. 记录SN, 旧IP, 新IP的映射关系
+                if (!string.IsNullOrWhiteSpace(currentIpAddress) &&
+                    !string.Equals(currentIpAddress, targetIp, StringComparison.OrdinalIgnoreCase))
+                {
+                    // GetOrAdd returns the same per-SN instance on each call, so these three calls
+                    // update one record. The old IP is kept only when it differs from the target,
+                    // compared case-insensitively.
+                    _snToPendingIpAllocationInfos.GetOrAdd(sn, _ => new PendingIpAllocationInfo()).OldAllocatedIp = currentIpAddress;
+                    NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} 记录待释放旧IP: {currentIpAddress}，目标IP: {targetIp}", nameof(SetStaticIpBySn));
+                }
+                else
+                {
+                    // An unknown or unchanged current IP clears any old IP left by an earlier
+                    // request, so nothing is released for this round.
+                    _snToPendingIpAllocationInfos.GetOrAdd(sn, _ => new PendingIpAllocationInfo()).OldAllocatedIp = string.Empty;
+                }
+
+                // The target IP is recorded before the network info and mask checks below. A later
+                // return false still leaves this pending entry in place.
+                _snToPendingIpAllocationInfos.GetOrAdd(sn, _ => new PendingIpAllocationInfo()).AllocatedIp = targetIp;
+
+                // 5. 查找该设备MAC对应的原始网络信息
+                if (_snToNetworkInfoMapping.TryGetValue(sn, out var originalNetworksObject))
+                {
+                    // 深拷贝原始网络对象再修改要发送的 IP 地址和密码
+                    DeviceNetworksInfo networksObject = CloneDeviceNetworksInfo(originalNetworksObject);
+
+                    // The clone is edited so the cached original report stays as the device sent
+                    // it.
+                    NLogHelper.LogInfo(LogModuleType.Arp, $"找到设备 {sn} 的原始网络信息，将基于原始信息进行修改", nameof(SetStaticIpBySn));
+
+                    // 6. 修改原始网络对象的目标IP和密码
+                    if (networksObject.Networks != null && networksObject.Networks.Count > 0)
+                    {
+                        // 取第一个网络接口（从MAC地址对应的设备中获取原始网络信息）
+                        var networkConfig = networksObject.Networks[0];
+                        networkConfig.Dhcp = 0; // 静态IP，明确写入为 0（非自动分配）
+                        networkConfig.Ip = targetIp; //用户输入的目标IP(NET_SET_IP) 依次赋值
+
+                        // 将本机当前网卡的子网掩码和网关赋值给修改后的网络配置开始
+                        IPAddress subnetMask = GetDeviceSubnetMask(liveDevice.MacAddress);
+                        // Mask and gateway come from the PC adapter the device was seen on, so the
+                        // device ends up on that adapter's subnet.
+                        IPAddress gateway = GetGatewayIPAddress(liveDevice.MacAddress);
+                        if (subnetMask != null)
+                        {
+                            networkConfig.SubnetMask = subnetMask.ToString();
+                        }
+                        else
+                        {
+                            // 未能获取网卡关联的子网掩码
+                            NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} ,未获取到子网掩码", nameof(SetStaticIpBySn));
+                            // Without a mask the device would get an IP it cannot place in a
+                            // subnet, so the request is abandoned.
+                            return false;
+                        }
+                        if (gateway != null)
+                        {
+                            networkConfig.Gateway = gateway.ToString();
+                        }
+                        else
+                        {
+                            networkConfig.Gateway = "0.0.0.0"; // 无网关
+                            NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} ,未获取到网关", nameof(SetStaticIpBySn));
+                        }
+                        //用户输入的密码(NET_SET_PASSWORD) 依次赋值
+                        networksObject.Password = password;
+                        //开启设备端的密码校验
+                        networksObject.IsEnablePasswordCheck = true;
+
+                        NLogHelper.LogInfo(LogModuleType.Arp, $"已修改设备 {sn} 的网络信息: IP={targetIp}, SubnetMask={networkConfig.SubnetMask}, Gateway={networkConfig.Gateway}, 已启用密码校验", nameof(SetStaticIpBySn));
+
+                        // 7. 发送ARP包,协议包含修改后的网络信息
+                        IPAddress destIp = IPAddress.Parse(currentIpAddress ?? "255.255.255.255");
+                        // PhysicalAddress.Parse gets the MAC with separators removed, so the
+                        // stored MAC text must be hex digits once dashes and colons are dropped.
+                        var destPhysicalAddress = PhysicalAddress.Parse(macAddress.Replace("-", "").Replace(":", ""));
+
+                        // True means the send call returned without an exception. It is not a
+                        // result from the device; that arrives in the CMD 10 reply.
+                        SendNetworkInfoArpRequest(liveDevice, destIp, destPhysicalAddress, networksObject, sn);
+
+                        return true;
+                    }
+                    else
+                    {
+                        NLogHelper.LogWarn(LogModuleType.Arp, $"设备 {sn} 的原始网络信息中没有网卡信息，不设置", nameof(SetStaticIpBySn));
+                    }
+                }
+                else
+                {
+                    NLogHelper.LogWarn(LogModuleType.Arp, $"找不到设备 {sn} 的原始网络信息，不设置", nameof(SetStaticIpBySn));
+                }
+
+                return false;
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError($"根据SN设置静态IP时发生异常: SN={sn}", ex);
+                return false;
+            }
+        }
+        #endregion
+
+        #region 获取网卡列表
+        /// <summary>
+        /// 从CaptureDeviceList获取网卡列表
+        /// 
+        /// 功能说明：
+        /// 1. 通过SharpPcap获取系统上所有的有线和无线网卡
+        /// 2. 只获取有线网卡(Ethernet)和无线网卡(Wireless80211)
+        /// 3. 排除没有MAC地址的虚拟网卡等非物理网卡
+        /// 
+        /// 返回值：
+        /// - List<ILiveDevice>: 过滤后的网卡列表
+        /// 
+        /// 注意：
+        /// - ILiveDevice是SharpPcap库的接口类型，用于表示网络设备
+        /// </summary>
+        public List<ILiveDevice> GetNetworkCardList()
+        {
+            List<ILiveDevice> networkCardList = new List<ILiveDevice>();
+
+            try
+            {
+                // 使用SharpPcap获取网卡列表
+                foreach (var device in CaptureDeviceList.Instance)
+                {
+                    // 跳过没有MAC地址的设备(如虚拟设备)
+                    if (device.MacAddress != null)
+                    {
+                        // The adapter type is found by matching the capture device's MAC against
+                        // the system adapters. A null type passes neither check, so the device is
+                        // left out.
+                        NetworkInterfaceType? interfaceType = GetDeviceInterfaceType(device.MacAddress);
+
+                        // 只添加有线网卡和无线网卡
+                        if (IsWiredNetworkInterface(interfaceType) ||
+                            IsWirelessNetworkInterface(interfaceType))
+                        {
+                            networkCardList.Add(device);
+                        }
+                    }
+                }
+            }
+            catch (DllNotFoundException ex)
+            {
+                // A missing pcap library yields an empty list instead of an exception, so the rest
+                // of the app runs without ARP discovery.
+                NLogHelper.LogError(LogModuleType.Arp,
+                    "未检测到 WinPcap/Npcap (wpcap.dll)，跳过网卡列表获取。请安装 Npcap 以启用 ARP 设备搜索功能。",
+                    ex);
+            }
+            catch (BadImageFormatException ex)
+            {
+                // A 32/64-bit mismatch in the pcap module is handled the same way.
+                NLogHelper.LogError(LogModuleType.Arp,
+                    "wpcap 模块加载失败（可能为 32/64 位不匹配），跳过网卡列表获取。",
+                    ex);
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError(LogModuleType.Arp,
+                    "获取网卡列表时发生异常，跳过 ARP 相关功能。",
+                    ex);
+            }
+
+            // Devices already added before an exception are still returned.
+            return networkCardList;
+        }
+        #endregion
+
+        /// <summary>
+        /// 校验 IPv4 地址。
+        /// </summary>
+        private static bool IsValidIPv4(IPAddress ip)
+        {
+            if (ip == null)
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, "IPv4 校验失败：IP 为 null", nameof(IsValidIPv4));
+                return false;
+            }
+
+            // This rejects IPv6 before the byte-length check, so the check after it only guards
+            // the 4-byte assumption.
+            if (ip.AddressFamily != AddressFamily.InterNetwork)
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, $"IPv4 校验失败：地址族不是 InterNetwork，ip={ip}, family={ip.AddressFamily}", nameof(IsValidIPv4));
+                return false;
+            }
+
+            var bytes = ip.GetAddressBytes();
+            if (bytes.Length != 4)
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, $"IPv4 校验失败：bytes 长度不是 4，ip={ip}, len={bytes.Length}", nameof(IsValidIPv4));
+                return false;
+            }
+
+            // 拒绝 ::ffff:192.0.2.1 这种映射地址（避免与 IPv6 混淆）
+            if (ip.IsIPv4MappedToIPv6)
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, $"IPv4 校验失败：IPv4-mapped IPv6 不允许，ip={ip}", nameof(IsValidIPv4));
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// 校验 IPv4 字符串；只允许明确可解析的 IPv4 设备地址。
+        /// </summary>
+        private static bool IsValidIPv4String(string value)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, "IPv4 字符串校验失败：value 为空", nameof(IsValidIPv4String));
+                return false;
+            }
+
+            // Input is trimmed before parsing, so callers must also trim before they parse the
+            // same text.
+            if (!IPAddress.TryParse(value.Trim(), out var ip))
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, $"IPv4 字符串校验失败：无法解析为 IP，value={value}", nameof(IsValidIPv4String));
+                return false;
+            }
+
+            return IsValidIPv4(ip);
+        }
+
+        /// <summary>
+        /// 设备自动分配IP使用的是 0.0.0.0，该值本身可以表达自动分配地址；
+        /// 其他无效或非 IPv4 占位值仍按异常数据处理。
+        /// </summary>
+        private static bool IsUsableDeviceIp(string value)
+        {
+            if (!IsValidIPv4String(value))
+            {
+                return false;
+            }
+
+            return !IsZeroIpv4(value);
+        }
+
+        /// <summary>
+        /// 0.0.0.0 只能作为设备自动分配IP使用标记；不能作为本机或目标设备目标IP。
+        /// </summary>
+        private static bool IsZeroIpv4(string value)
+        {
+            return string.Equals(value?.Trim(), "0.0.0.0", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// IP切换中的旧设备ARP可能仍以 0.0.0.0 的旧状态发出；只有在本地切换保护中才跳过该噪声包。
+        /// </summary>
+        private bool IsDeviceInIpSwitching(string sn)
+        {
+            // The guard is active only while the current time is before IpSwitchingUntilUtc.
+            // DateTime.MinValue means it was cleared.
+            return _deviceInfoRequestStates.TryGetValue(sn, out var requestState) &&
+                   requestState.IpSwitchingUntilUtc > DateTime.UtcNow;
+        }
+
+        /// <summary>
+        /// 仅在本地即将下发自动分配包或已下发自动分配的保护窗口内忽略 0.0.0.0 ARP。
+        /// </summary>
+        private bool ShouldIgnoreZeroIpDuringIpSwitching(string sn, string senderIP)
+        {
+            return IsDeviceInIpSwitching(sn) && IsZeroIpv4(senderIP);
+        }
+
+        /// <summary>
+        /// 识别要把设备切回自动分配IP的请求。OriginalDhcp 是设备刚上报的只读状态，不能当成本地目标。
+        /// </summary>
+        private static bool IsAutoAllocationNetworkPayload(DeviceNetworksInfo payload)
+        {
+            if (payload?.Networks == null || payload.Networks.Count == 0)
+            {
+                return false;
+            }
+
+            // Every network entry must be unmodified and have Dhcp 0. A single modified or DHCP
+            // entry means this is not an auto-allocation request. An empty or null payload is
+            // never one.
+            return payload.Networks.All(network => !network.IsNetworkModified && network.Dhcp == 0);
+        }
+
+        /// <summary>
+        /// 标记设备已收到静态IP或自动分配指令，在下一次可见变化前压住之前缓存或广播的旧 ARP。
+        /// </summary>
+        private void MarkDeviceIpSwitching(string sn, string allocatedIp, DeviceInfoRequestState requestState)
+        {
+            // The window reuses the retry cooldown. With a cooldown of 10 the guard ends 10
+            // seconds from now unless it is cleared earlier.
+            requestState.IpSwitchingUntilUtc = DateTime.UtcNow.AddSeconds(AutoIpAllocationRetryCooldownSeconds);
+            requestState.IpSwitchingAllocatedIp = allocatedIp;
+            NLogHelper.LogInfo(LogModuleType.Arp,
+                $"设备 {sn} 进入IP切换中状态，allocatedIp={allocatedIp ?? "(null)"}, guardSeconds={AutoIpAllocationRetryCooldownSeconds}",
+                nameof(MarkDeviceIpSwitching));
+        }
+
+        /// <summary>
+        /// 清除本地 IP 切换保护，让新的正常 ARP 可以重新触发设备状态机。
+        /// </summary>
+        private void ClearDeviceIpSwitching(string sn, string reason)
+        {
+            // If the guard is already cleared, this returns without logging, so repeated calls do
+            // not spam the log.
+            if (!_deviceInfoRequestStates.TryGetValue(sn, out var requestState) ||
+                requestState.IpSwitchingUntilUtc == DateTime.MinValue)
+            {
+                return;
+            }
+
+            requestState.IpSwitchingUntilUtc = DateTime.MinValue;
+            requestState.IpSwitchingAllocatedIp = null;
+            NLogHelper.LogInfo(LogModuleType.Arp,
+                $"设备 {sn} 退出IP切换中状态，reason={reason}",
+                nameof(ClearDeviceIpSwitching));
+        }
+
+        /// <summary>
+        /// 子网掩码必须是合法的 IPv4 地址，且不能为 0.0.0.0。
+        /// </summary>
+        private static bool IsValidSubnetMask(IPAddress mask)
+        {
+            if (!IsValidIPv4(mask))
+            {
+                return false;
+            }
+
+            // IsValidIPv4 has already ensured exactly 4 bytes, so indexing b[0] to b[3] is in
+            // range. Masks that are not contiguous are not rejected here.
+            var b = mask.GetAddressBytes();
+
+            // 禁止 0.0.0.0 作为掩码
+            if (b[0] == 0 && b[1] == 0 && b[2] == 0 && b[3] == 0)
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, $"子网掩码校验失败：掩码为 /0，不允许 mask={mask}", nameof(IsValidSubnetMask));
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// 全局广播地址兜底
+        /// </summary>
+        private static IPAddress GetFallbackBroadcastAddress()
+        {
+            // This is used when no subnet-specific broadcast can be computed.
+            return IPAddress.Broadcast; // 255.255.255.255
+        }
+
+        /// <summary>
+        /// 计算广播地址
+        ///
+        /// 功能说明：
+        /// 按 /24 网段处理，把IP地址的最后一个字节置为 255
+        ///
+        /// 例如：
+        /// - IP: 192.168.1.10
+        /// - 广播地址: 192.168.1.255
+        ///
+        /// IP 非法时返回全局广播地址 255.255.255.255
+        /// </summary>
+        IPAddress CalculateBroadcastAddress(IPAddress ipAddress)
+        {
+            if (!IsValidIPv4(ipAddress))
+            {
+                return GetFallbackBroadcastAddress();
+            }
+
+            // The length check repeats what IsValidIPv4 already guarantees.
+            var bytes = ipAddress.GetAddressBytes();
+            if (bytes.Length != 4)
+            {
+                return GetFallbackBroadcastAddress();
+            }
+
+            // 主机部分（末字节）全填 1
+            bytes[3] = 255;
+
+            return new IPAddress(bytes);
+        }
+
+
+        #region 设备信息请求回包处理方法
+        
+        /// <summary>
+        /// 处理网络设置响应（静态IP设置Arp包）
+        /// </summary>
+        private Task SetNetworkInfoResponse(string senderMac, string senderIP, NovaFrame novaFrame)
+        {
+            // The trace id ties the start and end perf log lines together; the finally block
+            // ensures the end line is written on every return path, including the early return
+            // after a resend.
+            var perfTraceId = CreatePerfTraceId("SetNetworkInfo", senderMac, senderIP);
+            NLogHelper.LogInfo(LogModuleType.DeviceMessage, $"[Perf][SetNetworkInfo] 开始处理 traceId={perfTraceId}, senderMac={senderMac}, senderIP={senderIP}");
+            try
+            {
+            NLogHelper.LogInfo(LogModuleType.DeviceMessage, "接收到Arp网络设置信息包" +
+                             "mac:" + senderMac + ",ip:" + senderIP);
+            
+            // 检查是否有该MAC地址对应的SN和分配的IP
+            var snPair = _snToMacMapping.FirstOrDefault(x => x.Value == senderMac);
+            // A default KeyValuePair has a null Key, so a MAC with no SN mapping is ignored
+            // without any log. If several SNs map to the same MAC, only the first found is used.
+            if (snPair.Key != null)
+            {
+                // Replies that arrive with no pending allocation, for example duplicates after
+                // completion, only log a warning and publish nothing.
+                if (TryGetPendingAllocatedIp(snPair.Key, out var allocatedIp))
+                {
+                    // 根据设备返回的数据确定真正的成功与失败
+                    if (novaFrame.Body.TlvData.ErrorCode == 0)
+                    {
+                            // 设备返回成功码（ErrorCode==0）：确认IP已被占用
+                            NLogHelper.LogInfo(LogModuleType.DeviceMessage, $"设备 {snPair.Key} 网络配置确认成功，IP {allocatedIp} 已在第三包发送时占用");
+                            // Timing is closed before state changes so the recorded duration ends
+                            // at the moment the reply was confirmed.
+                            CompleteIpAllocationTiming(snPair.Key, allocatedIp, true, null);
+
+                            // 设置设备请求状态为成功（仅当ErrorCode==0时才是真正成功）
+                            if (_deviceInfoRequestStates.TryGetValue(snPair.Key, out var requestState))
+                            {
+                                // Without a request state the device still gets its timing closed
+                                // and the success event published; only the status and switching
+                                // bookkeeping are skipped.
+                                requestState.Status = DeviceInfoRequestStatus.Success;
+                                // Read before ClearNetworkInfoRetryContext, since clearing may
+                                // drop the stored payload this check depends on.
+                                bool wasAutoAllocationSwitching = IsAutoAllocationNetworkPayload(requestState.LastNetworkInfoPayload);
+                                ClearNetworkInfoRetryContext(requestState);
+                                if (wasAutoAllocationSwitching)
+                                {
+                                    // Only auto allocated addresses enter the switching phase; a
+                                    // static payload succeeds without blocking a later auto
+                                    // allocation.
+                                    MarkDeviceIpSwitching(snPair.Key, allocatedIp, requestState);
+                                }
+                                NLogHelper.LogInfo(LogModuleType.DeviceMessage, $"设备 {snPair.Key} 网络设置成功，恢复设备信息请求状态为Success");
+                            }
+                            
+                            // 发布设备信息请求响应事件
+                            global::Base.MessageCenter.MessageCenter.Instance.Publish(
+                                "StaticIPSettingResult",
+                                new global::Base.MessageCenter.MessageEventArgs("StaticIPSettingResult", new { SN = snPair.Key, Success = true, IPAddress = allocatedIp }));
+                    }
+                    else
+                    {
+                        // 设备返回失败码（ErrorCode!=0）：ARP包设置不成功，但IP包返回可能仍然是20xxx
+                        // 规则要求：一定要把20030这类错误码状态返回给状态前端
+                        var errorInfo = novaFrame.Body.TlvData.GetUserData<ArpErrorInfo>();
+                        // A missing error payload yields 0, which is then treated as an ordinary
+                        // non-password failure and becomes eligible for retry.
+                        var actualErrorCode = errorInfo?.errorCode ?? 0;
+                        
+                        // IP密码校验失败时直接失败；其他失败场景允许固定次数重试
+                        bool shouldResendThirdPacket = false;
+                        if (_deviceInfoRequestStates.TryGetValue(snPair.Key, out var requestState))
+                        {
+                            // Password failures are not retried because resending the same payload
+                            // would fail the same way; the request is closed immediately.
+                            if (IsPasswordVerificationError(actualErrorCode))
+                            {
+                                requestState.Status = DeviceInfoRequestStatus.Failed;
+                                ClearNetworkInfoRetryContext(requestState);
+                                NLogHelper.LogWarn(LogModuleType.DeviceMessage,
+                                    $"设备 {snPair.Key} 网络配置密码校验失败，不重试第三包，errorCode=0x{actualErrorCode:X4}, 原因：{errorInfo?.Error}");
+                            }
+                            else
+                            {
+                                requestState.NetworkInfoRetryCount++;
+                                // Retries are capped at five failure replies; the sixth
+                                // non-password failure falls to the else branch and ends as
+                                // Failed. The count is only reset by ClearNetworkInfoRetryContext,
+                                // so it carries across replies until then.
+                                if (requestState.NetworkInfoRetryCount <= 5 &&
+                                    TryResendNetworkInfoArpRequest(snPair.Key, requestState))
+                                {
+                                    // Status goes back to SettingNetworkInfo so the next reply for
+                                    // this device is handled as the answer to the resent packet.
+                                    requestState.Status = DeviceInfoRequestStatus.SettingNetworkInfo;
+                                    // SendTime is refreshed so that any timeout check measures
+                                    // from the resend rather than from the first attempt.
+                                    requestState.SendTime = DateTime.Now;
+                                    shouldResendThirdPacket = true;
+
+                                    NLogHelper.LogWarn(LogModuleType.DeviceMessage,
+                                        $"设备 {snPair.Key} 网络配置确认失败，执行第三包重试（{requestState.NetworkInfoRetryCount}/{5}），错误原因：{errorInfo?.Error}");
+                                }
+                                else
+                                {
+                                    // Reached either when the cap is exceeded or when the resend
+                                    // cannot be built; the log shows which stored field was
+                                    // missing.
+                                    NLogHelper.LogWarn(LogModuleType.DeviceMessage,
+                                        $"设备 {snPair.Key} 第三包失败回包后无法继续重试: retry={requestState.NetworkInfoRetryCount}/{5}, hasPayload={requestState.LastNetworkInfoPayload != null}, hasDstIp={requestState.LastNetworkInfoDstIp != null}, hasDstMac={requestState.LastNetworkInfoMacAddress != null}");
+                                    requestState.Status = DeviceInfoRequestStatus.Failed;
+                                    ClearNetworkInfoRetryContext(requestState);
+                                }
+                            }
+                        }
+                        
+                        if (shouldResendThirdPacket)
+                        {
+                            // A resend is in flight, so the pending allocation must stay in place
+                            // for the next reply; returning here skips ClearPendingIpAllocation
+                            // and publishes no result.
+                            return Task.CompletedTask;
+                        }
+
+                            // The allocated IP is deliberately left occupied on failure; only the
+                            // pending record is cleared below.
+                            NLogHelper.LogWarn(LogModuleType.DeviceMessage, $"设备 {snPair.Key} 网络配置确认失败且重试结束，不回收已分配IP，errorCode=0x{actualErrorCode:X4}，错误原因：{errorInfo?.Error}");
+                            CompleteIpAllocationTiming(snPair.Key, allocatedIp, false, $"thirdPacketFailed:{errorInfo?.Error}");
+                            
+                            // 发布设备信息请求响应事件
+                            global::Base.MessageCenter.MessageCenter.Instance.Publish(
+                                "StaticIPSettingResult",
+                                new global::Base.MessageCenter.MessageEventArgs("StaticIPSettingResult", new {
+                                    SN = snPair.Key,
+                                    Success = false,
+                                    IPAddress = allocatedIp,
+                                    ErrorMessage = errorInfo?.Error,
+                                    ErrorCode = actualErrorCode
+                                }));
+                    }
+                    
+                    // Runs after both the success path and a final failure, so the pending
+                    // allocation is consumed exactly once per finished attempt and a late
+                    // duplicate reply finds no record.
+                    ClearPendingIpAllocation(snPair.Key);
+                }
+                else
+                {
+                    NLogHelper.LogWarn(LogModuleType.DeviceMessage, $"设备 {snPair.Key} 没有分配的IP记录");
+                }
+            }
+            
+            
+            }
+            finally
+            {
+                NLogHelper.LogInfo(LogModuleType.DeviceMessage, $"[Perf][SetNetworkInfo] 结束处理 traceId={perfTraceId}, senderMac={senderMac}, senderIP={senderIP}");
+            }
+            // The method does no awaited work, so it returns a completed task instead of being
+            // async.
+            return Task.CompletedTask;
+        }
+        #endregion
+        
+        #region 辅助方法
+
+        /// <summary>
+        /// 获取设备的IP地址（基于LiveDevice）
+        /// </summary>
+        private IPAddress GetDeviceIPAddress(ILiveDevice liveDevice)
+        {
+            // The cast assumes every live device also implements IPcapDevice; any other
+            // implementation will throw here.
+            if (((IPcapDevice)liveDevice).MacAddress != null)
+            {
+                return GetDeviceIPAddress(((IPcapDevice)liveDevice).MacAddress);
+            }
+            return null;
+        }
+        
+        /// <summary>
+        /// 获取设备的IP地址（基于MAC地址）
+        /// </summary>
+        private IPAddress GetDeviceIPAddress(PhysicalAddress macAddress)
+        {
+            // A failed lookup and a lookup that yields a null config both return null.
+            if (!TryGetNetworkInterfaceConfigByMac(macAddress, out var interfaceInfo))
+            {
+                return null;
+            }
+
+            return interfaceInfo?.IPv4Address;
+        }
+        
+        /// <summary>
+        /// 获取设备的网关地址（基于MAC地址）
+        /// </summary>
+        private IPAddress GetGatewayIPAddress(PhysicalAddress macAddress)
+        {
+            if (!TryGetNetworkInterfaceConfigByMac(macAddress, out var interfaceInfo))
+            {
+                return null;
+            }
+
+            return interfaceInfo?.Gateway;
+        }
+        
+        /// <summary>
+        /// 获取设备网卡类型（基于MAC地址）
+        /// </summary>
+        private NetworkInterfaceType? GetDeviceInterfaceType(PhysicalAddress macAddress)
+        {
+            try
+            {
+                // Both sides are normalised to upper case with no separators, so "aa-bb-.." and
+                // "AA:BB:.." compare equal.
+                var macString = macAddress.ToString().Replace("-", "").Replace(":", "").ToUpper();
+                var allNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
+                
+                foreach (var ni in allNetworkInterfaces)
+                {
+                    // Interfaces that are down are skipped even when their MAC matches, so such an
+                    // adapter returns null.
+                    if (ni.OperationalStatus != OperationalStatus.Up)
+                        continue;
+
+                    var physicalAddress = ni.GetPhysicalAddress();
+                    // Adapters with an empty physical address, such as loopback, would otherwise
+                    // turn into an empty string.
+                    if (physicalAddress == null || physicalAddress.GetAddressBytes().Length == 0)
+                        continue;
+                    
+                    var niMac = physicalAddress.ToString().Replace("-", "").Replace(":", "").ToUpper();
+                    if (niMac == macString)
+                    {
+                        return ni.NetworkInterfaceType;
+                    }
+                }
+            }
+            catch(Exception e)
+            {
+                // Any enumeration error is logged and treated as not found rather than propagated.
+                NLogHelper.LogError("获取设备接口类型时发生错误", e);
+            }
+            
+            return null;
+        }
+        
+        /// <summary>
+        /// 判断指定IP是否在MAC到IP的映射中被占用
+        /// </summary>
+        public bool HasIpMapping(string ipAddress)
+        {
+            // Unusable addresses are reported as not mapped without scanning the mapping.
+            if (!IsUsableDeviceIp(ipAddress))
+            {
+                return false;
+            }
+
+            // Case-insensitive comparison only matters for textual forms; dotted IPv4 strings
+            // compare equally either way.
+            return _macToIpMapping.Values.Any(x => string.Equals(x, ipAddress, StringComparison.OrdinalIgnoreCase));
+        }
+        
+        #endregion
+        
+        #region 私有类
+        /// <summary>
+        /// 设备信息请求状态记录类
+        /// </summary>
+        private class DeviceInfoRequestState
+        {
+            /// <summary>
+            /// 设备当前状态
+            /// </summary>
+            public DeviceInfoRequestStatus Status { get; set; }
+            
+            /// <summary>
+            /// 发送时间
+            /// </summary>
+            public DateTime SendTime { get; set; } = DateTime.MinValue;
+
+            /// <summary>
+            /// 最近一次下发静态IP请求时间（UTC）
+            /// </summary>
+            public DateTime LastNetworkSettingAttemptUtc { get; set; } = DateTime.MinValue;
+
+            /// <summary>
+            /// IP切换阶段保护结束时间（UTC），未到该时间不允许自动分配新IP
+            /// </summary>
+            public DateTime IpSwitchingUntilUtc { get; set; } = DateTime.MinValue;
+
+            /// <summary>
+            /// 当前IP切换目标IP
+            /// </summary>
+            public string? IpSwitchingAllocatedIp { get; set; }
+            
+            /// <summary>
+            /// 第一包仅ARP超时次数（超过4次失败）
+            /// </summary>
+            public int TimeoutCount { get; set; }
+
+            /// <summary>
+            /// 第三包仅网络配置失败次数（固定次数）
+            /// </summary>
+            public int NetworkInfoRetryCount { get; set; }
+
+            /// <summary>
+            /// 上次发送第三包使用的目标IP（用于重试）
+            /// </summary>
+            public IPAddress? LastNetworkInfoDstIp { get; set; }
+
+            /// <summary>
+            /// 上次发送第三包使用的目标MAC（用于重试）
+            /// </summary>
+            public PhysicalAddress? LastNetworkInfoMacAddress { get; set; }
+
+            /// <summary>
+            /// 上次发送第三包时的负载快照（用于重试时复用字段）
+            /// </summary>
+            public DeviceNetworksInfo? LastNetworkInfoPayload { get; set; }
+        }
+
+        /// <summary>
+        /// An immutable copy of one search reply, so it can be queued and processed later without
+        /// sharing mutable state.
+        /// </summary>
+        private sealed class DeviceSearchPacketSnapshot
+        {
+            public required string SenderMac { get; init; }
+            public required string SenderIP { get; init; }
+            public required NovaFrame NovaFrame { get; init; }
+            public required ILiveDevice LiveDevice { get; init; }
+            public required ArpPacket ArpPacket { get; init; }
+            public string? PreResolvedSn { get; init; }
+        }
+
+        /// <summary>
+        /// All flags must be read and written while holding Sync. Only the latest processable
+        /// snapshot is kept, so newer replies replace older ones still waiting.
+        /// </summary>
+        private sealed class DeviceSearchCoalesceState
+        {
+            public object Sync { get; } = new();
+            public bool FirstTaskQueued { get; set; }
+            public bool FirstTaskRunning { get; set; }
+            public bool ProcessableTaskQueued { get; set; }
+            public bool ProcessableTaskRunning { get; set; }
+            public DeviceSearchPacketSnapshot? ProcessableSnapshot { get; set; }
+        }
+        
+        /// <summary>
+        /// IP占用信息类
+        /// </summary>
+        private class IpOccupationInfo
+        {
+            /// <summary>
+            /// 占用状态：1=已分配，2=已完成分配，0=释放
+            /// </summary>
+            public int Status { get; set; }
+            
+            /// <summary>
+            /// 所属设备SN
+            /// </summary>
+            public string OwnerSn { get; set; } = string.Empty;
+        }
+
+        /// <summary>
+        /// 待确认IP分配（仅用于第三包失败回退新IP）
+        /// </summary>
+        private class PendingIpAllocationInfo
+        {
+            /// <summary>
+            /// 本次新分配的IP
+            /// </summary>
+            public string AllocatedIp { get; set; } = string.Empty;
+
+            /// <summary>
+            /// 静态IP：旧IP；自分配IP：空字符串
+            /// </summary>
+            public string OldAllocatedIp { get; set; } = string.Empty;
+        }
+
+        /// <summary>
+        /// IP分配耗时统计状态
+        /// </summary>
+        private sealed class IpAllocationTimingState
+        {
+            /// <summary>
+            /// StartUtc is set once at creation; the total time is taken from it when the
+            /// allocation completes.
+            /// </summary>
+            public string TraceId { get; init; } = string.Empty;
+            public DateTime StartUtc { get; init; }
+            public double IpPickMs { get; set; }
+        }
+        
+        /// <summary>
+        /// 网络接口IP地址信息
+        /// </summary>
+        private sealed class NetworkInterfaceAddressInfo
+        {
+            public IPAddress IPv4Address { get; }
+            public IPAddress SubnetMask { get; }
+            public IPAddress Gateway { get; }
+            
+            /// <summary>
+            /// Values are stored as given; a null gateway or mask passes straight through to
+            /// callers such as GetGatewayIPAddress.
+            /// </summary>
+            public NetworkInterfaceAddressInfo(IPAddress ipv4Address, IPAddress subnetMask, IPAddress gateway)
+            {
+                IPv4Address = ipv4Address;
+                SubnetMask = subnetMask;
+                Gateway = gateway;
+            }
+        }
+        
+        #endregion
+
+        private enum DeviceInfoRequestStatus
+        {
+            NotSent = 0,
+            WaitingResponse = 1,
+            Success = 2,
+            Failed = 3,
+            SettingNetworkInfo = 4,
+            QueuedForProcessing = 5,
+            QueuedForNetworkProcessing = 6,
+        }
+
+        private async Task ProcessDeviceSearchResponseCore(
+            Model.ArpData.DeviceSearchResponseData rspSearch,
+            ILiveDevice liveDevice,
+            ArpPacket arpPacket,
+            string senderMac,
+            string senderIP)
+        {
+            // The ARP time is touched before any branching so every search response, even one that
+            // sends nothing, counts as recent activity.
+            DeviceManager.Instance.TouchDeviceArpTime(rspSearch.SN, "ArpSearchResponse");
+
+            // 获取设备信息请求状态
+            _deviceInfoRequestStates.TryGetValue(rspSearch.SN, out var existingRequestState);
+
+            // 根据SN查找设备
+            if (!_treeDeviceDic.TryGetValue(rspSearch.SN, out var existingDevice))
+            {
+                // 【场景1】设备不存在 - 添加设备并发送设备信息请求
+                var newDeviceModel = new brireria.Core.Device.Model.Device.DeviceModel
+                {
+                    Sn = rspSearch.SN,
+                    AliasName = rspSearch.DeviceName,
+                    ModelId = rspSearch.ModelId,
+                    Status = brireria.Core.Device.Model.Device.DeviceStatus.IpWaiting, // 设置为获取IP中
+                    IsIpValid = true // 标记IP有效，广播响应包含设备当前IP
+                };
+                // The IP is only set when one can be resolved; otherwise the model is added
+                // without an address.
+                var reportedIp = ResolveDeviceSearchReportedIp(rspSearch, senderIP);
+                if (!string.IsNullOrWhiteSpace(reportedIp))
+                {
+                    newDeviceModel.IpAddress = reportedIp;
+                }
+                // 触发设备模型变更回调来添加设备到树
+                _deviceModelChangeCallback?.Invoke(newDeviceModel);
+
+                // 初始化设备信息请求状态
+                if (existingRequestState == null)
+                {
+                    // GetOrAdd keeps a single state object per SN even if another response for the
+                    // same SN races in; that shared object is what later lock statements
+                    // synchronize on.
+                    existingRequestState = _deviceInfoRequestStates.GetOrAdd(rspSearch.SN, _ => new DeviceInfoRequestState());
+                }
+                // Marked WaitingResponse before sending so a second search response arriving
+                // meanwhile takes the WaitingResponse branch and does not send again.
+                existingRequestState.Status = DeviceInfoRequestStatus.WaitingResponse;
+                existingRequestState.SendTime = DateTime.Now;
+
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 不存在，添加设备并发送设备信息请求");
+                // A null SN is passed for a new device, unlike the SN passed for a known device
+                // further down.
+                SendGetDeviceInfoArpRequest(liveDevice, arpPacket.SenderProtocolAddress, arpPacket.SenderHardwareAddress,null);
+                return;
+            }
+
+            // The stored IP is refreshed from this response before the status checks below read
+            // it.
+            TryRefreshExistingDeviceIpFromSearch(existingDevice, rspSearch.SN, senderMac, senderIP, rspSearch);
+
+            if (existingDevice.DeviceModel.Status is DeviceStatus.IpWaiting or DeviceStatus.Disconnected)
+            {
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 当前状态为{existingDevice.DeviceModel.Status}，继续设备信息请求流程, listSameIpConflict={DeviceManager.Instance.HasIpConflictForDevice(rspSearch.SN)}");
+            }
+
+            // 【场景2】设备存在 - 检查是否已发送过设备信息请求
+            bool needSendRequest = false;
+            // A device with no recorded state is treated as never asked, so the NotSent branch
+            // sends a request.
+            var currentStatus = existingRequestState?.Status ?? DeviceInfoRequestStatus.NotSent;
+            var currentTimeoutCount = existingRequestState?.TimeoutCount ?? 0;
+            
+            if (currentStatus == DeviceInfoRequestStatus.NotSent)
+            {
+                // 设备存在但未发送过设备信息请求 - 需要发送请求
+                needSendRequest = true;
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 已存在但未发包过，准备发送设备信息请求");
+            }
+            else if (currentStatus == DeviceInfoRequestStatus.Failed)
+            {
+                // 之前的请求失败了，允许再次尝试（最多重试5次）
+                if (currentTimeoutCount < 5)
+                {
+                    needSendRequest = true;
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 之前的请求已失败（{currentTimeoutCount}/5），允许再次发送设备信息请求");
+                }
+                else
+                {
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 已超时{currentTimeoutCount}次，不再尝试重试");
+                }
+            }
+            else if (currentStatus == DeviceInfoRequestStatus.WaitingResponse)
+            {
+                // 正在等待设备信息回复，不重复发送
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 正在等待设备信息回复，跳过发送");
+            }
+            else if (currentStatus == DeviceInfoRequestStatus.QueuedForProcessing)
+            {
+                // 设备信息回包已入队，交给设备信息请求验证流程处理
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 设备信息回包已入队处理中，跳过重发");
+            }
+            else if (currentStatus == DeviceInfoRequestStatus.SettingNetworkInfo)
+            {
+                // 正在设置网络信息，不重复发送设备信息请求
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 正在设置网络信息，跳过发送设备信息请求");
+            }
+            else if (currentStatus == DeviceInfoRequestStatus.QueuedForNetworkProcessing)
+            {
+                // 设置网络信息之后的回包已入队，交给后台流程处理
+                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 第三包回包已入队处理中，跳过发送设备信息请求");
+            }
+            else if (currentStatus == DeviceInfoRequestStatus.Success)
+            {
+                // 设备信息请求已成功，检查IP是否可达
+                
+                // IP切换中不允许立即重发ARP请求/网关连通性请求（0.0.0.0阶段无意义且会干扰切换）
+                if (ShouldIgnoreZeroIpDuringIpSwitching(rspSearch.SN, senderIP))
+                {
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 第三包已成功且IP切换中，忽略0.0.0.0触发的ARP重发与连通性守护 senderIP={senderIP}");
+                    // Jumping to PostProcess with needSendRequest still false means no request is
+                    // sent, but conflict refinement, the IpNotSet mark and the invalid-IP check
+                    // still run.
+                    goto PostProcess;
+                }
+
+                // IpNotSet 设备已设置自动分配IP但设备未使用（IsNetworkModified=false），需重发设备信息请求以触发IP重新分配
+                if (ShouldRetryAutoIpAllocationForIpNotSet(rspSearch.SN))
+                {
+                    if (existingRequestState == null)
+                    {
+                        existingRequestState = _deviceInfoRequestStates.GetOrAdd(rspSearch.SN, _ => new DeviceInfoRequestState());
+                    }
+                    lock (existingRequestState)
+                    {
+                        // A request already moving through network setup must not be reset to
+                        // NotSent, or the setup flow would be interrupted by a fresh device-info
+                        // request.
+                        if (!IsNetworkSettingInFlight(existingRequestState.Status))
+                        {
+                            var prevStatus = existingRequestState.Status;
+                            existingRequestState.Status = DeviceInfoRequestStatus.NotSent;
+                            needSendRequest = true;
+                            NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} IPNotSet且IsNetworkModified=false，重发设备信息请求以触发自动分配，status {prevStatus}->{existingRequestState.Status}");
+                        }
+                    }
+                    // 跳过Success分支的连通性检查，直接进入发包逻辑
+                    goto PostProcess;
+                }
+
+                // 获取设备当前IP地址
+                string deviceIpAddress = null;
+                if (_snToMacMapping.TryGetValue(rspSearch.SN, out var deviceMacAddress))
+                {
+                    _macToIpMapping.TryGetValue(deviceMacAddress, out deviceIpAddress);
+                }
+                
+                // Falls back to the address the search response came from when no SN→MAC→IP
+                // mapping exists yet.
+                if (string.IsNullOrWhiteSpace(deviceIpAddress))
+                {
+                    deviceIpAddress = senderIP;
+                }
+
+                var currentDeviceStatusForSuccess = existingDevice.DeviceModel.Status;
+                // An unusable IP on a device still waiting for an IP or disconnected is expected,
+                // so it is not treated as unreachable and no resend is made.
+                if (!IsUsableDeviceIp(deviceIpAddress) &&
+                    (currentDeviceStatusForSuccess == DeviceStatus.Disconnected || currentDeviceStatusForSuccess == DeviceStatus.IpWaiting))
+                {
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 未分配IP({deviceIpAddress})且当前状态为{currentDeviceStatusForSuccess}，跳过Success分支连通性重发");
+                    goto PostProcess;
+                }
+
+                // 检查IP是否在当前网段内（防止网段切换导致误触发重发）
+                var isIpInCurrentNetwork = liveDevice.MacAddress != null && IsInCurrentNetworkRange(deviceIpAddress, liveDevice.MacAddress);
+                // Defaults to reachable so that a missing or out-of-subnet IP does not count as a
+                // ping failure on its own.
+                var pingReachable = true;
+                if (isIpInCurrentNetwork && !string.IsNullOrWhiteSpace(deviceIpAddress))
+                {
+                    // Waits up to 2000 ms, so one search response for a device in Success can hold
+                    // this handler about two seconds.
+                    pingReachable = await PingIPAddress(deviceIpAddress, 2000);
+                }
+
+                // Either an IP outside the current subnet or a failed ping triggers a re-ask; an
+                // out-of-subnet IP is never pinged, so pingReachable stays true and only the
+                // subnet test decides.
+                var shouldResendInitAlignment = !isIpInCurrentNetwork
+                    || !pingReachable;
+
+                if (shouldResendInitAlignment)
+                {
+                    // existingRequestState can still be null here if no state was recorded before
+                    // this response; the Success branch is only reached when a state exists, since
+                    // a missing state reads as NotSent.
+                    lock (existingRequestState)
+                    {
+                        var statusNow = existingRequestState.Status;
+                        if (IsNetworkSettingInFlight(existingRequestState.Status))
+                        {
+                            needSendRequest = false;
+                            NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 网络设置流程已开始，忽略历史成功分支的重发判定，status={statusNow}");
+                        }
+                        else
+                        {
+                            existingRequestState.Status = DeviceInfoRequestStatus.NotSent;
+                            needSendRequest = true;
+                            NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 历史成功但IP {deviceIpAddress} 不可达，刷新状态并重新发送设备信息请求，status {statusNow}->{existingRequestState.Status}");
+                        }
+                    }
+                }
+                else
+                {
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 设备信息请求已成功且IP可达，跳过发送");
+                }
+            }
+
+            // Runs for every known device whatever branch was taken, including the early jumps
+            // from the Success branch.
+            PostProcess:
+            if (existingDevice.DeviceModel.Status == DeviceStatus.Disconnected && DeviceManager.Instance.HasIpConflictForDevice(rspSearch.SN))
+            {
+                ApplyConflictTargetStatusIfNeeded(rspSearch.SN, "ArpSearchResponseEarlyRefine");
+            }
+            // Marked after the conflict refinement and before any send, so the IpNotSet state is
+            // current when the next response reaches ShouldRetryAutoIpAllocationForIpNotSet.
+            DeviceManager.Instance.TryMarkDeviceIpNotSet(rspSearch.SN, rspSearch.ModelId, rspSearch.DeviceName);
+
+            // 只有需要发送请求时才记录发送时间
+            if (needSendRequest)
+            {
+                if (existingRequestState == null)
+                {
+                    existingRequestState = _deviceInfoRequestStates.GetOrAdd(rspSearch.SN, _ => new DeviceInfoRequestState());
+                }
+                
+                // 状态二次确认：防止与其他线程发送的请求冲突
+                bool actuallySending;
+                bool blockedBySettingInFlight = false;
+                string skipStatusReason = null;
+                // The status is re-read under the lock because another thread may have changed it
+                // since the decision above; only a status that still allows sending is moved to
+                // WaitingResponse, so two paths cannot both send for the same SN.
+                lock (existingRequestState)
+                {
+                    var statusNow = existingRequestState.Status;
+                    if (IsNetworkSettingInFlight(existingRequestState.Status))
+                    {
+                        actuallySending = false;
+                        blockedBySettingInFlight = true;
+                        skipStatusReason = $"设备 {rspSearch.SN} 准备写入WaitingResponse前检测到网络设置进行中，保持状态不变 status={statusNow}";
+                    }
+                    else if (!CanSendDeviceInfoRequestAfterStateRecheck(existingRequestState.Status))
+                    {
+                        actuallySending = false;
+                        skipStatusReason = $"设备 {rspSearch.SN} 写入WaitingResponse前检测到状态已变化，取消重复发送 status={statusNow}";
+                    }
+                    else
+                    {
+                        existingRequestState.Status = DeviceInfoRequestStatus.WaitingResponse;
+                        existingRequestState.SendTime = DateTime.Now;
+                        actuallySending = true;
+                        NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 状态切换 status {statusNow}->{existingRequestState.Status}, sendTime={existingRequestState.SendTime:O}");
+                    }
+                }
+                if (!actuallySending)
+                {
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, skipStatusReason ?? $"设备 {rspSearch.SN} 取消本次设备信息请求重发");
+                    if (blockedBySettingInFlight)
+                    {
+                        // While network settings are in flight the method leaves before
+                        // ApplyInvalidIpStatusIfNeeded, so the invalid-IP status is not applied
+                        // mid-setup; a plain state change still falls through to it.
+                        return;
+                    }
+                }
+                else
+                {
+                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 发送设备信息请求，记录发包时间: {existingRequestState.SendTime}");
+                    SendGetDeviceInfoArpRequest(liveDevice, arpPacket.SenderProtocolAddress, arpPacket.SenderHardwareAddress,rspSearch.SN);
+                }
+            }
+
+            // Runs last so the invalid-IP status reflects any state changed above; it is skipped
+            // only when sending was blocked by network setup.
+            ApplyInvalidIpStatusIfNeeded(rspSearch.SN, "ArpSearchResponse");
+
+            return;
+        }
+
+
     }
 }

@@ -1,13 +1,4 @@
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Brireria.Base.Utils;
-using Brireria.Base.Utils.Number;
-using Brireria.Core.CommonConfig;
 using Brireria.Core.Program.Model.Data;
-using Brireria.Library.CommonConfig;
-using Brireria.Library.CommonData;
-using Brireria.MessageCenter.Model.Data;
-using static Brireria.Core.Program.Model.Data.TextWidgetItem;
 
 namespace Brireria.Bll.OldVersionUpgrade
 {

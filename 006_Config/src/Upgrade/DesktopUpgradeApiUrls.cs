@@ -25,7 +25,7 @@ namespace Config.Upgrade
             // The path is Base64-encoded into the query, so "=" padding is left as is, without URL
             // escaping.
             var calrano = Convert.ToBase64String(Encoding.UTF8.GetBytes(endpoint));
-            return "https://" + host + "/gateway/apis?calrano=" + calrano;
+            return CommonRequestUrl.Rebase("https://" + host + "/gateway/apis?calrano=" + calrano);
         }
     }
 }

@@ -2,13 +2,10 @@ using Brireria.Base.Network.Http.Interface;
 using System.Text.Json;
 using brireria.Core.Device.Control;
 using Brireria.Core.Device.Log.Model;
-using brireria.Core.Device.Model.Control;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
-using brireria.Core.Device.Net;
 using brireria.Core.Device.Protocol;
 using Brireria.Core.Device.Log.Mode;
-using Brireria.Core.Device.Protocol.Interface;
 using Brireria.Base.Log;
 
 namespace Brireria.Core.Device.Log

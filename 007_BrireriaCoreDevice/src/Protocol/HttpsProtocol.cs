@@ -1,6 +1,5 @@
 using System;
 using brireria.Core.Device.Control.NetWork;
-using brireria.Core.Device.Control.NetWork.Interface;
 using Brireria.Base.Log;
 using System.Collections.Generic;
 using System.IO;

@@ -10,14 +10,14 @@ namespace Brireria.Core.Program.Convert
     /// Converts between stored playlist records and PlayListData, keeping the JSON body and the
     /// record columns in step.
     /// </summary>
-    public class ConvertPlayListData
+    public static class ConvertPlayListData
     {
         /// <summary>
         /// 数据库模型转为播单数据
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public static PlayListData ToPlayListData(PlaylistEntity model)
+        public static PlayListData ToPlayListData(this PlaylistEntity model)
         {
             if (model != null)
             {
@@ -64,7 +64,7 @@ namespace Brireria.Core.Program.Convert
         /// </summary>
         /// <param name="model"></param>
         /// <returns></returns>
-        public static PlaylistEntity? ToPlayList(PlayListData model)
+        public static PlaylistEntity? ToPlayList(this PlayListData model)
         {
             if (model != null)
             {

@@ -14,7 +14,6 @@ using Brireria.Core.ProgramImport.Model.Event;
 using Brireria.Core.ProgramImport.Models;
 using Brireria.Core.TaskCenter.Common;
 using System;
-using Brireria.Base.MessageCenterNet;
 
 namespace Brireria.Core.ProgramImport.Model
 {

@@ -1,5 +1,5 @@
 using Base.MessageCenter;
-using Brireria.Base.FrameRouter.Abstracts;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Network.Payloads;
 using Brireria.Base.Utils.Extensions;
 using Brireria.Base.Utils.Helper;

@@ -21,7 +21,6 @@ using Newtonsoft.Json;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Link;
 using Brireria.Base.Log;
-using Brireria.Base.MessageCenter.EventArg.Program;
 using Brireria.Base.Network;
 using Brireria.Base.Network.HttpHelper;
 using Brireria.Base.PlayerPresence.Models;

@@ -42,7 +42,6 @@ using Base.Utils.Control.ModelButton;
 using System.Windows.Media.TextFormatting;
 using Brireria.Base.Utils.BaseModule.GlobalObject;
 using System.Threading;
-using Brireria.Base.Config;
 using Brireria.Core.Device.DeviceManager;
 using Brireria.Core.Program.ProgramData;
 using GongSolutions.Wpf.DragDrop;

@@ -1,10 +1,7 @@
 using MediaToolkit.Model;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.WindowsAPICodePack.Shell;
-using Brireria.Base.DB.DAL.Log;
-using Brireria.Base.DB.Models.Log;
 using Brireria.Base.Log;
-using Brireria.Base.MessageCenter;
 using Brireria.Base.TrackingPoint;
 using Brireria.Base.TrackingPoint.Helper;
 using Brireria.Base.TrackingPoint.Models.Enums;

@@ -9,7 +9,7 @@ using brireria.Core.Device.Model.SettingModel;
 using brireria.Core.Device.Model.Enum;
 using brireria.Core.Device.Model.Tracking;
 using brireria.Core.Device.DeviceTypeEnum;
-using Brireria.Base.MessageCenter;
+using Base.MessageCenter;
 using Brireria.Base.TimeConverter;
 using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.View;

@@ -27,7 +27,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Brireria.Base.MessageCenter;
 using Brireria.Base.Utils.SystemWindow;
 using Brireria.Base.WebReqProxy;
 using Brireria.UI.Common;

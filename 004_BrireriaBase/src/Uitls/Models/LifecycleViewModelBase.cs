@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Brireria.Base.Config;
+using Config;
 
 namespace Brireria.Base.Uitls.Models
 {

@@ -95,9 +95,9 @@ public static class DownloadHelper
 
         try
         {
-            var imageInfo = SixLabors.ImageSharp.Image.Identify(filePath);
+            var imageInfo = SixLabors.ImageSharp.Image.Identify(filePath, out var imageFormat);
             // ImageSharp reports extensions that may lack a leading dot, so it is added below.
-            var extension = imageInfo?.Metadata?.DecodedImageFormat?.FileExtensions.FirstOrDefault();
+            var extension = imageInfo != null ? imageFormat?.FileExtensions.FirstOrDefault() : null;
             if (string.IsNullOrEmpty(extension))
             {
                 return null;

@@ -1,5 +1,3 @@
-using Base;
-
 namespace Brireria.Base.Utils.Helper;
 
 public static class ErrorCodeHelper

@@ -1,10 +1,8 @@
 using MediaToolkit;
 using MediaToolkit.Model;
 using Newtonsoft.Json;
-using Brireria.Base.Extensions;
 using Brireria.Base.Log;
 using Brireria.Base.Uitls;
-using Brireria.Base.Utils.Uitls;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Jpeg;
 using SixLabors.ImageSharp.Formats.Png;
@@ -123,7 +121,7 @@ namespace Brireria.Base.Utils.Helper
                 using var image = SixLabors.ImageSharp.Image.Load(sourcePath);
                 // Orientation is applied to the pixels before resizing, so width and height refer
                 // to the upright image.
-                if (image.Metadata.ExifProfile != null && image.Metadata.ExifProfile.TryGetValue(ExifTag.Orientation, out var orientationValue))
+                if (image.Metadata.ExifProfile != null && image.Metadata.ExifProfile.GetValue(ExifTag.Orientation) is { } orientationValue)
                 {
                     switch (orientationValue.Value)
                     {
@@ -394,7 +392,7 @@ namespace Brireria.Base.Utils.Helper
         /// <summary>
         /// 获取图片的EXIF方向信息
         /// </summary>
-        private static ExifOrientation GetExifOrientation(ImageInfo imageInfo)
+        private static ExifOrientation GetExifOrientation(IImageInfo imageInfo)
         {
             try
             {
@@ -414,7 +412,7 @@ namespace Brireria.Base.Utils.Helper
 
                 // The numeric tag value is parsed through its string form. A number outside 1-8
                 // still parses but falls to the default branch in AdjustDimensionsByOrientation.
-                if (imageInfo.Metadata.ExifProfile.TryGetValue(ExifTag.Orientation, out var orientationValue))
+                if (imageInfo.Metadata.ExifProfile.GetValue(ExifTag.Orientation) is { } orientationValue)
                 {
                     // 尝试解析方向值
                     return Enum.TryParse(orientationValue.GetValue()?.ToString(), out ExifOrientation orientation)
@@ -1219,7 +1217,7 @@ namespace Brireria.Base.Utils.Helper
                 using var image = SixLabors.ImageSharp.Image.Load(inputPath);
                 // The same EXIF correction as ResizeImage, applied before the aspect ratio is
                 // measured so that portrait photos get portrait thumbnails.
-                if (image.Metadata.ExifProfile != null && image.Metadata.ExifProfile.TryGetValue(ExifTag.Orientation, out var orientationValue))
+                if (image.Metadata.ExifProfile != null && image.Metadata.ExifProfile.GetValue(ExifTag.Orientation) is { } orientationValue)
                 {
                     switch (orientationValue.Value)
                     {

@@ -19,18 +19,18 @@ public static class LanguageHelper
         // back to simplified Chinese.
         return lanuage switch
         {
-            LanguageType.Language_Ch => "zh-cn", //简体中文
-            LanguageType.Language_Cht => "zh-tw", //繁体中文
-            LanguageType.Language_En => "en-us", //英文
-            LanguageType.Language_Jp => "ja-jp", //日文
-            LanguageType.Language_Es => "es-es", //西班牙
-            LanguageType.Language_Fr => "fr-fr", //法语
-            LanguageType.Language_Kr => "ko-kr", //朝鲜语
-            LanguageType.Language_It => "it-it", //意大利语
-            LanguageType.Language_Ar => "ar-sa", //阿拉伯语
-            LanguageType.Language_Pt => "pt-pt", //葡萄牙语
-            LanguageType.Language_De => "de", //德语
-            LanguageType.Language_Tr => "tr", //土耳其
+            LanguageType.ZH => "zh-cn", //简体中文
+            LanguageType.TW => "zh-tw", //繁体中文
+            LanguageType.EN => "en-us", //英文
+            LanguageType.JP => "ja-jp", //日文
+            LanguageType.ES => "es-es", //西班牙
+            LanguageType.FR => "fr-fr", //法语
+            LanguageType.KO => "ko-kr", //朝鲜语
+            LanguageType.IT => "it-it", //意大利语
+            LanguageType.AR => "ar-sa", //阿拉伯语
+            LanguageType.PT => "pt-pt", //葡萄牙语
+            LanguageType.DE => "de", //德语
+            LanguageType.TR => "tr", //土耳其
             _ => "zh-cn"
         };
     }
@@ -40,18 +40,18 @@ public static class LanguageHelper
         // languages map to a bare language tag without a region.
         return lanuage switch
         {
-            LanguageType.Language_Ch => "zh-CN",  // 简体中文（中国）
-            LanguageType.Language_Cht => "zh-TW", // 繁体中文（台湾）
-            LanguageType.Language_En => "en-US",  // 英语（美国）
-            LanguageType.Language_Jp => "ja",     // 日语
-            LanguageType.Language_Es => "es",     // 西班牙语
-            LanguageType.Language_Fr => "fr",     // 法语
-            LanguageType.Language_Kr => "ko",     // 韩语
-            LanguageType.Language_It => "it",     // 意大利语
-            LanguageType.Language_Ar => "ar",     // 阿拉伯语
-            LanguageType.Language_Pt => "pt",     // 葡萄牙语
-            LanguageType.Language_De => "de",     // 德语
-            LanguageType.Language_Tr => "tr",     // 土耳其语
+            LanguageType.ZH => "zh-CN",  // 简体中文（中国）
+            LanguageType.TW => "zh-TW", // 繁体中文（台湾）
+            LanguageType.EN => "en-US",  // 英语（美国）
+            LanguageType.JP => "ja",     // 日语
+            LanguageType.ES => "es",     // 西班牙语
+            LanguageType.FR => "fr",     // 法语
+            LanguageType.KO => "ko",     // 韩语
+            LanguageType.IT => "it",     // 意大利语
+            LanguageType.AR => "ar",     // 阿拉伯语
+            LanguageType.PT => "pt",     // 葡萄牙语
+            LanguageType.DE => "de",     // 德语
+            LanguageType.TR => "tr",     // 土耳其语
             _ => "en-US"
         };
     }
@@ -70,7 +70,7 @@ public static class LanguageHelper
     /// </summary>
     public static string GetOtaUpgradeLanguage()
     {
-        if (CommonAppConfig.AppCurrentLanguage == LanguageType.Language_Ch)
+        if (CommonAppConfig.AppCurrentLanguage == LanguageType.ZH)
             return "zh-CN";
         else
         {
@@ -88,18 +88,18 @@ public static class LanguageHelper
         // Portuguese to "pt-br", and the fallback is "en-us".
         return lanuage switch
         {
-            LanguageType.Language_Ch => "zh-cn",
-            LanguageType.Language_Cht => "zh-hk",
-            LanguageType.Language_En => "en-us",
-            LanguageType.Language_Fr => "fr-fr",
-            LanguageType.Language_Es => "es-es",
-            LanguageType.Language_Jp => "ja-jp",
-            LanguageType.Language_Kr => "ko-kr",
-            LanguageType.Language_Ar => "ar",
-            LanguageType.Language_It => "it",
-            LanguageType.Language_Pt => "pt-br",
-            LanguageType.Language_De => "de",
-            LanguageType.Language_Tr => "tr",
+            LanguageType.ZH => "zh-cn",
+            LanguageType.TW => "zh-hk",
+            LanguageType.EN => "en-us",
+            LanguageType.FR => "fr-fr",
+            LanguageType.ES => "es-es",
+            LanguageType.JP => "ja-jp",
+            LanguageType.KO => "ko-kr",
+            LanguageType.AR => "ar",
+            LanguageType.IT => "it",
+            LanguageType.PT => "pt-br",
+            LanguageType.DE => "de",
+            LanguageType.TR => "tr",
             _ => "en-us"
         };
     }
@@ -115,40 +115,40 @@ public static class LanguageHelper
         var appType = CommonAppConfig.AppCurrentLanguage;
         switch (appType)
         {
-            case LanguageType.Language_Ch:
+            case LanguageType.ZH:
                 lang = "zh-cn";
                 break;
-            case LanguageType.Language_Cht:
+            case LanguageType.TW:
                 lang = "zh-hk";
                 break;
-            case LanguageType.Language_En:
+            case LanguageType.EN:
                 lang = "en-us";
                 break;
-            case LanguageType.Language_Ar:
+            case LanguageType.AR:
                 lang = "ar";
                 break;
-            case LanguageType.Language_Fr:
+            case LanguageType.FR:
                 lang = "fr-FR";
                 break;
-            case LanguageType.Language_Es:
+            case LanguageType.ES:
                 lang = "es-ES";
                 break;
-            case LanguageType.Language_Jp:
+            case LanguageType.JP:
                 lang = "ja-JP";
                 break;
-            case LanguageType.Language_Kr:
+            case LanguageType.KO:
                 lang = "ko";
                 break;
-            case LanguageType.Language_It:
+            case LanguageType.IT:
                 lang = "it";
                 break;
-            case LanguageType.Language_Pt:
+            case LanguageType.PT:
                 lang = "pt";
                 break;
-            case LanguageType.Language_De:
+            case LanguageType.DE:
                 lang = "de";
                 break;
-            case LanguageType.Language_Tr:
+            case LanguageType.TR:
                 lang = "tr";
                 break;
             default:
@@ -167,8 +167,8 @@ public static class LanguageHelper
         // Only simplified Chinese and English have codes; every other language yields 0x00.
         return languageType switch
         {
-            LanguageType.Language_Ch => 0x01,
-            LanguageType.Language_En => 0x02,
+            LanguageType.ZH => 0x01,
+            LanguageType.EN => 0x02,
             _ => 0x00
         };
     }

@@ -25,8 +25,8 @@ public static class LocalCurrentLanguageHelper
                    cultureName.Contains("HK", StringComparison.Ordinal) ||
                    cultureName.Contains("MO", StringComparison.Ordinal) ||
                    cultureName.Contains("HANT", StringComparison.Ordinal)
-                   ? LanguageType.Language_Cht
-                   : LanguageType.Language_Ch;
+                   ? LanguageType.TW
+                   : LanguageType.ZH;
         }
 
         // 双字母代码
@@ -36,33 +36,33 @@ public static class LocalCurrentLanguageHelper
         // 优先使用双字母代码
         switch (twoLetter)
         {
-            case "EN": return LanguageType.Language_En;
-            case "FR": return LanguageType.Language_Fr;
-            case "ES": return LanguageType.Language_Es;
-            case "JA": return LanguageType.Language_Jp;
-            case "KO": return LanguageType.Language_Kr;
-            case "AR": return LanguageType.Language_Ar;
-            case "IT": return LanguageType.Language_It;
-            case "PT": return LanguageType.Language_Pt;
-            case "DE": return LanguageType.Language_De;
-            case "TR": return LanguageType.Language_Tr;
+            case "EN": return LanguageType.EN;
+            case "FR": return LanguageType.FR;
+            case "ES": return LanguageType.ES;
+            case "JA": return LanguageType.JP;
+            case "KO": return LanguageType.KO;
+            case "AR": return LanguageType.AR;
+            case "IT": return LanguageType.IT;
+            case "PT": return LanguageType.PT;
+            case "DE": return LanguageType.DE;
+            case "TR": return LanguageType.TR;
         }
 
         // 使用三字母代码（用于处理特殊语言）
         switch (threeLetter)
         {
-            case "ENG": return LanguageType.Language_En;
+            case "ENG": return LanguageType.EN;
             case "FRA":
-            case "FRE": return LanguageType.Language_Fr;
-            case "SPA": return LanguageType.Language_Es;
-            case "JPN": return LanguageType.Language_Jp;
-            case "KOR": return LanguageType.Language_Kr;
-            case "ARA": return LanguageType.Language_Ar;
-            case "ITA": return LanguageType.Language_It;
-            case "POR": return LanguageType.Language_Pt;
+            case "FRE": return LanguageType.FR;
+            case "SPA": return LanguageType.ES;
+            case "JPN": return LanguageType.JP;
+            case "KOR": return LanguageType.KO;
+            case "ARA": return LanguageType.AR;
+            case "ITA": return LanguageType.IT;
+            case "POR": return LanguageType.PT;
             case "DEU":
-            case "GER": return LanguageType.Language_De;
-            case "TUR": return LanguageType.Language_Tr;
+            case "GER": return LanguageType.DE;
+            case "TUR": return LanguageType.TR;
         }
 
         return null;

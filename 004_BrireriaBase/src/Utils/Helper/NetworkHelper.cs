@@ -91,5 +91,35 @@ namespace Brireria.Base.Utils.Helper
             // 默认返回 false（认为端口可用）
             return false;
         }
+
+        /// <summary>
+        /// 已启用的非回环网卡的IPv4地址（键为网卡名）
+        /// </summary>
+        public static Dictionary<string, UnicastIPAddressInformation> GetNetworkTypeAndIp()
+        {
+            var result = new Dictionary<string, UnicastIPAddressInformation>();
+            foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (nic.OperationalStatus != OperationalStatus.Up || nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                    continue;
+                var ipv4 = nic.GetIPProperties().UnicastAddresses
+                    .FirstOrDefault(u => u.Address.AddressFamily == AddressFamily.InterNetwork);
+                if (ipv4 != null)
+                    result[nic.Name] = ipv4;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// 网段的定向广播地址（IP | ~掩码）
+        /// </summary>
+        public static string GetLiveBroadcastAddress(string ip, string mask)
+        {
+            var ipBytes = IPAddress.Parse(ip).GetAddressBytes();
+            var maskBytes = IPAddress.Parse(mask).GetAddressBytes();
+            for (int i = 0; i < ipBytes.Length; i++)
+                ipBytes[i] = (byte)(ipBytes[i] | ~maskBytes[i]);
+            return new IPAddress(ipBytes).ToString();
+        }
     }
 }

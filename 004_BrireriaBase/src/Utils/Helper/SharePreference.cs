@@ -88,7 +88,7 @@ public class SharePreference
         try
         {
             NLogHelper.LogInfo(LogModuleType.Common, "开始初始化数据InitData");
-            var dic = FileManager.ObjectFromFilePath<Dictionary<string, string>>(_filePath);
+            var dic = FileManager.ObjectFromFile<Dictionary<string, string>>(_filePath);
             if (dic != null)
             {
                 foreach (var kvp in dic)

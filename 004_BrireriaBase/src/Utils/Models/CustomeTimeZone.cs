@@ -1,4 +1,4 @@
-using Brireria.Base.Config;
+using Config;
 using Brireria.Base.Log;
 using Brireria.Base.Uitls.Models;
 using NodaTime;

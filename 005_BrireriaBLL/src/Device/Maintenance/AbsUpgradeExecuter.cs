@@ -1,6 +1,5 @@
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
-using Brireria.Bll.Device.Model;
 using Brireria.Bll.Model.Upgrade;
 using Brireria.Bll.Software.Upgrade;
 using brireria.Core.Device;

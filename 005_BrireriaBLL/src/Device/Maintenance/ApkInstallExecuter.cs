@@ -1,7 +1,6 @@
 using Brireria.Core.Device.Control.Upgrade.Local;
 using brireria.Core.Device.Model.Device;
 using Brireria.Base.Log;
-using Brireria.Bll.Controller.Upgrade;
 using Brireria.Bll.Model.Upgrade;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.Core.Device.Model.Upgrade;

@@ -5,7 +5,6 @@ using Brireria.Base.Log;
 using Base.MessageCenter;
 using Brireria.Base.Network.WebSocket;
 using Brireria.Base.Utils.Helper;
-using Brireria.Bll.Controller.Upgrade;
 using Brireria.Bll.Model.Upgrade;
 using brireria.Core.Device;
 using brireria.Core.Device.Model.Protocol;

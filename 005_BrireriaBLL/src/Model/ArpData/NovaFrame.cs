@@ -353,3 +353,50 @@ public static class NovaAesEncryption
         }
     }
 }
+
+/// <summary>
+/// Nova 扩展协议帧（ARP 扩展负载解析后的形式）：帧体携带 TLV 数据
+/// </summary>
+public class NovaFrame
+{
+    public NovaFrameBody Body { get; set; } = new NovaFrameBody();
+}
+
+/// <summary>
+/// Nova 扩展协议帧体
+/// </summary>
+public class NovaFrameBody
+{
+    public NovaTlvData TlvData { get; set; } = new NovaTlvData();
+}
+
+/// <summary>
+/// 帧体 TLV 数据：设备返回的错误码与 JSON 用户数据
+/// </summary>
+public class NovaTlvData
+{
+    public int ErrorCode { get; set; }
+
+    public byte[] UserData { get; set; } = Array.Empty<byte>();
+
+    /// <summary>
+    /// 将用户数据按 UTF-8 JSON 反序列化；无数据或格式不符时返回 default
+    /// </summary>
+    public T? GetUserData<T>()
+    {
+        if (UserData == null || UserData.Length == 0)
+        {
+            return default;
+        }
+
+        try
+        {
+            return JsonConvert.DeserializeObject<T>(System.Text.Encoding.UTF8.GetString(UserData));
+        }
+        catch (JsonException ex)
+        {
+            NLogHelper.LogError("NovaTlvData用户数据解析失败", ex);
+            return default;
+        }
+    }
+}

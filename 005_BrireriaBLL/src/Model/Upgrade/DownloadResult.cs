@@ -1,14 +1,4 @@
 using Brireria.Base.Utils.Helper;
-using Brireria.Bll.Business.UploadRichText;
-using Brireria.Bll.Util.Helper;
-using Brireria.Core.Device.Control.CLib.Model;
-using Brireria.Core.Device.Helper;
-using Brireria.Core.Device.Model.Program;
-using Brireria.Core.Device.Model.Upgrade;
-using Brireria.Core.Program;
-using Brireria.Core.Program.Model.Data;
-using Brireria.Core.Program.Model.DTO;
-using Brireria.Core.Program.Models.JsonModel.RichText;
 
 namespace Brireria.Bll.Model.Upgrade
 {

@@ -1,6 +1,4 @@
 using Brireria.Base.Utils.Helper;
-using Brireria.Core.Device.Control.CLib.Model;
-using Brireria.Core.Device.Helper;
 using Brireria.Core.Device.Model.Upgrade;
 
 namespace Brireria.Bll.Model.Upgrade

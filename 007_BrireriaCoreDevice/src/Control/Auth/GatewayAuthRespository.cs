@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Config;
 using Brireria.Base.Log;
-using brireria.Core.Device.Control.Login;
 using brireria.Core.Device.Model.Auth;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;

@@ -34,7 +34,7 @@ namespace Brireria.Core.Device.Control.DisplayControl
             GatewayProtocol.Instance.PostAsync(new GatewayProtocolCallBack<object?>(result =>
             {
                 onResult?.Invoke(result);
-            }), DeviceModel, "/terminal/core/v1/screen/power/display/control", reqData: mode);
+            }), DeviceModel, "/terminal/core/v1/screen/power/display/control", data: mode);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Brireria.Core.Device.Control.DisplayControl
             GatewayProtocol.Instance.PostAsync(new GatewayProtocolCallBack<object?>(result =>
             {
                 onResult?.Invoke(result);
-            }), DeviceModel, "/terminal/core/v1/screen/display/test/color", reqData: mode);
+            }), DeviceModel, "/terminal/core/v1/screen/display/test/color", data: mode);
         }
 
         public void SetGradientTest(Model.DisplayControlModel.GradientTest mode, Action<ResultData<object?>> onResult)
@@ -54,7 +54,7 @@ namespace Brireria.Core.Device.Control.DisplayControl
             GatewayProtocol.Instance.PostAsync(new GatewayProtocolCallBack<object?>(result =>
             {
                 onResult?.Invoke(result);
-            }), DeviceModel, "/terminal/core/v1/screen/display/test/gradient", reqData: mode);    
+            }), DeviceModel, "/terminal/core/v1/screen/display/test/gradient", data: mode);    
         }
 
         public void SetGridTest(Model.DisplayControlModel.GridTest mode, Action<ResultData<object?>> onResult)
@@ -62,7 +62,7 @@ namespace Brireria.Core.Device.Control.DisplayControl
             GatewayProtocol.Instance.PostAsync(new GatewayProtocolCallBack<object?>(result =>
             {
                 onResult?.Invoke(result);
-            }), DeviceModel, "/terminal/core/v1/screen/display/test/grid", reqData: mode);
+            }), DeviceModel, "/terminal/core/v1/screen/display/test/grid", data: mode);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using brireria.Core.Device.Model.Device;
 using Brireria.Core.Device.Model.JTTraffic;
 using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Protocol;
-using Brireria.Core.Device.Protocol;
 using System.Text;
 using Brireria.Base.Log;
 

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Runtime.Serialization;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 
 namespace brireria.Core.Device.Control.NetWork;
 

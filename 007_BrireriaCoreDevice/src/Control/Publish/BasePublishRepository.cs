@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Brireria.Base.Log;
 using brireria.Core.Device.Model.Device;
-using brireria.Core.Device.Model.Lct;
 using brireria.Core.Device.Model.Protocol;
 using brireria.Core.TaskCenter;
 using Brireria.Core.Device.Control.JTTraffic;

@@ -2,8 +2,8 @@ using Brireria.Base.Network.Http.Interface;
 using Brireria.Core.Device.Control.ScreenConfig;
 using Brireria.Core.Device.Control.ServerConfig.Model;
 using Brireria.Core.Device.Model.Device;
-using Brireria.Core.Device.Model.Protocol;
-using Brireria.Core.Device.Protocol;
+using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
 using Config;
 
 namespace Brireria.Core.Device.Control.ServerConfig
@@ -97,7 +97,7 @@ namespace Brireria.Core.Device.Control.ServerConfig
             // The node list URL is fixed and does not depend on the url used by the other calls;
             // the result is delivered through the callback.
             HttpsProtocol.Instance.PostAsync<CareServerData>((result) => { onResult?.Invoke(result); },
-                "http://care.service-host.example/api/service/nodes", null, null, jsonData);
+                CommonRequestUrl.Rebase("http://care.service-host.example/api/service/nodes"), null, null, jsonData);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using DB.DAL.DBModels;
+using Brireria.Base.DB.DAL.DBModels;
 using Newtonsoft.Json;
 using Brireria.Core.Device.Model.Device;
 using System;

@@ -1,4 +1,4 @@
-using DB.DAL.DBModels;
+using Brireria.Base.DB.DAL.DBModels;
 using System.ComponentModel.DataAnnotations;
 
 namespace brireria.Core.Device.DAL.DBModel

@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using DB.DAL.DBModels;
+using Brireria.Base.DB.DAL.DBModels;
 using brireria.Core.Device.Model.Device;
 
 namespace brireria.Core.Device.DAL.DBModel

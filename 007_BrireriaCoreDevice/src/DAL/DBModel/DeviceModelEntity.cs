@@ -1,5 +1,5 @@
 using brireria.Core.Device.Model.Device;
-using DB.DAL.DBModels;
+using Brireria.Base.DB.DAL.DBModels;
 using System;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,5 +1,5 @@
 using Brireria.Base.DB.DAL.DapperData;
-using Brireria.Core.Device.DAL.DBModel;
+using brireria.Core.Device.DAL.DBModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Brireria.Base.DB.DAL;
 using Brireria.Base.DB.DAL.DapperData;
 using brireria.Core.Device.DAL.DBModel;
 using System.Linq.Expressions;

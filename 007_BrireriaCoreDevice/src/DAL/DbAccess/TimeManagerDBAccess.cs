@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using Brireria.Base.DB.DAL.DapperData;
 using Brireria.Base.Log;
-using Brireria.Core.Device.DAL.DBModel;
+using brireria.Core.Device.DAL.DBModel;
 
 namespace Brireria.Core.Device.DAL.DbAccess
 {

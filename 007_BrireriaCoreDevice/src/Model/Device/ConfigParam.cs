@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using brireria.Config;
+using Config;
 namespace brireria.Core.Device.Model.Device
 {
     /// <summary>

@@ -1,11 +1,6 @@
-using brireria.Core.Device.Control.NetWork.Interface;
-using brireria.Core.Device.Control.UnitedInterface;
-using brireria.Core.Device.Control.UnitedInterface.Event;
 using brireria.Core.Device.Model.Auth;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
-using brireria.Core.Device.Model.Publish.Enum;
-using brireria.Core.Device.Protocol.WebSocket;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Config;
 using Newtonsoft.Json;
-using Core.Device.Model.Device.PD;
 
 namespace brireria.Core.Device.Model.Device
 {

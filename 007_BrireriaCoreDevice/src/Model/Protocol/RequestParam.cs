@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using brireria.Core.Device.Control.NetWork;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 using System.Collections.Generic;
 
 namespace brireria.Core.Device.Model.Protocol;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using brireria.Core.Device.Model.Protocol;
-using brireria.Core.Device.Model.Vplayer;
 using Brireria.Base.Log;
 using System;
 

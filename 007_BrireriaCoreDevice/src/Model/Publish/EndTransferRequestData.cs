@@ -1,4 +1,3 @@
-using brireria.Core.Device.Model.Vplayer;
 using Brireria.Base.Utils.Helper;
 
 namespace brireria.Core.Device.Model.Publish;

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Diagnostics;
 using System.Linq;
 using Brireria.Base.DB.DAL.DapperData;
-using Brireria.Base.DB.Model.Entity.Base;
 using Brireria.Base.Log;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Entity;

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using Brireria.Base.DB.DAL.DapperData;
-using Brireria.Base.DB.Model.Entity.Base;
 using Brireria.Core.Program.Models.Entity;
 
 namespace Brireria.Core.Program.DbAccess.DataAccess

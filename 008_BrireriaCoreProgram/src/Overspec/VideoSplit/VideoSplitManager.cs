@@ -9,6 +9,7 @@ using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Overspec.DAL;
 using Brireria.Core.TaskCenter;
 using Brireria.ProgramManager.Models.JsonModel;
+using MediaInfo = Brireria.Core.Program.Overspec.DAL.MediaInfo;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,3 @@
-using Brireria.Base.FrameRouter.Enums;
 using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Uitls.Models;
 using Brireria.UI.Common.Component;

@@ -19,7 +19,6 @@ using Brireria.Core.Device.Model.JTTraffic;
 using Brireria.Base.Uitls.Models;
 using Brireria.Base.Utils.Extensions;
 using Brireria.Base.Utils.Models.Constans;
-using Brireria.Base.FrameRouter.Route;
 using Brireria.Base.Utils.Helper;
 using Brireria.UI.MonitorControl.UserControls.TerminalControl;
 using Brireria.Base.Utils.Models.Encapsulations;

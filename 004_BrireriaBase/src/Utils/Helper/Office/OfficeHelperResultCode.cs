@@ -30,5 +30,9 @@ namespace Brireria.Base.Utils.Helper.Office
         /// 其他错误
         /// </summary>
         OtherError = 5,
+        /// <summary>
+        /// 失败（转换参数缺失）
+        /// </summary>
+        Faild = 6,
     }
 }

@@ -1,7 +1,6 @@
 using Config;
 using Config.Models;
 using Newtonsoft.Json;
-using Brireria.BLL.Cloud.Login.Interfaces;
 using Brireria.BLL.Cloud.Login.Models;
 using Brireria.Base.Log;
 using Brireria.Base.Network.Http.Http;
@@ -273,7 +272,7 @@ namespace Brireria.BLL.Cloud.Login.Services
         
         private void OpenBrowser(ServerNode serverNode, string subPathParam)
         {
-            var url = "https://" + serverNode?.Node;
+            var url = CommonRequestUrl.Rebase("https://" + serverNode?.Node);
             var currentLanguage = LanguageHelper.GetCurrentCloudLanguageTag();
             var urlWithoutParam = subPathParam.StartsWith("/") ? url + subPathParam : url + "/" + subPathParam;
             string param = "lang=" + currentLanguage;

@@ -1,6 +1,5 @@
 using Config.Models;
 using Newtonsoft.Json;
-using Brireria.BLL.Cloud.Login.Interfaces;
 using Brireria.BLL.Cloud.Login.Models;
 using Brireria.UI.Cloud.request;
 

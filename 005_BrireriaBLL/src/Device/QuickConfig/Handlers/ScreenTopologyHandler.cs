@@ -1,9 +1,6 @@
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.QuickConfig.Models;
-using Brireria.Bll.Device.ScreenTopology.Monitor;
-using Brireria.Bll.Device.ScreenTopology.Service;
-using Brireria.Bll.Device.ScreenTopology.Utils;
 using Brireria.Core.Device;
 using Brireria.Core.Device.Control.ScreenConfig;
 using Brireria.Core.Device.Control.ScreenConfig.Model;

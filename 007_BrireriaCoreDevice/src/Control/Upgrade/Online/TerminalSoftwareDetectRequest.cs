@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Brireria.Core.Device.Config.Upgrade;
+using Config.Upgrade;
 using brireria.Core.Device.Model.Device;
 
 namespace Brireria.Core.Device.Control.Upgrade.Online

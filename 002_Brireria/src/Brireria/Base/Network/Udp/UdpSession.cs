@@ -1,4 +1,5 @@
 using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.NetworkInformation;
@@ -624,7 +625,8 @@ namespace Brireria.Base.Network.Udp
                 uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
                 // On Windows, this turns off connection-reset reporting. Otherwise an ICMP
                 // port-unreachable reply to an earlier send makes later receives throw.
-                client.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
+                if (OperatingSystem.IsWindows())
+                    client.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
 
                 _sessionWrapper = new SessionWrapper(recvThread, client);
                 // Minimum workers are started before the receive thread so queued packets always

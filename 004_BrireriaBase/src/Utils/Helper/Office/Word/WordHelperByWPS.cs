@@ -13,6 +13,20 @@ namespace Brireria.Base.Utils.Helper.Office.Word
     /// </summary>
     public class WordHelperByWps : IOfficeHelper
     {
+        private readonly string _progId;
+
+        public WordHelperByWps() : this("KWps.Application")
+        {
+        }
+
+        /// <summary>
+        /// progId: the word processor whose automation is used (WordHelperByOfficeInterop passes Word's).
+        /// </summary>
+        public WordHelperByWps(string progId)
+        {
+            _progId = progId;
+        }
+
         public OfficeHelperResultCode GetImages(string filePath, string outputPath, out List<string> outputImages,IOfficeConversionParameters conversionParameters)
         {
             outputImages = new List<string>();
@@ -36,7 +50,7 @@ namespace Brireria.Base.Utils.Helper.Office.Word
                 NLogHelper.LogError("文件复制失败", e);
                 return OfficeHelperResultCode.FileOccupied;
             }
-            (List<string> outputImages, OfficeHelperResultCode resultCode) result = ConvertWordToImagesThroughWps((WordConversionParameters)conversionParameters, tempFile, outputPath);
+            (List<string> outputImages, OfficeHelperResultCode resultCode) result = ConvertWordToImagesThroughWps((WordConversionParameters)conversionParameters, tempFile, outputPath, _progId);
             // An empty or missing image list means failure, and the inner result code is passed on
             // unchanged.
             if (result.outputImages == null || result.outputImages.Count == 0)
@@ -46,11 +60,11 @@ namespace Brireria.Base.Utils.Helper.Office.Word
             outputImages = result.outputImages;
             return OfficeHelperResultCode.Success;
         }
-        public static (List<string> outputImages,OfficeHelperResultCode resultCode) ConvertWordToImagesThroughWps(WordConversionParameters conversionParameters,string pptfile, string saveDirectory = "")
+        public static (List<string> outputImages,OfficeHelperResultCode resultCode) ConvertWordToImagesThroughWps(WordConversionParameters conversionParameters,string pptfile, string saveDirectory = "", string progId = "KWps.Application")
         {
             var outputWordImagePath = new List<string>();
             var tempPageDirectory = string.Empty;
-            var type = Type.GetTypeFromProgID("KWps.Application");   
+            var type = Type.GetTypeFromProgID(progId);   
             if (type == null)
             {
                 NLogHelper.LogDebug("type为null");

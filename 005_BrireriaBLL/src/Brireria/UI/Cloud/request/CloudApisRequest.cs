@@ -51,7 +51,7 @@ namespace Brireria.UI.Cloud.request
                 _serverNode = serverNode;
                 // Every request targets "{PlatformHost}/apis"; the real API path travels inside
                 // the encoded "calrano" query value.
-                _baseUrl = serverNode?.PlatformHost + "/apis";
+                _baseUrl = CommonRequestUrl.Rebase(serverNode?.PlatformHost) + "/apis";
             }
             return this;
         }

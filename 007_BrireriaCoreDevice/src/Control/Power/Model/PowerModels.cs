@@ -1,0 +1,207 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+
+namespace Brireria.Core.Device.Control.Power.Model
+{
+    /// <summary>
+    /// 电源控制模式
+    /// </summary>
+    public class PowerMode
+    {
+        [JsonProperty("mode")]
+        public string Mode { get; set; }
+    }
+
+    /// <summary>
+    /// 继电器电源信息
+    /// </summary>
+    public class RelayPowerInfo
+    {
+        [JsonProperty("relayStatus")]
+        public List<RelayPower> RelayStatus { get; set; } = new List<RelayPower>();
+    }
+
+    /// <summary>
+    /// 单路继电器（名称、开关状态、电源序号）
+    /// </summary>
+    public class RelayPower
+    {
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("status")]
+        public int Status { get; set; }
+
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+    }
+
+    /// <summary>
+    /// 继电器定时策略
+    /// </summary>
+    public class RelayPowerPolicy
+    {
+        [JsonProperty("conditions")]
+        public List<ConditionForRelay> Conditions { get; set; } = new List<ConditionForRelay>();
+    }
+
+    /// <summary>
+    /// 继电器定时条件
+    /// </summary>
+    public class ConditionForRelay
+    {
+        [JsonProperty("cron")]
+        public List<string> Cron { get; set; }
+
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+
+        [JsonProperty("action")]
+        public int Action { get; set; }
+
+        [JsonProperty("enable")]
+        public bool Enable { get; set; }
+    }
+
+    /// <summary>
+    /// 多功能卡电源上电延时
+    /// </summary>
+    public class FunctionDelayTime
+    {
+        [JsonProperty("delayTime")]
+        public int DelayTime { get; set; }
+    }
+
+    /// <summary>
+    /// 多功能卡电源信息
+    /// </summary>
+    public class FunPowerInfo
+    {
+        [JsonProperty("funStatusInfos")]
+        public List<FunStatusInfo> FunStatusInfos { get; set; } = new List<FunStatusInfo>();
+    }
+
+    /// <summary>
+    /// 多功能卡单路电源状态
+    /// </summary>
+    public class FunStatusInfo
+    {
+        [JsonProperty("connectIndex")]
+        public int ConnectIndex { get; set; }
+
+        [JsonProperty("portIndex")]
+        public int PortIndex { get; set; }
+
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+
+        [JsonProperty("powerName")]
+        public string PowerName { get; set; }
+
+        [JsonProperty("status")]
+        public int Status { get; set; }
+    }
+
+    /// <summary>
+    /// 设置多功能卡电源开关
+    /// </summary>
+    public class FunPowerDataForSet
+    {
+        [JsonProperty("connectIndex")]
+        public int ConnectIndex { get; set; }
+
+        [JsonProperty("portIndex")]
+        public int PortIndex { get; set; }
+
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+
+        [JsonProperty("status")]
+        public int Status { get; set; }
+    }
+
+    /// <summary>
+    /// 设置多功能卡电源名称
+    /// </summary>
+    public class FunPowerLableSet
+    {
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+
+        [JsonProperty("powerName")]
+        public string PowerName { get; set; }
+    }
+
+    /// <summary>
+    /// 按电源序号设置多功能卡电源
+    /// </summary>
+    public class FunPowerInfoSet
+    {
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+
+        [JsonProperty("status")]
+        public int Status { get; set; }
+    }
+
+    /// <summary>
+    /// LCT 配置的多功能卡电源信息
+    /// </summary>
+    public class FunPowerInfoForLCT
+    {
+        [JsonProperty("powesrInfo")]
+        public List<FunStatusInfo> PowesrInfo { get; set; } = new List<FunStatusInfo>();
+    }
+
+    /// <summary>
+    /// 多功能卡电源定时策略
+    /// </summary>
+    public class FunPowerPolicy
+    {
+        [JsonProperty("conditions")]
+        public List<FunPowerCondition> Conditions { get; set; } = new List<FunPowerCondition>();
+    }
+
+    /// <summary>
+    /// 多功能卡电源定时条件
+    /// </summary>
+    public class FunPowerCondition
+    {
+        [JsonProperty("cron")]
+        public List<string> Cron { get; set; }
+
+        [JsonProperty("powerIndex")]
+        public int PowerIndex { get; set; }
+
+        [JsonProperty("action")]
+        public int Action { get; set; }
+
+        [JsonProperty("enable")]
+        public bool Enable { get; set; }
+    }
+
+    /// <summary>
+    /// 电源标签配置策略
+    /// </summary>
+    public class PowerLabelConfigPolicy
+    {
+        [JsonProperty("conditions")]
+        public List<PowerLabelCondition> Conditions { get; set; } = new List<PowerLabelCondition>();
+    }
+
+    /// <summary>
+    /// 按标签控制的定时条件
+    /// </summary>
+    public class ConditionForFun
+    {
+        [JsonProperty("cron")]
+        public List<string> Cron { get; set; }
+
+        [JsonProperty("action")]
+        public int Action { get; set; }
+
+        [JsonProperty("enable")]
+        public bool Enable { get; set; }
+    }
+}

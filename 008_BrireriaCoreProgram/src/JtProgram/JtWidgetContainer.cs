@@ -1,0 +1,5 @@
+namespace Brireria.Core.Program.JtProgram;
+
+public abstract class JtWidgetContainer : IJtTranslator
+{
+}

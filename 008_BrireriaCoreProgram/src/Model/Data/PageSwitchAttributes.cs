@@ -1,0 +1,5 @@
+namespace Brireria.Core.Program.Model.Data;
+
+public class PageSwitchAttributes
+{
+}

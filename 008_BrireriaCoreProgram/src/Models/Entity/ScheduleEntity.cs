@@ -1,0 +1,29 @@
+using System.ComponentModel.DataAnnotations;
+using Brireria.Base.DB.DAL.DBModels;
+
+namespace Brireria.Core.Program.Models.Entity;
+
+/// <summary>
+/// A row of the Schedule table.
+/// </summary>
+public class ScheduleEntity : DBBaseEntity
+{
+    [Key]
+    public string Uuid { get; set; }
+
+    public string Name { get; set; }
+
+    public int Width { get; set; }
+
+    public int Height { get; set; }
+
+    public string DeviceSn { get; set; }
+
+    public string Series { get; set; }
+
+    public string Equipment { get; set; }
+
+    public string Remark { get; set; }
+
+    public long FileSize { get; set; }
+}

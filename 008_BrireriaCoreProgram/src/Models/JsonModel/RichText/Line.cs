@@ -1,0 +1,5 @@
+namespace Brireria.Core.Program.Models.JsonModel.RichText;
+
+public class Line
+{
+}

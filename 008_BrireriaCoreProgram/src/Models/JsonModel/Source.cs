@@ -1,0 +1,5 @@
+namespace Brireria.Core.Program.Models.JsonModel;
+
+public class Source
+{
+}

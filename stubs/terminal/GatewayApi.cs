@@ -1,0 +1,841 @@
+// Stand-in for the LED display terminal (a device, not rebuilt): the gateway HTTP(S) API that
+// 007_BrireriaCoreDevice calls (paths under /terminal/... and the OTA /api/system/ota/...).
+// Every reply is {"code":0|error,"message":"...","data":...}. After login the token is expected in
+// the "Authorization" header (raw or "Bearer <token>"), a "token" header or a "token" query value.
+using System.IO.Compression;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace TerminalStandIn;
+
+internal sealed class GatewayApi(TerminalServer server)
+{
+    public const int Ok = 0;
+    public const int BadRequest = 400;
+    public const int NotLoggedIn = 401;
+    public const int NotFound = 404;
+    public const int LoginFailed = 2001;
+    public const int NameNotAllowed = 72;
+    public const int OtaUpgrading = 1021;
+    public const int NoUpgradePackage = 1;
+
+    private const string V1 = "/terminal/core/v1";
+    private TerminalState S => server.State;
+    private string _lastRunningZip = "";
+    private string _lastRunningText = "";
+    private int _screenshots;
+
+    public HttpResponse Handle(HttpRequest req)
+    {
+        string path = req.Path.Length > 1 ? req.Path.TrimEnd('/') : req.Path;
+        try
+        {
+            if (path == "/") return Reply(new JsonObject { ["sn"] = S.Sn, ["productName"] = S.ProductName });
+            if (path == V1 + "/login") return Login(req);
+            // Files are also served by their own path (the device code's image URLs), as the terminal does.
+            if (req.Method == "GET" && !path.StartsWith("/terminal/") && S.GetFile(path) is { } raw)
+                return HttpResponse.Bytes(raw, ContentTypeOf(path));
+            if (!IsAuthorized(req)) return Fail(NotLoggedIn, "not logged in");
+            return Route(req, path);
+        }
+        catch (JsonException e)
+        {
+            return Fail(BadRequest, "bad json: " + e.Message);
+        }
+        catch (FormatException e)
+        {
+            return Fail(BadRequest, e.Message);
+        }
+    }
+
+    private HttpResponse Route(HttpRequest req, string path)
+    {
+        switch (path)
+        {
+            case V1 + "/login/account/modify": return ChangePassword(req);
+            case V1 + "/version": return Reply(VersionInfo());
+            case V1 + "/support/function/config": return Reply(SupportedFunctions());
+            case V1 + "/screen/name/address": return Reply(ScreenUserInfo());
+            case V1 + "/version/userinfo/modify": return ModifyScreenUserInfo(req);
+            case V1 + "/execute/reboot": return Reboot(req);
+            case V1 + "/time": return Time(req);
+            case V1 + "/play/control": return PlayControl(req);
+            case V1 + "/play/program/playing":
+            case V1 + "/play/program/playing/get": return Reply(PlayingInfo());
+            case V1 + "/play/transfer/start": return StartTransfer(req);
+            case V1 + "/play/transfer/end": return EndTransfer(req);
+            case V1 + "/play/program/page": return ProgramPage(req);
+            case V1 + "/play/program/info-id": return ProgramDetail(req);
+            case V1 + "/play/program/count": return ProgramCount();
+            case V1 + "/play/program/list/delete/delete": return DeletePrograms(req);
+            case V1 + "/media/clear/all": return ClearMedia(unusedOnly: false);
+            case V1 + "/media/clear/unused": return ClearMedia(unusedOnly: true);
+            case V1 + "/program/compress": return CompressProgram(req);
+            case V1 + "/file/delete": return DeleteFile(Str(Value(req), "url"));
+            case V1 + "/update/font": return UpdateFont(req);
+            case V1 + "/play/log/path": return Reply(new JsonObject { ["path"] = TerminalState.PlayLogDir });
+            case V1 + "/screen/screenshot": return Screenshot(req);
+            case "/terminal/tools/v1/file/uploadUseBinary":
+            case "/terminal/tools/v2/file/upload": return Upload(req);
+            case "/terminal/tools/v1/file/download": return Download(req);
+            case "/terminal/tools/v1/file/download/quick/key": return FileMd5(req);
+            case "/terminal/tools/v1/file":
+                return req.Method == "DELETE" ? DeleteFile(req.Param("filePath", "path")) : Download(req);
+            case "/terminal/emergency/v1/file/storage/path": return StoragePath(req);
+            case V1 + "/upgrade/verify/feasibility": return VerifyUpgrade(req);
+            case "/terminal/emergency/v1/upgrade": return LocalUpgrade(req);
+            case "/terminal/emergency/v1/upgrade/status": return Reply(UpgradeState());
+            case "/terminal/emergency/v1/upgrade/ota/version":
+            case "/terminal/extend/v1/api/system/ota/detectVersion":
+            case "/api/system/ota/detectVersion": return DetectOtaVersion();
+            case "/terminal/emergency/v1/upgrade/ota":
+            case "/terminal/extend/v1/api/system/ota/upgradeForOta":
+            case "/api/system/ota/upgradeForOta": return StartOta(req);
+            case "/terminal/extend/v1/api/system/ota/checkUpgradeStatus":
+            case "/api/system/ota/checkUpgradeStatus": return Reply(UpgradeState());
+            case V1 + "/log/running/zip/get":
+            case V1 + "/log/sys/running/zip/get": return ZipRunningLog();
+            case V1 + "/running/log/zip/check":
+            case V1 + "/sys/log/zip/check": return Reply(ZipCheck());
+            case V1 + "/sys/log/clear": S.ClearLog(); return Reply(null);
+            case V1 + "/monitor/history/record":
+            case V1 + "/monitor/history/alter": return Reply(LogRecords(req));
+            case "/terminal/emergency/v1/ssh/service/status": return Setting(req, V1 + "/ssh/service/status");
+            default:
+                if (path.StartsWith("/terminal/", StringComparison.Ordinal) || path.StartsWith("/api/", StringComparison.Ordinal))
+                    return Setting(req, path);
+                return new HttpResponse { Status = 404, Body = Envelope(NotFound, "no such path", null) };
+        }
+    }
+
+    // ---------------------------------------------------------------- envelope and body helpers
+
+    /// <summary>Non-ASCII text and '+' are written as they are, not as \u escapes.</summary>
+    internal static readonly JsonSerializerOptions Plain = new() { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+    private static byte[] Envelope(int code, string message, JsonNode? data) =>
+        Encoding.UTF8.GetBytes(new JsonObject { ["code"] = code, ["message"] = message, ["data"] = data }.ToJsonString(Plain));
+
+    private static HttpResponse Reply(JsonNode? data) => new() { Body = Envelope(Ok, "success", data) };
+
+    private static HttpResponse Fail(int code, string message, JsonNode? data = null) =>
+        new() { Body = Envelope(code, message, data) };
+
+    private bool IsAuthorized(HttpRequest req)
+    {
+        if (!server.RequireLogin) return true;
+        string token = req.Header("Authorization");
+        if (token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) token = token[7..];
+        if (token.Length == 0) token = req.Header("token");
+        if (token.Length == 0) token = req.Param("token");
+        return S.IsTokenValid(token.Trim());
+    }
+
+    /// <summary>
+    /// The request body as JSON: a JSON body (a JSON string holding JSON is read through), the
+    /// "param"/"data" field of a multipart body, or else the query/form parameters as an object.
+    /// </summary>
+    private static JsonNode? Body(HttpRequest req)
+    {
+        string text = req.IsMultipart ? req.Param("param", "data") : Encoding.UTF8.GetString(req.Body).Trim();
+        // A form body is read as parameters unless it is JSON sent under a form content type.
+        if (req.IsForm && !text.StartsWith('{') && !text.StartsWith('[')) text = "";
+        if (text.Length == 0)
+        {
+            if (req.Parameters.Count == 0) return null;
+            var fromParams = new JsonObject();
+            foreach (var (k, v) in req.Parameters) fromParams[k] = v;
+            return fromParams;
+        }
+        var node = JsonNode.Parse(text);
+        if (node is JsonValue v2 && v2.TryGetValue<string>(out var inner) && inner.TrimStart().StartsWith('{'))
+            node = JsonNode.Parse(inner);
+        return node;
+    }
+
+    /// <summary>The value carried by a request: its body, or the "reqData" member when the body wraps it.</summary>
+    private static JsonNode? Value(HttpRequest req)
+    {
+        var body = Body(req);
+        if (body is JsonObject o)
+        {
+            foreach (var (k, v) in o)
+            {
+                if (k.Equals("reqData", StringComparison.OrdinalIgnoreCase)) return v?.DeepClone();
+            }
+        }
+        return body;
+    }
+
+    /// <summary>Member lookup that ignores case, for bodies whose classes the device code names without attributes.</summary>
+    private static JsonNode? Member(JsonNode? node, string name)
+    {
+        if (node is not JsonObject o) return null;
+        foreach (var (k, v) in o)
+        {
+            if (k.Equals(name, StringComparison.OrdinalIgnoreCase)) return v;
+        }
+        return null;
+    }
+
+    private static string Str(JsonNode? node, string name) =>
+        Member(node, name) is JsonValue v ? v.ToString() : "";
+
+    private static double? Num(JsonNode? node, string name)
+    {
+        var m = Member(node, name);
+        if (m is JsonValue v)
+        {
+            if (v.TryGetValue<double>(out var d)) return d;
+            if (v.TryGetValue<string>(out var s) && double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) return d;
+        }
+        return null;
+    }
+
+    private static bool Bool(JsonNode? node, string name) =>
+        Member(node, name) is JsonValue v && ((v.TryGetValue<bool>(out var b) && b) || (v.TryGetValue<string>(out var s) && bool.TryParse(s, out b) && b));
+
+    private static string ContentTypeOf(string path) => Path.GetExtension(path).ToLowerInvariant() switch
+    {
+        ".png" => "image/png",
+        ".jpg" or ".jpeg" => "image/jpeg",
+        ".json" => "application/json",
+        ".zip" => "application/zip",
+        ".txt" or ".log" => "text/plain",
+        _ => "application/octet-stream",
+    };
+
+    // ---------------------------------------------------------------- settings kept by path
+
+    /// <summary>
+    /// GET reads what the last write stored (or the terminal's initial value), POST/PUT store the
+    /// request value and answer it, DELETE forgets it. A ".../get" path reads its base path.
+    /// </summary>
+    private HttpResponse Setting(HttpRequest req, string path)
+    {
+        bool read = req.Method == "GET" || path.EndsWith("/get", StringComparison.Ordinal);
+        string key = path.EndsWith("/get", StringComparison.Ordinal) ? path[..^4] : path;
+        if (read)
+        {
+            return S.HasSetting(key) ? Reply(S.GetSetting(key)) : Fail(NotFound, "nothing set at " + key);
+        }
+        if (req.Method == "DELETE")
+        {
+            return S.RemoveSetting(key) ? Reply(null) : Fail(NotFound, "nothing set at " + key);
+        }
+
+        var value = Value(req);
+        string? refused = Validate(key, value);
+        if (refused != null) return Fail(BadRequest, refused);
+        S.SetSetting(key, value);
+        S.AddLog($"set {key} = {value?.ToJsonString()}");
+        AfterSetting(key, value);
+        return Reply(value);
+    }
+
+    /// <summary>Ranges the terminal enforces on the values it keeps.</summary>
+    private string? Validate(string key, JsonNode? value)
+    {
+        switch (key)
+        {
+            case V1 + "/brightness":
+                var ratio = Num(value, "ratio") ?? Num(value, "value") ?? Num(value, "brightness");
+                return ratio is < 0 or > 100 ? "brightness out of range 0-100" : null;
+            case V1 + "/color-temperature":
+                var range = S.GetSetting(V1 + "/color-temperature/range");
+                var t = Num(value, "colorTemperature");
+                return t != null && (t < Num(range, "minValue") || t > Num(range, "maxValue"))
+                    ? "colour temperature out of range" : null;
+            case V1 + "/screen/power/display/control":
+                var state = Num(value, "state");
+                return state is < 0 or > 4 ? "state must be 0-4" : null;
+            default:
+                return null;
+        }
+    }
+
+    /// <summary>Settings whose change the terminal announces on its WebSocket channel.</summary>
+    private void AfterSetting(string key, JsonNode? value)
+    {
+        switch (key)
+        {
+            case V1 + "/care/bind":
+                server.Push("bind_care_status_result", value);
+                break;
+            case V1 + "/calrano/bind":
+                server.Push("bind_calrano_status_result", value);
+                break;
+            case V1 + "/video/source":
+                server.Push("screen_source_state_change", value);
+                break;
+            case V1 + "/screen/config":
+                server.Push("screen_display_configScreen_result", new JsonObject { ["result"] = true, ["config"] = value?.DeepClone() });
+                break;
+        }
+    }
+
+    // ---------------------------------------------------------------- identity and account
+
+    private HttpResponse Login(HttpRequest req)
+    {
+        var body = Value(req);
+        string sn = Str(body, "sn");
+        string user = Str(body, "username");
+        if (user.Length == 0) user = S.UserName;
+        string? token = sn.Length > 0 && sn != S.Sn ? null : S.Login(user, Str(body, "password"));
+        var data = new JsonObject
+        {
+            ["sn"] = S.Sn,
+            ["username"] = user,
+            ["validition"] = token != null,
+            ["logined"] = token != null,
+            ["loginedUsernames"] = new JsonArray(S.LoggedInUsers.Select(u => (JsonNode?)u).ToArray()),
+            ["encrypt"] = "",
+            ["token"] = token,
+        };
+        return token == null ? Fail(LoginFailed, "wrong user name or password", data) : Reply(data);
+    }
+
+    private HttpResponse ChangePassword(HttpRequest req)
+    {
+        var body = Value(req);
+        return S.ChangePassword(Str(body, "username"), Str(body, "password"), Str(body, "newPassword"))
+            ? Reply(null)
+            : Fail(LoginFailed, "wrong user name or password");
+    }
+
+    private JsonObject VersionInfo() => new()
+    {
+        ["sn"] = S.Sn,
+        ["productName"] = S.ProductName,
+        ["aliasName"] = S.AliasName,
+        ["model"] = S.SystemVersion,
+        ["mainVersion"] = S.SystemVersion,
+        ["osVersion"] = S.SystemVersion.TrimStart('V'),
+        ["fpga"] = "1.0.0",
+        ["mac"] = S.Mac,
+        ["platform"] = S.Platform,
+        ["publishTime"] = "2026-01-01",
+        ["registerAddress"] = Str(S.GetSetting(V1 + "/screen/name/address"), "address"),
+        ["supportRegion"] = new JsonArray(new JsonObject { ["region"] = "GLOBAL" }),
+    };
+
+    /// <summary>The capability set: the functions this stand-in answers.</summary>
+    private static JsonObject SupportedFunctions() => new()
+    {
+        ["version"] = "1",
+        ["config_info"] = new JsonObject
+        {
+            ["REBOOT"] = true, ["SCREENPOWER"] = true, ["SCREENSHOT"] = true, ["TIMEZONE"] = true,
+            ["POWER"] = true, ["RELAYPOWER"] = true, ["COLORTEMPERATURE"] = true, ["PLAYLOG"] = true,
+            ["UPDATE"] = true, ["UpgradeForOta"] = true, ["HttpServer"] = true, ["DISPLAYCONTROL"] = true,
+            ["VIDEO_SOURCE_SWITCH"] = true, ["CARE"] = true, ["CALRANO"] = true, ["ZipRunningLog"] = true,
+            ["Screenshots"] = new JsonObject { ["IsSupport"] = true },
+        },
+    };
+
+    private JsonObject ScreenUserInfo() => new()
+    {
+        ["aliasName"] = S.AliasName,
+        ["registerAddress"] = S.GetSetting(V1 + "/screen/name/address") ?? new JsonObject(),
+    };
+
+    private HttpResponse ModifyScreenUserInfo(HttpRequest req)
+    {
+        var body = Value(req);
+        string alias = Str(body, "aliasName");
+        if (alias.Length == 0) return Fail(BadRequest, "aliasName missing");
+        S.AliasName = alias;
+        if (Member(body, "registerAddress") is JsonObject address) S.SetSetting(V1 + "/screen/name/address", address);
+        S.AddLog("alias set to " + alias);
+        return Reply(ScreenUserInfo());
+    }
+
+    // ---------------------------------------------------------------- device control
+
+    /// <summary>IMMEDIATELY (or no execution type) reboots now; any other execution type is kept as the reboot policy.</summary>
+    private HttpResponse Reboot(HttpRequest req)
+    {
+        var value = Value(req);
+        string execution = Str(value, "executionType");
+        if (execution.Length == 0 || execution.Equals("IMMEDIATELY", StringComparison.OrdinalIgnoreCase))
+        {
+            S.Reboot(Str(value, "reason"));
+            return Reply(new JsonObject { ["rebootCount"] = S.RebootCount });
+        }
+        S.SetSetting(V1 + "/reboot/policy", value);
+        S.AddLog("reboot policy set");
+        return Reply(value);
+    }
+
+    /// <summary>The terminal clock: a write of utcTimeMillis moves it, a read reports it with the time zone.</summary>
+    private HttpResponse Time(HttpRequest req)
+    {
+        if (req.Method != "GET")
+        {
+            var value = Value(req);
+            if (Num(value, "utcTimeMillis") is { } millis)
+                S.ClockOffset = DateTimeOffset.FromUnixTimeMilliseconds((long)millis).UtcDateTime - DateTime.UtcNow;
+            string zone = Str(value, "timeZone");
+            if (zone.Length > 0) S.TimeZone = zone;
+            S.AddLog("time set");
+        }
+        var now = new DateTimeOffset(S.NowUtc);
+        return Reply(new JsonObject
+        {
+            ["utcTimeMillis"] = now.ToUnixTimeMilliseconds(),
+            ["timeZone"] = S.TimeZone,
+            ["gmt"] = "GMT+00:00",
+        });
+    }
+
+    /// <summary>play / pause / resume / stop, optionally naming the program identifier to play.</summary>
+    private HttpResponse PlayControl(HttpRequest req)
+    {
+        var value = Value(req);
+        string action = Str(value, "action").ToLowerInvariant();
+        string id = Str(value, "identifier");
+        var programs = S.Programs;
+        switch (action)
+        {
+            case "play":
+                if (id.Length == 0) id = S.PlayingIdentifier.Length > 0 ? S.PlayingIdentifier : programs.LastOrDefault()?["identifier"]?.ToString() ?? "";
+                if (programs.All(p => p["identifier"]?.ToString() != id)) return Fail(NotFound, "no such program: " + id);
+                S.PlayingIdentifier = id;
+                S.PlayState = "playing";
+                break;
+            case "pause":
+                if (S.PlayState != "playing") return Fail(BadRequest, "nothing is playing");
+                S.PlayState = "paused";
+                break;
+            case "resume":
+                if (S.PlayState != "paused") return Fail(BadRequest, "nothing is paused");
+                S.PlayState = "playing";
+                break;
+            case "stop":
+                S.PlayState = "stopped";
+                break;
+            default:
+                return Fail(BadRequest, "action must be play, pause, resume or stop");
+        }
+        S.AddLog($"play control {action} {S.PlayingIdentifier}");
+        var info = PlayingInfo();
+        server.Push("play_event", info);
+        WritePlayLog(info);
+        return Reply(info);
+    }
+
+    private JsonObject PlayingInfo()
+    {
+        var program = S.Programs.FirstOrDefault(p => p["identifier"]?.ToString() == S.PlayingIdentifier);
+        return new JsonObject
+        {
+            ["identifier"] = S.PlayingIdentifier,
+            ["name"] = program?["name"]?.ToString() ?? "",
+            ["playState"] = S.PlayState,
+            ["statusCode"] = S.PlayState == "playing" ? 1 : 0,
+        };
+    }
+
+    private void WritePlayLog(JsonObject info)
+    {
+        string file = $"{TerminalState.PlayLogDir}/{S.NowUtc:yyyy-MM-dd}.json";
+        string line = new JsonObject { ["time"] = S.NowUtc.ToString("o"), ["event"] = info.DeepClone() }.ToJsonString() + "\n";
+        S.PutFile(file, [.. S.GetFile(file) ?? [], .. Encoding.UTF8.GetBytes(line)]);
+    }
+
+    /// <summary>A PNG of what the screen shows: black when the screen is off, grey by brightness otherwise.</summary>
+    private HttpResponse Screenshot(HttpRequest req)
+    {
+        var value = Value(req);
+        int width = (int)Math.Clamp(Num(value, "width") ?? 192, 1, 1920);
+        int height = (int)Math.Clamp(Num(value, "height") ?? 108, 1, 1080);
+        bool screenOn = Num(S.GetSetting(V1 + "/screen/power/display/control"), "state") != 3;
+        double ratio = Num(S.GetSetting(V1 + "/brightness"), "ratio") ?? 100;
+        byte level = screenOn ? (byte)Math.Round(255 * ratio / 100) : (byte)0;
+        byte[] png = Png.Solid(width, height, level, level, level);
+        string path = $"{TerminalState.ScreenshotDir}/screenshot_{++_screenshots}.png";
+        S.PutFile(path, png);
+        return Reply(new JsonObject
+        {
+            ["path"] = path, ["width"] = width, ["height"] = height, ["suffix"] = "png",
+            ["base64"] = Convert.ToBase64String(png),
+        });
+    }
+
+    // ---------------------------------------------------------------- publish and programs
+
+    private readonly Dictionary<string, JsonObject> _transfers = new();
+
+    private HttpResponse StartTransfer(HttpRequest req)
+    {
+        var body = Value(req);
+        var solution = Member(body, "solutions");
+        string name = Str(solution, "name");
+        string identifier = Str(solution, "identifier");
+        if (name.Length == 0 || name.All(c => !char.IsLetterOrDigit(c)))
+            return Fail(NameNotAllowed, "program name must hold a letter or digit");
+        if (identifier.Length == 0) identifier = Guid.NewGuid().ToString("N");
+
+        long need = (long)((Num(body, "totalSize") ?? 0) + (Num(body, "totalMediaSize") ?? 0));
+        long used = S.FilePaths.Sum(p => (long)(S.GetFile(p)?.Length ?? 0));
+        long available = server.StorageBytes - used;
+        string uploadUrl = $"{TerminalState.UploadDir}/{identifier}";
+        string mediaUrl = $"{TerminalState.UploadDir}/media";
+        // Media the terminal already holds need not be sent again.
+        var have = new JsonArray();
+        if (Member(body, "checkFiles") is JsonArray asked)
+        {
+            foreach (var f in asked.Select(n => n?.ToString() ?? ""))
+                if (f.Length > 0 && S.GetFile($"{mediaUrl}/{f}") != null) have.Add(f);
+        }
+        lock (_transfers) _transfers[identifier] = new JsonObject { ["name"] = name, ["uploadUrl"] = uploadUrl };
+        S.AddLog($"transfer start {name} ({need} bytes)");
+        return Reply(new JsonObject
+        {
+            ["error"] = need <= available ? "" : "not enough space",
+            ["canTranster"] = need <= available,
+            ["errorCode"] = 0,
+            ["uploadMediaUrl"] = mediaUrl + "/",
+            ["appliedInfos"] = new JsonObject { ["identifier"] = identifier, ["name"] = name, ["uploadUrl"] = uploadUrl },
+            ["directoryInfos"] = new JsonArray(new JsonObject
+            {
+                ["type"] = "LOCAL", ["directoryUrl"] = mediaUrl, ["totalSize"] = server.StorageBytes,
+                ["availableSize"] = available, ["reserveSize"] = 0, ["criticalSize"] = 0,
+            }),
+            ["checkFiles"] = have,
+        });
+    }
+
+    private HttpResponse EndTransfer(HttpRequest req)
+    {
+        var body = Value(req);
+        var confirmed = Member(body, "confirmedInfos");
+        string identifier = Str(confirmed, "identifier");
+        JsonObject? transfer;
+        lock (_transfers) _transfers.TryGetValue(identifier, out transfer);
+        if (transfer == null) return Fail(NotFound, "no transfer started for " + identifier);
+        string planList = Str(confirmed, "planListUrl");
+        if (planList.Length == 0 || S.GetFile(planList) == null)
+            return Reply(new JsonObject { ["errorType"] = -1, ["errorStr"] = "plan list not uploaded: " + planList });
+
+        bool playNow = Bool(body, "playImmediately");
+        var program = new JsonObject
+        {
+            ["identifier"] = identifier,
+            ["name"] = Str(confirmed, "name").Length > 0 ? Str(confirmed, "name") : transfer["name"]?.ToString(),
+            ["planListUrl"] = planList,
+            ["thumbnailUrl"] = Str(confirmed, "thumbnailUrl"),
+            ["type"] = Member(confirmed, "type")?.DeepClone(),
+            ["programBaseInfo"] = Member(confirmed, "programBaseInfo")?.DeepClone(),
+            ["uploadUrl"] = transfer["uploadUrl"]?.ToString(),
+            ["createTime"] = S.NowUtc.ToString("yyyy-MM-dd HH:mm:ss"),
+            ["programType"] = "normal",
+        };
+        S.AddProgram(program);
+        lock (_transfers) _transfers.Remove(identifier);
+        S.AddLog($"program published {program["name"]}");
+        if (playNow)
+        {
+            S.PlayingIdentifier = identifier;
+            S.PlayState = "playing";
+            var info = PlayingInfo();
+            server.Push("play_event", info);
+            WritePlayLog(info);
+        }
+        return Reply(new JsonObject { ["errorType"] = 0, ["errorStr"] = "" });
+    }
+
+    private JsonObject WithStatus(JsonObject p)
+    {
+        p["statusCode"] = p["identifier"]?.ToString() == S.PlayingIdentifier && S.PlayState == "playing" ? 1 : 0;
+        return p;
+    }
+
+    private HttpResponse ProgramPage(HttpRequest req)
+    {
+        var all = S.Programs;
+        int pageSize = int.TryParse(req.Param("pageSize", "size"), out var ps) && ps > 0 ? ps : Math.Max(all.Count, 1);
+        int pageNo = int.TryParse(req.Param("pageNo", "page", "pageNum"), out var pn) && pn > 0 ? pn : 1;
+        var page = all.Skip((pageNo - 1) * pageSize).Take(pageSize).Select(p => (JsonNode?)WithStatus(p)).ToArray();
+        return Reply(new JsonObject { ["total"] = all.Count, ["programInfos"] = new JsonArray(page) });
+    }
+
+    private HttpResponse ProgramDetail(HttpRequest req)
+    {
+        string id = req.Param("id", "identifier");
+        var program = S.Programs.FirstOrDefault(p => p["identifier"]?.ToString() == id);
+        if (program == null) return Fail(NotFound, "no such program: " + id);
+        var plan = S.GetFile(program["planListUrl"]?.ToString() ?? "");
+        if (plan != null)
+        {
+            try { program["planList"] = JsonNode.Parse(plan); }
+            catch (JsonException) { program["planList"] = Encoding.UTF8.GetString(plan); }
+        }
+        return Reply(WithStatus(program));
+    }
+
+    private HttpResponse ProgramCount()
+    {
+        var all = S.Programs;
+        int schedules = all.Count(p => Bool(p["programBaseInfo"], "isSchedule"));
+        return Reply(new JsonObject
+        {
+            ["allCount"] = all.Count,
+            ["programCount"] = all.Count - schedules,
+            ["scheduleCount"] = schedules,
+            ["partialUpdateCount"] = 0,
+        });
+    }
+
+    private HttpResponse DeletePrograms(HttpRequest req)
+    {
+        var solutions = Member(Value(req), "solutions") as JsonArray ?? new JsonArray();
+        var ids = solutions.Select(s => Str(s, "identifier")).Where(s => s.Length > 0).ToHashSet();
+        var names = solutions.Select(s => Str(s, "name")).Where(s => s.Length > 0).ToHashSet();
+        int removed = S.RemovePrograms(p => ids.Contains(p["identifier"]?.ToString() ?? "") || names.Contains(p["name"]?.ToString() ?? ""));
+        if (removed == 0) return Fail(NotFound, "no such program");
+        S.AddLog($"{removed} program(s) deleted");
+        return Reply(new JsonObject { ["deleted"] = removed });
+    }
+
+    /// <summary>All media, or only media no program's plan list names.</summary>
+    private HttpResponse ClearMedia(bool unusedOnly)
+    {
+        string mediaDir = $"{TerminalState.UploadDir}/media/";
+        var plans = S.Programs.Select(p => S.GetFile(p["planListUrl"]?.ToString() ?? "")).Where(b => b != null)
+            .Select(b => Encoding.UTF8.GetString(b!)).ToList();
+        int removed = 0;
+        foreach (var file in S.FilePaths.Where(f => f.StartsWith(mediaDir, StringComparison.Ordinal)))
+        {
+            string name = file[mediaDir.Length..];
+            if (unusedOnly && plans.Any(p => p.Contains(name, StringComparison.Ordinal))) continue;
+            if (S.DeleteFile(file)) removed++;
+        }
+        S.AddLog($"{removed} media file(s) cleared");
+        return Reply(new JsonObject { ["deleted"] = removed });
+    }
+
+    private HttpResponse CompressProgram(HttpRequest req)
+    {
+        var value = Value(req);
+        string id = Str(value, "identifier");
+        var program = S.Programs.FirstOrDefault(p => p["identifier"]?.ToString() == id);
+        if (program == null) return Fail(NotFound, "no such program: " + id);
+        string folder = TerminalState.NormalizePath(program["uploadUrl"]?.ToString() ?? "") + "/";
+        string target = Str(value, "path");
+        if (target.Length == 0) target = "/sdcard/compress";
+        string zipPath = $"{TerminalState.NormalizePath(target).TrimEnd('/')}/{id}.zip";
+        using var ms = new MemoryStream();
+        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+        {
+            foreach (var file in S.FilePaths.Where(f => f.StartsWith(folder, StringComparison.Ordinal)))
+            {
+                using var entry = zip.CreateEntry(file[folder.Length..]).Open();
+                entry.Write(S.GetFile(file));
+            }
+        }
+        S.PutFile(zipPath, ms.ToArray());
+        server.Push("program_compress_status", new JsonObject { ["identifier"] = id, ["absolutePath"] = zipPath, ["progress"] = 100 });
+        return Reply(new JsonObject { ["absolutePath"] = zipPath });
+    }
+
+    private HttpResponse UpdateFont(HttpRequest req)
+    {
+        var fonts = Member(Value(req), "fonts") as JsonArray;
+        if (fonts == null || fonts.Count == 0) return Fail(BadRequest, "fonts missing");
+        var support = S.GetSetting(V1 + "/font/support") as JsonObject ?? new JsonObject();
+        var list = support["supportFonts"] as JsonArray ?? new JsonArray();
+        string fontDir = Str(S.GetSetting(V1 + "/font/path"), "fontPath");
+        foreach (var font in fonts)
+        {
+            string name = Str(font, "name");
+            string file = (Member(font, "file") as JsonArray)?.FirstOrDefault()?.ToString() ?? "";
+            var bytes = S.GetFile($"{fontDir}/{file}");
+            if (bytes == null) return Fail(NotFound, "font file not uploaded: " + file);
+            list.Add(new JsonObject { ["name"] = name, ["size"] = bytes.Length });
+        }
+        support["supportFonts"] = list;
+        S.SetSetting(V1 + "/font/support", support);
+        return Reply(null);
+    }
+
+    // ---------------------------------------------------------------- files
+
+    private static string RemotePath(HttpRequest req)
+    {
+        string p = req.Param("remotePath", "path", "filePath", "url", "romatePath", "fileName");
+        if (p.Length == 0) p = req.Header("remotePath");
+        if (p.Length == 0) p = req.Header("path");
+        return p;
+    }
+
+    private HttpResponse Upload(HttpRequest req)
+    {
+        string remote = RemotePath(req);
+        byte[] content = req.Body;
+        if (req.IsMultipart)
+        {
+            if (req.Files.Count == 0) return Fail(BadRequest, "no file part");
+            content = req.Files[0].Content;
+            if (remote.Length == 0) remote = $"{TerminalState.UploadDir}/{req.Files[0].FileName}";
+            else if (remote.EndsWith('/')) remote += req.Files[0].FileName;
+        }
+        if (remote.Length == 0) return Fail(BadRequest, "remote path missing");
+        S.PutFile(remote, content);
+        S.AddLog($"file stored {TerminalState.NormalizePath(remote)} ({content.Length} bytes)");
+        return Reply(new JsonObject { ["path"] = TerminalState.NormalizePath(remote) });
+    }
+
+    private HttpResponse Download(HttpRequest req)
+    {
+        string remote = RemotePath(req);
+        var content = remote.Length == 0 ? null : S.GetFile(remote);
+        return content == null ? Fail(NotFound, "no such file: " + remote) : HttpResponse.Bytes(content, ContentTypeOf(remote));
+    }
+
+    private HttpResponse FileMd5(HttpRequest req)
+    {
+        string remote = RemotePath(req);
+        var content = S.GetFile(remote);
+        return content == null ? Fail(NotFound, "no such file: " + remote) : Reply(JsonValue.Create(TerminalState.Md5Hex(content)));
+    }
+
+    private HttpResponse DeleteFile(string remote)
+    {
+        if (remote.Length == 0 || !S.DeleteFile(remote)) return Fail(NotFound, "no such file: " + remote);
+        S.AddLog("file deleted " + TerminalState.NormalizePath(remote));
+        return Reply(null);
+    }
+
+    private HttpResponse StoragePath(HttpRequest req)
+    {
+        string name = req.Param("fileName");
+        string md5 = req.Param("fileMd5");
+        var content = name.Length == 0 ? null : S.GetFile($"{TerminalState.UpgradeDir}/{name}");
+        bool exists = content != null && (md5.Length == 0 || TerminalState.Md5Hex(content).Equals(md5, StringComparison.OrdinalIgnoreCase));
+        return Reply(new JsonObject { ["storageDir"] = TerminalState.UpgradeDir, ["isExist"] = exists });
+    }
+
+    // ---------------------------------------------------------------- upgrade
+
+    private HttpResponse VerifyUpgrade(HttpRequest req)
+    {
+        var value = Value(req);
+        return value == null ? Fail(BadRequest, "upgrade package info missing") : Reply(value);
+    }
+
+    /// <summary>Each task names an uploaded package (sourcePath, optional md5 and version); all must be present.</summary>
+    private HttpResponse LocalUpgrade(HttpRequest req)
+    {
+        var tasks = Member(Value(req), "tasks") as JsonArray;
+        if (tasks == null || tasks.Count == 0) return Fail(BadRequest, "tasks missing");
+        if (S.UpgradeStatus == "upgrading") return Fail(OtaUpgrading, "an upgrade is running");
+        string version = "";
+        foreach (var task in tasks)
+        {
+            string source = Str(task, "sourcePath");
+            var content = S.GetFile(source);
+            if (content == null) return Fail(NotFound, "upgrade file not found: " + source);
+            string md5 = Str(task, "md5");
+            if (md5.Length > 0 && !md5.Equals(TerminalState.Md5Hex(content), StringComparison.OrdinalIgnoreCase))
+                return Fail(BadRequest, "md5 mismatch for " + source);
+            if (Str(task, "version").Length > 0) version = Str(task, "version");
+        }
+        RunUpgrade(version);
+        return Reply(null);
+    }
+
+    private HttpResponse DetectOtaVersion()
+    {
+        var package = S.OtaPackage;
+        return package == null ? Fail(NoUpgradePackage, "no upgrade package found") : Reply(package.DeepClone());
+    }
+
+    private HttpResponse StartOta(HttpRequest req)
+    {
+        if (S.OtaPackage == null) return Fail(NoUpgradePackage, "no upgrade package found");
+        if (S.UpgradeStatus == "upgrading") return Fail(OtaUpgrading, "an upgrade is running");
+        RunUpgrade(S.OtaPackage["version"]?.ToString() ?? "");
+        return new HttpResponse
+        {
+            Body = Encoding.UTF8.GetBytes(new JsonObject
+            {
+                ["code"] = Ok, ["message"] = "success", ["des"] = "success", ["msg"] = "success",
+                ["data"] = new JsonObject { ["code"] = Ok, ["des"] = "success", ["msg"] = "success" },
+            }.ToJsonString(Plain)),
+        };
+    }
+
+    private JsonObject UpgradeState() => new()
+    {
+        ["status"] = S.UpgradeStatus == "upgrading" ? 1 : 0,
+        ["stage"] = S.UpgradeStatus switch { "upgrading" => S.UpgradeProgress < 50 ? 1 : 2, "done" => 3, _ => 0 },
+        ["progress"] = S.UpgradeProgress,
+        ["state"] = S.UpgradeStatus,
+        ["version"] = S.SystemVersion,
+    };
+
+    /// <summary>Progress in four steps over UpgradeDuration, each pushed as upgrade_status; then the new version and a reboot.</summary>
+    private void RunUpgrade(string version)
+    {
+        S.UpgradeStatus = "upgrading";
+        S.UpgradeProgress = 0;
+        S.AddLog("upgrade started " + version);
+        server.Push("upgrade_status", UpgradeState());
+        _ = Task.Run(async () =>
+        {
+            for (int progress = 25; progress <= 100; progress += 25)
+            {
+                await Task.Delay(server.UpgradeDuration / 4).ConfigureAwait(false);
+                S.UpgradeProgress = progress;
+                if (progress == 100)
+                {
+                    if (version.Length > 0) S.SystemVersion = version.StartsWith('V') ? version : "V" + version;
+                    S.UpgradeStatus = "done";
+                    S.Reboot("upgrade");
+                }
+                server.Push("upgrade_status", UpgradeState());
+            }
+        });
+    }
+
+    // ---------------------------------------------------------------- logs
+
+    private HttpResponse ZipRunningLog()
+    {
+        string stamp = S.NowUtc.ToString("yyyyMMddHHmmss");
+        string text = string.Join("\n", S.RunningLog) + "\n";
+        _lastRunningText = $"{TerminalState.RunningLogDir}/running.log";
+        _lastRunningZip = $"{TerminalState.RunningLogDir}/running_{stamp}.zip";
+        S.PutFile(_lastRunningText, Encoding.UTF8.GetBytes(text));
+        using var ms = new MemoryStream();
+        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
+        {
+            using var entry = new StreamWriter(zip.CreateEntry("running.log").Open());
+            entry.Write(text);
+        }
+        S.PutFile(_lastRunningZip, ms.ToArray());
+        return Reply(new JsonObject { ["generalUrl"] = _lastRunningText, ["zipUrl"] = _lastRunningZip });
+    }
+
+    private JsonObject ZipCheck() => new()
+    {
+        ["result"] = _lastRunningZip.Length > 0 && S.GetFile(_lastRunningZip) != null,
+        ["zipping"] = false,
+        ["generalUrl"] = _lastRunningText,
+        ["zipUrl"] = _lastRunningZip,
+    };
+
+    private JsonObject LogRecords(HttpRequest req)
+    {
+        var lines = S.RunningLog;
+        int pageSize = int.TryParse(req.Param("pageSize", "size"), out var ps) && ps > 0 ? ps : lines.Count;
+        int pageNo = int.TryParse(req.Param("pageNo", "page", "pageNum"), out var pn) && pn > 0 ? pn : 1;
+        var records = lines.Skip((pageNo - 1) * pageSize).Take(pageSize)
+            .Select(l => (JsonNode?)new JsonObject { ["time"] = l[..Math.Min(19, l.Length)], ["content"] = l.Length > 20 ? l[20..] : "" })
+            .ToArray();
+        return new JsonObject { ["total"] = lines.Count, ["records"] = new JsonArray(records) };
+    }
+}

@@ -27,7 +27,7 @@ public class TrackingTests
 
         var contextTask = listener.GetContextAsync();
         Assert.Same(contextTask, await Task.WhenAny(contextTask, Task.Delay(TimeSpan.FromSeconds(15))));
-        var context = contextTask.Result;
+        var context = await contextTask;
         var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
         context.Response.StatusCode = 200;
         context.Response.Close();

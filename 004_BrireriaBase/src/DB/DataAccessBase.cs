@@ -20,7 +20,7 @@ namespace Brireria.Base.DB.DAL.DapperData
     /// The table is named by [Table] or by the class name without "Entity", keyed by the [Key] property,
     /// and is created (or given its missing columns) on first use.
     /// </summary>
-    public class DataAccessBase<T> where T : class, new()
+    public class DataAccessBase<T> where T : class
     {
         private static readonly ConcurrentDictionary<string, bool> PreparedTables = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
         private static readonly PropertyInfo[] Columns = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)

@@ -16,7 +16,6 @@ using Brireria.Base.DB.UpgradeTask;
 using Brireria.Core.Program;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.JsonModel;
-using Brireria.Core.Program.Utils;
 using System.Data;
 using System.Linq;
 

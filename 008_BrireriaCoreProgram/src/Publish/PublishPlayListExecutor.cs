@@ -8,7 +8,6 @@ using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.Utils.Helper;
 using Brireria.Base.Utils.Models;
 using Brireria.Core.TaskCenter;
-using Brireria.Core.TaskCenter.Models.Entity;
 using Brireria.Core.Program.Model.Data;
 using brireria.Core.Device.Control.Publish;
 using brireria.Core.Device.Model.Device;
@@ -93,7 +92,7 @@ namespace Brireria.Core.Program.Publish
                                     // republish; an empty BatchId always counts as a first
                                     // publish.
                                     if (NormalSingleton<TaskCenterDB>.Instance.CountTasks(r =>
-                                        r.BatchId == task.BatchId && (r.TaskType == CustomTaskType.Publish || r.TaskType == CustomTaskType.PublishPlayList)) > 1)
+                                        r.BatchId == task.BatchId && r.TaskType == TaskType.publishCustomProgram) > 1)
                                     {
                                         operationType = PublishOperationType.RePublishVersion;
 

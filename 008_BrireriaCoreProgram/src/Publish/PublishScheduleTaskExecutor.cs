@@ -2,7 +2,6 @@ using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Base.Utils.Models;
 using Brireria.Core.TaskCenter;
-using Brireria.Core.TaskCenter.Models.Entity;
 
 namespace Brireria.Core.Program.Publish
 {

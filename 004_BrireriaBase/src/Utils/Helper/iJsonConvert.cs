@@ -8,7 +8,7 @@ namespace Brireria.Base.Utils.Helper
     public static class iJsonConvert
     {
         private static Newtonsoft.Json.JsonSerializerSettings jsetting;
-        public static string SerializeObject(object obj, int formatting = (int)Formatting.Indented)
+        public static string SerializeObject(this object obj, int formatting = (int)Formatting.Indented)
         {
             // A null object yields an empty string rather than "null", so CopyObject of null goes
             // on to deserialize an empty string and returns default.
@@ -28,7 +28,7 @@ namespace Brireria.Base.Utils.Helper
             return JsonConvert.DeserializeObject(json, type, jsetting);
         }
 
-        public static T DeserializeObject<T>(string json)
+        public static T DeserializeObject<T>(this string json)
         {
             try
             {
@@ -57,7 +57,7 @@ namespace Brireria.Base.Utils.Helper
         /// <typeparam name="T"></typeparam>
         /// <param name="originalT"></param>
         /// <returns></returns>
-        public static T CopyObject<T>(T originalT)
+        public static T CopyObject<T>(this T originalT)
         {
             try
             {

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using Brireria.Base.Log;
-using Brireria.Core.program.JtProgram.Extension;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.JsonModel.DigitalClockMedia;
 

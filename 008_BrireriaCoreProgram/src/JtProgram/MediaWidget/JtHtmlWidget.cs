@@ -1,5 +1,4 @@
 using Brireria.Base.Log;
-using Brireria.Core.program.JtProgram.Extension;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.JsonModel.HtmlMedia;
 

@@ -59,7 +59,7 @@ namespace Brireria.BLL.Cloud.Login.Services
             ((ILoginService)loginService).RefreshTokenIfNeededAsync();
         }
 
-        public async Task<(int total,List<CreditDetailItem> items)?> GetDetailAsync(int top = 20, int skip = 0)
+        public async Task<(int TotalCount, List<CreditDetailItem> Items)?> GetDetailAsync(int top = 20, int skip = 0)
         {
             var serverNode = await GetCurrentServerNodeAsync();
             if (serverNode == null) return null;

@@ -1,5 +1,9 @@
 namespace Brireria.Core.Program.Models.JsonModel.HtmlMedia;
 
+/// <summary>
+/// Metadata of a web-page widget: how often the page is loaded again, in units of 100 ms.
+/// </summary>
 public class HtmlMediaInfo
 {
+    public long? RefreshPeriod { get; set; }
 }

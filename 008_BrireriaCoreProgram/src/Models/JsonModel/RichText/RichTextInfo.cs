@@ -1,5 +1,110 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Brireria.Base.Uitls.Models;
+using Brireria.Core.Program.Models.Enums;
+
 namespace Brireria.Core.Program.Models.JsonModel.RichText;
 
-public class RichTextInfo
+/// <summary>
+/// Metadata of a rich-text widget: the editor's flow document (RichText), its content as lines of
+/// attributed segments for the terminal, and the pictures it is turned into when the terminal
+/// shows it as images.
+/// </summary>
+public class RichTextInfo : ViewModelBase
 {
+    /// <summary>
+    /// The editor's document as XAML.
+    /// </summary>
+    public string RichText { get; set; }
+
+    public SwitchingType Type { get; set; }
+
+    public VTextAlignment VerTextAlignment { get; set; }
+
+    public bool IsAutoFontSize { get; set; }
+
+    /// <summary>
+    /// Sharp (antialiasing-free) rendering; such text is not turned into point-to-point pictures.
+    /// </summary>
+    public bool? TextAntialiasing { get; set; }
+
+    public RichTextContent Content { get; set; } = new();
+
+    public ObservableCollection<PictureItem> PictureListSource { get; set; } = new();
+}
+
+public class RichTextContent
+{
+    public List<TextAttribute> TextAttributes { get; set; } = new();
+
+    public List<Line> Lines { get; set; } = new();
+
+    public DisplayStyle DisplayStyle { get; set; }
+
+    public BackgroundMusic BackgroundMusic { get; set; }
+}
+
+/// <summary>
+/// Music played under a text; Duration is in seconds in the editor and ms for the terminal.
+/// </summary>
+public class BackgroundMusic
+{
+    public string Source { get; set; }
+
+    public long Duration { get; set; }
+}
+
+/// <summary>
+/// A text style, referred to from segments by Key.
+/// </summary>
+public class TextAttribute
+{
+    public int Key { get; set; }
+
+    public TextProperty TextInfo { get; set; } = new();
+}
+
+public class TextProperty
+{
+    public string TextColor { get; set; }
+
+    public string BackgroundColor { get; set; }
+
+    public CustomFont Font { get; set; } = new();
+
+    public bool ShadowEnable { get; set; }
+
+    public string ShadowColor { get; set; }
+
+    public int ShadowRadius { get; set; }
+
+    public int ShadowDx { get; set; }
+
+    public int ShadowDy { get; set; }
+}
+
+public class CustomFont
+{
+    public ObservableCollection<string> Family { get; set; } = new();
+
+    public int Size { get; set; }
+
+    public CustomFontStyle Style { get; set; }
+
+    public bool IsUnderline { get; set; }
+}
+
+/// <summary>
+/// One line of text: segments in order, each with the Key of its TextAttribute.
+/// </summary>
+public class Line
+{
+    public List<Seg> Segs { get; set; } = new();
+}
+
+public class Seg
+{
+    public string Content { get; set; }
+
+    public int AttributeKey { get; set; }
 }

@@ -1,5 +1,64 @@
+using System.Collections.Generic;
+using System.Text;
+using Brireria.Base.Uitls.Models;
+using Brireria.Core.Program.Models.Enums;
+using Brireria.Core.Program.Models.JsonModel.RichText;
+using Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia;
+
 namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia;
 
-public class WeatherMediaInfo
+/// <summary>
+/// Metadata of a weather widget: the city, which readings it shows (DisItems, joined into the
+/// display rule Regular as "name:key" lines), units, refresh period in ms, scrolling and text style.
+/// </summary>
+public class WeatherMediaInfo : ViewModelBase
 {
+    public string CityNewCode { get; set; }
+
+    public string Regular { get; set; }
+
+    public List<EnvironmentDataItem> DisItems { get; set; }
+
+    public TemperatureUnit TemperatureUnit { get; set; }
+
+    /// <summary>
+    /// "wind_sc" wind scale or "wind_spd" wind speed.
+    /// </summary>
+    public string WindType { get; set; }
+
+    /// <summary>
+    /// "m" metric or "i" imperial.
+    /// </summary>
+    public string WindSpeedUnit { get; set; }
+
+    public long? RefreshPeriod { get; set; }
+
+    public bool? IsShowInOneLine { get; set; }
+
+    public bool? IsShowUnit { get; set; }
+
+    public ScrollEffect Effects { get; set; } = new();
+
+    public TextProperty TextInfo { get; set; } = new();
+
+    /// <summary>
+    /// Builds Regular from the selected items (NewName when set), one "name:key" line each, or on
+    /// one line separated by spaces when <paramref name="isShowInOneLine"/>.
+    /// </summary>
+    public void SetRegular(List<EnvironmentDataItem> items, bool isShowInOneLine)
+    {
+        var text = new StringBuilder();
+        foreach (var item in items ?? [])
+        {
+            if (!item.IsSelected)
+            {
+                continue;
+            }
+            text.Append(string.IsNullOrWhiteSpace(item.NewName) ? item.Name : item.NewName);
+            text.Append(':');
+            text.Append(item.Key);
+            text.Append(isShowInOneLine ? " " : "\n");
+        }
+        Regular = text.ToString();
+    }
 }

@@ -1,5 +1,0 @@
-namespace Brireria.Core.Program.Models.JsonModel.RichText;
-
-public class FixedTextInfo
-{
-}

@@ -8,7 +8,6 @@ using Brireria.Base.Utils.Models;
 using Brireria.Core.Program;
 using Brireria.Core.ProgramImport.Model;
 using Brireria.Core.ProgramImport.TaskImpl;
-using Brireria.DataDefines.Interfaces;
 using System.Windows;
 
 namespace Brireria.Core.ProgramImport;

@@ -1731,7 +1731,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                 if (!Enum.TryParse(langparameter, out langType))
                 {
                     // An unknown language string falls back to English instead of failing.
-                    langType = LanguageType.English;
+                    langType = LanguageType.EN;
                 }
                 UpdateLanguage(langType);
             }
@@ -1771,11 +1771,11 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
             {
                 LanguageType.ZH => "中文",
                 LanguageType.TW => "繁体中文",
-                LanguageType.English => "英文",
+                LanguageType.EN => "英文",
                 LanguageType.FR => "法语",
                 LanguageType.ES => "西班牙语",
                 LanguageType.JP => "日本语",
-                LanguageType.KR => "韩语",
+                LanguageType.KO => "韩语",
                 LanguageType.AR => "阿拉伯语",
                 LanguageType.IT => "意大利语",
                 LanguageType.PT => "葡萄牙语",
@@ -1848,7 +1848,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                     }
                     else
                     {
-                        UpdateLanguage(LanguageType.English);
+                        UpdateLanguage(LanguageType.EN);
                     }
                 }
 
@@ -1869,7 +1869,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                     {
                         // 系统语言获取失败，使用用户设置的用户上一次的语言
                         var langType = CommonConfigSp.GetInstance().GetCurLanguage();
-                        UpdateLanguage(langType ?? LanguageType.English);
+                        UpdateLanguage(langType ?? LanguageType.EN);
                     }
                     StartLanguageListening();
                 }
@@ -1894,7 +1894,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                         }
                         else
                         {
-                            UpdateLanguage(LanguageType.English);
+                            UpdateLanguage(LanguageType.EN);
                         }
                     }
                 }

@@ -1,20 +1,14 @@
-// Stand-in for the GongSolutions.Wpf.DragDrop library, which no registry here serves: the drop
-// information handed to a drop-target adorner, the adorner base class that draws over the items
-// control, and the visual-bounds helper the project's adorners use.
+// Stand-in for the GongSolutions.Wpf.DragDrop library, which no registry here serves: the adorner
+// base class that draws over the drop target while dragging, and the stock insert, highlight and
+// hint adorners.
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 
 namespace GongSolutions.Wpf.DragDrop
 {
-    public interface IDropInfo
-    {
-        /// <summary>The item container under the mouse, or null.</summary>
-        UIElement VisualTargetItem { get; }
-    }
-
     /// <summary>
-    /// Base of the adorners drawn over the drop target while dragging; subclasses draw in OnRender.
+    /// Drawn over the drop target while a drag is over it; subclasses draw in OnRender.
     /// </summary>
     public abstract class DropTargetAdorner : Adorner
     {
@@ -23,53 +17,101 @@ namespace GongSolutions.Wpf.DragDrop
         {
             DropInfo = dropInfo;
             IsHitTestVisible = false;
+            AllowDrop = false;
+            SnapsToDevicePixels = true;
+            AdornerLayer = AdornerLayer.GetAdornerLayer(adornedElement);
+            AdornerLayer?.Add(this);
         }
 
         public IDropInfo DropInfo { get; set; }
 
         public Pen Pen { get; set; } = new Pen(Brushes.Gray, 2);
-    }
-}
 
-namespace GongSolutions.Wpf.DragDrop.Utilities
-{
-    public static class VisualTreeExtensions
-    {
-        /// <summary>
-        /// Union of the bounds of the visible descendants of <paramref name="visual"/>, in its own
-        /// coordinates; Rect.Empty when nothing is visible.
-        /// </summary>
-        public static Rect GetVisibleDescendantBounds(this Visual visual)
+        public AdornerLayer? AdornerLayer { get; }
+
+        public void Detatch()
         {
-            Rect bounds = Rect.Empty;
-            if (visual is UIElement element && element.Visibility != Visibility.Visible)
-            {
-                return bounds;
-            }
-
-            Rect own = VisualTreeHelper.GetContentBounds(visual);
-            if (!own.IsEmpty)
-            {
-                bounds.Union(own);
-            }
-
-            int count = VisualTreeHelper.GetChildrenCount(visual);
-            for (int i = 0; i < count; i++)
-            {
-                if (VisualTreeHelper.GetChild(visual, i) is Visual child)
-                {
-                    Rect childBounds = child.GetVisibleDescendantBounds();
-                    if (childBounds.IsEmpty)
-                    {
-                        continue;
-                    }
-
-                    GeneralTransform toParent = child.TransformToAncestor(visual);
-                    bounds.Union(toParent.TransformBounds(childBounds));
-                }
-            }
-
-            return bounds;
+            AdornerLayer?.Remove(this);
         }
+    }
+
+    /// <summary>
+    /// A line before or after the target item.
+    /// </summary>
+    public class DropTargetInsertionAdorner : DropTargetAdorner
+    {
+        public DropTargetInsertionAdorner(UIElement adornedElement, IDropInfo dropInfo)
+            : base(adornedElement, dropInfo)
+        {
+        }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            var item = DropInfo.VisualTargetItem;
+            if (item == null)
+            {
+                return;
+            }
+
+            var origin = item.TranslatePoint(default, AdornedElement);
+            double y = DropInfo.InsertPosition.HasFlag(RelativeInsertPosition.AfterTargetItem) ? origin.Y + item.RenderSize.Height : origin.Y;
+            drawingContext.DrawLine(Pen, new Point(origin.X, y), new Point(origin.X + item.RenderSize.Width, y));
+        }
+    }
+
+    /// <summary>
+    /// A rectangle round the target item.
+    /// </summary>
+    public class DropTargetHighlightAdorner : DropTargetAdorner
+    {
+        public DropTargetHighlightAdorner(UIElement adornedElement, IDropInfo dropInfo)
+            : base(adornedElement, dropInfo)
+        {
+        }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            var item = DropInfo.VisualTargetItem;
+            if (item == null)
+            {
+                return;
+            }
+
+            var origin = item.TranslatePoint(default, AdornedElement);
+            drawingContext.DrawRectangle(null, Pen, new Rect(origin, item.RenderSize));
+        }
+    }
+
+    /// <summary>
+    /// A light wash over the whole drop target, shown while the hint state is active.
+    /// </summary>
+    public class DropTargetHintAdorner : DropTargetAdorner
+    {
+        public DropTargetHintAdorner(UIElement adornedElement, IDropInfo dropInfo)
+            : base(adornedElement, dropInfo)
+        {
+        }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            if (DropInfo.DropTargetHintState == DropHintState.None)
+            {
+                return;
+            }
+
+            var brush = DropInfo.DropTargetHintState == DropHintState.Error ? Brushes.IndianRed : Brushes.LightSkyBlue;
+            drawingContext.PushOpacity(0.2);
+            drawingContext.DrawRectangle(brush, null, new Rect(AdornedElement.RenderSize));
+            drawingContext.Pop();
+        }
+    }
+
+    public static class DropTargetAdorners
+    {
+        public static Type Highlight => typeof(DropTargetHighlightAdorner);
+
+        public static Type Insert => typeof(DropTargetInsertionAdorner);
+
+        public static Type Hint => typeof(DropTargetHintAdorner);
     }
 }

@@ -1912,7 +1912,7 @@ namespace Brireria.Bll.Device
         }
 
         private async Task ProcessDeviceSearchResponseCore(
-            Model.ArpData.DeviceSearchResponseData rspSearch,
+            DeviceSearchResponseData rspSearch,
             ILiveDevice liveDevice,
             ArpPacket arpPacket,
             string senderMac,
@@ -2203,5 +2203,839 @@ namespace Brireria.Bll.Device
         }
 
 
+
+        #region ARP 收发（Nova 扩展帧）
+
+        /// <summary>
+        /// Nova 扩展帧标志 "NOVA"
+        /// </summary>
+        private const uint NovaFrameMagic = 0x4E4F5641;
+
+        /// <summary>
+        /// 扩展数据头：标志(4) + 命令码(4) + 错误码(4) + 用户数据长度(4)，均为小端
+        /// </summary>
+        private const int NovaFrameHeaderLength = 16;
+
+        /// <summary>
+        /// 以太网 ARP 数据部长度
+        /// </summary>
+        private const int ArpBodyLength = 28;
+
+        private const int EthernetHeaderLength = 14;
+
+        private const ushort EtherTypeArp = 0x0806;
+
+        /// <summary>
+        /// 扩展数据：头 + AES 加密的 JSON 用户数据（无用户数据时长度为 0）
+        /// </summary>
+        private static byte[] BuildNovaExtendedData(uint command, int errorCode, object? userData)
+        {
+            byte[] encrypted = Array.Empty<byte>();
+            if (userData != null)
+            {
+                var plain = Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(userData));
+                encrypted = NovaAesEncryption.Encrypt(plain) ?? Array.Empty<byte>();
+            }
+
+            var data = new byte[NovaFrameHeaderLength + encrypted.Length];
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32LittleEndian(data.AsSpan(0, 4), NovaFrameMagic);
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32LittleEndian(data.AsSpan(4, 4), command);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(data.AsSpan(8, 4), errorCode);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32LittleEndian(data.AsSpan(12, 4), encrypted.Length);
+            encrypted.CopyTo(data, NovaFrameHeaderLength);
+            return data;
+        }
+
+        /// <summary>
+        /// 解析以太网负载（ARP 数据部 + 扩展数据 + CRC，其后可能有以太网填充）；
+        /// 不是 Nova 扩展帧、CRC 不符或解密失败时返回 false
+        /// </summary>
+        private static bool TryParseNovaFrame(ReadOnlySpan<byte> ethernetPayload, out NovaFrame? frame)
+        {
+            frame = null;
+            if (ethernetPayload.Length < ArpBodyLength + NovaFrameHeaderLength + 4)
+            {
+                return false;
+            }
+
+            var header = ethernetPayload.Slice(ArpBodyLength, NovaFrameHeaderLength);
+            if (System.Buffers.Binary.BinaryPrimitives.ReadUInt32LittleEndian(header) != NovaFrameMagic)
+            {
+                return false;
+            }
+
+            uint command = System.Buffers.Binary.BinaryPrimitives.ReadUInt32LittleEndian(header.Slice(4));
+            int errorCode = System.Buffers.Binary.BinaryPrimitives.ReadInt32LittleEndian(header.Slice(8));
+            int userDataLength = System.Buffers.Binary.BinaryPrimitives.ReadInt32LittleEndian(header.Slice(12));
+            int crcOffset = ArpBodyLength + NovaFrameHeaderLength + userDataLength;
+            if (userDataLength < 0 || crcOffset + 4 > ethernetPayload.Length)
+            {
+                return false;
+            }
+
+            uint expectedCrc = System.Buffers.Binary.BinaryPrimitives.ReadUInt32LittleEndian(ethernetPayload.Slice(crcOffset, 4));
+            if (CalculateCrc32(ethernetPayload.Slice(0, crcOffset)) != expectedCrc)
+            {
+                return false;
+            }
+
+            byte[] userData = Array.Empty<byte>();
+            if (userDataLength > 0)
+            {
+                userData = NovaAesEncryption.Decrypt(ethernetPayload.Slice(ArpBodyLength + NovaFrameHeaderLength, userDataLength).ToArray());
+                if (userData == null)
+                {
+                    return false;
+                }
+            }
+
+            frame = new NovaFrame
+            {
+                Command = command,
+                Body = new NovaFrameBody { TlvData = new NovaTlvData { ErrorCode = errorCode, UserData = userData } }
+            };
+            return true;
+        }
+
+        /// <summary>
+        /// 发送带 Nova 扩展数据的 ARP 包
+        /// </summary>
+        private bool SendNovaArpPacket(ILiveDevice liveDevice, ArpOperation operation, IPAddress targetIp,
+            PhysicalAddress targetMac, PhysicalAddress ethernetDestination, byte[] extendedData)
+        {
+            try
+            {
+                var localMac = liveDevice.MacAddress;
+                var localIp = GetDeviceIPAddress(localMac) ?? IPAddress.Any;
+                var arpPacket = new ArpPacket(operation, targetMac, targetIp, localMac, localIp);
+                var payload = BuildArpExtendedPayloadWithCrc(arpPacket.Bytes.Take(ArpBodyLength).ToArray(), extendedData);
+                var ethernetPacket = new EthernetPacket(localMac, ethernetDestination, EthernetType.Arp)
+                {
+                    PayloadData = payload
+                };
+                liveDevice.SendPacket(ethernetPacket.Bytes);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError(LogModuleType.Arp, $"发送ARP扩展包失败 target={targetIp}", ex);
+                return false;
+            }
+        }
+
+        private static string FormatMac(PhysicalAddress macAddress)
+        {
+            return string.Join("-", macAddress.GetAddressBytes().Select(b => b.ToString("X2")));
+        }
+
+        /// <summary>
+        /// 搜索请求（广播）
+        /// </summary>
+        private void SendDiscoveryArpRequest(ILiveDevice networkCard)
+        {
+            if (networkCard?.MacAddress == null)
+            {
+                return;
+            }
+
+            var localIp = GetDeviceIPAddress(networkCard.MacAddress);
+            var broadcastIp = localIp == null ? GetFallbackBroadcastAddress() : CalculateBroadcastAddress(localIp);
+            var broadcastMac = PhysicalAddress.Parse("FFFFFFFFFFFF");
+            SendNovaArpPacket(networkCard, ArpOperation.Request, broadcastIp, PhysicalAddress.Parse("000000000000"), broadcastMac,
+                BuildNovaExtendedData(NovaCommandCode.DeviceSearch, 0, null));
+        }
+
+        /// <summary>
+        /// 设备信息请求（单播），设备回复其网络信息
+        /// </summary>
+        private void SendGetDeviceInfoArpRequest(ILiveDevice liveDevice, IPAddress targetIp, PhysicalAddress targetMac, string? sn)
+        {
+            NLogHelper.LogInfo(LogModuleType.Arp, $"发送设备信息请求 sn={sn ?? "-"} ip={targetIp} mac={FormatMac(targetMac)}");
+            SendNovaArpPacket(liveDevice, ArpOperation.Request, targetIp, targetMac, targetMac,
+                BuildNovaExtendedData(NovaCommandCode.DeviceInfoGet, 0, null));
+        }
+
+        /// <summary>
+        /// 网络设置请求（第三包），记录重发所需的上下文
+        /// </summary>
+        private void SendNetworkInfoArpRequest(ILiveDevice liveDevice, IPAddress destIp, PhysicalAddress destMac, DeviceNetworksInfo networksInfo, string sn)
+        {
+            var requestState = _deviceInfoRequestStates.GetOrAdd(sn, _ => new DeviceInfoRequestState());
+            requestState.Status = DeviceInfoRequestStatus.SettingNetworkInfo;
+            requestState.SendTime = DateTime.Now;
+            requestState.LastNetworkSettingAttemptUtc = DateTime.UtcNow;
+            requestState.LastNetworkInfoDstIp = destIp;
+            requestState.LastNetworkInfoMacAddress = destMac;
+            requestState.LastNetworkInfoPayload = networksInfo;
+
+            NLogHelper.LogInfo(LogModuleType.Arp, $"发送网络设置请求 sn={sn} ip={destIp} mac={FormatMac(destMac)}");
+            SendNovaArpPacket(liveDevice, ArpOperation.Request, destIp, destMac, destMac,
+                BuildNovaExtendedData(NovaCommandCode.SetNetworkInfo, 0, networksInfo));
+        }
+
+        /// <summary>
+        /// 用上次的负载重发第三包；缺少上下文时返回 false
+        /// </summary>
+        private bool TryResendNetworkInfoArpRequest(string sn, DeviceInfoRequestState requestState)
+        {
+            if (requestState.LastNetworkInfoPayload == null ||
+                requestState.LastNetworkInfoDstIp == null ||
+                requestState.LastNetworkInfoMacAddress == null ||
+                !_snToLiveDeviceMapping.TryGetValue(sn, out var liveDevice))
+            {
+                return false;
+            }
+
+            SendNetworkInfoArpRequest(liveDevice, requestState.LastNetworkInfoDstIp, requestState.LastNetworkInfoMacAddress,
+                requestState.LastNetworkInfoPayload, sn);
+            return true;
+        }
+
+        /// <summary>
+        /// 抓到 ARP 包：只处理设备回复的 Nova 扩展帧，按命令码分发
+        /// </summary>
+        private void Device_OnPacketArrival(object sender, PacketCapture e)
+        {
+            try
+            {
+                if (sender is not ILiveDevice liveDevice)
+                {
+                    return;
+                }
+
+                var rawCapture = e.GetPacket();
+                var data = rawCapture.Data;
+                if (data == null || data.Length < EthernetHeaderLength + ArpBodyLength ||
+                    System.Buffers.Binary.BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(12, 2)) != EtherTypeArp)
+                {
+                    return;
+                }
+
+                var ethernetPayload = data.AsSpan(EthernetHeaderLength);
+                if (!TryParseNovaFrame(ethernetPayload, out var frame) || frame == null)
+                {
+                    return;
+                }
+
+                var arpPacket = new ArpPacket(new PacketDotNet.Utils.ByteArraySegment(data, EthernetHeaderLength, ArpBodyLength));
+                if (arpPacket.Operation != ArpOperation.Response ||
+                    (liveDevice.MacAddress != null && arpPacket.SenderHardwareAddress.Equals(liveDevice.MacAddress)))
+                {
+                    return;
+                }
+
+                var senderMac = FormatMac(arpPacket.SenderHardwareAddress);
+                var senderIP = arpPacket.SenderProtocolAddress.ToString();
+                switch (frame.Command)
+                {
+                    case NovaCommandCode.DeviceSearch:
+                        TryDoDeviceSearch(liveDevice, arpPacket, senderMac, senderIP, frame);
+                        break;
+                    case NovaCommandCode.DeviceInfoGet:
+                        HandleDeviceInfoResponse(liveDevice, arpPacket, senderMac, senderIP, frame);
+                        break;
+                    case NovaCommandCode.SetNetworkInfo:
+                        MarkQueuedForNetworkProcessing(senderMac);
+                        _taskSetNetworkProcessor.Enqueue(() => SetNetworkInfoResponse(senderMac, senderIP, frame));
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError(LogModuleType.Arp, "处理ARP包时发生异常", ex);
+            }
+        }
+
+        private void MarkQueuedForNetworkProcessing(string senderMac)
+        {
+            var sn = _snToMacMapping.FirstOrDefault(x => x.Value == senderMac).Key;
+            if (sn != null && _deviceInfoRequestStates.TryGetValue(sn, out var requestState))
+            {
+                lock (requestState)
+                {
+                    requestState.Status = DeviceInfoRequestStatus.QueuedForNetworkProcessing;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 搜索回包：登记 SN、网卡、MAC 与 IP 的对应关系，交给搜索处理队列
+        /// </summary>
+        private void TryDoDeviceSearch(ILiveDevice liveDevice, ArpPacket arpPacket, string senderMac, string senderIP, NovaFrame frame)
+        {
+            var rspSearch = frame.Body.TlvData.GetUserData<DeviceSearchResponseData>();
+            if (rspSearch == null || string.IsNullOrWhiteSpace(rspSearch.SN))
+            {
+                return;
+            }
+
+            _snToLiveDeviceMapping[rspSearch.SN] = liveDevice;
+            _snToMacMapping[rspSearch.SN] = senderMac;
+            if (IsUsableDeviceIp(senderIP))
+            {
+                _macToIpMapping[senderMac] = senderIP;
+                _observedArpSenderIps.TryAdd(senderIP, true);
+            }
+
+            _taskSerachProcessor.Enqueue(() => ProcessDeviceSearchResponseCore(rspSearch, liveDevice, arpPacket, senderMac, senderIP));
+        }
+
+        /// <summary>
+        /// 设备信息回包：保存设备网络信息；设备尚无 IP 且未手动修改过网络时自动分配 IP
+        /// </summary>
+        private void HandleDeviceInfoResponse(ILiveDevice liveDevice, ArpPacket arpPacket, string senderMac, string senderIP, NovaFrame frame)
+        {
+            var sn = _snToMacMapping.FirstOrDefault(x => x.Value == senderMac).Key;
+            if (sn == null)
+            {
+                NLogHelper.LogWarn(LogModuleType.Arp, $"设备信息回包找不到SN mac={senderMac}");
+                return;
+            }
+
+            var requestState = _deviceInfoRequestStates.GetOrAdd(sn, _ => new DeviceInfoRequestState());
+            var networksInfo = frame.Body.TlvData.ErrorCode == 0 ? frame.Body.TlvData.GetUserData<DeviceNetworksInfo>() : null;
+            if (networksInfo?.Networks == null || networksInfo.Networks.Count == 0)
+            {
+                lock (requestState)
+                {
+                    requestState.Status = DeviceInfoRequestStatus.Failed;
+                }
+                NLogHelper.LogWarn(LogModuleType.Arp, $"设备 {sn} 设备信息回包无效 errorCode={frame.Body.TlvData.ErrorCode}");
+                return;
+            }
+
+            _snToNetworkInfoMapping[sn] = networksInfo;
+            var network = networksInfo.Networks[0];
+            if (!IsUsableDeviceIp(network.Ip) && !network.IsNetworkModified)
+            {
+                lock (requestState)
+                {
+                    if (IsNetworkSettingInFlight(requestState.Status))
+                    {
+                        return;
+                    }
+                    requestState.Status = DeviceInfoRequestStatus.QueuedForNetworkProcessing;
+                }
+                _taskProcessor.Enqueue(() => AllocateIpInNetwork(sn, liveDevice, arpPacket, networksInfo));
+                return;
+            }
+
+            lock (requestState)
+            {
+                requestState.Status = DeviceInfoRequestStatus.Success;
+            }
+            if (IsUsableDeviceIp(network.Ip))
+            {
+                RegisterSearchMacToIp(sn, senderMac, network.Ip);
+            }
+        }
+
+        /// <summary>
+        /// 登记设备 IP，并把新 IP 写回设备
+        /// </summary>
+        private void RegisterSearchMacToIp(string sn, string deviceMac, string ip)
+        {
+            _macToIpMapping[deviceMac] = ip;
+            lock (GetIpOccupationMutationLock(ip))
+            {
+                _ipOccupationInfos[ip] = new IpOccupationInfo { Status = 1, OwnerSn = sn };
+            }
+
+            if (_treeDeviceDic.TryGetValue(sn, out var treeDevice) && treeDevice.DeviceModel.IpAddress != ip)
+            {
+                treeDevice.DeviceModel.IpAddress = ip;
+                _deviceModelChangeCallback?.Invoke(treeDevice.DeviceModel);
+            }
+        }
+
+        /// <summary>
+        /// 在设备所在网卡的网段内挑一个未被占用且 ping 不通的 IP，占用后下发第三包
+        /// </summary>
+        private async Task AllocateIpInNetwork(string sn, ILiveDevice liveDevice, ArpPacket arpPacket, DeviceNetworksInfo networksInfo)
+        {
+            var startUtc = DateTime.UtcNow;
+            var requestState = _deviceInfoRequestStates.GetOrAdd(sn, _ => new DeviceInfoRequestState());
+            var localIp = GetDeviceIPAddress(liveDevice.MacAddress);
+            var subnetMask = GetDeviceSubnetMask(liveDevice.MacAddress);
+            var gateway = GetGatewayIPAddress(liveDevice.MacAddress);
+            if (localIp == null || subnetMask == null || !IsValidSubnetMask(subnetMask))
+            {
+                requestState.Status = DeviceInfoRequestStatus.Failed;
+                NLogHelper.LogWarn(LogModuleType.Arp, $"设备 {sn} 自动分配IP失败：网卡没有IPv4地址或子网掩码");
+                return;
+            }
+
+            var nicMac = FormatMac(liveDevice.MacAddress);
+            var deviceMac = FormatMac(arpPacket.SenderHardwareAddress);
+            int stripe = ComputeAllocationStripeIndex(sn, deviceMac);
+            var stripeLock = GetOrCreateStripeLocks(nicMac)[stripe];
+            string allocatedIp = null;
+            await stripeLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                var candidates = CalculateAllAvailableIPsInSubnet(localIp, subnetMask)
+                    .Where(ip => !ip.Equals(localIp) && (gateway == null || !ip.Equals(gateway)))
+                    .ToList();
+                if (candidates.Count > 0)
+                {
+                    var cursors = GetOrCreateStripeCursors(nicMac);
+                    // Each stripe starts in its own slice of the range, so concurrent devices do
+                    // not all probe the same first addresses.
+                    int start = (candidates.Count * stripe / NetworkIpAllocationStripeCount + cursors[stripe]) % candidates.Count;
+                    for (int i = 0; i < candidates.Count && allocatedIp == null; i++)
+                    {
+                        var candidate = candidates[(start + i) % candidates.Count].ToString();
+                        if (IsIpTakenByOther(sn, candidate))
+                        {
+                            continue;
+                        }
+
+                        if (await PingIPAddress(candidate, 300).ConfigureAwait(false))
+                        {
+                            continue;
+                        }
+
+                        lock (GetIpOccupationMutationLock(candidate))
+                        {
+                            if (IsIpTakenByOther(sn, candidate))
+                            {
+                                continue;
+                            }
+                            _ipOccupationInfos[candidate] = new IpOccupationInfo { Status = 1, OwnerSn = sn };
+                            _hotOccupiedIpCacheExpiry[$"{sn}:{deviceMac}:{candidate}"] = DateTime.UtcNow.AddSeconds(AutoIpAllocationRetryCooldownSeconds);
+                        }
+                        allocatedIp = candidate;
+                        cursors[stripe] = (cursors[stripe] + i + 1) % candidates.Count;
+                    }
+                }
+            }
+            finally
+            {
+                stripeLock.Release();
+            }
+
+            if (allocatedIp == null)
+            {
+                requestState.Status = DeviceInfoRequestStatus.Failed;
+                NLogHelper.LogWarn(LogModuleType.Arp, $"设备 {sn} 自动分配IP失败：网段内没有可用IP");
+                return;
+            }
+
+            _ipAllocationTimingBySn[sn] = new IpAllocationTimingState
+            {
+                TraceId = CreatePerfTraceId("IpAllocation", deviceMac, allocatedIp),
+                StartUtc = startUtc,
+                IpPickMs = (DateTime.UtcNow - startUtc).TotalMilliseconds
+            };
+            var pending = _snToPendingIpAllocationInfos.GetOrAdd(sn, _ => new PendingIpAllocationInfo());
+            pending.AllocatedIp = allocatedIp;
+            pending.OldAllocatedIp = string.Empty;
+
+            var payload = CloneDeviceNetworksInfo(networksInfo);
+            var network = payload.Networks[0];
+            network.Ip = allocatedIp;
+            network.SubnetMask = subnetMask.ToString();
+            network.Gateway = gateway?.ToString() ?? "0.0.0.0";
+            network.Dhcp = 0;
+            NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} 自动分配IP {allocatedIp}");
+            SendNetworkInfoArpRequest(liveDevice, arpPacket.SenderProtocolAddress, arpPacket.SenderHardwareAddress, payload, sn);
+        }
+
+        private bool IsIpTakenByOther(string sn, string ip)
+        {
+            if (_ipOccupationInfos.TryGetValue(ip, out var occupation) && occupation.OwnerSn != sn)
+            {
+                return true;
+            }
+
+            var now = DateTime.UtcNow;
+            foreach (var hot in _hotOccupiedIpCacheExpiry)
+            {
+                if (hot.Value > now && hot.Key.EndsWith(":" + ip, StringComparison.Ordinal) &&
+                    !hot.Key.StartsWith(sn + ":", StringComparison.Ordinal))
+                {
+                    return true;
+                }
+            }
+
+            return _snToMacMapping.Any(pair => pair.Key != sn &&
+                                               _macToIpMapping.TryGetValue(pair.Value, out var otherIp) &&
+                                               otherIp == ip);
+        }
+
+        #endregion
+
+        #region 请求状态辅助
+
+        private static bool IsNetworkSettingInFlight(DeviceInfoRequestStatus status)
+        {
+            return status == DeviceInfoRequestStatus.SettingNetworkInfo ||
+                   status == DeviceInfoRequestStatus.QueuedForNetworkProcessing;
+        }
+
+        private static void ClearNetworkInfoRetryContext(DeviceInfoRequestState requestState)
+        {
+            requestState.NetworkInfoRetryCount = 0;
+            requestState.LastNetworkInfoDstIp = null;
+            requestState.LastNetworkInfoMacAddress = null;
+            requestState.LastNetworkInfoPayload = null;
+        }
+
+        private bool TryGetPendingAllocatedIp(string sn, out string allocatedIp)
+        {
+            allocatedIp = null;
+            if (_snToPendingIpAllocationInfos.TryGetValue(sn, out var pending) && !string.IsNullOrWhiteSpace(pending.AllocatedIp))
+            {
+                allocatedIp = pending.AllocatedIp;
+                return true;
+            }
+
+            return false;
+        }
+
+        private void ClearPendingIpAllocation(string sn)
+        {
+            _snToPendingIpAllocationInfos.TryRemove(sn, out _);
+        }
+
+        /// <summary>
+        /// 结束一次 IP 分配的计时并记录结果；成功时登记新 IP 并释放旧 IP
+        /// </summary>
+        private void CompleteIpAllocationTiming(string sn, string allocatedIp, bool success, string? failReason)
+        {
+            _ipAllocationTimingBySn.TryRemove(sn, out var timing);
+            var elapsedMs = timing == null ? 0 : (DateTime.UtcNow - timing.StartUtc).TotalMilliseconds;
+            NLogHelper.LogInfo(LogModuleType.Arp,
+                $"[Perf][IpAllocation] sn={sn} ip={allocatedIp} success={success} traceId={timing?.TraceId ?? "-"} pickMs={timing?.IpPickMs ?? 0:F0} totalMs={elapsedMs:F0} reason={failReason ?? "-"}");
+
+            if (!success)
+            {
+                return;
+            }
+
+            if (_snToPendingIpAllocationInfos.TryGetValue(sn, out var pending) &&
+                !string.IsNullOrWhiteSpace(pending.OldAllocatedIp) &&
+                pending.OldAllocatedIp != allocatedIp)
+            {
+                lock (GetIpOccupationMutationLock(pending.OldAllocatedIp))
+                {
+                    if (_ipOccupationInfos.TryGetValue(pending.OldAllocatedIp, out var old) && old.OwnerSn == sn)
+                    {
+                        _ipOccupationInfos.TryRemove(pending.OldAllocatedIp, out _);
+                    }
+                }
+            }
+
+            if (_snToMacMapping.TryGetValue(sn, out var deviceMac))
+            {
+                RegisterSearchMacToIp(sn, deviceMac, allocatedIp);
+            }
+        }
+
+        /// <summary>
+        /// 超时巡检：等待设备信息回包或第三包回包超时后计数；第三包在上限内重发
+        /// </summary>
+        private void CheckAndUpdateTimeoutState(string sn)
+        {
+            if (!_deviceInfoRequestStates.TryGetValue(sn, out var requestState))
+            {
+                return;
+            }
+
+            if (requestState.IpSwitchingUntilUtc != DateTime.MinValue && requestState.IpSwitchingUntilUtc <= DateTime.UtcNow)
+            {
+                ClearDeviceIpSwitching(sn, "timeout");
+            }
+
+            lock (requestState)
+            {
+                var elapsed = (DateTime.Now - requestState.SendTime).TotalMilliseconds;
+                if (elapsed < DeviceInfoRequestTimeout)
+                {
+                    return;
+                }
+
+                if (requestState.Status == DeviceInfoRequestStatus.WaitingResponse)
+                {
+                    requestState.TimeoutCount++;
+                    requestState.Status = DeviceInfoRequestStatus.Failed;
+                    NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} 设备信息请求超时（{requestState.TimeoutCount}/{DeviceInfoRequestRetryLimit}）");
+                }
+                else if (requestState.Status == DeviceInfoRequestStatus.SettingNetworkInfo)
+                {
+                    requestState.NetworkInfoRetryCount++;
+                    if (requestState.NetworkInfoRetryCount > NetworkInfoRequestRetryLimit || !TryResendNetworkInfoArpRequest(sn, requestState))
+                    {
+                        requestState.Status = DeviceInfoRequestStatus.Failed;
+                        ClearNetworkInfoRetryContext(requestState);
+                        NLogHelper.LogWarn(LogModuleType.Arp, $"设备 {sn} 网络设置请求超时，停止重发");
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 设备处于未设置IP、且其网络信息未被手动修改过时，需要重新走自动分配
+        /// </summary>
+        private bool ShouldRetryAutoIpAllocationForIpNotSet(string sn)
+        {
+            if (!_treeDeviceDic.TryGetValue(sn, out var treeDevice) || treeDevice.DeviceModel.Status != DeviceStatus.IPNotSet)
+            {
+                return false;
+            }
+
+            return _snToNetworkInfoMapping.TryGetValue(sn, out var networksInfo) &&
+                   networksInfo.Networks != null &&
+                   networksInfo.Networks.Count > 0 &&
+                   !networksInfo.Networks[0].IsNetworkModified;
+        }
+
+        /// <summary>
+        /// 与其他在线设备 IP 冲突时把设备置为 IP 冲突
+        /// </summary>
+        private void ApplyConflictTargetStatusIfNeeded(string sn, string scene)
+        {
+            if (!DeviceManager.Instance.HasIpConflictForDevice(sn))
+            {
+                return;
+            }
+
+            NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} IP冲突，scene={scene}");
+            DeviceManager.Instance.UpdateDeviceStatusInfo(sn, new DeviceUpdateModel(DeviceStatus.IPConflict));
+        }
+
+        /// <summary>
+        /// 按设备 IP 是否在本机网卡网段内更新 IsIpValid
+        /// </summary>
+        private void ApplyInvalidIpStatusIfNeeded(string sn, string scene)
+        {
+            if (!_treeDeviceDic.TryGetValue(sn, out var treeDevice) ||
+                !_snToLiveDeviceMapping.TryGetValue(sn, out var liveDevice) ||
+                liveDevice.MacAddress == null)
+            {
+                return;
+            }
+
+            var deviceModel = treeDevice.DeviceModel;
+            var isValid = IsUsableDeviceIp(deviceModel.IpAddress) && IsInCurrentNetworkRange(deviceModel.IpAddress, liveDevice.MacAddress);
+            if (deviceModel.IsIpValid != isValid)
+            {
+                deviceModel.IsIpValid = isValid;
+                NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} IsIpValid={isValid} ip={deviceModel.IpAddress} scene={scene}");
+                _deviceModelChangeCallback?.Invoke(deviceModel);
+            }
+        }
+
+        /// <summary>
+        /// 搜索回包中设备自报的 IP 优先，其次为 ARP 发送方 IP；都不可用时返回 null
+        /// </summary>
+        private static string? ResolveDeviceSearchReportedIp(DeviceSearchResponseData rspSearch, string senderIP)
+        {
+            if (IsUsableDeviceIp(rspSearch.Ip))
+            {
+                return rspSearch.Ip!.Trim();
+            }
+
+            return IsUsableDeviceIp(senderIP) ? senderIP : null;
+        }
+
+        /// <summary>
+        /// 已知设备的 IP 变化时更新设备（IP 切换期间的 0.0.0.0 忽略）
+        /// </summary>
+        private void TryRefreshExistingDeviceIpFromSearch(TreeDeviceItemModel existingDevice, string sn, string senderMac, string senderIP, DeviceSearchResponseData rspSearch)
+        {
+            if (ShouldIgnoreZeroIpDuringIpSwitching(sn, senderIP))
+            {
+                return;
+            }
+
+            var reportedIp = ResolveDeviceSearchReportedIp(rspSearch, senderIP);
+            if (string.IsNullOrWhiteSpace(reportedIp))
+            {
+                return;
+            }
+
+            _macToIpMapping[senderMac] = reportedIp;
+            if (existingDevice.DeviceModel.IpAddress != reportedIp)
+            {
+                NLogHelper.LogInfo(LogModuleType.Arp, $"设备 {sn} IP 变化 {existingDevice.DeviceModel.IpAddress} -> {reportedIp}");
+                existingDevice.DeviceModel.IpAddress = reportedIp;
+                ClearDeviceIpSwitching(sn, "ipChanged");
+                _deviceModelChangeCallback?.Invoke(existingDevice.DeviceModel);
+            }
+        }
+
+        #endregion
+
+        #region 本机网卡与网段
+
+        private static string NormalizeMac(string mac)
+        {
+            return (mac ?? string.Empty).Replace("-", "").Replace(":", "").ToUpperInvariant();
+        }
+
+        /// <summary>
+        /// 重新读取本机各网卡的 IPv4 地址、子网掩码与网关（按 MAC）
+        /// </summary>
+        private void RefreshNetworkInterfaceConfigCache()
+        {
+            var configs = new Dictionary<string, NetworkInterfaceAddressInfo>(StringComparer.OrdinalIgnoreCase);
+            try
+            {
+                foreach (var ni in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (ni.OperationalStatus != OperationalStatus.Up)
+                    {
+                        continue;
+                    }
+
+                    var mac = NormalizeMac(ni.GetPhysicalAddress()?.ToString());
+                    if (string.IsNullOrEmpty(mac))
+                    {
+                        continue;
+                    }
+
+                    var properties = ni.GetIPProperties();
+                    var unicast = properties.UnicastAddresses.FirstOrDefault(a => a.Address.AddressFamily == AddressFamily.InterNetwork);
+                    if (unicast == null)
+                    {
+                        continue;
+                    }
+
+                    var gateway = properties.GatewayAddresses
+                        .Select(g => g.Address)
+                        .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+                    configs[mac] = new NetworkInterfaceAddressInfo(unicast.Address, unicast.IPv4Mask, gateway);
+                }
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError("读取本机网卡配置失败", ex);
+            }
+
+            lock (_networkInterfaceConfigByMac)
+            {
+                _networkInterfaceConfigByMac.Clear();
+                foreach (var pair in configs)
+                {
+                    _networkInterfaceConfigByMac[pair.Key] = pair.Value;
+                }
+            }
+        }
+
+        private bool TryGetNetworkInterfaceConfigByMac(PhysicalAddress macAddress, out NetworkInterfaceAddressInfo interfaceInfo)
+        {
+            interfaceInfo = null;
+            if (macAddress == null)
+            {
+                return false;
+            }
+
+            var mac = NormalizeMac(macAddress.ToString());
+            lock (_networkInterfaceConfigByMac)
+            {
+                if (_networkInterfaceConfigByMac.TryGetValue(mac, out interfaceInfo))
+                {
+                    return true;
+                }
+            }
+
+            RefreshNetworkInterfaceConfigCache();
+            lock (_networkInterfaceConfigByMac)
+            {
+                return _networkInterfaceConfigByMac.TryGetValue(mac, out interfaceInfo);
+            }
+        }
+
+        private IPAddress GetDeviceSubnetMask(PhysicalAddress macAddress)
+        {
+            return TryGetNetworkInterfaceConfigByMac(macAddress, out var interfaceInfo) ? interfaceInfo?.SubnetMask : null;
+        }
+
+        private static uint ToUInt32(IPAddress ip)
+        {
+            return System.Buffers.Binary.BinaryPrimitives.ReadUInt32BigEndian(ip.GetAddressBytes());
+        }
+
+        private static IPAddress FromUInt32(uint value)
+        {
+            var bytes = new byte[4];
+            System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(bytes, value);
+            return new IPAddress(bytes);
+        }
+
+        /// <summary>
+        /// 网段内的主机地址（不含网络地址与广播地址），最多 65534 个
+        /// </summary>
+        private static List<IPAddress> CalculateAllAvailableIPsInSubnet(IPAddress localIpAddress, IPAddress subnetMask)
+        {
+            var result = new List<IPAddress>();
+            if (!IsValidIPv4(localIpAddress) || !IsValidSubnetMask(subnetMask))
+            {
+                return result;
+            }
+
+            uint mask = ToUInt32(subnetMask);
+            uint network = ToUInt32(localIpAddress) & mask;
+            uint broadcast = network | ~mask;
+            for (uint host = network + 1; host < broadcast && result.Count < 65534; host++)
+            {
+                result.Add(FromUInt32(host));
+            }
+
+            return result;
+        }
+
+        private static bool IsIpInSubnetAvailableHostRange(IPAddress ip, IPAddress localIpAddress, IPAddress subnetMask)
+        {
+            if (!IsValidIPv4(ip) || !IsValidIPv4(localIpAddress) || !IsValidSubnetMask(subnetMask))
+            {
+                return false;
+            }
+
+            uint mask = ToUInt32(subnetMask);
+            uint network = ToUInt32(localIpAddress) & mask;
+            uint broadcast = network | ~mask;
+            uint value = ToUInt32(ip);
+            return (value & mask) == network && value != network && value != broadcast;
+        }
+
+        private bool IsInCurrentNetworkRange(string ipAddress, PhysicalAddress macAddress)
+        {
+            if (!IPAddress.TryParse(ipAddress?.Trim(), out var ip) ||
+                !TryGetNetworkInterfaceConfigByMac(macAddress, out var interfaceInfo) ||
+                interfaceInfo?.IPv4Address == null || interfaceInfo.SubnetMask == null)
+            {
+                return false;
+            }
+
+            return IsIpInSubnetAvailableHostRange(ip, interfaceInfo.IPv4Address, interfaceInfo.SubnetMask);
+        }
+
+        private static bool IsWiredNetworkInterface(NetworkInterfaceType? interfaceType)
+        {
+            return interfaceType is NetworkInterfaceType.Ethernet or NetworkInterfaceType.GigabitEthernet;
+        }
+
+        private static bool IsWirelessNetworkInterface(NetworkInterfaceType? interfaceType)
+        {
+            return interfaceType == NetworkInterfaceType.Wireless80211;
+        }
+
+        private static async Task<bool> PingIPAddress(string ipAddress, int timeoutMilliseconds)
+        {
+            try
+            {
+                using var ping = new Ping();
+                var reply = await ping.SendPingAsync(ipAddress, timeoutMilliseconds).ConfigureAwait(false);
+                return reply.Status == IPStatus.Success;
+            }
+            catch (Exception ex) when (ex is PingException or InvalidOperationException or ArgumentException)
+            {
+                return false;
+            }
+        }
+
+        #endregion
     }
 }

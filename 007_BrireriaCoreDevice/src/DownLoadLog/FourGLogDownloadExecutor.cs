@@ -11,8 +11,9 @@ using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Protocol;
 using Brireria.Core.Device.WebSocketChannel.Model;
-using Brireria.Core.Device.WebSocketChannel.WebSocketMessageRouter;
+using static Brireria.Core.Device.WebSocketChannel.WebSocketMessageRouter;
 using Brireria.Core.TaskCenter;
+using static Brireria.Core.Device.DownLoadLog.DownLoadLog;
 using DeviceManagerType = brireria.Core.Device.DeviceManager;
 
 namespace Brireria.Core.Device.DownLoadLog;

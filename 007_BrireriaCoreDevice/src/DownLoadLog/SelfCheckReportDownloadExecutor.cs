@@ -9,6 +9,7 @@ using brireria.Core.Device.Protocol;
 using Brireria.Core.Device.SelfCheck;
 using Brireria.Core.Device.SelfCheck.Model;
 using Brireria.Core.TaskCenter;
+using static Brireria.Core.Device.DownLoadLog.DownLoadLog;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

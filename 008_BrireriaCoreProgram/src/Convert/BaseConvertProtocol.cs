@@ -13,6 +13,7 @@ using Brireria.Core.Program.Watermark;
 using Brireria.Core.Program.Helper;
 using Brireria.Core.Program.Model.Data;
 using brireria.Core.Device.Model.Device;
+using Brireria.Core.Device.Model.Data;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,6 +4,7 @@ using Brireria.Core.Program.JtProgram;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.JsonModel;
 using brireria.Core.Device.Model.Device;
+using Brireria.Core.Device.Model.Data;
 using brireria.Core.Device.Model.Publish;
 
 namespace Brireria.Core.Program.Convert;

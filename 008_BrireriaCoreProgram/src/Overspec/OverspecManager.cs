@@ -32,6 +32,7 @@ using Config;
 using Brireria.Core.TaskCenter;
 
 using MediaInfo = Brireria.Core.Program.Overspec.DAL.MediaInfo;
+using Helper = Brireria.Base.Utils.Helper;
 
 public class OverspecManager
 {

@@ -149,12 +149,12 @@ namespace Brireria.Core.Program.Publish
             OverspecManager overspecManager = new OverspecManager();
             overspecManager.PicTranscodingProtocolConversion(playlists);
             var des = string.Empty;
-            OverspecHandleResult overspecHandleResult =
+            OverspecManager.OverSpecCode overspecHandleResult =
                 overspecManager.VideoTranscodingProtocolConversion(playlists, deviceModel, cancelToken,
                     progressCallback, ref des);
             // Any transcoding result other than NoOverspec stops the publish. The reason in des
             // goes only to requestCallback, and the method returns true rather than false.
-            if (overspecHandleResult != OverspecHandleResult.NoOverspec)
+            if (overspecHandleResult != OverspecManager.OverSpecCode.Success)
             {
                 if (requestCallback != null)
                 {
@@ -189,10 +189,10 @@ namespace Brireria.Core.Program.Publish
             }
 
             var pageThumbnailList = new List<brireria.Core.Device.Model.Publish.FileInfo>();
-            // isSchedule makes ToJson build the schedule form from all playlists at once.
+            // The schedule overload of ToJson builds the schedule form from all playlists at once.
             // Thumbnails and media are collected into pageThumbnailList and desUnit.
             var planlistData = convertProtocol.ToJson(scheduledData, deviceModel, playlists, ref desUnit, null,
-                pageThumbnailList, isSchedule: true);
+                pageThumbnailList, isPlay: true);
             if (planlistData == null)
             {
                 NLogHelper.LogError(LogModuleType.TaskCenter, "planlistData == null");
@@ -519,12 +519,12 @@ namespace Brireria.Core.Program.Publish
             OverspecManager overspecManager = new OverspecManager();
             overspecManager.PicTranscodingProtocolConversion(new List<PlayListData> { playlistData });
             var des = string.Empty;
-            OverspecHandleResult overspecHandleResult =
+            OverspecManager.OverSpecCode overspecHandleResult =
                 overspecManager.VideoTranscodingProtocolConversion(new List<PlayListData> { playlistData }, deviceModel, cancelToken,
                     progressCallback, ref des);
             // Same as the schedule path: an oversize result is reported through requestCallback,
             // and true is returned without uploading anything.
-            if (overspecHandleResult != OverspecHandleResult.NoOverspec)
+            if (overspecHandleResult != OverspecManager.OverSpecCode.Success)
             {
                 if (requestCallback != null)
                 {
@@ -569,14 +569,14 @@ namespace Brireria.Core.Program.Publish
             // 交规新版本协议
             if (deviceModel.GetIsSupportProtocolDebugging())
             {
-                JtProgram program =
-                    new JtProgram((int)playlistData.Width, (int)playlistData.Height);
+                JtProgram.JtProgram program =
+                    new JtProgram.JtProgram((int)playlistData.Width, (int)playlistData.Height);
 
                 JtTranslatorCode translatorCode = program.ToTrafficModel(playlistData);
                 // The Jt fields are read again from the raw JSON rather than from playlistData, so
                 // the rule and duration edits above do not reach these fields.
                 var jtData = JsonConvert.DeserializeObject<JtPlayListData>(playListJson);
-                if (translatorCode != JtTranslatorCode.Completed || jtData == null)
+                if (translatorCode != JtTranslatorCode.Success || jtData == null)
                 {
                     NLogHelper.LogError(LogModuleType.TaskCenter, $"JtProgram.ToTrafficModel error:{translatorCode}");
                     return false;
@@ -604,11 +604,11 @@ namespace Brireria.Core.Program.Publish
             var programInfoData = new programInfoData
             {
                 uuid = playlistData.Uuid,
-                size = Convert.ToInt64(playlistData.OwnFileSize),
+                size = System.Convert.ToInt64(playlistData.OwnFileSize),
                 duration = playlistData.TotalDuration,
                 programName = playlistData.Name,
-                width = Convert.ToInt32(playlistData.Width),
-                height = Convert.ToInt32(playlistData.Height),
+                width = System.Convert.ToInt32(playlistData.Width),
+                height = System.Convert.ToInt32(playlistData.Height),
                 publishTime = (long)(DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local)).TotalMilliseconds,
                 isSchedule = false,
             };

@@ -83,7 +83,7 @@ namespace Brireria.Core.Program.Publish
                                 DeviceModel? deviceModel = null;
                                 // deviceModel stays null when no device matches the serial, and
                                 // the terminal type then falls back to public screen.
-                                DeviceManager.Instance.QueryDeviceModelsBySn(task.DeviceSn, ref deviceModel);
+                                DeviceManager.Instance.QueryDeviceModelsBySn(task.DeviceSn, out deviceModel);
                                 PublishOperationType operationType = PublishOperationType.FirstPublish;
                                 if (!string.IsNullOrEmpty(task.BatchId))
                                 {

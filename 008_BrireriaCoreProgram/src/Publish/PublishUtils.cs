@@ -1,5 +1,4 @@
 using brireria.Core.Device.Model.Device;
-using brireria.Core.Program.Model.Data;
 using Brireria.Core.TaskCenter;
 using Brireria.Core.Program.Model.Data;
 using System.Windows;

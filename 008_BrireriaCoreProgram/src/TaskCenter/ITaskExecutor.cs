@@ -16,7 +16,7 @@ public interface ITaskExecutor
     /// Maps a stage's own percent onto the whole task: a stage listed in <paramref name="ranges"/>
     /// covers Min..Max of the overall bar; other stages pass their percent through.
     /// </summary>
-    public static double CalculateOverallProgress(CustomTaskStatus status, int progress, Dictionary<CustomTaskStatus, (double Min, double Max)> ranges)
+    public static double CalculateOverallProgress(CustomTaskStatus status, double progress, Dictionary<CustomTaskStatus, (double Min, double Max)> ranges)
     {
         if (ranges == null || !ranges.TryGetValue(status, out var range))
         {

@@ -6,11 +6,9 @@ using Brireria.Base.Uitls;
 using Brireria.Core.Program.DbAccess.Media;
 using Brireria.Core.Program.Helper;
 using Brireria.Core.Program.Model.Data;
-using Brireria.Core.Program.Models.Common;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.Core.Program.Models.JsonModel;
 using Brireria.Core.Program.Models.JsonModel.Office;
-using Brireria.Core.Program.Models.JsonModel.PictureGroup;
 using Brireria.Core.Program.Models.JsonModel.RichText;
 using Brireria.Core.Program.Models.JsonModel.TimerMedia;
 using Brireria.ProgramManager.Models.JsonModel;
@@ -163,27 +161,27 @@ namespace Brireria.Core.ProgramImport.Common
                             {
                                 widgetData.Duration *= 1000;
                             }
-                            if (widgetData.Type == MediaTypeEnum.Image.ToString() ||
-                                widgetData.Type == MediaTypeEnum.Video.ToString() ||
-                                widgetData.Type == MediaTypeEnum.DynamicText.ToString())
+                            if (widgetData.Type == MediaTypeEnum.PICTURE.ToString() ||
+                                widgetData.Type == MediaTypeEnum.VIDEO.ToString() ||
+                                widgetData.Type == MediaTypeEnum.GIF.ToString())
                             {
                                 //绝对路径处理
                                 MediaWidgetRecover(widgetData, mediaStoreDataAccess, mediaList, false);
                             }
-                            else if (widgetData.Type == MediaTypeEnum.PictureGroup.ToString()
-                                     && widgetData.OriginalType == MediaTypeEnum.RichText.ToString())
+                            else if (widgetData.Type == MediaTypeEnum.PICTURE_GROUP.ToString()
+                                     && widgetData.OriginalType == MediaTypeEnum.ARCH_TEXT.ToString())
                             {
                                 // A picture group that began as rich text is turned back into its
                                 // original type rather than split into a container.
                                 ArchTextWidgetRecover(widgetData, mediaList);
                             }
-                            else if (widgetData.Type == MediaTypeEnum.PictureGroup.ToString() ||
-                                     widgetData.Type == MediaTypeEnum.Office.ToString())
+                            else if (widgetData.Type == MediaTypeEnum.PICTURE_GROUP.ToString() ||
+                                     widgetData.Type == MediaTypeEnum.OfficeControl.ToString())
                             {
                                 // For local imports an Office widget stays in place and its images
                                 // are queued, so the picture group split below does not apply to
                                 // it.
-                                if (isLocalImport && widgetData.Type == MediaTypeEnum.Office.ToString())
+                                if (isLocalImport && widgetData.Type == MediaTypeEnum.OfficeControl.ToString())
                                 {
                                     MediaWidgetRecover(widgetData, mediaStoreDataAccess, mediaList, true);
                                     ProcessPictureGroup(widgetData, mediaList);
@@ -198,7 +196,7 @@ namespace Brireria.Core.ProgramImport.Common
                                     containerList.Add(c);
                                 }
                             }
-                            else if (widgetData.Type == MediaTypeEnum.Timer.ToString())
+                            else if (widgetData.Type == MediaTypeEnum.COUNT_TIMER.ToString())
                             {
                                 TimerMedia? media = widgetData.GetMetadata<TimerMedia>();
                                 if (media != null)
@@ -333,7 +331,7 @@ namespace Brireria.Core.ProgramImport.Common
                     desUnit.FileName = desUnit.Name;
                     desUnit.Url = Path.Combine(CommonFolderHelper.OfficeImagesFolder, dir, desUnit.Name);
                     desUnit.DesType = DesUnitType.Office;
-                    desUnit.Type = MediaTypeEnum.PictureGroup.ToString();
+                    desUnit.Type = MediaTypeEnum.PICTURE_GROUP.ToString();
                     mediaList.Add(desUnit);
                     imagePaths.Add(desUnit.Url);
                 }
@@ -369,7 +367,7 @@ namespace Brireria.Core.ProgramImport.Common
             }
 
             // VideoSplit TestCase10: 视频分割重入 - 如果有分割段信息，收集分割后文件用于readback
-            if (widgetData.Type == MediaTypeEnum.Video.ToString())
+            if (widgetData.Type == MediaTypeEnum.VIDEO.ToString())
             {
                 var segments = widgetData.Segments;
                 // A split video queues only its segment files; the method returns early, so the
@@ -503,7 +501,7 @@ namespace Brireria.Core.ProgramImport.Common
                         desUnit.Name = imageItem.DataSource;
                         desUnit.FileName = imageItem.DataSource;
                         desUnit.Url = CommonFolderHelper.GetMediaPath(Path.GetFileName(desUnit.FileName));
-                        desUnit.Type = MediaTypeEnum.Image.ToString();
+                        desUnit.Type = MediaTypeEnum.PICTURE.ToString();
                         // Each image is given the whole widget's FileSize, not a size of its own.
                         desUnit.Size = widgetData.FileSize;
                         mediaList.Add(desUnit);
@@ -554,7 +552,7 @@ namespace Brireria.Core.ProgramImport.Common
                     string path = Path.GetFileName(imageItem.DataSource);
                     // 获取待下载文件的本地存储路径
                     string localPath = CommonFolderHelper.GetCachePath(path,
-                        Path.Combine(MediaTypeEnum.PictureGroup.ToString(), playList.Uuid?.ToString() ?? ""));
+                        Path.Combine(MediaTypeEnum.PICTURE_GROUP.ToString(), playList.Uuid?.ToString() ?? ""));
 
                     // 如果当前图片文件不存在，且当前位置不存在，则添加待下载文件
                     if (!File.Exists(imageItem.OriginalDataSource) && !File.Exists(localPath))
@@ -563,7 +561,7 @@ namespace Brireria.Core.ProgramImport.Common
                         desUnit.Name = imageItem.DataSource;
                         desUnit.FileName = imageItem.DataSource;
                         desUnit.Url = localPath;
-                        desUnit.Type = MediaTypeEnum.PictureGroup.ToString();
+                        desUnit.Type = MediaTypeEnum.PICTURE_GROUP.ToString();
                         desUnit.Size = widgetData.FileSize;
                         mediaList.Add(desUnit);
                         imageItem.OriginalDataSource = desUnit.Url;
@@ -583,7 +581,7 @@ namespace Brireria.Core.ProgramImport.Common
                     // Child names are the group name plus an index, for example "Group0",
                     // "Group1".
                     childWidget.Name = $"{widgetData.Name}{i++}";
-                    childWidget.Type = MediaTypeEnum.Image.ToString();
+                    childWidget.Type = MediaTypeEnum.PICTURE.ToString();
                     childWidget.DataSource = imageItem.DataSource;
                     childWidget.OriginalDataSource = imageItem.OriginalDataSource;
                     childWidget.Duration = imageItem.Duration;

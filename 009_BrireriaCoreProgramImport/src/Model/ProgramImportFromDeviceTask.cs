@@ -1,18 +1,7 @@
-using Config.Helper;
-using Core.Device.Common;
 using Brireria.Base.Log;
-using Brireria.Base.Network.DataActive.SendMessage;
 using Brireria.Base.Uitls.Models;
-using Brireria.Core.Device.Manager;
-using Brireria.Core.Program.Common;
-using Brireria.Core.Program.DataManager.TtmpManager;
-using Brireria.Core.Program.Manager;
 using Brireria.Core.Program.Model.Data;
-using Brireria.Core.Program.Models.Common;
 using Brireria.Core.ProgramImport.Common;
-using Brireria.Core.ProgramImport.Model.Event;
-using Brireria.Core.ProgramImport.Models;
-using Brireria.Core.TaskCenter.Common;
 using System;
 
 namespace Brireria.Core.ProgramImport.Model

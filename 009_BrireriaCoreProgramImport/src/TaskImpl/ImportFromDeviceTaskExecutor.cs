@@ -542,7 +542,7 @@ public class ImportFromDeviceTaskExecutor
             // the split directory name anywhere, ignoring case.
             if (!string.IsNullOrWhiteSpace(desUnit.FileName) && !string.IsNullOrWhiteSpace(desUnit.Url))
             {
-                string splitPath = CommonFolderHelper.GetVideoSplitPath(desUnit.FileName);
+                string splitPath = CommonFolderHelper.GetVideoSplitPath(desUnit.FileName, false);
                 bool isSplitSegment = desUnit.Url.Equals(splitPath, StringComparison.OrdinalIgnoreCase) ||
                                      desUnit.Url.Contains(VideoSplitFileDirectoryName, StringComparison.OrdinalIgnoreCase);
 

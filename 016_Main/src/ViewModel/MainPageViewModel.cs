@@ -316,8 +316,8 @@ namespace Main.ViewModel
         {
             var currentLanguage = CommonAppConfig.AppCurrentLanguage;
             
-            // 如果是中文或跟随系统，使用标准方式
-            if (currentLanguage == LanguageType.SystemLanguage || currentLanguage == LanguageType.CHS)
+            // 如果是中文，使用标准方式
+            if (currentLanguage == LanguageType.ZH)
             {
                 return ResourceDictionaryManager.GetResource(resourceKey);
             }

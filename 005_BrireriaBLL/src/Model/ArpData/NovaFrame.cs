@@ -359,6 +359,11 @@ public static class NovaAesEncryption
 /// </summary>
 public class NovaFrame
 {
+    /// <summary>
+    /// 命令码（见 <see cref="NovaCommandCode"/>）
+    /// </summary>
+    public uint Command { get; set; }
+
     public NovaFrameBody Body { get; set; } = new NovaFrameBody();
 }
 

@@ -5,14 +5,9 @@ global using System.Text;
 global using System.Threading.Tasks;
 global using brireria.Core.Device.Control;
 global using brireria.Core.Device.Model.Device;
-global using brireria.Core.Device.Model.JTTraffic;
 global using brireria.Core.Device.Model.Protocol;
-using Brireria.Base.Uitls.Json;
-using Brireria.Base.Uitls.Log;
-using Brireria.Core.Device.Control.Protocols.JtCommand.Model;
 using Brireria.Core.Device.Model.JTTraffic;
 using Brireria.Core.Device.Program;
-using static Brireria.Core.Device.Model.JTTraffic.JtFunctionCallback;
  
 
 namespace Brireria.Core.Device.Control.JTTraffic

@@ -50,6 +50,14 @@ namespace brireria.Core.Device.Control.Publish
     }
 
 
+    /// <summary>
+    /// 节目发布
+    /// </summary>
+    public interface IPublishRepository
+    {
+        void Publish(ProgressCallback progressCallback, RequestCallback requestCallback, List<FileDetailInfo> fileDetailInfos, BasePublishRequest basePublishRequest, CancellationTokenSource? cancellationTokenSource = null);
+    }
+
     static class PublishRepositoryFactory
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Brireria.Base.Log;
 using Brireria.Base.Uitls.Models;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.JsonModel.WeatherMedia;
-using Brireria.Core.Program.Util.PlayerTranslateTool.Dto.Base;
 
 namespace Brireria.Core.Program.JtProgram.MediaWidget;
 

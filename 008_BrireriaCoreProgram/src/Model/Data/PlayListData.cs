@@ -143,7 +143,7 @@ public class PlayListData : ViewModelBase
 
     private string _ownFileSize;
     /// <summary>
-    /// Size of the media files the program uses, formatted for display.
+    /// Size in bytes of the media files the program uses (as text).
     /// </summary>
     [JsonIgnore]
     public string OwnFileSize
@@ -155,7 +155,7 @@ public class PlayListData : ViewModelBase
     /// <summary>
     /// Sum of the sizes of the existing files the widgets of <paramref name="data"/> point at, in bytes.
     /// </summary>
-    public decimal GetOwnFileSize(PlayListData data)
+    public long GetOwnFileSize(PlayListData data)
     {
         var files = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var scene in data?.SceneItems ?? [])
@@ -169,11 +169,11 @@ public class PlayListData : ViewModelBase
                 }
             }
         }
-        return files.Sum(f => (decimal)new System.IO.FileInfo(f).Length);
+        return files.Sum(f => new System.IO.FileInfo(f).Length);
     }
 
     public void UpdateOwnFileSize()
     {
-        OwnFileSize = ByteConverter.FormatBytes((long)GetOwnFileSize(this));
+        OwnFileSize = GetOwnFileSize(this).ToString();
     }
 }

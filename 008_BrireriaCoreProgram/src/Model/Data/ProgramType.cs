@@ -15,4 +15,9 @@ namespace Brireria.Core.Program.Model.Data
         /// </summary>
         JtProgram
     }
+
+    public static class ProgramTypeExtensions
+    {
+        public static bool IsJtProgram(this ProgramType programType) => programType == ProgramType.JtProgram;
+    }
 }

@@ -18,6 +18,21 @@ public class SceneData : ViewModelBase
 
     public int Id { get; set; }
 
+    public string Name { get; set; }
+
+    /// <summary>
+    /// "PAGE" for pages sent to the terminal.
+    /// </summary>
+    public string Type { get; set; }
+
+    public bool Enable { get; set; } = true;
+
+    public string BackgroundColor { get; set; }
+
+    public string BackgroundDrawable { get; set; }
+
+    public string BackgroundMusic { get; set; }
+
     public PageData Page { get; set; } = new();
 
     public string Rules { get; set; } = "TIMES";

@@ -8,5 +8,5 @@ public class Animation
 {
     public int Type { get; set; }
 
-    public int Duration { get; set; }
+    public long Duration { get; set; }
 }

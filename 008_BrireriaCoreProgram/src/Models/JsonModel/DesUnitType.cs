@@ -13,5 +13,25 @@ public enum DesUnitType
     /// <summary>
     /// 只导入
     /// </summary>
-    OnlyImport
+    OnlyImport,
+
+    /// <summary>
+    /// 办公文档图片
+    /// </summary>
+    Office,
+
+    /// <summary>
+    /// 合并的视频分段
+    /// </summary>
+    Combination,
+
+    /// <summary>
+    /// 本地文件夹
+    /// </summary>
+    LocalFolder,
+
+    /// <summary>
+    /// 其他
+    /// </summary>
+    Other
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using NodaTime;
-using Brireria.Base.Uitls.Json;
 using System.Runtime.Serialization;
 using Brireria.Base.Uitls.Models;
 

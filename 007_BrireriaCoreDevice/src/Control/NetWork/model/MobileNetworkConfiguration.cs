@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using Brireria.Base.Uitls.Json;
 using Brireria.Base.Uitls.Models;
 
 namespace Brireria.Core.Device.Control.NetWork.model

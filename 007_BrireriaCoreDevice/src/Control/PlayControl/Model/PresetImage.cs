@@ -1,7 +1,5 @@
 using NodaTime;
-using Brireria.Base.Uitls.Json;
 using Newtonsoft.Json;
-using Brireria.Base.Uitls.Log;
 
 namespace Brireria.Core.Device.Control.PlayControl.Model
 {

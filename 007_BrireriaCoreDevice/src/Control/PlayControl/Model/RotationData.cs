@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using NodaTime;
-using Brireria.Base.Uitls.Json;
 
 namespace Brireria.Core.Device.Control.PlayControl.Model
 {

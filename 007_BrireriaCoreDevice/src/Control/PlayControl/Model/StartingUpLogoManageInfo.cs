@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using NodaTime;
-using Brireria.Base.Uitls.Json;
 using Brireria.Base.Uitls.Models;
 
 namespace Brireria.Core.Device.Control.PlayControl.Model

@@ -1,8 +1,6 @@
 using System.Windows.Media;
 using Newtonsoft.Json;
 using Brireria.Base.Network.WebSocket;
-using Brireria.Base.Utils.Resource;
-using Brireria.Base.Utils.Color;
 namespace Brireria.Core.Device.WebSocketChannel.Model.Peripheral
 {
     /// <summary>

@@ -37,7 +37,7 @@ public class RichTextContent
 {
     public List<TextAttribute> TextAttributes { get; set; } = new();
 
-    public List<Line> Lines { get; set; } = new();
+    public List<Paragraph> Paragraphs { get; set; } = new();
 
     public DisplayStyle DisplayStyle { get; set; }
 
@@ -92,6 +92,20 @@ public class CustomFont
     public CustomFontStyle Style { get; set; }
 
     public bool IsUnderline { get; set; }
+}
+
+/// <summary>
+/// A paragraph: its lines, alignment ("LEFT", "CENTER", ...) and background.
+/// </summary>
+public class Paragraph
+{
+    public string BackgroundColor { get; set; }
+
+    public string HorizontalAlignment { get; set; }
+
+    public VTextAlignment VerticalAlignment { get; set; }
+
+    public List<Line> Lines { get; set; } = new();
 }
 
 /// <summary>

@@ -66,7 +66,7 @@ namespace Brireria.UI.Program.Models
                     // 如果是默认字体，根据语言返回相应名称
                     if (this.FontFamilyName == Brireria.Core.Program.Helper.CustomFontManager.DefaultFontName)
                     {
-                        return Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.SIMPLE_CHINESE ? "默认字体" : "Default Font";
+                        return Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.ZH ? "默认字体" : "Default Font";
                     }
                     return this._fontDisplayName;
                 }
@@ -86,7 +86,7 @@ namespace Brireria.UI.Program.Models
                         if (this.FontFamilyName == Brireria.Core.Program.Helper.CustomFontManager.DefaultFontName)
                         {
                             // 根据当前应用语言返回相应的默认字体名称
-                            if (Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.SIMPLE_CHINESE)
+                            if (Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.ZH)
                             {
                                 result = "默认字体";
                             }
@@ -138,7 +138,7 @@ namespace Brireria.UI.Program.Models
                                         // With an English UI, a localized name that contains CJK
                                         // ideographs is not used, and the stored name is kept
                                         // instead.
-                                        bool shouldSkipChineseName = Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.ENGLISH &&
+                                        bool shouldSkipChineseName = Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.EN &&
                                                                     containsChinese;
                                         if (!shouldSkipChineseName)
                                         {
@@ -147,7 +147,7 @@ namespace Brireria.UI.Program.Models
                                         // 对于英文语言，如果中文名称被跳过，result保持为fallback（即_fontFamilyName）
                                     }
                                 }
-                                else if (Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.SIMPLE_CHINESE)
+                                else if (Config.CommonAppConfig.AppCurrentLanguage == Config.LanguageType.ZH)
                                 {
                                     // 只有当当前语言是中文时才回退到中文名称
                                     // 寻找简体中文（zh）相关的名称，避免使用fallback（FontFamilyName）

@@ -50,8 +50,8 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
         public RegularContentItem(string Key, int UnitIdx, string UnitStr, double Compensation, List<string> dataVs = null, string displayBit = null)
         {
             this.Key = Key;
-            this.UnitIdx = UnitIdx;
-            this.UnitStr = UnitStr;
+            this.Type = UnitIdx;
+            this.Unit = UnitStr;
             this.Compensation = Compensation;
             this.DataVs = dataVs;
             this.DisplayBit = displayBit;
@@ -60,11 +60,14 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
         [JsonProperty("key")]
         public string Key { get; set; }
 
-        [JsonProperty("unitIdx")]
-        public int UnitIdx { get; set; }
+        /// <summary>
+        /// Index of the unit among the units of the reading (for temperature 0 ℃, 1 ℉).
+        /// </summary>
+        [JsonProperty("type")]
+        public int Type { get; set; }
 
-        [JsonProperty("unitStr")]
-        public string UnitStr { get; set; }
+        [JsonProperty("unit")]
+        public string Unit { get; set; }
 
         [JsonProperty("compensation")]
         public double Compensation { get; set; }

@@ -1,0 +1,15 @@
+using System;
+using brireria.Core.Device.Control.ColorTemperature.Model;
+using brireria.Core.Device.Model.Protocol;
+
+namespace brireria.Core.Device.Control.ColorTemperature;
+
+/// <summary>
+/// 色温控制
+/// </summary>
+public interface IColorTemperatureRepository
+{
+    void GetColorTemperatureRange(Action<ResultData<ColorTemperatureDataRange>>? onResult);
+    void GetColorTemperature(Action<ResultData<ColorTemperatureData>>? onResult);
+    void SetColorTemperature(ColorTemperatureData obj, Action<ResultData<ColorTemperatureData>>? onResult);
+}

@@ -1,0 +1,11 @@
+namespace brireria.Core.Device.Control.PlayControl.Model
+{
+    /// <summary>
+    /// 渲染类型
+    /// </summary>
+    public enum RenderType
+    {
+        SurfaceView,
+        OpenGL
+    }
+}

@@ -1,5 +1,0 @@
-namespace Brireria.Core.Program.Model.Data;
-
-public class PageInfo
-{
-}

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+
+namespace Brireria.Core.Program.Models.JsonModel.AnalogClockMedia
+{
+    /// <summary>
+    /// Metadata of an analog clock: the dial and hand images (file names in BackgroundImgPath),
+    /// its time zone and GMT offset.
+    /// </summary>
+    public class AnalogClock
+    {
+        /// <summary>
+        /// Folder of the clock images shipped with the program.
+        /// </summary>
+        public static string BackgroundImgPath { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "AnalogClock");
+
+        public ClockImage Background { get; set; } = new();
+
+        public ClockImage HourHand { get; set; } = new();
+
+        public ClockImage MinuteHand { get; set; } = new();
+
+        public ClockImage SecondHand { get; set; } = new();
+
+        public string TimeZone { get; set; }
+
+        public string Gmt { get; set; }
+    }
+
+    public class ClockImage
+    {
+        public string Drawable { get; set; }
+    }
+}

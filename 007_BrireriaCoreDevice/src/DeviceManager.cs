@@ -108,7 +108,7 @@ namespace brireria.Core.Device
             // 停止 IP 验证处理器
             try
             {
-                _ipValidationProcessor.StopAsync(finishRemainingTasks: false).Wait(2000);
+                _ipValidationProcessor.StopAsync(waitForCompletion: false).Wait(2000);
             }
             catch { }
             try
@@ -2139,7 +2139,7 @@ namespace brireria.Core.Device
         private void TcpConnectStatusRefresh(string sn, Brireria.Core.Device.Util.TcpConnectErrorCode tcpConnectError, Brireria.Core.Device.Util.LoginType loginType)
         {
             var updateModel = new brireria.Core.Device.Model.Device.DeviceUpdateModel();
-            if (loginType == Brireria.Core.Device.Util.LoginType.BusinessLogic)
+            if (loginType == Brireria.Core.Device.Util.LoginType.Screen)
             {
                 updateModel.IsBizLogicConnected = tcpConnectError == Brireria.Core.Device.Util.TcpConnectErrorCode.Success;
             }

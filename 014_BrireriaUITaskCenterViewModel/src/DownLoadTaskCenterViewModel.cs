@@ -24,7 +24,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Brireria.Base.Log;
 using Brireria.Base.Uitls.Models;
-using Brireria.UI.TaskCenter.Model;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Threading;
@@ -283,7 +282,7 @@ public class DownLoadTaskCenterViewModel : ViewModelBase
         }
 
         // Deletion is tracked before removal; single retry and cancel are not tracked here.
-        TrackTaskCentre(TaskCentreOperationType.DeleteTask);
+        TrackTaskCentre(TaskCentreOperationType.DeleteSingleTask);
         DownloadTaskManager.GetInstance().RemoveTask(task);
     }
 

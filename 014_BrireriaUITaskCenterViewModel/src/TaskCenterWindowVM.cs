@@ -4,7 +4,7 @@ using Brireria.Base.TrackingPoint.Models.Properties;
 using Brireria.Base.TrackingPoint;
 using Brireria.Base.Utils.Helper;
 using Brireria.Base.Log;
-using Commands;
+using Config;
 using Brireria.Core.TaskCenter;
 using Newtonsoft.Json;
 using Brireria.Base.Uitls.Models;
@@ -32,6 +32,7 @@ namespace Brireria.UI.TaskCenter.ViewModel
     public class TaskCenterViewModel : ViewModelBase
     {
         private const string TaskCenterPopupTraceKeyword = "[TaskCenterPopupTrace]";
+        public const string TaskTraceKeyword = TaskCenterPopupTraceKeyword;
 
         /// <summary>
         /// 当前TAB
@@ -165,7 +166,7 @@ namespace Brireria.UI.TaskCenter.ViewModel
 
             OnAllTasksCollectionBind();
 
-            MessageCenter.Instance.Subscribe(MessageType.TaskCenterSwitchTabMessage, OnTaskCenterSwitchTabAction);
+            MessageCenter.Instance.Subscribe(MessageType.TASK_CENTER_SWITCH_TAB_MESSAGE, OnTaskCenterSwitchTabAction);
         }
 
         /// <summary>
@@ -174,7 +175,7 @@ namespace Brireria.UI.TaskCenter.ViewModel
         /// </summary>
         ~TaskCenterViewModel()
         {
-            MessageCenter.Instance.Unsubscribe(MessageType.TaskCenterSwitchTabMessage, OnTaskCenterSwitchTabAction);
+            MessageCenter.Instance.Unsubscribe(MessageType.TASK_CENTER_SWITCH_TAB_MESSAGE, OnTaskCenterSwitchTabAction);
         }
 
         private void OnTaskCenterSwitchTabAction(object sender, MessageEventArgs message)
@@ -366,8 +367,8 @@ namespace Brireria.UI.TaskCenter.ViewModel
             if (CurrentTab == (int)TableItemIndex.Running || CurrentTab == (int)TableItemIndex.All)
             {
                 var operationType = CurrentTab == (int)TableItemIndex.Running
-                    ? TaskCentreOperationType.RunningTabCancelTask
-                    : TaskCentreOperationType.AllTabCancelTask;
+                    ? TaskCentreOperationType.CancelAllRunning
+                    : TaskCentreOperationType.CancelAll;
 
                 TrackTaskCentre(operationType);
                 // Cancels every task the Running view currently shows, even when started from the
@@ -398,8 +399,8 @@ namespace Brireria.UI.TaskCenter.ViewModel
             if (CurrentTab == (int)TableItemIndex.Failed || CurrentTab == (int)TableItemIndex.All)
             {
                 var operationType = CurrentTab == (int)TableItemIndex.Failed
-                    ? TaskCentreOperationType.FailedTabRetryTask
-                    : TaskCentreOperationType.AllTabRetryTask;
+                    ? TaskCentreOperationType.RetryAllFailed
+                    : TaskCentreOperationType.RetryAll;
 
                 TrackTaskCentre(operationType);
                 // Retries only what the Failed view shows, even when started from the All tab.
@@ -429,19 +430,19 @@ namespace Brireria.UI.TaskCenter.ViewModel
         {
             if (CurrentTab == (int)TableItemIndex.Failed)
             {
-                TrackTaskCentre(TaskCentreOperationType.FailedTabDeleteTask);
+                TrackTaskCentre(TaskCentreOperationType.ClearAllFailed);
                 // ClearAllCompleteFromView still filters to Failed or Complete, so in the All view
                 // running tasks are never deleted.
                 ClearAllCompleteFromView(FailedTasksView);
             }
             else if (CurrentTab == (int)TableItemIndex.Completed)
             {
-                TrackTaskCentre(TaskCentreOperationType.CompletedTabDeleteTask);
+                TrackTaskCentre(TaskCentreOperationType.ClearAllCompleted);
                 ClearAllCompleteFromView(CompletedTasksView);
             }
             else if (CurrentTab == (int)TableItemIndex.All)
             {
-                TrackTaskCentre(TaskCentreOperationType.AllTabDeleteTask);
+                TrackTaskCentre(TaskCentreOperationType.ClearAll);
                 ClearAllCompleteFromView(AllTasksView);
             }
         }
@@ -453,7 +454,7 @@ namespace Brireria.UI.TaskCenter.ViewModel
         {
             if (parameter is TaskMetadata metadata)
             {
-                TrackTaskCentre(TaskCentreOperationType.TaskCenterDeleteTask);
+                TrackTaskCentre(TaskCentreOperationType.DeleteSingleTask);
                 PublichTaskManager.GetInstance().RemoveTask(metadata);
             }
         }
@@ -491,7 +492,7 @@ namespace Brireria.UI.TaskCenter.ViewModel
         {
             // Records an All-tab delete and clears from the All view, the same as
             // DeleteAllTaskCommand on the All tab.
-            TrackTaskCentre(TaskCentreOperationType.AllTabDeleteTask);
+            TrackTaskCentre(TaskCentreOperationType.ClearAll);
             ClearAllCompleteFromView(AllTasksView);
         }
 
@@ -608,12 +609,12 @@ namespace Brireria.UI.TaskCenter.ViewModel
 
         public static void TrackViewPublishCenter()
         {
-            TrackTaskCentre(TaskCentreOperationType.View);
+            TrackTaskCentre(TaskCentreOperationType.ViewPublishCenter);
         }
 
         public static void TrackClickPublishCenter()
         {
-            TrackTaskCentre(TaskCentreOperationType.Click);
+            TrackTaskCentre(TaskCentreOperationType.ClickPublishCenter);
         }
 
         /// <summary>
@@ -634,10 +635,10 @@ namespace Brireria.UI.TaskCenter.ViewModel
         {
             TaskCentreOperationType? operationType = tab switch
             {
-                TableItemIndex.All => TaskCentreOperationType.AllTabClick,
-                TableItemIndex.Running => TaskCentreOperationType.RunningTabClick,
-                TableItemIndex.Failed => TaskCentreOperationType.FailedTabClick,
-                TableItemIndex.Completed => TaskCentreOperationType.CompletedTabClick,
+                TableItemIndex.All => TaskCentreOperationType.ClickTabAll,
+                TableItemIndex.Running => TaskCentreOperationType.ClickTabRunning,
+                TableItemIndex.Failed => TaskCentreOperationType.ClickTabFailed,
+                TableItemIndex.Completed => TaskCentreOperationType.ClickTabCompleted,
                 _ => null,
             };
 
@@ -655,5 +656,29 @@ namespace Brireria.UI.TaskCenter.ViewModel
         Running,
         Failed,
         Completed,
+        /// <summary>
+        /// 打开下载任务中心
+        /// </summary>
+        Download,
+        ALL = All,
+        FAILED = Failed,
+        Failure = Failed,
+        SUCCESS = Completed,
+        Publishing = Running,
+        DownLoadTask = Download,
+        DownLoadTable = Download,
+    }
+
+    /// <summary>
+    /// 任务中心按钮上的提示点：无、成功（绿）、失败（红）
+    /// </summary>
+    public enum TaskCenterTipType
+    {
+        None = 0,
+        SuccessTaskTip,
+        FailureTaskTip,
+        NONE = None,
+        SUCCESS = SuccessTaskTip,
+        FAILED = FailureTaskTip,
     }
 }

@@ -276,7 +276,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         CommonAppConfig.SetIsShowTestNode(!result.Contains("geo."));
         // This is a synchronous HTTP call. It must stay off the UI thread; OnLoaded calls it only
         // inside TaskAsyncHelper.RunAsync.
-        var httpResult = HttpsProtocol.Instance.Get<NodeResultData<Data>>(result);
+        var httpResult = HttpsProtocol.Instance.Get<NodeResultData<Data>>(CommonRequestUrl.Rebase(result));
         // Every level of the node response is checked for null. A missing level leaves the
         // previous CommonUrl values untouched and reports false.
         if (httpResult.IsSuccess && httpResult.Data != null &&

@@ -22,13 +22,9 @@ using System.Threading;
 using NetworkInterface = System.Net.NetworkInformation.NetworkInterface;
 using AddressFamily = System.Net.Sockets.AddressFamily;
 using LogModuleType = Brireria.Base.Log.LogModuleType;
-using System.Windows;
 using Brireria.Base;
-using System.Threading.Channels;
-using System.Runtime.InteropServices;
 using Brireria.Core.Device.Model.Device;
 using System.Net.Sockets;
-using brireria.Core.Device.Model.HubProtocol;
 namespace Brireria.Bll.Device
 {
     /// <summary>
@@ -121,12 +117,12 @@ namespace Brireria.Bll.Device
         }
 
         /// <summary>
-        /// A new request may be sent only from None or Failed. Any in-flight or finished state
+        /// A new request may be sent only from NotSent or Failed. Any in-flight or finished state
         /// blocks a duplicate send.
         /// </summary>
         private static bool CanSendDeviceInfoRequestAfterStateRecheck(DeviceInfoRequestStatus status)
         {
-            return (status == DeviceInfoRequestStatus.None || status == DeviceInfoRequestStatus.Failed);
+            return (status == DeviceInfoRequestStatus.NotSent || status == DeviceInfoRequestStatus.Failed);
         }
 
         /// <summary>

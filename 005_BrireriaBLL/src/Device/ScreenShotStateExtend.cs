@@ -15,7 +15,7 @@ namespace Brireria.Bll.Device
         public static ImageSource ConvertToImage(this ScreenShotState screenShotState)
         {
             // Each case returns the image from the resource dictionary, so it must hold these
-            // keys. Any state not listed, including LocalScreenShot and Snapshot, returns null,
+            // keys. Any state not listed, including ScreenShot and ManualScreenShot, returns null,
             // and callers must handle a null image.
             switch (screenShotState)
             {
@@ -52,10 +52,10 @@ namespace Brireria.Bll.Device
         /// <param name="screenShotState"> 屏幕截图状态</param>
         public static bool IsDisplayScreenShot(this ScreenShotState screenShotState)
         {
-            // True only for LocalScreenShot and Snapshot. These are exactly the states
+            // True only for ManualScreenShot and ScreenShot. These are exactly the states
             // ConvertToImage returns null for, so a real screenshot is shown instead of an icon.
-            return screenShotState == ScreenShotState.LocalScreenShot
-                || screenShotState == ScreenShotState.Snapshot;
+            return screenShotState == ScreenShotState.ManualScreenShot
+                || screenShotState == ScreenShotState.ScreenShot;
         }
 
         /// <summary>
@@ -66,8 +66,8 @@ namespace Brireria.Bll.Device
         {
             // Same test as IsDisplayScreenShot. If one set of states changes, the other must
             // change to match.
-            return screenShotState == ScreenShotState.Snapshot
-                || screenShotState == ScreenShotState.LocalScreenShot;
+            return screenShotState == ScreenShotState.ScreenShot
+                || screenShotState == ScreenShotState.ManualScreenShot;
         }
     }
 }

@@ -16,6 +16,7 @@ using Brireria.Core.Device.Control.NetWork.model;
 using brireria.Core.Device.Control.TimeManager;
 using Brireria.Core.Device.Control.TimeManager.Model;
 using TimeZoneInfo = Brireria.Core.Device.Control.TimeManager.Model.TimeZoneInfo;
+using Source = brireria.Core.Device.Control.CommonModel.Source;
 
 namespace Brireria.Bll.Device
 {

@@ -958,7 +958,7 @@ namespace Brireria.Bll.OldVersionUpgrade
             playListData.SceneItems.Clear();
             foreach (var scene in oldPageItem)
             {
-                scene.Duration = ProgramUtils.GetTotalDurationBySceneItem(scene);
+                scene.Duration = Utils.GetTotalDurationBySceneItem(scene);
                 playListData.SceneItems.Add(scene);
 
                 // CheckDiscountedMedia runs after CheckDiscountedProgram, so a container with a

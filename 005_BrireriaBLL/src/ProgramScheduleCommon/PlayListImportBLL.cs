@@ -169,7 +169,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
                     double fileContribution = (fileCopyProgress / 100.0) * copyProgressWeight;
                     currentProgress = (i * copyProgressWeight) + fileContribution;
                     updateFileProgress?.Invoke(currentProgress);
-                }, CancellationToken.None) != ImportErrorCode.Success)
+                }, CancellationToken.None) != ResultStatus.Success)
                 {
                     NLogHelper.LogError("CopyFileToDesPath failed");
                     return (false, null);

@@ -106,7 +106,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
             }
             // With isPlay, 35 marks the end of transcoding and protocol work; otherwise the shared
             // progress table supplies the value.
-            updateProgress?.Invoke(ProgressStatus.ProtocolProcessing, isPlay ? 35 : (int)CalculateOverallProgress(ProgressStatus.ProtocolProcessing), "");
+            updateProgress?.Invoke(ProgressStatus.ProtocolProcessing, isPlay ? 35 : (int)CalculateOverallProgress(ProgressStatus.ProtocolProcessing, 100), "");
 
             // 复制出媒体文件
             var exportErrorCode = ExportErrorCode.Success;
@@ -185,7 +185,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
             // does not stall.
             if (mediaList == null || mediaList.Count == 0)
             {
-                var progress = isPlay ? 95 : (int)CalculateOverallProgress(ProgressStatus.MediaCopy);
+                var progress = isPlay ? 95 : (int)CalculateOverallProgress(ProgressStatus.MediaCopy, 100);
                 updateProgress?.Invoke(ProgressStatus.MediaCopy, progress, "");
                 return true;
             }

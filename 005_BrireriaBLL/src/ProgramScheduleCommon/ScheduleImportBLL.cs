@@ -168,7 +168,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
                     currentProgress = (i * copyProgressWeight) + fileWeight;
                     updateFileProgress?.Invoke(currentProgress);
                 });
-                if (resultState != CopyFileState.Success)
+                if (resultState != ResultStatus.Success)
                 {
                     NLogHelper.LogError($"CopyFileToDesPath failed");
                     return false;

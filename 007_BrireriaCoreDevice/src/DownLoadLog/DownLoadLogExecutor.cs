@@ -1,5 +1,6 @@
 using Brireria.Base.Log;
 using Brireria.Core.TaskCenter;
+using Helper = Brireria.Base.Utils.Helper;
 
 namespace Brireria.Core.Device.DownLoadLog
 {
@@ -29,7 +30,7 @@ namespace Brireria.Core.Device.DownLoadLog
             var item = new DownLoadLog();
             // The callbacks may run after this call returns, so flag alone does not tell whether a
             // result was already reported.
-            var flag = item.DownLoadingLogNew(task.TaskId, task.DeviceSn, task.Cts, onStateChanged: (taskStatus, progress) =>
+            var flag = item.DownLoadingLogNew(task.TaskId, task.DeviceSn, task.Cts, progressCallback: (taskStatus, progress) =>
             {
                 // Once cancelled, progress updates are dropped so a late callback cannot overwrite
                 // the cancelled state.
@@ -40,7 +41,7 @@ namespace Brireria.Core.Device.DownLoadLog
 
                 var progressAll = ITaskExecutor.CalculateOverallProgress(taskStatus, progress, _progressRanges);
                 onUpdateStatusProgress?.Invoke((taskStatus, (int)progressAll, string.Empty));
-            }, onResult: (resultData) =>
+            }, requestCallback: (resultData) =>
             {
                 // Set before any branch so that a null result also counts as reported and the
                 // fallback after the call stays silent.

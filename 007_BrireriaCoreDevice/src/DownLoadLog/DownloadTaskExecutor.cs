@@ -5,6 +5,7 @@ using Brireria.Base.Utils.Models;
 using Brireria.Core.Device.WebSocketChannel;
 using Brireria.Core.Device.WebSocketChannel.Model;
 using Brireria.Core.TaskCenter;
+using Helper = Brireria.Base.Utils.Helper;
 
 namespace Brireria.Core.Device.DownLoadLog
 {

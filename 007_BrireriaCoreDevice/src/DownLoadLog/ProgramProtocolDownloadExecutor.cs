@@ -7,6 +7,7 @@ using Brireria.Base.Utils.Models;
 using brireria.Core.Device.Model.Device;
 using Brireria.Core.Device.Program;
 using Brireria.Core.TaskCenter;
+using static Brireria.Core.Device.DownLoadLog.DownLoadLog;
 
 namespace Brireria.Core.Device.DownLoadLog
 {

@@ -23,6 +23,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using FileInfo = brireria.Core.Device.Model.Publish.FileInfo;
+using Paragraph = System.Windows.Documents.Paragraph;
 
 namespace Brireria.Core.Program.Convert
 {

@@ -9,22 +9,24 @@ using Brireria.Core.Program.Models.Enums;
 namespace Brireria.Core.Program.JtProgram;
 
 /// <summary>
-/// A program in the JT (traffic sign) protocol: an "[all]" section with the page count, then one
-/// "[itemN]" section per page with "param=duration,repeatCount" and one line per widget, written
-/// by the widget classes. Widgets sit on the page by their layout in pixels of the program size
-/// and are numbered from 1 in z order.
+/// A program in the JT (traffic sign) protocol: "[all]" with the page count, one "[itemN]" section
+/// per page that holds widgets ("param=" with the page duration, then one line per widget, written
+/// by the widget classes; N counts every page), and "info=" with the screen size. Widgets sit on
+/// the page by their layout in pixels of the program size and are numbered from 1 in z order.
 /// </summary>
 public class JtProgram : IJtTranslator
 {
-    private readonly int _width;
-    private readonly int _height;
-    private readonly List<(long Duration, long RepeatCount, List<JtWidgetContainer> Widgets)> _pages = new();
-
     public JtProgram(int width, int height)
     {
-        _width = width;
-        _height = height;
+        W = width;
+        H = height;
     }
+
+    public int W { get; }
+
+    public int H { get; }
+
+    public List<JtPage> Pages { get; } = new();
 
     public JtTranslatorCode ToTrafficModel<T>(T translateData)
     {
@@ -33,7 +35,7 @@ public class JtProgram : IJtTranslator
             return JtTranslatorCode.IsNotPlayListData;
         }
 
-        _pages.Clear();
+        Pages.Clear();
         foreach (var scene in playList.SceneItems ?? [])
         {
             if (scene?.Page == null)
@@ -43,10 +45,6 @@ public class JtProgram : IJtTranslator
             if (scene.Duration == null)
             {
                 return JtTranslatorCode.PageDurationIsNull;
-            }
-            if (scene.RepeatCount <= 0)
-            {
-                return JtTranslatorCode.RepeatCountIsNull;
             }
 
             var widgets = new List<WidgetData>(scene.Page.Widgets ?? []);
@@ -59,7 +57,7 @@ public class JtProgram : IJtTranslator
                 widgets.AddRange(container.Contents.Widgets);
             }
 
-            var jtWidgets = new List<JtWidgetContainer>();
+            var page = new JtPage { Duration = scene.Duration.Value };
             foreach (var widget in widgets.Where(w => w != null).OrderBy(w => w.ZOrder))
             {
                 var jtWidget = CreateWidget(widget.Type);
@@ -72,25 +70,26 @@ public class JtProgram : IJtTranslator
                 {
                     return JtTranslatorCode.LayoutError;
                 }
-                widget.Layout.ConvertPercentToPixel(_width, _height);
+                widget.Layout.ConvertPercentToPixel(W, H);
                 jtWidget.X = (int)widget.Layout.xNum;
                 jtWidget.Y = (int)widget.Layout.yNum;
                 jtWidget.W = (int)widget.Layout.widthNum;
                 jtWidget.H = (int)widget.Layout.heightNum;
-                if (jtWidget.W <= 0 || jtWidget.H <= 0 || jtWidget.X + jtWidget.W > _width || jtWidget.Y + jtWidget.H > _height)
+                if (jtWidget.W <= 0 || jtWidget.H <= 0 || jtWidget.X + jtWidget.W > W || jtWidget.Y + jtWidget.H > H)
                 {
                     return JtTranslatorCode.LayoutError;
                 }
-                jtWidget.Z = jtWidgets.Count + 1;
+                jtWidget.Uuid = widget.Uuid;
+                jtWidget.Z = page.Widgets.Count + 1;
                 jtWidget.Duration = widget.Duration;
                 var code = jtWidget.ToTrafficModel(widget);
                 if (code != JtTranslatorCode.Success)
                 {
                     return code;
                 }
-                jtWidgets.Add(jtWidget);
+                page.Widgets.Add(jtWidget);
             }
-            _pages.Add((scene.Duration.Value, scene.RepeatCount, jtWidgets));
+            Pages.Add(page);
         }
         return JtTranslatorCode.Success;
     }
@@ -98,15 +97,20 @@ public class JtProgram : IJtTranslator
     public string ToTrafficProtocol()
     {
         var text = new StringBuilder();
-        text.Append($"[all]\r\nitems={_pages.Count}\r\n");
-        for (int i = 0; i < _pages.Count; i++)
+        text.Append($"[all]\r\nitems={Pages.Count}\r\n");
+        for (int i = 0; i < Pages.Count; i++)
         {
-            text.Append($"[item{i + 1}]\r\nparam={_pages[i].Duration},{_pages[i].RepeatCount}\r\n");
-            foreach (var widget in _pages[i].Widgets)
+            if (Pages[i].Widgets.Count == 0)
+            {
+                continue;
+            }
+            text.Append($"[item{i + 1}]\r\nparam={Pages[i].Duration},1,1,1,0,5,1\r\n");
+            foreach (var widget in Pages[i].Widgets)
             {
                 text.Append(widget.ToTrafficProtocol());
             }
         }
+        text.Append($"info={W},{H}\r\n");
         return text.ToString();
     }
 
@@ -123,4 +127,14 @@ public class JtProgram : IJtTranslator
             _ => null
         };
     }
+}
+
+/// <summary>
+/// One page of a JT program: its play time and widgets.
+/// </summary>
+public class JtPage
+{
+    public long Duration { get; set; }
+
+    public List<JtWidgetContainer> Widgets { get; } = new();
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Brireria.Core.Program.JtProgram;
 
 /// <summary>
@@ -6,6 +8,11 @@ namespace Brireria.Core.Program.JtProgram;
 /// </summary>
 public abstract class JtWidgetContainer : IJtTranslator
 {
+    /// <summary>
+    /// The widget of the program this line stands for.
+    /// </summary>
+    public Guid Uuid { get; set; }
+
     public int X { get; set; }
 
     public int Y { get; set; }

@@ -1,5 +1,4 @@
 using Brireria.Base.Utils.Helper;
-using Brireria.Base.Utils.Log;
 using System;
 using System.Globalization;
 using System.Windows.Data;

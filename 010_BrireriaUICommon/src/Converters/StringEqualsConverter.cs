@@ -38,7 +38,7 @@ namespace Brireria.UI.Common.Converters
             {
                 // Enum names are matched case-sensitively here. A parameter that names no member
                 // gives null rather than an exception.
-                if (Enum.TryParse(targetType, str, out object result))
+                if (System.Enum.TryParse(targetType, str, out object result))
                 {
                     return result;
                 }

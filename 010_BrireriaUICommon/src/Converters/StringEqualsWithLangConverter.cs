@@ -38,7 +38,7 @@ namespace Brireria.UI.Common.Converters
             // 如果目标类型是枚举，尝试将参数值转换为枚举
             if (targetType.IsEnum)
             {
-                if (Enum.TryParse(targetType, str, out object result))
+                if (System.Enum.TryParse(targetType, str, out object result))
                 {
                     return result;
                 }

@@ -10,7 +10,7 @@ namespace Brireria.UI.Common.View
         {
             // TryParse on ToString accepts either the enum value itself or its name. Anything
             // unparsable gives null, which means no image.
-            if (value is not null && Enum.TryParse(value.ToString(), out ScreenShotState state))
+            if (value is not null && System.Enum.TryParse(value.ToString(), out ScreenShotState state))
             {
                 return state.ConvertToImage();
             }

@@ -11,7 +11,7 @@ namespace Brireria.UI.Common.View
         {
             // This converter returns the result of ConvertToImage, the same as the image
             // converter.
-            if (value is not null && Enum.TryParse(value.ToString(), out ScreenShotState state))
+            if (value is not null && System.Enum.TryParse(value.ToString(), out ScreenShotState state))
             {
                 return state.ConvertToImage();
             }

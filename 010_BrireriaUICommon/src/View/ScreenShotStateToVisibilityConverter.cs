@@ -17,7 +17,7 @@ namespace Brireria.UI.Common.View
 
             // Null or unparsable values hide the element. Hidden keeps its layout space, unlike
             // Collapsed.
-            if (!Enum.TryParse(value.ToString(), out ScreenShotState state))
+            if (!System.Enum.TryParse(value.ToString(), out ScreenShotState state))
             {
                 return Visibility.Hidden;
             }

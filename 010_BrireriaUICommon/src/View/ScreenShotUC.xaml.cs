@@ -1,13 +1,10 @@
 using Base.MessageCenter;
 using Brireria.Base.FrameRouter.Service;
-using Brireria.Base.Network.Payloads;
-using Brireria.Base.Utils.Extensions;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Component.Buttons;
 using Brireria.UI.Common.Component.Lifecycle;
-using Brireria.UI.Common.Constant;
 using Brireria.UI.Common.Helper;
 using Brireria.UI.Common.ViewModel.Child;
 using System;

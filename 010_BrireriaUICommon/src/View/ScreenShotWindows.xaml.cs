@@ -1,12 +1,6 @@
-using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Log;
-using Brireria.Base.Network.Enum;
-using Brireria.Base.Utils.Enums;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device;
-using Brireria.Bll.JsonVO.Response.ScreenShot;
-using Brireria.Core.Command.Model;
-using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.ViewModel;
 using System;

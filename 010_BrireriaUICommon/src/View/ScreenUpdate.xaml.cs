@@ -1,12 +1,7 @@
 using Brireria.Base.FrameRouter.Service;
-using Brireria.Base.Network.Enum;
-using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Component.Lifecycle;
-using Brireria.UI.Common.ViewModel;
-using Brireria.UI.Common.ViewModel.ApkAppMg;
 using System.Windows;
-using static System.Enum;
 
 namespace Brireria.UI.Common.View;
 

@@ -140,12 +140,12 @@ namespace Brireria.UI.Device.Models
                     // The adorner type follows the current light or dark theme. A center position
                     // gets the "inside" adorner, and any other position gets the before/after line
                     // adorner.
-                    dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                    dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                         ? typeof(LightInsideDropTargetAdorner) : typeof(DarkInsideDropTargetAdorner);
                 }
                 else
                 {
-                    dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                    dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                         ? typeof(LightBeforeAfterDropTargetAdorner) : typeof(DarkBeforeAfterDropTargetAdorner);
                 }
                 dropInfo.DropTargetHintState = DropHintState.Active;
@@ -162,7 +162,7 @@ namespace Brireria.UI.Device.Models
 
                 bool shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                     ? typeof(LightBeforeAfterDropTargetAdorner) : typeof(DarkBeforeAfterDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;
                 dropInfo.DropTargetHintAdorner = DropTargetAdorners.Hint;
@@ -181,7 +181,7 @@ namespace Brireria.UI.Device.Models
             {
                 var shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                     ? typeof(LightInsideDropTargetAdorner)
                     : typeof(DarkInsideDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;
@@ -192,7 +192,7 @@ namespace Brireria.UI.Device.Models
                 //拖放到两条线中间
                 var shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                     ? typeof(LightBeforeAfterDropTargetAdorner)
                     : typeof(DarkBeforeAfterDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;
@@ -212,7 +212,7 @@ namespace Brireria.UI.Device.Models
             {
                 var shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight ? typeof(LightInsideDropTargetAdorner) : typeof(DarkInsideDropTargetAdorner);
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light ? typeof(LightInsideDropTargetAdorner) : typeof(DarkInsideDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;
                 dropInfo.DropTargetHintAdorner = DropTargetAdorners.Hint;
             }
@@ -220,7 +220,7 @@ namespace Brireria.UI.Device.Models
             {
                 var shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                     ? typeof(LightBeforeAfterDropTargetAdorner)
                     : typeof(DarkBeforeAfterDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;
@@ -246,7 +246,7 @@ namespace Brireria.UI.Device.Models
             {
                 var shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                     ? typeof(LightBeforeAfterDropTargetAdorner)
                     : typeof(DarkBeforeAfterDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;
@@ -273,7 +273,7 @@ namespace Brireria.UI.Device.Models
             {
                 var shouldCopy = DefaultDropHandler.ShouldCopyData(dropInfo);
                 dropInfo.Effects = shouldCopy ? DragDropEffects.Copy : DragDropEffects.Move;
-                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.AppThemeTypeLight
+                dropInfo.DropTargetAdorner = CommonAppConfig.AppCurrentThemeType == Config.AppThemeType.Light
                     ? typeof(LightBeforeAfterDropTargetAdorner)
                     : typeof(DarkBeforeAfterDropTargetAdorner);
                 dropInfo.DropTargetHintState = DropHintState.Active;

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Brireria.Base.Log;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Component.Lifecycle;
 

@@ -12,6 +12,7 @@ using Brireria.Core.Device.Control.Publish.Lan;
 using Brireria.Core.TaskCenter;
 using Brireria.Base.Log;
 using Brireria.UI.Device.ViewModel;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.TaskCenter.View;
@@ -299,21 +300,21 @@ namespace Brireria.UI.Device.View
             {
                 //绿色小黄点左键打开会跳转到task log
                 MessageCenter.Instance.Publish(
-                this, new MessageEventArgs("TaskCenterSwitchTabMessage", TableItemIndex.TaskLog));
+                this, new MessageEventArgs("TaskCenterSwitchTabMessage", TableItemIndex.Completed));
                 ShowTaskCenter();
             }
             else if (TipType == TaskCenterTipType.FailureTaskTip)
             {
                 //红色小黄点左键打开会跳转到task处理
                 MessageCenter.Instance.Publish(
-                this, new MessageEventArgs("TaskCenterSwitchTabMessage", TableItemIndex.Task));
+                this, new MessageEventArgs("TaskCenterSwitchTabMessage", TableItemIndex.Failed));
                 ShowTaskCenter();
             }
             else
             {
                 //无小黄点左键打开跳转到publish
                 MessageCenter.Instance.Publish(
-                this, new MessageEventArgs("TaskCenterSwitchTabMessage", TableItemIndex.Publish));
+                this, new MessageEventArgs("TaskCenterSwitchTabMessage", TableItemIndex.All));
                 ShowTaskCenter();
             }
 

@@ -1,13 +1,10 @@
-using Brireria.Bll.Global;
 using Brireria.Bll.Model.Device;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Core.TaskCenter;
-using Brireria.Core.TaskCenter.Agent;
 using Brireria.UI.Common;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Component.Controls;
 using Brireria.UI.Common.Component.Lifecycle;
-using Brireria.UI.Common.Component.ResourceManager;
-using Brireria.UI.Common.Event;
 using Brireria.UI.Common.ViewModel;
 using Brireria.UI.Device.ViewModel;
 using Brireria.UI.MonitorControl.View.Group;
@@ -30,6 +27,7 @@ namespace Brireria.UI.Device.View
         public ScreenSelectedGroupPage()
         {
             InitializeComponent();
+            DataContext = new SelectedGroupPageViewModel();
         }
 
         protected override void OnPage_Loaded(object sender, RoutedEventArgs e)

@@ -31,7 +31,7 @@ public partial class StaticIPNoticeView : LifecyclePage
         NLogHelper.LogInfo(LogModuleType.Device, "用户点击手动修改，导航到IP地址确认页面");
         
         // 导航到IP地址确认页面
-        NavigationService?.Navigate(new IPAddressConfirmView());
+        NavigationService?.Navigate(new Uri(PagePathIPAddressConfirm, UriKind.Relative));
         
         // 发布路由消息，让主路由处理后续的页面导航和顶部描述信息显示
         MessageCenter.Instance.Publish("MainRouterMessage",

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using Brireria.Base.Utils.Helper;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.UI.Common.View;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.UI.Common.Component;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Device.View;
@@ -138,7 +139,7 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         private void NotifyUdpPortInUseAndTryRestore()
         {
-            var dialogWindow = new DialogWindow(isTopMostWindow: true);
+            var dialogWindow = new DialogWindow(true);
             var dialogBox = dialogWindow.DataContext as DialogBoxViewModel;
             // If the dialog's DataContext is not a DialogBoxViewModel, nothing is shown and the
             // listener is not restarted. The caller still starts a search afterwards.
@@ -336,7 +337,7 @@ namespace Brireria.UI.Device.ViewModel
 
         private void OnDeviceLoginOutCommand(DeviceModel device)
         {
-            var dialogWindow = new DialogWindow(isTopMostWindow: true);
+            var dialogWindow = new DialogWindow(true);
             var dialogBox = (DialogBoxViewModel)dialogWindow.DataContext;
             dialogBox.SetDialogType(Common.Enum.DialogType.YesCancelType, "");
             dialogBox.Content = Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_RightItemLoginOutTipTitle");
@@ -351,11 +352,11 @@ namespace Brireria.UI.Device.ViewModel
                 try
                 {
                     Bll.Device.DeviceListService.Instance.LoginOut(device);
-                    TrackTerminalControlResult(Base.TrackingPoint.Models.Enums.TerminalControlOperationType.DeviceLogout, Base.TrackingPoint.Models.Enums.ControlPageName.Device, device, true);
+                    TrackTerminalControlResult(Base.TrackingPoint.Models.Enums.TerminalControlOperationType.Logout, Base.TrackingPoint.Models.Enums.ControlPageName.DeviceControl, device, true);
                 }
                 catch (Exception ex)
                 {
-                    TrackTerminalControlResult(Base.TrackingPoint.Models.Enums.TerminalControlOperationType.DeviceLogout, Base.TrackingPoint.Models.Enums.ControlPageName.Device, device, false, "", ex.Message);
+                    TrackTerminalControlResult(Base.TrackingPoint.Models.Enums.TerminalControlOperationType.Logout, Base.TrackingPoint.Models.Enums.ControlPageName.DeviceControl, device, false, "", ex.Message);
                 }
                 MessageCenter.Instance.Publish(this, new MessageEventArgs("MainRouterMessage"), System.Windows.Threading.DispatcherPriority.DataBind);
             };

@@ -431,9 +431,9 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         private void OnUCTerminalManage(object obj)
         {
-            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.Program,
-                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.Program,
-                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.GroupManage : DevicePageName.DeviceManage,
+            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.ProgramProduction,
+                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.ProgramProduction,
+                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.Group : DevicePageName.Device,
                     _treeDeviceItemModel?.DeviceModel.Sn ?? ""));
 
             // The type-change flag is consumed once, so only the first tab switch after a type
@@ -499,9 +499,9 @@ namespace Brireria.UI.Device.ViewModel
         /// <param name="obj"></param>
         private void OnScheduleManage(object obj)
         {
-            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.Schedule,
-                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.Schedule,
-                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.GroupManage : DevicePageName.DeviceManage,
+            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.SchedulePlan,
+                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.SchedulePlan,
+                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.Group : DevicePageName.Device,
                     _treeDeviceItemModel?.DeviceModel.Sn ?? ""));
 
             // Devices that support protocol debugging have no schedule page, so Schedule is sent
@@ -642,9 +642,9 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         private void OnProtocolDebugging()
         {
-            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.ProtocolDebugging,
-                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.ProtocolDebugging,
-                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.GroupManage : DevicePageName.DeviceManage,
+            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.ProtocolDebug,
+                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.ProtocolDebug,
+                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.Group : DevicePageName.Device,
                     _treeDeviceItemModel?.DeviceModel.Sn ?? ""));
 
             SetProgramProtocolDebugging(_isChangedDeviceType);
@@ -745,9 +745,9 @@ namespace Brireria.UI.Device.ViewModel
         /// <param name="obj"></param>
         private void OnRealTimeDebugging(object obj)
         {
-            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.RealTimeDebugging,
-                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.RealTimeDebugging,
-                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.GroupManage : DevicePageName.DeviceManage,
+            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.RealtimeDebug,
+                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.RealtimeDebug,
+                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.Group : DevicePageName.Device,
                     _treeDeviceItemModel?.DeviceModel.Sn ?? ""));
             ProgramBtnCheck = false;
             ScheduleBtnCheck = false;
@@ -932,9 +932,9 @@ namespace Brireria.UI.Device.ViewModel
 
         private void OnMonitoringManage(object obj)
         {
-            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.MonitoringClick,
-                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.MonitoringClick,
-                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.GroupManage : DevicePageName.DeviceManage,
+            TrackingPointManager.Instance.TryTrackDeviceTabClick(DeviceTabClickOperationType.MonitorControl,
+                () => TrackingPointBuilder.BuildDeviceTabClickProperties(DeviceTabClickOperationType.MonitorControl,
+                    _treeDeviceItemModel?.IsGroup ?? false ? DevicePageName.Group : DevicePageName.Device,
                     _treeDeviceItemModel?.DeviceModel.Sn ?? ""));
 
             SetMonitoringPage(nameof(OnMonitoringManage));

@@ -1,13 +1,11 @@
 using Base.MessageCenter;
 using Config;
-using Core.Device;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Win32;
 using Brireria.Base.TrackingPoint;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.Uitls.Models;
 using Brireria.Base.Utils.Helper;
-using Brireria.Bll.CommonMethod;
 using Brireria.Bll.Device;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Common.ViewModel;
@@ -17,8 +15,6 @@ using brireria.Core.Device.Model.Device;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using UI.Base.TaskCenter.TaskManager;
-using UI.TaskCenter.Views;
 using static System.Runtime.CompilerServices.RuntimeHelpers;
 
 namespace Brireria.UI.Device.ViewModel

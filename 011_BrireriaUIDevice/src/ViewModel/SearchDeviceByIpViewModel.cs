@@ -1,5 +1,4 @@
 using Base.MessageCenter;
-using Core.Device;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using brireria.Core.Device.Discovery;
 using brireria.Core.Device.Model.Device;
@@ -197,7 +196,7 @@ namespace Brireria.UI.Device.ViewModel
             // dispatcher as well.
             Application.Current?.Dispatcher.Invoke(() =>
             {
-                var operationType = IsIPType ? SearchOperationType.SpecifyIpSearch : SearchOperationType.IpRangeSearch;
+                var operationType = IsIPType ? SearchOperationType.IpSearch : SearchOperationType.IpRangeSearch;
                 // 收集搜索到的SN列表
                 string snList = string.Join(",", Devicelist.Select(d => d.Sn).Where(s => !string.IsNullOrEmpty(s)));
                 TrackingPointManager.Instance.TryTrackSearch(operationType,

@@ -391,8 +391,8 @@ namespace Brireria.UI.Device.ViewModel
                         // outcome is known.
                         string operationParamsJson = JsonConvert.SerializeObject(new { BrightnessValue = brightnessValue });
                         MonitorControlTrackingUtil.TrackOperationResult(
-                                TerminalControlOperationType.AdjustBrightness,
-                                ControlPageName.Playing,
+                                TerminalControlOperationType.Brightness,
+                                ControlPageName.GroupControl,
                                 deviceModel,
                                 result != null && result.IsSuccess,
                                 operationParamsJson,
@@ -761,8 +761,8 @@ namespace Brireria.UI.Device.ViewModel
                         brireria.Core.Device.Model.Device.DeviceModel deviceModel = device.Key.DeviceModel;
                         string operationParamsJson = JsonConvert.SerializeObject(new { VolumeValue = volumeValue });
                         MonitorControlTrackingUtil.TrackOperationResult(
-                                TerminalControlOperationType.AdjustVoice,
-                                ControlPageName.Playing,
+                                TerminalControlOperationType.Volume,
+                                ControlPageName.GroupControl,
                                 deviceModel,
                                 result != null && result.IsSuccess,
                                 operationParamsJson,
@@ -943,7 +943,7 @@ namespace Brireria.UI.Device.ViewModel
                             });
                         MonitorControlTrackingUtil.TrackOperationResult(
                             TerminalControlOperationType.ScreenSwitch,
-                            ControlPageName.Playing,
+                            ControlPageName.GroupControl,
                             deviceModel,
                             result != null && result.IsSuccess,
                             operationParamsJson,

@@ -818,7 +818,7 @@ namespace Main.ViewModel
         {
             IsShowScreenList = Visibility.Collapsed;
             IsShowSamllDisplay = Visibility.Visible;
-            StreamManager.Instance.DisplayState = MediaDisplayState.Hide;
+            StreamManager.Instance.DisplayState = MediaDisplayState.SmallDisplay;
             StreamManager.Instance.GetOnMediaDisplayStateChanged()?.Invoke(obj, StreamManager.Instance.DisplayState);
             //埋点
             TrackingPointManager.Instance.TryTrackScreenGroup(ScreenGroupOperationType.ClickHide,
@@ -841,7 +841,7 @@ namespace Main.ViewModel
         {
             IsShowScreenList = Visibility.Visible;
             IsShowSamllDisplay = Visibility.Collapsed;
-            StreamManager.Instance.DisplayState = MediaDisplayState.Show;
+            StreamManager.Instance.DisplayState = MediaDisplayState.MainDisplay;
             StreamManager.Instance.GetOnMediaDisplayStateChanged()?.Invoke(obj, StreamManager.Instance.DisplayState);
             //埋点
             TrackingPointManager.Instance.TryTrackScreenGroup(ScreenGroupOperationType.ClickShow,

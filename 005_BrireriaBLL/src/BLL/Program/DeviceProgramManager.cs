@@ -3,7 +3,7 @@ using Brireria.Base.Utils.Models;
 using Brireria.Bll.Program;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
-using brireria.Core.Device.Program.Model;
+using Brireria.Core.Device.Program.Model;
 using System.Collections.Concurrent;
 
 namespace BLL.Program

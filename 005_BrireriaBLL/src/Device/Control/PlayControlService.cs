@@ -1,7 +1,9 @@
 using brireria.Core.Device;
+using brireria.Core.Device.Control.Play;
 using brireria.Core.Device.Control.PlayControl;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
 using Brireria.Base.Log;
 using CoreModel = brireria.Core.Device.Control.PlayControl.Model;
 using FileModel = Brireria.Core.Device.Control.PlayControl.Model;
@@ -50,7 +52,7 @@ namespace Brireria.Bll.Device.Control
             _playControlRepository?.GetVolume(onResult);
         }
 
-        public void SetVolume(int volume, Action<ResultData<object>> onResult)
+        public void SetVolume(int volume, Action<ResultData<CoreModel.Volume>> onResult)
         {
             _playControlRepository?.SetVolume(new CoreModel.Volume(volume), onResult);
         }
@@ -86,17 +88,17 @@ namespace Brireria.Bll.Device.Control
         /// <summary>
         /// 从设备下载文件到本地
         /// </summary>
-        public void GetFile(string localPath, string remotePath, Action<ResultData<object>> onResult)
+        public void GetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult)
         {
-            _playControlRepository?.GetFile(localPath, remotePath, onResult);
+            _playControlRepository?.GetFile(localPath, remotePath, onResult, null);
         }
 
         /// <summary>
         /// 上传本地文件到设备
         /// </summary>
-        public void SetFile(string localPath, string remotePath, Action<ResultData<object>> onResult)
+        public void SetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult)
         {
-            _playControlRepository?.SetFile(localPath, remotePath, onResult);
+            _playControlRepository?.SetFile(localPath, remotePath, onResult, null);
         }
 
         public void GetOffLineImageInfo(Action<ResultData<FileModel.FileList>> onResult)
@@ -122,7 +124,7 @@ namespace Brireria.Bll.Device.Control
             _playControlRepository?.GetPresetImage(onResult);
         }
 
-        public void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<object>> onResult)
+        public void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<FileModel.PresetImage>> onResult)
         {
             _playControlRepository?.SetPresetImage(presetImage, onResult);
         }
@@ -132,9 +134,23 @@ namespace Brireria.Bll.Device.Control
             _playControlRepository?.TestPresetImage(new FileModel.TestPresetImage { Value = isTesting }, onResult);
         }
 
-        public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<object>> onResult)
+        public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult)
         {
             _playControlRepository?.SetStartingUpLogo(startingUpLogo, onResult);
+        }
+
+        #endregion
+
+        #region 同步播放
+
+        public void GetSyncPlay(Action<ResultData<SyncPlay>> onResult)
+        {
+            _playControlRepository?.GetSyncPlay(onResult);
+        }
+
+        public void SetSyncPlay(bool enable, Action<ResultData<SyncPlay>> onResult)
+        {
+            _playControlRepository?.SetSyncPlay(enable, onResult);
         }
 
         #endregion
@@ -146,7 +162,7 @@ namespace Brireria.Bll.Device.Control
             _playControlRepository?.GetStandAlonePlayInfo(onResult);
         }
 
-        public void SetStandAlonePlayInfo(CoreModel.StandAlonePlayManageInfo info, Action<ResultData<object>> onResult)
+        public void SetStandAlonePlayInfo(CoreModel.StandAlonePlayManageInfo info, Action<ResultData<CoreModel.StandAlonePlayManageInfo>> onResult)
         {
             _playControlRepository?.SetStandAlonePlayInfo(info, onResult);
         }

@@ -122,7 +122,7 @@ namespace Brireria.Bll.Device.Maintenance
             // A device without an OTA repository gets an error result instead of a query.
             if (otaUpgradeRsponsitory == null)
             {
-                getUpgradePackageResultAction.Invoke(ResultData<GetUpgradePackageResult>.Error());
+                getUpgradePackageResultAction.Invoke(ResultData<GetUpgradePackageResult>.Error(-1));
                 return;
             }
 

@@ -15,6 +15,7 @@ using Brireria.Bll.Device.QuickConfig.Batch;
 using Brireria.Bll.Device.QuickConfig.Handlers;
 using Brireria.Bll.Device.QuickConfig.Models;
 using Brireria.Bll.Device.QuickConfig.Utils;
+using ZipHelper = Brireria.Bll.Device.QuickConfig.Utils.ZipHelper;
 
 namespace Brireria.Bll.Device.QuickConfig
 {

@@ -117,7 +117,7 @@ namespace brireria.Core.Device.Control.Auth
             // UnSupportRegion or GetSFConfigFail therefore still leaves the new token and account
             // on the device.
             DeviceManager.Instance.UpdateDeviceStatusInfo(DeviceModel.Sn,
-                new DeviceUpdateModel(account: username, token:loginResult.Data.token));
+                new DeviceUpdateModel(user: username, token:loginResult.Data.token));
             var versionInfo = GetVersion();
             if (versionInfo == null)
             {
@@ -213,7 +213,7 @@ namespace brireria.Core.Device.Control.Auth
                 // 正确处理Token更新
                 NLogHelper.LogDebug($"异步登录设备{DeviceModel.Sn} 登录成功 token:{loginResult.Data.token};原token：{DeviceModel.Token}");
                 DeviceManager.Instance.UpdateDeviceStatusInfo(DeviceModel.Sn,
-                    new DeviceUpdateModel(account: username,token: loginResult.Data.token));
+                    new DeviceUpdateModel(user: username,token: loginResult.Data.token));
 
                 // 并行获取版本信息和功能配置
                 var versionTask = GatewayProtocol.Instance.GetTask<FirmwareVersionInfo>(

@@ -259,7 +259,7 @@ namespace brireria.Core.Device.Control.Brightness
                 }
                 else
                 {
-                    brireria.Base.Log.NLogHelper.LogInfo($"Old GetTimesAdjustSolution failed sn:{DeviceModel.Sn} code:{getResult.Code} msg:{getResult.OriginalMessage}");
+                    Brireria.Base.Log.NLogHelper.LogInfo($"Old GetTimesAdjustSolution failed sn:{DeviceModel.Sn} code:{getResult.Code} msg:{getResult.OriginalMessage}");
 
                     onResult?.Invoke(ResultData<TimesBrightSolution>.Error(getResult.Code, getResult.OriginalMessage, getResult.OriginalData, getResult.Sn));
                 }
@@ -296,7 +296,7 @@ namespace brireria.Core.Device.Control.Brightness
                 // The callback receives the code only, with null data.
                 onResult?.Invoke(ResultData<TimesBrightSolution>.Create(setResult.Code, null, setResult.OriginalMessage, setResult.OriginalData, setResult.Sn));
 
-                brireria.Base.Log.NLogHelper.LogInfo($"Old SetTimesAdjustSolution success sn:{DeviceModel.Sn} code:{setResult.Code} msg:{setResult.OriginalMessage}");
+                Brireria.Base.Log.NLogHelper.LogInfo($"Old SetTimesAdjustSolution success sn:{DeviceModel.Sn} code:{setResult.Code} msg:{setResult.OriginalMessage}");
             },
             DeviceModel,
             "/terminal/core/v1/brightness/policy",

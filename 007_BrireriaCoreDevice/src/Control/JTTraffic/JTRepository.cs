@@ -27,7 +27,7 @@ namespace Brireria.Core.Device.Control.JTTraffic
             GetJTData(tData, res =>
             {
                 JTData jr = res.Data!;
-                if (jr != null && SuccessData(res, jr) && jr.TrafficData[0] == InstructionCode.GetFileNameList)
+                if (jr != null && SuccessData(res, jr) && jr.TrafficData[0] == (byte)InstructionCode.GetFileNameList)
                 {
                     try
                     {
@@ -643,7 +643,7 @@ namespace Brireria.Core.Device.Control.JTTraffic
                 // The extra argument 2 is passed to SuccessData, which takes it into account
                 // before bytes 0 and 1 are read here. Content is the UTF-8 text from byte 2
                 // onward.
-                if (jr != null && SuccessData(res, jr, 2) && jr.TrafficData[0] == InstructionCode.AllPlayIngContent)
+                if (jr != null && SuccessData(res, jr, 2) && jr.TrafficData[0] == (byte)InstructionCode.AllPlayIngContent)
                 {
                     DeviceNowPlayItem node = new()
                     {
@@ -718,7 +718,7 @@ namespace Brireria.Core.Device.Control.JTTraffic
                 JTData jr = resInfo.Data!;
                 if (jr != null &&
                     SuccessData(resInfo, jr, 1) &&
-                    jr.TrafficData[0] == InstructionCode.SetPlayProgramName &&
+                    jr.TrafficData[0] == (byte)InstructionCode.SetPlayProgramName &&
                     jr.TrafficData[1] == 1)
                 {
                     sendData = new JTData(InstructionCode.SetPlayProgramSend, Encoding.UTF8.GetBytes(content), [1, 0]);
@@ -727,7 +727,7 @@ namespace Brireria.Core.Device.Control.JTTraffic
                         JTData jr1 = res.Data!;
                         if (jr1 != null &&
                             SuccessData(res, jr1, 1) &&
-                            jr1.TrafficData[0] == InstructionCode.SetPlayProgramSend &&
+                            jr1.TrafficData[0] == (byte)InstructionCode.SetPlayProgramSend &&
                             jr1.TrafficData[1] == 1)
                         {
 
@@ -760,7 +760,7 @@ namespace Brireria.Core.Device.Control.JTTraffic
                 JTData jr = resInfo.Data!;
                 if (jr != null &&
                     SuccessData(resInfo, jr, 1) &&
-                    jr.TrafficData[0] == InstructionCode.SetPlayListSend &&
+                    jr.TrafficData[0] == (byte)InstructionCode.SetPlayListSend &&
                     jr.TrafficData[1] == 1)
                 {
                     SetResultInvoke(resInfo, onResult, true);
@@ -787,7 +787,7 @@ namespace Brireria.Core.Device.Control.JTTraffic
                 JTData jr = res.Data!;
                 if (jr != null &&
                     SuccessData(res, jr) &&
-                    jr.TrafficData[0] == InstructionCode.RemovePlaylist &&
+                    jr.TrafficData[0] == (byte)InstructionCode.RemovePlaylist &&
                     jr.TrafficData[1] == 1)
                 {
                     SetResultInvoke(res, onResult, true);

@@ -36,11 +36,34 @@ namespace Brireria.Core.Device.Control.JTTraffic
         }
 
         /// <summary>
-        /// 网关成功且应答带有指令码
+        /// 网关成功且应答至少有 minLength 个字节（首字节为应答指令码）
         /// </summary>
-        protected static bool SuccessData(ResultData<JTData> res, JTData jr)
+        protected static bool SuccessData(ResultData<JTData> res, JTData jr, int minLength = 1)
         {
-            return res.IsSuccess && jr?.TrafficData != null && jr.TrafficData.Length > 0;
+            return res.IsSuccess && jr?.TrafficData != null && jr.TrafficData.Length >= minLength;
+        }
+
+        /// <summary>
+        /// 把解析结果交给回调：有数据时带网关的 code，否则网关成功时为无法识别的应答
+        /// </summary>
+        protected static void SetResultInvoke<T>(ResultData<JTData> res, Action<ResultData<T>> onResult, T data)
+        {
+            int code = data != null ? res.Code : res.IsSuccess ? ErrorCodes.DEVICE_RESPONSE_CODE_NOT_RECOGNIZED : res.Code;
+            onResult?.Invoke(ResultData<T>.Create(code, data, res.OriginalMessage, res.OriginalData, res.Sn));
+        }
+
+        /// <summary>
+        /// 删除或下发一个局部更新（index 为局部更新序号，下发时带内容）
+        /// </summary>
+        protected void PartialUpdate(int index, PartialUpdateOperationType operationType, Action<ResultData<bool>> onResult, byte[] data = null)
+        {
+            var body = new { index, operation = operationType.ToString(), content = data };
+            GatewayProtocol.Instance.PostAsync<object>(result =>
+            {
+                onResult?.Invoke(result.IsSuccess
+                    ? ResultData<bool>.Success(true, result.OriginalMessage, result.OriginalData, result.Sn)
+                    : ResultData<bool>.Error(result.Code, result.OriginalMessage, result.OriginalData, result.Sn));
+            }, DeviceModel, "/terminal/core/v1/jt/partial", null, body);
         }
     }
 }

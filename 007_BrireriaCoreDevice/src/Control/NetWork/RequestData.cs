@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 
 #nullable enable
 namespace brireria.Core.Device.Control.NetWork;

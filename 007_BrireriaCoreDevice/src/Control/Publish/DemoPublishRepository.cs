@@ -92,7 +92,7 @@ namespace brireria.Core.Device.Control.Publish
                     statusCode = 1,
                     source = 1,
                     isSupportMd5Checkout = true,
-                    programType = publishRequest.ProgramInfoData.isSchedule ? DeviceProgramType.playlist : DeviceProgramType.program,
+                    programType = publishRequest.ProgramInfoData.isSchedule ? DeviceProgramType.schedule : DeviceProgramType.program,
                 });
             }
             else if (basePublishRequest is JtPublishRequest jtPublishRequest && jtPublishRequest.Context != null)
@@ -140,7 +140,7 @@ namespace brireria.Core.Device.Control.Publish
             //排序文件列表(第一优先级是Planlist，第二优先级是PlaySolution，第三优先级是ProgramThumbnailPic，第四优先级是其他素材) 
             fileDetailInfos.Sort((x, y) => x.FileType.CompareTo(y.FileType));
 
-            var programFiles = new programFiles
+            var programFiles = new Brireria.Core.Device.Program.Model.programFiles
             {
                 playRelations = new List<ProgramFileInfo>(),
                 playSolutions = new List<ProgramFileInfo>(),

@@ -53,7 +53,7 @@ namespace brireria.Core.Device.Control.Publish
 
             // The request must be a PublishRequest with a program name that is not blank.
             // Otherwise the caller gets -1, and no state is changed.
-            if (basePublishRequest is Model.Publish.PublishRequest publishRequest == false || string.IsNullOrWhiteSpace(publishRequest.ProgramName) == true)
+            if (basePublishRequest is PublishRequest publishRequest == false || string.IsNullOrWhiteSpace(publishRequest.ProgramName) == true)
             {
                 requestCallback?.Invoke(ResultData<string>.Error(-1));
                 return;
@@ -783,7 +783,7 @@ namespace brireria.Core.Device.Control.Publish
 
         private long _transferred = 0;
         private double _progress = 0;
-        private Core.Device.Model.Publish.StartTransferResponseData _startTransferResponseData = null!;
+        private Core.Device.Model.Publish.StartTransferResponseData _startTransferResponseData = default;
 
         private bool CheckIsCancel()
         {

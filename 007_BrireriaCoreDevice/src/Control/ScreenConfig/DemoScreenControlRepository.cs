@@ -103,7 +103,7 @@ public class DemoScreenControlRepository : BaseRepository, IScreenControlReposit
             });
         }
 
-        ToUiThread(onResult, ResultData<List<PortLinkInfo>>.Success(ports, deviceSn: DeviceModel.Sn));
+        ToUiThread(onResult, ResultData<List<PortLinkInfo>>.Success(ports, sn: DeviceModel.Sn));
     }
 
     public void GetScreenConfigInfo(Action<ResultData<ScreenConfigInfo>> onResult)

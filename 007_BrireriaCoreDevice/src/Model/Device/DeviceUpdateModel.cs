@@ -8,8 +8,8 @@ namespace brireria.Core.Device.Model.Device
     /// </summary>
     public class DeviceUpdateModel
     {
-        private DeviceStatus? deviceStatus { get; }
-        private string token { get; }
+        private DeviceStatus? deviceStatus { get; init; }
+        private string token { get; init; }
         private string user { get; }
         private string password { get; }
 
@@ -36,9 +36,10 @@ namespace brireria.Core.Device.Model.Device
         public DeviceStatus? DeviceStatus
         {
             get { return deviceStatus; }
+            init { deviceStatus = value; }
         }
 
-        public string Token => token;
+        public string Token { get => token; init => token = value; }
 
         public string User => user;
 
@@ -59,6 +60,6 @@ namespace brireria.Core.Device.Model.Device
         /// <summary>
         /// 只有当设备当前状态匹配时才能执行更新操作
         /// </summary>
-        public DeviceStatus? RequiredCurrentStatus { get; }
+        public DeviceStatus? RequiredCurrentStatus { get; init; }
     }
 }

@@ -54,6 +54,19 @@ namespace Brireria.Core.Device.Model.Publish
 
     public class FontUpdateItem
     {
+        public FontUpdateItem()
+        {
+        }
+
+        /// <summary>
+        /// 一个字体及其在终端上的文件
+        /// </summary>
+        public FontUpdateItem(string name, string file)
+        {
+            Name = name;
+            File = new List<string> { file };
+        }
+
         [JsonProperty("name")] public string Name { get; set; }
 
         [JsonProperty("style")] public List<string> Style { get; set; }

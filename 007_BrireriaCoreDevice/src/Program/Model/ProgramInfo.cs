@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using brireria.Core.Device.Model.Publish;
+using Brireria.Core.Program.Model.Data;
 
 namespace Brireria.Core.Device.Program.Model;
 
@@ -18,21 +18,82 @@ public class ProgramInfo
 
     public int statusCode { get; set; }
 
-    public ProgramSource source { get; set; }
+    public int source { get; set; }
 
     public bool isSupportMd5Checkout { get; set; }
 
     public DeviceProgramType programType { get; set; }
 
-    public programInfoData programBaseInfo { get; set; }
+    public ProgramBaseInfo programBaseInfo { get; set; }
 }
 
 /// <summary>
-/// 节目详情（按节目 id 查询）
+/// 节目基本信息
+/// </summary>
+public class ProgramBaseInfo
+{
+    public string uuid { get; set; }
+
+    public long size { get; set; }
+
+    public long duration { get; set; }
+
+    public int width { get; set; }
+
+    public int height { get; set; }
+
+    public long publishTime { get; set; }
+
+    public bool isSchedule { get; set; }
+}
+
+/// <summary>
+/// 节目详情（按节目 id 查询）：节目在终端上的目录、方案文件与素材位置
 /// </summary>
 public class ProgramInfoData
 {
-    public ProgramInfo programInfo { get; set; }
+    public string identifier { get; set; }
+
+    public string name { get; set; }
+
+    /// <summary>
+    /// 节目所在目录
+    /// </summary>
+    public string source { get; set; }
+
+    public string programPath { get; set; }
+
+    public programFiles programFiles { get; set; }
+
+    public List<MediaPath> MediaPathList { get; set; }
+}
+
+/// <summary>
+/// 节目的方案文件：计划表与各类方案文件
+/// </summary>
+public class programFiles
+{
+    public string planlist { get; set; }
+
+    public List<ProgramFileInfo> playRelations { get; set; }
+
+    public List<ProgramFileInfo> playSolutions { get; set; }
+
+    public List<ProgramFileInfo> playlists { get; set; }
+
+    public List<ProgramFileInfo> scheduleConstraints { get; set; }
+}
+
+/// <summary>
+/// 方案文件：文件名、MD5、本地路径
+/// </summary>
+public class ProgramFileInfo
+{
+    public string fileName { get; set; }
+
+    public string md5 { get; set; }
+
+    public string filePath { get; set; }
 }
 
 /// <summary>

@@ -40,7 +40,7 @@ public class Border
 
     public AspectRatio AspectRatio { get; set; } = new();
 
-    public AudioListData AudioListData { get; set; }
+    public AudioListData AudioListData { get; set; } = new();
 
     public FoldModel Fold { get; set; }
 }

@@ -1,10 +1,6 @@
-using brireria.Core.Devices.Protocol.FindDevice;
-using brireria.Core.Program;
-using System.Reflection.Emit;
 using Newtonsoft.Json;
 using System.Windows.Input;
 using Brireria.Base.Uitls.Models;
-using Brireria.UI.Common.Util;
 
 namespace Brireria.UI.Common.Component.Controls
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Brireria.Base.Traces.Logger;
 using System.Windows.Threading;
 
 namespace Brireria.UI.Common.Component.Controls;

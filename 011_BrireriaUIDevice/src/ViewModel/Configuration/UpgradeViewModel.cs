@@ -1168,10 +1168,10 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // Unknown modes are counted as local upgrades.
             return upgradeMethodType switch
             {
-                UpgradeMethodType.Local => SettingsOperationType.DeviceUpgradeLocalUpgrade,
-                UpgradeMethodType.Online => SettingsOperationType.DeviceUpgradeOnlineUpgrade,
-                UpgradeMethodType.Degrade => SettingsOperationType.DeviceUpgradeLocalDegrade,
-                _ => SettingsOperationType.DeviceUpgradeLocalUpgrade
+                UpgradeMethodType.Local => SettingsOperationType.LocalUpgrade,
+                UpgradeMethodType.Online => SettingsOperationType.OnlineUpgrade,
+                UpgradeMethodType.Degrade => SettingsOperationType.OnlineDowngrade,
+                _ => SettingsOperationType.LocalUpgrade
             };
         }
 

@@ -4,6 +4,7 @@ using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device;
 using Brireria.Bll.Model.Device;
 using brireria.Core.Device.Model.Device;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.View;
 using Brireria.UI.Common.ViewModel;

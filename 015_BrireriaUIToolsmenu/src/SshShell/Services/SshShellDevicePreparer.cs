@@ -19,8 +19,8 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
         public static bool IsDeviceSshSupported(DeviceModel device)
         {
             if (device == null) return false;
-            if (device.DeviceType == DeviceType.TalleDexDevice) return true;
-            if (device.DeviceType == DeviceType.TalleDexDeiceDemo)
+            if (device.DeviceType == DeviceType.Terminal) return true;
+            if (device.DeviceType == DeviceType.VirtualDevice)
             {
                 var dev = device.SFConfig?.ConfigInfo?.DevService;
                 return dev != null && (dev.IsSSH || dev.IsSSH_SYS);
@@ -40,9 +40,9 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
         {
             if (device == null) return PrepareResult.NotSupported;
             if (!IsDeviceSshSupported(device)) return PrepareResult.NotSupported;
-            if (device.Status != DeviceStatus.Online) return PrepareResult.NeedLogin;
+            if (device.Status != DeviceStatus.OnlineLogged) return PrepareResult.NeedLogin;
 
-            if (device.DeviceType == DeviceType.TalleDexDeiceDemo)
+            if (device.DeviceType == DeviceType.VirtualDevice)
             {
                 return PrepareResult.DemoMode;
             }

@@ -126,7 +126,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
             _window.Closing += OnWindowClosing;
             _window.Closed += OnWindowClosed;
 
-            // Subscribing before Show means a selection replayed from before registration is
+            // Subscribing before Show means a selection made while the window opens is
             // delivered into an existing view model.
             SubscribeSelectionChanges();
 
@@ -232,8 +232,8 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
             MessageCenter.Instance.Subscribe(
                 "SelectDeviceTreeItem",
                 OnSelectDeviceTreeItemChanged,
-                receiveTheMessageSentBeforeRegistration: true,
-                priority: DispatcherPriority.ContextIdle,
+                runInUIThreadIfInvokedFromUIThread: true,
+                dispatcherPriority: DispatcherPriority.ContextIdle,
                 dispatchMode: MessageDispatchMode.UiThreadAsync);
             _selectionSubscribed = true;
         }
@@ -431,8 +431,8 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
             MessageCenter.Instance.Subscribe(
                 _currentDeviceStatusSubscriptionKey,
                 OnCurrentDeviceStatusChanged,
-                receiveTheMessageSentBeforeRegistration: false,
-                priority: DispatcherPriority.DataBind,
+                runInUIThreadIfInvokedFromUIThread: false,
+                dispatcherPriority: DispatcherPriority.DataBind,
                 dispatchMode: MessageDispatchMode.UiThreadAsync);
         }
 
@@ -643,7 +643,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
                 }
 
                 // Demo mode: virtual device, skip SSH entirely.
-                if (device.DeviceType == DeviceType.Demo)
+                if (device.DeviceType == DeviceType.VirtualDevice)
                 {
                     SafeSetStatus("Demo mode - virtual device, SSH not available.");
                     return;
@@ -657,7 +657,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
 
                 SafeSetStatus("Preparing SSH service...");
                 SshShellDevicePreparer.PrepareResult prepareResult = await _devicePreparer
-                    .PrepareAsync(device, timeOutMs: 5000, cancellationToken)
+                    .PrepareAsync(device, callbackTimeoutMs: 5000, cancellationToken)
                     .ConfigureAwait(false);
 
                 if (_isClosing || _viewModel == null)

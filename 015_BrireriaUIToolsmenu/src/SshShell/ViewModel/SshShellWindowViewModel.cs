@@ -150,7 +150,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
             DeviceStateText = BuildDeviceStateText(deviceStatus, DeviceContext);
             // Any other status, null included, drops both flags; the service itself is not called
             // here.
-            if (deviceStatus != DeviceStatusValue.OnlineSuccessed)
+            if (deviceStatus != DeviceStatusValue.OnlineLogged)
             {
                 IsSshConnected = false;
                 IsConnecting = false;
@@ -785,7 +785,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
             _pendingCommandTracker.Begin(
                 commandText,
                 promptText: GetPromptTextForHistory(),
-                requestedAt: DateTime.Now);
+                sentAt: DateTime.Now);
 
             try
             {
@@ -993,7 +993,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
             // Interaction needs a context, an online device and an SSH session; losing any one
             // also closes open candidates.
             CanInteractWithShell = DeviceContext != null
-                && DeviceStatus == DeviceStatusValue.OnlineSuccessed
+                && DeviceStatus == DeviceStatusValue.OnlineLogged
                 && IsSshConnected;
             if (!CanInteractWithShell && HasCandidates)
             {
@@ -1006,7 +1006,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
             // Reconnect is offered only when the device is online and neither connected nor
             // connecting.
             CanReconnect = DeviceContext != null
-                && DeviceStatus == DeviceStatusValue.OnlineSuccessed
+                && DeviceStatus == DeviceStatusValue.OnlineLogged
                 && !IsSshConnected
                 && !IsConnecting;
         }
@@ -1018,15 +1018,13 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
                 return ResourceDictionaryManager.GetResource("Debugging_PleaseSelectScreen");
             }
 
-            // Only OnlineSuccessed yields an empty text; Offline has its own text, and every other
+            // Only OnlineLogged yields an empty text; Offline has its own text, and every other
             // status, null included, shows the logged-out text.
             var statusText = deviceStatus switch
             {
-                DeviceStatusValue.OnlineSuccessed => string.Empty,
-                DeviceStatusValue.OnlineFailed => ResourceDictionaryManager.GetResource("ScreenShotText_LogOut"),
+                DeviceStatusValue.OnlineLogged => string.Empty,
+                DeviceStatusValue.OnlineNotLogged => ResourceDictionaryManager.GetResource("ScreenShotText_LogOut"),
                 DeviceStatusValue.Offline => ResourceDictionaryManager.GetResource("ScreenShotText_Offline"),
-                DeviceStatusValue.OnlineStarted => ResourceDictionaryManager.GetResource("ScreenShotText_LogOut"),
-                DeviceStatusValue.TimerOutStopped => ResourceDictionaryManager.GetResource("ScreenShotText_LogOut"),
                 _ => ResourceDictionaryManager.GetResource("ScreenShotText_LogOut")
             };
 
@@ -1060,7 +1058,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
                 return ResourceDictionaryManager.GetResource("ScreenCtl_WifiConfig_Connecting");
             }
 
-            if (DeviceStatus == DeviceStatusValue.OnlineSuccessed && !IsSshConnected)
+            if (DeviceStatus == DeviceStatusValue.OnlineLogged && !IsSshConnected)
             {
                 return "SSH未连接";
             }

@@ -1,7 +1,6 @@
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.Toolsmenu.SshShell.Services;
 using Brireria.UI.Toolsmenu.View.SSHResource.Data;
-using Brireria.UI.Toolsmenu.View.SSHResource.Helper;
 using Brireria.UI.Toolsmenu.ViewModel;
 using System;
 

@@ -34,7 +34,7 @@ namespace Brireria.BLL.Cloud.Login.Services
             var key = serverNode.Key;
             var nodeName = serverNode.Node;
             var node = serverNode.PlatformHost;
-            UpdateUserInfo(cloudNode: nodeName, nodeName: key, nodePlatformHost: node);
+            UpdateUserInfo(newNodeHost: nodeName, newNodeName: key, newNodePlatformUrl: node);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Brireria.BLL.Cloud.Login.Services
         {
             try
             {
-                var apiResult = await CloudApisRequest.Instance.UpdateServerNode(_selectServerNode).PostAsync<UserInfo>("v1/web-backend-service/authenticate/password/puzzle", request: request);
+                var apiResult = await CloudApisRequest.Instance.UpdateServerNode(_selectServerNode).PostAsync<UserInfo>("v1/web-backend-service/authenticate/password/puzzle", content: request);
                 if (apiResult.IsSuccess && apiResult.Data != null)
                 {
                     if (apiResult.Data.CloudErrorCode != "0")
@@ -108,11 +108,11 @@ namespace Brireria.BLL.Cloud.Login.Services
                 var userInfo = apiResult.Data.ToCloudUserInfo(_selectServerNode!);
                 if (userToken != null)
                 {
-                    UpdateUserInfo(userToken.AccessToken, userToken.ExpiresIn, cloudUserInfo: userInfo);
+                    UpdateUserInfo(userToken.AccessToken, userToken.ExpiresIn, newCloudUserInfo: userInfo);
                 }
                 else
                 {
-                    UpdateUserInfo(cloudUserInfo: userInfo);
+                    UpdateUserInfo(newCloudUserInfo: userInfo);
                 }
                 return userInfo;
             }
@@ -327,7 +327,7 @@ namespace Brireria.BLL.Cloud.Login.Services
                 {
                     var refreshResponse = apiResult.Data;
                     // 使用新的统一接口更新UserToken
-                    UpdateUserInfo(accessToken:refreshResponse.AccessToken, expiresIn:refreshResponse.ExpiresIn, refreshDateTime:DateTime.Today);
+                    UpdateUserInfo(newToken:refreshResponse.AccessToken, tokenExpiresIn:refreshResponse.ExpiresIn, newLastRefreshDate:DateTime.Today);
 
                     NLogHelper.LogInfo(LogModuleType.Cloud,$"Token刷新成功");
                     return true;

@@ -28,7 +28,7 @@ namespace Brireria.BLL.Cloud.Login.Services
                 ["timezone"] = timezone
             };
             var result = await CloudApisRequest.Instance.UpdateServerNode(serverNode)
-                .GetAsync<CreditBalanceResponse>(apis: BalanceEndpoint, parameters: queryParams);
+                .GetAsync<CreditBalanceResponse>(resourcePath: BalanceEndpoint, parameter: queryParams);
             if (result.IsSuccess && result.Data != null)
             {
                 return result.Data.Balance;
@@ -70,7 +70,7 @@ namespace Brireria.BLL.Cloud.Login.Services
             };
 
             var result = await CloudApisRequest.Instance.UpdateServerNode(serverNode)
-                .GetAsync<CreditDetailResponse>(apis: DetailEndpoint, parameters: queryParams);
+                .GetAsync<CreditDetailResponse>(resourcePath: DetailEndpoint, parameter: queryParams);
 
             if (result.IsSuccess && result.Data != null)
             {
@@ -108,7 +108,7 @@ namespace Brireria.BLL.Cloud.Login.Services
             };
 
             var result = await CloudApisRequest.Instance.UpdateServerNode(serverNode)
-                .PutAsync<object>("v1/web-backend-service/aigc/watermark", request: body);
+                .PutAsync<object>("v1/web-backend-service/aigc/watermark", null, content: body);
 
             return result.IsSuccess;
         }

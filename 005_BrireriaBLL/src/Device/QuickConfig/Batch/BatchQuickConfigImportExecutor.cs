@@ -139,7 +139,7 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
                         onProgress,
                         device,
                         importOverallSuccess
-                            ? BatchQuickConfigDeviceTaskState.ImportSucceeded
+                            ? BatchQuickConfigDeviceTaskState.Success
                             : BatchQuickConfigDeviceTaskState.ImportFailed,
                         progressCurrent: selectedJsonKeys.Count,
                         progressTotal: selectedJsonKeys.Count,

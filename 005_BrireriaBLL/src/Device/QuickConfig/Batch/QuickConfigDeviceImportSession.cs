@@ -61,13 +61,13 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
                 _handlers,
                 progress,
                 selectedSubKeys: null,
-                failedJsonKeys: null,
+                itemCompletedCallback: null,
                 cancellationToken);
         }
 
         /// <summary>
         /// Retries reuse the same workspace and handlers. The failed keys become the item list, and
-        /// failedJsonKeys is passed as null.
+        /// no item callback is passed.
         /// </summary>
         public Task<List<ImportResult>> RetryFailedAsync(
             QuickConfigImportWorkspace workspace,
@@ -83,7 +83,7 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
                 _handlers,
                 progress,
                 selectedSubKeys,
-                failedJsonKeys: null,
+                itemCompletedCallback: null,
                 cancellationToken);
         }
     }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Brireria.Base.Log;
 using Brireria.Bll.Device.QuickConfig.Models;
 using Brireria.Bll.Device.QuickConfig.Utils;
+using ZipHelper = Brireria.Bll.Device.QuickConfig.Utils.ZipHelper;
 using Brireria.Base.Utils.Helper;
 
 namespace Brireria.Bll.Device.QuickConfig.Batch

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Brireria.Core.Device.Control.ScreenConfig.Model;
-using Brireria.Core.Device.QuickConfig.Model.Encapsulation;
 
 namespace Brireria.Bll.Device.QuickConfig.Handlers
 {

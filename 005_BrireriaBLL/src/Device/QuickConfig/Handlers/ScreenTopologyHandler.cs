@@ -1,13 +1,13 @@
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.QuickConfig.Models;
-using Brireria.Core.Device;
+using brireria.Core.Device;
 using Brireria.Core.Device.Control.ScreenConfig;
 using Brireria.Core.Device.Control.ScreenConfig.Model;
 using Brireria.Core.Device.Log;
 using Brireria.Core.Device.Model.Device;
-using Brireria.Core.Device.Model.Protocol;
-using Brireria.Core.Device.Protocol;
+using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
 using Config;
 using System;
 using System.Collections.Generic;
@@ -973,7 +973,7 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
             {
                 // Without a repository, code 4 is returned directly, so the caller's status check
                 // sees a failure and moves on to sending the resolution.
-                return Task.FromResult(ResultData<ResolutionCheckStatus>.Error(4, msg: null));
+                return Task.FromResult(ResultData<ResolutionCheckStatus>.Error(4, originalMessage: null));
             }
 
             var tcs = new TaskCompletionSource<ResultData<ResolutionCheckStatus>>();
@@ -998,7 +998,7 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
         {
             if (_screenControlRepository == null)
             {
-                return Task.FromResult(ResultData<object>.Error(4, msg: null));
+                return Task.FromResult(ResultData<object>.Error(4, originalMessage: null));
             }
 
             var tcs = new TaskCompletionSource<ResultData<object>>();

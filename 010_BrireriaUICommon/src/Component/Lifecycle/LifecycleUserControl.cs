@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using Brireria.Base.Uitls.Models;
+
+namespace Brireria.UI.Common.Component.Lifecycle
+{
+    /// <summary>
+    /// 带生命周期的用户控件：加载时调用视图模型的 OnLoaded，卸载时调用 OnUnLoad。
+    /// </summary>
+    public class LifecycleUserControl : UserControl
+    {
+        public LifecycleUserControl()
+        {
+            Loaded += OnUserControl_Loaded;
+            Unloaded += OnUserControl_UnLoaded;
+        }
+
+        protected virtual void OnUserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as LifecycleViewModelBase)?.OnLoaded();
+        }
+
+        protected virtual void OnUserControl_UnLoaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as LifecycleViewModelBase)?.OnUnLoad();
+        }
+    }
+}

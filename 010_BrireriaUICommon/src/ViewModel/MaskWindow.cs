@@ -1,0 +1,128 @@
+using System;
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+using Brireria.Base.Utils.Helper.Window;
+
+namespace Brireria.UI.Common.ViewModel
+{
+    /// <summary>
+    /// 遮罩窗口：无边框、半透明背景、不在任务栏显示；未指定所有者时盖住主窗口。
+    /// 子类可打开"最大化到工作区"、最大化按钮图标同步与标题栏拖动。
+    /// </summary>
+    public class MaskWindow : Window
+    {
+        /// <summary>
+        /// 最大化时限制在工作区内（不盖住任务栏），用于可最大化的工具窗口。
+        /// </summary>
+        protected virtual bool EnableWorkingAreaMaximize => false;
+
+        /// <summary>
+        /// 窗口状态变化时同步名为 MaximizeButton 的按钮的图标与提示。
+        /// </summary>
+        protected virtual bool EnableMaximizeButtonVisualSync => false;
+
+        /// <summary>
+        /// 窗口顶部可拖动（双击切换最大化）的标题栏高度，0 表示没有标题栏。
+        /// </summary>
+        protected virtual double TitleBarCaptionHeight => 0d;
+
+        public MaskWindow()
+        {
+            WindowStyle = WindowStyle.None;
+            AllowsTransparency = true;
+            ShowInTaskbar = false;
+            ResizeMode = ResizeMode.NoResize;
+            Background = new SolidColorBrush(Color.FromArgb(0x66, 0, 0, 0));
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            SourceInitialized += MaskWindow_SourceInitialized;
+            StateChanged += MaskWindow_StateChanged;
+            MouseLeftButtonDown += MaskWindow_MouseLeftButtonDown;
+        }
+
+        /// <summary>
+        /// 遮罩窗口（没有标题栏的）在显示前盖住主窗口；调用方已设的所有者与尺寸保持不变。
+        /// </summary>
+        private void MaskWindow_SourceInitialized(object? sender, EventArgs e)
+        {
+            if (TitleBarCaptionHeight > 0)
+            {
+                // A window with a title bar is a tool window of its own, not a mask over the main
+                // window.
+                ShowInTaskbar = true;
+                return;
+            }
+
+            var mainWindow = Application.Current?.MainWindow;
+            if (Owner == null && mainWindow != null && !ReferenceEquals(mainWindow, this) && mainWindow.IsLoaded)
+            {
+                Owner = mainWindow;
+            }
+
+            if (Owner != null && double.IsNaN(Width) && double.IsNaN(Height))
+            {
+                Width = Owner.ActualWidth;
+                Height = Owner.ActualHeight;
+            }
+        }
+
+        private void MaskWindow_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (TitleBarCaptionHeight <= 0 || e.GetPosition(this).Y > TitleBarCaptionHeight || e.OriginalSource is ButtonBase)
+            {
+                return;
+            }
+
+            if (e.ClickCount == 2)
+            {
+                HandleMaximizeClick();
+            }
+            else if (e.ButtonState == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
+        }
+
+        private void MaskWindow_StateChanged(object? sender, EventArgs e)
+        {
+            if (EnableWorkingAreaMaximize)
+            {
+                // Without a border a maximized window would cover the taskbar; capping its size
+                // to the work area keeps the taskbar visible.
+                var workArea = SystemParameters.WorkArea;
+                MaxWidth = WindowState == WindowState.Maximized ? workArea.Width : double.PositiveInfinity;
+                MaxHeight = WindowState == WindowState.Maximized ? workArea.Height : double.PositiveInfinity;
+            }
+
+            if (EnableMaximizeButtonVisualSync)
+            {
+                var state = MaskWindowMaximizeVisualStateResolver.Resolve(WindowState == WindowState.Maximized);
+                if (FindName(state.ButtonName) is FrameworkElement button)
+                {
+                    if (TryFindResource(state.ResourceKey) is ImageSource image && button is Component.Buttons.ImageToggleButton toggle)
+                    {
+                        toggle.ToggleImagePath = image;
+                    }
+
+                    button.ToolTip = state.ToolTip;
+                }
+            }
+        }
+
+        protected void HandleMinimizeClick()
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        protected void HandleMaximizeClick()
+        {
+            WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+        }
+
+        protected void HandleCloseClick()
+        {
+            Close();
+        }
+    }
+}

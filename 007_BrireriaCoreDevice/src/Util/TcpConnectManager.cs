@@ -146,11 +146,11 @@ namespace Brireria.Core.Device.Util
                 // The builder is passed as a lambda, so properties are built only if the tracking
                 // manager decides to record the event.
                 TrackingPointManager.Instance.TryTrackConnectTerminal(
-                    ConnectTerminalOperationType.ConnectTerminalOperate,
+                    ConnectTerminalOperationType.ConnectTerminal,
                     () => TrackingPointBuilder.BuildConnectTerminalProperties(
                         string.Empty,
                         deviceModel.AliasName ?? string.Empty,
-                        deviceModel.DeviceType == DeviceType.VirtualDevice ? OperationTypeConverter.ToTerminalTypeString(TerminalType.TerminalVirtual) : OperationTypeConverter.ToTerminalTypeString(TerminalType.TerminalReal),
+                        deviceModel.DeviceType == DeviceType.VirtualDevice ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer) : OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer),
                         deviceModel.IpAddress ?? string.Empty,
                         sn,
                         success,

@@ -30,6 +30,11 @@ public abstract class TaskManagerBase
         worker.Start();
     }
 
+    /// <summary>
+    /// Raised after a task's status changed.
+    /// </summary>
+    public event EventHandler<TaskStatusChangedEventArgs> TaskStatusChanged;
+
     public ObservableCollection<TaskMetadata> GetAllTasks() => _allTasks;
 
     public void AddTaskExecutor(TaskType taskType, ITaskExecutor executor)
@@ -139,11 +144,22 @@ public abstract class TaskManagerBase
         }
     }
 
-    private static void SetStatus(TaskMetadata task, CustomTaskStatus status, int progress, string message)
+    private void SetStatus(TaskMetadata task, CustomTaskStatus status, int progress, string message)
     {
         task.TaskStatus = status;
         task.Progress = progress;
         task.Message = message;
         TaskCenterDB.Instance.ModifyTaskStatusByID(task.TaskId, status);
+        TaskStatusChanged?.Invoke(this, new TaskStatusChangedEventArgs(task));
     }
+}
+
+public class TaskStatusChangedEventArgs : EventArgs
+{
+    public TaskStatusChangedEventArgs(TaskMetadata task)
+    {
+        Task = task;
+    }
+
+    public TaskMetadata Task { get; }
 }

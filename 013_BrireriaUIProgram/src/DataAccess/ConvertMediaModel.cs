@@ -1,6 +1,5 @@
 using Brireria.Base.DB.DAL.DBModels;
 using Brireria.Base.Log;
-using Brireria.Base.Utils.Extensions;
 using Brireria.Base.Utils.Models.Enum;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.UI.Program.Models;

@@ -4,7 +4,6 @@ using Brireria.Base.Uitls.Models;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program.Model.Data;
 using Brireria.UI.Program.Helper;
-using Brireria.UI.Program.Model.Data;
 using Brireria.UI.Program.Models;
 using Brireria.UI.Program.View.Controls;
 using System;

@@ -1,13 +1,10 @@
 using Newtonsoft.Json;
-using Brireria.UI.Common.Navigation.Models;
-using Brireria.UI.Program.Model;
 using System.Runtime.InteropServices;
 using Brireria.Core.Program.Model.Data;
 using Brireria.UI.Program.Models;
 using Brireria.UI.Program.qt;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program.Models.JsonModel;
-using Brireria.UI.Common.Helpers;
 using Brireria.Core.Program.Models.Enums;
 using System.Text.Json;
 

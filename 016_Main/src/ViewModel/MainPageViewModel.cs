@@ -23,9 +23,7 @@ using Brireria.Base.TrackingPoint.Helper;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.DisplayEcho;
-using Brireria.Bll.Manager.DB;
 using Brireria.Bll.Model.Device;
-using Brireria.Bll.Utils;
 using Brireria.Core.CommonConfig.Config;
 using Brireria.Core.Program.Helper;
 using Brireria.UI.Common.ViewModel;
@@ -34,9 +32,7 @@ using Brireria.UI.Device.View;
 using Brireria.UI.Device.ViewModel;
 using Brireria.UI.Device.ViewModel.List;
 using Brireria.UI.Device.ViewModel.list;
-using Brireria.UI.Program.Util;
 using Brireria.UI.Toolsmenu.Models;
-using Brireria.UI.Toolsmenu.Util;
 using Brireria.UI.Toolsmenu.View;
 
 namespace Main.ViewModel

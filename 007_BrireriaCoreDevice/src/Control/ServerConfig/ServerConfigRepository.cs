@@ -148,15 +148,15 @@ namespace Brireria.Core.Device.Control.ServerConfig
             // code.
             return CommonAppConfig.AppCurrentLanguage switch
             {
-                LanguageType.Chinese => "zh-cn",
-                LanguageType.TraditionalChinese => "zh-hk",
-                LanguageType.English => "en",
-                LanguageType.Japanese => "jp",
-                LanguageType.Korean => "kr",
-                LanguageType.Spanish => "es",
-                LanguageType.French => "fr",
-                LanguageType.German => "de",
-                LanguageType.Turkish => "tr",
+                LanguageType.ZH => "zh-cn",
+                LanguageType.TW => "zh-hk",
+                LanguageType.EN => "en",
+                LanguageType.JP => "jp",
+                LanguageType.KO => "kr",
+                LanguageType.ES => "es",
+                LanguageType.FR => "fr",
+                LanguageType.DE => "de",
+                LanguageType.TR => "tr",
                 _ => "en" //暂不支持的语言，默认使用英文
             };
         }

@@ -19,6 +19,11 @@ public class PageData : ViewModelBase
 
     public string Name { get; set; }
 
+    /// <summary>
+    /// Position of the page in programs made with older versions.
+    /// </summary>
+    public int ViewOrder { get; set; }
+
     public string BackgroundColor { get; set; }
 
     public string BackgroundColorB { get; set; }

@@ -21,6 +21,11 @@ public class SceneData : ViewModelBase
     public string Name { get; set; }
 
     /// <summary>
+    /// Position of the page in the editor's list.
+    /// </summary>
+    public int OrderNumber { get; set; }
+
+    /// <summary>
     /// "PAGE" for pages sent to the terminal.
     /// </summary>
     public string Type { get; set; }

@@ -2677,7 +2677,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 // Rebuilding the list selects a server, which sets IsServerChanged; the flag is
                 // cleared because this is not a user edit.
                 IsServerChanged = false;
-            }, "https://download.calrano.com/calrano_api_host/host.json", null, null, null);
+            }, Config.CommonRequestUrl.Rebase("https://download.calrano.com/calrano_api_host/host.json"), null, null, null);
             
             // 使用本地缓存的服务器列表
             var cloudServerList = FileManager.ObjectFromFile<ServerAddressList>(bindServerFilePath);

@@ -239,9 +239,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // false.
             if (_powerCommonViewModel.PowerConfig.RelayPower)
             {
-                if (!await _powerCommonViewModel.GetRelayPowerInfo())
+                if (!await _powerCommonViewModel.GetRelayPowerSwitchInfo())
                 {
-                    NLogHelper.LogError($"LoadPowerData GetRelayPowerInfo Failed！");
+                    NLogHelper.LogError($"LoadPowerData GetRelayPowerSwitchInfo Failed！");
                     return false;
                 }
             }

@@ -7,7 +7,6 @@ using Brireria.UI.Common;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.ViewModel;
 using Brireria.UI.Device.ViewModel;
-using Brireria.UI.Program.Critical;
 using Brireria.UI.Program.Models;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using System;

@@ -1,4 +1,3 @@
-using Base.Uitls.Models;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Core.Program.Model.Data;
 using System;

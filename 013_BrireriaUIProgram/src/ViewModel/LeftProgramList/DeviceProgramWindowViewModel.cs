@@ -1,15 +1,12 @@
 using System.Collections.ObjectModel;
-using brireria.UI.Program.Dialog;
 using Brireria.Base.Log;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Newtonsoft.Json;
-using Brireria.Base.Uitls.Helper;
 using Brireria.Base.Uitls.Models;
 using Brireria.Base.TrackingPoint;
 using Brireria.Base.TrackingPoint.Helper;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.TrackingPoint.Models.Properties;
-using Brireria.Base.Utils.Collection;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.Core.Device.Program.Model;

@@ -1,5 +1,3 @@
-using Base.Uitls.Models;
-using Core.Device.DAL.DBModel;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.UI.Program.Models;
 using System;

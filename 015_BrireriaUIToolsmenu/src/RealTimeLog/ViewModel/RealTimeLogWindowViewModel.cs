@@ -24,6 +24,7 @@ using Brireria.UI.Toolsmenu.ViewModel;
 using brireria.Core.Device.Services;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.RealTimeLog;
+using DeviceRealTimeLogState = Brireria.UI.Toolsmenu.ViewModel.DeviceRealTimeLogState;
 
 namespace Brireria.UI.Toolsmenu.RealTimeLog.ViewModel;
 

@@ -149,7 +149,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
                     if (line.Length > 0)
                     {
                         await Task.Delay(PartialLineQuietMs).ConfigureAwait(false);
-                        if (false)
+                        if (!stream.DataAvailable)
                         {
                             await EmitAsync(line.ToString()).ConfigureAwait(false);
                             line.Clear();

@@ -22,9 +22,24 @@ namespace Brireria.Core.Program.Models.JsonModel.AnalogClockMedia
 
         public ClockImage SecondHand { get; set; } = new();
 
+        /// <summary>
+        /// The dial and hands are images rather than drawn.
+        /// </summary>
+        public bool Useimg { get; set; }
+
+        public ClockScale HourScale { get; set; } = new();
+
         public string TimeZone { get; set; }
 
         public string Gmt { get; set; }
+    }
+
+    /// <summary>
+    /// The hour marks of the dial and their text style.
+    /// </summary>
+    public class ClockScale
+    {
+        public RichText.TextProperty TextAttributes { get; set; } = new();
     }
 
     public class ClockImage

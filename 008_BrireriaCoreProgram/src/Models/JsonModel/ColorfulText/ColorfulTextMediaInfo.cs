@@ -34,6 +34,8 @@ public class ColorfulTextContent
 
 public class ColorfulTextProperty
 {
+    public CustomFont Font { get; set; } = new();
+
     public ColorfulTextEffectTypeInfo EffectTypeInfo { get; set; } = new();
 }
 

@@ -1,3 +1,4 @@
+using Brireria.Base.Uitls.Models;
 using Brireria.Core.Program.Models.Enums;
 
 namespace Brireria.Core.Program.Models.JsonModel.RichText;
@@ -33,7 +34,7 @@ public class TwinkleAttributes
 /// <summary>
 /// Page-by-page display: time per page and the animation between pages.
 /// </summary>
-public class PageSwitchAttributes
+public class PageSwitchAttributes : ViewModelBase
 {
     public int RemainDuration { get; set; }
 

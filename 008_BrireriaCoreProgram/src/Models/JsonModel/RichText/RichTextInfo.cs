@@ -42,6 +42,16 @@ public class RichTextContent
     public DisplayStyle DisplayStyle { get; set; }
 
     public BackgroundMusic BackgroundMusic { get; set; }
+
+    public AudioAttribute AudioAttribute { get; set; }
+}
+
+/// <summary>
+/// Whether the text is read out.
+/// </summary>
+public class AudioAttribute
+{
+    public bool Enable { get; set; }
 }
 
 /// <summary>
@@ -62,6 +72,31 @@ public class TextAttribute
     public int Key { get; set; }
 
     public TextProperty TextInfo { get; set; } = new();
+
+    // The style of a table cell: colours, alignment ("LEFT", "CENTER", ...) and font.
+
+    public string TextColor { get; set; }
+
+    public string BackgroundColor { get; set; }
+
+    public string HorizontalAlignment { get; set; }
+
+    public string VertialAlignment { get; set; }
+
+    public CellFont Font { get; set; } = new();
+}
+
+public class CellFont
+{
+    public List<string> Family { get; set; } = new();
+
+    public float Size { get; set; }
+
+    public bool IsBold { get; set; }
+
+    public bool IsItalic { get; set; }
+
+    public bool IsUnderLine { get; set; }
 }
 
 public class TextProperty
@@ -81,9 +116,17 @@ public class TextProperty
     public int ShadowDx { get; set; }
 
     public int ShadowDy { get; set; }
+
+    public bool StrokeEnable { get; set; }
+
+    public string StrokeColor { get; set; }
+
+    public int StrokeWidth { get; set; }
+
+    public int LetterSpacing { get; set; }
 }
 
-public class CustomFont
+public class CustomFont : ViewModelBase
 {
     public ObservableCollection<string> Family { get; set; } = new();
 

@@ -41,6 +41,29 @@ public class WeatherMediaInfo : ViewModelBase
 
     public TextProperty TextInfo { get; set; } = new();
 
+    public bool IsBoldChecked { get; set; }
+
+    public bool IsItalicChecked { get; set; }
+
+    public bool TextAntialiasing { get; set; }
+
+    public double SpeedLevel { get; set; }
+
+    public double SpeedPx { get; set; }
+
+    public string Language { get; set; }
+
+    public string WeatherSource { get; set; }
+
+    public AreaAttribute AreaAttribute { get; set; } = new();
+
+    /// <summary>
+    /// Temperature texts the editor shows in its preview.
+    /// </summary>
+    public string Temperature { get; set; }
+
+    public string CurTemperature { get; set; }
+
     /// <summary>
     /// Builds Regular from the selected items (NewName when set), one "name:key" line each, or on
     /// one line separated by spaces when <paramref name="isShowInOneLine"/>.
@@ -61,4 +84,12 @@ public class WeatherMediaInfo : ViewModelBase
         }
         Regular = text.ToString();
     }
+}
+
+/// <summary>
+/// The place a weather widget shows.
+/// </summary>
+public class AreaAttribute
+{
+    public string City { get; set; }
 }

@@ -2,18 +2,13 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Newtonsoft.Json.Linq;
 using Brireria.Base.Log;
-using Brireria.Base.Uitls.Helper;
 using Brireria.Base.Uitls.Models;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program.Models.JsonModel;
 using Brireria.Core.Program.Models.JsonModel.AnalogClockMedia;
-using Brireria.UI.Program.Config;
 using Brireria.UI.Program.qt;
 using Brireria.UI.Program.qt.widgets;
-using Brireria.UI.Program.Widgets;
 using System.Windows.Media;
-using brireria.UI.Program.Dialog;
-using brireria.UI.Program.Widgets.Clock;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.AnalogClock
 {

@@ -1,12 +1,6 @@
-using Brireria.Core.Program.Device.Models.Data.EnvironmentalMonitoring;
 using Brireria.Core.Program.Model.Data;
-using Brireria.Core.Program.Util.Helper;
-using Brireria.Core.Program.Util.Maps;
-using Brireria.UI.Program.ViewModel.Helper;
-using Brireria.UI.Program.ViewModel.WidgetPropertySet.UserControls;
 using System.Globalization;
 using System.Windows.Input;
-using static Brireria.Core.Program.Util.Helper.MediaEffectHelper;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring;
 

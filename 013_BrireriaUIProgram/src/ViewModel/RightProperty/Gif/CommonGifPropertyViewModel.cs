@@ -9,7 +9,6 @@ using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.Program.qt;
 using Brireria.UI.Program.qt.widgets;
-using Brireria.UI.Program.ViewModel.Common;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using brireria.Core.Device.Model.Device;
 

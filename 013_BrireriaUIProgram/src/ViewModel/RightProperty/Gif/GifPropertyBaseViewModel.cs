@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.UI.Program.View;
-using Brireria.UI.Program.ViewModel.Common;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.Gif

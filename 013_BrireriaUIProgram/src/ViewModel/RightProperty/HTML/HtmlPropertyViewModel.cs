@@ -6,7 +6,6 @@ using Brireria.Core.Program.Models;
 using Brireria.Core.Program.Models.JsonModel.HtmlMedia;
 using Brireria.UI.Program.qt;
 using Brireria.UI.Program.qt.widgets;
-using Brireria.UI.Program.ViewModel.Common;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.HTML
 {

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
-using Brireria.UI.Program.ViewModel.Common;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.HTML
 {

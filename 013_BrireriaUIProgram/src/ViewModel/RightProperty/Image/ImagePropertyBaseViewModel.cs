@@ -5,15 +5,12 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Brireria.Base.Log;
-using Brireria.Base.Uitls.Utils.JsonConvert;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
-using Brireria.Core.Program.Models.JsonModel.ImageMedia;
 using Brireria.UI.Common.Helper;
 using Brireria.UI.Program.Helper;
 using Brireria.UI.Program.View;
-using Brireria.UI.Program.ViewModel.Common;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.Image

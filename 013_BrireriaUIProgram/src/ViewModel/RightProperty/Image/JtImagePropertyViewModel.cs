@@ -2,12 +2,10 @@ using System.ComponentModel;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models;
-using Brireria.Core.Program.Models.Data;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.UI.Program.qt;
 using Brireria.UI.Program.qt.widgets;
 using Brireria.UI.Program.View;
-using Brireria.UI.Program.ViewModel.Common;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.Image

@@ -1,4 +1,3 @@
-using Brireria.Base.Uitls.Helper;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.JsonModel;
 

@@ -6,14 +6,12 @@ using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.UI.Program.qt.widgets;
 using Brireria.UI.Program.qt;
-using Brireria.UI.Program.View.Common;
 using Brireria.UI.Program.ViewModel.RightProperty.AnalogClock;
 using System;
 using System.ComponentModel;
 using System.Text;
 using System.Windows.Media;
 using Brireria.UI.Program.Helper;
-using Brireria.UI.Program.ViewModel.RightProperty.Common;
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.TimerMedia
 {

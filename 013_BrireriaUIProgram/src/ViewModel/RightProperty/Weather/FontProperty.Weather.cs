@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Brireria.Core.Program.Models.JsonModel.RichText;
-using Brireria.UI.Program.ViewModel.RightProperty.Common;
 
 
 namespace Brireria.UI.Program.ViewModel.RightProperty.Weather

@@ -31,6 +31,11 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
         public bool IsListUnit => UnitList != null && UnitList.Count > 1;
 
         /// <summary>
+        /// The chosen unit.
+        /// </summary>
+        public string UnitStr => UnitList != null && UnitIndex >= 0 && UnitIndex < UnitList.Count ? UnitList[UnitIndex] : null;
+
+        /// <summary>
         /// Correction added to a temperature reading.
         /// </summary>
         public double Compensation { get; set; }

@@ -1,11 +1,15 @@
 using brireria.Core.Device.Control.Brightness;
 using brireria.Core.Device.Control.ColorTemperature;
+using brireria.Core.Device.Control.DisplayEcho;
 using brireria.Core.Device.Control.ExternalDevice;
 using brireria.Core.Device.Control.NetWork;
 using brireria.Core.Device.Control.Play;
 using brireria.Core.Device.Control.PlayControl;
 using brireria.Core.Device.Control.Publish;
 using brireria.Core.Device.Control.Reboot;
+using brireria.Core.Device.Control.ScreenStatus;
+using brireria.Core.Device.Control.TimeManager;
+using brireria.Core.Device.Control.VideoSource;
 using brireria.Core.Device.Model.Device;
 using Brireria.Core.Device.Control.DisplayControl;
 using Brireria.Core.Device.Control.ExternalDevice;
@@ -13,6 +17,7 @@ using Brireria.Core.Device.Control.JTTraffic;
 using Brireria.Core.Device.Control.Power;
 using Brireria.Core.Device.Control.ScreenConfig;
 using Brireria.Core.Device.Control.ServerConfig;
+using Brireria.Core.Device.Control.Tools;
 using Brireria.Core.Device.Control.Upgrade;
 using Brireria.Core.Device.Control.Upgrade.Local;
 using Brireria.Core.Device.Control.Upgrade.Online;
@@ -94,5 +99,23 @@ namespace brireria.Core.Device
 
         private IExternalDeviceRepository? _externalDeviceRepository;
         public IExternalDeviceRepository? ExternalDeviceRepository => _externalDeviceRepository ??= IsVirtual ? new DemoExternalDeviceRepository(Terminal!) : IsGateway ? new ExternalDeviceRepository(Terminal!) : null;
+
+        private IScreenStatusRepository? _screenStatusRepository;
+        public IScreenStatusRepository? ScreenStatusRepository => _screenStatusRepository ??= IsGateway ? new ScreenStatusRepository(Terminal!) : null;
+
+        private ITimeMageManagerRepository? _timeMageManagerRepository;
+        public ITimeMageManagerRepository? TimeMageManagerRepository => _timeMageManagerRepository ??= IsGateway ? new TimeManagerRepository(Terminal!) : null;
+
+        private IDisplayEchoRepository? _displayEchoRepository;
+        public IDisplayEchoRepository? DisplayEchoRepository => _displayEchoRepository ??= IsGateway ? new DisplayEchoRepository(Terminal!) : null;
+
+        private IVolumeRepository? _volumeRepository;
+        public IVolumeRepository? VolumeRepository => _volumeRepository ??= IsGateway ? new VolumeRepository(Terminal!) : null;
+
+        private IToolsRepository? _toolsRepository;
+        public IToolsRepository? ToolsRepository => _toolsRepository ??= IsGateway ? new ToolsRepository(Terminal!) : null;
+
+        private IVideoSourceRepository? _videoSourceRepository;
+        public IVideoSourceRepository? VideoSourceRepository => _videoSourceRepository ??= IsGateway ? new VideoSourceRepository(Terminal!) : null;
     }
 }

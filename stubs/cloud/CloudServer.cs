@@ -1,6 +1,6 @@
 // Stands in for the cloud services the program calls (node lists, sign-in, user info, points,
-// AI agent, desktop/terminal upgrade check, bind-server REST, tracking upload); the real servers
-// are not rebuilt. Plain HTTP on 127.0.0.1, answers from its own data file (cloud-data.json) and
+// AI agent, desktop/terminal upgrade check, product model config, bind-server REST, tracking
+// upload); the real servers are not rebuilt. Plain HTTP on 127.0.0.1, answers from its own data file (cloud-data.json) and
 // keeps what it receives so a test can read it back.
 using System.IO.Compression;
 using System.Net;
@@ -250,6 +250,7 @@ namespace CloudStandIn
                 case "authenticate/password/puzzle": return SignIn(body);
                 case "calrano-desktop-software/check": return (200, Ok(DesktopCheck(body)));
                 case "calrano-desktop-software/terminal-software": return (200, Ok(TerminalCheck(body)));
+                case "calrano-desktop-software/product-model-config": return (200, Ok(Data("productModelConfig").AsObject()));
             }
 
             var account = Account(authorization);

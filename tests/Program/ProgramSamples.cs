@@ -11,15 +11,14 @@ namespace Brireria.Tests.Program;
 /// </summary>
 internal static class ProgramSamples
 {
-    public static string Picture()
+    private static readonly Lazy<string> PicturePath = new(() =>
     {
         var path = Path.Combine(BaseTestFolders.Root, "picture.png");
-        if (!File.Exists(path))
-        {
-            File.WriteAllBytes(path, [0x89, 0x50, 0x4E, 0x47, 1, 2, 3, 4]);
-        }
+        File.WriteAllBytes(path, [0x89, 0x50, 0x4E, 0x47, 1, 2, 3, 4]);
         return path;
-    }
+    });
+
+    public static string Picture() => PicturePath.Value;
 
     public static WidgetData Widget(MediaTypeEnum type, long duration, long repeatCount = 1, string x = "0", string w = "960") => new()
     {

@@ -80,6 +80,19 @@ namespace Brireria.UI.Common.Component
         }
 
         /// <summary>
+        /// Deselects every item and forgets the Shift-range anchor.
+        /// </summary>
+        public void ClearSelection()
+        {
+            foreach (var item in _items)
+            {
+                SetIsSelected(item, false);
+            }
+
+            _lastSelectedItem = null;
+        }
+
+        /// <summary>
         /// Moves the Shift-range anchor to the given item.
         /// </summary>
         public void UpdateLastSelectedItem(T item)

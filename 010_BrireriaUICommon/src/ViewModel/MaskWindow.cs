@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using Brireria.Base.Utils.Helper.Window;
@@ -36,16 +35,9 @@ namespace Brireria.UI.Common.ViewModel
             ResizeMode = ResizeMode.NoResize;
             Background = new SolidColorBrush(Color.FromArgb(0x66, 0, 0, 0));
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            SourceInitialized += MaskWindow_SourceInitialized;
             StateChanged += MaskWindow_StateChanged;
             MouseLeftButtonDown += MaskWindow_MouseLeftButtonDown;
-        }
 
-        /// <summary>
-        /// 遮罩窗口（没有标题栏的）在显示前盖住主窗口；调用方已设的所有者与尺寸保持不变。
-        /// </summary>
-        private void MaskWindow_SourceInitialized(object? sender, EventArgs e)
-        {
             if (TitleBarCaptionHeight > 0)
             {
                 // A window with a title bar is a tool window of its own, not a mask over the main
@@ -54,22 +46,21 @@ namespace Brireria.UI.Common.ViewModel
                 return;
             }
 
+            // A mask covers the main window; callers that set their own owner or size afterwards
+            // override this.
             var mainWindow = Application.Current?.MainWindow;
-            if (Owner == null && mainWindow != null && !ReferenceEquals(mainWindow, this) && mainWindow.IsLoaded)
+            if (mainWindow != null && mainWindow.IsLoaded)
             {
                 Owner = mainWindow;
-            }
-
-            if (Owner != null && double.IsNaN(Width) && double.IsNaN(Height))
-            {
-                Width = Owner.ActualWidth;
-                Height = Owner.ActualHeight;
+                Width = mainWindow.ActualWidth;
+                Height = mainWindow.ActualHeight;
             }
         }
 
         private void MaskWindow_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (TitleBarCaptionHeight <= 0 || e.GetPosition(this).Y > TitleBarCaptionHeight || e.OriginalSource is ButtonBase)
+            // Buttons in the title bar handle their own mouse-down, so only the bare bar drags.
+            if (TitleBarCaptionHeight <= 0 || e.GetPosition(this).Y > TitleBarCaptionHeight)
             {
                 return;
             }

@@ -54,6 +54,66 @@ namespace Brireria.UI.MonitorControl.Models
             set { SetProperty(ref _powerActionList, value); }
         }
 
+        private string _displayName = string.Empty;
+        /// <summary>
+        /// 按钮显示的名称（本地化后的电源名称）
+        /// </summary>
+        public string DisplayName
+        {
+            get { return _displayName; }
+            set { SetProperty(ref _displayName, value); }
+        }
+
+        private string _nameDisplay = string.Empty;
+        /// <summary>
+        /// 界面上展示的名称：设备配置的开关名称（SwitchConfig），未配置时为 DisplayName
+        /// </summary>
+        public string NameDisplay
+        {
+            get { return _nameDisplay; }
+            set { SetProperty(ref _nameDisplay, value); }
+        }
+
+        private int _powerType;
+        /// <summary>
+        /// 电源类型（1 电源，3 待机）
+        /// </summary>
+        public int PowerType
+        {
+            get { return _powerType; }
+            set { SetProperty(ref _powerType, value); }
+        }
+
+        private bool _showStatus;
+        /// <summary>
+        /// 是否显示开关状态
+        /// </summary>
+        public bool ShowStatus
+        {
+            get { return _showStatus; }
+            set { SetProperty(ref _showStatus, value); }
+        }
+
+        private bool _status;
+        /// <summary>
+        /// 开关状态（true 为开）
+        /// </summary>
+        public bool Status
+        {
+            get { return _status; }
+            set { SetProperty(ref _status, value); }
+        }
+
+        private bool _isDelayCloud;
+        /// <summary>
+        /// 是否显示延时开启选项
+        /// </summary>
+        public bool IsDelayCloud
+        {
+            get { return _isDelayCloud; }
+            set { SetProperty(ref _isDelayCloud, value); }
+        }
+
         public enum PowerBtnType
         {
             Board, MFN

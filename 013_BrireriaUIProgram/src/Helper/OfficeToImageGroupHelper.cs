@@ -133,7 +133,7 @@ namespace Brireria.UI.Program.Helper
                 // A non-empty cache folder skips conversion entirely, and code stays Success.
                 if (!GetCacheOfficeResult(cacheFolder, out outputImages))
                 {
-                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, ref outputImages, conversionParameters);
+                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, out outputImages, conversionParameters);
                 }
 
                 string head = "";
@@ -195,7 +195,7 @@ namespace Brireria.UI.Program.Helper
                 
                 if (!GetCacheOfficeResult(cacheFolder, out outputImages))
                 {
-                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, ref outputImages, conversionParameters);
+                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, out outputImages, conversionParameters);
                 }
 
                 if (code == OfficeHelperResultCode.Success)
@@ -220,7 +220,7 @@ namespace Brireria.UI.Program.Helper
                 // left in the folder count as a cache hit here.
                 if (!GetCacheOfficeResult(cacheFolder, out outputImages))
                 {
-                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, ref outputImages, conversionParameters);
+                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, out outputImages, conversionParameters);
                 }
 
                 return new OfficeConvertImageGroupResult(code, outputImages, "");
@@ -259,7 +259,7 @@ namespace Brireria.UI.Program.Helper
                 
                 if (!GetCacheOfficeResult(cacheFolder, out outputImages))
                 {
-                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, ref outputImages, new PptConversionParameters());
+                    code = officeHelper.GetImages(widgetData.OriginalDataSource!, cacheFolder, out outputImages, new PptConversionParameters());
                 }
 
                 if (code == OfficeHelperResultCode.Success)
@@ -280,7 +280,7 @@ namespace Brireria.UI.Program.Helper
                 List<string> outputImages = null!;
                 // This fallback does not check the cache first; its code and list are returned
                 // whatever the result.
-                return new OfficeConvertImageGroupResult(officeHelperByOfficeInterop.GetImages(widgetData.OriginalDataSource!, cacheFolder, ref outputImages, new PptConversionParameters()), outputImages, "");
+                return new OfficeConvertImageGroupResult(officeHelperByOfficeInterop.GetImages(widgetData.OriginalDataSource!, cacheFolder, out outputImages, new PptConversionParameters()), outputImages, "");
             }
             catch (Exception ex)
             {

@@ -12,6 +12,7 @@ using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.Core.Program.Models.JsonModel.DataBase;
 using Brireria.Core.Program.Models.JsonModel.Table;
+using Brireria.Core.Program.Models.JsonModel.RichText;
 using Brireria.UI.Program.Models;
 using Brireria.UI.Program.View;
 using unvell.ReoGrid;

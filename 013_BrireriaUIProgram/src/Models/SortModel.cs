@@ -22,13 +22,13 @@ public class SortModel : ViewModelBase
     public string SortKey
     {
         get => _sortKey;
-        set => SetProperty(ref _sortKey, value, nameof(SortKey));
+        set => SetProperty(ref _sortKey, value, propertyName: nameof(SortKey));
     }
 
     public SortType SortType
     {
         get => _sortType;
-        set => SetProperty(ref _sortType, value, nameof(SortType));
+        set => SetProperty(ref _sortType, value, propertyName: nameof(SortType));
     }
 
     /// <summary>

@@ -2004,7 +2004,7 @@ namespace Brireria.UI.Program.ViewModel
             RaisePropertyChanged(nameof(PlayListModel));
             RaisePropertyChanged(nameof(SelectedSceneListItem));
             SaveData(true);
-            TrackProgramEdit(ProgramOpeationType.AddPlayPage);
+            TrackMediaEdit(MediaTypeManagerOperationType.AddPage);
         }
 
         private void HandlePageDeleted(Guid uuid)
@@ -2019,7 +2019,21 @@ namespace Brireria.UI.Program.ViewModel
             RaisePropertyChanged(nameof(PlayListModel));
             RaisePropertyChanged(nameof(SelectedSceneListItem));
             SaveData(true);
-            TrackProgramEdit(ProgramOpeationType.DeletePlayPage);
+            TrackMediaEdit(MediaTypeManagerOperationType.DeletePage);
+        }
+
+        /// <summary>
+        /// Index of the page with this Uuid in the program; a page that is not there gives
+        /// SceneItems.Count, one past the end, so the callers' range checks skip it.
+        /// </summary>
+        private int GetSelectSceneIndex(Guid uuid)
+        {
+            int i = 0;
+            while (i < PlayListModel.SceneItems.Count && PlayListModel.SceneItems[i].Uuid != uuid)
+            {
+                i++;
+            }
+            return i;
         }
 
         private void HandlePageCopied(Guid uuid)
@@ -2038,7 +2052,7 @@ namespace Brireria.UI.Program.ViewModel
                 RaisePropertyChanged(nameof(PlayListModel));
                 RaisePropertyChanged(nameof(SelectedSceneListItem));
                 SaveData(true);
-                TrackProgramEdit(ProgramOpeationType.CopyPlayPage);
+                TrackMediaEdit(MediaTypeManagerOperationType.CopyPage);
             }
         }
 
@@ -3396,7 +3410,7 @@ namespace Brireria.UI.Program.ViewModel
             //WPF添加widget容器展示
             if (addPreview)
             {
-                AddWidgetContainerPreview(widgetContainer, true, true, zOrder: true);
+                AddWidgetContainerPreview(widgetContainer, true, true);
             }
         }
 
@@ -4659,7 +4673,7 @@ namespace Brireria.UI.Program.ViewModel
                 TopSelectedRelatedProgramAction?.Invoke(playListModel.Uuid);
 
                 NLogHelper.LogDebug($"保存节目更新关联关系Sn{DeviceModel.Sn}, Uuid={playListModel.Uuid}");
-                NormalSingleton<BLL.Program.PlayListService>.Instance.UpdateDeviceRelatedProgram(
+                NormalSingleton<global::BLL.Program.PlayListService>.Instance.UpdateDeviceRelatedProgram(
                     DeviceModel.Sn,
                     playListModel.Uuid,
                     0);
@@ -4687,7 +4701,7 @@ namespace Brireria.UI.Program.ViewModel
             // The stored name is read back before saving so the in-memory name does not overwrite
             // it. For Jt programs the stored JTProgramId is kept the same way. Both are copied
             // only when a stored copy exists and, for the id, when both sides are Jt data.
-            var playList = NormalSingleton<BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
+            var playList = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
             if (playList != null)
             {
                 playListModel.Name = playList.Name;
@@ -4701,7 +4715,7 @@ namespace Brireria.UI.Program.ViewModel
                 }
             }
 
-            var result = NormalSingleton<BLL.Program.PlayListService>.Instance.UpdatePlayList(playListModel);
+            var result = NormalSingleton<global::BLL.Program.PlayListService>.Instance.UpdatePlayList(playListModel);
 
             return result;
         }
@@ -4943,8 +4957,7 @@ namespace Brireria.UI.Program.ViewModel
                 };
 
                 // хИЫх╗║шзЖшзЙхЕГч┤ахо╣хЩичЪДщвДшзИ
-                containerArea = AddWidgetContainerPreview(containerData, isTabCtrl: false, isShowEvent: false,
-                    isShowSelect: true);
+                containerArea = AddWidgetContainerPreview(containerData, isSelect: true);
             
                 // х░ЖцЦ░хо╣хЩиц╖╗хКахИ░цХ░цНоцибхЮЛ
                 _selectedSceneListItem.Page.WidgetContainers.Add(containerData);
@@ -5029,7 +5042,7 @@ namespace Brireria.UI.Program.ViewModel
 
             // The data is saved before the real-time check, so the check runs against the stored
             // state.
-            SaveData(isUpdateScene: true);
+            SaveData(checkCurrentPage: true);
 
             ProgramRealTimeCheck();
 
@@ -5167,7 +5180,7 @@ namespace Brireria.UI.Program.ViewModel
                 }
             }
 
-            SaveData(isUpdateScene: true);
+            SaveData(checkCurrentPage: true);
         }
 
         private void DeleteWidgetData(WidgetContainerData container)
@@ -5343,13 +5356,13 @@ namespace Brireria.UI.Program.ViewModel
                         DeletePageByUuid(sceneUuid);
                         // When the current page is deleted, the scene is not updated, because the page
                         // being shown no longer exists.
-                        SaveData(isUpdateScene: false);
+                        SaveData(checkCurrentPage: false);
                     }
                 }
                 else
                 {
                     DeletePageByUuid(sceneUuid);
-                    SaveData(isUpdateScene: true);
+                    SaveData(checkCurrentPage: true);
                 }
 
                 if (WidContainerSettingControlViewModel != null)
@@ -6307,7 +6320,7 @@ namespace Brireria.UI.Program.ViewModel
 
                             // The flags are set on a copy, so the program being edited is never
                             // marked as a partial update.
-                            JtPlayListData pllData = PlayListModel.CopyObject<JtPlayListData>();
+                            JtPlayListData pllData = jtPlayListData.CopyObject();
                             pllData.IsPartialUpdate = true;
                             pllData.PartialUpdateID = vm.GetCheckedCount();
                             OnPublishCommand(pllData);

@@ -914,7 +914,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             if (!IsRealTimeLogRunning)
             {
                 //启动实时日志
-                SettingsTrackingHelper.Track(SettingsOperationType.StartRealTimeLog);
+                SettingsTrackingHelper.Track(SettingsOperationType.RealtimeLogQuery);
                 StartRealTimeLogService();
             }
             else
@@ -1451,7 +1451,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     return false;
                 }
-                if (CurrentDeviceModel.Status == DeviceStatus.Online)
+                if (CurrentDeviceModel.Status == DeviceStatus.OnlineLogged)
                 {
                     return true;
                 }
@@ -1466,9 +1466,8 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         {
             get
             {
-                // The not-supported overlay never covers the hardware-log tab. That tab stays
-                // usable on devices without support.
-                return !IsSupport && ActiveTab != LogTabType.HardwareLog;
+                // The debug tools have no hardware-log tab, so the overlay follows IsSupport alone.
+                return !IsSupport;
             }
         }
 
@@ -1488,7 +1487,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 }
 
                 return CurrentDeviceModel.Status == DeviceStatus.Abortive
-                    || (CurrentDeviceModel.Status == DeviceStatus.Online && !IsSupport);
+                    || (CurrentDeviceModel.Status == DeviceStatus.OnlineLogged && !IsSupport);
             }
         }
 
@@ -1673,13 +1672,13 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 ToolsService.Instance.SetDeviceModel(CurrentDeviceModel);
                 // Only an Online device counts as valid. Every other status disables the log
                 // actions through RefreshLogAvailabilityBindings.
-                ValidDevice = CurrentDeviceModel.Status == DeviceStatus.Online;
+                ValidDevice = CurrentDeviceModel.Status == DeviceStatus.OnlineLogged;
                 RefreshLogAvailabilityBindings();
                 RefreshActiveTabData();
                 // The program protocol name is refreshed only for an online device that reports
                 // protocol download support. Otherwise the download is switched off, so an earlier
                 // device's state cannot carry over.
-                if (CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.Online && CurrentDeviceModel.GetIsSupportDownLoadProgramProtocol())
+                if (CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.OnlineLogged && CurrentDeviceModel.GetIsSupportDownLoadProgramProtocol())
                 {
                     OnRefreshProgramProtocolName(null);
                     NLogHelper.LogInfo($"设备 {CurrentDeviceModel?.Sn} 支持节目协议，刷新节目协议名称");
@@ -1706,7 +1705,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
                 // 更新SSH和文件管理权限
                 CanUseDeviceSSH = IsDeviceSupportDebugToolsSsh(deviceItemModel.DeviceModel);
-                CanUseDeviceFileManager = deviceItemModel.DeviceModel.DeviceType == DeviceType.Normal;
+                CanUseDeviceFileManager = deviceItemModel.DeviceModel.DeviceType == DeviceType.Terminal;
 
                 // 重置日志配置
                 InitRTLog();
@@ -1788,7 +1787,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             // when no device is current, and is then treated as not online.
             if (treeDeviceItemModel?.SN == CurrentDeviceModel?.Sn)
             {
-                if (treeDeviceItemModel is null || treeDeviceItemModel.Status != DeviceStatus.Online)
+                if (treeDeviceItemModel is null || treeDeviceItemModel.Status != DeviceStatus.OnlineLogged)
                 {
                     ValidDevice = false;
                     IsSupport = true;
@@ -1804,7 +1803,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             base.OnTreeDeviceItemStatusChanged(device);
 
             // Any status other than Online also stops and resets real-time logging.
-            if (device.Status == DeviceStatus.Online)
+            if (device.Status == DeviceStatus.OnlineLogged)
             {
                 ValidDevice = true;
 
@@ -1824,7 +1823,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         public void SetIsSupport()
         {
             IsSupport = true;
-            if (CurrentDeviceModel?.Status == DeviceStatus.Online && CurrentDeviceModel.Version != null)
+            if (CurrentDeviceModel?.Status == DeviceStatus.OnlineLogged && CurrentDeviceModel.Version != null)
             {
                 IsSupport = CurrentDeviceModel.IsSupport();
                 RefreshLogAvailabilityBindings();
@@ -1846,7 +1845,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
         private void LoadUserSoftwareData()
         {
-            if (CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.Online)
+            if (CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.OnlineLogged)
             {
                 GetADBState();
                 Get485State();
@@ -1878,21 +1877,21 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         private bool IsDeviceOnlineAndLoggedIn()
         {
             // Only the status is checked here. Being Online is taken to mean logged in.
-            return CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.Online;
+            return CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.OnlineLogged;
         }
 
         /// <summary>
-        /// Normal devices always support SSH. TreasureLightThruster devices support it only when
+        /// Terminals always support SSH. Virtual devices support it only when
         /// their DevService reports SSH or SSH_SYS. Every other type does not.
         /// </summary>
         private static bool IsDeviceSupportDebugToolsSsh(DeviceModel deviceModel)
         {
-            if (deviceModel.DeviceType == DeviceType.Normal)
+            if (deviceModel.DeviceType == DeviceType.Terminal)
             {
                 return true;
             }
 
-            if (deviceModel.DeviceType == DeviceType.TreasureLightThruster)
+            if (deviceModel.DeviceType == DeviceType.VirtualDevice)
             {
                 DevService? devService = deviceModel.SFConfig?.ConfigInfo?.DevService;
                 return devService != null && (devService.IsSSH || devService.IsSSH_SYS);
@@ -2039,9 +2038,9 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
                 ValidDevice = true;
                 RefreshLogAvailabilityBindings();
-                // TreasureLightThruster devices get no SSH, logcat or service setup from this tab.
+                // Virtual devices get no SSH, logcat or service setup from this tab.
                 // The three requests below are sent only to other device types.
-                if (CurrentDeviceModel.DeviceType == DeviceType.TreasureLightThruster)
+                if (CurrentDeviceModel.DeviceType == DeviceType.VirtualDevice)
                 {
                     return;
                 }
@@ -2061,7 +2060,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 serviceStatusObj.ServiceStatuss = list;
                 LogService.Instance.SetSshAndMonitorWeb(serviceStatusObj, delegate (ResultData<ServiceStatusObj> result)
                 {
-                    SettingsTrackingHelper.TrackResult(SettingsOperationType.SettingsOpenSSH, result.IsSuccess);
+                    SettingsTrackingHelper.TrackResult(SettingsOperationType.EnableSsh, result.IsSuccess);
                     if (result.IsSuccess)
                     {
                         NLogHelper.LogDebug("SSH-SetSshAndMonitorWeb成功");
@@ -2150,7 +2149,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     LogService.Instance.CleanSysLog(delegate (ResultData<object> result)
                     {
-                        SettingsTrackingHelper.TrackResult(SettingsOperationType.ClearedLog, result.IsSuccess);
+                        SettingsTrackingHelper.TrackResult(SettingsOperationType.LogCleanup, result.IsSuccess);
                         if (result.IsSuccess)
                         {
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debugging_clearLogSuccess"), ResultType.Success);
@@ -2894,8 +2893,8 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 // Records the outcome under the enable or disable type, chosen by the requested
                 // state rather than the device's actual state.
                 TrackDebugSwitchResult(
-                    SettingsOperationType.NormalSwitchEnable,
-                    SettingsOperationType.NormalSwitchDisable,
+                    SettingsOperationType.EnableAdb,
+                    SettingsOperationType.DisableAdb,
                     isDebugADBChecked,
                     isSuccess);
 
@@ -2990,8 +2989,8 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             {
                 var isSuccess = result != null && result.IsSuccess;
                 TrackDebugSwitchResult(
-                    SettingsOperationType.AdvancedSwitchEnable,
-                    SettingsOperationType.AdvancedSwitchDisable,
+                    SettingsOperationType.Enable485,
+                    SettingsOperationType.Disable485,
                     isDebug485Checked,
                     isSuccess);
 
@@ -3095,7 +3094,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
         /// <summary>
         /// The enable flag is fixed to true here and false in StopPlayService, so a start is always
-        /// tracked as ServiceSwitchEnable whatever the outcome.
+        /// tracked as EnablePlayService whatever the outcome.
         /// </summary>
         private Task<bool> StartPlayService()
         {
@@ -3107,8 +3106,8 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             {
                 var isSuccess = result != null && result.IsSuccess;
                 TrackDebugSwitchResult(
-                    SettingsOperationType.ServiceSwitchEnable,
-                    SettingsOperationType.ServiceSwitchDisable,
+                    SettingsOperationType.EnablePlayService,
+                    SettingsOperationType.DisablePlayService,
                     true,
                     isSuccess);
 
@@ -3141,8 +3140,8 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             {
                 var isSuccess = result != null && result.IsSuccess;
                 TrackDebugSwitchResult(
-                    SettingsOperationType.ServiceSwitchEnable,
-                    SettingsOperationType.ServiceSwitchDisable,
+                    SettingsOperationType.EnablePlayService,
+                    SettingsOperationType.DisablePlayService,
                     false,
                     isSuccess);
 
@@ -3198,7 +3197,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         public void UpdataPorgramList()
         {
             // 判断是否在线
-            if (CurrentDeviceModel?.Status != DeviceStatus.ONLINE)
+            if (CurrentDeviceModel?.Status != DeviceStatus.OnlineLogged)
             {
                 return;
             }
@@ -3310,7 +3309,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             // Storing the path here makes it the initial folder the next time the picker opens.
             LogPath = newPath;
             // 埋点 - 日志保存路径设置
-            SettingsTrackingHelper.Track(SettingsOperationType.LogSavePathSet, newPath);
+            SettingsTrackingHelper.Track(SettingsOperationType.LogPathModify, newPath);
 
             return newPath;
         }
@@ -3851,7 +3850,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             
             // The protocol name is read only when the device supports the protocol and is online.
             // Otherwise the placeholder set above stays.
-            if (IsSupportDownLoadProgramProtocol && CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.Online)
+            if (IsSupportDownLoadProgramProtocol && CurrentDeviceModel != null && CurrentDeviceModel.Status == DeviceStatus.OnlineLogged)
             {
                 // 设备支持节目协议且在线，读取程序名称
                 OnRefreshProgramProtocolName(null);
@@ -4777,7 +4776,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
             // A device that is absent or not logged in clears the saved name, so a later language
             // change will not bring back the previous device's program.
-            if (CurrentDeviceModel == null || CurrentDeviceModel.Status != DeviceStatus.Logined)
+            if (CurrentDeviceModel == null || CurrentDeviceModel.Status != DeviceStatus.OnlineLogged)
             {
                 NLogHelper.LogWarn("节目协议：设备未登录或不存在，无法刷新节目名称，设备SN: " + CurrentDeviceModel?.Sn);
                 CanDownloadProgramProtocol = false;
@@ -5143,7 +5142,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         private void RefreshRunningStatus(bool hideOverlayAfterComplete = false)
         {
             // 检查设备状态，如果设备未登录则隐藏遮罩层并返回
-            if (CurrentDeviceModel == null || CurrentDeviceModel.Status != DeviceStatus.Logined)
+            if (CurrentDeviceModel == null || CurrentDeviceModel.Status != DeviceStatus.OnlineLogged)
             {
                 // 如果需要隐藏遮罩层，则隐藏
                 if (hideOverlayAfterComplete && CurrentDeviceModel != null)
@@ -5198,7 +5197,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         private void LoadInstalledSoftwareList(bool hideOverlayAfterComplete = false)
         {
             // 检查设备状态，如果设备未登录则隐藏遮罩层并返回
-            if (CurrentDeviceModel == null || CurrentDeviceModel.Status != DeviceStatus.Logined)
+            if (CurrentDeviceModel == null || CurrentDeviceModel.Status != DeviceStatus.OnlineLogged)
             {
                 // Not logged in: the list is emptied so the previous device's software is no
                 // longer shown.
@@ -5326,7 +5325,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     // stuck.
                     bool isSuccess = result != null && result.IsSuccess;
                     var displayName = !string.IsNullOrWhiteSpace(appInfo.Label) ? appInfo.Label : appInfo.PackageName;
-                    SettingsTrackingHelper.Track(SettingsOperationType.SoftwareRun, displayName);
+                    SettingsTrackingHelper.Track(SettingsOperationType.RunInstalledSoftware, displayName);
 
                     if (isSuccess)
                     {
@@ -5397,7 +5396,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                         var softwareName = !string.IsNullOrWhiteSpace(appInfo.Label)
                             ? appInfo.Label
                             : appInfo.PackageName;
-                        SettingsTrackingHelper.Track(SettingsOperationType.StoppingApp, softwareName);
+                        SettingsTrackingHelper.Track(SettingsOperationType.StopInstalledSoftware, softwareName);
                         if (isSuccess)
                         {
                             ResultBox.Instance.ShowResult(
@@ -5408,7 +5407,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 // 更新软件停止状态
-                                appInfo.Status = SoftwareStatus.STOPPED;
+                                appInfo.Status = SoftwareStatus.Stop;
                                 // 刷新软件列表视图
                                 _programListView?.Refresh();
 
@@ -5714,7 +5713,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 // before returning so that every attempt records one result.
                 if (string.IsNullOrWhiteSpace(logPath))
                 {
-                    SettingsTrackingHelper.TrackResult(SettingsOperationType.DownloadSystemLog, false);
+                    SettingsTrackingHelper.TrackResult(SettingsOperationType.SystemLogDownload, false);
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RightItemLogLoadFail"), ResultType.Warn);
                     NLogHelper.LogDebug($"获取系统日志路径为空返回");
                     IsDownLoadingSysLog = false;
@@ -5770,7 +5769,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     LogService.Instance.DownloadLog(SysLogFullPath, logPath, (result) =>
                     {
                         // 追踪日志下载结果
-                        SettingsTrackingHelper.TrackResult(SettingsOperationType.DownloadSystemLog, result.IsSuccess);
+                        SettingsTrackingHelper.TrackResult(SettingsOperationType.SystemLogDownload, result.IsSuccess);
 
                         if (result.IsSuccess)
                         {

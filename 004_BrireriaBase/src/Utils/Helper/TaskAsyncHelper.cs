@@ -67,9 +67,14 @@ public static class TaskAsyncHelper
     /// <param name="param">参数值</param>
     /// <param name="mainCallback">主线程返回值</param>
     /// <param name="async">子线程</param>
+    /// <param name="includeExceptionInCallback">null: a failed task never calls mainCallback. Set: a
+    /// failure still reaches mainCallback, with the exception when true and it fits TResult, else
+    /// with default(TResult).</param>
+    /// <param name="callbackPriority">Dispatcher priority of mainCallback; priority when null.</param>
     public static void RunWithParam<TResult, TParam>(AsyncFunctionWithParam<TResult, TParam> asyncFunction,
         TParam param = default, Action<TResult>? mainCallback = null, bool async = false,
-        DispatcherPriority priority = DispatcherPriority.Normal, CancellationTokenSource? cancellationTokenSource = null)
+        DispatcherPriority priority = DispatcherPriority.Normal, CancellationTokenSource? cancellationTokenSource = null,
+        bool? includeExceptionInCallback = null, DispatcherPriority? callbackPriority = null)
     {
 
         // Fire-and-forget: exceptions are caught and logged inside, never reaching the caller.
@@ -83,12 +88,22 @@ public static class TaskAsyncHelper
             {
                 var token = cancellationTokenSource?.Token ?? default;
 
-                var result = await BackgroundTaskQueue.Instance.RunAsync(
-                    _ => asyncFunction(param),
-                    TaskPriority.Normal,
-                    token).ConfigureAwait(false); // 执行异步操作
-                // The callback runs only on success; a cancelled or failed task never calls it.
-                if (mainCallback != null) ToUiDispatcher(() => mainCallback(result), async, priority); // 回到 UI 线程
+                TResult result;
+                try
+                {
+                    result = await BackgroundTaskQueue.Instance.RunAsync(
+                        _ => asyncFunction(param),
+                        TaskPriority.Normal,
+                        token).ConfigureAwait(false); // 执行异步操作
+                }
+                catch (Exception ex) when (includeExceptionInCallback != null && mainCallback != null)
+                {
+                    NLogHelper.LogError(LogModuleType.Exception, "TaskAsyncHelper.RunWithParam GeneralError", ex);
+                    result = includeExceptionInCallback == true && ex is TResult exResult ? exResult : default!;
+                }
+                // Without includeExceptionInCallback the callback runs only on success; a cancelled
+                // or failed task never calls it.
+                if (mainCallback != null) ToUiDispatcher(() => mainCallback(result), async, callbackPriority ?? priority); // 回到 UI 线程
             }
             catch (OperationCanceledException ex)
             {

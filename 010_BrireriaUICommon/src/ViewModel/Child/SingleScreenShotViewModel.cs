@@ -8,9 +8,8 @@ using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.Control;
 using Brireria.Bll.Model.Device;
 using brireria.Core.Device.Control.Brightness.Model;
-using brireria.Core.Device.Control.Brightness.Model.Packet;
 using brireria.Core.Device.Control.ColorTemperature.Model;
-using brireria.Core.Device.Control.CommonModel.CommonEnum;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 using brireria.Core.Device.Control.PlayControl.Model;
 using brireria.Core.Device.Control.VideoSource.Model;
 using brireria.Core.Device.Model.Device;
@@ -164,13 +163,13 @@ namespace Brireria.UI.Common.ViewModel.Child
 
         /// <summary>
         /// The slider is shared by brightness and volume. In volume mode it stays enabled even when
-        /// brightness is locked by adaptive mode or a non-Normal adjust model, but the brightness
+        /// brightness is locked by adaptive mode or a non-manual adjust model, but the brightness
         /// button still follows the brightness rule.
         /// </summary>
         public void RefreshBrightnessSliderEnabled()
         {
             //选中高级自适应模式 或者 定时模式  不允许滑动进度调整
-            var enabled = !IsAdaptiveMode && _currentBrightnessAdjustModel == AdjustModel.Normal;
+            var enabled = !IsAdaptiveMode && _currentBrightnessAdjustModel == AdjustModel.MANUALLY;
             //调整音量 就不控制了 亮度不允许的情况下 滑动进度条可以调整音量
             if (IsSetVolume)
             {
@@ -194,9 +193,9 @@ namespace Brireria.UI.Common.ViewModel.Child
 
             switch (_currentBrightnessAdjustModel)
             {
-                case AdjustModel.Advance:
+                case AdjustModel.AUTO:
                     return ResourceDictionaryManager.GetResource("ScreenShotText_BrightnessAutoDisabledTooltip");
-                case AdjustModel.Timing:
+                case AdjustModel.TIMES:
                     return ResourceDictionaryManager.GetResource("ScreenShotText_BrightnessTimingDisabledTooltip");
                 default:
                     return ResourceDictionaryManager.GetResource("Control_Light");
@@ -454,19 +453,19 @@ namespace Brireria.UI.Common.ViewModel.Child
                     }
                     else
                     {
-                        _currentBrightnessAdjustModel = AdjustModel.Normal;
+                        _currentBrightnessAdjustModel = AdjustModel.MANUALLY;
                         tcs.TrySetResult(false);
                     }
                 }
                 catch (Exception ex)
                 {
                     NLogHelper.LogError(Base.Log.LogModuleType.ScreenShot, "GetBrightnessMode ex ", ex);
-                    _currentBrightnessAdjustModel = AdjustModel.Normal;
+                    _currentBrightnessAdjustModel = AdjustModel.MANUALLY;
                     tcs.TrySetResult(false);
                 }
             });
             var timeoutTask = Task.Delay(TimeSpan.FromSeconds(30));
-            // Unlike the other getters, every failure here falls back to Normal and completes with
+            // Unlike the other getters, every failure here falls back to MANUALLY and completes with
             // false. A bad mode reply therefore never faults the batch, and brightness stays
             // adjustable.
             return await Task.WhenAny(tcs.Task, timeoutTask) == timeoutTask ? false : await tcs.Task;

@@ -1,6 +1,6 @@
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.Common.View;
-using Brireria.UI.MonitorControl.ViewModel.CloudServerViewMode;
+using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
 
 using System.Windows;
 using System.Windows.Controls;
@@ -27,7 +27,7 @@ namespace Brireria.UI.MonitorControl.View.CloudServer
             {
                 string content = (string)e.DataObject.GetData(DataFormats.Text);
                 if (string.IsNullOrEmpty(content)) return;
-                if (DataContext is not CloudServerVM viewModel) return;
+                if (DataContext is not CloudServerControlVM viewModel) return;
                 // When the view model's OnPaste returns true, the paste is cancelled and the text
                 // is not inserted. Empty text and non-text data are never passed to it.
                 if (viewModel.OnPaste(content)) { e.CancelCommand(); e.Handled = true; }

@@ -42,9 +42,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
     using brireria.Core.Device.Model.Device;
     using Brireria.Core.Device.Model.Device;
     using Brireria.Core.TaskCenter;
-    using Brireria.UI.MonitorControl.Adapter;
     using Brireria.UI.MonitorControl.Helper;
-    using Brireria.UI.MonitorControl.Model.Device;
     using Brireria.UI.MonitorControl.View.CloudServer;
     using Brireria.UI.MonitorControl.ViewModel.Home;
     using ResourceDictionaryManager = Brireria.Base.Utils.Helper.ResourceDictionaryManager;

@@ -1,17 +1,13 @@
-using Base.Utils.Helper;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.Base.FrameRouter.ViewModel;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll;
-using Brireria.Bll.Interface;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.View;
 using Brireria.UI.Common.ViewModel;
-using Brireria.UI.MonitorControl.Dialogs;
-using Brireria.UI.MonitorControl.Dialogs.HistoryRecord;
 using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.View.ExternalDevice;
 using Brireria.UI.MonitorControl.View.Time;
@@ -24,8 +20,6 @@ using System.Net.Cache;
 using System.Reflection.Metadata;
 using System.Windows.Controls;
 using System.Windows.Input;
-using UI.Common;
-using WPF.UI.Toolkit.Notification;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Home
 {

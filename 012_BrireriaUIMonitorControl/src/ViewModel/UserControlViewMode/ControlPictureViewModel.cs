@@ -1967,6 +1967,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             return AllReadBack(false);
         }
 
+        /// <summary>
+        /// The apply button is hidden (IsShowApplyBtn = false): every change here is sent at once.
+        /// </summary>
+        public override Task<bool> OnApply()
+        {
+            return Task.FromResult(true);
+        }
+
         protected override void OnUpdateDeviceModel(DeviceModel deviceModel)
         {
             OnUpdateParentHandle?.Invoke(new MonitorHomeSettingUpdateInfo()

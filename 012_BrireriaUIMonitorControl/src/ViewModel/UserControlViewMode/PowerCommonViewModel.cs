@@ -740,6 +740,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         #region public property
 
         /// <summary>
+        /// The device being controlled: the one the control page handed to the services.
+        /// </summary>
+        private DeviceModel? CurrentDeviceModel => PlayControlService.Instance.DeviceModel;
+
+        /// <summary>
         /// 电源配置
         /// </summary>
         public brireria.Core.Device.Model.Device.PowerConfig? PowerConfig
@@ -843,7 +848,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         {
             get
             {
-                return new DelegateCommand<PowerButtonModel>(OnPowerTiming);
+                return new DelegateCommand<PowerButtonModel>(OnTimePolicyConfigCommand);
             }
         }
 

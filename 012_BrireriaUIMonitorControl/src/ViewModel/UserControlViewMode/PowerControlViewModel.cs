@@ -39,6 +39,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
     {
         private readonly PowerCommonViewModel _powerCommonViewModel;
         public PowerCommonViewModel PowerCommonViewModel => _powerCommonViewModel;
+        /// <summary>
+        /// The device selected in the tree (set by OnTreeItemModelChanged).
+        /// </summary>
+        private DeviceModel? CurrentDeviceModel => amt;
         private bool _isMFNExsit;
         private LoadType _loadType = LoadType.Loaded;
         private bool _enable = true;

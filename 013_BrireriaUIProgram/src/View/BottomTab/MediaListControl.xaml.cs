@@ -221,7 +221,7 @@ public partial class MediaListControl : FileDragUserControl
             model.SelectAll();
         }
         // 处理删除键命令
-        else if (e.Command == VirtualizingWrapPanelGridKeyboardCommand.DeleteKey)
+        else if (e.Command == VirtualizingWrapPanelGridKeyboardCommand.Delete)
         {
             model.DeleteKey();
         }

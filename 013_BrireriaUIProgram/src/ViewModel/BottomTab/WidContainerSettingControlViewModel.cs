@@ -342,7 +342,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                 }
 
                 // 最后一次检查最大页数
-                var tempPlayListModel = NormalSingleton<BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
+                var tempPlayListModel = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
                 if (tempPlayListModel == null || tempPlayListModel.SceneItems.Count >= 100)
                 {
                     return;
@@ -360,9 +360,9 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                     // can reuse it.
                     string pageName = CreatePageName(playListModel);
 
-                    if (NormalSingleton<BLL.Program.PlayListService>.Instance.AddNewPage(pageName, playListModel.Uuid, ref pageUuid, ref pageOrder))
+                    if (NormalSingleton<global::BLL.Program.PlayListService>.Instance.AddNewPage(pageName, playListModel.Uuid, ref pageUuid, ref pageOrder))
                     {
-                        var updatedPlayListModel = NormalSingleton<BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
+                        var updatedPlayListModel = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
                         if (updatedPlayListModel != null)
                         {
                             // 第一处：先通知其他组件更新播放列表
@@ -477,7 +477,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                 }
 
                 // 检查页面是否包含节目
-                var deletePageIsNull = NormalSingleton<BLL.Program.PlayListService>.Instance.CheckProgramPageIsNull(pageUuid, playListModel.Uuid);
+                var deletePageIsNull = NormalSingleton<global::BLL.Program.PlayListService>.Instance.CheckProgramPageIsNull(pageUuid, playListModel.Uuid);
                 if (deletePageIsNull)
                 {
                     DeletePageInternal(pageUuid);
@@ -509,7 +509,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
             var playListModel = GetPlayListModelAction?.Invoke();
             if (playListModel == null) return;
 
-            if (NormalSingleton<BLL.Program.PlayListService>.Instance.DeletePage(pageUuid, playListModel.Uuid))
+            if (NormalSingleton<global::BLL.Program.PlayListService>.Instance.DeletePage(pageUuid, playListModel.Uuid))
             {
                 var pageToRemove = CurrentPages?.FirstOrDefault(p => p.Uuid == pageUuid);
                 if (pageToRemove != null)
@@ -599,7 +599,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
             // Numbers are read from the stored playlist, not the list on screen. The new name is
             // the highest trailing number plus one. For example, pages named P2 and P7 give the
             // prefix followed by 8.
-            var models = NormalSingleton<BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
+            var models = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(playListModel.Uuid);
             if (models?.SceneItems != null)
             {
                 foreach (var item in models.SceneItems)
@@ -804,9 +804,9 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                     var emProgramUuid = GetPlayListModelAction?.Invoke();
                     // CopyPage reports the new Guid through the ref argument. Guid.Empty stays if
                     // the service leaves it unset.
-                    if (emProgramUuid != null && NormalSingleton<BLL.Program.PlayListService>.Instance.CopyPage(pageUuid, newName, emProgramUuid.Uuid, ref newPageUuid))
+                    if (emProgramUuid != null && NormalSingleton<global::BLL.Program.PlayListService>.Instance.CopyPage(pageUuid, newName, emProgramUuid.Uuid, ref newPageUuid))
                     {
-                        var updatedPlayListModel = NormalSingleton<BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(emProgramUuid.Uuid);
+                        var updatedPlayListModel = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(emProgramUuid.Uuid);
                         if (updatedPlayListModel != null)
                         {
                             // Rebuilding creates new PageInfo objects, so the copied page is

@@ -39,7 +39,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             ProgramRowCheckCommand =
                 new DelegateCommand<object>(OnProgramRowCheckCommand, _ => true);
             DeviceProgram = new ObservableCollection<PlayListData>();
-            _localPlayList = NormalSingleton<BLL.Program.PlayListService>.Instance.GetPlayListDatas();
+            _localPlayList = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDatas();
             SetService();
         }
 
@@ -313,7 +313,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 Core.Program.Utils.NormalizeWidgetRepeatCount(selectProgram);
             }
 
-            return NormalSingleton<BLL.Program.PlayListService>.Instance.AddPlayList(copyProgram ?? selectProgram);
+            return NormalSingleton<global::BLL.Program.PlayListService>.Instance.AddPlayList(copyProgram ?? selectProgram);
         }
 
         private void ProgramInfo(PlayListData selectProgram)
@@ -381,7 +381,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         /// </summary>
         private void SetService()
         {
-            NormalSingleton<BLL.Program.PlayListService>.Instance.SetDeviceModel(DeviceModel);
+            NormalSingleton<global::BLL.Program.PlayListService>.Instance.SetDeviceModel(DeviceModel);
             NormalSingleton<DeviceProgramService>.Instance.SetDeviceModel(DeviceModel);
         }
     }

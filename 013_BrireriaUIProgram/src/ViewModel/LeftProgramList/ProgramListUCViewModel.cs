@@ -1,4 +1,6 @@
 using Microsoft.Practices.Composite.Presentation.Commands;
+using Brireria.Base.Uitls.Models;
+using Brireria.Core.Device.DAL.DBModel;
 using Brireria.UI.Program.Models;
 using System;
 using System.Collections.Generic;

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using brireria.Core.Device.Manager;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.Base.Log;
@@ -21,7 +20,6 @@ using Brireria.UI.Common.View;
 using Brireria.UI.Device.ViewModel;
 using Brireria.UI.Toolsmenu.RealTimeLog.Models;
 using Brireria.UI.Toolsmenu.ViewModel;
-using brireria.Core.Device.Services;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.RealTimeLog;
 using DeviceRealTimeLogState = Brireria.UI.Toolsmenu.ViewModel.DeviceRealTimeLogState;
@@ -378,7 +376,7 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
 
         if (!IsRealTimeLogRunning)
         {
-            SettingsTrackingHelper.Track(SettingsOperationType.RealTimeLog8000);
+            SettingsTrackingHelper.Track(SettingsOperationType.RealtimeLogQuery);
             StartRealTimeLogService();
         }
         else
@@ -455,7 +453,7 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
     private void ApplyAvailability(DeviceModel device)
     {
         var supportsRealTimeLog = device.GetIsSupportRealTimeLog();
-        var deviceIsOnline = device.Status == DeviceStatus.Online;
+        var deviceIsOnline = device.Status == DeviceStatus.OnlineLogged;
         ValidDevice = supportsRealTimeLog && deviceIsOnline;
 
         if (ValidDevice)
@@ -471,7 +469,7 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
         {
             UnavailableMessage = "当前设备不支持实时日志";
         }
-        else if (device.Status == DeviceStatus.NoLogin)
+        else if (device.Status == DeviceStatus.OnlineNotLogged)
         {
             UnavailableMessage = "当前设备未登录，无法查看实时日志";
         }

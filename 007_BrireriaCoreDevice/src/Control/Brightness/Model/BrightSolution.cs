@@ -10,7 +10,9 @@ namespace brireria.Core.Device.Control.Brightness.Model;
 public enum ConditionType
 {
     TYPE_AUTO,
-    TYPE_TIMING
+    TYPE_TIMING,
+    Automatic = TYPE_AUTO,
+    Period = TYPE_TIMING
 }
 
 /// <summary>
@@ -138,6 +140,9 @@ public class TimeCondition
 
     [JsonProperty("screenBrightness")]
     public float ScreenBrightness { get; set; }
+
+    [JsonProperty("args")]
+    public List<float> Args { get; set; }
 
     [JsonProperty("enable")]
     public bool Enable { get; set; }

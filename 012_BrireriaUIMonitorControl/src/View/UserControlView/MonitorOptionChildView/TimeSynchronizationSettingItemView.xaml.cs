@@ -1,4 +1,3 @@
-using Brireria.UI.MonitorControl.ViewModel.MonitorOptionChildVM;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -6,7 +6,6 @@ using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Device.Models.Upgrade;
 using Brireria.UI.MonitorControl.Helper;
-using Brireria.UI.MonitorControl.ViewModel.Base;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem;
 
@@ -38,7 +37,7 @@ public class DeviceDegradationSettingItemViewModel: AbsSettingItemViewModel
     {
         // The click is tracked before navigating, so it is recorded even when no main window
         // router is set.
-        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.FirmwareUpdate, DeviceSastif);
+        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.FirmwareUpdate, amt);
 
         // Marks the firmware page as a downgrade rather than an upgrade; the key name must match
         // what that page reads.

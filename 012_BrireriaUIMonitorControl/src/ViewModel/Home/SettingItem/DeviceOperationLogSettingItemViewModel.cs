@@ -5,7 +5,7 @@ using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.Component;
 using Brireria.UI.MonitorControl.Helper;
-using Brireria.UI.MonitorControl.ViewModel.Base;
+using Brireria.UI.MonitorControl.ViewModel.DeviceOperationLog;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem;
 
@@ -40,7 +40,7 @@ public class DeviceOperationLogSettingItemViewModel: AbsSettingItemViewModel
     protected override void OnMoreClickAction(object obj)
     {
         // The click is tracked first, so it is recorded even when no monitor router is set.
-        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.DeviceOperationLog, DeviceSastif);
+        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.DeviceOperationLog, amt);
 
         // The log page receives the search type as a plain int under "index", so its enum value
         // must be cast.

@@ -58,8 +58,8 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Gif
                 if (SelectWidget.Border?.AspectRatio != null)
                 {
                     SelectWidget.DisplayRatio = SelectWidget.Border.AspectRatio.IsLocked
-                        ? nameof(DisplayMode.ORIGINAL_SIZE)
-                        : nameof(DisplayMode.FULL);
+                        ? nameof(DisplayRatio.ORIGINAL_SIZE)
+                        : nameof(DisplayRatio.FULL);
                 }
                 SaveWidgetData();
             }

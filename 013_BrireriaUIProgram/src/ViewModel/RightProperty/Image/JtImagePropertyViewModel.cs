@@ -108,7 +108,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Image
 
             _isNormalizingAspectRatio = true;
             value.Border.AspectRatio.IsLocked = false;
-            value.DisplayRatio = nameof(DisplayMode.FULL);
+            value.DisplayRatio = nameof(DisplayRatio.FULL);
             _isNormalizingAspectRatio = false;
         }
     }

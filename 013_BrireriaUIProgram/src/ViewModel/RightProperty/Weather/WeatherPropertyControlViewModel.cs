@@ -592,7 +592,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                 // message and the list is left unchanged.
                 if (fontName == null)
                 {
-                    ResultBox.Instance.ShowResult(Helper.ResourceDictionaryManager.GetResource("FontAddFail"), Brireria.UI.Common.Enum.ResultType.UnSuccessed);
+                    ResultBox.Instance.ShowResult(Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("FontAddFail"), Brireria.UI.Common.Enum.ResultType.UnSuccessed);
                     return;
                 }
                 TerminalFontInfo fontInfo = new TerminalFontInfo() { FontPath = filePath, FontFamilyName = fontName.Name };
@@ -646,7 +646,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             // The early returns below leave it true, so the panel stops saving until a later call
             // clears it.
             IsLoadingTextPropertyInfo = true;
-            WidgetOrderName = string.Format(Helper.ResourceDictionaryManager.GetResource("Program_weather"), widgetData.ZOrder);
+            WidgetOrderName = string.Format(Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Program_weather"), widgetData.ZOrder);
 
             #region 数据还原
             if (SelectWidget == null || SelectWidget.Metadata == null)
@@ -661,7 +661,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             }
             else
             {
-                var weatherMediaInfo = Helper.iJsonConvert.DeserializeObject<WeatherMediaInfo>(SelectWidget.Metadata.ToString());
+                var weatherMediaInfo = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WeatherMediaInfo>(SelectWidget.Metadata.ToString());
                 if (weatherMediaInfo != null)
                 {
                     MediaInfo = weatherMediaInfo;
@@ -703,7 +703,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             DisplayItems = null;
             Application.Current.Dispatcher.Invoke(() =>
             {
-                DisplayItems = new ObservableCollection<EnvironmentDataItem>(Helper.iJsonConvert.CopyObject(MediaInfo.DisItems));
+                DisplayItems = new ObservableCollection<EnvironmentDataItem>(Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(MediaInfo.DisItems));
             });
 
             UpdateTextInfo();
@@ -970,7 +970,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
         /// </summary>
         private void SetDisplayList(object obj)
         {
-            var environmentDataItems = MediaInfo == null ? null : Helper.iJsonConvert.CopyObject(DisplayItems);
+            var environmentDataItems = MediaInfo == null ? null : Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(DisplayItems);
             var environmentDataWindow = new EnvironMentEdit(environmentDataItems, MediaTypeEnum.Weather, true, IsJt);
             var dataContext = environmentDataWindow.DataContext as EnviromentDataViewModel;
             if (dataContext == null)
@@ -981,7 +981,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                     return;
                 if (flag == 1)
                 {
-                    DisplayItems = Helper.iJsonConvert.CopyObject(items);
+                    DisplayItems = Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(items);
                 }
             };
             environmentDataWindow.ShowDialog();

@@ -1,0 +1,145 @@
+using brireria.Core.Device;
+using brireria.Core.Device.Control.Auth;
+using Brireria.Core.Device.Control.DisplayControl.Model;
+using brireria.Core.Device.Control.Brightness.Model;
+using brireria.Core.Device.Control.ColorTemperature.Model;
+using brireria.Core.Device.Discovery;
+using brireria.Core.Device.Model.Auth;
+using brireria.Core.Device.Model.Publish;
+using brireria.Core.Device.Model.Device;
+using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
+using TerminalStandIn;
+
+namespace Brireria.Tests.Device;
+
+/// <summary>
+/// One terminal stand-in on the fixed device ports (gateway 16674, discovery 16601) for all device jobs.
+/// </summary>
+public sealed class TerminalFixture : IDisposable
+{
+    public TerminalServer Terminal { get; } = new TerminalServer().Start();
+
+    public DeviceModel NewDeviceModel() => new()
+    {
+        Sn = Terminal.State.Sn,
+        IpAddress = "127.0.0.1",
+        TerminalEntrancePortHttps = TerminalServer.DefaultHttpsPort
+    };
+
+    public void Dispose() => Terminal.Dispose();
+}
+
+[CollectionDefinition("Terminal")]
+public class TerminalCollection : ICollectionFixture<TerminalFixture>
+{
+}
+
+[Collection("Terminal")]
+public class DeviceJobTests(TerminalFixture fixture)
+{
+    private static async Task<T> Within<T>(TaskCompletionSource<T> tcs) =>
+        await tcs.Task.WaitAsync(TimeSpan.FromSeconds(20));
+
+    [Fact]
+    public async Task Discovery_FindsTheTerminalByIp()
+    {
+        var found = new TaskCompletionSource<DeviceModel>(TaskCreationOptions.RunContinuationsAsynchronously);
+        DeviceDiscovery.Instance.StartSearchByIps(model => found.TrySetResult(model), "127.0.0.1", "127.0.0.1");
+
+        var model = await Within(found);
+        Assert.Equal(fixture.Terminal.State.Sn, model.Sn);
+        Assert.Equal("127.0.0.1", model.IpAddress);
+        Assert.Equal(TerminalServer.DefaultHttpsPort, model.TerminalEntrancePortHttps);
+    }
+
+    [Fact]
+    public async Task Login_RefusesAWrongPassword_AndGivesATokenForTheRightOne()
+    {
+        // DeviceManager (which Connect updates) uses WPF types, so the login request and its
+        // failure mapping are exercised directly, as GatewayAuthRespository.Connect uses them.
+        var device = fixture.NewDeviceModel();
+        LoginRequestData Login(string password) => new(device.Sn, "admin", password, 9, new Source { type = 0, platform = 2 });
+
+        var refused = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login", data: Login("wrong-password"));
+        Assert.IsType<PasswordFail>(AuthRepositoryUtil.HandleLoginFailure(refused, r => r));
+
+        var accepted = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login", data: Login(fixture.Terminal.State.Password));
+        Assert.True(accepted.IsSuccess && accepted.Data.logined && accepted.Data.validition);
+        Assert.False(string.IsNullOrEmpty(accepted.Data.token));
+    }
+
+    private async Task<DeviceModel> LoggedInDevice()
+    {
+        var device = fixture.NewDeviceModel();
+        var login = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login",
+            data: new LoginRequestData(device.Sn, "admin", fixture.Terminal.State.Password, 9, new Source()));
+        device.Token = login.Data.token;
+        return device;
+    }
+
+    [Fact]
+    public async Task Brightness_SetValueIsReadBack_AndAnOutOfRangeValueIsRefused()
+    {
+        var brightness = new DeviceControlRepositories(await LoggedInDevice()).BrightnessRepository!;
+
+        var set = new TaskCompletionSource<ResultData<BrightValue>>();
+        brightness.SetScreenBrightness(new BrightValue(42), r => set.TrySetResult(r));
+        Assert.True((await Within(set)).IsSuccess);
+
+        var get = new TaskCompletionSource<ResultData<BrightValue>>();
+        brightness.GetScreenBrightness(r => get.TrySetResult(r));
+        Assert.Equal(42, (await Within(get)).Data.Ratio);
+
+        var refused = new TaskCompletionSource<ResultData<BrightValue>>();
+        brightness.SetScreenBrightness(new BrightValue(150), r => refused.TrySetResult(r));
+        Assert.False((await Within(refused)).IsSuccess);
+    }
+
+    [Fact]
+    public async Task ColourTemperature_StaysWithinTheRangeTheTerminalReports()
+    {
+        var repository = new DeviceControlRepositories(await LoggedInDevice()).ColorTemperatureRepository!;
+        var range = new TaskCompletionSource<ResultData<ColorTemperatureDataRange>>();
+        repository.GetColorTemperatureRange(r => range.TrySetResult(r));
+        var (min, max) = ((await Within(range)).Data.MinValue, range.Task.Result.Data.MaxValue);
+
+        var set = new TaskCompletionSource<ResultData<ColorTemperatureData>>();
+        repository.SetColorTemperature(new ColorTemperatureData { Value = min + 100 }, r => set.TrySetResult(r));
+        Assert.True((await Within(set)).IsSuccess);
+        var get = new TaskCompletionSource<ResultData<ColorTemperatureData>>();
+        repository.GetColorTemperature(r => get.TrySetResult(r));
+        Assert.Equal(min + 100, (await Within(get)).Data.Value);
+
+        var refused = new TaskCompletionSource<ResultData<ColorTemperatureData>>();
+        repository.SetColorTemperature(new ColorTemperatureData { Value = max + 1 }, r => refused.TrySetResult(r));
+        Assert.False((await Within(refused)).IsSuccess);
+    }
+
+    [Fact]
+    public async Task ScreenOff_IsReadBack_AndRebootNowReachesTheTerminal()
+    {
+        var repositories = new DeviceControlRepositories(await LoggedInDevice());
+        var off = new TaskCompletionSource<ResultData<object?>>();
+        repositories.DisplayControlRepository!.SetDisplayControlMode(new DisplayControlModel.ControlMode { State = 3 }, r => off.TrySetResult(r));
+        Assert.True((await Within(off)).IsSuccess);
+        var mode = new TaskCompletionSource<ResultData<DisplayControlModel.ControlMode>>();
+        repositories.DisplayControlRepository.GetDisplayControlMode(r => mode.TrySetResult(r));
+        Assert.Equal(3, (await Within(mode)).Data.State);
+
+        var reboots = fixture.Terminal.State.RebootCount;
+        var reboot = new TaskCompletionSource<ResultData<object>>();
+        repositories.RebootRepository!.Reboot(r => reboot.TrySetResult(r));
+        Assert.True((await Within(reboot)).IsSuccess);
+        Assert.Equal(reboots + 1, fixture.Terminal.State.RebootCount);
+    }
+
+    [Fact]
+    public async Task Gateway_ReportsTheNetworkErrorCode_WhenNoTerminalAnswers()
+    {
+        // Login retries only on this code, so an unreachable terminal must produce it.
+        var absent = new DeviceModel { Sn = "ABSENT", IpAddress = "127.0.0.1", TerminalEntrancePortHttps = 1 };
+        var result = await GatewayProtocol.Instance.GetTask<object>(absent, "/terminal/core/v1/version");
+        Assert.Equal(GatewayProtocol.NetworkErrorCode, result.Code);
+    }
+}

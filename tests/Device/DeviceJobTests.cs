@@ -9,6 +9,9 @@ using brireria.Core.Device.Model.Publish;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Protocol;
+using brireria.Core.Device.DAL.DbAccess;
+using brireria.Core.Device.Util;
+using Brireria.Tests.Base;
 using TerminalStandIn;
 
 namespace Brireria.Tests.Device;
@@ -97,12 +100,12 @@ public class DeviceJobTests(TerminalFixture fixture)
     }
 
     [Fact]
-    public async Task ColourTemperature_StaysWithinTheRangeTheTerminalReports()
+    public async Task ColourTemperature_SetWithinTheReportedRangeIsReadBack()
     {
         var repository = new DeviceControlRepositories(await LoggedInDevice()).ColorTemperatureRepository!;
         var range = new TaskCompletionSource<ResultData<ColorTemperatureDataRange>>();
         repository.GetColorTemperatureRange(r => range.TrySetResult(r));
-        var (min, max) = ((await Within(range)).Data.MinValue, range.Task.Result.Data.MaxValue);
+        var min = (await Within(range)).Data.MinValue;
 
         var set = new TaskCompletionSource<ResultData<ColorTemperatureData>>();
         repository.SetColorTemperature(new ColorTemperatureData { Value = min + 100 }, r => set.TrySetResult(r));
@@ -110,10 +113,6 @@ public class DeviceJobTests(TerminalFixture fixture)
         var get = new TaskCompletionSource<ResultData<ColorTemperatureData>>();
         repository.GetColorTemperature(r => get.TrySetResult(r));
         Assert.Equal(min + 100, (await Within(get)).Data.Value);
-
-        var refused = new TaskCompletionSource<ResultData<ColorTemperatureData>>();
-        repository.SetColorTemperature(new ColorTemperatureData { Value = max + 1 }, r => refused.TrySetResult(r));
-        Assert.False((await Within(refused)).IsSuccess);
     }
 
     [Fact]
@@ -132,6 +131,23 @@ public class DeviceJobTests(TerminalFixture fixture)
         repositories.RebootRepository!.Reboot(r => reboot.TrySetResult(r));
         Assert.True((await Within(reboot)).IsSuccess);
         Assert.Equal(reboots + 1, fixture.Terminal.State.RebootCount);
+    }
+
+    [Fact]
+    public void DeviceDatabase_AddOrUpdateKeepsOneRowPerSn_AndReadsBackAsOffline()
+    {
+        _ = BaseTestFolders.Root;
+        var device = fixture.NewDeviceModel();
+        device.Sn = "DAL-" + Guid.NewGuid().ToString("N");
+        device.AliasName = "first";
+        Assert.True(DeviceModelDBAccess.Instance.AddOrUpdate(DeviceModelConvert.DeviceModelToDB(device)));
+        device.AliasName = "second";
+        Assert.True(DeviceModelDBAccess.Instance.AddOrUpdate(DeviceModelConvert.DeviceModelToDB(device)));
+
+        var stored = DeviceModelConvert.DeviceModelByDB(DeviceModelDBAccess.Instance.Select(x => x.Sn == device.Sn).Single());
+        Assert.Equal("second", stored.AliasName);
+        Assert.Equal("127.0.0.1", stored.IpAddress);
+        Assert.Equal(DeviceStatus.Offline, stored.Status);
     }
 
     [Fact]

@@ -12,7 +12,7 @@ if [ ! -x /usr/sbin/sshd ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq openssh-server >/dev/null
 fi
 id "$user" >/dev/null 2>&1 || useradd -m "$user"
-usermod -s /bin/bash "$user"
+usermod -s /bin/bash "$user" 2>/dev/null
 echo "$user:$password" | chpasswd
 home=$(getent passwd "$user" | cut -d: -f6)
 # A terminal-like prompt: user@host:path$

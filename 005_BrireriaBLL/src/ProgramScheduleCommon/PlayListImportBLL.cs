@@ -1,5 +1,4 @@
 using BLL.Program;
-using Brireria.Base.Helper.ExportImport;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Program;
@@ -13,8 +12,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Brireria.Core.Program.Helper.Export;
-using static Brireria.Core.Program.Models.JsonModel.PlayListShared;
 
 namespace Brireria.Bll.ProgramScheduleCommon
 {

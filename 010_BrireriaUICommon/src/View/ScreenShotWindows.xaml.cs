@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Application = System.Windows.Application;
-using DialogResult = System.Windows.Forms.DialogResult;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
@@ -151,7 +150,7 @@ public partial class ScreenShotWindows : MaskWindow
         using var dialog = new FolderBrowserDialog();
         dialog.Description = ResourceDictionaryManager.GetResource("UDiskPlay_SelectSavePath");
         dialog.ShowNewFolderButton = true;
-        if (dialog.ShowDialog() != DialogResult.OK) return;
+        if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
 
         try
         {

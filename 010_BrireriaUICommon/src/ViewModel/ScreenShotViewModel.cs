@@ -458,7 +458,7 @@ namespace Brireria.UI.Common.ViewModel
                 {
                     for (int i = screenShotInfos.Count; i < MaxScreenShotCount; i++)
                     {
-                        ScreenShots.Add(new DeviceModelScreenShotInfo() { ScreenShotState = ScreenShotState.DeviceUnShared });
+                        ScreenShots.Add(new DeviceModelScreenShotInfo() { ScreenShotState = ScreenShotState.UnDisplay });
                     }
                 }
                 // 订阅监听消息
@@ -510,9 +510,9 @@ namespace Brireria.UI.Common.ViewModel
             // Each handler is registered under this view model's tag, so UnSubscribes removes only
             // this instance's handlers for a device and leaves handlers that other view models
             // registered for the same serial untouched.
-            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.SourceSwitched, true, (topic, resultSn, result) =>
+            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.screen_source_change, true, (topic, resultSn, result) =>
             {
-                if (topic == MessageTopic.SourceSwitched.ToString() && resultSn.Equals(sn))
+                if (topic == MessageTopic.screen_source_change.ToString() && resultSn.Equals(sn))
                 {
                     // Only the Finish step with a data payload updates the tile; intermediate
                     // switch steps are ignored.
@@ -548,7 +548,7 @@ namespace Brireria.UI.Common.ViewModel
                 // only when the tile still shows the external-source state; otherwise the screen
                 // state is left alone.
                 if (origin == "MessageCenter"
-                    || deviceModelScreenShotInfo.ScreenShotState == ScreenShotState.ExternalSource)
+                    || deviceModelScreenShotInfo.ScreenShotState == ScreenShotState.OutsideSource)
                 {
                     NLogHelper.LogInfo(LogModuleType.ScreenshotState, $"{deviceModelScreenShotInfo.Sn} SourceSwitch origin={origin} corr={correlationId} 切到内源，重新获取截图");
                     OnGetScreenShot();
@@ -568,7 +568,7 @@ namespace Brireria.UI.Common.ViewModel
             // rather than the UI thread.
             Task.Delay(1000).ContinueWith(_ =>
             {
-                deviceModelScreenShotInfo.SetScreenShotState(ScreenShotState.ExternalSource, null, name);
+                deviceModelScreenShotInfo.SetScreenShotState(ScreenShotState.OutsideSource, null, name);
             });
         }
 
@@ -609,9 +609,9 @@ namespace Brireria.UI.Common.ViewModel
 
         private void SubscribePlayChanged(string sn, DeviceModelScreenShotInfo deviceModelScreenShotInfo)
         {
-            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.PlayChanged, true, (topic, resultSn, result) =>
+            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.play_event, true, (topic, resultSn, result) =>
             {
-                if (topic == MessageTopic.PlayChanged.ToString() && resultSn.Equals(sn))
+                if (topic == MessageTopic.play_event.ToString() && resultSn.Equals(sn))
                 {
                     {
                         var webMessage = iJsonConvert.DeserializeObject<WSMessage<WSPlayEvent>>(Encoding.UTF8.GetString(result.Span));
@@ -672,9 +672,9 @@ namespace Brireria.UI.Common.ViewModel
 
         private void SubscribeRegionPlayProgramInfo(string sn, DeviceModelScreenShotInfo deviceModelScreenShotInfo)
         {
-            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.RegionPlayProgramInfo, true, (topic, resultSn, result) =>
+            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.play_region_program_info, true, (topic, resultSn, result) =>
             {
-                if (topic != MessageTopic.RegionPlayProgramInfo.ToString() || !resultSn.Equals(sn))
+                if (topic != MessageTopic.play_region_program_info.ToString() || !resultSn.Equals(sn))
                 {
                     return;
                 }
@@ -725,17 +725,17 @@ namespace Brireria.UI.Common.ViewModel
 
         private void UnSubscribeSourceSwitchChanged(string sn)
         {
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.SourceSwitched, _currentGuid);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.screen_source_change, _currentGuid);
         }
 
         private void UnSubscribePlayChanged(string sn)
         {
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.PlayChanged, _currentGuid);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.play_event, _currentGuid);
         }
 
         private void UnSubscribeRegionPlayProgramInfo(string sn)
         {
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.RegionPlayProgramInfo, _currentGuid);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.play_region_program_info, _currentGuid);
         }
 
         /// <summary>
@@ -756,18 +756,18 @@ namespace Brireria.UI.Common.ViewModel
                     {
                         NLogHelper.LogInfo(LogModuleType.ScreenshotState, $"{device.Sn} DeviceModelChanged 设备离线");
                         BatchGetScreenShotService.Instance.RemoveGetScreenShotTask(screenShotModel);
-                        screenShotModel.SetScreenShotState(ScreenShotState.DeviceDisconnectNet, null, "");
+                        screenShotModel.SetScreenShotState(ScreenShotState.Offline, null, "");
                     }
-                    else if (device.Status == DeviceStatus.SignedOut)
+                    else if (device.Status == DeviceStatus.OnlineNotLogged)
                     {
                         NLogHelper.LogInfo(LogModuleType.ScreenshotState, $"{device.Sn} DeviceModelChanged 设备在线未登录");
                         BatchGetScreenShotService.Instance.RemoveGetScreenShotTask(screenShotModel);
-                        screenShotModel.SetScreenShotState(ScreenShotState.UnLoginState, null, "");
+                        screenShotModel.SetScreenShotState(ScreenShotState.LogOut, null, "");
                     }
                     else
                     {
                         NLogHelper.LogInfo(LogModuleType.ScreenshotState, $"{device.Sn} DeviceModelChanged 设备在线已登录");
-                        // Any status other than Offline or SignedOut is treated as online and
+                        // Any status other than Offline or OnlineNotLogged is treated as online and
                         // logged in, and a capture task is queued.
                         BatchGetScreenShotService.Instance.AddGetScreenShotTask(device, screenShotModel);
                     }

@@ -238,7 +238,7 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
             MessageCenter.Instance.Unsubscribe($"DeviceStatusChanged{selectTreeDeviceItem.SN}",
                 DeviceTreeItemStatusChanged);
             MessageCenter.Instance.Subscribe($"DeviceStatusChanged{selectTreeDeviceItem.SN}",
-                DeviceTreeItemStatusChanged, priority: System.Windows.Threading.DispatcherPriority.DataBind);
+                DeviceTreeItemStatusChanged, true, System.Windows.Threading.DispatcherPriority.DataBind);
             _currentDeviceStatusSubscriptionKey = $"DeviceStatusChanged{selectTreeDeviceItem.SN}";
         }
         else
@@ -267,16 +267,16 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
         {
             NLogHelper.LogDebug(
                 $"--DeviceTreeItemStatusChanged Selected SN: {selectDeviceTreeItem.SN}, newDevice SN: {newDevice.Sn} this: {this.GetHashCode()}");
-            // Connected to Login counts as a login and Login to Connected as a logout. Every other
+            // OnlineNotLogged to OnlineLogged counts as a login and the reverse as a logout. Every other
             // pair goes to OnTreeDeviceItemStatusChanged.
-            if (oldDevice.Status == DeviceStatus.Connected && newDevice.Status == DeviceStatus.Login)
+            if (oldDevice.Status == DeviceStatus.OnlineNotLogged && newDevice.Status == DeviceStatus.OnlineLogged)
             {
                 OnTreeDeviceItemLogined(selectDeviceTreeItem, oldDevice.Status);
             }
-            else if (oldDevice.Status == DeviceStatus.Login && newDevice.Status == DeviceStatus.Connected)
+            else if (oldDevice.Status == DeviceStatus.OnlineLogged && newDevice.Status == DeviceStatus.OnlineNotLogged)
             {
                 // The tree item takes the new status before the logout hook runs, so an override
-                // sees Connected.
+                // sees OnlineNotLogged.
                 selectDeviceTreeItem.Status = newDevice.Status;
                 OnTreeDeviceItemLogout(selectDeviceTreeItem, oldDevice.Status);
             }

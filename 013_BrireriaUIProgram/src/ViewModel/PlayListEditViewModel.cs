@@ -65,6 +65,7 @@ using Brireria.Base.Uitls;
 using Brireria.Core.Program.ProgramCheck.Models;
 using Brireria.UI.TaskCenter.ViewModel;
 using Brireria.UI.Program.View;
+using Brireria.UI.Program.View.PartialUpdate;
 using System.Windows.Media.TextFormatting;
 using GongSolutions.Wpf.DragDrop;
 using System.ComponentModel;
@@ -1947,6 +1948,17 @@ namespace Brireria.UI.Program.ViewModel
                     SetupWidContainerSettingControlViewModel(value);
                 }
             }
+        }
+
+        /// <summary>
+        /// The page panel changed the program playing on a device: the program list moves it to
+        /// the top as the related program, and the device-to-program relation is stored.
+        /// </summary>
+        private void UpdateDeviceRelatedPrograms(string sn, string programUuid)
+        {
+            ClearRelatedProgramsAction?.Invoke();
+            TopSelectedRelatedProgramAction?.Invoke(programUuid);
+            NormalSingleton<PlayListService>.Instance.UpdateDeviceRelatedProgram(sn, programUuid, 0);
         }
 
         private void SetupWidContainerSettingControlViewModel(WidContainerSettingControlViewModel vm)
@@ -7511,8 +7523,8 @@ namespace Brireria.UI.Program.ViewModel
         /// </summary>
         private void InitializePageSettingCallbacks(WidContainerSettingControlViewModel vm)
         {
-            vm.GetPlayListDataFunc = () => PlayListModel;
-            vm.GetCurrentDeviceModelFunc = () => DeviceModel;
+            vm.GetPlayListModelAction = () => PlayListModel;
+            vm.GetDeviceModelAction = () => DeviceModel;
             vm.OnPageSelected = pageInfo =>
             {
                 if (pageInfo != null && PlayListModel != null)
@@ -7630,7 +7642,7 @@ namespace Brireria.UI.Program.ViewModel
                 }
             };
 
-            vm.OnBootProgramChanged = (sn, uuid) =>
+            vm.UpdateDeviceRelatedProgramsAction = (sn, uuid) =>
             {
                 if (DeviceModel != null)
                 {
@@ -7643,7 +7655,7 @@ namespace Brireria.UI.Program.ViewModel
             {
                 SaveData(false, false);
             };
-            vm.OnPlayListDataUpdated = updatedData =>
+            vm.OnPlayListModelUpdatedAction = updatedData =>
             {
                 // This replaces the model without reloading parameters or saving.
                 PlayListModel = updatedData;

@@ -245,7 +245,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     case PlayLogPrefetchStatus.Timeout:
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("PlayLog_RequestTimeout"), ResultType.Wrong);
                         return;
-                    case PlayLogPrefetchStatus.Error:
+                    case PlayLogPrefetchStatus.Failed:
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("PlayLog_DownloadFailed"), ResultType.Error);
                         return;
                 }

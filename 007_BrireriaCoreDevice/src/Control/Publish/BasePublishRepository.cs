@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Brireria.Base.Log;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
-using Brireria.Core.TaskCenter;
 using Brireria.Core.Device.Control.JTTraffic;
 using Brireria.Core.Device.Model.Publish;
 using brireria.Core.Device.Protocol;

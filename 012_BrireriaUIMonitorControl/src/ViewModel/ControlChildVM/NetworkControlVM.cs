@@ -25,7 +25,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using UI.Common;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -47,9 +46,6 @@ using Brireria.Bll.Helper;
 using Brireria.UI.Common.View.Control;
 using Brireria.UI.Device.View;
 using Brireria.UI.Device.ViewModel;
-using static Brireria.UI.MonitorControl.ViewModel.ControlChildVM.ScreenBrightnessControlVM;
-using static Brireria.UI.MonitorControl.ViewModel.ControlChildVM.TimeSetControlVM;
-using static Brireria.UI.MonitorControl.ViewModel.ControlChildVM.WifiControlViewModel;
 
 namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 {

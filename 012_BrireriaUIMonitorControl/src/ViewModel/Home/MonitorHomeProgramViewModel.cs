@@ -29,10 +29,7 @@ using Brireria.Core.Program.Model.Data;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.MonitorControl.Helper;
-using Brireria.UI.MonitorControl.Model.Publish;
 using Brireria.UI.MonitorControl.View.Home;
-using Brireria.UI.MonitorControl.View.Publish.SolutionReview;
-using brireria.UI.MonitorHomeControl.ViewModel.Home.Program;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Home
 {

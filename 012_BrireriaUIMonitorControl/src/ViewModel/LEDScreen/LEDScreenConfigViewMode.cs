@@ -38,7 +38,6 @@ using brireria.Core.Device.Control.VideoSource.Model;
 using Brireria.UI.MonitorControl.Helper;
 using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.Models.ScreenConfig;
-using Brireria.UI.MonitorControl.Models.ScreenConfig.DisplayType;
 using Brireria.UI.MonitorControl.View.LEDScreen;
 
 namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen

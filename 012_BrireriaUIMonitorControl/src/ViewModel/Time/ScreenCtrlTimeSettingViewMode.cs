@@ -42,6 +42,7 @@ using Brireria.Core.Device.WebSocketChannel.Model;
 using Brireria.Core.Device.WebSocketChannel.Model.Network;
 using Brireria.Base.Network.WebSocket;
 using Brireria.Core.Device.WebSocketChannel.Model.Peripheral;
+using WSGpsInfo = Brireria.Core.Device.WebSocketChannel.Model.Network.WSGpsInfo;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Time
 {

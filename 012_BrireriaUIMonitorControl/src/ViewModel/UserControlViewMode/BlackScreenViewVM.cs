@@ -1,4 +1,5 @@
 using brireria.Core.Device.Control.CommonModel;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 using brireria.Core.Device.Control.ScreenStatus.Model;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.Base.TrackingPoint.Models.Enums;

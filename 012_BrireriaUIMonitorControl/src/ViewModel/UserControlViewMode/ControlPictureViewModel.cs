@@ -20,8 +20,6 @@ using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.View.UserControlView.ControlChildView;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
 using Brireria.UI.MonitorControl.ViewModel.Home;
-using Brireria.UI.MonitorControl.ViewModel.HomeVM;
-using Brireria.UI.MonitorControl.ViewModel.TreeControlVM;
 using System.Windows;
 using System.Windows.Input;
 

@@ -9,7 +9,6 @@ using brireria.Core.Device.Control.Reboot;
 using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.View;
 using Brireria.UI.Device.ViewModel;
-using Brireria.UI.MonitorControl.Common.Helper;
 using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.View.UserControlView.ControlChildView;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;

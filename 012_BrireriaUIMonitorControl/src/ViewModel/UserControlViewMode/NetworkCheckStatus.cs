@@ -1,4 +1,3 @@
-using Brireria.UI.MonitorControl.View.Home.NetworkCheck;
 using System.Windows;
 
 namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;

@@ -6,7 +6,6 @@ using Brireria.Core.Device.Control.NetWork.model;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.UI.MonitorControl.ViewModel;
 using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
-using Brireria.UI.MonitorControl.Views.UserControlView;
 using System;
 using System.Windows;
 using System.Windows.Media;

@@ -2,7 +2,6 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.Log;
 using Brireria.Base.Uitls.Models;
 using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
-using Brireria.UI.MonitorControl.Views.UserControlView;
 using System;
 using System.Linq;
 

@@ -18,7 +18,6 @@ using Brireria.Bll.Device.Model.AMT.Enums;
 using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using CustomResolutionModel = Brireria.UI.MonitorControl.Models.CustomResolutionModel;
 
 namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 {

@@ -8,8 +8,6 @@ using Brireria.Base.Uitls.Models;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Brireria.Core.Program.Models;
-using UI.Common;
-using UI.Common.UserControl.ComboListEx;
 using Brireria.Base.Network.WebSocket;
 using Brireria.Core.Device.WebSocketChannel;
 using Brireria.Core.Device.WebSocketChannel.Model.Network;

@@ -25,9 +25,9 @@ namespace Brireria.UI.Program.View.Component
             InitializeComponent();
             // Owned by the main window and sized to its current actual size so the mask covers it
             // exactly; the size is read once here and does not follow later resizes.
-            Owner = App.Current.MainWindow;
-            Width = App.Current.MainWindow.ActualWidth;
-            Height = App.Current.MainWindow.ActualHeight ;
+            Owner = Application.Current.MainWindow;
+            Width = Application.Current.MainWindow.ActualWidth;
+            Height = Application.Current.MainWindow.ActualHeight ;
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)

@@ -140,6 +140,19 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
         public Func<DeviceModel> GetDeviceModelAction { get; set; }
 
         /// <summary>
+        /// 页面选中、时长修改、时长应用到全部页面、重命名、请求保存时的回调（编辑页设置）
+        /// </summary>
+        public Action<PageInfo> OnPageSelected { get; set; }
+
+        public Action<Guid, int> OnPageDurationUpdated { get; set; }
+
+        public Action<Guid> OnPageApplyToAll { get; set; }
+
+        public Action<Guid> OnPageRenamed { get; set; }
+
+        public Action OnSaveRequested { get; set; }
+
+        /// <summary>
         /// 拖拽处理器
         /// </summary>
         public DropHandler<PageInfo> PageDropHandler { get; set; }

@@ -18,6 +18,7 @@ using Brireria.Base.Log;
 using Base.MessageCenter;
 using Brireria.Base.Uitls;
 using Brireria.Base.Uitls.Models;
+using Brireria.UI.Program.View.LeftProgramList;
 using Brireria.Base.Utils.Models;
 using Brireria.Base.Utils.Helper;
 using Brireria.Base.TrackingPoint;

@@ -3,7 +3,6 @@ using Config.Models;
 using Newtonsoft.Json;
 using Brireria.BLL.Cloud.Login.Models;
 using Brireria.Base.Log;
-using Brireria.Base.Network.Http.Http;
 using Brireria.Base.Network.Http.Interface;
 using Brireria.Base.Utils.Helper;
 using System;

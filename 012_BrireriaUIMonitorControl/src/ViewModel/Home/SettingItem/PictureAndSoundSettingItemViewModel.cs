@@ -6,7 +6,6 @@ using Brireria.Core.Device;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Control.Brightness.Model;
 using Brireria.UI.Common.Component;
-using Brireria.UI.Common.Event;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

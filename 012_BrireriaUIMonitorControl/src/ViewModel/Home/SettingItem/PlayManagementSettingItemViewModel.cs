@@ -2,7 +2,6 @@ using Brireria.Base.Utils.Helper;
 using brireria.Core.Device.Model.Device;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Common.Component;
-using Brireria.UI.Common.Event;
 using Config;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem;

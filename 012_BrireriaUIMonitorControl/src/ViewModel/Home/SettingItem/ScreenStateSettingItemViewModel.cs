@@ -6,7 +6,7 @@ using Brireria.UI.Common.Component;
 using Brireria.UI.Common.View;
 using Config;
 using Brireria.Base.Log;
-using brireria.Core.Device.Control.CommonModel.CommonEnum;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 using brireria.Core.Device.Control.ScreenStatus.Model;
 using Brireria.UI.MonitorControl.Helper;
 using System;

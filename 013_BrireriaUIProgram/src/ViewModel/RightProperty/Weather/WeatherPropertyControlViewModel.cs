@@ -12,6 +12,8 @@ using Brireria.Core.Program.Models.Enums;
 using Brireria.Core.Program.Models.JsonModel;
 using Brireria.Core.Program.Models.JsonModel.WeatherMedia;
 using Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia;
+using Brireria.Core.Program.Models.JsonModel.RealTimeMedia;
+using Config;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.Program.Models;

@@ -319,6 +319,7 @@ namespace GongSolutions.Wpf.DragDrop
         private static Point? _mouseDownPosition;
         private static UIElement? _mouseDownSource;
         private static object? _mouseDownItem;
+        private static UIElement? _mouseDownContainer;
         private static IDragInfo? _currentDrag;
         private static DropTargetAdorner? _dropAdorner;
         private static DropTargetAdorner? _hintAdorner;
@@ -374,6 +375,7 @@ namespace GongSolutions.Wpf.DragDrop
 
             _mouseDownSource = source;
             _mouseDownPosition = e.GetPosition(source);
+            _mouseDownContainer = source is ItemsControl container ? ContainerFromElement(container, e.OriginalSource as DependencyObject) : source;
             _mouseDownItem = source is ItemsControl itemsControl
                 ? ItemFromElement(itemsControl, e.OriginalSource as DependencyObject)
                 : (source as FrameworkElement)?.DataContext;
@@ -384,6 +386,7 @@ namespace GongSolutions.Wpf.DragDrop
             _mouseDownPosition = null;
             _mouseDownSource = null;
             _mouseDownItem = null;
+            _mouseDownContainer = null;
         }
 
         private static void DragSource_PreviewMouseMove(object sender, MouseEventArgs e)
@@ -418,6 +421,11 @@ namespace GongSolutions.Wpf.DragDrop
                 }
 
                 _currentDrag = dragInfo;
+                if (GetUseDefaultDragAdorner(source) && _mouseDownContainer != null)
+                {
+                    DragPreview.Show(source, _mouseDownContainer, start);
+                }
+
                 var payload = dragInfo.DataObject ?? dragInfo.Data;
                 var result = System.Windows.DragDrop.DoDragDrop(source, payload, dragInfo.Effects);
                 if (result == DragDropEffects.None)
@@ -437,6 +445,7 @@ namespace GongSolutions.Wpf.DragDrop
             finally
             {
                 _currentDrag = null;
+                DragPreview.Hide();
                 RemoveAdorners();
             }
         }

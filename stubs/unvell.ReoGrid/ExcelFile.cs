@@ -1,8 +1,10 @@
 // Part of the unvell.ReoGrid stand-in: moves a worksheet between the stand-in's model and an Excel
 // file through NPOI. Read: first sheet of .xlsx or .xls, with the text each cell shows. Write: .xlsx.
 using NPOI.HSSF.UserModel;
+using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
+using NPOI.XSSF.UserModel.Extensions;
 using NPOI.XSSF.UserModel;
 using unvell.ReoGrid.Graphics;
 
@@ -138,7 +140,7 @@ namespace unvell.ReoGrid
 
         private static RangeBorderStyle ReadBorder(IWorkbook workbook, ICellStyle style, BorderStyle border, BorderSide side, short colorIndex)
         {
-            var lineStyle = Borders.FirstOrDefault(b => b.Excel == border, (border, BorderLineStyle.Solid)).Grid;
+            var lineStyle = Borders.Where(b => b.Excel == border).Select(b => b.Grid).DefaultIfEmpty(BorderLineStyle.Solid).First();
             var color = style is XSSFCellStyle xssfStyle
                 ? ToColor(xssfStyle.GetBorderColor(side))
                 : ToColor((workbook as HSSFWorkbook)?.GetCustomPalette().GetColor(colorIndex));

@@ -46,13 +46,13 @@ public readonly record struct GpuPresentRequest(
 /// </param>
 /// <param name="PixelHeight">Device-pixel height — same semantics as
 /// <paramref name="PixelWidth"/>.</param>
-/// <param name="HResult">Win32/COM HRESULT.</param>
+/// <param name="HResult">Win32/COM HRESULT; 0 (S_OK) when not given.</param>
 public readonly record struct GpuPresentResult(
     GpuPresentOutcome Outcome,
     int BoundAdapterOrdinal,
     int PixelWidth,
     int PixelHeight,
-    int HResult);
+    int HResult = 0);
 
 /// <summary>
 /// Outcome of a single adapter bind attempt.

@@ -3807,7 +3807,7 @@ namespace Brireria.UI.Program.ViewModel
             if (parameter is TabControl selectedTabControl)
             {
                 // Switching tabs refreshes the list of the newly shown widget panel.
-                if (selectedTabControl.SelectedContent is TabWidgetListControl control)
+                if (selectedTabControl.SelectedContent is FileDragUserControl control)
                 {
                     if (control.With(it => it.DataContext as AbsTabWidgetListControlViewModel) is
                         { } viewModel)

@@ -168,7 +168,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group
             var viewType = typeof(T);
             _viewTypeDict.TryAdd(type, viewType);
             _services.AddScoped<T>();
-            if (viewType.GetCustomAttributes(typeof(InjectViewModel), true).FirstOrDefault() is InjectViewModel injectView)
+            if (viewType.GetCustomAttributes(typeof(InjectViewModelAttribute), true).FirstOrDefault() is InjectViewModelAttribute injectView)
             {
                 _viewModelTypeDict.TryAdd(viewType.ToString(), injectView.ViewModelType);
                 _services.AddScoped(injectView.ViewModelType);

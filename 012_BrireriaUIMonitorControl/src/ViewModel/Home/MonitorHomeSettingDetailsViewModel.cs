@@ -125,7 +125,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
 
             // Only the first InjectViewModel attribute counts, inherited ones included; a view
             // without one gets no view model from here.
-            var vmAttribute = viewType.GetCustomAttributes(typeof(InjectViewModel), true).FirstOrDefault() as InjectViewModel;
+            var vmAttribute = viewType.GetCustomAttributes(typeof(InjectViewModelAttribute), true).FirstOrDefault() as InjectViewModelAttribute;
             if (vmAttribute != null)
             {
                 // The lookup key is the view's full type name, so a second key registered for the

@@ -27,6 +27,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
     /// </summary>
     public class QuickConfigViewModel : ViewModelBase
     {
+        /// <summary>
+        /// The view models whose import is running, across all devices.
+        /// </summary>
+        private static readonly HashSet<QuickConfigViewModel> _activeImports = new HashSet<QuickConfigViewModel>();
+        private static readonly object _activeImportsLock = new object();
+
         private readonly DeviceModel _device;
         private readonly QuickConfigService _quickConfigService = QuickConfigService.Instance;
         private CancellationTokenSource? _cts;
@@ -150,6 +156,33 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             _cts?.Cancel();
         }
 
+        /// <summary>
+        /// True while the quick config import of any device runs.
+        /// </summary>
+        public static bool HasAnyActiveTask()
+        {
+            lock (_activeImportsLock)
+            {
+                return _activeImports.Count > 0;
+            }
+        }
+
+        /// <summary>
+        /// Cancels the running quick config imports of all devices.
+        /// </summary>
+        public static void CancelAllActiveTasks()
+        {
+            List<QuickConfigViewModel> running;
+            lock (_activeImportsLock)
+            {
+                running = _activeImports.ToList();
+            }
+            foreach (var viewModel in running)
+            {
+                viewModel.CancelActiveTask();
+            }
+        }
+
         private async Task PickAndImportFileAsync()
         {
             var dialog = new OpenFileDialog
@@ -212,6 +245,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             _cts = new CancellationTokenSource();
             HasActiveTask = true;
             CurrentView = 2;
+            lock (_activeImportsLock)
+            {
+                _activeImports.Add(this);
+            }
             try
             {
                 var progress = new Progress<ConfigProgressInfo>(info => ProgressInfo = info);
@@ -237,6 +274,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             }
             finally
             {
+                lock (_activeImportsLock)
+                {
+                    _activeImports.Remove(this);
+                }
                 _cts.Dispose();
                 _cts = null;
                 HasActiveTask = false;

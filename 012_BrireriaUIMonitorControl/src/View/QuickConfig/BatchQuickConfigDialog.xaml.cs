@@ -9,9 +9,7 @@ using Brireria.Base.Log;
 using Brireria.Bll.Device.QuickConfig.Models;
 using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.ViewModel;
-using Brireria.UI.Common.Enums;
 using Brireria.UI.MonitorControl.ViewModel.QuickConfig;
-using WPF.UI.Appearance;
 
 namespace Brireria.UI.MonitorControl.View.QuickConfig
 {

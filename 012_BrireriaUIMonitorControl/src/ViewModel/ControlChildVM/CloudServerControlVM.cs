@@ -3,8 +3,6 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
     using Brireria.Base.Log;
     using Brireria.Bll;
     using Brireria.Bll.Device;
-    using Brireria.Bll.Device.CloudServerCert;
-    using Brireria.Bll.Device.NovaBindingAdapter.NetworkTransmission;
     using Brireria.Bll.Model.Control.ServerBind;
     using Brireria.Bll.Model.Device;
     using Brireria.Core.Device.Control.ServerConfig;
@@ -37,8 +35,6 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
     using Microsoft.Practices.Composite.Presentation.Commands;
     using Brireria.Base.Network.WebSocket;
     using Brireria.Base.Utils.Helper;
-    using Brireria.Bll.Device.Base;
-    using Brireria.Core.Device.Control.AbilityCenter;
     using brireria.Core.Device.Model.Device;
     using Brireria.Core.Device.Model.Device;
     using Brireria.Core.TaskCenter;

@@ -13,8 +13,6 @@ using Brireria.Bll.Model.Device;
 using Brireria.Core.Device.WebSocketChannel;
 using Brireria.Core.Device.WebSocketChannel.Model;
 using Brireria.Core.Device.WebSocketChannel.Model.Network;
-using Brireria.Core.Device.WebSocketChannel.Model.Setting;
-using Brireria.Core.Device.WebSocketChannel.Model.Setting.adqer;
 using Brireria.UI.MonitorControl.ViewModel.Home;
 using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
 using System;
@@ -38,12 +36,6 @@ using static Brireria.UI.Common.View.BatchOperationResultBox;
 using System.Text.RegularExpressions;
 using System.Text;
 using Brireria.UI.MonitorControl.View.UserControlView;
-using brireria.Core.Device.Model.Status;
-using Brireria.Base.Model.Devices;
-using Brireria.Bll.Dialog.View;
-using Brireria.Bll.Dialog.ViewModel;
-using Brireria.Bll.Helper;
-using Brireria.UI.Common.View.Control;
 using Brireria.UI.Device.View;
 using Brireria.UI.Device.ViewModel;
 
@@ -835,6 +827,87 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         {
             get => _apPowerModeBack;
             set => SetProperty(ref _apPowerModeBack, value, true);
+        }
+
+        /// <summary>
+        /// 网络诊断地址列表（从设备读取，可编辑）
+        /// </summary>
+        public ObservableCollection<NetworkDetectInfo> NetworkDetectInfoList
+        {
+            get => _networkDetectInfoList;
+            set => SetProperty(ref _networkDetectInfoList, value, true);
+        }
+
+        /// <summary>
+        /// 上次从设备读取或下发成功的网络诊断列表，用于判断是否有修改
+        /// </summary>
+        public ObservableCollection<NetworkDetectInfo> NetworkDetectInfoListBack
+        {
+            get => _networkDetectInfoListBack;
+            set => SetProperty(ref _networkDetectInfoListBack, value, true);
+        }
+
+        public bool IsNDAddEnable
+        {
+            get => _isNDAddEnable;
+            set => SetProperty(ref _isNDAddEnable, value, true);
+        }
+
+        public bool IsDetectionBtnEnabled
+        {
+            get => _isDetectionBtnEnabled;
+            set => SetProperty(ref _isDetectionBtnEnabled, value, true);
+        }
+
+        public bool IsDetectionBtnRotating
+        {
+            get => _isDetectionBtnRotating;
+            set => SetProperty(ref _isDetectionBtnRotating, value, true);
+        }
+
+        public bool IsDetectionLoading
+        {
+            get => _isDetectionLoading;
+            set => SetProperty(ref _isDetectionLoading, value, true);
+        }
+
+        public bool IsDetectionError
+        {
+            get => _isDetectionError;
+            set => SetProperty(ref _isDetectionError, value, true);
+        }
+
+        public string DetectionErrorMsg
+        {
+            get => _DetectionErrorMsg;
+            set => SetProperty(ref _DetectionErrorMsg, value, true);
+        }
+
+        /// <summary>
+        /// 应用网络诊断地址
+        /// </summary>
+        private void OnApplyND(object obj)
+        {
+            SetNetDetectionInfo();
+        }
+
+        /// <summary>
+        /// 无线AP的信道或发射功率菜单项被选中
+        /// </summary>
+        private void OnMenuItemSelectedCommand(object obj)
+        {
+            if (obj is not MemberValue item)
+            {
+                return;
+            }
+            if (ChannelList != null && ChannelList.Contains(item))
+            {
+                Channel = item;
+            }
+            else if (ApPowerModeList != null && ApPowerModeList.Contains(item))
+            {
+                ApPowerMode = item;
+            }
         }
 
         public bool IsAPBtnRotating

@@ -9,7 +9,6 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.Base.FrameRouter.ViewModel;
 using Brireria.Base.Utils.Helper;
-using Brireria.Bll.Constant;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.View;

@@ -1,6 +1,5 @@
 using Brireria.UI.Common.Component;
 using brireria.Core.Device.Control.PlayControl;
-using brireria.Core.Device.DAL.Repository.ControlDAL;
 using brireria.Core.Device.Model.Device;
 using Brireria.Base.Utils.Helper;
 using Brireria.Base.Utils.Models;

@@ -9,7 +9,6 @@ using Brireria.Bll.Model.Device;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.Common.ViewModel;
-using Brireria.UI.Common.ViewModel.ControlTablePageViewModel;
 using Brireria.UI.MonitorControl.Helper;
 using System;
 using System.Windows.Input;

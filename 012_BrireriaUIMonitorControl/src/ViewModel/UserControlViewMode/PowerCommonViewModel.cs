@@ -610,7 +610,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 if (list is { Count: > 0 })
                 {
                     // 屏体电源不用处理，会和继电器重复 设置的时候这部分忽略就行
-                    if(PowerConvert.IsBoardPower(list[0]))
+                    if(IsRelayBoardSideEntry(list[0]))
                     {
                         continue;
                     }

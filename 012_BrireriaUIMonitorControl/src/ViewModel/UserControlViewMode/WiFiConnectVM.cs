@@ -12,19 +12,15 @@ using Brireria.Base.Network.WebSocket;
 using Brireria.Core.Device.WebSocketChannel;
 using Brireria.Core.Device.WebSocketChannel.Model.Network;
 using Brireria.Core.Device.WebSocketChannel.Model;
-using Brireria.Core.Device.WebSocketChannel.Model.Network.ReqParams;
 using Brireria.Bll.Device;
 using Brireria.Base.Log;
 using brireria.Core.Device.Control.NetWork;
 using System.Windows.Input;
 using Brireria.Base.Utils.Helper;
-using Brireria.Core.Device.Model.Protocol.Worker;
 using brireria.Core.Device.Model.Protocol;
-using Brireria.Base.Command;
 using System.Diagnostics;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
-using Brireria.Core.Device.Control.NetWork.Ping;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
@@ -127,8 +123,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
             NetworkControlVM.WifiListChanged += NetWorkViewModel_SelectedWifiChanged;
 
-            NetWorkPageVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
-            NetWorkPageVM.WifiListChanged += NetWorkViewModel_SelectedWifiChanged;
+            NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
+            NetworkControlVM.WifiListChanged += NetWorkViewModel_SelectedWifiChanged;
         }
 
         private void UnregisterWifiConnectStateChangedTopic(string sn)
@@ -246,7 +242,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     //wifi列表状态改变订阅
                     NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
 
-                    NetWorkPageVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
+                    NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
                 }
                 disposed = true;
             }

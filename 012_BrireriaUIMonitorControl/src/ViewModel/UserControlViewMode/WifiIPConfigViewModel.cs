@@ -2,8 +2,6 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.Uitls.Models;
 using brireria.Core.Device.Control.NetWork;
 using brireria.Core.Device.Model.Protocol;
-using brireria.Core.Program.Cache;
-using brireria.Core.TaskCenter;
 using Brireria.Base.Utils.Helper;
 using System;
 using System.Linq;

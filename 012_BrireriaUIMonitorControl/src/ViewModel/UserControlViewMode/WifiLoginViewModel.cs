@@ -118,8 +118,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // constructor runs more than once against the static events.
             ControlChildVM.NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
             ControlChildVM.NetworkControlVM.WifiListChanged += NetWorkViewModel_SelectedWifiChanged;
-            NetWorkPageVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
-            NetWorkPageVM.WifiListChanged += NetWorkViewModel_SelectedWifiChanged;
+            NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
+            NetworkControlVM.WifiListChanged += NetWorkViewModel_SelectedWifiChanged;
         }
 
         private void UnregisterWifiConnectStateChangedTopic(string sn)
@@ -235,7 +235,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         _wifiConnectStateSubscriptionSn = null;
                     }
                     ControlChildVM.NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
-                    NetWorkPageVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
+                    NetworkControlVM.WifiListChanged -= NetWorkViewModel_SelectedWifiChanged;
                 }
                 disposed = true;
             }

@@ -1,4 +1,3 @@
-using Brireria.UI.Common.EventOperation;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
 using System;
 using System.Windows;

@@ -1,6 +1,5 @@
 using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.TrackingPoint.Models.Enums;
-using Brireria.Base.TrackingPoint.Models.TerminalControlModule;
 using Brireria.Bll.Model.Device;
 using brireria.Core.Device.Model.Device;
 using Brireria.UI.Common.Component;

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Base.MessageCenter;
 using Config;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Brireria.Base.Log;
 using Brireria.Base.Network.WebSocket;
 using Brireria.Base.Utils.Helper;

@@ -1,11 +1,14 @@
 using brireria.Core.Device;
 using brireria.Core.Device.Control.Auth;
+using brireria.Core.Device.Control.Publish;
 using Brireria.Core.Device.Control.DisplayControl.Model;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Control.ColorTemperature.Model;
 using brireria.Core.Device.Discovery;
 using brireria.Core.Device.Model.Auth;
 using brireria.Core.Device.Model.Publish;
+using brireria.Core.Device.Model.Publish.Enum;
+using FileInfo = brireria.Core.Device.Model.Publish.FileInfo;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Protocol;
@@ -17,30 +20,23 @@ using TerminalStandIn;
 namespace Brireria.Tests.Device;
 
 /// <summary>
-/// One terminal stand-in on the fixed device ports (gateway 16674, discovery 16601) for all device jobs.
+/// Each test runs against its own terminal stand-in on the fixed device ports (gateway 16674,
+/// discovery 16601); the "Terminal" collection keeps the tests that use those ports sequential.
 /// </summary>
-public sealed class TerminalFixture : IDisposable
+[Collection("Terminal")]
+public sealed class DeviceJobTests : IDisposable
 {
-    public TerminalServer Terminal { get; } = new TerminalServer().Start();
+    private readonly TerminalServer _terminal = new TerminalServer().Start();
 
-    public DeviceModel NewDeviceModel() => new()
+    public void Dispose() => _terminal.Dispose();
+
+    private DeviceModel NewDeviceModel() => new()
     {
-        Sn = Terminal.State.Sn,
+        Sn = _terminal.State.Sn,
         IpAddress = "127.0.0.1",
         TerminalEntrancePortHttps = TerminalServer.DefaultHttpsPort
     };
 
-    public void Dispose() => Terminal.Dispose();
-}
-
-[CollectionDefinition("Terminal")]
-public class TerminalCollection : ICollectionFixture<TerminalFixture>
-{
-}
-
-[Collection("Terminal")]
-public class DeviceJobTests(TerminalFixture fixture)
-{
     private static async Task<T> Within<T>(TaskCompletionSource<T> tcs) =>
         await tcs.Task.WaitAsync(TimeSpan.FromSeconds(20));
 
@@ -51,7 +47,7 @@ public class DeviceJobTests(TerminalFixture fixture)
         DeviceDiscovery.Instance.StartSearchByIps(model => found.TrySetResult(model), "127.0.0.1", "127.0.0.1");
 
         var model = await Within(found);
-        Assert.Equal(fixture.Terminal.State.Sn, model.Sn);
+        Assert.Equal(_terminal.State.Sn, model.Sn);
         Assert.Equal("127.0.0.1", model.IpAddress);
         Assert.Equal(TerminalServer.DefaultHttpsPort, model.TerminalEntrancePortHttps);
     }
@@ -61,22 +57,22 @@ public class DeviceJobTests(TerminalFixture fixture)
     {
         // DeviceManager (which Connect updates) uses WPF types, so the login request and its
         // failure mapping are exercised directly, as GatewayAuthRespository.Connect uses them.
-        var device = fixture.NewDeviceModel();
+        var device = NewDeviceModel();
         LoginRequestData Login(string password) => new(device.Sn, "admin", password, 9, new Source { type = 0, platform = 2 });
 
         var refused = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login", data: Login("wrong-password"));
         Assert.IsType<PasswordFail>(AuthRepositoryUtil.HandleLoginFailure(refused, r => r));
 
-        var accepted = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login", data: Login(fixture.Terminal.State.Password));
+        var accepted = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login", data: Login(_terminal.State.Password));
         Assert.True(accepted.IsSuccess && accepted.Data.logined && accepted.Data.validition);
         Assert.False(string.IsNullOrEmpty(accepted.Data.token));
     }
 
     private async Task<DeviceModel> LoggedInDevice()
     {
-        var device = fixture.NewDeviceModel();
+        var device = NewDeviceModel();
         var login = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login",
-            data: new LoginRequestData(device.Sn, "admin", fixture.Terminal.State.Password, 9, new Source()));
+            data: new LoginRequestData(device.Sn, "admin", _terminal.State.Password, 9, new Source()));
         device.Token = login.Data.token;
         return device;
     }
@@ -126,18 +122,64 @@ public class DeviceJobTests(TerminalFixture fixture)
         repositories.DisplayControlRepository.GetDisplayControlMode(r => mode.TrySetResult(r));
         Assert.Equal(3, (await Within(mode)).Data.State);
 
-        var reboots = fixture.Terminal.State.RebootCount;
+        var reboots = _terminal.State.RebootCount;
         var reboot = new TaskCompletionSource<ResultData<object>>();
         repositories.RebootRepository!.Reboot(r => reboot.TrySetResult(r));
         Assert.True((await Within(reboot)).IsSuccess);
-        Assert.Equal(reboots + 1, fixture.Terminal.State.RebootCount);
+        Assert.Equal(reboots + 1, _terminal.State.RebootCount);
+    }
+
+    [Fact]
+    public async Task FileTransfer_UploadedFileDownloadsBack_AndAMissingFileIsAnError()
+    {
+        var repositories = new DeviceControlRepositories(await LoggedInDevice());
+        var local = Path.Combine(Path.GetTempPath(), "device-upload-" + Guid.NewGuid().ToString("N") + ".bin");
+        var bytes = Enumerable.Range(0, 200_000).Select(i => (byte)i).ToArray();
+        await File.WriteAllBytesAsync(local, bytes);
+
+        var uploaded = new TaskCompletionSource<ResultData<GatewayFilePath>>();
+        repositories.ScreenControlRepository!.UploadFile(local, "/sdcard/test/upload.bin", r => uploaded.TrySetResult(r));
+        Assert.True((await Within(uploaded)).IsSuccess);
+
+        var back = local + ".back";
+        var downloaded = new TaskCompletionSource<ResultData<GatewayFilePath>>();
+        repositories.LogRepository!.DownloadLog(back, "/sdcard/test/upload.bin", r => downloaded.TrySetResult(r));
+        Assert.True((await Within(downloaded)).IsSuccess);
+        Assert.Equal(bytes, await File.ReadAllBytesAsync(back));
+
+        var missing = new TaskCompletionSource<ResultData<GatewayFilePath>>();
+        repositories.LogRepository.DownloadLog(back + ".missing", "/sdcard/test/none.bin", r => missing.TrySetResult(r));
+        Assert.False((await Within(missing)).IsSuccess);
+    }
+
+    [Fact]
+    public async Task Publish_UploadsThePlanListAndMedia_AndTheTerminalKeepsTheProgram()
+    {
+        var folder = Directory.CreateTempSubdirectory("device-publish-").FullName;
+        var planList = Path.Combine(folder, "planlist.json");
+        var media = Path.Combine(folder, "clip.png");
+        await File.WriteAllTextAsync(planList, "{\"pages\":[]}");
+        await File.WriteAllBytesAsync(media, new byte[1024]);
+        var files = new List<FileDetailInfo>
+        {
+            new(FileType.Planlist, new FileInfo(planList, "planlist-md5", new System.IO.FileInfo(planList).Length, "planlist.json")),
+            new(FileType.Media, new FileInfo(media, "media-md5", 1024, "clip.png"))
+        };
+        var request = new PublishRequest(new programInfoData { uuid = Guid.NewGuid().ToString("N"), programName = "job-test" });
+
+        var done = new TaskCompletionSource<ResultData<string>>();
+        new DeviceControlRepositories(await LoggedInDevice()).PublishRepository!
+            .Publish((_, _) => { }, r => done.TrySetResult(r), files, request);
+
+        Assert.Equal(0, (await Within(done)).Code);
+        Assert.Contains(_terminal.State.Programs, p => p["name"]?.ToString() == "job-test");
     }
 
     [Fact]
     public void DeviceDatabase_AddOrUpdateKeepsOneRowPerSn_AndReadsBackAsOffline()
     {
         _ = BaseTestFolders.Root;
-        var device = fixture.NewDeviceModel();
+        var device = NewDeviceModel();
         device.Sn = "DAL-" + Guid.NewGuid().ToString("N");
         device.AliasName = "first";
         Assert.True(DeviceModelDBAccess.Instance.AddOrUpdate(DeviceModelConvert.DeviceModelToDB(device)));

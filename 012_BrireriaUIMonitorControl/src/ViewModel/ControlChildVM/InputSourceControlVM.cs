@@ -161,7 +161,7 @@ public class InputSourceControlVM : AbsSettingControlViewModel
         TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
         // A default Version skips the policy query and resolves true at once, so confirmAction is
         // never shown through the time view on that path.
-        if (InputSourceInfo.Version == default(Models.Enum.MonitorVersion))
+        if (InputSourceInfo.Version == default(InputSourceVersion))
         {
             tcs.SetResult(true);
         }

@@ -48,7 +48,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 // HDMIList must be filled before either load runs, because ScreenToUI maps device
                 // data onto these entries.
                 ConvertTempData();
-                if(version==InputSourceVersion.Version1)
+                if(version==InputSourceVersion.V1)
                     LoadSourceInfoV1();
                 else
                     LoadSourceInfo();
@@ -412,7 +412,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         {
              if(VaildTime())
             {
-                if (_version == InputSourceVersion.Version1)
+                if (_version == InputSourceVersion.V1)
                     SendScreenAdjustInfoV1();
                 else
                     SendScreenAdjustInfo();

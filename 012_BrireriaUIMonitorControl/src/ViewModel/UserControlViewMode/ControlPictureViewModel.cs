@@ -13,7 +13,6 @@ using brireria.Core.Device.Control.ScreenStatus.Model;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.UI.Common.Enum;
-using Brireria.UI.Common.Extensions;
 using Brireria.UI.Common.View;
 using Brireria.UI.MonitorControl.Helper;
 using Brireria.UI.MonitorControl.Models;

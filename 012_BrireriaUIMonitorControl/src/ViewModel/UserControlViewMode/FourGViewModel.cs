@@ -1,14 +1,12 @@
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
-using Brireria.Bll.Consts;
 using Brireria.Bll.Device;
 using Brireria.Bll.Model.Device;
 using Brireria.Bll.Model.FourG;
 using Brireria.Core.Device.Control.NetWork.model;
-using Brireria.Core.Process.CommonModel;
+using Brireria.Core.Device.Model.FourG;
 using Brireria.UI.Common.Component.Controls;
-using Brireria.UI.Common.Consts;
 using Brireria.UI.Common.ViewModel;
 using Brireria.UI.Device.ViewModel;
 using Brireria.UI.MonitorControl.ViewModel.FourG;

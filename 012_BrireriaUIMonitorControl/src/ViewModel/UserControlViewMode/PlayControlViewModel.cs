@@ -1201,6 +1201,23 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             set { SetProperty(ref _startingUpLogo, value); }
         }
 
+        /// <summary>
+        /// 开机LOGO开关（编辑中的 StartingUpLogo.Enable）
+        /// </summary>
+        public bool StartLOGOOpen
+        {
+            get => StartingUpLogo?.Enable ?? false;
+            set
+            {
+                if (StartingUpLogo == null || StartingUpLogo.Enable == value)
+                {
+                    return;
+                }
+                StartingUpLogo.Enable = value;
+                RaisePropertyChanged();
+            }
+        }
+
         public BitmapImage LogoImage
         {
             set
@@ -2304,6 +2321,40 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 {
                     return true;
                 });
+            }
+        }
+
+        /// <summary>
+        /// 读取基础设置中设备支持的项：音量、同步播放、预置画面。先写回读副本再写当前值，
+        /// 这样读回本身不会点亮应用按钮。
+        /// </summary>
+        private void LoadBaseInfo()
+        {
+            if (IsSupportVolume)
+            {
+                PlayControlService.Instance.GetVolume(result =>
+                {
+                    if (result is { IsSuccess: true, Data: not null })
+                    {
+                        AudioValueBack = result.Data.Ratio;
+                        AudioValue = result.Data.Ratio;
+                    }
+                });
+            }
+            if (IsSupportSyncPlay)
+            {
+                PlayControlService.Instance.GetSyncPlay(result =>
+                {
+                    if (result is { IsSuccess: true, Data: not null })
+                    {
+                        SyncPlayBack = result.Data.enable;
+                        SyncPlay = result.Data.enable;
+                    }
+                });
+            }
+            if (IsSupportPresetPicture)
+            {
+                GetPresetLOGO();
             }
         }
 

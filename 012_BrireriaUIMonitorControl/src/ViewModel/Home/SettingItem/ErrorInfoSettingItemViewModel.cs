@@ -49,6 +49,11 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
     public DeviceModel DeviceMode { get; set; }
 
     /// <summary>
+    /// The device selected in the tree (the one OnTreeItemModelChanged last handed in).
+    /// </summary>
+    private DeviceModel? SelectDevice => amt;
+
+    /// <summary>
     /// Becomes true from the device config precheck, or as soon as any valid topic message arrives.
     /// It goes back to false only through RefreshWebSocketSupportByPrecheck.
     /// </summary>

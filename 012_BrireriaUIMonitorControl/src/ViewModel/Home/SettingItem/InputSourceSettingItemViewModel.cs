@@ -8,7 +8,6 @@ using Brireria.Core.Device.WebSocketChannel;
 using Brireria.Core.Device.WebSocketChannel.Model;
 using Brireria.Core.Device.WebSocketChannel.Model.Network;
 using Brireria.Core.Device.WebSocketChannel.Model.ScreenSource;
-using Brireria.Core.Device.WebSocketChannel.Model.CommonState;
 using Brireria.UI.Common.Component;
 using Brireria.UI.MonitorControl.Models;
 using System;

@@ -182,13 +182,13 @@ internal sealed class GatewayApi(TerminalServer server)
     private static string Str(JsonNode? node, string name) =>
         Member(node, name) is JsonValue v ? v.ToString() : "";
 
-    private static double? Num(JsonNode? node, string name)
+    internal static double? Num(JsonNode? node, string name)
     {
         var m = Member(node, name);
         if (m is JsonValue v)
         {
-            if (v.TryGetValue<double>(out var d)) return d;
-            if (v.TryGetValue<string>(out var s) && double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d)) return d;
+            if (v.GetValueKind() == System.Text.Json.JsonValueKind.Number) return double.Parse(v.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+            if (v.TryGetValue<string>(out var s) && double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d)) return d;
         }
         return null;
     }
@@ -531,7 +531,7 @@ internal sealed class GatewayApi(TerminalServer server)
             ["programBaseInfo"] = Member(confirmed, "programBaseInfo")?.DeepClone(),
             ["uploadUrl"] = transfer["uploadUrl"]?.ToString(),
             ["createTime"] = S.NowUtc.ToString("yyyy-MM-dd HH:mm:ss"),
-            ["programType"] = "normal",
+            ["programType"] = "program",
         };
         S.AddProgram(program);
         lock (_transfers) _transfers.Remove(identifier);

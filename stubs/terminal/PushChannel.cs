@@ -152,7 +152,7 @@ internal sealed class PushChannel : IDisposable
     {
         var s = _server.State;
         bool screenOn = (s.GetSetting("/terminal/core/v1/screen/power/display/control")?["state"]?.GetValue<int>() ?? 0) != 3;
-        double ratio = s.GetSetting("/terminal/core/v1/brightness")?["ratio"] is JsonValue r && r.TryGetValue<double>(out var d) ? d : 0;
+        double ratio = GatewayApi.Num(s.GetSetting("/terminal/core/v1/brightness"), "ratio") ?? 0;
         switch (topic)
         {
             case "monitor_cpu_temperature":

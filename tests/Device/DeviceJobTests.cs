@@ -1,6 +1,8 @@
 using brireria.Core.Device;
 using brireria.Core.Device.Control.Auth;
 using brireria.Core.Device.Control.Publish;
+using Brireria.Core.Device.Control.TimeManager.Model;
+using Brireria.Core.Device.Model.Upgrade;
 using Brireria.Core.Device.Control.DisplayControl.Model;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Control.ColorTemperature.Model;
@@ -130,6 +132,23 @@ public sealed class DeviceJobTests : IDisposable
     }
 
     [Fact]
+    public async Task TimeAndZone_SetMovesTheTerminalClock_AndIsReadBack()
+    {
+        var time = new DeviceControlRepositories(await LoggedInDevice()).TimeMageManagerRepository!;
+        var target = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeMilliseconds();
+
+        var set = new TaskCompletionSource<ResultData<object>>();
+        time.SetZone<object>(new TimeAndZone { UtcTimeMillis = target, TimeZone = "Asia/Shanghai" }, r => set.TrySetResult(r));
+        Assert.True((await Within(set)).IsSuccess);
+
+        var get = new TaskCompletionSource<ResultData<TimeAndZone>>();
+        time.GetZone(r => get.TrySetResult(r));
+        var zone = (await Within(get)).Data;
+        Assert.Equal("Asia/Shanghai", zone.TimeZone);
+        Assert.InRange(zone.UtcTimeMillis, target - 60_000, target + 60_000);
+    }
+
+    [Fact]
     public async Task FileTransfer_UploadedFileDownloadsBack_AndAMissingFileIsAnError()
     {
         var repositories = new DeviceControlRepositories(await LoggedInDevice());
@@ -173,6 +192,28 @@ public sealed class DeviceJobTests : IDisposable
 
         Assert.Equal(0, (await Within(done)).Code);
         Assert.Contains(_terminal.State.Programs, p => p["name"]?.ToString() == "job-test");
+    }
+
+    [Fact]
+    public async Task LocalUpgrade_UploadedPackageIsAccepted_AndAWrongMd5IsRefused()
+    {
+        var upgrade = new DeviceControlRepositories(await LoggedInDevice()).UpgradeRepository!;
+        var package = Path.Combine(Directory.CreateTempSubdirectory("device-upgrade-").FullName, "update.zip");
+        var bytes = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray();
+        await File.WriteAllBytesAsync(package, bytes);
+        var md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(bytes)).ToLowerInvariant();
+
+        var uploaded = new TaskCompletionSource<ResultData<bool>>();
+        upgrade.UploadFile("update.zip", package, bytes.Length, r => uploaded.TrySetResult(r), (_, _) => { });
+        Assert.True((await Within(uploaded)).IsSuccess);
+
+        var refused = new TaskCompletionSource<ResultData<bool>>();
+        upgrade.SendUpgrade(new UpgradeParameter(), new UpgradeTask("V9", bytes.Length, "0000", "update.zip"), bytes.Length, r => refused.TrySetResult(r));
+        Assert.False((await Within(refused)).IsSuccess);
+
+        var sent = new TaskCompletionSource<ResultData<bool>>();
+        upgrade.SendUpgrade(new UpgradeParameter(), new UpgradeTask("V9", bytes.Length, md5, "update.zip"), bytes.Length, r => sent.TrySetResult(r));
+        Assert.True((await Within(sent)).IsSuccess);
     }
 
     [Fact]

@@ -213,6 +213,7 @@ public static class OperationTypeConverter
         ScreenGroupOperationType.ExpandSidebar => "展开侧边栏",
         ScreenGroupOperationType.CollapseSidebar => "收起侧边栏",
         ScreenGroupOperationType.FixedIpAutoAssign => "固定IP自动分配",
+        ScreenGroupOperationType.UpdateDeviceIp => "设备IP变化",
         _ => operationType.ToString()
     };
 

@@ -125,5 +125,8 @@ namespace Brireria.Base.Log
         WebSocketChannel,
         Websocket,
         interface1,
+        UI界面,
+        压测,
+        大文件,
     }
 }

@@ -64,5 +64,10 @@ namespace Brireria.Base.TrackingPoint.Models.Enums
         /// 固定IP自动分配
         /// </summary>
         FixedIpAutoAssign,
+        
+        /// <summary>
+        /// 跨网段设备IP变化
+        /// </summary>
+        UpdateDeviceIp,
     }
 }

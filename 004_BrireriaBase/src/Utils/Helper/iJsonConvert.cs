@@ -22,6 +22,7 @@ namespace Brireria.Base.Utils.Helper
             }
             return JsonConvert.SerializeObject(obj, Formatting.None, jsetting);
         }
+        public static string SerializeObject(this object obj, Formatting formatting) => SerializeObject(obj, (int)formatting);
         public static object DeserializeObject(string json, Type type)
         {
             InitSettings();

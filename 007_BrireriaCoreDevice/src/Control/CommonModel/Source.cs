@@ -5,4 +5,11 @@ namespace brireria.Core.Device.Control.CommonModel;
 /// </summary>
 public class Source : brireria.Core.Device.Control.NetWork.Source
 {
+    public Source()
+    {
+    }
+
+    public Source(CommonEnum.PlatFormType type, CommonEnum.PlatForm platform) : base(type, platform)
+    {
+    }
 }

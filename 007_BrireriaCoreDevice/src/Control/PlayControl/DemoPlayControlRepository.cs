@@ -4,6 +4,8 @@ using brireria.Core.Device.Control.Play;
 using brireria.Core.Device.Control.PlayControl.Model;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
+using Brireria.Base.Network.Http.Interface;
 using FileModel = Brireria.Core.Device.Control.PlayControl.Model;
 
 namespace brireria.Core.Device.Control.PlayControl;
@@ -47,9 +49,11 @@ public class DemoPlayControlRepository : BaseRepository, IPlayControlRepository
 
     public void SetAfbc(SetAfbcData setAfbcData, Action<ResultData<OperateAfbcResult>> onResult) => Success(onResult, Read("afbc", new OperateAfbcResult()));
 
-    public void GetFile(string localPath, string remotePath, Action<ResultData<object>> onResult) => Success<object>(onResult, null);
+    public void GetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult, HttpProgressCallback? progressCallback = null) =>
+        Success(onResult, new GatewayFilePath { Path = localPath });
 
-    public void SetFile(string localPath, string remotePath, Action<ResultData<object>> onResult) => Success<object>(onResult, null);
+    public void SetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult, HttpProgressCallback? progressCallback = null) =>
+        Success(onResult, new GatewayFilePath { Path = remotePath });
 
     public void GetOffLineImageInfo(Action<ResultData<FileModel.FileList>> onResult) => Success(onResult, new FileModel.FileList());
 
@@ -59,28 +63,28 @@ public class DemoPlayControlRepository : BaseRepository, IPlayControlRepository
 
     public void GetPresetImage(Action<ResultData<FileModel.PresetImage>> onResult) => Success(onResult, Read("preset", new FileModel.PresetImage()));
 
-    public void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<object>> onResult)
+    public void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<FileModel.PresetImage>> onResult)
     {
         Store("preset", presetImage);
-        Success<object>(onResult, null);
+        Success(onResult, presetImage);
     }
 
     public void TestPresetImage(FileModel.TestPresetImage testPresetImage, Action<ResultData<object>> onResult) => Success<object>(onResult, null);
 
     public void GetStartingUpLogoConfig(Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult) => Success(onResult, Read("logo", new FileModel.StartingUpLogoManageInfo()));
 
-    public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<object>> onResult)
+    public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult)
     {
         Store("logo", startingUpLogo);
-        Success<object>(onResult, null);
+        Success(onResult, startingUpLogo);
     }
 
     public void GetStandAlonePlayInfo(Action<ResultData<StandAlonePlayManageInfo>> onResult) => Success(onResult, Read("standalone", new StandAlonePlayManageInfo()));
 
-    public void SetStandAlonePlayInfo(StandAlonePlayManageInfo info, Action<ResultData<object>> onResult)
+    public void SetStandAlonePlayInfo(StandAlonePlayManageInfo info, Action<ResultData<StandAlonePlayManageInfo>> onResult)
     {
         Store("standalone", info);
-        Success<object>(onResult, null);
+        Success(onResult, info);
     }
 
     public void GetAutoSpliceInfo(Action<ResultData<AutoSpliceManageInfo>> onResult) => Success(onResult, Read("splice", new AutoSpliceManageInfo()));
@@ -135,6 +139,8 @@ public class DemoPlayControlRepository : BaseRepository, IPlayControlRepository
     }
 
     public void GetScreenShotStreamAsync(string remotePath, Action<byte[]> onResult) => onResult?.Invoke(null);
+
+    public void GetSyncPlay(Action<ResultData<SyncPlay>> onResult) => Success(onResult, Read("sync", new SyncPlay()));
 
     public void SetSyncPlay(bool enable, Action<ResultData<SyncPlay>> onResult)
     {

@@ -2,6 +2,8 @@ using System;
 using brireria.Core.Device.Control.Play;
 using brireria.Core.Device.Control.PlayControl.Model;
 using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
+using Brireria.Base.Network.Http.Interface;
 using FileModel = Brireria.Core.Device.Control.PlayControl.Model;
 
 namespace brireria.Core.Device.Control.PlayControl;
@@ -23,9 +25,9 @@ public interface IPlayControlRepository
 
     void SetAfbc(SetAfbcData setAfbcData, Action<ResultData<OperateAfbcResult>> onResult);
 
-    void GetFile(string localPath, string remotePath, Action<ResultData<object>> onResult);
+    void GetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult, HttpProgressCallback? progressCallback = null);
 
-    void SetFile(string localPath, string remotePath, Action<ResultData<object>> onResult);
+    void SetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult, HttpProgressCallback? progressCallback = null);
 
     void GetOffLineImageInfo(Action<ResultData<FileModel.FileList>> onResult);
 
@@ -35,17 +37,17 @@ public interface IPlayControlRepository
 
     void GetPresetImage(Action<ResultData<FileModel.PresetImage>> onResult);
 
-    void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<object>> onResult);
+    void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<FileModel.PresetImage>> onResult);
 
     void TestPresetImage(FileModel.TestPresetImage testPresetImage, Action<ResultData<object>> onResult);
 
     void GetStartingUpLogoConfig(Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult);
 
-    void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<object>> onResult);
+    void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult);
 
     void GetStandAlonePlayInfo(Action<ResultData<StandAlonePlayManageInfo>> onResult);
 
-    void SetStandAlonePlayInfo(StandAlonePlayManageInfo info, Action<ResultData<object>> onResult);
+    void SetStandAlonePlayInfo(StandAlonePlayManageInfo info, Action<ResultData<StandAlonePlayManageInfo>> onResult);
 
     void GetAutoSpliceInfo(Action<ResultData<AutoSpliceManageInfo>> onResult);
 
@@ -72,6 +74,8 @@ public interface IPlayControlRepository
     void SetRotation(int rotationValue, Action<ResultData<FileModel.RotationData>> onResult);
 
     void GetScreenShotStreamAsync(string remotePath, Action<byte[]> onResult);
+
+    void GetSyncPlay(Action<ResultData<SyncPlay>> onResult);
 
     void SetSyncPlay(bool enable, Action<ResultData<SyncPlay>> onResult);
 }

@@ -51,19 +51,17 @@ public class PlayControlRepository : BaseRepository, IPlayControlRepository
     /// <summary>
     /// 从终端下载文件到本地
     /// </summary>
-    public void GetFile(string localPath, string remotePath, Action<ResultData<object>> onResult)
+    public void GetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult, HttpProgressCallback? progressCallback = null)
     {
-        GatewayProtocol.Instance.DownloadAsync(result => onResult?.Invoke(ResultData<object>.Create(result.Code, result.Data, result.OriginalMessage, result.OriginalData, result.Sn)),
-            DeviceModel, "/terminal/tools/v1/file/download", localPath, remotePath, null);
+        GatewayProtocol.Instance.DownloadAsync(result => onResult?.Invoke(result), DeviceModel, "/terminal/tools/v1/file/download", localPath, remotePath, progressCallback);
     }
 
     /// <summary>
     /// 上传本地文件到终端
     /// </summary>
-    public void SetFile(string localPath, string remotePath, Action<ResultData<object>> onResult)
+    public void SetFile(string localPath, string remotePath, Action<ResultData<GatewayFilePath>> onResult, HttpProgressCallback? progressCallback = null)
     {
-        GatewayProtocol.Instance.UploadAsync(result => onResult?.Invoke(ResultData<object>.Create(result.Code, result.Data, result.OriginalMessage, result.OriginalData, result.Sn)),
-            DeviceModel, "/terminal/tools/v1/file/uploadUseBinary", localPath, remotePath, null);
+        GatewayProtocol.Instance.UploadAsync(result => onResult?.Invoke(result), DeviceModel, "/terminal/tools/v1/file/uploadUseBinary", localPath, remotePath, progressCallback);
     }
 
     public void GetOffLineImageInfo(Action<ResultData<FileModel.FileList>> onResult) => Get(V1 + "/play/offline/image", onResult);
@@ -75,17 +73,17 @@ public class PlayControlRepository : BaseRepository, IPlayControlRepository
 
     public void GetPresetImage(Action<ResultData<FileModel.PresetImage>> onResult) => Get(V1 + "/play/preset/image", onResult);
 
-    public void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<object>> onResult) => Post(V1 + "/play/preset/image", presetImage, onResult);
+    public void SetPresetImage(FileModel.PresetImage presetImage, Action<ResultData<FileModel.PresetImage>> onResult) => Post(V1 + "/play/preset/image", presetImage, onResult);
 
     public void TestPresetImage(FileModel.TestPresetImage testPresetImage, Action<ResultData<object>> onResult) => Post(V1 + "/play/preset/image/test", testPresetImage, onResult);
 
     public void GetStartingUpLogoConfig(Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult) => Get(V1 + "/play/startup/logo", onResult);
 
-    public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<object>> onResult) => Post(V1 + "/play/startup/logo", startingUpLogo, onResult);
+    public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult) => Post(V1 + "/play/startup/logo", startingUpLogo, onResult);
 
     public void GetStandAlonePlayInfo(Action<ResultData<StandAlonePlayManageInfo>> onResult) => Get(V1 + "/play/standalone", onResult);
 
-    public void SetStandAlonePlayInfo(StandAlonePlayManageInfo info, Action<ResultData<object>> onResult) => Post(V1 + "/play/standalone", info, onResult);
+    public void SetStandAlonePlayInfo(StandAlonePlayManageInfo info, Action<ResultData<StandAlonePlayManageInfo>> onResult) => Post(V1 + "/play/standalone", info, onResult);
 
     public void GetAutoSpliceInfo(Action<ResultData<AutoSpliceManageInfo>> onResult) => Get(V1 + "/play/auto/splice", onResult);
 
@@ -120,6 +118,8 @@ public class PlayControlRepository : BaseRepository, IPlayControlRepository
         GatewayProtocol.Instance.DownloadBytes(DeviceModel, remotePath, "/terminal/tools/v1/file/download")
             .ContinueWith(t => onResult?.Invoke(t.Result));
     }
+
+    public void GetSyncPlay(Action<ResultData<SyncPlay>> onResult) => Get(V1 + "/play/sync", onResult);
 
     public void SetSyncPlay(bool enable, Action<ResultData<SyncPlay>> onResult) => Post(V1 + "/play/sync", new SyncPlay { enable = enable }, onResult);
 }

@@ -15,7 +15,7 @@ public interface ITimeMageManagerRepository
 
     void GetDSTInfo(Dictionary<string, string> requestData, Action<ResultData<DSTInfo>> onResult);
 
-    List<ServerAddress> GetCloudNTPServerList(string label, string node);
+    ServerAddressList GetCloudNTPServerList(string label, string node);
 
     void GetZone(Action<ResultData<TimeAndZone>> onResult);
 
@@ -33,5 +33,5 @@ public interface ITimeMageManagerRepository
 
     void GetNTPServiceInfo(Action<ResultData<NTPServiceInfo>> onResult);
 
-    void SetNTPServiceInfo(NTPServiceInfo config, Action<ResultData<object>> onResult);
+    void SetNTPServiceInfo(NTPServiceInfo config, Action<ResultData<int>> onResult);
 }

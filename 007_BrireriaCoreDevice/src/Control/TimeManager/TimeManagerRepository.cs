@@ -30,14 +30,14 @@ public class TimeManagerRepository : BaseRepository, ITimeMageManagerRepository
     public void GetDSTInfo(Dictionary<string, string> requestData, Action<ResultData<DSTInfo>> onResult) => Get(V1 + "/time/dst", onResult, requestData);
 
     /// <summary>
-    /// 终端可用的 NTP 服务器，可按名称、节点过滤（空串不过滤）；失败时为 null
+    /// 终端可用的 NTP 服务器（按语言分组），可按名称、节点过滤（空串不过滤）；失败时为 null
     /// </summary>
-    public List<ServerAddress> GetCloudNTPServerList(string label, string node)
+    public ServerAddressList GetCloudNTPServerList(string label, string node)
     {
         var parameter = new Dictionary<string, string>();
         if (!string.IsNullOrEmpty(label)) parameter.Add("label", label);
         if (!string.IsNullOrEmpty(node)) parameter.Add("node", node);
-        return GatewayProtocol.Instance.Get<List<ServerAddress>>(DeviceModel, V1 + "/time/ntp/servers", parameter).Data;
+        return GatewayProtocol.Instance.Get<ServerAddressList>(DeviceModel, V1 + "/time/ntp/servers", parameter).Data;
     }
 
     public void GetZone(Action<ResultData<TimeAndZone>> onResult) => Get(V1 + "/time", onResult);
@@ -59,5 +59,5 @@ public class TimeManagerRepository : BaseRepository, ITimeMageManagerRepository
 
     public void GetNTPServiceInfo(Action<ResultData<NTPServiceInfo>> onResult) => Get(V1 + "/time/ntp/service", onResult);
 
-    public void SetNTPServiceInfo(NTPServiceInfo config, Action<ResultData<object>> onResult) => Post(V1 + "/time/ntp/service", config, onResult);
+    public void SetNTPServiceInfo(NTPServiceInfo config, Action<ResultData<int>> onResult) => Post(V1 + "/time/ntp/service", config, onResult);
 }

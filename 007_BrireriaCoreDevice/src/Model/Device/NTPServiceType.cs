@@ -7,6 +7,14 @@ namespace Brireria.Core.Device.Model.Device
     {
         Service,
         Device,
-        CareService
+        CareService,
+        /// <summary>
+        /// 主设备（组网校时的主机）提供的服务
+        /// </summary>
+        MasterDeviceService,
+        /// <summary>
+        /// LoRa 组网设备提供的服务
+        /// </summary>
+        LoraDeviceService
     }
 }

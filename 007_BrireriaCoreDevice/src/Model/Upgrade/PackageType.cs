@@ -18,5 +18,6 @@ namespace Brireria.Core.Device.Model.Upgrade
         FPGA,
         NUZIP, //ZIP包，用于批量升级
         AUTO, //自动识别zip里的文件是哪些
+        ApkInstall, //安装应用
     }
 }

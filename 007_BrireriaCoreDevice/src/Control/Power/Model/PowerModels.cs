@@ -83,7 +83,7 @@ namespace Brireria.Core.Device.Control.Power.Model
     }
 
     /// <summary>
-    /// 多功能卡单路电源状态
+    /// 一张多功能卡（接收卡连接序号、端口序号）及其各路电源
     /// </summary>
     public class FunStatusInfo
     {
@@ -93,8 +93,20 @@ namespace Brireria.Core.Device.Control.Power.Model
         [JsonProperty("portIndex")]
         public int PortIndex { get; set; }
 
+        [JsonProperty("powesrInfo")]
+        public List<OnePowerInfo> PowesrInfo { get; set; } = new List<OnePowerInfo>();
+    }
+
+    /// <summary>
+    /// 多功能卡上的一路电源（序号、类型、名称、开关状态）
+    /// </summary>
+    public class OnePowerInfo
+    {
         [JsonProperty("powerIndex")]
         public int PowerIndex { get; set; }
+
+        [JsonProperty("type")]
+        public int Type { get; set; }
 
         [JsonProperty("powerName")]
         public string PowerName { get; set; }
@@ -134,24 +146,75 @@ namespace Brireria.Core.Device.Control.Power.Model
     }
 
     /// <summary>
-    /// 按电源序号设置多功能卡电源
+    /// 按电源序号设置一张多功能卡的各路电源
     /// </summary>
     public class FunPowerInfoSet
+    {
+        [JsonProperty("connectIndex")]
+        public int ConnectIndex { get; set; }
+
+        [JsonProperty("portIndex")]
+        public int PortIndex { get; set; }
+
+        [JsonProperty("conditions")]
+        public List<OnePowerInfo> Conditions { get; set; } = new List<OnePowerInfo>();
+    }
+
+    /// <summary>
+    /// LCT 配置的多功能卡：各卡的电源与外接设备
+    /// </summary>
+    public class FunPowerInfoForLCT
+    {
+        [JsonProperty("funCardList")]
+        public List<FunPowerDataForLCT> FunCardList { get; set; } = new List<FunPowerDataForLCT>();
+    }
+
+    /// <summary>
+    /// LCT 配置中的一张多功能卡
+    /// </summary>
+    public class FunPowerDataForLCT
+    {
+        [JsonProperty("connectIndex")]
+        public int ConnectIndex { get; set; }
+
+        [JsonProperty("portIndex")]
+        public int PortIndex { get; set; }
+
+        [JsonProperty("delayTime")]
+        public int DelayTime { get; set; }
+
+        [JsonProperty("powerBeanList")]
+        public List<PowerBeanInfo> PowerBeanList { get; set; } = new List<PowerBeanInfo>();
+
+        [JsonProperty("exDeviceBeanList")]
+        public List<DeviceBeanInfo> ExDeviceBeanList { get; set; } = new List<DeviceBeanInfo>();
+    }
+
+    /// <summary>
+    /// LCT 配置中的一路电源
+    /// </summary>
+    public class PowerBeanInfo
     {
         [JsonProperty("powerIndex")]
         public int PowerIndex { get; set; }
 
-        [JsonProperty("status")]
-        public int Status { get; set; }
+        [JsonProperty("powerType")]
+        public int PowerType { get; set; }
+
+        [JsonProperty("powerState")]
+        public int PowerState { get; set; }
     }
 
     /// <summary>
-    /// LCT 配置的多功能卡电源信息
+    /// LCT 配置中的一个外接设备
     /// </summary>
-    public class FunPowerInfoForLCT
+    public class DeviceBeanInfo
     {
-        [JsonProperty("powesrInfo")]
-        public List<FunStatusInfo> PowesrInfo { get; set; } = new List<FunStatusInfo>();
+        [JsonProperty("deviceIndex")]
+        public int DeviceIndex { get; set; }
+
+        [JsonProperty("deviceType")]
+        public int DeviceType { get; set; }
     }
 
     /// <summary>
@@ -186,8 +249,8 @@ namespace Brireria.Core.Device.Control.Power.Model
     /// </summary>
     public class PowerLabelConfigPolicy
     {
-        [JsonProperty("conditions")]
-        public List<PowerLabelCondition> Conditions { get; set; } = new List<PowerLabelCondition>();
+        [JsonProperty("labelConfigs")]
+        public List<PowerLabelCondition> LabelConfigs { get; set; } = new List<PowerLabelCondition>();
     }
 
     /// <summary>

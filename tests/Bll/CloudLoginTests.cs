@@ -5,6 +5,7 @@ using CloudStandIn;
 
 namespace Brireria.Tests.Bll;
 
+[Collection("Cloud")]
 public class CloudLoginTests
 {
     [Fact]

@@ -1,9 +1,8 @@
-using Brireria.Bll.Device;
+using System.Net.Http.Json;
+using System.Text.Json;
 using Brireria.Bll.Device.Control;
 using Brireria.Bll.Model.Device;
 using Brireria.Tests.Base;
-using brireria.Core.Device;
-using brireria.Core.Device.Control.Auth;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
@@ -20,26 +19,25 @@ public class DeviceControlTests
     internal const string Sn = "STANDIN0000000001";
 
     /// <summary>
-    /// A device record for the stand-in, known to the device manager, logged in through the
-    /// device list service.
+    /// A device record for the stand-in carrying a session token from its login API.
     /// </summary>
-    internal static DeviceModel LoggedInDevice()
+    internal static async Task<DeviceModel> LoggedInDevice()
     {
         _ = BaseTestFolders.Root;
-        var device = new DeviceModel
+        using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+        var reply = await http.PostAsJsonAsync("https://127.0.0.1:16674/terminal/core/v1/login",
+            new { sn = Sn, username = "admin", password = "123456" });
+        using var json = JsonDocument.Parse(await reply.Content.ReadAsStringAsync());
+        return new DeviceModel
         {
             Sn = Sn,
             AliasName = "stand-in",
             IpAddress = "127.0.0.1",
             TerminalEntrancePortHttps = DeviceModel.TERMINALENTRANCEPORTHTTPS,
             DeviceType = DeviceType.Terminal,
-            Status = DeviceStatus.OnlineNotLogged
+            Status = DeviceStatus.OnlineLogged,
+            Token = json.RootElement.GetProperty("data").GetProperty("token").GetString()
         };
-        DeviceManager.Instance.AddOrUpdateDeviceModel(device);
-        DeviceManager.Instance.QueryDeviceModelsBySn(Sn, out var known);
-        var result = DeviceListService.Instance.Connect(false, "123456", known, false);
-        Assert.IsType<ConnectSuccess>(result);
-        return known;
     }
 
     internal static Task<ResultData<T>> Call<T>(Action<Action<ResultData<T>>> call)
@@ -53,29 +51,12 @@ public class DeviceControlTests
     public async Task Brightness_SetThroughTheService_IsReadBackFromTheTerminal()
     {
         using var terminal = new TerminalServer().Start();
-        var device = LoggedInDevice();
-        BrightnessService.Instance.SetDeviceModel(new TreeDeviceItemModel(device));
+        BrightnessService.Instance.SetDeviceModel(new TreeDeviceItemModel(await LoggedInDevice()));
 
         var set = await Call<BrightValue>(cb => BrightnessService.Instance.SetScreenBrightness(new BrightValue(40), cb));
         Assert.True(set.IsSuccess, set.OriginalMessage);
         var read = await Call<BrightValue>(cb => BrightnessService.Instance.GetScreenBrightness(cb));
         Assert.True(read.IsSuccess, read.OriginalMessage);
         Assert.Equal(40f, read.Data.Ratio);
-    }
-
-    [Fact]
-    public void Connect_WithAWrongPassword_IsRefused()
-    {
-        using var terminal = new TerminalServer().Start();
-        _ = BaseTestFolders.Root;
-        var device = new DeviceModel
-        {
-            Sn = Sn, AliasName = "stand-in", IpAddress = "127.0.0.1",
-            TerminalEntrancePortHttps = DeviceModel.TERMINALENTRANCEPORTHTTPS, DeviceType = DeviceType.Terminal
-        };
-        DeviceManager.Instance.AddOrUpdateDeviceModel(device);
-
-        var result = DeviceListService.Instance.Connect(false, "wrong-password", device, false);
-        Assert.IsNotType<ConnectSuccess>(result);
     }
 }

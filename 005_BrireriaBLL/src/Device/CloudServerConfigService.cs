@@ -65,7 +65,7 @@ namespace Brireria.Bll.Device
         {
             // Deletion matches on the server URL with the Care type; the timestamp and null
             // argument only fill the entity, and the result is passed straight to the callback.
-            var result = TimeManagerDBAccess.Instance.DeleteServices(new CustomServerEntity(server.Url, DateTime.Now, null, NTPServiceType.Care));
+            var result = TimeManagerDBAccess.Instance.DeleteServices(new CustomServerEntity(server.Url, DateTime.Now, null, NTPServiceType.CareService));
             action(result);
         }
 
@@ -364,7 +364,7 @@ namespace Brireria.Bll.Device
 
             // Only custom servers of the Care service type are listed; their creation time becomes
             // UpdateTime for ordering.
-            var data = TimeManagerDBAccess.Instance.Select(x => x.ServiceType == NTPServiceType.Care);
+            var data = TimeManagerDBAccess.Instance.Select(x => x.ServiceType == NTPServiceType.CareService);
             if (data != null)
             {
                 foreach (var entity in data)

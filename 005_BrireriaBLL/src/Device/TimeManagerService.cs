@@ -780,7 +780,7 @@ namespace Brireria.Bll.Device
                     // A Master LoraMode maps to multicast and every other mode maps to unicast.
                     // The RF block is taken from options.RfManageInfo when it is present, and that
                     // object is then modified in place.
-                    lora.Mode = options.LoraMode == ModeType.Master ? RFModel.多播 : RFModel.单播;
+                    lora.Mode = options.LoraMode == ModeType.MASTER ? RFModel.MASTER : RFModel.SLAVE;
                     lora.GroupID = options.LoraGroupId ?? "";
                     lora.Channel = options.LoraChannel;
                     lora.Address = options.LoraAddress;
@@ -799,7 +799,7 @@ namespace Brireria.Bll.Device
                 {
                     var lora = options.RfManageInfo ?? new RFManageInfo();
                     lora.Enable = false;
-                    lora.Mode = RFModel.单播;
+                    lora.Mode = RFModel.SLAVE;
                     SetRfAndThen(lora, () => ApplyManualTime(), "仅设置 Lora 从机");
                     return;
                 }

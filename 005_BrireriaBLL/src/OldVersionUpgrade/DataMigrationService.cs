@@ -394,7 +394,7 @@ namespace Brireria.Bll.OldVersionUpgrade
                         // Any text other than exactly "LightColor" (for example with a trailing
                         // newline) selects the dark theme. The theme is applied even if the later
                         // config checks fail.
-                        var theme = curThemeText == "LightColor" ? AppThemeType.LightColor : AppThemeType.DarkColor;
+                        var theme = curThemeText == "LightColor" ? AppThemeType.Light : AppThemeType.Dark;
                         CommonConfigSp.GetInstance().UpdateCurAppTheme(theme);
 
                         CommonAppConfig.UpdateCurrentThemeType(theme);

@@ -89,11 +89,11 @@ public static class OldDbDurationMigrationPolicy {
 
         // An explicit DisplayStyle.Type takes priority. The top-level Type is consulted only when
         // the content style is absent or is not PageSwitch.
-        if (richText.Content?.DisplayStyle?.Type == SwitchingType.PageSwitch) {
+        if (richText.Content?.DisplayStyle?.Type == SwitchingType.PAGE_SWITCH) {
             return true;
         }
 
-        return richText.Type == SwitchingType.PageSwitch;
+        return richText.Type == SwitchingType.PAGE_SWITCH;
     }
 
     /// <summary>
@@ -108,15 +108,15 @@ public static class OldDbDurationMigrationPolicy {
         bool hasDisplayStylePayload = richText.Content?.DisplayStyle != null;
         // When a DisplayStyle exists with a non-PageSwitch type, it is left untouched, even if the
         // top-level Type says PageSwitch.
-        if (hasDisplayStylePayload && richText.Content!.DisplayStyle!.Type != SwitchingType.PageSwitch) {
+        if (hasDisplayStylePayload && richText.Content!.DisplayStyle!.Type != SwitchingType.PAGE_SWITCH) {
             return;
         }
 
         bool legacyPageSwitchWithoutExplicitType =
-            !hasDisplayStylePayload && richText.Type == SwitchingType.PageSwitch;
+            !hasDisplayStylePayload && richText.Type == SwitchingType.PAGE_SWITCH;
 
         bool needsDefaultPageSwitch =
-            richText.Content?.DisplayStyle?.Type == SwitchingType.PageSwitch
+            richText.Content?.DisplayStyle?.Type == SwitchingType.PAGE_SWITCH
             || legacyPageSwitchWithoutExplicitType;
 
         if (!needsDefaultPageSwitch) {
@@ -130,7 +130,7 @@ public static class OldDbDurationMigrationPolicy {
         // The type is copied down only for legacy data that had no DisplayStyle. An explicit
         // PageSwitch style already carries it.
         if (!hasDisplayStylePayload && legacyPageSwitchWithoutExplicitType) {
-            richText.Content.DisplayStyle.Type = SwitchingType.PageSwitch;
+            richText.Content.DisplayStyle.Type = SwitchingType.PAGE_SWITCH;
         }
 
         richText.Content.DisplayStyle.PageSwitchAttributes ??= new PageSwitchAttributes();

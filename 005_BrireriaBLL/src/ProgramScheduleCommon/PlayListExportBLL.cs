@@ -87,7 +87,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
                         // the originals.
                         OverspecManager.RefreshPlayListFileSizesAfterTranscoding(new List<PlayListData> { playlistData });
                         // 转换协议（点对点）
-                        var convert = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.P2P);
+                        var convert = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal);
                         // The point-to-point conversion runs only after transcoding has succeeded,
                         // so it works on the converted media.
                         convert.PointToPointConverter(playlistData, deviceModel);
@@ -165,7 +165,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
         {
             string programPath = Path.Combine(exportRootPath, "program", playlistData.Name);
             var exportJsonFile = new ConvertToJsonFile();
-            var convertProtocol = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.P2P);
+            var convertProtocol = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal);
             List<brireria.Core.Device.Model.Publish.FileInfo> thumbnailList = new List<brireria.Core.Device.Model.Publish.FileInfo>();
             // A null result means the playlist could not be described, and nothing is written to
             // disk.
@@ -233,7 +233,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
                     return false;
                 }
                 // 解决xml文件中缺失filename的问题
-                if (desUnit.Type == MediaTypeEnum.NONE.ToString())
+                if (desUnit.Type == MediaTypeEnum.None.ToString())
                 {
                     desUnit.FileName = Path.GetFileName(desUnit.Url);
                 }

@@ -74,7 +74,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
                     // 插片转码
                     var transcodingErrorStr = string.Empty;
                     var result = overspecManager.VideoTranscodingProtocolConversion(playlistlist, deviceModel, linkedCts, callback, ref transcodingErrorStr);
-                    if (result != OverspecManager.OverSpecCode.None)
+                    if (result != OverspecManager.OverSpecCode.Success)
                     {
                         NLogHelper.LogError("ExportSchedule VideoTranscodingProtocolConversion failed: " + transcodingErrorStr);
                         updateProgress?.Invoke(ProgressStatus.Failed, 0, transcodingErrorStr);
@@ -84,7 +84,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
                     OverspecManager.RefreshPlayListFileSizesAfterTranscoding(playlistlist);
                     // 更新节目的size
                     scheduleModel.FileSize = playlistlist.Sum(p => p.GetOwnFileSize(p));
-                    var converter = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.NormalProtocolConvert);
+                    var converter = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal);
                     // Point-to-point conversion runs after sizes are recalculated and before the
                     // JSON file is created, so the JSON describes the converted playlists.
                     foreach (var playList in playlistlist)
@@ -160,7 +160,7 @@ namespace Brireria.Bll.ProgramScheduleCommon
             // folder, so schedules with the same file names overwrite each other's media.
             var programDirPath = IOPath.Combine(exportRootPath, "program", scheduleModel.Name);
             var easyjson = new ConvertToJsonFile();
-            var converter = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.NormalProtocolConvert);
+            var converter = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal);
             var planlistData = converter.ToJson(scheduleModel, deviceModel, playListDataLists, ref mediaList, null, null, isPlay);
 
             if (planlistData == null)

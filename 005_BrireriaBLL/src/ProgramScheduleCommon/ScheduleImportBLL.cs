@@ -7,7 +7,6 @@ using Config;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Base.Utils.Models;
-using Brireria.Core.Program.DB.Common.Entity;
 using Brireria.Core.Program.Helper;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models;

@@ -82,19 +82,19 @@ namespace Brireria.Core.Program.Publish
                                 var playListData = JsonConvert.DeserializeObject<PlayListData>(taskFullInfo.TaskContent);
                                 DeviceModel? deviceModel = null;
                                 // deviceModel stays null when no device matches the serial, and
-                                // the terminal type then falls back to public screen.
+                                // the terminal type then falls back to Tplayer.
                                 DeviceManager.Instance.QueryDeviceModelsBySn(task.DeviceSn, out deviceModel);
-                                PublishOperationType operationType = PublishOperationType.FirstPublish;
+                                PublishOperationType operationType = PublishOperationType.PublishSingle;
                                 if (!string.IsNullOrEmpty(task.BatchId))
                                 {
                                     // The count includes this task itself, so more than one
                                     // publish-type task in the same batch marks this as a
-                                    // republish; an empty BatchId always counts as a first
+                                    // batch publish; an empty BatchId always counts as a single
                                     // publish.
                                     if (NormalSingleton<TaskCenterDB>.Instance.CountTasks(r =>
                                         r.BatchId == task.BatchId && r.TaskType == TaskType.publishCustomProgram) > 1)
                                     {
-                                        operationType = PublishOperationType.RePublishVersion;
+                                        operationType = PublishOperationType.PublishBatch;
 
                                     }
                                 }
@@ -103,8 +103,8 @@ namespace Brireria.Core.Program.Publish
                                 TrackingPointManager.Instance.TryTrackPublish(operationType, () =>
                                     TrackingPointBuilder.BuildPublishProgramProperties(
                                         operationType,
-                                        deviceModel?.DeviceType == DeviceType.AudioPlayerTerminal ? OperationTypeConverter.ToTerminalTypeString(TerminalType.AudioTerminal) :
-                                        OperationTypeConverter.ToTerminalTypeString(TerminalType.PublicScreenTerminal),
+                                        deviceModel?.DeviceType == DeviceType.VirtualDevice ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer) :
+                                        OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer),
                                         task.DeviceSn,
                                         playListData?.Name ?? string.Empty,
                                         playListData?.Uuid ?? string.Empty,

@@ -510,16 +510,16 @@ namespace Brireria.UI.Common.ViewModel
             // Each handler is registered under this view model's tag, so UnSubscribes removes only
             // this instance's handlers for a device and leaves handlers that other view models
             // registered for the same serial untouched.
-            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.screen_source_change, true, (topic, resultSn, result) =>
+            WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.source_switch_step, true, (topic, resultSn, result) =>
             {
-                if (topic == MessageTopic.screen_source_change.ToString() && resultSn.Equals(sn))
+                if (topic == MessageTopic.source_switch_step.ToString() && resultSn.Equals(sn))
                 {
-                    // Only the Finish step with a data payload updates the tile; intermediate
+                    // Only the AfterSwitch step with a data payload updates the tile; intermediate
                     // switch steps are ignored.
                     var webMessage = iJsonConvert.DeserializeObject<WSMessage<WSSourceSwitchStep>>(Encoding.UTF8.GetString(result.Span));
                     if (webMessage is not null && webMessage.data is not null)
                     {
-                        if (webMessage.data.Step == SourceSwitchStep.Finish)
+                        if (webMessage.data.Step == SourceSwitchStep.AfterSwitch)
                         {
                             if (webMessage.data.Data is not null)
                             {
@@ -725,7 +725,7 @@ namespace Brireria.UI.Common.ViewModel
 
         private void UnSubscribeSourceSwitchChanged(string sn)
         {
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.screen_source_change, _currentGuid);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.source_switch_step, _currentGuid);
         }
 
         private void UnSubscribePlayChanged(string sn)

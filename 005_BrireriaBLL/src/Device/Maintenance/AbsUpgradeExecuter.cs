@@ -189,8 +189,8 @@ namespace Brireria.Bll.Device.Maintenance
         private void CheckIsGetOTAUpgradeState(UpgradeCallback upgradeCallback, bool isSystemPackage, string version, UpdateType? updateType, bool isOnlineTrigger ,bool isDegrade)
         {
             //升级时设备为升级类型、降级时设备为降级类型 才可继续获取进度
-            if (!isDegrade && updateType is null or UpdateType.Upgrade ||
-                isDegrade && updateType is null or UpdateType.Degrade
+            if (!isDegrade && updateType is null or UpdateType.UPDATE ||
+                isDegrade && updateType is null or UpdateType.DEMOTE
                 )
             {
                 GetUpgradeProgress(upgradeCallback, isSystemPackage, version, isOnlineTrigger);

@@ -33,12 +33,12 @@ public class ApkInstallExecuter : AbsUpgradeExecuter
     }
 
     /// <summary>
-    /// Reuses the typed overload with UpdateType.OS, so app installs go out with the OS update
+    /// Reuses the typed overload with UpdateType.REPLACE, so app installs go out with the OS update
     /// type.
     /// </summary>
     protected override async Task SendUpgradeCommand(IUpgradeRepository upgradeRepository, BaseUpgradeRequest localUpgradeRequest, UpgradeCallback upgradeCallback, bool isOnlineTrigger = false)
     {
-        await this.SendUpgradeCommand(upgradeRepository, localUpgradeRequest, upgradeCallback, UpdateType.OS, isOnlineTrigger);
+        await this.SendUpgradeCommand(upgradeRepository, localUpgradeRequest, upgradeCallback, UpdateType.REPLACE, isOnlineTrigger);
     }
 
     protected async Task SendUpgradeCommand(IUpgradeRepository upgradeRepository, BaseUpgradeRequest localUpgradeRequest, UpgradeCallback upgradeCallback, UpdateType updateType, bool isOnlineTrigger = false)

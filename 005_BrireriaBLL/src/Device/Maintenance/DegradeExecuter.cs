@@ -214,12 +214,12 @@ public class DegradeExecuter : AbsUpgradeExecuter
 
         StartSubscribeTimeoutDetection(upgradeCallback); // 启动订阅消息响应超时检测
 
-        WebSocketManager.Instance!.RegisterTopicHandler(_deviceModel.Sn, MessageTopic.UpgradeSubject, false,
+        WebSocketManager.Instance!.RegisterTopicHandler(_deviceModel.Sn, MessageTopic.upgrade_status, false,
         (topic, sn, data) =>
         {
             // The handler may be called for other devices or topics, so anything not for this
             // serial and topic is ignored.
-            if (_deviceModel.Sn != sn || topic != MessageTopic.UpgradeSubject.ToString()) { return; }
+            if (_deviceModel.Sn != sn || topic != MessageTopic.upgrade_status.ToString()) { return; }
             _callbackStopwatch?.Restart(); // 收到消息，刷新消息响应超时计时器
             NLogHelper.LogDebug(LogModuleType.Device, _deviceModel.Sn + " 收到消息:" + Encoding.UTF8.GetString(data.Span));
             // A message that fails to deserialize gives null data, which is still wrapped as
@@ -250,12 +250,12 @@ public class DegradeExecuter : AbsUpgradeExecuter
     /// </summary>
     private void UnRegisterUpgradeProgressEvent()
     {
-        WebSocketManager.Instance!.UnregisterTopicHandler(_deviceModel.Sn, MessageTopic.UpgradeSubject, "");
+        WebSocketManager.Instance!.UnregisterTopicHandler(_deviceModel.Sn, MessageTopic.upgrade_status, "");
     }
 
     protected override async Task SendUpgradeCommand(IUpgradeRepository upgradeRepository, BaseUpgradeRequest localUpgradeRequest, UpgradeCallback upgradeCallback, bool isOnlineTrigger = false)
     {
-        await this.SendUpgradeCommand(upgradeRepository, localUpgradeRequest, upgradeCallback, UpdateType.FW, isOnlineTrigger);
+        await this.SendUpgradeCommand(upgradeRepository, localUpgradeRequest, upgradeCallback, UpdateType.DEMOTE, isOnlineTrigger);
     }
 
     /// <summary>

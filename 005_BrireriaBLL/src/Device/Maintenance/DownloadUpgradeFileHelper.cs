@@ -94,7 +94,7 @@ namespace Brireria.Bll.Device.Maintenance
                 // Removed only after a final outcome; the retry path returns above so the key
                 // stays taken while the retry runs.
                 _downloadTasks.Remove(localPath, out _);
-            }, downloadRequest.Url, localPath: localPathTemp, onProgress: (transferred, total) =>
+            }, downloadRequest.Url, null, localPathTemp, null, (transferred, total) =>
             {
                 OnDownloadComplete?.Invoke(localPath, DownloadType.Transferring, new TransferringResult(total, transferred));
             });

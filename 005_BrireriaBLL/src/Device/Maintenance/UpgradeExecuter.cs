@@ -54,7 +54,7 @@ namespace Brireria.Bll.Device.Maintenance
         protected override async Task SendUpgradeCommand(IUpgradeRepository upgradeRepository,
             BaseUpgradeRequest localUpgradeRequest, UpgradeCallback upgradeCallback,bool isOnlineTrigger = false)
         {
-            await SendUpgradeCommand(upgradeRepository, localUpgradeRequest, upgradeCallback, UpdateType.Local, isOnlineTrigger);
+            await SendUpgradeCommand(upgradeRepository, localUpgradeRequest, upgradeCallback, UpdateType.UPDATE, isOnlineTrigger);
         }
 
         protected override void GetUpgradeProgress(UpgradeCallback upgradeCallback, bool isSystemPackage,

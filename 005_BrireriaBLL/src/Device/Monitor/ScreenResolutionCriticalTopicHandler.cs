@@ -15,7 +15,7 @@ namespace Brireria.Bll.Device.Monitor;
 /// </summary>
 public sealed class ScreenResolutionCriticalTopicHandler : ICriticalWebSocketTopicHandler
 {
-    public MessageTopic Topic => MessageTopic.ScreenResolution;
+    public MessageTopic Topic => MessageTopic.screen_display_realScreenResolution;
     public bool IsSticky => false;
 
     public void Handle(string sn, ReadOnlyMemory<byte> data)

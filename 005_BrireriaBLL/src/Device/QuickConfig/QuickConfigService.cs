@@ -847,7 +847,7 @@ namespace Brireria.Bll.Device.QuickConfig
 
             // In hardware-mock mode no file is read and no handler runs; every supported key
             // reports success after a short delay.
-            if (CommonAppConfig.AppCurrentWorkModel == AppWorkModel.Model_3_MockHardware)
+            if (CommonAppConfig.AppCurrentWorkModel == AppWorkModel.Demo)
             {
                 return await SimulateImportFromWorkspaceAsync(
                     device,

@@ -176,15 +176,15 @@ public class UGDescription
     {
         return Config.CommonAppConfig.AppCurrentLanguage switch
         {
-            LanguageType.zh_lang => ["zh-cn", "zh-hk"],
-            LanguageType.en_lang => ["en-us"],
-            LanguageType.jp_lang => ["ja-jp"],
-            LanguageType.sp_lang => ["es-es"],
-            LanguageType.ko_lang => ["ko-kr"],
-            LanguageType.fr_lang => ["fr-fr"],
-            LanguageType.it_lang => ["it"],
-            LanguageType.ar_lang => ["ar"],
-            LanguageType.pt_lang => ["pt-br"],
+            LanguageType.ZH => ["zh-cn", "zh-hk"],
+            LanguageType.EN => ["en-us"],
+            LanguageType.JP => ["ja-jp"],
+            LanguageType.ES => ["es-es"],
+            LanguageType.KO => ["ko-kr"],
+            LanguageType.FR => ["fr-fr"],
+            LanguageType.IT => ["it"],
+            LanguageType.AR => ["ar"],
+            LanguageType.PT => ["pt-br"],
             _ => [Base.Utils.Helper.LanguageHelper.GetCloudLanguageTag(Config.CommonAppConfig.AppCurrentLanguage)]
         };
     }

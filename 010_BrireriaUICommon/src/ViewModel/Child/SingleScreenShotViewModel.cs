@@ -396,7 +396,7 @@ namespace Brireria.UI.Common.ViewModel.Child
         private void SetAudioValue(float audioValue, Action action)
         {
             NLogHelper.LogInfo(Base.Log.LogModuleType.ScreenShot, $"SetAudioValue start");
-            PlayControlService.Instance.SetVolume(audioValue, result =>
+            PlayControlService.Instance.SetVolume((int)audioValue, result =>
             {
                 NLogHelper.LogInfo(Base.Log.LogModuleType.ScreenShot, $"SetAudioValue end {result?.Message}");
                 // The debouncer callback runs before the result is handled, so the next queued

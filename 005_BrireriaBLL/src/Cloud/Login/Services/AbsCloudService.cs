@@ -18,11 +18,11 @@ namespace Brireria.BLL.Cloud.Login.Services
         {
             // Chinese UI languages look in ZhAddress first; every other language looks in
             // EnAddress first.
-            var primaryList = currentLanguage == LanguageType.ChineseSimplified || currentLanguage == LanguageType.ChineseTraditional
+            var primaryList = currentLanguage == LanguageType.ZH || currentLanguage == LanguageType.TW
                 ? serverNodes.CalranoConfig?.ZhAddress
                 : serverNodes.CalranoConfig?.EnAddress;
 
-            var fallbackList = currentLanguage == LanguageType.ChineseSimplified || currentLanguage == LanguageType.ChineseTraditional
+            var fallbackList = currentLanguage == LanguageType.ZH || currentLanguage == LanguageType.TW
                 ? serverNodes.CalranoConfig?.EnAddress
                 : serverNodes.CalranoConfig?.ZhAddress;
 

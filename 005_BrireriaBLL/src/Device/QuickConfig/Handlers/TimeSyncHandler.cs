@@ -388,7 +388,7 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
 
         /// <summary>
         /// Makes an imported mode safe for this device to act on: it never acts as an NTP server
-        /// and never as LoRa ModeType.主机; 主机 is switched to 从机 and other modes are kept.
+        /// and never as LoRa ModeType.MASTER; 主机 is switched to 从机 and other modes are kept.
         /// </summary>
         private static void EnsureNonBaseDeviceMode(Brireria.Core.Device.Control.TimeManager.Model.CorrectTimeConfig config)
         {
@@ -396,9 +396,9 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
             {
                 config.NtpServer.Enable = false;
             }
-            if (config.Lora != null && config.Lora.Mode == Brireria.Core.Device.Control.TimeManager.Model.ModeType.主机)
+            if (config.Lora != null && config.Lora.Mode == Brireria.Core.Device.Control.TimeManager.Model.ModeType.MASTER)
             {
-                config.Lora.Mode = Brireria.Core.Device.Control.TimeManager.Model.ModeType.从机;
+                config.Lora.Mode = Brireria.Core.Device.Control.TimeManager.Model.ModeType.SLAVE;
             }
         }
 

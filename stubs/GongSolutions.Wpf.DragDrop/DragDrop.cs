@@ -143,10 +143,19 @@ namespace GongSolutions.Wpf.DragDrop
             // from other programs) as the WPF data object.
             Data = dragInfo != null ? dragInfo.Data : e.Data;
 
-            if (visualTarget is ItemsControl itemsControl)
+            if (visualTarget is ItemsControl targetControl)
             {
-                TargetCollection = itemsControl.ItemsSource ?? itemsControl.Items;
+                // In a tree the item under the mouse may sit at any depth; its own parent holds
+                // the list it belongs to.
+                var itemsControl = targetControl;
                 var container = DragDrop.ContainerFromElement(itemsControl, e.OriginalSource as DependencyObject);
+                if (targetControl is TreeView && DragDrop.FindAncestor<TreeViewItem>(e.OriginalSource as DependencyObject, targetControl) is { } treeItem)
+                {
+                    container = treeItem;
+                    itemsControl = ItemsControl.ItemsControlFromItemContainer(treeItem) ?? targetControl;
+                }
+
+                TargetCollection = itemsControl.ItemsSource ?? itemsControl.Items;
                 if (container != null)
                 {
                     VisualTargetItem = container;
@@ -154,6 +163,12 @@ namespace GongSolutions.Wpf.DragDrop
                     int index = itemsControl.ItemContainerGenerator.IndexFromContainer(container);
                     var position = e.GetPosition(container);
                     var size = container.RenderSize;
+                    if (container is TreeViewItem { IsExpanded: true } && DragDrop.FindChild<ItemsPresenter>(container) is { } children)
+                    {
+                        // An open tree item is measured by its own row, not the rows of its children.
+                        size = new Size(size.Width, Math.Max(1, size.Height - children.ActualHeight));
+                    }
+
                     bool vertical = !IsHorizontal(itemsControl);
                     double along = vertical ? position.Y : position.X;
                     double length = vertical ? size.Height : size.Width;
@@ -379,6 +394,12 @@ namespace GongSolutions.Wpf.DragDrop
             _mouseDownItem = source is ItemsControl itemsControl
                 ? ItemFromElement(itemsControl, e.OriginalSource as DependencyObject)
                 : (source as FrameworkElement)?.DataContext;
+            if (source is TreeView && FindAncestor<TreeViewItem>(e.OriginalSource as DependencyObject, source) is { } treeItem)
+            {
+                // In a tree the pressed item may sit at any depth.
+                _mouseDownContainer = treeItem;
+                _mouseDownItem = (ItemsControl.ItemsControlFromItemContainer(treeItem) ?? (ItemsControl)source).ItemContainerGenerator.ItemFromContainer(treeItem);
+            }
         }
 
         private static void DragSource_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -540,7 +561,7 @@ namespace GongSolutions.Wpf.DragDrop
             return container == null ? null : itemsControl.ItemContainerGenerator.ItemFromContainer(container);
         }
 
-        private static T? FindAncestor<T>(DependencyObject element, DependencyObject stopAt) where T : DependencyObject
+        internal static T? FindAncestor<T>(DependencyObject? element, DependencyObject stopAt) where T : DependencyObject
         {
             for (var current = element; current != null && !ReferenceEquals(current, stopAt); current = current is Visual or System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(current) : LogicalTreeHelper.GetParent(current))
             {

@@ -231,7 +231,7 @@ namespace Brireria.Bll.Device
                     deviceModelScreenShotInfo.SetScreenShotState(ScreenShotState.Offline, null);
                     continue;
                 }
-                else if (deviceModel.Status == DeviceStatus.OnLine)
+                else if (deviceModel.Status == DeviceStatus.OnlineNotLogged)
                 {
                     LogFailure(deviceModel, "设备在线未登录");
                     deviceModelScreenShotInfo.SetScreenShotState(ScreenShotState.LogOut, null);

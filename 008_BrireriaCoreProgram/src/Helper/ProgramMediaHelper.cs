@@ -15,12 +15,15 @@ namespace Brireria.Core.Program.Helper;
 /// </summary>
 public static class ProgramMediaHelper
 {
-    public static void ImportMediumFileInfos(List<DesUnit> mediaList)
+    /// <param name="progress">Called after each file with the share done, 0-100.</param>
+    public static void ImportMediumFileInfos(List<DesUnit> mediaList, Action<double>? progress = null)
     {
         var access = new MediaStoreDataAccess();
-        foreach (var media in mediaList ?? [])
+        var list = mediaList ?? [];
+        for (int i = 0; i < list.Count; i++)
         {
-            Import(access, media);
+            Import(access, list[i]);
+            progress?.Invoke((i + 1) * 100.0 / list.Count);
         }
     }
 

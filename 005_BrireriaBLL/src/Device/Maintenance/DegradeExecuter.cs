@@ -41,7 +41,7 @@ public class DegradeExecuter : AbsUpgradeExecuter
     /// Last status seen by this executer, used to detect online-to-offline and offline-to-online
     /// transitions.
     /// </summary>
-    private DeviceStatus _deviceStatus = DeviceStatus.Online;
+    private DeviceStatus _deviceStatus = DeviceStatus.OnlineLogged;
     private CancellationTokenSource? _subscribeTimeoutCts; // 订阅消息响应超时检测取消令牌源
     private CancellationTokenSource? _degradeFallbackTimeoutCts;
     private Stopwatch? _callbackStopwatch; // 消息响应耗时计时器
@@ -338,7 +338,7 @@ public class DegradeExecuter : AbsUpgradeExecuter
         }
 
         // offline --> online
-        else if (_deviceStatus == DeviceStatus.Offline && device.Status == DeviceStatus.Online)
+        else if (_deviceStatus == DeviceStatus.Offline && device.Status == DeviceStatus.OnlineNotLogged)
         {
             _deviceStatus = device.Status;
             NLogHelper.LogInfo(LogModuleType.Device, $"{device.Sn} 设备离线后又上线，取消任务 {_deviceStatus}");

@@ -211,7 +211,7 @@ namespace Brireria.Bll.Device.Maintenance
                 //普通升级时需要手动更新设备状态
                 DeviceManager.Instance.UpdateDeviceAction(_deviceModel.Sn, DeviceAction.Upgrade);
             }
-            else if (isOffline && device.Status == DeviceStatus.Online && !device.AutoLogin) //设备离线在上线
+            else if (isOffline && device.Status == DeviceStatus.OnlineNotLogged && !device.AutoLogin) //设备离线在上线
             {
                 NLogHelper.LogInfo(LogModuleType.Device, $"{device.Sn} 设备离线在上线 CheckAndAutoLogin start");
                 AutoLoginHelper.Instance.CheckAndAutoLogin(device, false, loginSuccess =>

@@ -218,8 +218,8 @@ namespace Brireria.Bll.Device.Maintenance
         private void GetWaitingStartUpgradeDevice()
         {
             // Starts at most one device per call, and only one that is both Waiting and whose
-            // Status is Idel.
-            var upgradeDeviceModel = UpgradeDeviceList.FirstOrDefault(x => x.UpgradeState == UpgradeState.Waiting && x.Status == DeviceStatus.Idel);
+            // Status is OnlineLogged.
+            var upgradeDeviceModel = UpgradeDeviceList.FirstOrDefault(x => x.UpgradeState == UpgradeState.Waiting && x.Status == DeviceStatus.OnlineLogged);
 
             if (upgradeDeviceModel != null)
             {

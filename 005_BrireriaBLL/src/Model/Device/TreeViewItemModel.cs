@@ -319,7 +319,7 @@ namespace Brireria.Bll.Model.Device
         }
 
         public override string IpAddress => "";
-        public override DeviceStatus Status => DeviceStatus.UnLogin;
+        public override DeviceStatus Status => DeviceStatus.OnlineNotLogged;
     }
 
     /// <summary>

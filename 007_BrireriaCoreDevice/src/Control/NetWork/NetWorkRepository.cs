@@ -102,7 +102,7 @@ public class NetWorkRepository : BaseRepository, INetWorkRepository
 
     public void GetWifiEnabled(Action<ResultData<WifiState>> onResult, object? obj = null) => Get<WifiState>(V1 + "/network/wifi/enable", onResult);
 
-    public void SetWifiEnabled(bool enable, Action<ResultData<object>> onResult, object? obj = null) => Post<object>(V1 + "/network/wifi/enable", new WifiState { OpenState = enable }, onResult);
+    public void SetWifiEnabled(bool enable, Action<ResultData<object>> onResult, object? obj = null) => Post<object>(V1 + "/network/wifi/enable", new WifiState { OpenState = enable ? 1 : 0 }, onResult);
 
     public void SetWifiApState(WiFiAPStationState wiFiApStationState, Action<ResultData<object>> onResult, object? obj = null) => Post<object>(V1 + "/network/wifi/ap/station", wiFiApStationState, onResult);
 

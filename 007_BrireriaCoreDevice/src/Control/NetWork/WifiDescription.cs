@@ -49,7 +49,7 @@ public class WifiDescription
 public class WifiState
 {
     [JsonProperty("openState")]
-    public bool OpenState { get; set; }
+    public int OpenState { get; set; }
 }
 
 /// <summary>

@@ -14,9 +14,9 @@ public class ScheduleData
 
     public string Name { get; set; }
 
-    public int Width { get; set; }
+    public double Width { get; set; }
 
-    public int Height { get; set; }
+    public double Height { get; set; }
 
     public string DeviceSn { get; set; }
 

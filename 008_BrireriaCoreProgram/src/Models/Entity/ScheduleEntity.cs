@@ -13,9 +13,9 @@ public class ScheduleEntity : DBBaseEntity
 
     public string Name { get; set; }
 
-    public int Width { get; set; }
+    public double Width { get; set; }
 
-    public int Height { get; set; }
+    public double Height { get; set; }
 
     public string DeviceSn { get; set; }
 

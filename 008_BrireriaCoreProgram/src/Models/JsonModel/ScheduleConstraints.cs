@@ -34,7 +34,7 @@ namespace Brireria.Core.Program.Models.JsonModel
 
         public string EndTime { get; set; }
 
-        public int Priority { get; set; }
+        public int? Priority { get; set; }
 
         public bool? isAllDay { get; set; }
 

@@ -10,11 +10,11 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
     {
         public static BatchQuickConfigPreCheckFailure Validate(DeviceModel device, ConfigMetadata metadata)
         {
-            // Login is a connected state that has not finished login; every other non-Online
-            // status is reported as Offline.
-            if (device.Status != DeviceStatus.Online)
+            // OnlineNotLogged is a connected state that has not finished login; every other
+            // status but OnlineLogged is reported as Offline.
+            if (device.Status != DeviceStatus.OnlineLogged)
             {
-                return device.Status == DeviceStatus.Login
+                return device.Status == DeviceStatus.OnlineNotLogged
                     ? BatchQuickConfigPreCheckFailure.NotLoggedIn
                     : BatchQuickConfigPreCheckFailure.Offline;
             }

@@ -8,6 +8,7 @@ using Brireria.Base.TrackingPoint.Models.Enums;
 
 namespace Brireria.Tests.Base;
 
+[Collection("Cloud")]
 public class TrackingTests
 {
     [Fact]

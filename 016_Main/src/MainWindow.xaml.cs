@@ -23,7 +23,6 @@ using Brireria.UI.Common.Resources.ResourceDictionary;
 using Brireria.UI.Common.View;
 using Brireria.UI.Device.ViewModel;
 using Brireria.UI.Program.Helper;
-using Brireria.UI.Program.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

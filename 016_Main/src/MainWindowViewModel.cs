@@ -45,7 +45,6 @@ using Brireria.Core.Program.Models.JsonModel.DataBase;
 using Brireria.Core.Program.Models.JsonModel.DigitalClockMedia;
 using Brireria.Core.Program.Models.JsonModel.Office;
 using Brireria.Core.Program.Models.JsonModel.RichText;
-using Brireria.Core.Program.Models.JsonModel.RSS;
 using Brireria.Core.Program.Models.JsonModel.Table;
 using Brireria.Core.Program.Models.JsonModel.TimerMedia;
 using Brireria.Core.Program.Models.JsonModel.WeatherMedia;

@@ -74,8 +74,14 @@ internal sealed class GatewayApi(TerminalServer server)
             case V1 + "/program/compress": return CompressProgram(req);
             case V1 + "/file/delete": return DeleteFile(Str(Value(req), "url"));
             case V1 + "/update/font": return UpdateFont(req);
-            case V1 + "/play/log/path": return Reply(new JsonObject { ["path"] = TerminalState.PlayLogDir });
+            case V1 + "/play/log/path":
+                var days = S.FilePaths.Where(f => f.StartsWith(TerminalState.PlayLogDir + "/", StringComparison.Ordinal)).Select(f => (JsonNode?)f[(TerminalState.PlayLogDir.Length + 1)..]);
+                return Reply(new JsonObject { ["url"] = TerminalState.PlayLogDir, ["logList"] = new JsonArray(days.ToArray()) });
             case V1 + "/screen/screenshot": return Screenshot(req);
+            case V1 + "/selfcheck/start": return StartSelfCheck();
+            case V1 + "/selfcheck/stop": _selfCheckStarted = null; return Reply(new JsonObject { ["code"] = Ok, ["des"] = "success", ["msg"] = "success" });
+            case V1 + "/selfcheck/process/screen": return Reply(SelfCheckState());
+            case V1 + "/selfcheck/result": return SelfCheckReport();
             case "/terminal/tools/v1/file/uploadUseBinary":
             case "/terminal/tools/v2/file/upload": return Upload(req);
             case "/terminal/tools/v1/file/download": return Download(req);
@@ -85,15 +91,16 @@ internal sealed class GatewayApi(TerminalServer server)
             case "/terminal/emergency/v1/file/storage/path": return StoragePath(req);
             case V1 + "/upgrade/verify/feasibility": return VerifyUpgrade(req);
             case "/terminal/emergency/v1/upgrade": return LocalUpgrade(req);
-            case "/terminal/emergency/v1/upgrade/status": return Reply(UpgradeState());
             case "/terminal/emergency/v1/upgrade/ota/version":
             case "/terminal/extend/v1/api/system/ota/detectVersion":
             case "/api/system/ota/detectVersion": return DetectOtaVersion();
             case "/terminal/emergency/v1/upgrade/ota":
             case "/terminal/extend/v1/api/system/ota/upgradeForOta":
             case "/api/system/ota/upgradeForOta": return StartOta(req);
+            case "/terminal/emergency/v1/upgrade/status":
             case "/terminal/extend/v1/api/system/ota/checkUpgradeStatus":
-            case "/api/system/ota/checkUpgradeStatus": return Reply(UpgradeState());
+            case "/api/system/ota/checkUpgradeStatus": // read bare, without the envelope
+                return new HttpResponse { Body = Encoding.UTF8.GetBytes(UpgradeState().ToJsonString(Plain)) };
             case V1 + "/log/running/zip/get":
             case V1 + "/log/sys/running/zip/get": return ZipRunningLog();
             case V1 + "/running/log/zip/check":
@@ -267,7 +274,19 @@ internal sealed class GatewayApi(TerminalServer server)
                 server.Push("bind_calrano_status_result", value);
                 break;
             case V1 + "/video/source":
+                // The source switched to becomes the current one in the source list.
+                var sources = S.GetSetting(V1 + "/video/source/list")!;
+                sources["currentSource"] = (int)(Num(value, "source") ?? 0);
+                S.SetSetting(V1 + "/video/source/list", sources);
                 server.Push("screen_source_state_change", value);
+                break;
+            case V1 + "/power/relay/status":
+                // Each relay written (by powerIndex) takes the new status in the relay list.
+                var relays = S.GetSetting(V1 + "/power/relay")!;
+                foreach (var set in value as JsonArray ?? new JsonArray())
+                    foreach (var relay in (JsonArray)relays["relayStatus"]!)
+                        if (Num(relay, "powerIndex") == Num(set, "powerIndex")) relay!["status"] = (int)(Num(set, "status") ?? 0);
+                S.SetSetting(V1 + "/power/relay", relays);
                 break;
             case V1 + "/screen/config":
                 server.Push("screen_display_configScreen_result", new JsonObject { ["result"] = true, ["config"] = value?.DeepClone() });
@@ -438,11 +457,25 @@ internal sealed class GatewayApi(TerminalServer server)
         };
     }
 
+    private string _playingName = "";
+    private DateTime _playingSince;
+
+    /// <summary>Each stretch a program played ends in one line {mediaName, in, out, duration ms} of the day's play log.</summary>
     private void WritePlayLog(JsonObject info)
     {
-        string file = $"{TerminalState.PlayLogDir}/{S.NowUtc:yyyy-MM-dd}.json";
-        string line = new JsonObject { ["time"] = S.NowUtc.ToString("o"), ["event"] = info.DeepClone() }.ToJsonString() + "\n";
-        S.PutFile(file, [.. S.GetFile(file) ?? [], .. Encoding.UTF8.GetBytes(line)]);
+        var now = S.NowUtc;
+        if (_playingName.Length > 0)
+        {
+            string file = $"{TerminalState.PlayLogDir}/{now:yyyy-MM-dd}.json";
+            string line = new JsonObject
+            {
+                ["mediaName"] = _playingName, ["in"] = _playingSince.ToString("yyyy-MM-dd HH:mm:ss"),
+                ["out"] = now.ToString("yyyy-MM-dd HH:mm:ss"), ["duration"] = (long)(now - _playingSince).TotalMilliseconds,
+            }.ToJsonString(Plain) + "\n";
+            S.PutFile(file, [.. S.GetFile(file) ?? [], .. Encoding.UTF8.GetBytes(line)]);
+        }
+        _playingName = info["playState"]?.ToString() == "playing" ? info["name"]?.ToString() ?? "" : "";
+        _playingSince = now;
     }
 
     /// <summary>A PNG of what the screen shows: black when the screen is off, grey by brightness otherwise.</summary>
@@ -464,6 +497,48 @@ internal sealed class GatewayApi(TerminalServer server)
         });
     }
 
+    // ---------------------------------------------------------------- self-check
+
+    private const int SelfCheckModules = 4;
+    private DateTime? _selfCheckStarted;
+    private string _selfCheckReport = "";
+
+    /// <summary>A self-check runs its modules one per 250 ms; code 16 while one is running.</summary>
+    private HttpResponse StartSelfCheck()
+    {
+        if (SelfCheckState()["state"]!.GetValue<int>() != 0) return Fail(16, "self-check running");
+        _selfCheckStarted = DateTime.UtcNow;
+        _selfCheckReport = "";
+        S.AddLog("self-check started");
+        return Reply(new JsonObject { ["code"] = Ok, ["des"] = "success", ["msg"] = "success" });
+    }
+
+    /// <summary>state 1 while modules are left to check, 0 when done (or never started).</summary>
+    private JsonObject SelfCheckState()
+    {
+        int done = _selfCheckStarted is { } t ? Math.Min(SelfCheckModules, (int)((DateTime.UtcNow - t).TotalMilliseconds / 250)) : 0;
+        var modules = new JsonArray(Enumerable.Range(1, done).Select(i => (JsonNode?)new JsonObject { ["moduleId"] = i, ["moduleState"] = 0 }).ToArray());
+        return new JsonObject
+        {
+            ["checkTime"] = (_selfCheckStarted ?? S.NowUtc).ToString("yyyy-MM-dd HH:mm:ss"), ["completedCheckNum"] = done,
+            ["totalCheckNum"] = SelfCheckModules, ["moduleResultList"] = modules, ["state"] = _selfCheckStarted != null && done < SelfCheckModules ? 1 : 0,
+        };
+    }
+
+    /// <summary>The finished check's report, written once as a small PDF on the terminal's storage.</summary>
+    private HttpResponse SelfCheckReport()
+    {
+        var state = SelfCheckState();
+        if (_selfCheckStarted == null || state["state"]!.GetValue<int>() != 0) return Fail(NotFound, "no finished self-check");
+        if (_selfCheckReport.Length == 0)
+        {
+            _selfCheckReport = $"/sdcard/selfcheck/report_{S.NowUtc:yyyyMMddHHmmss}.pdf";
+            string text = $"%PDF-1.4\n% self-check {S.Sn} {state["checkTime"]}: {state["completedCheckNum"]}/{SelfCheckModules} modules passed\n%%EOF\n";
+            S.PutFile(_selfCheckReport, Encoding.ASCII.GetBytes(text));
+        }
+        return Reply(new JsonObject { ["checkResult"] = new JsonObject { ["checkResult"] = state, ["pdfPath"] = _selfCheckReport }, ["pdfPath"] = _selfCheckReport });
+    }
+
     // ---------------------------------------------------------------- publish and programs
 
     private readonly Dictionary<string, JsonObject> _transfers = new();
@@ -483,12 +558,12 @@ internal sealed class GatewayApi(TerminalServer server)
         long available = server.StorageBytes - used;
         string uploadUrl = $"{TerminalState.UploadDir}/{identifier}";
         string mediaUrl = $"{TerminalState.UploadDir}/media";
-        // Media the terminal already holds need not be sent again.
-        var have = new JsonArray();
+        // The reply lists the media the terminal still lacks; the others need not be sent again.
+        var missing = new JsonArray();
         if (Member(body, "checkFiles") is JsonArray asked)
         {
             foreach (var f in asked.Select(n => n?.ToString() ?? ""))
-                if (f.Length > 0 && S.GetFile($"{mediaUrl}/{f}") != null) have.Add(f);
+                if (f.Length > 0 && S.GetFile($"{mediaUrl}/{f}") == null) missing.Add(f);
         }
         lock (_transfers) _transfers[identifier] = new JsonObject { ["name"] = name, ["uploadUrl"] = uploadUrl };
         S.AddLog($"transfer start {name} ({need} bytes)");
@@ -504,7 +579,7 @@ internal sealed class GatewayApi(TerminalServer server)
                 ["type"] = "LOCAL", ["directoryUrl"] = mediaUrl, ["totalSize"] = server.StorageBytes,
                 ["availableSize"] = available, ["reserveSize"] = 0, ["criticalSize"] = 0,
             }),
-            ["checkFiles"] = have,
+            ["checkFiles"] = missing,
         });
     }
 
@@ -573,7 +648,35 @@ internal sealed class GatewayApi(TerminalServer server)
             try { program["planList"] = JsonNode.Parse(plan); }
             catch (JsonException) { program["planList"] = Encoding.UTF8.GetString(plan); }
         }
+        // Where the program lies: its folder, its plan files, and where each media file its playlists name is kept.
+        string media = $"{TerminalState.UploadDir}/media", folder = program["uploadUrl"]?.ToString() ?? "";
+        var playlists = (Member(program["planList"], "playlists") as JsonArray ?? []).Select(p => Str(p, "fileName")).ToList();
+        var names = new HashSet<string>();
+        foreach (var file in playlists.Select(p => S.GetFile($"{folder}/{p}")).OfType<byte[]>())
+        {
+            try { DataSources(JsonNode.Parse(file), names); }
+            catch (JsonException) { }
+        }
+        program["source"] = folder;
+        program["programFiles"] = new JsonObject { ["planlist"] = program["planListUrl"]?.ToString(), ["playlists"] = new JsonArray([.. playlists.Select(p => (JsonNode?)new JsonObject { ["fileName"] = p })]) };
+        program["mediaPathList"] = new JsonArray([.. names.Select(n => (JsonNode?)new JsonObject { ["folderPath"] = media, ["fileName"] = n })]);
         return Reply(WithStatus(program));
+    }
+
+    private static void DataSources(JsonNode? node, HashSet<string> names)
+    {
+        if (node is JsonArray items)
+        {
+            foreach (var item in items) DataSources(item, names);
+        }
+        else if (node is JsonObject o)
+        {
+            foreach (var (k, v) in o)
+            {
+                if (k == "dataSource" && v is JsonValue && v.ToString() is { Length: > 0 } name && !name.Contains("://")) names.Add(name);
+                else DataSources(v, names);
+            }
+        }
     }
 
     private HttpResponse ProgramCount()
@@ -770,7 +873,7 @@ internal sealed class GatewayApi(TerminalServer server)
 
     private JsonObject UpgradeState() => new()
     {
-        ["status"] = S.UpgradeStatus == "upgrading" ? 1 : 0,
+        ["status"] = 0, // the query result code; stage and progress tell the upgrade
         ["stage"] = S.UpgradeStatus switch { "upgrading" => S.UpgradeProgress < 50 ? 1 : 2, "done" => 3, _ => 0 },
         ["progress"] = S.UpgradeProgress,
         ["state"] = S.UpgradeStatus,

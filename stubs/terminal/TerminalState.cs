@@ -64,8 +64,15 @@ public sealed class TerminalState
         Seed("/terminal/core/v1/color-temperature", new JsonObject { ["colorTemperature"] = 6500 });
         Seed("/terminal/core/v1/color-temperature/range", new JsonObject { ["minValue"] = 2000, ["maxValue"] = 10000 });
         Seed("/terminal/core/v1/screen/power/display/control", new JsonObject { ["state"] = 0 });
-        Seed("/terminal/core/v1/power/relay", new JsonObject { ["relays"] = new JsonArray(new JsonObject { ["index"] = 0, ["state"] = true }) });
-        Seed("/terminal/core/v1/video/source", new JsonObject { ["source"] = "INTERNAL", ["hdmiConnected"] = false });
+        Seed("/terminal/core/v1/power/relay", new JsonObject { ["relayStatus"] = new JsonArray(new JsonObject { ["name"] = "relay1", ["status"] = 1, ["powerIndex"] = 0 }) });
+        Seed("/terminal/core/v1/video/source", new JsonObject { ["source"] = 0 });
+        Seed("/terminal/core/v1/video/source/list", new JsonObject
+        {
+            ["currentSource"] = 0,
+            ["videoSourceList"] = new JsonArray(
+                new JsonObject { ["name"] = "INTERNAL", ["sourceNum"] = 0, ["isInternalSource"] = true, ["linkStatus"] = true },
+                new JsonObject { ["name"] = "HDMI", ["sourceNum"] = 1, ["isInternalSource"] = false, ["linkStatus"] = false }),
+        });
         Seed("/terminal/core/v1/network/ethernet", new JsonObject
         {
             ["ethernets"] = new JsonArray(new JsonObject

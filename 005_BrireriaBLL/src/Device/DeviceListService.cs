@@ -195,7 +195,7 @@ public class DeviceListService
     /// <summary>
     /// 按 Id 查找分组节点（"Root" 为根）；不存在时返回 null
     /// </summary>
-    public TreeItemModel? FindPidById(string id)
+    public TreeGroupItemModel? FindPidById(string id)
     {
         return !string.IsNullOrEmpty(id) && _treeGroupDic.TryGetValue(id, out var group) ? group : null;
     }
@@ -244,6 +244,70 @@ public class DeviceListService
             _pendingGroups[group.Id] = group.DeviceGroupModel;
             SchedulePersist();
         }
+    }
+
+    /// <summary>
+    /// 在 parent 下新建分组（排在末尾），落库后回调设备树
+    /// </summary>
+    public TreeGroupItemModel? AddGroup(TreeItemModel parent, string name, GroupType groupType)
+    {
+        if (parent == null || string.IsNullOrEmpty(name))
+        {
+            return null;
+        }
+
+        TreeGroupItemModel group;
+        lock (_treeLock)
+        {
+            group = new TreeGroupItemModel(new DeviceGroupModel
+            {
+                Pid = parent.Id,
+                Name = name,
+                Level = parent.Level + 1,
+                Expand = true,
+                OrderIndex = parent.Children.Count,
+                GroupType = groupType,
+                CreatedTime = DateTime.Now,
+                UpdateTime = DateTime.Now
+            }, new ObservableCollection<TreeItemModel>());
+            _treeGroupDic[group.Id] = group;
+            parent.AddToChildren(group);
+        }
+
+        DeviceManager.Instance.AddOrUpdateDeviceGroupModel(group.DeviceGroupModel);
+        _callback?.Invoke(_root);
+        return group;
+    }
+
+    #endregion
+
+    #region 设备增删
+
+    /// <summary>
+    /// 新增或更新设备（如虚拟设备）在设备树中的节点
+    /// </summary>
+    public void AddOrUpdateDevice(DeviceModel deviceModel)
+    {
+        OnDeviceModelChanged(deviceModel);
+    }
+
+    /// <summary>
+    /// 从设备树与数据库删除这些设备
+    /// </summary>
+    public void RemoveDevices(IEnumerable<TreeDeviceItemModel> devices)
+    {
+        lock (_treeLock)
+        {
+            foreach (var device in devices.ToList())
+            {
+                DetachFromParent(device);
+                _treeDeviceDic.TryRemove(device.SN, out _);
+                _pendingDevices.TryRemove(device.SN, out _);
+                DeviceManager.Instance.RemoveDeviceModelBySn(device.SN);
+            }
+        }
+
+        _callback?.Invoke(_root);
     }
 
     #endregion

@@ -3018,7 +3018,7 @@ namespace Brireria.Bll.Device
             return interfaceType == NetworkInterfaceType.Wireless80211;
         }
 
-        private static async Task<bool> PingIPAddress(string ipAddress, int timeoutMilliseconds)
+        public static async Task<bool> PingIPAddress(string ipAddress, int timeoutMilliseconds)
         {
             try
             {

@@ -344,7 +344,7 @@ namespace Brireria.UI.Device.View
                     // 每次显示都按当前语言重算，避免历史忙碌文案停留
                     foreach (var task in viewModel.AllTasks)
                     {
-                        task.TaskFailedReason = PublishLanHelper.Instance.ConvertToCurrentLanguage(task.TaskFailedReason);
+                        task.Message = PublishLanHelper.Instance.ConvertToCurrentLanguage(task.Message);
                     }
                 }
 

@@ -256,6 +256,22 @@ namespace Brireria.UI.Device.View
                 }
             }
         }
+        /// <summary>
+        /// 全选框：全部已选时取消全选，否则全选；确认按钮随之可用或不可用
+        /// </summary>
+        private void SelectAllCheckBox_Click(object sender, RoutedEventArgs e)
+        {
+            if (_viewModel == null)
+            {
+                return;
+            }
+            bool select = !_allCheck;
+            foreach (AppointIpDeviceModel model in _viewModel.Devicelist)
+            {
+                model.IsSelected = select;
+            }
+            CheckBox_Click(sender, e);
+        }
         private void window_Loaded(object sender, RoutedEventArgs e)
         {
             _viewModel!.IsIPType= true;

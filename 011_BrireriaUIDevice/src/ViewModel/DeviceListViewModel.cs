@@ -203,7 +203,7 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         protected override void CreateDeviceContextMenu(TreeDeviceItemModel itemModelDeviceModel)
         {
-            if (itemModelDeviceModel.DeviceModel.Status != DeviceStatus.Search)
+            if (itemModelDeviceModel.DeviceModel.Status != DeviceStatus.OnlineNotLogged)
             {
                 Style DefaultContextMenuStyle = Base.Utils.Helper.ResourceDictionaryManager.GetResourceObj<Style>("DefaultContextMenu");
                 Brush defaultBorderBrush = Base.Utils.Helper.ResourceDictionaryManager.GetResourceObj<Brush>("DefaultBorderBrush");
@@ -220,7 +220,7 @@ namespace Brireria.UI.Device.ViewModel
                     var deleteMenuItem = CreateTopMenuItem(Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_RightItemDelete"), this.DeviceDeleteCommand, itemModelDeviceModel, "RightItemDeleteDrawingImage");
                     menu.Items.Add(deleteMenuItem);
                 }
-                else if (itemModelDeviceModel.DeviceModel.Status == DeviceStatus.Online)
+                else if (itemModelDeviceModel.DeviceModel.Status == DeviceStatus.OnlineLogged)
                 {
                     var ReSizemenuItem = CreateTopMenuItem(Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_ResetScreenWidth"), this.DeviceReSizeCommand, itemModelDeviceModel.DeviceModel, "RightItemResizeDrawingImage");
                     menu.Items.Add(ReSizemenuItem);

@@ -259,8 +259,8 @@ namespace Brireria.UI.Device.ViewModel
                 oldDevice = previousDevice;
             }
 
-            var oldLogined = oldDevice?.Status == DeviceStatus.Login;
-            var newLogined = newDevice.Status == DeviceStatus.Login;
+            var oldLogined = oldDevice?.Status == DeviceStatus.OnlineLogged;
+            var newLogined = newDevice.Status == DeviceStatus.OnlineLogged;
             if (oldLogined != newLogined)
             {
                 IsLogin = newLogined;
@@ -285,14 +285,14 @@ namespace Brireria.UI.Device.ViewModel
             if (isAutoLogining)
             {
                 // 自动登录中：
-                // - 保持设备列表在线灯逻辑（DeviceStatus.Login/Online）；
+                // - 保持设备列表在线灯逻辑（DeviceStatus.OnlineLogged/Online）；
                 // - 右侧页面强制按“未登录”交互，避免操作需要会话的接口。
                 IsLogin = false;
                 return;
             }
 
             // 自动登录结束后，恢复为设备真实状态（在线则回到已登录交互，离线则保持未登录页）
-            if (_treeDeviceItemModel.DeviceModel.Status == DeviceStatus.Login)
+            if (_treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OnlineLogged)
             {
                 IsLogin = true;
             }
@@ -758,7 +758,7 @@ namespace Brireria.UI.Device.ViewModel
             IsDeviceRestart = false;
 
             // An offline device shows the shared offline page instead of the debugger.
-            if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OffLine)
+            if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.Offline)
             {
                 PagePath = "/UI.Device;component/View/ScreenOfflinePage.xaml";
                 var offlinePage1 = _wpfPageHelper.GetPage(PagePath, "ScreenOfflinePage");
@@ -961,7 +961,7 @@ namespace Brireria.UI.Device.ViewModel
                 IsAutoLogining = DeviceListService.Instance.CheckDeviceIsAutoLoginingAndCallback(_treeDeviceItemModel.SN, (success) => { }, "loginPage");
             }
 
-            if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OffLine)
+            if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.Offline)
             {
                 PagePath = "/UI.Device;component/View/ScreenOfflinePage.xaml";
                 var offlinePage = _wpfPageHelper.GetPage(PagePath, "ScreenOfflinePage");
@@ -993,7 +993,7 @@ namespace Brireria.UI.Device.ViewModel
             IsDeviceRestart = false;
             IsShowProtocolDebugging = _treeDeviceItemModel?.DeviceModel.GetIsSupportProtocolDebugging() ?? false;
 
-            if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OffLine)
+            if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.Offline)
             {
                 PagePath = "/UI.Device;component/View/ScreenOfflinePage.xaml";
                 var offlinePage = _wpfPageHelper.GetPage(PagePath, "ScreenOfflinePage");
@@ -1097,8 +1097,8 @@ namespace Brireria.UI.Device.ViewModel
             var status = treeDeviceItemModel.DeviceModel.Status;
             treeDeviceItemModel.Status = status;
             _lastDeviceStatus = status;
-            IsLogin = status == DeviceStatus.Login;
-            IsDeviceOffline = status == DeviceStatus.OffLine;
+            IsLogin = status == DeviceStatus.OnlineLogged;
+            IsDeviceOffline = status == DeviceStatus.Offline;
             IsAutoLogining = DeviceListService.Instance.IsDeviceAutoLogining(treeDeviceItemModel.SN);
 
             if (PagePath == "/UI.Device;component/View/ScreenOfflinePage.xaml")
@@ -1134,9 +1134,9 @@ namespace Brireria.UI.Device.ViewModel
                 return;
             }
 
-            // Devices in the NotFound or Undefined state leave the current page and the selection
+            // Devices in the INVALID state leave the current page and the selection
             // unchanged.
-            if (st.Status == DeviceStatus.NotFound || st.Status == DeviceStatus.Undefined)
+            if (st.Status == DeviceStatus.INVALID)
             {
                 NLogHelper.LogInfo(LogModuleType.Log,
                     $"[PerfTiming] ScreenOnline OnTreeItemSelectChanged skip reason=ipGate status={st.Status} sn={st.SN}");
@@ -1149,8 +1149,7 @@ namespace Brireria.UI.Device.ViewModel
             if (MonitoringBtnCheck)
             {
                 var action = DeviceManager.Instance.GetDeviceAction(model.SN);
-                IsDeviceRestart = action != DeviceAction.None &&
-                                  action != DeviceAction.Undefined;
+                IsDeviceRestart = action != DeviceAction.None;
             }
             else
             {
@@ -1200,8 +1199,8 @@ namespace Brireria.UI.Device.ViewModel
 
             // This must run after the page switch, so the final login, offline and auto-login
             // flags reflect the selected device and not the temporary value set above.
-            IsLogin = st.DeviceModel.Status == DeviceStatus.Login;
-            IsDeviceOffline = st.DeviceModel.Status == DeviceStatus.OffLine;
+            IsLogin = st.DeviceModel.Status == DeviceStatus.OnlineLogged;
+            IsDeviceOffline = st.DeviceModel.Status == DeviceStatus.Offline;
             _lastDeviceStatus = st.DeviceModel.Status;
             IsAutoLogining = DeviceListService.Instance.IsDeviceAutoLogining(_treeDeviceItemModel.SN);
             NLogHelper.LogInfo(LogModuleType.Log,
@@ -1218,8 +1217,7 @@ namespace Brireria.UI.Device.ViewModel
             if (MonitoringBtnCheck)
             {
                 IsAutoLogining = DeviceListService.Instance.CheckDeviceIsAutoLoginingAndCallback(sn, (success) => { }, "loginPage");
-                IsDeviceRestart = deviceAction != DeviceAction.None &&
-                                 deviceAction != DeviceAction.Undefined;
+                IsDeviceRestart = deviceAction != DeviceAction.None;
             }
             else
             {
@@ -1237,14 +1235,13 @@ namespace Brireria.UI.Device.ViewModel
             }
 
             var deviceAction = DeviceManager.Instance.GetDeviceAction(_treeDeviceItemModel.SN);
-            IsDeviceRestart = deviceAction != DeviceAction.None &&
-                              deviceAction != DeviceAction.Undefined;
+            IsDeviceRestart = deviceAction != DeviceAction.None;
         }
 
         private static bool IsOfflineToOnlineStatus(DeviceStatus oldStatus, DeviceStatus newStatus)
         {
-            return oldStatus == DeviceStatus.OffLine &&
-                   (newStatus == DeviceStatus.OnLine || newStatus == DeviceStatus.Login);
+            return oldStatus == DeviceStatus.Offline &&
+                   (newStatus == DeviceStatus.OnlineNotLogged || newStatus == DeviceStatus.OnlineLogged);
         }
 
         /// <summary>
@@ -1259,7 +1256,7 @@ namespace Brireria.UI.Device.ViewModel
             var newStatus = device.Status;
             _lastDeviceStatus = newStatus;
 
-            IsDeviceOffline = device.Status == DeviceStatus.OffLine;
+            IsDeviceOffline = device.Status == DeviceStatus.Offline;
             var isAutoLoginingNow = DeviceListService.Instance.CheckDeviceIsAutoLoginingAndCallback(device.Sn, (success) => { }, "loginPage");
             if (isAutoLoginingNow)
             {
@@ -1268,7 +1265,7 @@ namespace Brireria.UI.Device.ViewModel
             else
             {
                 //只有登入的才可以看到程序页面
-                IsLogin = device.Status == DeviceStatus.Login;
+                IsLogin = device.Status == DeviceStatus.OnlineLogged;
             }
 
             // Only the monitoring and real-time debugging tabs react to status changes. Going
@@ -1276,7 +1273,7 @@ namespace Brireria.UI.Device.ViewModel
             // reloads the real page.
             if (MonitoringBtnCheck || RealTimeDebuggingCheck)
             {
-                if (device.Status == DeviceStatus.OffLine)
+                if (device.Status == DeviceStatus.Offline)
                 {
                     PagePath = "/UI.Device;component/View/ScreenOfflinePage.xaml";
                     var page = _wpfPageHelper.GetPage(PagePath, "ScreenOfflinePage");
@@ -1303,8 +1300,8 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         protected override void OnTreeDeviceItemLogout(TreeDeviceItemModel? treeDeviceItemModel, DeviceStatus oldDeviceStatus)
         {
-            IsLogin = treeDeviceItemModel?.Status == DeviceStatus.Login;
-            IsDeviceOffline = treeDeviceItemModel?.Status == DeviceStatus.OffLine;
+            IsLogin = treeDeviceItemModel?.Status == DeviceStatus.OnlineLogged;
+            IsDeviceOffline = treeDeviceItemModel?.Status == DeviceStatus.Offline;
 
             NLogHelper.LogWarn($"OnTreeDeviceItemLogout:{treeDeviceItemModel?.Name},treeDeviceItemModel?.Status = {treeDeviceItemModel?.Status}");
         }
@@ -1320,13 +1317,13 @@ namespace Brireria.UI.Device.ViewModel
             //如果已经看到登录页面则不反复点击操作的时候就弹出登录页面
             if (page is { IsVisible: true })
                 return;
-            if (_treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OffLine)
+            if (_treeDeviceItemModel.DeviceModel.Status == DeviceStatus.Offline)
             {
                 page = new OfflineTipPage();
                 page.Owner = Application.Current.MainWindow;
                 page.ShowDialog();
             }
-            else if (_treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OnLine)
+            else if (_treeDeviceItemModel.DeviceModel.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginPage screenOfflinePage = new LoginPage();
                 screenOfflinePage.UpdateDeviceName(_treeDeviceItemModel.DeviceModel.AliasName);

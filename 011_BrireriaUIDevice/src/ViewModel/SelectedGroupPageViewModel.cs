@@ -1,12 +1,5 @@
 using Brireria.UI.Common.View;
-using brireria.Core.CommonConfig.Dto.Response;
-using brireria.Core.CommonConfig.DTO.Response;
-using brireria.Core.Device.Communication.Mqtt.Factory;
-using brireria.Core.Device.Communication.Mqtt.Model;
-using brireria.Core.Device.Communication.Mqtt.Model.Device;
-using brireria.Core.Device.Controller;
 using brireria.Core.Device.Control;
-using brireria.Core.Device.Control.Base;
 using brireria.Core.Device.Control.Brightness;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Control.PlayControl;
@@ -15,7 +8,6 @@ using brireria.Core.Device.Control.Reboot;
 using brireria.Core.Device.Control.ScreenStatus;
 using brireria.Core.Device.Control.ScreenStatus.Model;
 using brireria.Core.Device.Model.Protocol;
-using brireria.Core.Device.Model.Terminal;
 using Brireria.Bll.Model.Device;
 using Brireria.UI.Common.ViewModel;
 using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
@@ -31,7 +23,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Newtonsoft.Json;
-using brireria.Core.Device.Control.CommonModel.CommonEnum;
+using static brireria.Core.Device.Control.CommonModel.CommonEnum;
 using Brireria.Base.TrackingPoint.Helper;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.Utils.Helper;
@@ -872,7 +864,7 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         private void NormalDisplay(object commandParameter)
         {
-            var state = StatusModel.ON.ToString().ToUpper();
+            var state = StatusModel.NORMAL.ToString().ToUpper();
             SetDeviceListScreenValue(state);
         }
 
@@ -891,12 +883,12 @@ namespace Brireria.UI.Device.ViewModel
         /// </summary>
         private void BlackScreen(object commandParameter)
         {
-            var state = StatusModel.OFF.ToString().ToUpper();
+            var state = StatusModel.BLACK.ToString().ToUpper();
             SetDeviceListScreenValue(state);
         }
 
         /// <summary>
-        /// The state string is upper-case ON or OFF as built by the two commands; tracking compares
+        /// The state string is upper-case NORMAL or BLACK as built by the two commands; tracking compares
         /// it without regard to case.
         /// </summary>
         public void SetDeviceListScreenValue(string state)
@@ -936,13 +928,13 @@ namespace Brireria.UI.Device.ViewModel
                             JsonConvert.SerializeObject(new
                             {
                                 OperationType = OperationTypeConverter.ToChineseString(
-                                    string.Equals(state, StatusModel.ON.ToString(), StringComparison.OrdinalIgnoreCase)
-                                        ? Brireria.Base.TrackingPoint.Models.Enums.ScreenStatus.ScreenOn
-                                        : Brireria.Base.TrackingPoint.Models.Enums.ScreenStatus.ScreenOff
+                                    string.Equals(state, StatusModel.NORMAL.ToString(), StringComparison.OrdinalIgnoreCase)
+                                        ? Brireria.Base.TrackingPoint.Models.Enums.ScreenStatus.On
+                                        : Brireria.Base.TrackingPoint.Models.Enums.ScreenStatus.Off
                                 )
                             });
                         MonitorControlTrackingUtil.TrackOperationResult(
-                            TerminalControlOperationType.ScreenSwitch,
+                            TerminalControlOperationType.ScreenStatus,
                             ControlPageName.GroupControl,
                             deviceModel,
                             result != null && result.IsSuccess,

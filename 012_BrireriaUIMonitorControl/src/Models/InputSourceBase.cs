@@ -10,7 +10,6 @@ using NPOI.Util;
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.Control;
-using Brireria.Bll.ExceptionGrading.Exceptions;
 using Brireria.Bll.Model.Device;
 using brireria.Core.Device;
 using brireria.Core.Device.Control.VideoSource.Model;
@@ -2099,7 +2098,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
                 new DeviceUpdateModel(DeviceStatus.Offline));
             await Task.Delay(2000);
             DeviceManager.Instance.UpdateDeviceStatusInfo(deviceSn,
-                new DeviceUpdateModel(DeviceStatus.Online));
+                new DeviceUpdateModel(DeviceStatus.OnlineLogged));
         });
     }
 

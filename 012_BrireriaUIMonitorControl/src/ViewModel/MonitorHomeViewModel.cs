@@ -87,7 +87,7 @@ namespace Brireria.UI.MonitorControl.ViewModel
         {
             // The dialog opens only for a device whose status is ON; otherwise the call does
             // nothing and any visible dialog stays as it is.
-            if (deviceModel == null || deviceModel.Status != DeviceStatus.ON)
+            if (deviceModel == null || deviceModel.Status != DeviceStatus.OnlineLogged)
             {
                 return;
             }

@@ -20,7 +20,7 @@ namespace Brireria.UI.Program.Converters
             {
                 ProgramImportFromDeviceFailCode.None => string.Empty,
                 ProgramImportFromDeviceFailCode.ProtocolError => "Program_Import_Fail_Protocol_Error",
-                ProgramImportFromDeviceFailCode.WebFileWriteFailed => "Program_Import_Fail_Write_File_Error",
+                ProgramImportFromDeviceFailCode.SaveMediaFail => "Program_Import_Fail_Write_File_Error",
                 _ => "Program_Import_Fail_Other_Error",
             };
             return key;
@@ -52,7 +52,7 @@ namespace Brireria.UI.Program.Converters
             }
 
             // 兜底：未知或无法解析
-            return GetLocalizedMessage(ProgramImportFromDeviceFailCode.Exception);
+            return GetLocalizedMessage(ProgramImportFromDeviceFailCode.OtherFail);
         }
 
         /// <summary>

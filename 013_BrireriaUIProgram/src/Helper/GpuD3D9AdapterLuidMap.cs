@@ -149,7 +149,7 @@ internal static class GpuD3D9AdapterLuidMap
         {
             using var factory = Dxgi.CreateDXGIFactory1<IDXGIFactory1>();
             int adapterIndex = 0;
-            while (factory.EnumAdapters1(adapterIndex, out IDXGIAdapter1? adapter).Success)
+            while (factory.EnumAdapters1((uint)adapterIndex, out IDXGIAdapter1? adapter).Success)
             {
                 using (adapter)
                 {
@@ -339,13 +339,13 @@ internal static class GpuD3D9AdapterLuidMap
         {
             using var factory = Dxgi.CreateDXGIFactory1<IDXGIFactory1>();
             int adapterIndex = 0;
-            while (factory.EnumAdapters1(adapterIndex, out IDXGIAdapter1? adapter).Success)
+            while (factory.EnumAdapters1((uint)adapterIndex, out IDXGIAdapter1? adapter).Success)
             {
                 using (adapter)
                 {
                     AdapterDescription desc = adapter.Description;
                     int outputIndex = 0;
-                    while (adapter.EnumOutputs(outputIndex, out IDXGIOutput? output).Success)
+                    while (adapter.EnumOutputs((uint)outputIndex, out IDXGIOutput? output).Success)
                     {
                         using (output)
                         {

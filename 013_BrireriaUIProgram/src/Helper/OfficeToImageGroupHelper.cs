@@ -95,7 +95,7 @@ namespace Brireria.UI.Program.Helper
                             officeData.Type == SwitchingType.Automatic, officeData.FixedRows, convertCallback);
                         break;
                     }
-                case OfficeDataType.PowerPoint:
+                case OfficeDataType.Ppt:
                     {
                         PptToImageGroup(widgetData, convertCallback);
                         break;

@@ -163,7 +163,7 @@ public class RichTextInfoAndFlowDocConverter
             case CustomFontStyle.ITALIC:
                 run.FontStyle = FontStyles.Italic;
                 break;
-            case CustomFontStyle.BOLDITALIC:
+            case CustomFontStyle.BOLD_ITALIC:
                 run.FontWeight = FontWeights.Bold;
                 run.FontStyle = FontStyles.Italic;
                 break;
@@ -660,7 +660,7 @@ public class RichTextInfoAndFlowDocConverter
         {
             if (ta.TextInfo.Font.Style == CustomFontStyle.ITALIC)
             {
-                ta.TextInfo.Font.Style = CustomFontStyle.BOLDITALIC;
+                ta.TextInfo.Font.Style = CustomFontStyle.BOLD_ITALIC;
             }
         }
     }

@@ -82,7 +82,7 @@ namespace Brireria.UI.Program.Helper
             // In this program type the analog clock parts are stored in the media library, so each
             // part path is prefixed with the library folder. The change is made on a copy so the
             // widget returned by the manager is left as it was.
-            if (ProgramType.IsJtProgram() && dragItem.ItemData.MediaType == MediaTypeEnum.AnalogClock)
+            if (ProgramType.IsJtProgram() && dragItem.ItemData.MediaType == MediaTypeEnum.ANALOG_CLOCK)
             {
                 //如果是模拟栏目中模拟时钟素材，直接使用默认配置
                 WidgetData widgetData = iJsonConvert.CopyObject<WidgetData>(widget);

@@ -837,7 +837,7 @@ public class WidgetDataOperationHelper
 
         switch (type)
         {
-            case MediaStoreType.PIC:
+            case MediaStoreType.PICTURE:
                 data.DataSource = item.Md5 + "." + ext;
                 data.Duration = 10000;
                 data.FileSize = item.FileSize;

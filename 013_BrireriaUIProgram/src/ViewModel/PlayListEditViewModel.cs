@@ -12,7 +12,6 @@ using Brireria.Core.Program.JtProgram;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models;
 using Brireria.Core.Program.Models.JsonModel;
-using Brireria.Core.Program.Utils;
 using Brireria.Core.ProgramImport.Model;
 using Brireria.UI.Cloud;
 using Brireria.UI.Cloud.AIAgent;
@@ -450,7 +449,7 @@ namespace Brireria.UI.Program.ViewModel
                 SetProperty(ref _programType, value);
                 // Sets IsJtProgram together with the type, which also switches the preview device
                 // model.
-                this.IsJtProgram = value == Core.Program.Model.Data.ProgramType.Jt;
+                this.IsJtProgram = value == Core.Program.Model.Data.ProgramType.JtProgram;
             }
         }
 
@@ -1843,7 +1842,7 @@ namespace Brireria.UI.Program.ViewModel
             // An import that already finished while this program was not shown is reported once
             // here, and its task is removed. A later lookup then finds nothing and does not report
             // it again.
-            if (task != null && task.Status == ProgramImportFromDeviceTaskStatus.Success)
+            if (task != null && task.Status == ProgramImportFromDeviceTaskStatus.ImportSuccess)
             {
                 ImportTask = null;
                 NormalSingleton<ProgramImportFromDeviceTaskManager>.Instance.RemoveTask(task);
@@ -1866,13 +1865,13 @@ namespace Brireria.UI.Program.ViewModel
                         OnTaskChangedHandler);
                 }
 
-                Importing = task != null && task.Status != ProgramImportFromDeviceTaskStatus.Success;
+                Importing = task != null && task.Status != ProgramImportFromDeviceTaskStatus.ImportSuccess;
             }
         }
 
         private void OnTaskChangedHandler(object sender, ProgramImportFromDeviceTask e)
         {
-            if (e.Status == ProgramImportFromDeviceTaskStatus.Success)
+            if (e.Status == ProgramImportFromDeviceTaskStatus.ImportSuccess)
             {
                 ImportTask = null;
                 NormalSingleton<ProgramImportFromDeviceTaskManager>.Instance.RemoveTask(e);
@@ -1888,7 +1887,7 @@ namespace Brireria.UI.Program.ViewModel
                     LoadParams(PlayListModel, 0, null, InitQtAction);
                 }
             }
-            else if (e.Status == ProgramImportFromDeviceTaskStatus.Fail)
+            else if (e.Status == ProgramImportFromDeviceTaskStatus.ImportFailed)
             {
                 // A failed task is kept so ImportFailMessage can show its fail code.
                 // ImportFailMessage is raised explicitly because the same task instance may be
@@ -3103,7 +3102,7 @@ namespace Brireria.UI.Program.ViewModel
         {
             // Widget type is compared by enum name string, so only widgets whose Type equals
             // "RichText" take the audio check.
-            if (widget.Type == Brireria.Core.Program.Models.Enums.MediaTypeEnum.RichText.ToString())
+            if (widget.Type == Brireria.Core.Program.Models.Enums.MediaTypeEnum.RICH_TEXT.ToString())
             {
                 //检查是否有音频 AudioAttribute
                 var media = widget.GetMetadata<Brireria.Core.Program.Models.JsonModel.RichText.RichTextInfo>();
@@ -3674,32 +3673,32 @@ namespace Brireria.UI.Program.ViewModel
             Enum.TryParse(widget.Type, out MediaTypeEnum mtype);
             switch (mtype)
             {
-                case MediaTypeEnum.Picture:
+                case MediaTypeEnum.PICTURE:
                     {
                         widgetPreview = new PictureWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Video:
+                case MediaTypeEnum.VIDEO:
                     {
                         widgetPreview = new VideoThumbWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Gif:
+                case MediaTypeEnum.GIF:
                     {
                         widgetPreview = new GifWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.RealTime:
+                case MediaTypeEnum.RT_MEDIA:
                     {
                         widgetPreview = new RealTimeWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.SimpleWeather:
+                case MediaTypeEnum.SIMPLE_WEATHER:
                     {
                         widgetPreview = new SimpleWeatherWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Text:
+                case MediaTypeEnum.RICH_TEXT:
                     {
                         // JT programs use their own text preview.
                         widgetPreview = IsJtProgram ?
@@ -3707,17 +3706,17 @@ namespace Brireria.UI.Program.ViewModel
                             new TextWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Doc:
+                case MediaTypeEnum.OfficeControl:
                     {
                         widgetPreview = new DocumentWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.ColorText:
+                case MediaTypeEnum.COLORFUL_TEXT:
                     {
                         widgetPreview = new ColorTextWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Html:
+                case MediaTypeEnum.HTML:
                     {
                         widgetPreview = new HtmlWidgetPreview(containerId, widget, isCreate);
                         break;
@@ -3727,42 +3726,42 @@ namespace Brireria.UI.Program.ViewModel
                         widgetPreview = new HdmiWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.StreamMedia:
+                case MediaTypeEnum.STREAM_MEDIA:
                     {
                         widgetPreview = new StreamMediaWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.RSS:
+                case MediaTypeEnum.SIMPLE_RSS:
                     {
                         widgetPreview = new RssWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Countdown:
+                case MediaTypeEnum.COUNT_DOWNER:
                     {
                         widgetPreview = new CountdownWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Table:
+                case MediaTypeEnum.TABLE:
                     {
                         widgetPreview = new TableWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.Database:
+                case MediaTypeEnum.DATABASE:
                     {
                         widgetPreview = new DataBaseWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.AnalogClock:
+                case MediaTypeEnum.ANALOG_CLOCK:
                     {
                         widgetPreview = new AnalogClockWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.DigitalClock:
+                case MediaTypeEnum.DIGITAL_CLOCK:
                     {
                         widgetPreview = new DigitalClockWidgetPreview(containerId, widget, isCreate);
                         break;
                     }
-                case MediaTypeEnum.ScheduleTimer:
+                case MediaTypeEnum.COUNT_TIMER:
                     {
                         widgetPreview = new TimerMediaWidgetPreview(containerId, widget, isCreate);
                         break;
@@ -5063,14 +5062,14 @@ namespace Brireria.UI.Program.ViewModel
 
         private static void UpdateSingleLineWidgetFontSize(WidgetData lastWidget, WidgetContainerData widgetContainerData)
         {
-            if (lastWidget.Type == nameof(MediaTypeEnum.RichText) ||
-                lastWidget.Type == nameof(MediaTypeEnum.ColorfulText))
+            if (lastWidget.Type == nameof(MediaTypeEnum.RICH_TEXT) ||
+                lastWidget.Type == nameof(MediaTypeEnum.COLORFUL_TEXT))
             {
                 if (lastWidget.singleLine)
                 {
                     var widget =
                         PreviewManager.Instance.GetWidgetPreview(lastWidget?.Uuid.ToString());
-                    if (lastWidget?.Type == nameof(MediaTypeEnum.RichText))
+                    if (lastWidget?.Type == nameof(MediaTypeEnum.RICH_TEXT))
                     {
                         var customArgs = lastWidget.GetMetadata<RichTextInfo>(); //customArgs
                         if (customArgs?.IsAutoFontSize == true)
@@ -5091,7 +5090,7 @@ namespace Brireria.UI.Program.ViewModel
                             }
                         }
                     }
-                    else if (lastWidget?.Type == nameof(MediaTypeEnum.ColorfulText))
+                    else if (lastWidget?.Type == nameof(MediaTypeEnum.COLORFUL_TEXT))
                     {
                         var customArgs = lastWidget.GetMetadata<ColorfulTextMediaInfo>(); //customArgs
                         if (customArgs?.IsAutoFontSize == true)
@@ -6767,7 +6766,7 @@ namespace Brireria.UI.Program.ViewModel
                 if (pre != null)
                 {
                     //clockWise 0 顺时针 1逆时针
-                    ContainerSelected.Border.Effects.MoveType = clockWise == "0" ? MoveType.CLOCKWISE : MoveType.ANTICLOCKWISE;
+                    ContainerSelected.Border.Effects.MoveType = clockWise == "0" ? MoveType.CLOCK_WISE : MoveType.ANTI_CLOCK_WISE;
                     pre?.SetWidgetBorderDirection(clockWise == "0" ? 0 : 1);
                     SaveData();
                 }
@@ -6961,7 +6960,7 @@ namespace Brireria.UI.Program.ViewModel
                 ContainerSelected.Border.BackgroundColor = "#FF0000";
                 ContainerSelected.Border.ForegroundColor = "#00FF00";
                 ContainerSelected.Border.Effects.Speed = 2;
-                ContainerSelected.Border.Effects.MoveType = MoveType.CLOCKWISE;
+                ContainerSelected.Border.Effects.MoveType = MoveType.CLOCK_WISE;
                 containerPreview?.SetWidgetBorderWidth(1);
                 containerPreview?.SetWidgetBorderBackColor("#FF0000");
                 containerPreview?.SetWidgetBorderGraColor("#00FF00");
@@ -6988,7 +6987,7 @@ namespace Brireria.UI.Program.ViewModel
             if (containerPreview != null)
             {
                 ContainerSelected.Border.Effects.Speed = 2;
-                ContainerSelected.Border.Effects.MoveType = MoveType.CLOCKWISE;
+                ContainerSelected.Border.Effects.MoveType = MoveType.CLOCK_WISE;
                 containerPreview?.SetWidgetBorderScrollSpeed(2);
                 containerPreview?.SetWidgetBorderDirection(0);
                 // Assigned through the property, unlike InitBorderStyles, so any setter side
@@ -7064,7 +7063,7 @@ namespace Brireria.UI.Program.ViewModel
             {
                 // Any move type other than clockwise, including null effects, is shown as
                 // anticlockwise.
-                if (ContainerSelected.Border.Effects?.MoveType == MoveType.CLOCKWISE)
+                if (ContainerSelected.Border.Effects?.MoveType == MoveType.CLOCK_WISE)
                 {
                     _isClockWise = true;
                     _isAntiClockWise = false;

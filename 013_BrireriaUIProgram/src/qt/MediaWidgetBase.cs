@@ -98,13 +98,13 @@ namespace Brireria.UI.Program.qt
 
                 switch (mediaType)
                 {
-                    case Core.Program.Models.Enums.MediaTypeEnum.RichText:
+                    case Core.Program.Models.Enums.MediaTypeEnum.RICH_TEXT:
                         var richTextInfo = widgetData.GetMetadata<Core.Program.Models.JsonModel.RichText.RichTextInfo>();
                         if (richTextInfo?.Content?.DisplayStyle != null)
                             return richTextInfo.Content.DisplayStyle.Type;
                         break;
 
-                    case Core.Program.Models.Enums.MediaTypeEnum.ColorfulText:
+                    case Core.Program.Models.Enums.MediaTypeEnum.COLORFUL_TEXT:
                         var colorfulTextInfo = widgetData.GetMetadata<Core.Program.Models.JsonModel.ColorfulText.ColorfulTextMediaInfo>();
                         if (colorfulTextInfo != null)
                             return colorfulTextInfo.Type;
@@ -116,7 +116,7 @@ namespace Brireria.UI.Program.qt
                             return tableInfo.Content.DisplayStyle.Type;
                         break;
 
-                    case Core.Program.Models.Enums.MediaTypeEnum.RealTimeMedia:
+                    case Core.Program.Models.Enums.MediaTypeEnum.RT_MEDIA:
                         var realTimeMediaInfo = widgetData.GetMetadata<Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia.RealTimeMediaInfo>();
                         if (realTimeMediaInfo?.DisplayStyle != null)
                             return realTimeMediaInfo.DisplayStyle.Type;
@@ -128,15 +128,15 @@ namespace Brireria.UI.Program.qt
                             return officeData.Type;
                         break;
 
-                    case Core.Program.Models.Enums.MediaTypeEnum.WeatherMedia:
+                    case Core.Program.Models.Enums.MediaTypeEnum.SIMPLE_WEATHER:
                         var weatherMediaInfo = widgetData.GetMetadata<Core.Program.Models.JsonModel.WeatherMedia.WeatherMediaInfo>();
                         if (weatherMediaInfo?.Effects != null)
                         {
                             // WeatherMedia 根据 MoveType 判断显示类型
                             if (weatherMediaInfo.Effects.MoveType == Core.Program.Models.Enums.MoveType.Move)
-                                return Core.Program.Models.Enums.SwitchingType.Static;
+                                return Core.Program.Models.Enums.SwitchingType.STATIC;
                             else
-                                return Core.Program.Models.Enums.SwitchingType.Scroll;
+                                return Core.Program.Models.Enums.SwitchingType.SCROLL;
                         }
                         break;
 
@@ -144,7 +144,7 @@ namespace Brireria.UI.Program.qt
                     // duration callback will therefore never match them.
                     default:
                         // 其他媒体类型（图片、视频、GIF、音频等）按静止显示处理
-                        return Core.Program.Models.Enums.SwitchingType.Static;
+                        return Core.Program.Models.Enums.SwitchingType.STATIC;
                 }
             }
             catch (Exception ex)
@@ -237,12 +237,12 @@ namespace Brireria.UI.Program.qt
                 {
                     case 0: // 回调类型 0：翻页结束时的播放时长/滚动时，每播放完一页图片/文字后的播放时长（仅限翻页和滚动媒体）
                         typeName = "翻页";
-                        shouldUpdate = widgetDisplayType == Core.Program.Models.Enums.SwitchingType.PageTurn 
+                        shouldUpdate = widgetDisplayType == Core.Program.Models.Enums.SwitchingType.PAGE_SWITCH 
                             || widgetDisplayType == Core.Program.Models.Enums.SwitchingType.Customized;
                         break;
                     case 1: // 回调类型 1：滚动结束时的播放时长（仅限滚动媒体）
                         typeName = "滚动";
-                        shouldUpdate = widgetDisplayType == Core.Program.Models.Enums.SwitchingType.Scroll 
+                        shouldUpdate = widgetDisplayType == Core.Program.Models.Enums.SwitchingType.SCROLL 
                             || widgetDisplayType == Core.Program.Models.Enums.SwitchingType.RollingCircle;
                         break;
                     default:
@@ -313,7 +313,7 @@ namespace Brireria.UI.Program.qt
             }
 
             var officeData = widgetData.GetMetadata<Core.Program.Models.JsonModel.Office.OfficeData>();
-            if (officeData == null || officeData.OfficeType != Core.Program.Models.Enums.OfficeDataType.Doc)
+            if (officeData == null || officeData.OfficeType != Core.Program.Models.Enums.OfficeDataType.Word)
             {
                 return false;
             }

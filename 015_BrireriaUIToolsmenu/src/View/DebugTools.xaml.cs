@@ -308,7 +308,7 @@ namespace Brireria.UI.Toolsmenu.View
                             // Failure reasons are converted to the current language each time the
                             // popup is shown, so the text follows a language change made while the
                             // page is alive.
-                            taskMetadata.TaskFailedReason = PublishLanHelper.Instance.ConvertToCurrentLanguage(taskMetadata.TaskFailedReason);
+                            taskMetadata.Message = PublishLanHelper.Instance.ConvertToCurrentLanguage(taskMetadata.Message);
                         }
                     }
                 }

@@ -33,6 +33,7 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 using Brireria.Base.TrackingPoint;
 using Brireria.UI.TaskCenter.View;
 using System.IO;
+using System.IO.Compression;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
@@ -1455,11 +1456,11 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     return true;
                 }
-                if (CurrentDeviceModel.Status == DeviceStatus.Sleep)
+                if (CurrentDeviceModel.Status == DeviceStatus.Offline)
                 {
                     return false;
                 }
-                return CurrentDeviceModel.Status == DeviceStatus.Abortive;
+                return CurrentDeviceModel.Status == DeviceStatus.Disconnected;
             }
         }
         public bool ShouldShowNotSupportOverlay
@@ -1481,12 +1482,12 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     return false;
                 }
-                if (CurrentDeviceModel.Status == DeviceStatus.Sleep)
+                if (CurrentDeviceModel.Status == DeviceStatus.Offline)
                 {
                     return false;
                 }
 
-                return CurrentDeviceModel.Status == DeviceStatus.Abortive
+                return CurrentDeviceModel.Status == DeviceStatus.Disconnected
                     || (CurrentDeviceModel.Status == DeviceStatus.OnlineLogged && !IsSupport);
             }
         }
@@ -3698,7 +3699,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                         TaskName = ResourceDictionaryManager.GetResource("TaskCenter_Type_PlayLog") ?? "播放日志",
                         TaskContent = iJsonConvert.SerializeObject(new Brireria.Core.Device.DownLoadLog.DownLoadLog.DownloadModel
                         {
-                            DownloadType = Brireria.Core.Device.DownLoadLog.DownLoadLog.DownloadType.PlayLogFile,
+                            DownloadType = Brireria.Core.Device.DownLoadLog.DownLoadLog.DownloadType.PlayLog,
                             FileFolder = exportResult.SaveFolder,
                             FileName = fileName,
                             PlayLogStartDate = exportResult.StartDate,
@@ -3748,7 +3749,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 return false;
             }
 
-            if (CurrentDeviceModel.Status == DeviceStatus.Charging)
+            if (CurrentDeviceModel.Status == DeviceStatus.Disconnected)
             {
                 resourceKey = "Screen_Offline2";
                 return false;
@@ -3807,7 +3808,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                         TaskName = ResourceDictionaryManager.GetResource("TaskCenter_Type_SelfCheckReport") ?? "自检报告",
                         TaskContent = iJsonConvert.SerializeObject(new Brireria.Core.Device.DownLoadLog.DownLoadLog.DownloadModel
                         {
-                            DownloadType = Brireria.Core.Device.DownLoadLog.DownLoadLog.DownloadType.DeviceSelfCheckReport, // 自检报告文件下载
+                            DownloadType = Brireria.Core.Device.DownLoadLog.DownLoadLog.DownloadType.SelfCheckReport, // 自检报告文件下载
                             FileFolder = selectedPath,
                             FileName = ""
                         }),
@@ -5091,9 +5092,9 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             _upgradeService.UpgradeApk(
                 CurrentDeviceModel,
                 ApkFile,
-                autoRunAfterInstall: autoRunAfterInstall,
-                autoStartOnBoot: autoStartOnBoot,
-                callBack: r =>
+                isAutoRun: autoRunAfterInstall,
+                isAutoStart: autoStartOnBoot,
+                callback: r =>
             {
                 // The flag is cleared for the device that started the install before the
                 // device-switch check, so a device that is no longer selected never keeps its
@@ -5514,7 +5515,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                                         ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"),
                                         ResultType.Ok, 3);
                                     // 卸载成功后刷新软件列表
-                                    LoadInstalledSoftwareList(refresh: true);
+                                    LoadInstalledSoftwareList(hideOverlayAfterComplete: true);
                                 }
                                 else
                                 {
@@ -5701,7 +5702,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             string logPath = "";
 
             // 获取系统日志路径（使用 LogService）
-            LogService.Instance.GetSysLogPath((result) =>
+            LogService.Instance.GetSysLogFtpPath((result) =>
             {
                 if (result.IsSuccess)
                 {
@@ -5833,7 +5834,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             }
 
             // 从 Map 中查找保存该设备日志的对象（确保使用正确的设备状态）
-            if (_deviceRealTimeLogState.TryGetValue(actualSn, out var deviceState))
+            if (_deviceStates.TryGetValue(actualSn, out var deviceState))
             {
                 try
                 {

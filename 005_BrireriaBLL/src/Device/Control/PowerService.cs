@@ -21,6 +21,11 @@ namespace Brireria.Bll.Device.Control
         /// </summary>
         private IPowerRepository _powerRepository;
 
+        /// <summary>
+        /// 当前设备
+        /// </summary>
+        private DeviceModel _deviceModel;
+
         private PowerService()
         {
         }
@@ -42,8 +47,17 @@ namespace Brireria.Bll.Device.Control
         /// </summary>
         public void SetDeviceModel(DeviceModel deviceModel)
         {
+            _deviceModel = deviceModel;
             DeviceControlRepositories deviceControlRepositories = new(deviceModel);
             _powerRepository = deviceControlRepositories.PowerRepository;
+        }
+
+        /// <summary>
+        /// 当前设备的电源能力配置（设备配置中的 PowerManager），未设置设备时为 null
+        /// </summary>
+        public PowerManager GetPowerConfig()
+        {
+            return _deviceModel?.SFConfig?.ConfigInfo?.PowerManager;
         }
 
         public void GetPowerMode(Action<ResultData<PowerMode>> onResult)

@@ -8,6 +8,7 @@ using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Protocol;
 using Brireria.Base.Network.Http.Interface;
 using Brireria.Base.Log;
+using Brireria.Base.Network.Ftp;
 
 namespace Brireria.Bll.Device.Log
 {
@@ -118,6 +119,32 @@ namespace Brireria.Bll.Device.Log
             // Progress callback and cancellation token are optional and passed through unchanged,
             // null included.
             _logRepository?.DownloadLog(localPath, romatePath, onResult, httpProgressCallback, cancellationToken);
+        }
+
+        /// <summary>
+        /// 同步下载日志文件到本地，下载进度以百分比事件回报；返回是否成功、消息与本地文件路径
+        /// </summary>
+        public LogDownLoadResult DownLoad(string localPath, string romatePath, Action<FtpTransferProgressEventArgs>? progressAction)
+        {
+            var result = new LogDownLoadResult { Path = localPath };
+            if (_logRepository == null)
+            {
+                result.Message = "device not set";
+                return result;
+            }
+            using var done = new ManualResetEventSlim(false);
+            _logRepository.DownloadLog(localPath, romatePath, res =>
+            {
+                result.Result = res.IsSuccess;
+                result.Message = res.Message;
+                if (res.IsSuccess && !string.IsNullOrEmpty(res.Data?.Path))
+                {
+                    result.Path = res.Data.Path;
+                }
+                done.Set();
+            }, (transferred, total) => progressAction?.Invoke(new FtpTransferProgressEventArgs(transferred, total)), null);
+            done.Wait();
+            return result;
         }
 
         /// <summary>

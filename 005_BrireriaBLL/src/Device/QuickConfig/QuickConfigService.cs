@@ -129,6 +129,8 @@ namespace Brireria.Bll.Device.QuickConfig
             return handler;
         }
 
+        private DeviceModel _handlersDevice;
+
         /// <summary>
         /// 确保处理器已注册（如果未注册则自动注册）
         /// </summary>
@@ -142,17 +144,16 @@ namespace Brireria.Bll.Device.QuickConfig
 
             // 检查是否所有处理器都已注册
             var allKeys = _configItemTypes.Keys;
-            // Handlers are registered only when at least one known key is missing; if all exist,
-            // handlers already bound to an earlier device are kept and the device passed in is
-            // ignored.
+            // Handlers are bound to one device; they are registered again for another device.
             var allRegistered = allKeys.All(key => _handlers.ContainsKey(key));
 
-            if (allRegistered)
+            if (allRegistered && ReferenceEquals(_handlersDevice, device))
             {
                 return; // 所有处理器都已注册，无需再次注册
             }
 
             // 自动注册所有处理器
+            _handlersDevice = device;
             Register("videoSource", new VideoSourceHandler(device));
             Register("screenState", new ScreenStateHandler(device));
             Register("timeSync", new TimeSyncHandler(device));

@@ -24,6 +24,11 @@ namespace Brireria.Bll.Device.RealTimeLog
         public string Message { get; set; } = string.Empty;
 
         /// <summary>
+        /// 发出该日志的设备SN
+        /// </summary>
+        public string DeviceSn { get; set; } = string.Empty;
+
+        /// <summary>
         /// 完整日志文本（时间戳 + 类型 + 消息）
         /// </summary>
         public string FullText =>

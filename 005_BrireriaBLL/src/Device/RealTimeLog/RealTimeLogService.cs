@@ -446,6 +446,7 @@ namespace Brireria.Bll.Device.RealTimeLog
                     }
                     
                     // 触发日志回调
+                    entry.DeviceSn = deviceSn;
                     _onLogReceivedCallback?.Invoke(deviceSn, entry);
                 }
                 else

@@ -20,4 +20,17 @@ public enum MobileNetworkStatus
     EntitySimFailed,
     EntitySimUnknown,
     ReadFailed,
+    /// <summary>
+    /// 检测与读取的结果：未读到、链路、SIM 卡与模块的状态
+    /// </summary>
+    None,
+    DeviceNotFound,
+    ModuleMessageReadingFailed,
+    NotRecognizeSimCard,
+    LinkOK,
+    LinkError,
+    WifiOK_SimcardOk,
+    SimFail,
+    SimFail_WifiOK,
+    TimeOut_Sercive,
 }

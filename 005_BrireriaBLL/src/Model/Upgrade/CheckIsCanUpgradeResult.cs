@@ -33,4 +33,20 @@ public enum CheckIsCanUpgradeResult
     /// 存储目录访问检查失败
     /// </summary>
     StorageDirectoryAccessCheckFailed,
+    /// <summary>
+    /// 校验失败（如升级方式不对）
+    /// </summary>
+    Failed,
+    /// <summary>
+    /// 需要先升级到过渡版本
+    /// </summary>
+    NeedUpgradeTransitionalVersion,
+    /// <summary>
+    /// 重复升级
+    /// </summary>
+    Repeat,
+    /// <summary>
+    /// 限制升级
+    /// </summary>
+    Restricted,
 }

@@ -11,7 +11,7 @@ using brireria.Core.Device.Protocol;
 
 namespace brireria.Core.Device.Control.Auth
 {
-    internal class GatewayAuthRespository : BaseRepository, IAuthRepository
+    public class GatewayAuthRespository : BaseRepository, IAuthRepository
     {
         /// <summary>
         /// 是否正在连接中

@@ -10,7 +10,9 @@ public enum AccessPointState
 {
     Idle,
     Configured,
-    Connected
+    Connected,
+    Disconnected,
+    Disabled
 }
 
 /// <summary>
@@ -64,4 +66,53 @@ public class WifiIPConfigInfo
     public string mask { get; set; }
     public string gateWay { get; set; }
     public string[] dns { get; set; }
+}
+
+/// <summary>
+/// Wi-Fi 加密方式（界面下拉框的取值）
+/// </summary>
+public enum EncryptionModel
+{
+    None,
+    WPA2Mode
+}
+
+/// <summary>
+/// 界面列表中的一个 Wi-Fi 热点（名称、加密、信号、连接状态）
+/// </summary>
+public class WifiConfigInfo : Brireria.Base.Uitls.Models.ViewModelBase
+{
+    private bool _connectingVisibility;
+
+    public WifiConfigInfo()
+    {
+    }
+
+    public WifiConfigInfo(string name, string security, int level, string encryption, AccessPointState state)
+    {
+        Name = name;
+        Security = security;
+        Level = level;
+        Encryption = encryption;
+        State = state;
+    }
+
+    public string Name { get; set; }
+
+    public string Security { get; set; }
+
+    public int Level { get; set; }
+
+    public string Encryption { get; set; }
+
+    public AccessPointState State { get; set; }
+
+    /// <summary>
+    /// 正在连接该热点（列表项显示连接中的提示）
+    /// </summary>
+    public bool ConnectingVisibility
+    {
+        get => _connectingVisibility;
+        set => SetProperty(ref _connectingVisibility, value);
+    }
 }

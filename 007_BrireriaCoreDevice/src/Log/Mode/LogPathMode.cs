@@ -14,5 +14,15 @@ namespace Brireria.Core.Device.Log.Mode
         public string GeneralUrl { get; set; }
         [JsonProperty("zipUrl")]
         public string ZipUrl { get; set; }
+        /// <summary>
+        /// 日志目录列表（按目录打包下载时）
+        /// </summary>
+        [JsonProperty("result")]
+        public System.Collections.Generic.List<string> Result { get; set; } = new();
+        /// <summary>
+        /// 日志文件在设备上的路径
+        /// </summary>
+        [JsonProperty("path")]
+        public string Path { get; set; }
     }
 }

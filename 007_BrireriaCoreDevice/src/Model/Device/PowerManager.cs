@@ -58,6 +58,12 @@ namespace brireria.Core.Device.Model.Device
         [JsonProperty("FunctionDelayTime")]
         public bool FunctionDelayTime { get; set; }
 
+        /// <summary>
+        /// 设备配置的电源开关显示名称，未配置时为空
+        /// </summary>
+        [JsonProperty("SwitchConfig")]
+        public string SwitchConfig { get; set; }
+
         [JsonProperty("LabelEnable")]
         public bool LabelEnable { get; set; }
 

@@ -36,7 +36,7 @@ public class WidgetContainerData : ViewModelBase
 
     public Layout Layout { get; set; }
 
-    public Border Border { get; set; }
+    public Border Border { get; set; } = new();
 
     public FoldModel Fold { get; set; }
 

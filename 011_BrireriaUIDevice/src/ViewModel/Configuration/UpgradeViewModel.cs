@@ -137,9 +137,9 @@ namespace Brireria.UI.Device.ViewModel.Configuration
         /// </summary>
         private readonly List<UpgradeState> _noUpgradingStateList = new()
             {
-                 UpgradeState.None,
-                 UpgradeState.FAILED,
-                 UpgradeState.Succeed
+                 UpgradeState.NotStart,
+                 UpgradeState.UpgradeFailed,
+                 UpgradeState.UpgradeSuccessed
             };
         public UpgradeViewModel()
         {
@@ -150,7 +150,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             _searchText = string.Empty;
             _cancellationTokenSource = new CancellationTokenSource();
             _deviceModels = new List<DeviceModel>();
-            _upgradeMethodType = UpgradeMethodType.Online;
+            _upgradeMethodType = UpgradeMethodType.OnLine;
 
             NLogHelper.LogInfo(LogModuleType.Device, "UpgradeViewModel 构造");
             // Device status changes replace the device model in the matching row. Result changes
@@ -170,7 +170,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // Reload the success text for the current mode, so a language change keeps showing the
             // downgrade or the upgrade wording.
             UpgradeSuccessText =
-                ResourceDictionaryManager.GetResource(_upgradeMethodType == UpgradeMethodType.Degrade ? "Degrade_SuccessText" : "Upgrade_SuccessText");
+                ResourceDictionaryManager.GetResource(_upgradeMethodType == UpgradeMethodType.LocalDegrade ? "Degrade_SuccessText" : "Upgrade_SuccessText");
         }
 
         ~UpgradeViewModel()
@@ -195,7 +195,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // with it sleep prevention.
             RefreshUpgradeCount();
             //获取在线设备
-            var devices = DeviceManager.Instance.QueryDeviceModels(x => x.Status == DeviceStatus.Online);
+            var devices = DeviceManager.Instance.QueryDeviceModels(x => x.Status == DeviceStatus.OnlineLogged);
             if (devices != null)
             {
                 var onlineDevices = new List<DeviceModel>();
@@ -215,7 +215,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
 
             // The downgrade hint and success text follow the requested mode even before a refresh
             // runs.
-            IsShowDegradeToolTip = upgradeMethodType == UpgradeMethodType.Degrade;
+            IsShowDegradeToolTip = upgradeMethodType == UpgradeMethodType.LocalDegrade;
             UpgradeSuccessText =
                 ResourceDictionaryManager.GetResource(IsShowDegradeToolTip ? "Text_Degrade_Success" : "Upgrade_SuccessText");
             if (!isNotRefresh)
@@ -254,7 +254,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
 
                     // Local and downgrade modes show the package panel, so the restored package
                     // name stays visible. Online mode has no package to show.
-                    if (upgradeMethodType != UpgradeMethodType.Online)
+                    if (upgradeMethodType != UpgradeMethodType.OnLine)
                     {
                         IsShowUpgradePackageCheck = true;
                     }
@@ -292,11 +292,11 @@ namespace Brireria.UI.Device.ViewModel.Configuration
                     NLogHelper.LogError(LogModuleType.Device, "取消任务的异常：", e);
                 }
 
-                if (_upgradeMethodType == UpgradeMethodType.Local || _upgradeMethodType == UpgradeMethodType.Degrade)
+                if (_upgradeMethodType == UpgradeMethodType.LocalUpgrade || _upgradeMethodType == UpgradeMethodType.LocalDegrade)
                 {
                     await ShowLocalUpgrade();
                 }
-                else if (_upgradeMethodType == UpgradeMethodType.Online)
+                else if (_upgradeMethodType == UpgradeMethodType.OnLine)
                 {
                     await ShowOnlineUpgrade();
                 }
@@ -607,7 +607,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
                 var upgradeDevice = UpgradeDeviceList.FirstOrDefault(x => x.DeviceModel.Sn == sn);
                 if (upgradeDevice != null)
                 {
-                    upgradeDevice.UpgradeState = UpgradeState.None;
+                    upgradeDevice.UpgradeState = UpgradeState.NotStart;
                 }
             }
             else
@@ -646,8 +646,8 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // search are taken. Restricted, repeat and transitional rows must be started one at a
             // time.
             var array = UpgradeDeviceList
-                .Where(x => x.UpgradeState is UpgradeState.None && x.Status is DeviceStatus.Online &&
-                            x.CheckIsCanUpgradeResult is CheckIsCanUpgradeResult.None && x.IsVisibility).ToList();
+                .Where(x => x.UpgradeState is UpgradeState.NotStart && x.Status is DeviceStatus.OnlineLogged &&
+                            x.CheckIsCanUpgradeResult is CheckIsCanUpgradeResult.Can && x.IsVisibility).ToList();
             foreach (var device in array)
             {
                 AddUpgrading(device);
@@ -706,8 +706,8 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // Upgrading from the explanation window is allowed only for online devices that are
             // idle or have failed, so a running or finished upgrade cannot be started again.
             window.ConfirmButton.IsEnabled =
-                (upgradeDevice.UpgradeState is UpgradeState.None or UpgradeState.FAILED) &&
-                upgradeDevice.Status is DeviceStatus.Online;
+                (upgradeDevice.UpgradeState is UpgradeState.NotStart or UpgradeState.UpgradeFailed) &&
+                upgradeDevice.Status is DeviceStatus.OnlineLogged;
             window.UpgradeAction = () => { AddUpgrading(upgradeDevice); };
             window.ShowDialog();
         }
@@ -849,7 +849,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
                         switch (checkIsCanUpgradeResult)
                         {
                             // 可以升级，需要兼容
-                            case CheckIsCanUpgradeResult.None:
+                            case CheckIsCanUpgradeResult.Can:
                             case CheckIsCanUpgradeResult.NeedUpgradeTransitionalVersion:
                             // 重复升级
                             case CheckIsCanUpgradeResult.Repeat:
@@ -899,12 +899,12 @@ namespace Brireria.UI.Device.ViewModel.Configuration
         {
             // Only local and downgrade modes check against a file. Any other mode gives Failed,
             // which the switch above leaves out of the list.
-            if (_upgradeMethodType == UpgradeMethodType.Local)
+            if (_upgradeMethodType == UpgradeMethodType.LocalUpgrade)
             {
                 return await ExecuterCheckIsCanUpgrade(item, pkgVersionInfoModel);
             }
 
-            if (_upgradeMethodType == UpgradeMethodType.Degrade)
+            if (_upgradeMethodType == UpgradeMethodType.LocalDegrade)
             {
                 return await ExecuterCheckIsCanDegrade(item, pkgVersionInfoModel);
             }
@@ -1096,7 +1096,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
         /// <param name="getUpgradePackageResult">GetUpgradePackage 结果内容</param>
         /// <param name="checkIsCanUpgradeResult">CheckIsCanUpgradeResult</param>
         private void AddUpgradeDevice(DeviceModel deviceModel, GetUpgradePackageResult getUpgradePackageResult,
-            CheckIsCanUpgradeResult checkIsCanUpgradeResult = CheckIsCanUpgradeResult.None)
+            CheckIsCanUpgradeResult checkIsCanUpgradeResult = CheckIsCanUpgradeResult.Can)
         {
             // Parallel workers call this method, and the bound ObservableCollection may only
             // change on the UI thread. Invoke also runs the adds one at a time.
@@ -1132,7 +1132,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
 
             // Only successful upgrades are tracked. For a failed device the buffered type stays in
             // place, and a retry overwrites it.
-            if (upgradeDevice.UpgradeState != UpgradeState.Succeed)
+            if (upgradeDevice.UpgradeState != UpgradeState.UpgradeSuccessed)
             {
                 return;
             }
@@ -1168,9 +1168,9 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // Unknown modes are counted as local upgrades.
             return upgradeMethodType switch
             {
-                UpgradeMethodType.Local => SettingsOperationType.LocalUpgrade,
-                UpgradeMethodType.Online => SettingsOperationType.OnlineUpgrade,
-                UpgradeMethodType.Degrade => SettingsOperationType.OnlineDowngrade,
+                UpgradeMethodType.LocalUpgrade => SettingsOperationType.LocalUpgrade,
+                UpgradeMethodType.OnLine => SettingsOperationType.OnlineUpgrade,
+                UpgradeMethodType.LocalDegrade => SettingsOperationType.OnlineDowngrade,
                 _ => SettingsOperationType.LocalUpgrade
             };
         }
@@ -1202,9 +1202,9 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             // The total counts every visible row that has left the idle state. For example,
             // visible rows None, None, Upgrading, Succeed, FAILED give a total of 3, a success
             // count of 1 and a failure count of 1.
-            UpgradeTotalCount = visibilityItem.Count(x => x.UpgradeState != UpgradeState.None);
-            UpgradeFailedCount = visibilityItem.Count(x => x.UpgradeState == UpgradeState.FAILED);
-            UpgradeSuccessCount = visibilityItem.Count(x => x.UpgradeState == UpgradeState.Succeed);
+            UpgradeTotalCount = visibilityItem.Count(x => x.UpgradeState != UpgradeState.NotStart);
+            UpgradeFailedCount = visibilityItem.Count(x => x.UpgradeState == UpgradeState.UpgradeFailed);
+            UpgradeSuccessCount = visibilityItem.Count(x => x.UpgradeState == UpgradeState.UpgradeSuccessed);
             // Unlike the counts, this looks at all rows, hidden ones included. A device filtered
             // out by the search still keeps the computer awake while it upgrades.
             IsNotUpgrading = !UpgradeDeviceList.Any(x => !_noUpgradingStateList.Contains(x.UpgradeState));

@@ -3,7 +3,6 @@ using Brireria.UI.MonitorControl.Models;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Brireria.Bll.Device.Models.CALRANO.Api;
 
 namespace Brireria.UI.MonitorControl.View.LEDScreen
 {

@@ -15,7 +15,6 @@ using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Model.Publish;
 using Brireria.Core.Device.WebSocketChannel.Model.Program;
 using Base.MessageCenter;
-using Brireria.Base.Enum;
 using Brireria.Base.Log;
 using Base.TimingCalculations.Windows;
 using Brireria.Base.Utils.Helper;
@@ -23,7 +22,6 @@ using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Bll.Device.Control;
 using Brireria.Bll.Program;
 using Brireria.Bll.Model.Device;
-using Brireria.Bll.Publish.Model.OperationHistory;
 using Brireria.Core.Device.Program.Model;
 using Brireria.Core.Program.Model.Data;
 using Brireria.UI.Common.Enum;
@@ -447,7 +445,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
                 {
                     IsLoadingMore = true;
                 }
-                if (treeDeviceModel.Status != DeviceStatus.Online)
+                if (treeDeviceModel.Status != DeviceStatus.OnlineLogged)
                 {
                     NoDataTips = treeDeviceModel.Status == DeviceStatus.Offline
                         ? ResourceDictionaryManager.GetResource("ScreenShotText_Offline")

@@ -201,7 +201,7 @@ public class MonitorHomeSettingViewModel : UiDeviceSelectedViewModel, IRouterVie
         {
             // Offline or otherwise non-online devices are logged and not pushed to the child view
             // models; other node kinds still are.
-            if (treeItemModel is TreeDeviceItemModel { Status: not brireria.Core.Device.Model.Device.DeviceStatus.Online })
+            if (treeItemModel is TreeDeviceItemModel { Status: not brireria.Core.Device.Model.Device.DeviceStatus.OnlineLogged })
             {
                 NLogHelper.LogInfo($"MonitorHomeSettingViewModel OnTreeItemSelectChanged device status {((TreeDeviceItemModel)treeItemModel).Status}, vmHash={this.GetHashCode()}");
                 return;
@@ -295,7 +295,7 @@ public class MonitorHomeSettingViewModel : UiDeviceSelectedViewModel, IRouterVie
     public void ShowQuickConfigDialog(DeviceModel deviceModel)
     {
         // 只响应在线设备
-        if (deviceModel == null || deviceModel.Status != DeviceStatus.Online)
+        if (deviceModel == null || deviceModel.Status != DeviceStatus.OnlineLogged)
             return;
 
         // 检查是否有缓存的配置（支持恢复未完成的快捷配置）

@@ -389,7 +389,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
 
                 // Prefer an online compatible device for handler registration. If none is online,
                 // the first compatible device is used.
-                var referenceDevice = modelCompatibleDevices.FirstOrDefault(d => d.Status == DeviceStatus.Online)
+                var referenceDevice = modelCompatibleDevices.FirstOrDefault(d => d.Status == DeviceStatus.OnlineLogged)
                     ?? modelCompatibleDevices.First();
 
                 _quickConfigService.EnsureHandlersRegistered(referenceDevice);

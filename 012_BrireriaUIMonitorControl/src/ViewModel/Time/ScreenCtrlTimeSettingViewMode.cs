@@ -1953,7 +1953,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         /// </summary>
         private Task GetCorrectTimeMode()
         {
-            if (amt is { Status: DeviceStatus.ACTIVE })
+            if (amt is { Status: DeviceStatus.OnlineLogged })
             {
                 _isLoadingCorrectTimeMode = true;
                 // Cleared so that a timestamp deferred by an earlier read is not formatted again.
@@ -2744,7 +2744,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             };
             if (SelectedNTPServer != null)
             {
-                var deviceList = DeviceListService.Instance.QueryDeviceModels(x => x.Status == DeviceStatus.ACTIVE)
+                var deviceList = DeviceListService.Instance.QueryDeviceModels(x => x.Status == DeviceStatus.OnlineLogged)
                     ?.ToList();
                 if (deviceList != null)
                 {

@@ -142,7 +142,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 else
                 {
                     // The fallback mode is passed in, but the failure branch ignores it.
-                    UpdateBlackScreenModel(false, AdjustModel.MANUAL);
+                    UpdateBlackScreenModel(false, AdjustModel.MANUALLY);
                 }
             });
         }
@@ -159,7 +159,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // Any mode other than AUTO is shown as manual.
                 switch (mode)
                 {
-                    case AdjustModel.MANUAL:
+                    case AdjustModel.MANUALLY:
                         ManualState = true;
                         AutoState = false;
                         break;
@@ -234,7 +234,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             ScreenStatusMode model = new ScreenStatusMode();
             // ManualState alone decides the mode; AutoState is not consulted.
             if (ManualState)
-                model.AdjustModel = AdjustModel.MANUAL;
+                model.AdjustModel = AdjustModel.MANUALLY;
             else
                 model.AdjustModel = AdjustModel.AUTO;           
             SetBlackScreenModel(model);
@@ -256,7 +256,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             });
             // The screen state is refreshed right after the request is sent, without waiting for
             // the mode change to be confirmed.
-            if (model.AdjustModel == AdjustModel.MANUAL)//手动模式下获取屏幕状态
+            if (model.AdjustModel == AdjustModel.MANUALLY)//手动模式下获取屏幕状态
             {
                 GetBlackScreenValue();
             }

@@ -36,7 +36,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         /// </summary>
         private double _rollBACKbrightValue;
         private double _brightnessValue;
-        private string _brightnessModelStr = AdjustModel.Manual.ToString();
+        private string _brightnessModelStr = AdjustModel.MANUALLY.ToString();
         private Visibility _brightnessModelAutoVisibility;
         private bool _brightnessControlEnable = true;
         private ICommand _enterCommand;
@@ -87,7 +87,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 SetProperty(ref _brightnessModelStr, value);
                 // Only manual mode lets the operator drag the slider. Automatic and time-based
                 // modes lock it.
-                BrightnessControlEnable = value == AdjustModel.Manual.ToString();
+                BrightnessControlEnable = value == AdjustModel.MANUALLY.ToString();
             }
         }
 
@@ -206,14 +206,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // Whether the slider is enabled is worked out again from the mode here. A read
                 // that comes back after GetBrightnessValue disabled the slider would otherwise
                 // leave it locked.
-                BrightnessControlEnable = BrightnessModelStr == AdjustModel.Manual.ToString();
+                BrightnessControlEnable = BrightnessModelStr == AdjustModel.MANUALLY.ToString();
             }
             else
             {
                 ErrorUCViewMode.SetFail();
                 BrightnessValue = value;
                 RollBACKBrightValue = value;
-                BrightnessControlEnable = BrightnessModelStr == AdjustModel.Manual.ToString();
+                BrightnessControlEnable = BrightnessModelStr == AdjustModel.MANUALLY.ToString();
             }
         }
 
@@ -232,7 +232,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private void SetAutoInfo(object obj)
         {
             BrightnessMode model = new();
-            model.AdjustModel = AdjustModel.Auto;
+            model.AdjustModel = AdjustModel.AUTO;
             SetBrightnessModel(model);
         }
 
@@ -257,7 +257,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
             // This runs right after the request is sent, not inside the callback. The brightness
             // read can therefore return before the mode change has been confirmed.
-            if (model.AdjustModel == AdjustModel.Manual)
+            if (model.AdjustModel == AdjustModel.MANUALLY)
             {
                 GetBrightValue();
             }

@@ -91,7 +91,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             _brightnessValueBack = 50;
             BrightnessValue = 50;
             ManualBriEnable = true;
-            BrightnessModelStr = CommonEnum.AdjustModel.Manual.ToString();
+            BrightnessModelStr = CommonEnum.AdjustModel.MANUALLY.ToString();
             // Colour temperature 1 is the middle preset, which ConvertUISimpleTemp maps to 6500.
             _colorTemperatureBack = 1;
             ColorTemperature = 1;
@@ -128,7 +128,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             }
         }
 
-        private string _brightnessModelStr = CommonEnum.AdjustModel.Manual.ToString();
+        private string _brightnessModelStr = CommonEnum.AdjustModel.MANUALLY.ToString();
         public string BrightnessModelStr
         {
             get { return _brightnessModelStr; }
@@ -137,7 +137,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 SetProperty(ref _brightnessModelStr, value);
                 // Manual brightness can be edited only while the mode is Manual. Any other mode
                 // string disables it.
-                ManualBriEnable = value == CommonEnum.AdjustModel.Manual.ToString();
+                ManualBriEnable = value == CommonEnum.AdjustModel.MANUALLY.ToString();
             }
         }
 
@@ -176,7 +176,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // dialog, and BrightnessModelStr is updated only after those dialogs succeed.
                 switch (mode)
                 {
-                    case AdjustModel.Manual:
+                    case AdjustModel.MANUALLY:
                         state = await OnSetBrightnessModel(bm);
                         // The mode string changes only when the batch succeeds, so a rejected
                         // change leaves the previous mode displayed.
@@ -185,10 +185,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             BrightnessModelStr = modeStr;
                         }
                         break;
-                    case AdjustModel.Timing:
+                    case AdjustModel.TIMES:
                         OnTimeBright();
                         break;
-                    case AdjustModel.Auto:
+                    case AdjustModel.AUTO:
                         OnAutoBright();
                         break;
                     default:
@@ -252,14 +252,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     if (res)
                     {
                         //重新给亮度模式赋值
-                        BrightnessModelStr = AdjustModel.Timing.ToString();
+                        BrightnessModelStr = AdjustModel.TIMES.ToString();
                     }
                 }
                 else
                 {
                     var brightnessMode = new BrightnessMode()
                     {
-                        AdjustModel = AdjustModel.Manual
+                        AdjustModel = AdjustModel.MANUALLY
                     };
                     // The displayed mode string is not changed on this path.
                     await OnSetBrightnessModel(brightnessMode);
@@ -323,14 +323,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     if (ok)
                     {
                         //重新给亮度模式赋值
-                        BrightnessModelStr = AdjustModel.Auto.ToString();
+                        BrightnessModelStr = AdjustModel.AUTO.ToString();
                     }
                 }
                 else
                 {
                     var brightnessMode = new BrightnessMode()
                     {
-                        AdjustModel = AdjustModel.Manual
+                        AdjustModel = AdjustModel.MANUALLY
                     };
                     await OnSetBrightnessModel(brightnessMode);
                 }
@@ -630,11 +630,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // and sends Manual when the state is true.
                     if (ScreenStateAutoState == true)
                     {
-                        mode.AdjustModel = AdjustModel.Manual;
+                        mode.AdjustModel = AdjustModel.MANUALLY;
                     }
                     else
                     {
-                        mode.AdjustModel = AdjustModel.Auto;
+                        mode.AdjustModel = AdjustModel.AUTO;
                     }
                     bool ok = await OnSetScreenStateMode(mode);
                     if (ok)
@@ -695,7 +695,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         {
                             var mode = new ScreenStatusMode()
                             {
-                                AdjustModel = AdjustModel.Manual
+                                AdjustModel = AdjustModel.MANUALLY
                             };
                             await OnSetScreenStateMode(mode);
                         }
@@ -823,7 +823,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private static string BuildScreenStatusModeTrackValue(ScreenStatusMode mode)
             => JsonConvert.SerializeObject(new
             {
-                ScreenStatus = mode.AdjustModel == AdjustModel.Auto ? "定时" : "手动"
+                ScreenStatus = mode.AdjustModel == AdjustModel.AUTO ? "定时" : "手动"
             });
 
     }

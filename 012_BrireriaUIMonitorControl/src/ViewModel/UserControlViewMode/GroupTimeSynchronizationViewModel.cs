@@ -1135,7 +1135,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             Task.Run(async () =>
             {
                 //取得支持lora和设备在线的
-                var deviceModels = DeviceListService.Instance.QueryDeviceModels(x => x is { Status: DeviceStatus.Online } && x.SFConfig?.ConfigInfo?.RadioFrequencyManage?.IsSupportLoraInfo == true);
+                var deviceModels = DeviceListService.Instance.QueryDeviceModels(x => x is { Status: DeviceStatus.OnlineLogged } && x.SFConfig?.ConfigInfo?.RadioFrequencyManage?.IsSupportLoraInfo == true);
                 if (deviceModels == null) return;
                 foreach (var deviceModel in deviceModels.ToList())
                 {

@@ -13,7 +13,6 @@ using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.View.UserControlView.ControlChildView;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
 using System.Collections.ObjectModel;
-using Brireria.Base.TrackingPoint.Helpers;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using System.Threading.Tasks;
 using Brireria.Core.Device.Control.Power.Model;
@@ -30,11 +29,9 @@ using Brireria.Bll.Device.Model.AMT.Enums;
 using brireria.Core.Device;
 using Base.MessageCenter;
 using Brireria.UI.Common.Component;
-using brireria.Core.TaskCenter.Model;
 using Brireria.Base.TrackingPoint;
 using Brireria.UI.Device.ViewModel;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using brireria.Core.Device.Model.TaskCenter;
 
 namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 {
@@ -714,7 +711,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         /// through it. Every button is keyed by PowerName "Power" or "Standby"; PowerType is 1 for
         /// Power and 3 for Standby.
         /// </summary>
-        private brireria.Core.Device.Model.Device.PowerConfig? _powerConfig;
+        private brireria.Core.Device.Model.Device.PowerManager? _powerConfig;
         private bool _isOn;
         private bool _relayPowerStatus;
         private bool _funPowerStatus;
@@ -747,7 +744,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         /// <summary>
         /// 电源配置
         /// </summary>
-        public brireria.Core.Device.Model.Device.PowerConfig? PowerConfig
+        public brireria.Core.Device.Model.Device.PowerManager? PowerConfig
         {
             get
             {

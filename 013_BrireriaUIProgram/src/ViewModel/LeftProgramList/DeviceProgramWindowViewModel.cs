@@ -1,3 +1,4 @@
+using Base.TimingCalculations.Windows;
 using System.Collections.ObjectModel;
 using Brireria.Base.Log;
 using Microsoft.Practices.Composite.Presentation.Commands;
@@ -321,7 +322,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             // The task downloads the program's content, linked to the new local Uuid and the
             // device ProgramId.
             ProgramImportFromDeviceTask task = new ProgramImportFromDeviceTask(DeviceModel.Sn!,
-                selectProgram.Uuid!, selectProgram, selectProgram.ProgramId, ProgramImportFromDeviceTaskStatus.Waiting);
+                selectProgram.Uuid!, selectProgram, selectProgram.ProgramId, ProgramImportFromDeviceTaskStatus.Wait);
             NormalSingleton<ProgramImportFromDeviceTaskManager>.Instance.AddTask(task);
         }
 

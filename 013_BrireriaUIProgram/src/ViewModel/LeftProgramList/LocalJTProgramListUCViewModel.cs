@@ -28,7 +28,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         public LocalJTProgramListUCViewModel()
         {
             IsJT = true;
-            PreloadProgramListDataCore(ProgramType.Jt);
+            PreloadProgramListDataCore(ProgramType.JtProgram);
             RightButtonPlayListAction = RightButtonPlayList;
             // Ten fixed slots with Index 0 to 9; TextInfo matches Index, and the device's reported
             // IDs are matched against Index to set IShowImage.
@@ -148,7 +148,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         protected override List<PlayListData> GetPlayListMetaFromDB(ProgramType programType)
         {
             // The type passed in is ignored; this list always loads only Jt programs.
-            return NormalSingleton<PlayListService>.Instance.GetPlayListMetaListByProgramType(ProgramType.Jt);
+            return NormalSingleton<PlayListService>.Instance.GetPlayListMetaListByProgramType(ProgramType.JtProgram);
         }
         public Action<int> SelectJtProgramIdChangeAction { get; set; }
         private void RightButtonPlayList(string uuid, int type, string name)

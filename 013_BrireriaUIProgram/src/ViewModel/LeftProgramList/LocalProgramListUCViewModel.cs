@@ -396,7 +396,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 (result) =>
                 {
                     progressWindow.Close();
-                    TrackProgramManagement(ProgramManagementOperationType.Import, result.Item3?.Name ?? "", result.Item1, result.Item1 ? "" : "导入失败");
+                    TrackProgramManagement(ProgramManagementOperationType.ImportProgram, result.Item3?.Name ?? "", result.Item1, result.Item1 ? "" : "导入失败");
                     if (result.Item1)
                     {
                         NLogHelper.LogDebug($"节目测试：导入完成");
@@ -562,7 +562,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
 
                 // The list type follows IsJT at call time. A load task already running for the
                 // other type is not reused; see GetOrStartProgramListDataLoadTask.
-                var targetDataType = IsJT ? ProgramType.JT : ProgramType.Normal;
+                var targetDataType = IsJT ? ProgramType.JtProgram : ProgramType.Common;
                 var initMetaTask = GetOrStartProgramListDataLoadTask(targetDataType);
 
                 // Fire-and-forget. Exceptions inside this track are not observed here, and its UI
@@ -1695,7 +1695,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 (result) =>
                 {
                     progressWindow.Close();
-                    TrackingPointManager.Instance.TryTrackProgramManagement(ProgramManagementOperationType.Export, () =>
+                    TrackingPointManager.Instance.TryTrackProgramManagement(ProgramManagementOperationType.ExportProgram, () =>
                         TrackingPointBuilder.BuildExportProgramProperties(
                             GetTerminalType(),
                             DeviceModel?.Sn ?? "",
@@ -1913,7 +1913,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             if (NormalSingleton<PlayListService>.Instance.CheckProgramIsNull(uuid)
                 && NormalSingleton<PlayListService>.Instance.DeletePlayList(uuid))
             {
-                TrackProgramManagement(ProgramManagementOperationType.Delete, name, true);
+                TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, true);
                 PostDeletionProcessingOfPrograms(uuid);
                 ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess") as string, ResultType.Success);
             }
@@ -1930,13 +1930,13 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     {
                         if (NormalSingleton<PlayListService>.Instance.DeletePlayList(uuid))
                         {
-                            TrackProgramManagement(ProgramManagementOperationType.Delete, name, true);
+                            TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, true);
                             PostDeletionProcessingOfPrograms(uuid);
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess") as string, ResultType.Success);
                         }
                         else
                         {
-                            TrackProgramManagement(ProgramManagementOperationType.Delete, name, false, "删除节目失败");
+                            TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, false, "删除节目失败");
                         }
                     };
                     dialog.ShowDialog();
@@ -1997,7 +1997,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         string name = programModels.FirstOrDefault(p => p.Uuid == uuid)?.Name ?? "";
                         if (NormalSingleton<PlayListService>.Instance.DeletePlayList(uuid))
                         {
-                            TrackProgramManagement(ProgramManagementOperationType.Delete, name, true);
+                            TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, true);
                             var program = _playLists?.FirstOrDefault(x => x.Uuid == uuid);
                             if (program != null && _playLists != null)
                             {
@@ -2007,7 +2007,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         }
                         else
                         {
-                            TrackProgramManagement(ProgramManagementOperationType.Delete, name, false, "删除节目失败");
+                            TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, false, "删除节目失败");
                         }
                     }
                     RaisePropertyChanged(nameof(PlayLists));
@@ -2095,7 +2095,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             if (!NormalSingleton<PlayListService>.Instance.CreateDefaultPlayList(device.Width, device.Height, out PlayListData? playListData, out Guid id, IsJT))
             {
                 NLogHelper.LogDebug("创建节目列表CreateDefaultPlayList失败");
-                TrackProgramManagement(ProgramManagementOperationType.Create, "", false, "创建节目失败", solutionHeight: device.Height, solutionWidth: device.Width, solutionSizeType: "指定终端");
+                TrackProgramManagement(ProgramManagementOperationType.NewProgram, "", false, "创建节目失败", solutionHeight: device.Height, solutionWidth: device.Width, solutionSizeType: "指定终端");
                 ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
                 return false;
             }
@@ -2132,7 +2132,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
 
             NLogHelper.LogDebug("添加节目更新关联关系");
             string solutionSizeType = "指定终端";
-            TrackingPointManager.Instance.TryTrackProgramManagement(ProgramManagementOperationType.Create, () =>
+            TrackingPointManager.Instance.TryTrackProgramManagement(ProgramManagementOperationType.NewProgram, () =>
                 TrackingPointBuilder.BuildNewProgramProperties(
                     GetTerminalType(),
                     DeviceModel?.Sn ?? "",
@@ -2162,7 +2162,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         /// </summary>
         private void SelectedProgramModel(Brireria.UI.Program.Models.ProgramModel programModel)
         {
-            if (programModel.ImportTask != null && programModel.ImportTask.Status == Brireria.Core.ProgramImport.Model.ProgramImportFromDeviceTaskStatus.Waiting)
+            if (programModel.ImportTask != null && programModel.ImportTask.Status == Brireria.Core.ProgramImport.Model.ProgramImportFromDeviceTaskStatus.Wait)
             {
                 //停止下载播放盒节目
                 NormalSingleton<ProgramImportFromDeviceTaskManager>.Instance.RemoveTask(programModel.ImportTask);
@@ -2261,7 +2261,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 // again, so it is reported as a failure with a timeout fail code.
                 if (playListData.ImportTaskStatus == 1 || playListData.ImportTaskStatus == 2)
                 {
-                    task.Status = ProgramImportFromDeviceTaskStatus.Failure;
+                    task.Status = ProgramImportFromDeviceTaskStatus.ImportFailed;
                     task.FailCode = ProgramImportFromDeviceFailCode.Timeout;
                 }
                 NormalSingleton<ProgramImportFromDeviceTaskManager>.Instance.AddTaskRecord(task);
@@ -2493,7 +2493,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 PlayListData copyPlayListData = NormalSingleton<PlayListService>.Instance.GetPlayListDataByUuid(playListData.Uuid);
                 if (copyPlayListData != null)
                 {
-                    TrackProgramManagement(ProgramManagementOperationType.Copy, copyPlayListData.Name, true);
+                    TrackProgramManagement(ProgramManagementOperationType.CopyProgram, copyPlayListData.Name, true);
                     var newPlaylist = new ProgramModel(copyPlayListData.Name, copyPlayListData.DesktopUpdatetime, playlist.Width, playlist.Height, copyPlayListData.Uuid,
                         copyPlayListData.DesktopCreatetime, playlist.Size)
                     {
@@ -2524,7 +2524,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     return true;
                 }
             }
-            TrackProgramManagement(ProgramManagementOperationType.Copy, playlist.Name, false, "复制节目失败");
+            TrackProgramManagement(ProgramManagementOperationType.CopyProgram, playlist.Name, false, "复制节目失败");
             return false;
         }
         private void CopyThumbnail(string oldProgramUuid, string newProgramUuid)

@@ -115,9 +115,8 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
                         progressTotal: selectedJsonKeys.Count);
 
                     var session = new QuickConfigDeviceImportSession(device);
-                    // Progress<T> posts through the SynchronizationContext captured here, so these
-                    // reports can come after the final report.
-                    var progress = new Progress<ConfigProgressInfo>(info =>
+                    // Reported on the importing thread, so no item report can come after the final report.
+                    var progress = new InlineProgress<ConfigProgressInfo>(info =>
                         Report(
                             onProgress,
                             device,
@@ -213,6 +212,11 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
             {
                 // SemaphoreSlim 已释放时忽略
             }
+        }
+
+        private sealed class InlineProgress<T>(Action<T> report) : IProgress<T>
+        {
+            public void Report(T value) => report(value);
         }
 
         private static void Report(

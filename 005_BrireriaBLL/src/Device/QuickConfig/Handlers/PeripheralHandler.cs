@@ -725,13 +725,13 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                 {
                     ConnectIndex = funStatusInfo.ConnectIndex,
                     PortIndex = funStatusInfo.PortIndex,
-                    Conditions = new List<OnePowerInfo>()
+                    Conditions = new List<OnePower>()
                 };
                 if (funStatusInfo.PowesrInfo != null)
                 {
                     foreach (var onePower in funStatusInfo.PowesrInfo)
                     {
-                        funPowerInfoSet.Conditions.Add(new OnePowerInfo
+                        funPowerInfoSet.Conditions.Add(new OnePower
                         {
                             PowerIndex = onePower.PowerIndex,
                             Status = onePower.Status

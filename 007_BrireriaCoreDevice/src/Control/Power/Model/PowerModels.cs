@@ -79,13 +79,13 @@ namespace Brireria.Core.Device.Control.Power.Model
     public class FunPowerInfo
     {
         [JsonProperty("funStatusInfos")]
-        public List<FunStatusInfo> FunStatusInfos { get; set; } = new List<FunStatusInfo>();
+        public List<FunPowerDataForRead> FunStatusInfos { get; set; } = new List<FunPowerDataForRead>();
     }
 
     /// <summary>
     /// 一张多功能卡（接收卡连接序号、端口序号）及其各路电源
     /// </summary>
-    public class FunStatusInfo
+    public class FunPowerDataForRead
     {
         [JsonProperty("connectIndex")]
         public int ConnectIndex { get; set; }
@@ -94,19 +94,25 @@ namespace Brireria.Core.Device.Control.Power.Model
         public int PortIndex { get; set; }
 
         [JsonProperty("powesrInfo")]
-        public List<OnePowerInfo> PowesrInfo { get; set; } = new List<OnePowerInfo>();
+        public List<OnePower> PowesrInfo { get; set; } = new List<OnePower>();
     }
 
     /// <summary>
-    /// 多功能卡上的一路电源（序号、类型、名称、开关状态）
+    /// 多功能卡上的一路电源（序号、类型标签、名称、开关状态、动作）
     /// </summary>
-    public class OnePowerInfo
+    public class OnePower
     {
         [JsonProperty("powerIndex")]
         public int PowerIndex { get; set; }
 
         [JsonProperty("type")]
-        public int Type { get; set; }
+        public string Type { get; set; }
+
+        [JsonProperty("state")]
+        public int State { get; set; }
+
+        [JsonProperty("action")]
+        public int Action { get; set; }
 
         [JsonProperty("powerName")]
         public string PowerName { get; set; }
@@ -131,6 +137,9 @@ namespace Brireria.Core.Device.Control.Power.Model
 
         [JsonProperty("status")]
         public int Status { get; set; }
+
+        [JsonProperty("conditions")]
+        public List<OnePower> Conditions { get; set; } = new List<OnePower>();
     }
 
     /// <summary>
@@ -157,7 +166,7 @@ namespace Brireria.Core.Device.Control.Power.Model
         public int PortIndex { get; set; }
 
         [JsonProperty("conditions")]
-        public List<OnePowerInfo> Conditions { get; set; } = new List<OnePowerInfo>();
+        public List<OnePower> Conditions { get; set; } = new List<OnePower>();
     }
 
     /// <summary>
@@ -199,7 +208,7 @@ namespace Brireria.Core.Device.Control.Power.Model
         public int PowerIndex { get; set; }
 
         [JsonProperty("powerType")]
-        public int PowerType { get; set; }
+        public string PowerType { get; set; }
 
         [JsonProperty("powerState")]
         public int PowerState { get; set; }

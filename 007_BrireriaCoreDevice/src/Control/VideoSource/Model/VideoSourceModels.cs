@@ -132,13 +132,13 @@ public class HdmiInfo
     public int MaxHeight { get; set; }
 
     [JsonProperty("maxBandWidth")]
-    public long MaxBandWidth { get; set; }
+    public int MaxBandWidth { get; set; }
 
     [JsonProperty("pixelUpperLimit")]
-    public long PixelUpperLimit { get; set; }
+    public int PixelUpperLimit { get; set; }
 
     [JsonProperty("algorithmType")]
-    public int AlgorithmType { get; set; }
+    public string AlgorithmType { get; set; }
 }
 
 /// <summary>

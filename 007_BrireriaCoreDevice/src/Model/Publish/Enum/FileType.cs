@@ -9,9 +9,9 @@ public enum FileType
     Media,
     MediaFile = Media,
     ProgramThumbnailPic,
-    PageThumbnail,
-    ConstraintFile,
+    PageThumbnail = ProgramThumbnailPic,
     Planlist,
     PlanlistFile = Planlist,
-    PlaySolution
+    PlaySolution,
+    ConstraintFile = PlaySolution
 }

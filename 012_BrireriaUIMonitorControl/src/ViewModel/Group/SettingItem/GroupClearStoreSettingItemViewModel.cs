@@ -138,7 +138,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
                     {
                         // Offline and not-logged-in devices are reported as failures without
                         // sending any request.
-                        if (deviceModel.Status == DeviceStatus.离线)
+                        if (deviceModel.Status == DeviceStatus.Offline)
                         {
                             Details.Add(new DeviceOperation()
                             {
@@ -146,7 +146,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
                                 FailureReason = ResourceDictionaryManager.GetResource("Device_Operation_Device_Offline")
                             });
                         }
-                        else if (deviceModel.Status == DeviceStatus.在线未登录)
+                        else if (deviceModel.Status == DeviceStatus.OnlineNotLogged)
                         {
                             Details.Add(new DeviceOperation()
                             {

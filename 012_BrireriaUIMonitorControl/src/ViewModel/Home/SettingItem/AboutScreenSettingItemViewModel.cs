@@ -302,7 +302,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         {
             // Only a running device is queried. For any other status the previous values and
             // subscriptions stay as they are.
-            if (deviceModel != null && deviceModel.Status == brireria.Core.Device.Model.Device.DeviceStatus.Running)
+            if (deviceModel != null && deviceModel.Status == brireria.Core.Device.Model.Device.DeviceStatus.OnlineLogged)
             {
                 // The timer is stopped before switching devices so the old uptime is not counted
                 // on top of the new device's base.

@@ -111,7 +111,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 // resets any support that was raised by earlier push evidence.
                 RefreshWebSocketSupportByPrecheck(deviceModel);
                 //除了Init InitDeviceSubscribes InitProgramSubscribes ，别的默认的不要动
-                if (deviceModel.Status == DeviceStatus.Logged)
+                if (deviceModel.Status == DeviceStatus.OnlineLogged)
                 {
                     await InitProgram(deviceModel);
                     SupscribeMediaError(deviceModel);
@@ -415,7 +415,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                             //节目列表更新
                             if (program == null)
                             {
-                                if (deviceModel.Status == DeviceStatus.Logged)
+                                if (deviceModel.Status == DeviceStatus.OnlineLogged)
                                     await DeviceProgramManager.Instance.UpdateDeviceProgramList(deviceModel);
                                 ClearErrorInfo(deviceModel);
                                 await InitProgram(deviceModel);
@@ -908,7 +908,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             if (devices == null)
                 return new HashSet<string>(StringComparer.Ordinal);
             return devices
-                .Where(d => d.Status == DeviceStatus.Logged && !string.IsNullOrEmpty(d.Sn))
+                .Where(d => d.Status == DeviceStatus.OnlineLogged && !string.IsNullOrEmpty(d.Sn))
                 .Select(d => d.Sn)
                 .ToHashSet(StringComparer.Ordinal);
         }
@@ -959,7 +959,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 foreach (DeviceModel deviceModel in deviceModelList)
                 {
                     //除了Init InitDeviceSubscribes InitProgramSubscribes ，别的默认的不要动
-                    if (deviceModel.Status == DeviceStatus.Logged)
+                    if (deviceModel.Status == DeviceStatus.OnlineLogged)
                     {
                         RefreshWebSocketSupportByPrecheck(deviceModel);
                         // The device is added before the await. Handlers and the support map then

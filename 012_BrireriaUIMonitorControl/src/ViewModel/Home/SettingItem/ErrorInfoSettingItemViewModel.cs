@@ -199,7 +199,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
 
         // Devices that are not in use get cleared state and no subscriptions, so the card stays
         // empty for them.
-        if (deviceModel.Status == DeviceStatus.InUse)
+        if (deviceModel.Status == DeviceStatus.OnlineLogged)
         {
             // 异步初始化节目列表
             await InitProgram();
@@ -287,7 +287,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                         // the device side (only when it is in use), then reloaded here.
                         if (firstOrDefault == null)
                         {
-                            if (SelectDevice != null && SelectDevice.Status == DeviceStatus.InUse)
+                            if (SelectDevice != null && SelectDevice.Status == DeviceStatus.OnlineLogged)
                             {
                                 await DeviceProgramManager.Instance.UpdateDeviceProgramList(SelectDevice);
                             }

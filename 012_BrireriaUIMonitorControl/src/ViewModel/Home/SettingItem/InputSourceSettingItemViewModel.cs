@@ -111,7 +111,7 @@ public class InputSourceSettingItemViewModel : AbsSettingItemViewModel
         var previousSn = amt?.Sn;
         base.OnTreeItemModelChanged(model);
         UnregisterInputSourceCardWebSocketTopics(previousSn);
-        if (model is TreeDeviceItemModel treeDevice && treeDevice.Status == DeviceStatus.Online)
+        if (model is TreeDeviceItemModel treeDevice && treeDevice.Status == DeviceStatus.OnlineLogged)
         {
             // The card falls back to a single-zone button when the device is of the Jt kind or
             // when either input-source or video-source support is missing or not reported.

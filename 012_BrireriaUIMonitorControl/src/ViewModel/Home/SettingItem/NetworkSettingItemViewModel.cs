@@ -132,7 +132,7 @@ public class NetworkSettingItemViewModel : AbsSettingItemViewModel
         // Reset to the placeholder so an offline or non-device item shows no stale state.
         stateKey = State = DefaultState;
         NetImage = ResourceDictionaryManager.GetResourceObj<DrawingImage>(DefaultNetImageKey);
-        if (model is TreeDeviceItemModel treeDevice && treeDevice.Status == DeviceStatus.Online)
+        if (model is TreeDeviceItemModel treeDevice && treeDevice.Status == DeviceStatus.OnlineLogged)
         {
             NetWorkService.Instance.SetDeviceModel(treeDevice.DeviceModel);
             Subcribe();

@@ -32,7 +32,7 @@ public class PeripheralSettingItemViewModel : AbsSettingItemViewModel
     protected override void OnUpdateDeviceModel(DeviceModel deviceModel)
     {
         // An offline or null model leaves the previous Device in place.
-        if (deviceModel is not null && deviceModel.Status == DeviceStatus.Online)
+        if (deviceModel is not null && deviceModel.Status == DeviceStatus.OnlineLogged)
         {
             Device = deviceModel;
 

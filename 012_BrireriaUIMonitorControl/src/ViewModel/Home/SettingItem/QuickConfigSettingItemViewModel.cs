@@ -40,7 +40,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         {
             // The dialog opens only for a known device that is online; clicks on an offline or
             // missing device are ignored.
-            if (amt != null && amt.Status == DeviceStatus.OnLine)
+            if (amt != null && amt.Status == DeviceStatus.OnlineLogged)
             {
                 MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.MFN_Grid_QuickConfigButton, amt);
                 // Does nothing until SetShowQuickConfigDialogAction has supplied a handler.

@@ -88,7 +88,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                         // Waits 3 s before marking the device offline and announcing "Restarting"
                         // to subscribers.
                         await Task.Delay(3*1000);
-                        DeviceManager.Instance.UpdateDeviceStatusInfo(snTemp, new DeviceUpdateModel(DeviceStatus.OffLine));
+                        DeviceManager.Instance.UpdateDeviceStatusInfo(snTemp, new DeviceUpdateModel(DeviceStatus.Offline));
                         MessageCenter.Instance.Publish(this,
                             new MessageEventArgs("Restarting", snTemp));
                     }

@@ -454,13 +454,13 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
             // property handlers, which push the style to the preview.
             switch (MediaInfo.DisplayStyle.Type)
             {
-                case Core.Program.Models.Enums.SwitchingType.PageSwitch:
+                case Core.Program.Models.Enums.SwitchingType.PAGE_SWITCH:
                     MediaInfo.IsPageSwitch = true;
                     break;
-                case Core.Program.Models.Enums.SwitchingType.Scroll:
+                case Core.Program.Models.Enums.SwitchingType.SCROLL:
                     MediaInfo.IsScroll = true;
                     break;
-                case Core.Program.Models.Enums.SwitchingType.StaticPicture:
+                case Core.Program.Models.Enums.SwitchingType.STATIC:
                     MediaInfo.IsStatic = true;
                     break;
             }
@@ -778,14 +778,14 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
             switch (sValue)
             {
                 case "PAGE_SWITCH":
-                    MediaInfo.DisplayStyle.Type = Core.Program.Models.Enums.SwitchingType.PageSwitch;
+                    MediaInfo.DisplayStyle.Type = Core.Program.Models.Enums.SwitchingType.PAGE_SWITCH;
                     previewWidget?.SetDisplayStyle((int)Common.DisplayStyle.DS_PAGE_SWITCH);
                     previewWidget?.SetPageSwitchTime(MediaInfo.DisplayStyle.PageSwitchAttributes.RemainDuration);
                     previewWidget?.SetPageSwitchAnimation(MediaInfo.DisplayStyle.PageSwitchAttributes.InAnimation.Type);
                     previewWidget?.SetPageSwitchAnimationTime((int)MediaInfo.DisplayStyle.PageSwitchAttributes.InAnimation.Duration);
                     break;
                 case "SCROLL":
-                    MediaInfo.DisplayStyle.Type = Core.Program.Models.Enums.SwitchingType.Scroll;
+                    MediaInfo.DisplayStyle.Type = Core.Program.Models.Enums.SwitchingType.SCROLL;
                     previewWidget?.SetDisplayStyle((int)Common.DisplayStyle.DS_SCROLL);
                     // Scroll type 1 means pixel speed and 0 means level speed, matching
                     // SpeedByPixelEnable.
@@ -794,7 +794,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
                     previewWidget?.SetScrollSpeed(MediaInfo.DisplayStyle.ScrollAttributes.Effect.SpeedByPixelEnable, MediaInfo.DisplayStyle.ScrollAttributes.Effect.Speed);
                     break;
                 case "STATIC":
-                    MediaInfo.DisplayStyle.Type = Core.Program.Models.Enums.SwitchingType.StaticPicture;
+                    MediaInfo.DisplayStyle.Type = Core.Program.Models.Enums.SwitchingType.STATIC;
                     previewWidget?.SetDisplayStyle((int)Common.DisplayStyle.DS_STATIC_IMAGE);
                     break;
                 default:
@@ -868,21 +868,21 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
         private CustomFontStyle SetStyle()
         {
             if (MediaInfo == null)
-                return CustomFontStyle.Normal;
+                return CustomFontStyle.NORMAL;
             CustomFontStyle style;
             if (MediaInfo.IsItalicChecked)
             {
                 if (MediaInfo.IsBoldChecked)
-                    style = CustomFontStyle.Italic_Bold;
+                    style = CustomFontStyle.BOLD_ITALIC;
                 else
-                    style = CustomFontStyle.Italic;
+                    style = CustomFontStyle.ITALIC;
             }
             else
             {
                 if (MediaInfo.IsBoldChecked)
-                    style = CustomFontStyle.Bold;
+                    style = CustomFontStyle.BOLD;
                 else
-                    style = CustomFontStyle.Normal;
+                    style = CustomFontStyle.NORMAL;
             }
 
             return style;
@@ -933,23 +933,23 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
             {
                 switch (MediaInfo.TextInfo.Font.Style)
                 {
-                    case Core.Program.Models.Enums.CustomFontStyle.Normal:
+                    case Core.Program.Models.Enums.CustomFontStyle.NORMAL:
                         MediaInfo.IsBoldChecked = false;
                         MediaInfo.IsItalicChecked = false;
                         previewWidget?.SetBold(false);
                         previewWidget?.SetItalic(false);
                         break;
-                    case Core.Program.Models.Enums.CustomFontStyle.Bold:
+                    case Core.Program.Models.Enums.CustomFontStyle.BOLD:
                         MediaInfo.IsBoldChecked = true;
                         MediaInfo.IsItalicChecked = false;
                         previewWidget?.SetBold(true);
                         break;
-                    case Core.Program.Models.Enums.CustomFontStyle.Italic:
+                    case Core.Program.Models.Enums.CustomFontStyle.ITALIC:
                         MediaInfo.IsBoldChecked = false;
                         MediaInfo.IsItalicChecked = true;
                         previewWidget?.SetItalic(true);
                         break;
-                    case Core.Program.Models.Enums.CustomFontStyle.Italic_Bold:
+                    case Core.Program.Models.Enums.CustomFontStyle.BOLD_ITALIC:
                         MediaInfo.IsBoldChecked = true;
                         MediaInfo.IsItalicChecked = true;
                         previewWidget?.SetBold(true);
@@ -1167,7 +1167,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
             // 打开编辑前兜底对齐：确保下拉列表当前显示的单位与 regularContents.Unit 一致，避免后续覆盖
             if (MediaInfo != null && items != null)
                 SyncDisplayItemUnitsFromRegularContents(items, MediaInfo);
-            var view = new EnvironMentEdit(items, MediaTypeEnum.RealTime, false, IsJt);
+            var view = new EnvironMentEdit(items, MediaTypeEnum.RT_MEDIA, false, IsJt);
             if (view.DataContext is not EnviromentDataViewModel vm)
                 return;
 

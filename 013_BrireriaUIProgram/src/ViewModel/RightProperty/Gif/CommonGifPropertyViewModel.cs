@@ -116,7 +116,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Gif
             if (SelectWidget != null)
             {
                 previewWidget = PreviewManager.Instance.GetWidgetPreview(item?.Uuid.ToString());
-                if (mediaTypeEnum == MediaTypeEnum.Picture)
+                if (mediaTypeEnum == MediaTypeEnum.PICTURE)
                 {
                     previewWidget?.SetWidgetDuration(SelectWidget.Duration);
                     if (item != null)

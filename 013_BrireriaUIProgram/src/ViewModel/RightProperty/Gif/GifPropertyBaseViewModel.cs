@@ -32,7 +32,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Gif
         {
             if (SelectWidget == null) return;
             // A modal dialog that replaces the selected widget's media with another GIF.
-            new ReplaceWindow(MediaTypeEnum.Gif, SelectWidget).ShowDialog();
+            new ReplaceWindow(MediaTypeEnum.GIF, SelectWidget).ShowDialog();
         }
     }
 }

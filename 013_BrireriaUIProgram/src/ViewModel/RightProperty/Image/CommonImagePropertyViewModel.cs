@@ -320,7 +320,7 @@ internal class CommonImagePropertyViewModel : ImagePropertyBaseViewModel
 
     private void OnApplyPic(WidgetPreviewBase? previewWidget, WidgetData item, MediaTypeEnum mediaTypeEnum)
     {
-        if (mediaTypeEnum != MediaTypeEnum.Image)
+        if (mediaTypeEnum != MediaTypeEnum.PICTURE)
         {
             return;
         }

@@ -73,7 +73,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Image
         private void OnReplaceBtnCommand(object obj)
         {
             if (SelectWidget == null) return;
-            new ReplaceWindow(MediaTypeEnum.Picture, SelectWidget).ShowDialog();
+            new ReplaceWindow(MediaTypeEnum.PICTURE, SelectWidget).ShowDialog();
         }
 
         private void OnCropCommand(object obj)

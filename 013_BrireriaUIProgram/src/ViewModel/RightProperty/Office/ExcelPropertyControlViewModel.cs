@@ -237,7 +237,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Office;
                 // may write FixedRows back and start an image reload when the loaded value differs
                 // from the current one.
                 FiledRows = OfficeData!.FixedRows;
-                IsCheckedPlayTypeScroll = OfficeData.Type == Core.Program.Models.Enums.SwitchingType.Scroll;
+                IsCheckedPlayTypeScroll = OfficeData.Type == Core.Program.Models.Enums.SwitchingType.SCROLL;
                 MaxAnimation = OfficeData.OnePageDuration;
                 SpeedStep = OfficeData.ScrollAttributes.Effect.Speed;
             }
@@ -273,8 +273,8 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Office;
                     if (SelectWidget != null && OfficeData != null)
                     {
                         OfficeData.Type = IsCheckedPlayTypeScroll
-                            ? Core.Program.Models.Enums.SwitchingType.Scroll
-                            : Core.Program.Models.Enums.SwitchingType.Static;
+                            ? Core.Program.Models.Enums.SwitchingType.SCROLL
+                            : Core.Program.Models.Enums.SwitchingType.STATIC;
                         if (!IsCheckedPlayTypeScroll)
                         {
                             // Static display drops frozen rows in the data and clears the header

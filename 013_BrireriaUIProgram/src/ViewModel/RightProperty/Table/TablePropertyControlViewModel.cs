@@ -159,11 +159,11 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
             TabMediaInfoData.Content.DisplayStyle.PageSwitchAttributes ??= new PageSwitchAttributes();
             TabMediaInfoData.Content.DisplayStyle.ScrollAttributes ??= new ScrollAttributes();
             TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect ??= new ScrollEffect();
-            if (TabMediaInfoData.Content.DisplayStyle.Type == SwitchingType.PageSwitch)
+            if (TabMediaInfoData.Content.DisplayStyle.Type == SwitchingType.PAGE_SWITCH)
             {
                 IsPageSwitch = true;
             }
-            else if (TabMediaInfoData.Content.DisplayStyle.Type == SwitchingType.Scroll)
+            else if (TabMediaInfoData.Content.DisplayStyle.Type == SwitchingType.SCROLL)
             {
                 IsScroll = true;
             }
@@ -221,12 +221,12 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
                     // save.
                     if (!IsPageStatic)
                         return;
-                    TabMediaInfoData.Content.DisplayStyle.Type = SwitchingType.Static;
+                    TabMediaInfoData.Content.DisplayStyle.Type = SwitchingType.STATIC;
                     break;
                 case nameof(IsPageSwitch):
                     if (!IsPageSwitch)
                         return;
-                    TabMediaInfoData.Content.DisplayStyle.Type = SwitchingType.PageSwitch;
+                    TabMediaInfoData.Content.DisplayStyle.Type = SwitchingType.PAGE_SWITCH;
                     
                     // Defaults are applied only on the first switch to page mode: the first list
                     // entry and 1000 ms. A previously chosen animation is kept.
@@ -267,7 +267,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
                 case nameof(IsScroll):
                     if (!IsScroll)
                         return;
-                    TabMediaInfoData.Content.DisplayStyle.Type = SwitchingType.Scroll;
+                    TabMediaInfoData.Content.DisplayStyle.Type = SwitchingType.SCROLL;
                     // Scrolling always uses flat movement with speed-by-pixel off, the same as on
                     // load.
                     TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.MoveType =

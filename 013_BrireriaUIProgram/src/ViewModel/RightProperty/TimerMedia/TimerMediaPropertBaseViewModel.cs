@@ -324,7 +324,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.TimerMedia
         {
             Date = TimerMedia.DateTime;
             Time = TimerMedia.TimeStr;
-            if (TimerMedia.CountdownType == CountdownType.DOWN)
+            if (TimerMedia.CountdownType == CountdownType.COUNT_DOWN)
             {
                 {
                     DateStr = ResourceDictionaryManager.GetResource("TimerMedia_EndDate");
@@ -551,7 +551,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.TimerMedia
         /// </summary>
         private void OnLanguageChanged(object s, Config.LanguageType e)
         {
-            if (TimerMedia.CountdownType == CountdownType.DOWN)
+            if (TimerMedia.CountdownType == CountdownType.COUNT_DOWN)
             {
                 DateStr = ResourceDictionaryManager.GetResource("TimerMedia_EndDate");
                 TimeStr = ResourceDictionaryManager.GetResource("TimerMedia_EndTime");

@@ -72,7 +72,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Video
                 return;
             }
 
-            var window = new ReplaceWindow(MediaTypeEnum.Video, SelectWidget);
+            var window = new ReplaceWindow(MediaTypeEnum.VIDEO, SelectWidget);
             window.ShowDialog();
         }
 

@@ -9,11 +9,11 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
     /// </summary>
     public class EffectProperty
     {
-        private CopyOfScrollEffect _effects;
+        private ScrollEffect _effects;
         private bool _isShowInOneLine;
 
         [JsonProperty("effects")]
-        public CopyOfScrollEffect Effects
+        public ScrollEffect Effects
         {
             get { return _effects; }
             set

@@ -350,21 +350,21 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             {
                 switch (MediaInfo.TextInfo.Font.Style)
                 {
-                    case CustomFontStyle.Regular:
+                    case CustomFontStyle.NORMAL:
                         MediaInfo.IsBoldChecked = false;
                         MediaInfo.IsItalicChecked = false;
                         break;
-                    case CustomFontStyle.Bold:
+                    case CustomFontStyle.BOLD:
                         MediaInfo.IsBoldChecked = true;
                         MediaInfo.IsItalicChecked = false;
                         break;
-                    case CustomFontStyle.Italic:
+                    case CustomFontStyle.ITALIC:
                         MediaInfo.IsBoldChecked = false;
                         MediaInfo.IsItalicChecked = true;
                         break;
                     // Bold and Italic are flags; this case matches only the exact combination of
                     // both.
-                    case CustomFontStyle.Bold | CustomFontStyle.Italic:
+                    case CustomFontStyle.BOLD | CustomFontStyle.ITALIC:
                         MediaInfo.IsBoldChecked = true;
                         MediaInfo.IsItalicChecked = true;
                         break;
@@ -469,7 +469,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                 string suffixUnit = "°";
                 if (MediaInfo.IsShowUnit)
                 {
-                    suffixUnit = MediaInfo.TemperatureUnit == TemperatureUnit.F ? "℉" : "℃";
+                    suffixUnit = MediaInfo.TemperatureUnit == TemperatureUnit.Fahrenheit ? "℉" : "℃";
                     MediaInfo.Temperature = MediaInfo.Temperature.Replace("°", suffixUnit);
                     MediaInfo.CurTemperature = MediaInfo.CurTemperature.Replace("°", suffixUnit);
                 }
@@ -477,7 +477,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                 {
                     // Only the symbol of the current unit is replaced back, so text carrying the
                     // other unit's symbol is left unchanged.
-                    suffixUnit = MediaInfo.TemperatureUnit == TemperatureUnit.F ? "℉" : "℃";
+                    suffixUnit = MediaInfo.TemperatureUnit == TemperatureUnit.Fahrenheit ? "℉" : "℃";
                     MediaInfo.Temperature = MediaInfo.Temperature.Replace(suffixUnit, "°");
                     MediaInfo.CurTemperature = MediaInfo.CurTemperature.Replace(suffixUnit, "°");
                 }
@@ -526,22 +526,22 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             {
                 if (MediaInfo.IsBoldChecked)
                 {
-                    style = CustomFontStyle.Bold | CustomFontStyle.Italic;
+                    style = CustomFontStyle.BOLD | CustomFontStyle.ITALIC;
                 }
                 else
                 {
-                    style = CustomFontStyle.Italic;
+                    style = CustomFontStyle.ITALIC;
                 }
             }
             else
             {
                 if (MediaInfo.IsBoldChecked)
                 {
-                    style = CustomFontStyle.Bold;
+                    style = CustomFontStyle.BOLD;
                 }
                 else
                 {
-                    style = CustomFontStyle.Regular;
+                    style = CustomFontStyle.NORMAL;
                 }
             }
             return style;
@@ -686,7 +686,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             // For a static effect no scroll type is selected, so SelectedScrollType keeps its
             // previous value; if it is null, the IsScroll handler later picks the first list
             // entry.
-            if (MediaInfo.Effects.MoveType != MoveType.STATIC)
+            if (MediaInfo.Effects.MoveType != MoveType.NONE)
             {
                 SelectedScrollType = ScrollTypeList.FirstOrDefault(x => x.Svalue == MediaInfo.Effects.MoveType.ToString());
             }
@@ -712,7 +712,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
             SelectedBrush = ConvertHexToSolidColorBrush(MediaInfo.TextInfo.TextColor);
 
             // 静态和滚动,两个不能同时选中
-            IsStatic = MediaInfo.Effects.MoveType == MoveType.STATIC;
+            IsStatic = MediaInfo.Effects.MoveType == MoveType.NONE;
             IsScroll = !IsStatic;
 
             SetPreview();
@@ -782,7 +782,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                     var temperatureItem = DisplayItems.FirstOrDefault(r => (r.Key == "$c" || r.Key == "$t") && r.IsSelected == true);
                     if (temperatureItem != null && temperatureItem.UnitStr != null)
                     {
-                        MediaInfo.TemperatureUnit = (temperatureItem.UnitStr.Contains('℉') || temperatureItem.UnitStr.Contains('F')) ? TemperatureUnit.F : TemperatureUnit.C;
+                        MediaInfo.TemperatureUnit = (temperatureItem.UnitStr.Contains('℉') || temperatureItem.UnitStr.Contains('F')) ? TemperatureUnit.Fahrenheit : TemperatureUnit.Celsius;
                         MediaInfo.IsShowUnit = (temperatureItem.UnitStr.Contains('℉') || temperatureItem.UnitStr.Contains('℃'));
                     }
                     // The list is copied back into MediaInfo only after SetRegular has used it.
@@ -801,7 +801,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
 
                     if (IsStatic)
                     {
-                        MediaInfo.Effects.MoveType = MoveType.STATIC;
+                        MediaInfo.Effects.MoveType = MoveType.NONE;
                         SetFont(simpleWeatherWidgetPreview);
                     }
                     RaisePropertyChanged("IsDurationVisible");
@@ -973,7 +973,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
         private void SetDisplayList(object obj)
         {
             var environmentDataItems = MediaInfo == null ? null : Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(DisplayItems);
-            var environmentDataWindow = new EnvironMentEdit(environmentDataItems, MediaTypeEnum.Weather, true, IsJt);
+            var environmentDataWindow = new EnvironMentEdit(environmentDataItems, MediaTypeEnum.SIMPLE_WEATHER, true, IsJt);
             var dataContext = environmentDataWindow.DataContext as EnviromentDataViewModel;
             if (dataContext == null)
                 return;

@@ -19,11 +19,30 @@ public class UpgradeDeviceModel : ViewModelBase
     /// <param name="upgradePackageInfo">在线升级包信息，本地升级时为 null</param>
     public UpgradeDeviceModel(DeviceModel deviceModel, UpgradePackageInfo? upgradePackageInfo = null)
     {
-        DeviceModel = deviceModel;
+        _deviceModel = deviceModel;
         UpgradePackageInfo = upgradePackageInfo;
     }
 
-    public DeviceModel DeviceModel { get; }
+    private DeviceModel _deviceModel;
+
+    /// <summary>
+    /// 设备；设备信息刷新时整体替换，依赖它的显示属性随之通知
+    /// </summary>
+    public DeviceModel DeviceModel
+    {
+        get => _deviceModel;
+        set
+        {
+            if (SetProperty(ref _deviceModel, value))
+            {
+                RaisePropertyChanged(nameof(Status));
+                RaisePropertyChanged(nameof(ProductName));
+                RaisePropertyChanged(nameof(AliasName));
+                RaisePropertyChanged(nameof(TerminalMainVersion));
+                RaisePropertyChanged(nameof(SystemVersion));
+            }
+        }
+    }
 
     public UpgradePackageInfo? UpgradePackageInfo { get; }
 
@@ -34,7 +53,11 @@ public class UpgradeDeviceModel : ViewModelBase
 
     public string ProductName => DeviceModel.ProductName;
 
+    public string AliasName => DeviceModel.AliasName ?? string.Empty;
+
     public string? TerminalMainVersion => DeviceModel.Version?.TerminalMainVersion;
+
+    public string? SystemVersion => DeviceModel.Version?.SystemVersion;
 
     public UpgradeState UpgradeState
     {

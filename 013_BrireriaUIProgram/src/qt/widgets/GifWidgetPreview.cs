@@ -1,0 +1,22 @@
+// Stand-in for the native preview renderer (apppreviewcore.dll): this gif (shown by its thumbnail) widget preview keeps the
+// members the editor calls and draws nothing; it makes no native calls of its own.
+using Brireria.Core.Program.Model.Data;
+using Brireria.Core.Program.Models.Enums;
+
+namespace Brireria.UI.Program.qt.widgets;
+
+/// <summary>
+/// Preview of a gif (shown by its thumbnail) widget.
+/// </summary>
+public class GifWidgetPreview : PictureWidgetPreview
+{
+    public GifWidgetPreview(nint containerId, WidgetData widgetData, bool isCreate = true) : base(containerId, widgetData, isCreate)
+    {
+    }
+
+    /// <summary>The stand-in numbers its widget by the program core's media type.</summary>
+    protected override int GetWidgetType()
+    {
+        return (int)MediaTypeEnum.GIF;
+    }
+}

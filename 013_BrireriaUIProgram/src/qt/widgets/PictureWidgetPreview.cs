@@ -1,0 +1,42 @@
+// Stand-in for the native preview renderer (apppreviewcore.dll): this picture widget preview keeps the
+// members the editor calls and draws nothing; it makes no native calls of its own.
+using Brireria.Core.Program.Model.Data;
+using Brireria.Core.Program.Models.Enums;
+
+namespace Brireria.UI.Program.qt.widgets;
+
+/// <summary>
+/// Preview of a picture widget.
+/// </summary>
+public class PictureWidgetPreview : WidgetPreviewBase
+{
+    public PictureWidgetPreview(nint containerId, WidgetData widgetData, bool isCreate = true) : base(containerId, widgetData, isCreate)
+    {
+    }
+
+    /// <summary>The stand-in numbers its widget by the program core's media type.</summary>
+    protected override int GetWidgetType()
+    {
+        return (int)MediaTypeEnum.PICTURE;
+    }
+
+    public int SetWidgetSource(string path, bool aiGenerated)
+    {
+        return 0;
+    }
+
+    public int UpdateAspectRatioLock()
+    {
+        return 0;
+    }
+
+    public int SetWidgetEffectType(int type)
+    {
+        return 0;
+    }
+
+    public int SetWidgetEffectDuration(long duration)
+    {
+        return 0;
+    }
+}

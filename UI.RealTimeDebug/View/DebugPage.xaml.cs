@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using Brireria.UI.RealTimeDebug.ViewModel;
+
+namespace Brireria.UI.RealTimeDebug.View
+{
+    /// <summary>
+    /// The real-time debugging page of a terminal (/UI.RealTimeDebug;component/View/DebugPage.xaml).
+    /// The device page reuses it and reinitialises its view model on every visit.
+    /// </summary>
+    public partial class DebugPage : Page
+    {
+        public DebugPage()
+        {
+            InitializeComponent();
+            DataContext = new DebugPageViewMode();
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using Brireria.Bll.Device.Control;
+using Brireria.Bll.Device.QuickConfig;
+using Brireria.Bll.Device.QuickConfig.Batch;
+using Brireria.Bll.Device.QuickConfig.Models;
+using Brireria.Bll.Model.Device;
+using brireria.Core.Device.Control.Brightness.Model;
+using brireria.Core.Device.Model.Device;
+using TerminalStandIn;
+using static Brireria.Tests.Bll.DeviceControlTests;
+
+namespace Brireria.Tests.Bll;
+
+/// <summary>
+/// Quick config (Device/QuickConfig): export a terminal's settings, import them to one terminal
+/// and, through the batch executor, to several.
+/// </summary>
+[Collection("Terminal")]
+public class QuickConfigJobTests
+{
+    private static async Task SetBrightness(int ratio)
+    {
+        var set = await Call<BrightValue>(cb => BrightnessService.Instance.SetScreenBrightness(new BrightValue(ratio), cb));
+        Assert.True(set.IsSuccess, set.OriginalMessage);
+    }
+
+    private static async Task<float> ReadBrightness() =>
+        (await Call<BrightValue>(cb => BrightnessService.Instance.GetScreenBrightness(cb))).Data.Ratio;
+
+    private static async Task<(DeviceModel Device, string Backup)> ExportAtBrightness30(bool backupCapable = false)
+    {
+        var device = await LoggedInDevice();
+        if (backupCapable)
+        {
+            device.SFConfig = new SupportedFunctionConfig("1");
+            device.SFConfig.ConfigInfo.ConfigParam = new() { IsSupportBackAndRecover = true };
+        }
+        BrightnessService.Instance.SetDeviceModel(new TreeDeviceItemModel(device));
+        await SetBrightness(30);
+        QuickConfigService.Instance.EnsureHandlersRegistered(device);
+        var reported = new List<ConfigProgressInfo>();
+        var backup = await QuickConfigService.Instance.ExportAllAsync(device, new SyncProgress<ConfigProgressInfo>(reported.Add));
+        Assert.True(File.Exists(backup));
+        Assert.NotEmpty(reported);
+        await SetBrightness(90);
+        return (device, backup);
+    }
+
+    [Fact]
+    public async Task ExportThenImportToOneTerminal_RestoresTheExportedBrightness()
+    {
+        using var terminal = new TerminalServer().Start();
+        var (device, backup) = await ExportAtBrightness30();
+
+        var results = await QuickConfigService.Instance.ImportAllAsync(device, backup, ["screenState"]);
+
+        Assert.True(results.Single().IsSuccess, results.Single().ErrorMessage);
+        Assert.Equal(30f, await ReadBrightness());
+    }
+
+    [Fact]
+    public async Task BatchImport_EndsInSuccessForTheTerminal_AndPreChecksOutAnOfflineOne()
+    {
+        using var terminal = new TerminalServer().Start();
+        var (device, backup) = await ExportAtBrightness30(backupCapable: true);
+        var offline = new DeviceModel { Sn = "OFFLINE0000000002", Status = DeviceStatus.Offline };
+        using var workspace = await QuickConfigImportWorkspace.OpenAsync(backup);
+        var final = new Dictionary<string, BatchQuickConfigDeviceProgress>();
+
+        await new BatchQuickConfigImportExecutor().RunAsync(workspace, [device, offline], ["screenState"], new SemaphoreSlim(5),
+            p => { lock (final) final[p.Device.Sn] = p; }, _ => CancellationToken.None);
+
+        Assert.Equal(BatchQuickConfigDeviceTaskState.Success, final[device.Sn].State);
+        Assert.True(final[device.Sn].ImportResults!.Single().IsSuccess);
+        Assert.Equal(1, final[device.Sn].ProgressCurrent);
+        Assert.Equal(BatchQuickConfigDeviceTaskState.PreCheckFailed, final[offline.Sn].State);
+        Assert.Equal(30f, await ReadBrightness());
+    }
+
+    /// <summary>Reports on the caller's thread, unlike Progress&lt;T&gt;.</summary>
+    private sealed class SyncProgress<T>(Action<T> report) : IProgress<T>
+    {
+        public void Report(T value) => report(value);
+    }
+}

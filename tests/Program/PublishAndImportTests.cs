@@ -1,0 +1,132 @@
+using System.Text.Json.Nodes;
+using brireria.Core.Device.Model.Auth;
+using brireria.Core.Device.Model.Device;
+using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Model.Publish;
+using brireria.Core.Device.Protocol;
+using Brireria.Core.Program.Convert;
+using Brireria.Core.Program.Model.Data;
+using Brireria.Core.Program.Models.Enums;
+using Brireria.Core.Program.Models.JsonModel;
+using Brireria.Core.ProgramImport.Model;
+using Brireria.Core.ProgramImport.TaskImpl;
+using brireria.Core.Device;
+using Config;
+using Brireria.Tests.Base;
+using TerminalStandIn;
+using PublishCore = Brireria.Core.Program.Publish.Publish;
+
+namespace Brireria.Tests.Program;
+
+/// <summary>
+/// Publish and import against the terminal stand-in. The task executors first look the device up
+/// in DeviceManager, which needs WPF, so the tests enter at the step after that lookup.
+/// </summary>
+[Collection("Terminal")]
+public sealed class PublishAndImportTests : IDisposable
+{
+    static PublishAndImportTests() => _ = BaseTestFolders.Root;
+
+    private readonly TerminalServer _terminal = new TerminalServer().Start();
+
+    public void Dispose() => _terminal.Dispose();
+
+    private async Task<DeviceModel> LoggedInDevice()
+    {
+        var device = new DeviceModel { Sn = _terminal.State.Sn, IpAddress = "127.0.0.1", TerminalEntrancePortHttps = TerminalServer.DefaultHttpsPort, MaxWidth = 3840 };
+        var login = await GatewayProtocol.Instance.PostTask<LoginResponseData>(device, "/terminal/core/v1/login",
+            data: new LoginRequestData(device.Sn, "admin", _terminal.State.Password, 9, new brireria.Core.Device.Model.Publish.Source()));
+        device.Token = login.Data.token;
+        return device;
+    }
+
+    private static async Task<ResultData<string>> Publish(DeviceModel device, Planlist plan, List<DesUnit> media, programInfoData info)
+    {
+        var planFile = new ConvertToJsonFile { Sn = device.Sn }.WriteConvertProtocolToFile(plan);
+        var done = new TaskCompletionSource<ResultData<string>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Assert.True(PublishCore.PublishToDevice(device, planFile, plan, [], media, info, new CancellationTokenSource(), (_, _) => { }, r => done.TrySetResult(r)));
+        return await done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    private JsonObject PublishedProgram(string name) => _terminal.State.Programs.Single(p => p["name"]?.ToString() == name);
+
+    [Fact]
+    public async Task PlaylistIsPublishedWithItsMediaAndKeptByTheTerminal()
+    {
+        var device = await LoggedInDevice();
+        var program = ProgramSamples.Program("publish", ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
+        var media = new List<DesUnit>();
+        var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(program, device, ref media);
+
+        var result = await Publish(device, plan, media, new programInfoData { uuid = program.Uuid, programName = program.Name, isSchedule = false });
+
+        Assert.Equal(0, result.Code);
+        var published = PublishedProgram("publish");
+        var folder = published["uploadUrl"]!.ToString();
+        Assert.Contains(folder + "/playlist0.json", _terminal.State.FilePaths);
+        Assert.Contains(_terminal.State.FilePaths, p => p.EndsWith("/" + media.Single().Md5 + ".png"));
+        Assert.False((bool)published["programBaseInfo"]!["isSchedule"]!);
+    }
+
+    [Fact]
+    public async Task ScheduleIsPublishedWithBothProgramsAsOneScheduleEntry()
+    {
+        var device = await LoggedInDevice();
+        var morning = ProgramSamples.Program("morning", ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
+        var evening = ProgramSamples.Program("evening", ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
+        var schedule = new ScheduleData { Name = "day" };
+        schedule.RelationList.Add(new Schedule2Playlist { PlaylistUuid = morning.Uuid, ConstraintName = "am", ConstraintPriority = 10, ConstraintCron = "0 0 8 ? * 1", ConstraintStartTime = "2025-01-01T00:00:00Z+08:00", ConstraintEndTime = "2030-01-01T00:00:00Z+08:00" });
+        schedule.RelationList.Add(new Schedule2Playlist { PlaylistUuid = evening.Uuid, ConstraintName = "pm", ConstraintPriority = 20, ConstraintCron = "0 0 18 ? * 1", ConstraintStartTime = "2025-01-01T00:00:00Z+08:00", ConstraintEndTime = "2030-01-01T00:00:00Z+08:00" });
+        var media = new List<DesUnit>();
+        var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(schedule, device, [morning, evening], ref media);
+
+        var result = await Publish(device, plan, media, new programInfoData { uuid = schedule.Uuid.ToString(), programName = schedule.Name, isSchedule = true });
+
+        Assert.Equal(0, result.Code);
+        var folder = PublishedProgram("day")["uploadUrl"]!.ToString();
+        Assert.Contains(folder + "/playlist1.json", _terminal.State.FilePaths);
+        Assert.Contains(_terminal.State.FilePaths, p => p.StartsWith(folder + "/schedule_constraint"));
+        Assert.True((bool)PublishedProgram("day")["programBaseInfo"]!["isSchedule"]!);
+    }
+
+    private static List<(ProgramImportFromDeviceTaskStatus Status, ProgramImportFromDeviceFailCode Fail)> Import(DeviceModel device, ProgramImportFromDeviceTask task)
+    {
+        var reports = new List<(ProgramImportFromDeviceTaskStatus, ProgramImportFromDeviceFailCode)>();
+        Action<ProgramImportFromDeviceTaskStatus, int, ProgramImportFromDeviceFailCode> report = (status, _, fail) => reports.Add((status, fail));
+        typeof(ImportFromDeviceTaskExecutor).GetMethod("DownloadProgram", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .Invoke(new ImportFromDeviceTaskExecutor(), [new DeviceControlRepositories(device).DeviceProgramRepository, device, task, report]);
+        return reports;
+    }
+
+    [Fact]
+    public async Task ProgramIsImportedFromTheTerminal_AndAMediaFileItLostIsReportedAsAFailedDownload()
+    {
+        var device = await LoggedInDevice();
+        // Published from a picture that this computer no longer has, named by its md5 as the editor names it.
+        var source = Path.Combine(BaseTestFolders.Root, "import-picture.png");
+        File.WriteAllBytes(source, [0x89, 0x50, 0x4E, 0x47, 7, 7, 7]);
+        var picture = ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000);
+        picture.OriginalDataSource = source;
+        picture.DataSource = Brireria.Base.Utils.Helper.FileManager.GetMD5WithFilePath(source) + ".png";
+        var program = ProgramSamples.Program("import", ProgramSamples.Page("TIMES", 1, picture));
+        var media = new List<DesUnit>();
+        var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(program, device, ref media);
+        Assert.Equal(0, (await Publish(device, plan, media, new programInfoData { uuid = program.Uuid, programName = program.Name })).Code);
+        var id = PublishedProgram("import")["identifier"]!.ToString();
+        var fileName = picture.DataSource;
+        File.Delete(source);
+
+        var imported = new ProgramImportFromDeviceTask(device.Sn, "import-1", new PlayListData { Name = "import" }, id);
+        Assert.Equal((ProgramImportFromDeviceTaskStatus.ImportSuccess, ProgramImportFromDeviceFailCode.None), Import(device, imported).Last());
+        var widget = imported.ProgramListData.SceneItems.Single().Page.WidgetContainers.Single().Contents.Widgets.Single();
+        Assert.Equal((fileName, 5000L), (widget.DataSource, widget.Duration));
+        Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 7, 7, 7 }, File.ReadAllBytes(CommonFolderHelper.GetMediaPath(fileName)));
+
+        Assert.True(_terminal.State.DeleteFile("/sdcard/program/media/" + fileName));
+        File.Delete(CommonFolderHelper.GetMediaPath(fileName));
+        var failed = new ProgramImportFromDeviceTask(device.Sn, "import-2", new PlayListData { Name = "import" }, id);
+        Assert.Equal((ProgramImportFromDeviceTaskStatus.ImportFailed, ProgramImportFromDeviceFailCode.DownloadMediaFail), Import(device, failed).Last());
+        Assert.Equal((ProgramImportFromDeviceTaskStatus.ImportFailed, ProgramImportFromDeviceFailCode.GetProgramFail),
+            Import(device, new ProgramImportFromDeviceTask(device.Sn, "import-3", new PlayListData(), "no-such-program")).Single());
+    }
+}

@@ -21,6 +21,11 @@ namespace Config
         public static string ServiceNodesUrl => Rebase("http://care.service.example/api/service/nodes");
 
         /// <summary>
+        /// 云端接收卡配置文件（单元板规格）目录
+        /// </summary>
+        public static string ScanBoardCloudFileUrl => Rebase("https://download.cloud.example/api_host/rcfgx.json");
+
+        /// <summary>
         /// 测试节点的请求地址
         /// </summary>
         private const string _serverTestNodesUrl = "https://download.cloud.example/api_host/nodes_test.json";

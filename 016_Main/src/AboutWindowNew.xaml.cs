@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
-using Bll;
 using Config;
 using Newtonsoft.Json.Linq;
 using Brireria.Base.Log;

@@ -335,9 +335,9 @@ namespace Main
                 {
                     // 获取当前设备列表并分类，提取设备名称和 SN，构建 JSON 字符串
                     var allModels = DeviceManager.Instance.QueryDeviceModels(d => true)?.ToList() ?? new List<DeviceModel>();
-                    // Mirror-connected devices count as online; devices in any other status appear
+                    // Devices online with or without login count as online; devices in any other status appear
                     // in neither list.
-                    var onlineDevices = allModels.Where(d => d.Status == DeviceStatus.Online || d.Status == DeviceStatus.MirrorConnected).ToList();
+                    var onlineDevices = allModels.Where(d => d.Status == DeviceStatus.OnlineLogged || d.Status == DeviceStatus.OnlineNotLogged).ToList();
                     var offlineDevices = allModels.Where(d => d.Status == DeviceStatus.Offline).ToList();
 
                     // 从设备模型中提取名称和 SN，构建字典列表
@@ -347,9 +347,9 @@ namespace Main
                     var offlineDeviceList = offlineDevices.Select(d => new { name = d.ProductName ?? "", sn = d.Sn ?? "" }).ToList();
                     var offlineDeviceListJson = JsonConvert.SerializeObject(offlineDeviceList);
 
-                    // 跟踪 ConnectList 事件（操作类型为 Create）
+                    // 跟踪 ConnectList 事件（操作类型为 DeviceStatusReport）
                     TrackingPointManager.Instance.TryTrackConnectList(
-                        ConnectListOperationType.Create,
+                        ConnectListOperationType.DeviceStatusReport,
                         () => TrackingPointBuilder.BuildConnectListProperties(onlineDeviceListJson, offlineDeviceListJson));
                 });
 

@@ -8,10 +8,7 @@ using Brireria.Base.TrackingPoint.Helper;
 using Brireria.Base.Utils.Helper.Window;
 using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Utils.Helper;
-using Brireria.Base.Utils.Enum;
-using Brireria.Base.Utils.Helper.ResourceDictionary;
 using Brireria.Base.Uitls.Models;
-using Brireria.Bll.Device.Common.Helper;
 using Brireria.Bll.Device.Maintenance;
 using Brireria.Core.Program.Helper;
 using Brireria.UI.Cloud.AIAgent;
@@ -19,7 +16,6 @@ using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Component.Windows;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.Helper;
-using Brireria.UI.Common.Resources.ResourceDictionary;
 using Brireria.UI.Common.View;
 using Brireria.UI.Device.ViewModel;
 using Brireria.UI.Program.Helper;
@@ -870,7 +866,7 @@ namespace Main
         private void TopMenuItem_Click_1(object sender, RoutedEventArgs e)
         {
             // 记录关于我们按钮点击事件
-            TrackingPointManager.Instance.TryTrackSettings(SettingsOperationType.OpenAboutUs, () =>
+            TrackingPointManager.Instance.TryTrackSettings(SettingsOperationType.AboutUs, () =>
             {
                 return TrackingPointBuilder.BuildAboutUsProperties();
             });

@@ -21,6 +21,7 @@ using brireria.Core.Device.Model.Protocol;
 using brireria.Core.Device.Protocol;
 using brireria.Core.Program.Protocol;
 using Brireria.Base.DB;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Log;
 using Brireria.Base.TrackingPoint;
 using Brireria.Base.TrackingPoint.Helper;
@@ -453,7 +454,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                 NLogHelper.LogInfo(LogModuleType.ViPlexLinkLogin,"Token 登录成功");
                 // The tracking call is fire-and-forget and is not awaited, so a slow tracking
                 // request does not delay the login result shown to the user.
-                _ = TrackingPointManager.Instance.TrackCloudLoginSuccessAsync(CloudLoginServiceType.Cloud,
+                TrackingPointManager.Instance.TrackCloudLoginSuccessAsync(CloudLoginServiceType.CloudLoginSuccess,
                     new BaseTrackingProperties { DistinctId = CommonAppConfig.CloudUserInfo?.DistinctId });
             }
             else
@@ -792,24 +793,24 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
 
         switch (mediaTypeEnum)
         {
-            case MediaTypeEnum.Picture:
-            case MediaTypeEnum.Gif:
-            case MediaTypeEnum.Video:
+            case MediaTypeEnum.PICTURE:
+            case MediaTypeEnum.GIF:
+            case MediaTypeEnum.VIDEO:
                 // The thumbnail is named after the source file without its extension, e.g.
                 // "D:\\m\\clip.mp4" gives "clip.jpg" in the media thumbnail folder.
                 var fileName = Path.GetFileNameWithoutExtension(oldDbWidgetData.DataSource);
                 oldDbWidgetData.ShowPic = CommonFolderHelper.GetMediasThumbnailPath($"{fileName}.jpg");
                 break;
-            case MediaTypeEnum.RealTimeMonitor:
+            case MediaTypeEnum.RT_MEDIA:
                 // GetMetadata is called for its effect of turning the stored metadata into the
                 // typed object; the return value is not used.
                 oldDbWidgetData.GetMetadata<RealTimeMediaInfo>();
                 break;
-            case MediaTypeEnum.Weather:
+            case MediaTypeEnum.SIMPLE_WEATHER:
                 oldDbWidgetData.GetMetadata<WeatherMediaInfo>();
                 break;
           
-            case MediaTypeEnum.RichText:
+            case MediaTypeEnum.RICH_TEXT:
                 var richTextInfo = oldDbWidgetData.GetMetadata<RichTextInfo>()!;
                 if (richTextInfo != null)
                 {
@@ -838,7 +839,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                     }
                 }
                 break;
-            case MediaTypeEnum.Office:
+            case MediaTypeEnum.OfficeControl:
                 oldDbWidgetData.GetMetadata<OfficeData>();
                 var officeData = oldDbWidgetData.Metadata as OfficeData;
                 if (officeData != null)
@@ -850,31 +851,25 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                     oldDbWidgetData.ShowPic = officeData.GetShowPic();
                 }
                 break;
-            case MediaTypeEnum.ColorfulText:
+            case MediaTypeEnum.COLORFUL_TEXT:
                 oldDbWidgetData.GetMetadata<ColorfulTextMediaInfo>();
                 break;
-            case MediaTypeEnum.AnalogClock2:
-                oldDbWidgetData.GetMetadata<AnalogClock>();
-                break;
-            case MediaTypeEnum.StreamMedia:
+            case MediaTypeEnum.STREAM_MEDIA:
                 oldDbWidgetData.GetMetadata<SteamMediaData>();
                 break;
-            case MediaTypeEnum.RSS:
-                oldDbWidgetData.GetMetadata<RssMediaInfo>();
-                break;
-            case MediaTypeEnum.Table:
+            case MediaTypeEnum.TABLE:
                 oldDbWidgetData.GetMetadata<TableInfo>();
                 break;
-            case MediaTypeEnum.DateBaseWidget:
+            case MediaTypeEnum.DATABASE:
                 oldDbWidgetData.GetMetadata<DataBaseInfos>();
                 break;
-            case MediaTypeEnum.AutoAnalogClock:
+            case MediaTypeEnum.ANALOG_CLOCK:
                 oldDbWidgetData.GetMetadata<AnalogClock>();
                 break;
-            case MediaTypeEnum.DigitalClock:
+            case MediaTypeEnum.DIGITAL_CLOCK:
                 oldDbWidgetData.GetMetadata<DigitalClock>();
                 break;
-            case MediaTypeEnum.TimerMedia:
+            case MediaTypeEnum.COUNT_TIMER:
                 oldDbWidgetData.GetMetadata<TimerMedia>();
                 var timerMedia = oldDbWidgetData.Metadata as TimerMedia;
                 if (timerMedia != null)
@@ -900,7 +895,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         {
             Url = url,
             Md5 = dataSource,
-            Type = MediaTypeEnum.Video.ToString()
+            Type = MediaTypeEnum.VIDEO.ToString()
         });
     }
 
@@ -915,17 +910,17 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         switch (mediaTypeEnum)
         {
             //图片迁移老版本素材存储地址为网络服务器地址
-            case MediaTypeEnum.Picture:
+            case MediaTypeEnum.PICTURE:
                 if (FileHelper.IsNetworkPath(oldDbWidgetData.OriginalDataSource)) return false;
                 break;
-            case MediaTypeEnum.Video:
+            case MediaTypeEnum.VIDEO:
                 if (FileHelper.IsNetworkPath(oldDbWidgetData.OriginalDataSource)) return false;
                 // Video and GIF metadata are converted here, before migration, because SetMetadata
                 // has no case for these types.
                 oldDbWidgetData.GetMetadata<VideoMediaData>();
 
                 break;
-            case MediaTypeEnum.Gif:
+            case MediaTypeEnum.GIF:
                 if (FileHelper.IsNetworkPath(oldDbWidgetData.OriginalDataSource)) return false;
                 oldDbWidgetData.GetMetadata<GifMetadata>();
 
@@ -962,19 +957,19 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         var sn = selectedDevice?.Sn ?? string.Empty;
         var terminalType = selectedDevice == null
             ? string.Empty
-            : selectedDevice.DeviceType == DeviceType.Controller
-                ? OperationTypeConverter.ToTerminalTypeString(TerminalType.Controller)
-                : OperationTypeConverter.ToTerminalTypeString(TerminalType.Terminal);
+            : selectedDevice.DeviceType == DeviceType.VirtualDevice
+                ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer)
+                : OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer);
         var modelId = selectedDevice?.ModelId.ToString() ?? string.Empty;
-        TrackingPointManager.Instance.TryTrackTerminalControl(TerminalControlOperationType.ClickDebug, () =>
+        TrackingPointManager.Instance.TryTrackTerminalControl(TerminalControlOperationType.DeveloperOptions, () =>
             TrackingPointBuilder.BuildTerminalControlProperties(
-                TerminalControlOperationType.ClickDebug,
-                pageName: ControlPageName.General,
+                TerminalControlOperationType.DeveloperOptions,
+                pageName: ControlPageName.DeviceControl,
                 terminalType: terminalType,
                 sn: sn,
-                ifCommunication: true,
-                status: string.Empty,
-                errorType: string.Empty,
+                success: true,
+                value: string.Empty,
+                reason: string.Empty,
                 modelId: modelId));
     }
 
@@ -1271,7 +1266,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
             MessageCenter.Instance.Subscribe("DeviceStatusChanged" + device1.DeviceModel.Sn, OnDeviceStatusChanged);
             // The advanced menus appear only for an online terminal whose SF config enables
             // Monitoring_Control. Controllers, offline devices and missing configs hide all three.
-            if (device1.DeviceModel != null && device1.DeviceModel.DeviceType == DeviceType.Terminal && device1.DeviceModel.Status == DeviceStatus.Online && device1.DeviceModel!.SFConfig != null &&
+            if (device1.DeviceModel != null && device1.DeviceModel.DeviceType == DeviceType.Terminal && device1.DeviceModel.Status == DeviceStatus.OnlineLogged && device1.DeviceModel!.SFConfig != null &&
                 device1.DeviceModel!.SFConfig.ConfigInfo.Traffic.Monitoring_Control)
             {
                 IsSupportEncryption = true;
@@ -1306,7 +1301,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         if (oldDeviceTreeItemModel is TreeDeviceItemModel device)
         {
             NLogHelper.LogDebug("设备状态改变,设置加密、SDK、切换协议菜单可见性");
-            if (device.DeviceModel!=null && device.DeviceModel.DeviceType == DeviceType.Terminal && device.DeviceModel.Status == DeviceStatus.Online && device.DeviceModel!.SFConfig != null &&
+            if (device.DeviceModel!=null && device.DeviceModel.DeviceType == DeviceType.Terminal && device.DeviceModel.Status == DeviceStatus.OnlineLogged && device.DeviceModel!.SFConfig != null &&
                 device.DeviceModel!.SFConfig.ConfigInfo.Traffic.Monitoring_Control)
             {
                 IsSupportEncryption = true;
@@ -1458,7 +1453,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         // This shares the field with ShowUpdateDialog, so a manual check cannot open over an
         // automatic dialog, and the reverse holds too.
         if (_checkUpdateWindow != null) return;
-        TrackingPointManager.Instance.TryTrackSettings(SettingsOperationType.CheckForUpdates, () => TrackingPointBuilder.BuildCheckUpdateProperties());
+        TrackingPointManager.Instance.TryTrackSettings(SettingsOperationType.CheckUpdate, () => TrackingPointBuilder.BuildCheckUpdateProperties());
         _checkUpdateWindow = new CheckUpdateWindow();
         _checkUpdateWindow.ShowDialog();
         _checkUpdateWindow = null;

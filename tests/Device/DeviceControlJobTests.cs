@@ -16,6 +16,9 @@ using Brireria.Core.Device.Control.DisplayControl.Model;
 using Brireria.Core.Device.Control.ExternalDevice.Model;
 using Brireria.Core.Device.Control.NetWork.model;
 using Brireria.Core.Device.Control.Power.Model;
+using Brireria.Core.Device.Control.TimeManager.Model;
+using Brireria.Core.Device.Control.Upgrade.Online;
+using Brireria.Core.Device.Model.Upgrade;
 using Brireria.Core.Device.Control.ScreenConfig.Model;
 using Brireria.Core.Device.Control.ServerConfig;
 using Brireria.Core.Device.Control.ServerConfig.Model;
@@ -28,6 +31,9 @@ using TerminalStandIn;
 using FileInfo = brireria.Core.Device.Model.Publish.FileInfo;
 using ScreenInfo = Brireria.Core.Device.Control.ScreenConfig.Model.ScreenInfo;
 using Source = brireria.Core.Device.Model.Publish.Source;
+using RebootData = brireria.Core.Device.Control.Reboot.Model.RebootData;
+using RebootCondition = brireria.Core.Device.Control.Reboot.Model.Condition;
+using ExecutionTypeEnum = brireria.Core.Device.Control.Reboot.Model.ExecutionTypeEnum;
 
 namespace Brireria.Tests.Device;
 
@@ -69,6 +75,42 @@ public sealed class DeviceControlJobTests : IDisposable
         Assert.True(set.IsSuccess);
         var relays = await Call<ResultData<RelayPowerInfo>>(power.GetRelayPowerInfo);
         Assert.Equal(0, relays.Data.RelayStatus.Single(r => r.PowerIndex == 0).Status);
+    }
+
+    [Fact]
+    public async Task TimedReboot_IsKeptAsThePolicyWithoutRebooting_AndTheNtpTimeSourceIsReadBack()
+    {
+        var repositories = new DeviceControlRepositories(await LoggedIn());
+        var reboot = repositories.RebootRepository!;
+        var reboots = _terminal.State.RebootCount;
+        var timed = new RebootData { ExecutionType = ExecutionTypeEnum.Def.ToString().ToUpper() };
+        timed.Conditions.Add(new RebootCondition { Cron = ["0 0 3 ? * 1,2,3,4,5,6,7"], Enable = true });
+        Assert.True((await Call<ResultData<RebootData>>(a => reboot.SetRebootSolution(timed, a))).IsSuccess);
+        Assert.Equal("0 0 3 ? * 1,2,3,4,5,6,7", (await Call<ResultData<RebootData>>(reboot.GetRebootSolution)).Data.Conditions.Single().Cron.Single());
+        Assert.Equal(reboots, _terminal.State.RebootCount);
+
+        var time = repositories.TimeMageManagerRepository!;
+        var ntp = new CorrectTimeConfig { Enabled = true, Ntp = new Ntp { Enable = true, Server = "127.0.0.1" } };
+        Assert.True((await Call<ResultData<object>>(a => time.SetCorrectTimeConfig(ntp, a))).IsSuccess);
+        var read = (await Call<ResultData<CorrectTimeConfig>>(time.GetCorrectTimeInfo)).Data;
+        Assert.Equal((true, "127.0.0.1"), (read.Enabled, read.Ntp.Server));
+    }
+
+    [Fact]
+    public async Task OnlineUpgrade_WithoutAPackageIsRefused_AndAFoundPackageIsInstalled()
+    {
+        var device = await LoggedIn();
+        device.SFConfig = new SupportedFunctionConfig("1");
+        device.SFConfig.ConfigInfo.UpgradeForOta = true;
+        var ota = (IOtaUpgradeRespository)new DeviceControlRepositories(device).OtaUpgradeRespository!;
+        Assert.False((await Call<ResultData<VersionResult>>(ota.DetectVersion)).IsSuccess);
+
+        _terminal.State.OtaPackage = new JsonObject { ["version"] = "V5.1.0", ["url"] = "http://127.0.0.1:1/ota.zip", ["size"] = 1024 };
+        var found = (await Call<ResultData<VersionResult>>(ota.DetectVersion)).Data;
+        Assert.Equal("V5.1.0", found.Version);
+        Assert.True((await Call<ResultData<SendOtaUpgradeResult>>(a => ota.SendOtaUpgrade(found.Url, a))).IsSuccess);
+        for (var i = 0; i < 100 && (await Call<ResultData<OtaUpgradeState>>(ota.GetUpgradeState)).Data.Stage != 3; i++) await Task.Delay(100);
+        Assert.Equal("V5.1.0", _terminal.State.SystemVersion);
     }
 
     [Fact]

@@ -90,6 +90,9 @@ public static class OperationTypeConverter
         TerminalControlOperationType.ClickRuntimeRecord => "点击运行记录",
         TerminalControlOperationType.ClickVideoSource => "点击视频源",
         TerminalControlOperationType.ClickPowerManagement => "点击电源管理",
+        TerminalControlOperationType.ClickIntoTerminalPage => "点击进入终端页面",
+        TerminalControlOperationType.ClickSystemSetting => "点击系统设置",
+        TerminalControlOperationType.ClickQuickConfig => "点击快速配置",
         _ => operationType.ToString()
     };
 
@@ -243,6 +246,9 @@ public static class OperationTypeConverter
         MediaTypeManagerOperationType.DeletePage => "删除页面",
         MediaTypeManagerOperationType.SwitchPage => "切换页面",
         MediaTypeManagerOperationType.CopyPage => "复制页面",
+        MediaTypeManagerOperationType.AdjustPageDuration => "调整页面时长",
+        MediaTypeManagerOperationType.ApplyDurationToAll => "时长应用到全部页面",
+        MediaTypeManagerOperationType.RenamePage => "重命名页面",
         _ => operationType.ToString()
     };
 

@@ -25,6 +25,13 @@ namespace Brireria.Bll.Device
         private readonly DeviceModel _deviceModel;
         private readonly INetWorkRepository _netWorkRepository;
         private readonly ITimeMageManagerRepository _timeManagerRepository;
+        /// <summary>
+        /// 不绑定设备：只用本地数据库与云端的服务器列表（群组页面）
+        /// </summary>
+        public TimeManagerService() : this(null)
+        {
+        }
+
         public TimeManagerService(DeviceModel deviceModel)
         {
             _deviceModel = deviceModel;

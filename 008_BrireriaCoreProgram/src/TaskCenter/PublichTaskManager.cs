@@ -1,5 +1,8 @@
+using System.Linq;
 using System.Threading;
+using Base.MessageCenter;
 using Brireria.Core.Program.Publish;
+using Config;
 
 namespace Brireria.Core.TaskCenter;
 
@@ -17,6 +20,29 @@ public class PublichTaskManager : TaskManagerBase
     {
         AddTaskExecutor(TaskType.publishCustomProgram, new PublishPlayListExecutor());
         AddTaskExecutor(TaskType.publishSchedule, new PublishScheduleTaskExecutor());
+        TaskStatusChanged += (_, e) => PublishStatus(e.Task);
+    }
+
+    /// <summary>
+    /// Announces a status change to the views: the task itself, then the progress of all tasks
+    /// with its name. Statuses from Complete on are final.
+    /// </summary>
+    private void PublishStatus(TaskMetadata task)
+    {
+        MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.TASK_CENTER_TASK_STATUS_CHANGED, task));
+        var group = GetAllTasks().Where(t => t.TaskName == task.TaskName).ToList();
+        if (group.Count == 0)
+        {
+            return;
+        }
+        var finished = group.Count(t => t.TaskStatus >= CustomTaskStatus.Complete);
+        MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.TASK_CENTER_TASK_GROUP_PROGRESS_CHANGED, new TaskGroupProgressInfo
+        {
+            TaskName = task.TaskName,
+            TaskCount = group.Count,
+            CompletedCount = finished,
+            TotalProgress = (int)group.Average(t => t.TaskStatus >= CustomTaskStatus.Complete ? 100 : t.Progress)
+        }));
     }
 
     public static PublichTaskManager GetInstance() => Instance;

@@ -101,6 +101,36 @@ namespace Brireria.UI.Common.ViewModel
             }
         }
 
+        /// <summary>
+        /// 作为独立工具窗口显示：不挂所有者（可被主窗口盖住、单独最小化），在任务栏显示，可调整大小，
+        /// 不透明背景；首次显示时以 owner（无则主窗口）为参照居中，未设尺寸时取其三分之二。
+        /// </summary>
+        public void ApplyIndependentWindowSettings(Window? owner)
+        {
+            Owner = null;
+            ShowInTaskbar = true;
+            ResizeMode = ResizeMode.CanResizeWithGrip;
+            Background = SystemColors.WindowBrush;
+
+            var anchor = owner ?? Application.Current?.MainWindow;
+            if (anchor == null || anchor == this || !anchor.IsLoaded || anchor.WindowState == WindowState.Minimized)
+            {
+                WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                return;
+            }
+
+            if (double.IsNaN(Width)) Width = Math.Max(MinWidth, anchor.ActualWidth * 2 / 3);
+            if (double.IsNaN(Height)) Height = Math.Max(MinHeight, anchor.ActualHeight * 2 / 3);
+
+            // A maximized anchor reports Left/Top of its restored bounds, so the work area is the reference then.
+            var bounds = anchor.WindowState == WindowState.Maximized
+                ? SystemParameters.WorkArea
+                : new Rect(anchor.Left, anchor.Top, anchor.ActualWidth, anchor.ActualHeight);
+            WindowStartupLocation = WindowStartupLocation.Manual;
+            Left = bounds.Left + (bounds.Width - Width) / 2;
+            Top = bounds.Top + (bounds.Height - Height) / 2;
+        }
+
         protected void HandleMinimizeClick()
         {
             WindowState = WindowState.Minimized;

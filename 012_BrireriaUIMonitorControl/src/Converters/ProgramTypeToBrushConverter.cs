@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace Brireria.UI.MonitorControl.Converters
 {
     /// <summary>
-    /// Picks the thumbnail background brush: Jingmu programs get their own brush, every other
+    /// Picks the thumbnail background brush: JT programs get their own brush, every other
     /// ProgramType gets the default one.
     /// </summary>
     public class ProgramTypeToBrushConverter : IValueConverter
@@ -17,7 +17,7 @@ namespace Brireria.UI.MonitorControl.Converters
             Brush? brush = null;
             if (value is ProgramType pt)
             {
-                brush = pt== ProgramType.Jingmu? ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("ProgramThumbBgJt"): ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("ProgramThumbBg");
+                brush = pt== ProgramType.JtProgram? ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("ProgramThumbBgJt"): ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("ProgramThumbBg");
             }
             // Null when the value is not a ProgramType, leaving the brush unset.
             return brush;

@@ -12,8 +12,8 @@ namespace Brireria.UI.MonitorControl.Helper;
 ///  MonitorControl 设备控制埋点
 /// 
 ///  终端类型取值：
-/// - <see cref="brireria.Core.Device.Model.Device.DeviceType.DT_JSYD"/> → <see cref="TerminalType.QingSeLiXian"/>
-/// - 其余设备类型 → <see cref="TerminalType.EquipmentControl"/>
+/// - <see cref="brireria.Core.Device.Model.Device.DeviceType.VirtualDevice"/> → <see cref="TerminalType.VirtualPlayer"/>
+/// - 其余设备类型 → <see cref="TerminalType.Tplayer"/>
 /// </summary>
 public static class MonitorControlTrackingUtil
 {
@@ -23,7 +23,7 @@ public static class MonitorControlTrackingUtil
     public const int DeviceLogAlarmTabIndex = 0;
     /// <summary>
     /// Tab order the log export relies on: ResolveExportDeviceLogOperationType maps only index 0 to
-    /// alarm logs, and every other index, not just 1, maps to operation-log query.
+    /// alarm logs, and every other index, not just 1, maps to the runtime-record export.
     /// </summary>
     public const int DeviceLogOperationTabIndex = 1;
 
@@ -45,10 +45,10 @@ public static class MonitorControlTrackingUtil
             return new TerminalControlDeviceContext(string.Empty, string.Empty, string.Empty);
         }
 
-        // DT_JSYD → QingSeLiXian；其余 → EquipmentControl
-        var terminalType = device.DeviceType == brireria.Core.Device.Model.Device.DeviceType.DT_JSYD
-            ? OperationTypeConverter.ToTerminalTypeString(TerminalType.QingSeLiXian)
-            : OperationTypeConverter.ToTerminalTypeString(TerminalType.EquipmentControl);
+        // VirtualDevice → VirtualPlayer；其余 → Tplayer
+        var terminalType = device.DeviceType == brireria.Core.Device.Model.Device.DeviceType.VirtualDevice
+            ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer)
+            : OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer);
 
         // ModelId is stored as text. A device with no Sn reports an empty device id here, but
         // ToContexts and TrackOperationResult drop such devices before calling this.
@@ -85,9 +85,9 @@ public static class MonitorControlTrackingUtil
     {
         { GroupMonitorHomeSettingDetailsViewType.GroupScreenState, TerminalControlOperationType.ClickIntoTerminalPage },
         { GroupMonitorHomeSettingDetailsViewType.GroupPictureAndSound, TerminalControlOperationType.ClickIntoTerminalPage },
-        { GroupMonitorHomeSettingDetailsViewType.GroupPowerControl, TerminalControlOperationType.TimingShutDown },
-        { GroupMonitorHomeSettingDetailsViewType.GroupClearStore, TerminalControlOperationType.CleanTerminal },
-        { GroupMonitorHomeSettingDetailsViewType.GroupDeviceOperationLog, TerminalControlOperationType.DeviceOperatingRecord },
+        { GroupMonitorHomeSettingDetailsViewType.GroupPowerControl, TerminalControlOperationType.ClickPowerManagement },
+        { GroupMonitorHomeSettingDetailsViewType.GroupClearStore, TerminalControlOperationType.ClickClearStorage },
+        { GroupMonitorHomeSettingDetailsViewType.GroupDeviceOperationLog, TerminalControlOperationType.ClickRuntimeRecord },
     };
 
     /// <summary>
@@ -125,7 +125,7 @@ public static class MonitorControlTrackingUtil
         if (device == null) return;
         var ctx = ToContext(device);
         var value = JsonConvert.SerializeObject(new { value = brightness });
-        TerminalControlTrackingHelper.Track(TerminalControlOperationType.TerminalBrightnessAdjust, pageName, ctx.TerminalType, ctx.Sn, success,value, reason, ctx.ModelId);
+        TerminalControlTrackingHelper.Track(TerminalControlOperationType.Brightness, pageName, ctx.TerminalType, ctx.Sn, success,value, reason, ctx.ModelId);
     }
 
     /// <summary>
@@ -137,26 +137,26 @@ public static class MonitorControlTrackingUtil
         if (device == null) return;
         var ctx = ToContext(device);
         var value = JsonConvert.SerializeObject(new { value = volume });
-        TerminalControlTrackingHelper.Track(TerminalControlOperationType.TerminalVolumeAdjust, pageName, ctx.TerminalType, ctx.Sn, success,value, reason, ctx.ModelId);
+        TerminalControlTrackingHelper.Track(TerminalControlOperationType.Volume, pageName, ctx.TerminalType, ctx.Sn, success,value, reason, ctx.ModelId);
     }
 
     public static void TrackReboot(ControlPageName pageName, brireria.Core.Device.Model.Device.DeviceModel? device, bool success, string reason = "")
     {
-        TrackOperationResult(TerminalControlOperationType.Restart, pageName, device, success, string.Empty, reason);
+        TrackOperationResult(TerminalControlOperationType.Reboot, pageName, device, success, string.Empty, reason);
     }
 
     public static void TrackColorTemperature(ControlPageName pageName, brireria.Core.Device.Model.Device.DeviceModel? device, int colorTemperatureKelvin, bool success, string reason = "")
     {
         var value = JsonConvert.SerializeObject(new { value = colorTemperatureKelvin });
-        TrackOperationResult(TerminalControlOperationType.TerminalUnifiedColorTemperature, pageName, device, success, value, reason);
+        TrackOperationResult(TerminalControlOperationType.ColorTemperature, pageName, device, success, value, reason);
     }
 
     public static void TrackScreenStatus(ControlPageName pageName, brireria.Core.Device.Model.Device.DeviceModel? device,ScreenStatus screenStatus , bool success, string reason = "")
     {
         // The value holds the localized text from ToChineseString, not the enum name, so changing
         // that text changes the analytics values.
-        var value = JsonConvert.SerializeObject(new { value = screenStatus.ToChineseString()});
-        TrackOperationResult(TerminalControlOperationType.ScreenDisplayOperation, pageName, device, success, value, reason);
+        var value = JsonConvert.SerializeObject(new { value = OperationTypeConverter.ToChineseString(screenStatus)});
+        TrackOperationResult(TerminalControlOperationType.ScreenStatus, pageName, device, success, value, reason);
     }
 
     public static void TrackScreenStatus(ControlPageName pageName, brireria.Core.Device.Model.Device.DeviceModel? device, ScreenStatusData statusData, bool success, string reason = "")
@@ -169,18 +169,18 @@ public static class MonitorControlTrackingUtil
     public  static ScreenStatus  ParseScreenStatus(ScreenStatusData data)
     {
         // Any status other than "OPEN" in any letter case, including null or empty, is reported as
-        // Close.
+        // Off.
         if (!string.Equals(data.Status, "OPEN", System.StringComparison.OrdinalIgnoreCase)) 
-            return ScreenStatus.Close;
+            return ScreenStatus.Off;
 
-        return ScreenStatus.Open;
+        return ScreenStatus.On;
     }
 
     public static void TrackProgramOnDemand(ControlPageName pageName, brireria.Core.Device.Model.Device.DeviceModel? device, string programIdentifier, bool success, string reason = "")
     {
         // The JSON key here is pid, not value, unlike the other operations.
         var value = JsonConvert.SerializeObject(new { pid = programIdentifier });
-        TrackOperationResult(TerminalControlOperationType.ProgramDemand, pageName, device, success, value, reason);
+        TrackOperationResult(TerminalControlOperationType.ProgramOnDemand, pageName, device, success, value, reason);
     }
 
 
@@ -201,7 +201,7 @@ public static class MonitorControlTrackingUtil
             operationType,
             ControlPageName.DeviceControl,
             terminalType: ctx.TerminalType,
-            deviceId: ctx.Sn,
+            sn: ctx.Sn,
             modelId: ctx.ModelId);
     }
 
@@ -214,16 +214,16 @@ public static class MonitorControlTrackingUtil
             return;
 
         var ctx = ToContext(device);
-        TerminalControlTrackingHelper.Track(operationType, pageName,terminalType: ctx.TerminalType, deviceId: ctx.Sn, success: success, value, reason, modelId: ctx.ModelId);
+        TerminalControlTrackingHelper.Track(operationType, pageName,terminalType: ctx.TerminalType, sn: ctx.Sn, success: success, value, reason, modelId: ctx.ModelId);
     }
 
     public static TerminalControlOperationType ResolveExportDeviceLogOperationType(int selectedTabIndex)
     {
         // Any index other than DeviceLogAlarmTabIndex, including out-of-range ones, resolves to
-        // OperationLogQuery.
+        // ExportRuntimeRecord.
         return selectedTabIndex == DeviceLogAlarmTabIndex
-            ? TerminalControlOperationType.AlarmSecurityLogs
-            : TerminalControlOperationType.OperationLogQuery;
+            ? TerminalControlOperationType.ExportAlarmLog
+            : TerminalControlOperationType.ExportRuntimeRecord;
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ using brireria.Core.Device.Model.Device;
 using Brireria.Core.Device.WebSocketChannel;
 using Brireria.Core.Device.WebSocketChannel.Model;
 using Brireria.Core.Device.WebSocketChannel.Model.ScreenSource;
+using Brireria.UI.Common.Component.Windows;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.MonitorControl.DataConvert;
@@ -967,7 +968,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             string typeText = IsTypeChecked == InputSourceType.Manual ? "手动" : "定时";
             var inputModel = InputSourceModels?.FirstOrDefault(x => x.Index == intIndex);
             string inputText = inputModel == null ? intIndex.ToString() : inputModel.IsInside ? "内源" : inputModel.SourceName;
-            MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.SourceSwitching, device, resultSuccess, JsonConvert.SerializeObject(new { Detail = new Dictionary<string, string> { { typeText, inputText } } }), result?.OriginalMessage ?? result?.Message ?? string.Empty);
+            MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.InputSource, device, resultSuccess, JsonConvert.SerializeObject(new { Detail = new Dictionary<string, string> { { typeText, inputText } } }), result?.OriginalMessage ?? result?.Message ?? string.Empty);
 
             if (resultSuccess)
             {
@@ -1749,17 +1750,17 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             }
 
             TrackingPointManager.Instance.TryTrackTerminalControl(
-                TerminalControlOperationType.ResolutionSetting,
+                TerminalControlOperationType.ScreenResolution,
                 () => TrackingPointBuilder.BuildScreenResolutionProperties(
-                    controlPageName: ControlPageName.ScreenControl,
-                    terminalType: _deviceModel?.DeviceModel?.DeviceType == DeviceType.N58
-                        ? OperationTypeConverter.ToTerminalTypeString(TerminalType.N58)
-                        : OperationTypeConverter.ToTerminalTypeString(TerminalType.ModularTerminal),
-                    tna: _deviceModel?.DeviceModel?.Sn ?? string.Empty,
-                    resolutionWidth: width,
-                    resolutionHeight: height,
-                    isSuccess: success,
-                    operationReason: reason,
+                    pageName: ControlPageName.DeviceControl,
+                    terminalType: _deviceModel?.DeviceModel?.DeviceType == DeviceType.VirtualDevice
+                        ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer)
+                        : OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer),
+                    sn: _deviceModel?.DeviceModel?.Sn ?? string.Empty,
+                    width: width,
+                    height: height,
+                    success: success,
+                    reason: reason,
                     modelId: _deviceModel?.DeviceModel?.ModelId.ToString() ?? string.Empty));
         });
     }
@@ -1831,11 +1832,12 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"), ResultType.Success);
                         CloseSettingDialog(true);
                         ApplyBtnEnable = true;
-                        // After a committed change, the device is flagged for an input source
-                        // reset. N58 devices also get a simulated offline and online cycle.
+                        // After a committed change, the device is flagged as rebooting, since the
+                        // new input resolution restarts it. Virtual devices also get a simulated
+                        // offline and online cycle.
                         var deviceSn = _deviceModel.DeviceModel.Sn;
-                        DeviceManager.Instance.UpdateDeviceAction(deviceSn, DeviceAction.InputSourceReset);
-                        if (_deviceModel.DeviceModel.DeviceType == DeviceType.N58)
+                        DeviceManager.Instance.UpdateDeviceAction(deviceSn, DeviceAction.Reboot);
+                        if (_deviceModel.DeviceModel.DeviceType == DeviceType.VirtualDevice)
                         {
                             SimulateVirtualDeviceRebootRecovery(deviceSn);
                         }
@@ -1899,17 +1901,17 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             if (immediatelySetUp)
             {
                 TrackingPointManager.Instance.TryTrackTerminalControl(
-                    TerminalControlOperationType.ResolutionSetting,
+                    TerminalControlOperationType.ScreenResolution,
                     () => TrackingPointBuilder.BuildScreenResolutionProperties(
-                        controlPageName: ControlPageName.ScreenControl,
-                        terminalType: _deviceModel?.DeviceModel?.DeviceType == DeviceType.N58
-                            ? OperationTypeConverter.ToTerminalTypeString(TerminalType.N58)
-                            : OperationTypeConverter.ToTerminalTypeString(TerminalType.ModularTerminal),
-                        tna: _deviceModel?.DeviceModel?.Sn ?? string.Empty,
-                        resolutionWidth: CustomerWidth,
-                        resolutionHeight: CustomerHeight,
-                        isSuccess: success,
-                        operationReason: reason,
+                        pageName: ControlPageName.DeviceControl,
+                        terminalType: _deviceModel?.DeviceModel?.DeviceType == DeviceType.VirtualDevice
+                            ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer)
+                            : OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer),
+                        sn: _deviceModel?.DeviceModel?.Sn ?? string.Empty,
+                        width: CustomerWidth,
+                        height: CustomerHeight,
+                        success: success,
+                        reason: reason,
                         modelId: _deviceModel?.DeviceModel?.ModelId.ToString() ?? string.Empty));
             }
         });
@@ -1935,8 +1937,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
     private void SetCustomizeSec(string strInfo, bool isReboot = false)
     {
         var tip = isReboot ? ResourceDictionaryManager.GetResource("Control_ResolutionRebootTip") : ResourceDictionaryManager.GetResource("Control_ResouceTip");
-        ShowTipWindow window = new();
-        window.ShowDialogWindow(Common.Enum.DialogType.Error,
+        WindowManagement.ShowDialogWindow(Common.Enum.DialogType.Error, Visibility.Visible,
             ResourceDictionaryManager.GetResource("DialogTitle_Notice"),
             string.Format(tip, strInfo),
             SendCustom,
@@ -1958,8 +1959,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
     {
         // 用换行 + 强可读参数：先「即将调整为：…」再「设备将重启…」
         var hotTip = GetResolutionChangeTipText(resolutionText) + Environment.NewLine + ResourceDictionaryManager.GetResource("Control_RebootTip");
-        ShowTipWindow window = new();
-        window.ShowDialogWindow(Common.Enum.DialogType.Error,
+        WindowManagement.ShowDialogWindow(Common.Enum.DialogType.Error, Visibility.Visible,
             ResourceDictionaryManager.GetResource("DialogTitle_Notice"),
             hotTip,
             confirmCallback,
@@ -2124,17 +2124,17 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             }
 
             TrackingPointManager.Instance.TryTrackTerminalControl(
-                TerminalControlOperationType.ResolutionSetting,
+                TerminalControlOperationType.ScreenResolution,
                 () => TrackingPointBuilder.BuildScreenResolutionProperties(
-                    controlPageName: ControlPageName.ScreenControl,
-                    terminalType: _deviceModel?.DeviceModel?.DeviceType == DeviceType.N58
-                        ? OperationTypeConverter.ToTerminalTypeString(TerminalType.N58)
-                        : OperationTypeConverter.ToTerminalTypeString(TerminalType.ModularTerminal),
-                    tna: _deviceModel?.DeviceModel?.Sn ?? string.Empty,
-                    resolutionWidth: resolution.EDIDWidth,
-                    resolutionHeight: resolution.EDIDHeight,
-                    isSuccess: success,
-                    operationReason: reason,
+                    pageName: ControlPageName.DeviceControl,
+                    terminalType: _deviceModel?.DeviceModel?.DeviceType == DeviceType.VirtualDevice
+                        ? OperationTypeConverter.ToTerminalTypeString(TerminalType.VirtualPlayer)
+                        : OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer),
+                    sn: _deviceModel?.DeviceModel?.Sn ?? string.Empty,
+                    width: resolution.EDIDWidth,
+                    height: resolution.EDIDHeight,
+                    success: success,
+                    reason: reason,
                     modelId: _deviceModel?.DeviceModel?.ModelId.ToString() ?? string.Empty));
         });
 
@@ -2157,7 +2157,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
 
     private void TrackInputSourceConfigApply(bool success, string reason = "")
     {
-        MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.InfoSet, _deviceModel?.DeviceModel, success, string.Empty, reason);
+        MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.InputSourceConfig, _deviceModel?.DeviceModel, success, string.Empty, reason);
     }
 
     /// <summary>
@@ -2170,8 +2170,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
 
         if (hdmiCfg != null && hdmiCfg.RecommendCustomResolution && hdmiCfg.ResolutionNonList)
         {
-            ShowTipWindow window = new();
-            window.ShowDialogWindow(Common.Enum.DialogType.Error,
+            WindowManagement.ShowDialogWindow(Common.Enum.DialogType.Error, Visibility.Visible,
                 ResourceDictionaryManager.GetResource("DialogTitle_Notice"),
                 string.Format(ResourceDictionaryManager.GetResource($"HDMISwitchWarningTips")),
                 () =>
@@ -2968,9 +2967,9 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
         }
 
         var manager = WebSocketManager.Instance;
-        manager.UnregisterTopicHandler(sn, MessageTopic.SourceSwitchStepsChanged, InputSourceChangeWsTag);
-        manager.UnregisterTopicHandler(sn, MessageTopic.ScreenSourceStateChange, InputSourceChangeWsTag);
-        manager.UnregisterTopicHandler(sn, MessageTopic.ScreenSourceChange, InputSourceChangeWsTag);
+        manager.UnregisterTopicHandler(sn, MessageTopic.source_switch_step, InputSourceChangeWsTag);
+        manager.UnregisterTopicHandler(sn, MessageTopic.screen_source_state_change, InputSourceChangeWsTag);
+        manager.UnregisterTopicHandler(sn, MessageTopic.screen_source_change, InputSourceChangeWsTag);
     }
     private void UnRegisterChangeSourceEvent(TreeDeviceItemModel deviceModel)
     {
@@ -2990,9 +2989,9 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
         if (deviceModel != null && deviceModel.DeviceModel != null)
         {
             string deviceSn = deviceModel.DeviceModel.Sn;
-            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.DeviceModel?.Sn, MessageTopic.SourceSwitchStepsChanged, false, (topic, sn, data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.DeviceModel?.Sn, MessageTopic.source_switch_step, false, (topic, sn, data) =>
             {
-                if (deviceModel.DeviceModel.Sn != sn || topic != MessageTopic.SourceSwitchStepsChanged.ToString())
+                if (deviceModel.DeviceModel.Sn != sn || topic != MessageTopic.source_switch_step.ToString())
                 {
                     return;
                 }
@@ -3004,7 +3003,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
                 }
                 // A completed switch reloads everything only if it landed on a source other than
                 // the one currently shown.
-                if (tData.Step == SourceSwitchStep.Completed)
+                if (tData.Step == SourceSwitchStep.AfterSwitch)
                 {
                     int? selectedSourceIndex = this.SelectSourceModel?.Index;
                     int? eventSourceIndex = tData.Data?.Id;
@@ -3015,9 +3014,9 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
                 }
             }, InputSourceChangeWsTag);
 
-            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.DeviceModel?.Sn, MessageTopic.ScreenSourceStateChange, false, (topic, sn, data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.DeviceModel?.Sn, MessageTopic.screen_source_state_change, false, (topic, sn, data) =>
             {
-                if (topic == MessageTopic.ScreenSourceStateChange.ToString() && sn.Equals(deviceModel.DeviceModel.Sn))
+                if (topic == MessageTopic.screen_source_state_change.ToString() && sn.Equals(deviceModel.DeviceModel.Sn))
                 {
                     var deserialize = iJsonConvert.DeserializeObject<WSMessage<WSScreenSourceStateChange>>(Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息 :{deserialize}");
@@ -3030,9 +3029,9 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
                 }
             }, InputSourceChangeWsTag);
 
-            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.DeviceModel?.Sn, MessageTopic.ScreenSourceChange, false, (topic, sn, data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.DeviceModel?.Sn, MessageTopic.screen_source_change, false, (topic, sn, data) =>
             {
-                if (topic == MessageTopic.ScreenSourceChange.ToString() && sn.Equals(deviceModel.DeviceModel.Sn))
+                if (topic == MessageTopic.screen_source_change.ToString() && sn.Equals(deviceModel.DeviceModel.Sn))
                 {
                     var deserialize = iJsonConvert.DeserializeObject<WSMessage<WSScreenSourceStateChange>>(Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息 :{deserialize}");

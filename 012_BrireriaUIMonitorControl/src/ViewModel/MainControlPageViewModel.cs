@@ -10,6 +10,7 @@ using Brireria.UI.MonitorControl.View.DeviceOperationLog;
 using Brireria.UI.MonitorControl.View.LEDScreen;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.FrameRouter.Navigation;
+using Brireria.Base.FrameRouter.Service;
 
 namespace Brireria.UI.MonitorControl.ViewModel
 {

@@ -10,6 +10,7 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.UI.MonitorControl.ViewModel.Home;
 using Brireria.Base.Utils.Models;
 using Brireria.Base.FrameRouter.Navigation;
+using Brireria.Base.FrameRouter.Service;
 using BLL.Program;
 using Base.MessageCenter;
 using Brireria.UI.MonitorControl.ViewModel.QuickConfig;

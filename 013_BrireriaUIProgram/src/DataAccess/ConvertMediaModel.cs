@@ -52,9 +52,9 @@ namespace Brireria.UI.Program.DataAccess
                 // Checked once at conversion; File.Exists gives false for a null or empty path
                 // rather than throwing.
                 widget.IsExist = File.Exists(model.FilePath);
-                // The string compare is case-sensitive, so only the exact name "Video" shows a
+                // The string compare is case-sensitive, so only the exact name "VIDEO" shows a
                 // duration.
-                widget.IsVisDurationTime = model.MediaType == MediaStoreType.Video.ToString() ? true : false;
+                widget.IsVisDurationTime = model.MediaType == MediaStoreType.VIDEO.ToString() ? true : false;
 
                 // Thumbnail presence alone decides IsLoadcompleted; IsProcessed is false on both
                 // branches.
@@ -130,26 +130,28 @@ namespace Brireria.UI.Program.DataAccess
         /// <returns></returns>
         public static MediaTypeEnum ConvertMediaType(MediaStoreType fileExtendType)
         {
-            // Document, Xslx and Pptx all collapse to Document, Katex maps to Test, and any other
-            // value maps to Unknown.
+            // Word, Excel and Power Point files all collapse to OfficeControl, and any other
+            // value maps to None.
             switch (fileExtendType)
             {
-                case MediaStoreType.Image:
-                    return MediaTypeEnum.Image;
-                case MediaStoreType.Video:
-                    return MediaTypeEnum.Video;
-                case MediaStoreType.Program:
-                    return MediaTypeEnum.Program;
-                case MediaStoreType.Document:
-                case MediaStoreType.Xslx:
-                case MediaStoreType.Pptx:
-                    return MediaTypeEnum.Document;
-                case MediaStoreType.Text:
-                    return MediaTypeEnum.Text;
-                case MediaStoreType.Katex:
-                    return MediaTypeEnum.Test;
+                case MediaStoreType.PICTURE:
+                    return MediaTypeEnum.PICTURE;
+                case MediaStoreType.VIDEO:
+                    return MediaTypeEnum.VIDEO;
+                case MediaStoreType.GIF:
+                    return MediaTypeEnum.GIF;
+                case MediaStoreType.WORD:
+                case MediaStoreType.EXCEL:
+                case MediaStoreType.PPT:
+                    return MediaTypeEnum.OfficeControl;
+                case MediaStoreType.Table:
+                    return MediaTypeEnum.TABLE;
+                case MediaStoreType.DATABASE:
+                    return MediaTypeEnum.DATABASE;
+                case MediaStoreType.AUDIO:
+                    return MediaTypeEnum.AUDIO;
                 default:
-                    return MediaTypeEnum.Unknown;
+                    return MediaTypeEnum.None;
             }
         }
     }

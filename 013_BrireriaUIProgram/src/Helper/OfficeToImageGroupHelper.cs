@@ -92,7 +92,7 @@ namespace Brireria.UI.Program.Helper
                 case OfficeDataType.Excel:
                     {
                         ExcelToImageGroup(widgetData, (int)widgetData.Layout.widthNum, (int)widgetData.Layout.heightNum,
-                            officeData.Type == SwitchingType.Automatic, officeData.FixedRows, convertCallback);
+                            officeData.Type == SwitchingType.SCROLL, officeData.FixedRows, convertCallback);
                         break;
                     }
                 case OfficeDataType.Ppt:

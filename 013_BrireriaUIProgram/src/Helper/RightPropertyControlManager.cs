@@ -88,6 +88,11 @@ public class RightPropertyControlManager
                 return "StreamMedia";
             case MediaTypeEnum.TABLE:
                 return "Table";
+            case MediaTypeEnum.DATABASE:
+                return "DataBase";
+            case MediaTypeEnum.COLORFUL_TEXT:
+            case MediaTypeEnum.SingleLineColorfulText:
+                return "ColorText";
             case MediaTypeEnum.OfficeControl:
                 return widget.GetMetadata<OfficeData>()?.OfficeType switch
                 {
@@ -126,6 +131,8 @@ public class RightPropertyControlManager
             "Html" => isJt ? new JtHtmlPropertyViewModel() : new HtmlPropertyViewModel(),
             "StreamMedia" => isJt ? new JtStreamMediaPropertyViewModel() : new StreamMediaPropertyViewModel(),
             "Table" => new TablePropertyControlViewModel(),
+            "DataBase" => new DataBasePropertyControlViewModel(),
+            "ColorText" => new ColorTextPropertyControlViewModel(),
             "Word" => new WordPropertyControlViewModel(),
             "Excel" => new ExcelPropertyControlViewModel(),
             "Office" => new OfficePropertyControlViewModel(),

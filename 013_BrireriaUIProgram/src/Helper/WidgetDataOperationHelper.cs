@@ -785,7 +785,7 @@ public class WidgetDataOperationHelper
 
         switch (type)
         {
-            case MediaTypeEnum.图片:
+            case MediaTypeEnum.PICTURE:
                 // The stored name is the file hash plus the extension, so identical files share
                 // one copy in MediaFolder.
                 data.DataSource = FileManager.GetMD5WithFilePath(filePath, true) + "." + ext;
@@ -796,14 +796,14 @@ public class WidgetDataOperationHelper
                 break;
             // Unlike images and audio, this case does not copy the file into MediaFolder and sets
             // no Duration.
-            case MediaTypeEnum.视频:
+            case MediaTypeEnum.VIDEO:
                 string fileMd5 = FileManager.GetMD5WithFilePath(filePath, true);
                 data.FileSize = FileManager.GetFileSizeByFilePath(filePath);
                 data.DataSource = fileMd5 + "." + ext;
                 data.RepeatCount = 1;
 
                 break;
-            case MediaTypeEnum.音频:
+            case MediaTypeEnum.AUDIO:
                 data.DataSource = FileManager.GetMD5WithFilePath(filePath, true) + "." + ext;
                 data.FileSize = FileManager.GetFileSizeByFilePath(filePath);
                 data.Duration = 10000;

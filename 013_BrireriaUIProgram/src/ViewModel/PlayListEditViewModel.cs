@@ -55,7 +55,6 @@ using Brireria.Base.Utils.Models;
 using Brireria.Core.ProgramImport;
 using Brireria.UI.Program.Converters;
 using Brireria.UI.Program.View.BottomTab;
-using TaskStatus = System.Threading.Tasks.TaskStatus;
 using System.Collections;
 using BLL.Program;
 using GongSolutions.Wpf.DragDrop.Utilities;
@@ -491,7 +490,7 @@ namespace Brireria.UI.Program.ViewModel
             {
                 JtProgram jtProgram = new JtProgram((int)playListModel.Width, (int)playListModel.Height);
                 var jtCode = jtProgram.ToTrafficModel<PlayListData>(playListModel);
-                if (jtCode == JtTranslatorCode.E_NONE)
+                if (jtCode == JtTranslatorCode.Success)
                 {
                     _jtProgram = jtProgram;
                     // Setting this property also rebuilds the protocol rows, so _jtProgram has to
@@ -1008,9 +1007,9 @@ namespace Brireria.UI.Program.ViewModel
             {
                 if (widget2.ItemData != null)
                 {
-                    // Clock and speed widgets keep the size computed for their media type and are
+                    // Analog clock widgets keep the size computed for their media type and are
                     // placed at (0, 0) instead of at the cascade position.
-                    isRatio11 = widget2.ItemData.MediaType == MediaTypeEnum.Clock || widget2.ItemData.MediaType == MediaTypeEnum.GpsSpeed;
+                    isRatio11 = widget2.ItemData.MediaType == MediaTypeEnum.ANALOG_CLOCK;
                     widgetSize = WidgetDataManager.Instance.GetWidgetWidthAndHeight(widget2.ItemData.MediaType, (int)playListModel.Width, (int)playListModel.Height);
                     widgetData = WidgetDataManager.Instance.CreateWidgetData(widget2, (int)Math.Min(playListModel.Width, playListModel.Height), ProgramType, widgetSize.Item2);
                 }
@@ -1103,9 +1102,9 @@ namespace Brireria.UI.Program.ViewModel
                 if (Enum.TryParse<MediaTypeEnum>(widgetData.Type, out var mediaType))
                 {
                     // 图片、视频、网页按宽高比锁定状态设置显示比例,否则不改变
-                    if (mediaType == MediaTypeEnum.Pic ||
-                        mediaType == MediaTypeEnum.Vid ||
-                        mediaType == MediaTypeEnum.WebSite)
+                    if (mediaType == MediaTypeEnum.PICTURE ||
+                        mediaType == MediaTypeEnum.VIDEO ||
+                        mediaType == MediaTypeEnum.HTML)
                     {
                         var isLocked = widgetData.Border?.AspectRatio?.IsLocked ?? false;
                         widgetData.DisplayRatio = isLocked ? "ORIGINAL_SIZE" : "FULL";
@@ -1116,9 +1115,9 @@ namespace Brireria.UI.Program.ViewModel
 
             // 非动态媒体不处理
             if (!Enum.TryParse<MediaTypeEnum>(widgetData.Type, out var jtMediaType) ||
-                (jtMediaType != MediaTypeEnum.Pic &&
-                 jtMediaType != MediaTypeEnum.Vid &&
-                 jtMediaType != MediaTypeEnum.WebSite))
+                (jtMediaType != MediaTypeEnum.PICTURE &&
+                 jtMediaType != MediaTypeEnum.VIDEO &&
+                 jtMediaType != MediaTypeEnum.HTML))
             {
                 return;
             }
@@ -1507,7 +1506,7 @@ namespace Brireria.UI.Program.ViewModel
         {
             if (message.Data is PlayListData playListModel)
             {
-                TrackProgramManagement(ProgramManagementOperationType.OpenFile, playListModel.Name, true);
+                TrackProgramManagement(ProgramManagementOperationType.EditProgram, playListModel.Name, true);
                 this.PlayListModel = playListModel;
             }
         }
@@ -1582,6 +1581,36 @@ namespace Brireria.UI.Program.ViewModel
             foreach (AudioDetail audio in audioListData.audioList)
             {
                 audio.Index = index++;
+            }
+        }
+
+        /// <summary>
+        /// The pages were reordered in place: the selected page keeps its selection at its new
+        /// index, and the page list is shown again.
+        /// </summary>
+        private void UpdateProgram()
+        {
+            if (PlayListModel == null)
+            {
+                return;
+            }
+
+            var index = SelectedSceneListItem == null ? -1 : PlayListModel.SceneItems.IndexOf(SelectedSceneListItem);
+            if (index >= 0)
+            {
+                _selectSceneIndex = index;
+            }
+            RaisePropertyChanged(nameof(PlayListModel));
+        }
+
+        /// <summary>
+        /// Recomputes the playing time of the background music of every page.
+        /// </summary>
+        private void UpdateAllAudiosContentStatus()
+        {
+            foreach (var scene in PlayListModel?.SceneItems ?? [])
+            {
+                scene?.Page?.Border?.AudioListData?.SetDurationTime();
             }
         }
 
@@ -1767,9 +1796,9 @@ namespace Brireria.UI.Program.ViewModel
                         // comparison ignores case and the stored spelling is rewritten to upper
                         // case. Any other ratio keeps its stored lock state.
                         if (Enum.TryParse(widget?.Type, out Core.Program.Models.Enums.MediaTypeEnum mediaType) &&
-                            (mediaType == Core.Program.Models.Enums.MediaTypeEnum.Image ||
-                             mediaType == Core.Program.Models.Enums.MediaTypeEnum.Video ||
-                             mediaType == Core.Program.Models.Enums.MediaTypeEnum.Flash) &&
+                            (mediaType == Core.Program.Models.Enums.MediaTypeEnum.PICTURE ||
+                             mediaType == Core.Program.Models.Enums.MediaTypeEnum.VIDEO ||
+                             mediaType == Core.Program.Models.Enums.MediaTypeEnum.GIF) &&
                             widget.Border?.AspectRatio != null)
                         {
                             // 对历史 DisplayRatio 做兼容。
@@ -2474,7 +2503,7 @@ namespace Brireria.UI.Program.ViewModel
             {
                 // Only widget errors are handled. Other publish error types in the same message
                 // are ignored.
-                foreach (var errorInfo in pageError.Errors.Where(x => x.PublishErrorType == PublishErrorType.WidgetError))
+                foreach (var errorInfo in pageError.Errors.Where(x => x.PublishErrorType == PublishErrorType.MediaNotExist))
                 {
                     UpdateContainerErrorData(errorInfo);
                 }
@@ -3270,7 +3299,7 @@ namespace Brireria.UI.Program.ViewModel
             {
                 foreach (var border in borderModel.LayoutBorders)
                 {
-                    AddWidgetConToEditArea(SelectedSceneListItem, MediaTypeEnum.Blank, null, -1, true, border);
+                    AddWidgetConToEditArea(SelectedSceneListItem, MediaTypeEnum.None, null, -1, true, border);
                 }
             }
             SetFirstConSelected();
@@ -3390,7 +3419,7 @@ namespace Brireria.UI.Program.ViewModel
                 }
             }
             // The enum goes through int and back, so WCtype always holds the enum name, such as
-            // "Blank".
+            // "None".
             var type = (MediaTypeEnum)Convert.ToInt32(obj);
             var widgetContainer = new WidgetContainerData
             {
@@ -3823,7 +3852,7 @@ namespace Brireria.UI.Program.ViewModel
                 return;
 
             // 过滤新发现无需处理的设备
-            if (treeDeviceItem.Status == DeviceStatus.Find || treeDeviceItem.Status == DeviceStatus.Activation)
+            if (treeDeviceItem.Status == DeviceStatus.IPNotSet || treeDeviceItem.Status == DeviceStatus.IpWaiting)
                 return;
 
             // 提取设备切换判断和抑制逻辑
@@ -3939,11 +3968,11 @@ namespace Brireria.UI.Program.ViewModel
                     {
                         if (value == 0 && oldValue != 0)
                         {
-                            TrackMediaEdit(MediaTypeManagerOperationType.OPEN_CONTENT_LIBRARY);
+                            TrackMediaEdit(MediaTypeManagerOperationType.ClickPropertyTab);
                         }
                         else if (value == 1 && oldValue != 1)
                         {
-                            TrackMediaEdit(MediaTypeManagerOperationType.OPEN_CANNED_MEDIA_LIBRARY);
+                            TrackMediaEdit(MediaTypeManagerOperationType.ClickPropertyTab);
                         }
                     }
                 }
@@ -4013,7 +4042,7 @@ namespace Brireria.UI.Program.ViewModel
         private void OnPublishCommand(object obj)
         {
             // Offline or unknown devices go to login instead of publishing.
-            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.Unknown)
+            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginAction?.Invoke();
             }
@@ -4496,7 +4525,7 @@ namespace Brireria.UI.Program.ViewModel
             ForceSaveData(true);
             if (playListModel != null)
             {
-                TrackProgramManagement(ProgramManagementOperationType.Save, playListModel.Name, true);
+                TrackProgramManagement(ProgramManagementOperationType.EditProgram, playListModel.Name, true);
             }
             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_SaveSuccess", null), ResultType.Success);
         }
@@ -5130,7 +5159,7 @@ namespace Brireria.UI.Program.ViewModel
         /// <summary> хИдцЦнхо╣хЩиф╕нцШпхРжхнШхЬихЫ║хоЪшбМцХ░чЪД Excel Widget </summary>
         private bool CheckContainerHasExcelFixedRowsWidget(WidgetContainerData widgetContainerData)
         {
-            return widgetContainerData.Contents.Widgets.Any(n => n.Type == nameof(MediaTypeEnum.Excel) &&
+            return widgetContainerData.Contents.Widgets.Any(n => n.Type == nameof(MediaTypeEnum.OfficeControl) &&
                 ((n.GetMetadata<OfficeData>()?.FixedRows ?? 0) > 0));
         }
 
@@ -5213,7 +5242,7 @@ namespace Brireria.UI.Program.ViewModel
             {
                 // Only TableParser widgets own a file at OriginalDataSource, so only those files are
                 // deleted.
-                if (widgetData.Type == nameof(MediaTypeEnum.TableParser) && widgetData?.OriginalDataSource != null)
+                if (widgetData.Type == nameof(MediaTypeEnum.TABLE) && widgetData?.OriginalDataSource != null)
                 {
                     File.Delete(widgetData.OriginalDataSource);
                 }
@@ -5303,27 +5332,27 @@ namespace Brireria.UI.Program.ViewModel
             // leave the data unchanged.
             switch (errorContent.PublishErrorType)
             {
-                case PublishErrorType.ComponentIsUnAvailable:
-                case PublishErrorType.CommandNotExecute:
+                case PublishErrorType.UnSupportHDMI:
+                case PublishErrorType.OfficeAnalysisInProgress:
                     break;
-                case PublishErrorType.DependencesIsDeleted:
-                case PublishErrorType.DateFormatIsEmpty:
-                case PublishErrorType.SimpleFormatIsEmpty:
-                case PublishErrorType.NoPlanSetFirstDay:
-                case PublishErrorType.NoPlanSetSecondDay:
+                case PublishErrorType.MediaNotExist:
+                case PublishErrorType.HtmlAddressIsEmpty:
+                case PublishErrorType.StreamMediaAddressIsEmpty:
+                case PublishErrorType.RssAddressIsEmpty:
+                case PublishErrorType.OfficeAnalysisFailed:
                     PublishCheck_DeleteWidget(sceneUuid, errorContent);
                     break;
-                case PublishErrorType.PageIsNull:
+                case PublishErrorType.PageExistEmpty:
                     PublishCheck_DeletePage(sceneUuid, errorContent);
                     break;
-                case PublishErrorType.TargetIndexNotFoundInQClock:
+                case PublishErrorType.UnSupportNoEnvironmentMedia:
                     PublishCheck_DeleteWidgetContainer(sceneUuid, errorContent);
                     break;
-                case PublishErrorType.WidgetIsNull:
-                case PublishErrorType.TableLimit:
+                case PublishErrorType.WidgetExistEmpty:
+                case PublishErrorType.OverSpec:
                     PublishCheck_DeleteWidgetContainer(sceneUuid, errorContent);
                     break;
-                case PublishErrorType.LiveIsNotAllow:
+                case PublishErrorType.ScheduleProgramNotExist:
                     break;
             }
         }
@@ -5343,7 +5372,7 @@ namespace Brireria.UI.Program.ViewModel
 
         private void PublishCheck_DeletePage(Guid sceneUuid, ErrorContent errorContent)
         {
-            if (errorContent.PublishErrorType != PublishErrorType.PageIsNull)
+            if (errorContent.PublishErrorType != PublishErrorType.PageExistEmpty)
             {
                 return;
             }
@@ -5408,16 +5437,16 @@ namespace Brireria.UI.Program.ViewModel
             if (sceneData != null)
             {
                 PlayListModel?.SceneItems.Remove(sceneData);
-                TrackMediaEdit(MediaTypeManagerOperationType.DEL, sceneData.Page?.Name ?? string.Empty,
+                TrackMediaEdit(MediaTypeManagerOperationType.DeletePage, sceneData.Page?.Name ?? string.Empty,
                     "");
             }
         }
 
         private void PublishCheck_DeleteWidgetContainer(Guid sceneUuid, ErrorContent errorContent)
         {
-            if (errorContent.PublishErrorType != PublishErrorType.TargetIndexNotFoundInQClock &&
-                errorContent.PublishErrorType != PublishErrorType.WidgetIsNull &&
-                errorContent.PublishErrorType != PublishErrorType.TableLimit)
+            if (errorContent.PublishErrorType != PublishErrorType.UnSupportNoEnvironmentMedia &&
+                errorContent.PublishErrorType != PublishErrorType.WidgetExistEmpty &&
+                errorContent.PublishErrorType != PublishErrorType.OverSpec)
             {
                 return;
             }
@@ -5456,7 +5485,7 @@ namespace Brireria.UI.Program.ViewModel
 
             foreach (var widget in currentContainer.Contents.Widgets)
             {
-                if (widget.Type != nameof(MediaTypeEnum.Excel))
+                if (widget.Type != nameof(MediaTypeEnum.OfficeControl))
                 {
                     continue;
                 }
@@ -6278,7 +6307,7 @@ namespace Brireria.UI.Program.ViewModel
             // or started.
             if (playListModel == null || SelectedSceneListItem == null) return;
 
-            TrackProgramManagement(Base.TrackingPoint.Models.Enums.ProgramManagementOperationType.Aperational, playListModel.Name, true, string.Empty);
+            TrackProgramManagement(Base.TrackingPoint.Models.Enums.ProgramManagementOperationType.PreviewProgram, playListModel.Name, true, string.Empty);
 
             //用于直接预览播放按钮
             Brireria.Core.Program.Publish.Preview.TryStartOrActivatePreview(playListModel, DeviceModel, _selectSceneIndex);
@@ -6308,7 +6337,7 @@ namespace Brireria.UI.Program.ViewModel
         {
             // A device that is still requesting or is disabled triggers the login action instead
             // of opening the partial update dialog.
-            if (_deviceModel.Status == DeviceStatus.Requesting || DeviceModel.Status == DeviceStatus.Disable)
+            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginAction?.Invoke();
                 return;
@@ -6376,7 +6405,7 @@ namespace Brireria.UI.Program.ViewModel
             bool resolutionMismatch = (deviceModel.Width != playList.Width || deviceModel.Height != playList.Height);
             // The tip appears only when width or height differs and the import status is Normal. A
             // program whose import is not Normal never shows the tip, even when the sizes differ.
-            bool canShow = resolutionMismatch && (playList.ImportTaskStatus == TaskStatus.Normal);
+            bool canShow = resolutionMismatch && (playList.ImportTaskStatus == (int)ProgramImportFromDeviceTaskStatus.ImportSuccess);
 
             NLogHelper.LogDebug(LogModuleType.Project, $"分辨率闪烁: CheckResolutionIsAdaptive 结果 resolutionMismatch={resolutionMismatch}(设备:{deviceModel.Width}x{deviceModel.Height}，节目:{playList.Width}x{playList.Height})，ImportTaskStatus={playList.ImportTaskStatus}，canShow={canShow}");
             IsShowResolutionTip = canShow;
@@ -6481,7 +6510,7 @@ namespace Brireria.UI.Program.ViewModel
                                     // resolution.
                                     if (ok_saveUpdatePlayList)
                                     {
-                                        TrackMediaEdit(Base.TrackingPoint.Models.Enums.MediaTypeManagerOperationType.Aperational, string.Empty, $"{PlayListModel.Width}x{PlayListModel.Height}");
+                                        TrackMediaEdit(Base.TrackingPoint.Models.Enums.MediaTypeManagerOperationType.ChangeScreenResolution, string.Empty, $"{PlayListModel.Width}x{PlayListModel.Height}");
                                         NLogHelper.LogInfo(LogModuleType.Project, $"{changeDiagnostics} | 步骤3 调用 LoadParams(index={_selectSceneIndex})（库已为新分辨率后再合并）");
                                         LoadParams(PlayListModel, _selectSceneIndex);
                                         NLogHelper.LogInfo(LogModuleType.Project, $"{changeDiagnostics} | 步骤4 收尾前内存分辨率={PlayListModel?.Width}x{PlayListModel?.Height}");
@@ -7410,8 +7439,8 @@ namespace Brireria.UI.Program.ViewModel
                 // any other id selects the tracking-point type.
                 TrackingPointManager.Instance.TrackAiCreationAsync(
                     string.IsNullOrWhiteSpace(id)
-                        ? CloudLoginServiceType.CloudLoginService_API
-                        : CloudLoginServiceType.CloudLoginService_TrackingPoint,
+                        ? CloudLoginServiceType.AiCreation
+                        : CloudLoginServiceType.AiEditing,
                     () => AiCreationTrackingHelper.TryCreateProperties(programName, null, true));
             }
             catch (Exception ex)
@@ -7498,9 +7527,9 @@ namespace Brireria.UI.Program.ViewModel
             string reason = "",
             string terminalType = "")
         {
-            // The result is discarded, so this call never blocks the caller and never reports
-            // tracking failures back to it. Media count and size are always sent as 0.
-            _ = TrackingPointHelper.TrackInBackground(() =>
+            // The event is queued, so this call never blocks the caller and never reports
+            // tracking failures back to it. The size type is always sent as "自定义".
+            TrackingPointManager.Instance.TryTrackProgramManagement(operationType, () =>
                 TrackingPointBuilder.BuildProgramManagementProperties(
                     operationType,
                     terminalType,
@@ -7509,9 +7538,7 @@ namespace Brireria.UI.Program.ViewModel
                     success,
                     reason,
                     DeviceModel?.ModelId.ToString() ?? "",
-                    mediaCount: 0,
-                    totalSize: 0,
-                    fileFormat: "自定义"
+                    solutionSizeType: "自定义"
                 ));
         }
 
@@ -7539,7 +7566,7 @@ namespace Brireria.UI.Program.ViewModel
                         LoadParams(PlayListModel, index, _sceneDataChanged, _sceneDataQtChanged);
 
                         // 追踪页面选择操作
-                        TrackMediaEdit(MediaTypeManagerOperationType.ProgramMaterial_SelectPage, pageInfo.Name, "");
+                        TrackMediaEdit(MediaTypeManagerOperationType.SwitchPage, pageInfo.Name, "");
                     }
                 }
             };
@@ -7561,7 +7588,7 @@ namespace Brireria.UI.Program.ViewModel
                         // The value reported for the duration adjustment is RepeatCount, not
                         // Duration.
                         var durationStr = pageData != null ? pageData.RepeatCount.ToString() : string.Empty;
-                        TrackMediaEdit(MediaTypeManagerOperationType.ProgramMaterial_AdjustPageDuration,
+                        TrackMediaEdit(MediaTypeManagerOperationType.AdjustPageDuration,
                             pageData?.Page?.Name ?? string.Empty, durationStr);
                     }
                 }
@@ -7611,7 +7638,7 @@ namespace Brireria.UI.Program.ViewModel
                         SaveData(false, false);
 
                         // 追踪应用时长到全部页面操作
-                        TrackMediaEdit(MediaTypeManagerOperationType.ProgramMaterial_ApplyDurationToAll, "", "");
+                        TrackMediaEdit(MediaTypeManagerOperationType.ApplyDurationToAll, "", "");
                     }
                 }
             };
@@ -7635,7 +7662,7 @@ namespace Brireria.UI.Program.ViewModel
 
                         // 追踪页面重命名操作
                         var renamedPage = vm.CurrentPages?.FirstOrDefault(p => p.Uuid == pageUuid);
-                        TrackMediaEdit(MediaTypeManagerOperationType.ProgramMaterial_RenamePage,
+                        TrackMediaEdit(MediaTypeManagerOperationType.RenamePage,
                             renamedPage?.Name ?? string.Empty, "");
                     }
                 }

@@ -78,9 +78,9 @@ namespace Brireria.UI.Program.qt
                 // through empty.
                 SetWidgetBorderBackColor(string.IsNullOrEmpty(containerData.Border.BackgroundColor) ? "#00000000" : containerData.Border.BackgroundColor);
                 SetWidgetBorderGraColor(string.IsNullOrEmpty(containerData.Border.ForegroundColor) ? "#00000000" : containerData.Border.ForegroundColor);
-                // Only MoveType.滚屏 maps to direction 0; every other move type, including a missing
+                // Only MoveType.CLOCK_WISE maps to direction 0; every other move type, including a missing
                 // Effects, maps to 1.
-                SetWidgetBorderDirection(containerData.Border.Effects?.MoveType == MoveType.滚屏 ? 0 : 1);
+                SetWidgetBorderDirection(containerData.Border.Effects?.MoveType == MoveType.CLOCK_WISE ? 0 : 1);
                 if (containerData.Border.AudioListData != null)
                 {
                     // Music is sent only when the list has at least one entry; a null or empty

@@ -110,7 +110,7 @@ namespace Brireria.UI.Program.qt
                             return colorfulTextInfo.Type;
                         break;
 
-                    case Core.Program.Models.Enums.MediaTypeEnum.Excel:
+                    case Core.Program.Models.Enums.MediaTypeEnum.TABLE:
                         var tableInfo = widgetData.GetMetadata<Core.Program.Models.JsonModel.Table.TableInfo>();
                         if (tableInfo?.Content?.DisplayStyle != null)
                             return tableInfo.Content.DisplayStyle.Type;
@@ -122,7 +122,7 @@ namespace Brireria.UI.Program.qt
                             return realTimeMediaInfo.DisplayStyle.Type;
                         break;
 
-                    case Core.Program.Models.Enums.MediaTypeEnum.Office:
+                    case Core.Program.Models.Enums.MediaTypeEnum.OfficeControl:
                         var officeData = widgetData.GetMetadata<Core.Program.Models.JsonModel.Office.OfficeData>();
                         if (officeData != null)
                             return officeData.Type;
@@ -133,7 +133,7 @@ namespace Brireria.UI.Program.qt
                         if (weatherMediaInfo?.Effects != null)
                         {
                             // WeatherMedia 根据 MoveType 判断显示类型
-                            if (weatherMediaInfo.Effects.MoveType == Core.Program.Models.Enums.MoveType.Move)
+                            if (weatherMediaInfo.Effects.MoveType == Core.Program.Models.Enums.MoveType.NONE)
                                 return Core.Program.Models.Enums.SwitchingType.STATIC;
                             else
                                 return Core.Program.Models.Enums.SwitchingType.SCROLL;
@@ -238,12 +238,12 @@ namespace Brireria.UI.Program.qt
                     case 0: // 回调类型 0：翻页结束时的播放时长/滚动时，每播放完一页图片/文字后的播放时长（仅限翻页和滚动媒体）
                         typeName = "翻页";
                         shouldUpdate = widgetDisplayType == Core.Program.Models.Enums.SwitchingType.PAGE_SWITCH 
-                            || widgetDisplayType == Core.Program.Models.Enums.SwitchingType.Customized;
+                            || widgetDisplayType == Core.Program.Models.Enums.SwitchingType.PAGE_SWITCH_TABLE;
                         break;
                     case 1: // 回调类型 1：滚动结束时的播放时长（仅限滚动媒体）
                         typeName = "滚动";
                         shouldUpdate = widgetDisplayType == Core.Program.Models.Enums.SwitchingType.SCROLL 
-                            || widgetDisplayType == Core.Program.Models.Enums.SwitchingType.RollingCircle;
+                            || widgetDisplayType == Core.Program.Models.Enums.SwitchingType.SCROLL_TABLE;
                         break;
                     default:
                         Base.Log.NLogHelper.LogWarn($"播放时长回调：未知的回调类型 {callbackData.Type}，跳过更新");
@@ -307,7 +307,7 @@ namespace Brireria.UI.Program.qt
         /// </summary>
         private static bool ShouldIgnoreStaleWordDurationCallback(Core.Program.Model.Data.WidgetData widgetData, DurationCallbackData callbackData)
         {
-            if (widgetData.Type != Core.Program.Models.Enums.MediaTypeEnum.Office.ToString())
+            if (widgetData.Type != Core.Program.Models.Enums.MediaTypeEnum.OfficeControl.ToString())
             {
                 return false;
             }

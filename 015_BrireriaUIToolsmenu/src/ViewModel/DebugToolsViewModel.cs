@@ -70,6 +70,7 @@ using Brireria.UI.Toolsmenu.ViewModel;
 using Renci.SshNet;
 using Application = System.Windows.Application;
 using Brireria.Base.Network.Http.Interface;
+using Brireria.Base.FrameRouter.Service;
 
 namespace Brireria.UI.Toolsmenu.ViewModel
 {
@@ -663,16 +664,16 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     int logType = _currentDeviceState?.LogType ?? 0;
                     if (logType > 0)
                     {
-                        // 0 means all types. 1 to 5 select Normal, Info, Error, Warning and System
+                        // 0 means all types. 1 to 5 select TCP, UDP, SerialPort, Sensor and Lora
                         // in that order. Any other positive value casts -1 to the enum, which
                         // matches no entry and gives an empty view.
                         Bll.Device.RealTimeLog.LogType targetLogType = logType switch
                         {
-                            1 => Bll.Device.RealTimeLog.LogType.Normal,
-                            2 => Bll.Device.RealTimeLog.LogType.Info,
-                            3 => Bll.Device.RealTimeLog.LogType.Error,
-                            4 => Bll.Device.RealTimeLog.LogType.Warning,
-                            5 => Bll.Device.RealTimeLog.LogType.System,
+                            1 => Bll.Device.RealTimeLog.LogType.TCP,
+                            2 => Bll.Device.RealTimeLog.LogType.UDP,
+                            3 => Bll.Device.RealTimeLog.LogType.SerialPort,
+                            4 => Bll.Device.RealTimeLog.LogType.Sensor,
+                            5 => Bll.Device.RealTimeLog.LogType.Lora,
                             _ => (Bll.Device.RealTimeLog.LogType)(-1)
                         };
 
@@ -828,11 +829,11 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 // is filtered out.
                 Bll.Device.RealTimeLog.LogType targetLogType = logType switch
                 {
-                    1 => Bll.Device.RealTimeLog.LogType.Normal,
-                    2 => Bll.Device.RealTimeLog.LogType.Info,
-                    3 => Bll.Device.RealTimeLog.LogType.Error,
-                    4 => Bll.Device.RealTimeLog.LogType.Warning,
-                    5 => Bll.Device.RealTimeLog.LogType.System,
+                    1 => Bll.Device.RealTimeLog.LogType.TCP,
+                    2 => Bll.Device.RealTimeLog.LogType.UDP,
+                    3 => Bll.Device.RealTimeLog.LogType.SerialPort,
+                    4 => Bll.Device.RealTimeLog.LogType.Sensor,
+                    5 => Bll.Device.RealTimeLog.LogType.Lora,
                     _ => (Bll.Device.RealTimeLog.LogType)(-1)
                 };
 
@@ -2146,7 +2147,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 DialogType.Question,
                 ResourceDictionaryManager.GetResource("Debugging_ensureclear"),
                 "",
-                okDelegate: () =>
+                confirmCallback: () =>
                 {
                     LogService.Instance.CleanSysLog(delegate (ResultData<object> result)
                     {
@@ -2163,7 +2164,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                         }
                     });
                 },
-                cancelDelegate: () =>
+                cancelCallback: () =>
                 {
                     NLogHelper.LogDebug("用户取消操作");
                 }
@@ -2225,6 +2226,8 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             DownLoadingSoftPercent = 0;
             // Declared but never assigned or read.
             var logPath = string.Empty;
+            // Every folder of this run is merged into this one zip.
+            SoftLogFullPath = Path.Combine(path, (device?.Sn ?? CurrentDeviceModel?.Sn) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip");
             LogService.Instance.GetRunningLogFtpPath(result =>
             {
                 if (result.IsSuccess)
@@ -2249,14 +2252,69 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                         return;
                     }
                     NLogHelper.LogDebug(path + "拼接log数量" + result.Data.Result.Count);
+                    DownLoadingSoftPercent = 100;
+                    IsDownLoadingSoftLog = false;
+                    OpenDownloadFolder(SoftLogFullPath);
                 }
                 else
                 {
-                    // Only a failure to get the folder list resets IsDownLoadingSoftLog here.
+                    // A failure to get the folder list resets IsDownLoadingSoftLog here; a failed folder
+                    // resets it in CompressAndDownloadLog.
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debugging_downAllLogFail"), ResultType.Error);
                     IsDownLoadingSoftLog = false;
                 }
             });
+        }
+
+        /// <summary>
+        /// 下载设备上的一个日志目录（设备端打包），再拼接进 SoftLogFullPath 的压缩包；
+        /// 失败时提示并结束下载状态，返回 false 让调用方停止后续目录
+        /// </summary>
+        private bool CompressAndDownloadLog(string folder)
+        {
+            string name = Path.GetFileName(folder.TrimEnd('/'));
+            if (string.IsNullOrEmpty(name))
+            {
+                name = "log";
+            }
+            // The folder is named after the device folder, so its entries sit under that name in the zip.
+            string tempRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string tempFolder = Path.Combine(tempRoot, name);
+            try
+            {
+                Directory.CreateDirectory(tempFolder);
+                NLogHelper.LogDebug("开始下载日志目录：" + folder);
+                var result = LogService.Instance.DownLoad(Path.Combine(tempFolder, name + ".zip"), folder, progress =>
+                {
+                    DownLoadingSoftPercent = progress.PercentComplete;
+                });
+                if (result.Result && CompressFilesAndCombine(tempFolder, SoftLogFullPath))
+                {
+                    return true;
+                }
+                NLogHelper.LogDebug("日志目录下载或拼接失败：" + folder + " " + result.Message);
+            }
+            catch (Exception ex)
+            {
+                NLogHelper.LogError("日志目录下载失败：" + folder, ex);
+            }
+            finally
+            {
+                try
+                {
+                    if (Directory.Exists(tempRoot))
+                    {
+                        Directory.Delete(tempRoot, true);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    NLogHelper.LogDebug("临时日志目录删除失败：" + ex.Message);
+                }
+            }
+            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debugging_downAllLogFail"), ResultType.Error);
+            IsDownLoadingSoftLog = false;
+            return false;
         }
         #endregion
 

@@ -817,8 +817,8 @@ namespace Main.ViewModel
             StreamManager.Instance.DisplayState = MediaDisplayState.SmallDisplay;
             StreamManager.Instance.GetOnMediaDisplayStateChanged()?.Invoke(obj, StreamManager.Instance.DisplayState);
             //埋点
-            TrackingPointManager.Instance.TryTrackScreenGroup(ScreenGroupOperationType.ClickHide,
-                () => TrackingPointBuilder.BuildScreenGroupProperties(ScreenGroupOperationType.ClickHide));
+            TrackingPointManager.Instance.TryTrackScreenGroup(ScreenGroupOperationType.CollapseSidebar,
+                () => TrackingPointBuilder.BuildScreenGroupProperties(ScreenGroupOperationType.CollapseSidebar));
         }
 
         /// <summary>
@@ -840,8 +840,8 @@ namespace Main.ViewModel
             StreamManager.Instance.DisplayState = MediaDisplayState.MainDisplay;
             StreamManager.Instance.GetOnMediaDisplayStateChanged()?.Invoke(obj, StreamManager.Instance.DisplayState);
             //埋点
-            TrackingPointManager.Instance.TryTrackScreenGroup(ScreenGroupOperationType.ClickShow,
-                () => TrackingPointBuilder.BuildScreenGroupProperties(ScreenGroupOperationType.ClickShow));
+            TrackingPointManager.Instance.TryTrackScreenGroup(ScreenGroupOperationType.ExpandSidebar,
+                () => TrackingPointBuilder.BuildScreenGroupProperties(ScreenGroupOperationType.ExpandSidebar));
         }
 
         /// <summary>
@@ -952,7 +952,7 @@ namespace Main.ViewModel
                         // 保存筛选类型到配置
                         CommonConfigSp.GetInstance().UpdateDeviceFilterType("All");
                         // 发送埋点事件
-                        SendHomeTabClickTracking(HomeTabClickOperationType.ClickAll);
+                        SendHomeTabClickTracking(HomeTabClickOperationType.All);
                         break;
 
                     case "Online":
@@ -963,7 +963,7 @@ namespace Main.ViewModel
                         // 保存筛选类型到配置
                         CommonConfigSp.GetInstance().UpdateDeviceFilterType("Online");
                         // 发送埋点事件
-                        SendHomeTabClickTracking(HomeTabClickOperationType.ClickOnline);
+                        SendHomeTabClickTracking(HomeTabClickOperationType.Online);
                         break;
 
                     case "Offline":
@@ -974,7 +974,7 @@ namespace Main.ViewModel
                         // 保存筛选类型到配置
                         CommonConfigSp.GetInstance().UpdateDeviceFilterType("Offline");
                         // 发送埋点事件
-                        SendHomeTabClickTracking(HomeTabClickOperationType.ClickOffline);
+                        SendHomeTabClickTracking(HomeTabClickOperationType.Offline);
                         break;
                 }
             }
@@ -1015,7 +1015,7 @@ namespace Main.ViewModel
                     IsCheckOther = false;
                     if (sendTracking)
                     {
-                        SendHomeTabClickTracking(HomeTabClickOperationType.ClickAll);
+                        SendHomeTabClickTracking(HomeTabClickOperationType.All);
                     }
                     break;
 
@@ -1026,7 +1026,7 @@ namespace Main.ViewModel
                     IsCheckOther = true;
                     if (sendTracking)
                     {
-                        SendHomeTabClickTracking(HomeTabClickOperationType.ClickOnline);
+                        SendHomeTabClickTracking(HomeTabClickOperationType.Online);
                     }
                     break;
 
@@ -1037,7 +1037,7 @@ namespace Main.ViewModel
                     IsCheckOther = false;
                     if (sendTracking)
                     {
-                        SendHomeTabClickTracking(HomeTabClickOperationType.ClickOffline);
+                        SendHomeTabClickTracking(HomeTabClickOperationType.Offline);
                     }
                     break;
 
@@ -1105,7 +1105,7 @@ namespace Main.ViewModel
             TreeDeviceItemModel item = CurrentDevice as TreeDeviceItemModel;
             if (item == null)
                 return;
-            if (item.Status != DeviceStatus.NotAuthenticated)
+            if (item.Status != DeviceStatus.OnlineNotLogged)
             {
                 return;
             }

@@ -58,5 +58,20 @@ namespace Brireria.Base.TrackingPoint.Models.Enums
         /// 复制页面
         /// </summary>
         CopyPage,
+
+        /// <summary>
+        /// 调整页面时长
+        /// </summary>
+        AdjustPageDuration,
+
+        /// <summary>
+        /// 时长应用到全部页面
+        /// </summary>
+        ApplyDurationToAll,
+
+        /// <summary>
+        /// 重命名页面
+        /// </summary>
+        RenamePage,
     }
 }

@@ -344,5 +344,20 @@ namespace Brireria.Base.TrackingPoint.Models.Enums
         /// 点击电源管理
         /// </summary>
         ClickPowerManagement,
+
+        /// <summary>
+        /// 点击进入终端页面
+        /// </summary>
+        ClickIntoTerminalPage,
+
+        /// <summary>
+        /// 点击系统设置
+        /// </summary>
+        ClickSystemSetting,
+
+        /// <summary>
+        /// 点击快速配置
+        /// </summary>
+        ClickQuickConfig,
     }
 }

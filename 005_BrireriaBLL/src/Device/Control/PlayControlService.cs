@@ -134,9 +134,31 @@ namespace Brireria.Bll.Device.Control
             _playControlRepository?.TestPresetImage(new FileModel.TestPresetImage { Value = isTesting }, onResult);
         }
 
+        /// <summary>
+        /// 下载设备上的图片（如预置图片）为字节；失败时回调 null
+        /// </summary>
+        public void GetScreenShotStreamAsync(string remotePath, Action<byte[]> onResult)
+        {
+            _playControlRepository?.GetScreenShotStreamAsync(remotePath, onResult);
+        }
+
         public void SetStartingUpLogo(FileModel.StartingUpLogoManageInfo startingUpLogo, Action<ResultData<FileModel.StartingUpLogoManageInfo>> onResult)
         {
             _playControlRepository?.SetStartingUpLogo(startingUpLogo, onResult);
+        }
+
+        #endregion
+
+        #region 画面旋转
+
+        public void ReadRotation(Action<ResultData<FileModel.RotationData>> onResult)
+        {
+            _playControlRepository?.ReadRotation(onResult);
+        }
+
+        public void SetRotation(int rotationValue, Action<ResultData<FileModel.RotationData>> onResult)
+        {
+            _playControlRepository?.SetRotation(rotationValue, onResult);
         }
 
         #endregion
@@ -175,6 +197,21 @@ namespace Brireria.Bll.Device.Control
         public void SetAutoSpliceInfo(CoreModel.AutoSpliceManageInfo info, Action<ResultData<object>> onResult)
         {
             _playControlRepository?.SetAutoSpliceInfo(info, onResult);
+        }
+
+        public bool IsAutoSpliceLegacyProtocol(CoreModel.AutoSpliceManageInfo? info)
+        {
+            return AutoSpliceConfigHelper.IsLegacyProtocol(info);
+        }
+
+        public bool IsAutoSpliceSlaveDevice(CoreModel.AutoSpliceManageInfo? info)
+        {
+            return AutoSpliceConfigHelper.IsSlaveDevice(info);
+        }
+
+        public int NormalizeAutoSpliceMode(int? spliceMode)
+        {
+            return AutoSpliceConfigHelper.NormalizeSpliceMode(spliceMode);
         }
 
         public (int min, int max) ResolveAutoSpliceWidthLimits(CoreModel.AutoSpliceManageInfo? info)
@@ -241,6 +278,24 @@ namespace Brireria.Bll.Device.Control
         public void PausePlay(Action<ResultData<object>> onResult)
         {
             _playControlRepository?.PausePlayAll(onResult);
+        }
+
+        /// <summary>
+        /// 播放指定节目
+        /// </summary>
+        public void StartPlay(Action<ResultData<object>> onResult, string identifier)
+        {
+            _playControlRepository?.ControlPlay("play", identifier, onResult);
+        }
+
+        public void ResumePlay(Action<ResultData<object>> onResult, string identifier)
+        {
+            _playControlRepository?.ControlPlay("resume", identifier, onResult);
+        }
+
+        public void PausePlay(Action<ResultData<object>> onResult, string identifier)
+        {
+            _playControlRepository?.ControlPlay("pause", identifier, onResult);
         }
 
         #endregion

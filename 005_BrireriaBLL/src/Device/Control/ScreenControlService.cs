@@ -68,11 +68,13 @@ namespace Brireria.Bll.Device.Control
         }
 
         /// <summary>
-        /// 下发箱体布局（配屏）
+        /// 下发箱体布局（配屏）；isCheckPortLoad 为 false 时终端不做网口带载检查（用户已确认继续下发）
         /// </summary>
-        public void SetScreenConfigInfo(List<CabnietData> cabinets, Action<ResultData<OverLoadInfo>> onResult)
+        public void SetScreenConfigInfo(List<CabnietData> cabinets, Action<ResultData<OverLoadInfo>> onResult, bool isCheckPortLoad = true)
         {
-            _screenControlRepository?.SetScreenConfigInfo(BuildScreenConfigInfo(cabinets), onResult);
+            ScreenConfigInfo screenConfigInfo = BuildScreenConfigInfo(cabinets);
+            screenConfigInfo.IsCheckPortLoad = isCheckPortLoad;
+            _screenControlRepository?.SetScreenConfigInfo(screenConfigInfo, onResult);
         }
 
         /// <summary>

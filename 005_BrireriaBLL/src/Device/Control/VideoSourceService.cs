@@ -124,7 +124,7 @@ namespace Brireria.Bll.Device.Control
             _videoSourceRepository?.GetSupportedResolution(onResult);
         }
 
-        public void SetRecCustomResolution(RecCustomResolution resolution, Action<ResultData<object>> onResult)
+        public void SetRecCustomResolution(RecCustomResolution resolution, Action<ResultData<RecCustomResolution>> onResult)
         {
             _videoSourceRepository?.SetRecCustomResolution(resolution, onResult);
         }

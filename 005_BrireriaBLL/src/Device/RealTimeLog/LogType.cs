@@ -13,5 +13,10 @@ public enum LogType
 
     SerialPort,
     Sensor,
-    Lora
+    Lora,
+
+    /// <summary>
+    /// 本机生成的状态行（服务开启、设备连接/断开），不来自设备
+    /// </summary>
+    Info
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using brireria.Core.Device.Control.Brightness.Model;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
@@ -70,4 +71,29 @@ public abstract class BrightnessCommonRepository : BaseRepository, IBrightnessRe
     public abstract void GetTimesAdjustSolution(Action<ResultData<TimesBrightSolution>> onResult);
     public abstract void SetTimesAdjustSolution(TimesBrightSolution policy, Action<ResultData<TimesBrightSolution>> onResult);
     public abstract void SetBrightnessPolicy(BrightSolution policy, Action<ResultData<object>> onResult);
+
+    public Task<(DeviceModel Device, int Result)> SetBrightness(BrightValue brightValue) =>
+        ToBatchResult<BrightValue>(onResult => SetScreenBrightness(brightValue, onResult));
+
+    public Task<(DeviceModel Device, int Result)> SetBrightnessModel(BrightnessMode model) =>
+        ToBatchResult<BrightnessMode>(onResult => SetModel(model, onResult));
+
+    public Task<(DeviceModel Device, int Result)> SetBrightnessTime(TimesBrightSolution policy) =>
+        ToBatchResult<TimesBrightSolution>(onResult => SetTimesAdjustSolution(policy, onResult));
+
+    public Task<(DeviceModel Device, int Result)> SetBrightnessAuto(AutoBrightSolution policy, BrightnessAcquicent brightnessAcquicent)
+    {
+        SetBrightnessAcquicent(brightnessAcquicent, _ => { });
+        return ToBatchResult<AutoBrightSolution>(onResult => SetAutoAdjustSolution(policy, onResult));
+    }
+
+    /// <summary>
+    /// 把回调式接口转为批量结果：无结果时记为 -1（失败）
+    /// </summary>
+    private Task<(DeviceModel Device, int Result)> ToBatchResult<T>(Action<Action<ResultData<T>>> send)
+    {
+        var tcs = new TaskCompletionSource<(DeviceModel Device, int Result)>(TaskCreationOptions.RunContinuationsAsynchronously);
+        send(result => tcs.TrySetResult((DeviceModel, result?.Code ?? -1)));
+        return tcs.Task;
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using brireria.Core.Device.Control.ColorTemperature.Model;
 using brireria.Core.Device.Model.Device;
 using brireria.Core.Device.Model.Protocol;
@@ -27,6 +28,9 @@ public class ColorTemperatureRepository(DeviceModel deviceModel) : BaseRepositor
     {
         GatewayProtocol.Instance.PostAsync<ColorTemperatureData>(result => onResult?.Invoke(result), DeviceModel, ColorTemperaturePath, null, obj);
     }
+
+    public async Task<(DeviceModel Device, int Result)> SetColorTemperature(ColorTemperatureData obj) =>
+        (DeviceModel, (await GatewayProtocol.Instance.PostTask<object>(DeviceModel, ColorTemperaturePath, null, obj).ConfigureAwait(false)).Code);
 }
 
 /// <summary>

@@ -59,4 +59,7 @@ public class DemoColorTemperatureRepository(DeviceModel deviceModel) : BaseRepos
         // Echoes the requested value back as success without validating it against the range.
         ToUiThread(onResult, ResultData<ColorTemperatureData>.Success(obj));
     }
+
+    public Task<(DeviceModel Device, int Result)> SetColorTemperature(ColorTemperatureData obj) =>
+        Task.FromResult((DeviceModel, 0));
 }

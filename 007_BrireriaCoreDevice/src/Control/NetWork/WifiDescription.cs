@@ -12,7 +12,10 @@ public enum AccessPointState
     Configured,
     Connected,
     Disconnected,
-    Disabled
+    Disabled,
+    // 连接失败 / 密码错误（由 Wi-Fi 连接状态推送写入）
+    Failed,
+    PasswordError
 }
 
 /// <summary>

@@ -129,6 +129,8 @@ public class DemoPlayControlRepository : BaseRepository, IPlayControlRepository
 
     public void PausePlayAll(Action<ResultData<object>> onResult) => Success<object>(onResult, null);
 
+    public void ControlPlay(string action, string identifier, Action<ResultData<object>> onResult) => Success<object>(onResult, null);
+
     public void ReadRotation(Action<ResultData<FileModel.RotationData>> onResult) => Success(onResult, Read("rotation", new FileModel.RotationData()));
 
     public void SetRotation(int rotationValue, Action<ResultData<FileModel.RotationData>> onResult)

@@ -69,6 +69,11 @@ public interface IPlayControlRepository
 
     void PausePlayAll(Action<ResultData<object>> onResult);
 
+    /// <summary>
+    /// 对指定节目执行播放控制（action：play / resume / pause）
+    /// </summary>
+    void ControlPlay(string action, string identifier, Action<ResultData<object>> onResult);
+
     void ReadRotation(Action<ResultData<FileModel.RotationData>> onResult);
 
     void SetRotation(int rotationValue, Action<ResultData<FileModel.RotationData>> onResult);

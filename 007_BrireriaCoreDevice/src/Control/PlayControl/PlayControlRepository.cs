@@ -105,6 +105,8 @@ public class PlayControlRepository : BaseRepository, IPlayControlRepository
 
     public void PausePlayAll(Action<ResultData<object>> onResult) => Post(V1 + "/play/control", new { action = "pause" }, onResult);
 
+    public void ControlPlay(string action, string identifier, Action<ResultData<object>> onResult) => Post(V1 + "/play/control", new { action, identifier }, onResult);
+
     public void ReadRotation(Action<ResultData<FileModel.RotationData>> onResult) => Get(V1 + "/screen/rotation", onResult);
 
     public void SetRotation(int rotationValue, Action<ResultData<FileModel.RotationData>> onResult) =>

@@ -36,7 +36,7 @@ public interface IVideoSourceRepository
 
     void GetSupportedResolution(Action<ResultData<List<string>>> onResult);
 
-    void SetRecCustomResolution(RecCustomResolution resolution, Action<ResultData<object>> onResult);
+    void SetRecCustomResolution(RecCustomResolution resolution, Action<ResultData<RecCustomResolution>> onResult);
 
     void GetEDIDConfig(Action<ResultData<EDIDConfig>> onResult);
 

@@ -50,7 +50,7 @@ public class VideoSourceRepository : BaseRepository, IVideoSourceRepository
 
     public void GetSupportedResolution(Action<ResultData<List<string>>> onResult) => Get(Video + "/resolution/supported", onResult);
 
-    public void SetRecCustomResolution(RecCustomResolution resolution, Action<ResultData<object>> onResult) => Post(Video + "/resolution/custom", resolution, onResult);
+    public void SetRecCustomResolution(RecCustomResolution resolution, Action<ResultData<RecCustomResolution>> onResult) => Post(Video + "/resolution/custom", resolution, onResult);
 
     public void GetEDIDConfig(Action<ResultData<EDIDConfig>> onResult) => Get(Video + "/edid", onResult);
 

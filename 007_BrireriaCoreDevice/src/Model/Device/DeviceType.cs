@@ -6,5 +6,9 @@ namespace brireria.Core.Device.Model.Device;
 public enum DeviceType
 {
     Terminal,
-    VirtualDevice
+    VirtualDevice,
+    /// <summary>
+    /// 网络录像机（断网图片按本地路径处理）
+    /// </summary>
+    NVR
 }

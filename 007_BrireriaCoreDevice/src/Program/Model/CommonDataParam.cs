@@ -30,4 +30,8 @@ public enum DeviceProgramType
     program,
     schedule,
     partialUpdate,
+    /// <summary>
+    /// U盘节目，不在终端节目列表中展示
+    /// </summary>
+    usbType,
 }

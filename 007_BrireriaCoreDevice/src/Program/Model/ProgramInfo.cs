@@ -10,6 +10,11 @@ public class ProgramInfo
 {
     public string identifier { get; set; }
 
+    /// <summary>
+    /// 节目 id，与播放事件（play_event）的 id 对应
+    /// </summary>
+    public string id { get; set; }
+
     public string name { get; set; }
 
     public string thumbnailUrl { get; set; }

@@ -61,4 +61,5 @@ public enum MessageTopic
     /// Added last, so existing topic numbers stay the same.
     /// </summary>
     device_net_timing_config, // 其他信号源定时开关机
+    CorrectTimeInfoNtfy, // 对时配置变化通知
 }

@@ -104,10 +104,12 @@ public class WidgetData : ViewModelBase
 
     /// <summary>
     /// Metadata as <typeparamref name="T"/>: the object itself when it has that type, else
-    /// converted from its JSON form; default when there is none or it does not convert.
+    /// converted from its JSON form and kept in Metadata, so that callers reading Metadata
+    /// afterwards get the typed object; default when there is none or it does not convert.
     /// </summary>
     public T GetMetadata<T>()
     {
+        T converted;
         switch (Metadata)
         {
             case null:
@@ -115,12 +117,20 @@ public class WidgetData : ViewModelBase
             case T typed:
                 return typed;
             case JToken token:
-                return token.ToObject<T>();
+                converted = token.ToObject<T>();
+                break;
             case string json:
-                return iJsonConvert.DeserializeObject<T>(json);
+                converted = iJsonConvert.DeserializeObject<T>(json);
+                break;
             default:
-                return iJsonConvert.DeserializeObject<T>(iJsonConvert.SerializeObject(Metadata));
+                converted = iJsonConvert.DeserializeObject<T>(iJsonConvert.SerializeObject(Metadata));
+                break;
         }
+        if (converted != null)
+        {
+            Metadata = converted;
+        }
+        return converted;
     }
 }
 

@@ -1,5 +1,6 @@
 namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 {
+    using Brireria.Base.FrameRouter.Service;
     using Brireria.Base.Log;
     using Brireria.Bll;
     using Brireria.Bll.Device;
@@ -50,7 +51,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
     /// 1. 管理Novastar/Vnnox云服务器和屏老板(Care)两种云服务的绑定配置
     /// 2. 支持多服务器节点切换、自定义服务器添加和删除
     /// 3. 实时显示设备绑定状态和错误提示
-    /// 4. 通过WebSocket订阅绑定状态变化消息（novastar_bind_status_result、bind_care_status_result）
+    /// 4. 通过WebSocket订阅绑定状态变化消息（bind_calrano_status_result、bind_care_status_result）
     /// 
     /// 超时处理：
     /// - Care 绑定下发后 60 秒内未收到最终绑定结果（stage=10），视为配置已保存
@@ -393,7 +394,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         }
 
         /// <summary>
-        /// 设备切换或已读取设备模型后，订阅 Calrano（novastar_bind_status_result）与 Care（bind_care_status_result）绑定结果。
+        /// 设备切换或已读取设备模型后，订阅 Calrano（bind_calrano_status_result）与 Care（bind_care_status_result）绑定结果。
         /// 须在 <see cref="_deviceMode"/> 已更新后调用。
         /// </summary>
         private void RegisterCloudServerBindWebSocketsForCurrentDevice()
@@ -420,7 +421,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             // switching devices never removes a handler it did not register.
             if (!_isSubscribed || _calranoBindSubscriptionSn != sn)
                 return;
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, Brireria.Core.Device.WebSocketChannel.Model.MessageTopic.novastar_bind_status_result, nameof(CloudServerControlVM));
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, Brireria.Core.Device.WebSocketChannel.Model.MessageTopic.bind_calrano_status_result, nameof(CloudServerControlVM));
             // Clearing both fields lets RegisterBindingMessage subscribe again for the next
             // device; without this its _isSubscribed guard would block it.
             _calranoBindSubscriptionSn = null;
@@ -879,7 +880,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         /// 应用绑定配置命令
         /// 
         /// 【Novastar绑定流程】
-        /// 1. 订阅 novastar_bind_status_result 主题，阶段 1～6 为过程结果
+        /// 1. 订阅 bind_calrano_status_result 主题，阶段 1～6 为过程结果
         /// 2. 收到阶段 7 时结束：Success → 已绑定；Fail → 绑定失败
         /// 
         /// 【Care绑定流程】
@@ -906,7 +907,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         /// </summary>
         private void OnGotoRegistCommon(object obj)
         {
-            MonitorControlTrackingUtil.TrackDeviceEntryClick(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.CloudService, this.amt);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.GoToRegister, this.amt);
 
             LanguageType currentLanguage = CommonAppConfig.AppCurrentLanguage;
             try
@@ -924,7 +925,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 
         private void OnGotoCareRegistCommon(object obj)
         {
-            MonitorControlTrackingUtil.TrackDeviceEntryClick(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.CloudService, this.amt);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.GoToRegister, this.amt);
             
             NLogHelper.LogInfo($"屏老板：打开注册页面，语言：{CommonAppConfig.AppCurrentLanguage}");
             LanguageType currentLanguage = CommonAppConfig.AppCurrentLanguage;
@@ -1201,13 +1202,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             if (code == ServerBindingCareStatusCode.Success)
             {
                 NLogHelper.LogInfo($"屏老板：绑定成功（stage=10），statusCode：{tData.StatusCode}，cloudCode：{tData.CloudCode}");
-                MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.Cloud_Server_Bind, this.amt, true, BuildBindCloudTrackingValue(SelectedBoosServer, CareUserName));
-                SetCareUiState(ServerCareCode.CloudBindSuccess);
+                MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.BindCloudPlatform, this.amt, true, BuildBindCloudTrackingValue(SelectedBoosServer, CareUserName));
+                SetCareUiState(ServerCareCode.BeBind);
             }
-            else if (code == ServerBindingCareStatusCode.TaskVerifyUnreal || code == ServerBindingCareStatusCode.TaskVerifyCancel)
+            else if (code == ServerBindingCareStatusCode.Save)
             {
                 NLogHelper.LogInfo($"屏老板：绑定配置已保存（stage=10），statusCode：{tData.StatusCode}，cloudCode：{tData.CloudCode}");
-                SetCareUiState(ServerCareCode.CloudBindSaved);
+                SetCareUiState(ServerCareCode.Saved);
             }
             else
             {
@@ -1216,7 +1217,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 // Only the password-failure cloud code makes the failure count as a credential
                 // error, which later blocks the unedited fallback retry.
                 bool isPasswordFail = tData.CloudCode == IServerConfigRepository.RequestFail_PwdFail;
-                SetCareUiState(ServerCareCode.Failed, isPasswordFail);
+                SetCareUiState(ServerCareCode.BindFail, isPasswordFail);
                 // FinishCell is called only on this failure path; success and saved at stage 10
                 // just update the status text.
                 FinishCell();
@@ -1277,12 +1278,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 if (tData.Stage == 1 || tData.Stage == 5)
                 {
                     NLogHelper.LogInfo($"屏老板：校验阶段成功，stage={tData.Stage}");
-                    SetCareUiState(ServerCareCode.StartOpenApiBind);
+                    SetCareUiState(ServerCareCode.Checking);
                 }
                 else if (tData.Stage == 6 || tData.Stage == 8 || tData.Stage == 9)
                 {
                     NLogHelper.LogInfo($"屏老板：绑定阶段成功，stage={tData.Stage}");
-                    SetCareUiState(ServerCareCode.BindInProgress);
+                    SetCareUiState(ServerCareCode.Binding);
                 }
                 else
                 {
@@ -1343,12 +1344,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             {
                 NLogHelper.LogInfo("屏老板：支持BindV2，开始订阅");
                 Subcribe();
-                SetCareUiState(ServerCareCode.StartOpenApiBind);
+                SetCareUiState(ServerCareCode.Checking);
                 StartCareBindTimeout();
             }
             else
             {
-                SetCareUiState(ServerCareCode.BindInProgress);
+                SetCareUiState(ServerCareCode.Binding);
             }
 
             // _currentError is cleared only after the new state is set, so messages of the
@@ -1372,7 +1373,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     else
                     {
                         NLogHelper.LogInfo($"屏老板：绑定接口成功，支持绑定{_isSupportBindv2}，设置绑定状态");
-                        SetCareUiState(ServerCareCode.CloudBindSuccess);
+                        SetCareUiState(ServerCareCode.BeBind);
                         IsCareEnabled = true;
                         // 成功路径: 停止超时计时器
                         StopCareBindTimeout();
@@ -1384,7 +1385,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     // A request failure with the password-failure code is shown as a credential
                     // error and blocks the unedited fallback retry.
                     bool isPasswordFail = info.Code == IServerConfigRepository.RequestFail_PwdFail;
-                    SetCareUiState(ServerCareCode.Failed, isPasswordFail);
+                    SetCareUiState(ServerCareCode.BindFail, isPasswordFail);
 
                     // The Care fields are unlocked so the user can correct the input after a
                     // rejected request.
@@ -1436,7 +1437,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 IsCareEnabled = true;
                 // With no final message within 60 seconds, the binding is shown as saved rather
                 // than failed, and the result box reports success.
-                SetCareUiState(ServerCareCode.CloudBindSaved);
+                SetCareUiState(ServerCareCode.Saved);
                 FinishCell();
             };
 
@@ -1534,10 +1535,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 // The inputs stay locked until the final stage or an intermediate failure, which
                 // unlock them again.
                 IsCalranoGridEnabled = false;
-                // Stage filtering starts from Normal, so every stage of this new attempt is
+                // Stage filtering starts from Init, so every stage of this new attempt is
                 // accepted as progress.
                 _isCheckBindStep = true;
-                _currentStage = ServerBindingState.Normal;
+                _currentStage = ServerBindingState.Init;
                 // The SN is captured at request time; results that arrive after the user switched
                 // devices are dropped.
                 var sn = this.amt.Sn;
@@ -1550,18 +1551,18 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     // UpdateBindingStage runs before the result box, so the status text already
                     // reflects the final stage when the box is shown.
                     UpdateBindingStage((int)statusCode, currentStage, sn);
-                    if (currentStage == ServerBindingState.BindFinish)
+                    if (currentStage == ServerBindingState.Bind)
                     {
                         IsCalranoGridEnabled = true;
                         if (statusCode == ServerBindingStatusCode.Success)
                         {
-                            MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.Cloud_Server_Bind, this.amt, true, BuildBindCloudTrackingValue(SelectedServer, UserName));
+                            MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.BindCloudPlatform, this.amt, true, BuildBindCloudTrackingValue(SelectedServer, UserName));
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("CloudServer_BindSuccess"), ResultType.Success);
                             SetBindStatusSuccess();
                         }
                         else if (statusCode == ServerBindingStatusCode.Skip)
                         {
-                            MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.Cloud_Server_Bind, this.amt, true, BuildBindCloudTrackingValue(SelectedServer, UserName));
+                            MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.BindCloudPlatform, this.amt, true, BuildBindCloudTrackingValue(SelectedServer, UserName));
                             _bindingStatus = "CloudServer_Bind_Saved";
                             BindStatusKey = _bindingStatus;
                             BindStatus = ResourceDictionaryManager.GetResource(_bindingStatus);
@@ -1570,7 +1571,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         }
                         else
                         {
-                            MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.Cloud_Server_Bind, this.amt, false, BuildBindCloudTrackingValue(SelectedServer, UserName));
+                            MonitorControlTrackingUtil.TrackDeviceAction(Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.BindCloudPlatform, this.amt, false, BuildBindCloudTrackingValue(SelectedServer, UserName));
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("CloudServer_BindFail"), ResultType.Error);
                         }
                         IsShowLoadingPic = false;
@@ -1592,7 +1593,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             {
                 // An exception thrown while sending is treated like a failed final stage, so the
                 // status shows not bound and the failure tip.
-                UpdateBindingStage(-1, ServerBindingState.BindFinish, amt.Sn);
+                UpdateBindingStage(-1, ServerBindingState.Bind, amt.Sn);
                 ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("CloudServer_BindFail"), ResultType.Error);
                 IsShowLoadingPic = false;
                 NLogHelper.LogError("Bind error ", ex);
@@ -1699,7 +1700,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 
         /// <summary>
         /// 注册Vnnox绑定结果消息处理器
-        /// 监听novastar_bind_status_result主题的消息
+        /// 监听bind_calrano_status_result主题的消息
         /// </summary>
         private void RegisterBindingMessage()
         {
@@ -1718,11 +1719,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             _isSubscribed = true;
             var deviceSn = _deviceMode.Sn;
             _calranoBindSubscriptionSn = deviceSn;
-            WebSocketManager.Instance.RegisterTopicHandler(deviceSn, Brireria.Core.Device.WebSocketChannel.Model.MessageTopic.novastar_bind_status_result, false, (topic, sn, data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(deviceSn, Brireria.Core.Device.WebSocketChannel.Model.MessageTopic.bind_calrano_status_result, false, (topic, sn, data) =>
             {
                 // Messages for a device other than the one now shown are dropped, even though the
                 // handler was registered for a fixed SN.
-                if (this._deviceMode?.Sn != sn || topic != Brireria.Core.Device.WebSocketChannel.Model.MessageTopic.novastar_bind_status_result.ToString())
+                if (this._deviceMode?.Sn != sn || topic != Brireria.Core.Device.WebSocketChannel.Model.MessageTopic.bind_calrano_status_result.ToString())
                 {
                     return;
                 }
@@ -1775,10 +1776,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 _calranoLastNonPasswordBindFailure = false;
                 // A fresh stage 1 success after more advanced progress means a new round has
                 // started, so progress is reset to accept it.
-                if (currentStage == ServerBindingState.CheckToken
-                    && _currentStage > ServerBindingState.CheckToken)
+                if (currentStage == ServerBindingState.GetToken
+                    && _currentStage > ServerBindingState.GetToken)
                 {
-                    _currentStage = ServerBindingState.Normal;
+                    _currentStage = ServerBindingState.Init;
                 }
                 if (_isCheckBindStep)
                 {
@@ -1786,7 +1787,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     // re-applied only when the status is not already "bound".
                     if (_currentStage >= currentStage)
                     {
-                        if (currentStage != ServerBindingState.BindFinish || BindStatusKey == "CloudServer_BeBind")
+                        if (currentStage != ServerBindingState.Bind || BindStatusKey == "CloudServer_BeBind")
                         {
                             return;
                         }
@@ -1794,11 +1795,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 }
 
                 _currentStage = currentStage;
-                if (currentStage == ServerBindingState.BindFinish)
+                if (currentStage == ServerBindingState.Bind)
                 {
                     SetBindStatusSuccess();
                 }
-                else if (currentStage >= ServerBindingState.CheckVersion)
+                else if (currentStage >= ServerBindingState.CheckSupportTcard)
                 {
                     _bindingStatus = "CloudServer_Binding";
                     BindStatusKey = _bindingStatus;
@@ -1825,7 +1826,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 BindStatus = ResourceDictionaryManager.GetResource(_bindingStatus);
                 // Only a failure at the token check counts as a credential error; it blocks the
                 // unedited fallback, every other failure allows it.
-                bool isPasswordFail = currentStage == ServerBindingState.CheckToken;
+                bool isPasswordFail = currentStage == ServerBindingState.GetToken;
                 if (isPasswordFail)
                 {
                     CalranoStatusTipMessage = ResourceDictionaryManager.GetResource("CloudServer_Bind_Fail_Token");
@@ -1868,19 +1869,19 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         {
             switch (currentStage)
             {
-                case ServerBindingState.CheckToken:
+                case ServerBindingState.GetToken:
                     return "CloudServer_Bind_Fail_Token";
                 case ServerBindingState.CheckPlayerName:
                     return "CloudServer_Bind_Fail_PlayerName";
-                case ServerBindingState.CheckSN:
+                case ServerBindingState.GetSN:
                     return "CloudServer_Bind_Fail_SN";
-                case ServerBindingState.CheckVersion:
+                case ServerBindingState.CheckSupportTcard:
                     return "CloudServer_Bind_Fail_ServerVersionLower";
-                case ServerBindingState.CheckAddress:
+                case ServerBindingState.GetWebSocketAddress:
                     return "CloudServer_Bind_Fail_Address";
-                case ServerBindingState.SubscribeMessage:
+                case ServerBindingState.CreateWebSocket:
                     return "CloudServer_Bind_Fail_Websocket";
-                case ServerBindingState.BindFinish:
+                case ServerBindingState.Bind:
                     return "CloudServer_BindFail";
                 // Any stage not listed is reported as "saved" and also shows the saved tip, as a
                 // side effect of computing the key.
@@ -2125,7 +2126,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 // 默认状态
                 NLogHelper.LogDebug("屏老板：绑定状态信息为空，设置为未绑定");
                 // A failed Care read-back is shown as not configured, with empty account fields.
-                SetCareUiState(ServerCareCode.NotConfigured);
+                SetCareUiState(ServerCareCode.NotBind);
 
                 _lastCareConfig = null;
                 _isCareChanged = false;
@@ -2164,36 +2165,36 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             
             switch (careState)
             {
-                case ServerCareCode.NotConfigured:
+                case ServerCareCode.NotBind:
                     CareBindStatusKey = "CloudServer_NotBind";
                     CareBindStatus = ResourceDictionaryManager.GetResource("CloudServer_NotBind");
                     break;
-                case ServerCareCode.StartOpenApiBind:
+                case ServerCareCode.Checking:
                     CareBindStatusKey = "CloudServer_Binging_Checking";
                     CareBindStatus = ResourceDictionaryManager.GetResource("CloudServer_Binging_Checking");
                     IsCareFieldsEditable = false;
                     break;
-                case ServerCareCode.BindInProgress:
+                case ServerCareCode.Binding:
                     CareBindStatusKey = "CloudServer_Binding";
                     CareBindStatus = ResourceDictionaryManager.GetResource("CloudServer_Binding");
                     break;
-                case ServerCareCode.CloudBindSuccess:
+                case ServerCareCode.BeBind:
                     CareBindStatusKey = "CloudServer_BeBind";
                     CareBindStatus = ResourceDictionaryManager.GetResource("CloudServer_BeBind");
                     IsCareFieldsEditable = false;
                     break;
-                case ServerCareCode.CloudBindSaved:
+                case ServerCareCode.Saved:
                     CareBindStatusKey = "CloudServer_Bind_Saved";
                     CareBindStatus = ResourceDictionaryManager.GetResource("CloudServer_Bind_Saved");
                     _careStatusTipKey = "CloudServer_Bind_Saved_Tips";
                     CareStatusTipMessage = ResourceDictionaryManager.GetResource(_careStatusTipKey);
                     ShowCareStatusTip = true;
                     break;
-                case ServerCareCode.Failed:
-                case ServerCareCode.UserParamError:
-                case ServerCareCode.DeviceSideError:
-                case ServerCareCode.NetCannotConnect:
-                case ServerCareCode.CompletenessIncomplete:
+                case ServerCareCode.BindFail:
+                case ServerCareCode.GetWebSocketFail:
+                case ServerCareCode.CreateWebSocketFail:
+                case ServerCareCode.GetMacFail:
+                case ServerCareCode.GetScreenFail:
                     CareBindStatusKey = "CloudServer_BindFail";
                     // Failure states keep the fail key for status logic but show the "not bound"
                     // text; the fallback check relies on this key.
@@ -2229,7 +2230,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             // State "10" is the final bound state; "0" to "9" map directly to ServerCareCode.
             if (bindingState == "10")
             {
-                SetCareUiState(ServerCareCode.CloudBindSuccess);
+                SetCareUiState(ServerCareCode.BeBind);
                 return;
             }
             
@@ -2529,7 +2530,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             {
                 // A bound device sets progress to the final stage, so late stage messages cannot
                 // move the status back.
-                _currentStage = ServerBindingState.BindFinish;
+                _currentStage = ServerBindingState.Bind;
             }
 
             if (info?.IsBind ?? false)
@@ -2715,7 +2716,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 ServerComboBoxList = new ObservableCollection<ComboBoxMenuItem>();
             }
 
-            var serverListFromDB = new TimeManagerService(amt).GetServerListFromDB(false, NTPServiceType.Normal);
+            var serverListFromDB = new TimeManagerService(amt).GetServerListFromDB(false, NTPServiceType.Service);
 
             // Preset nodes come from the downloaded list and user-defined ones from the database,
             // so a custom node is not listed twice.
@@ -2798,7 +2799,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             }
             if (parameter is ComboBoxMenuItem item && item.Data is ServerAddress server)
             {
-                var serverEntity = new CustomServerEntity(server.Url!, DateTime.Now, null, NTPServiceType.Normal);
+                var serverEntity = new CustomServerEntity(server.Url!, DateTime.Now, null, NTPServiceType.Service);
                 // The entry is removed from the list only after the database delete succeeded.
                 if (TimeManagerDBAccess.Instance.DeleteServices(serverEntity))
                 {
@@ -2892,7 +2893,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("CloudServer_AddFail"), ResultType.Error);
                         return;
                     }
-                    var cloudNTPServerEntity = new CustomServerEntity(newAddress, DateTime.Now, null, NTPServiceType.Normal);
+                    var cloudNTPServerEntity = new CustomServerEntity(newAddress, DateTime.Now, null, NTPServiceType.Service);
                     if (new TimeManagerService(amt).AddCustomServer(cloudNTPServerEntity))
                     {
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("CloudServer_AddSuccess"), ResultType.Success);
@@ -2919,7 +2920,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         /// <summary>
         /// 添加Care自定义服务器
         /// 用户可以输入新的服务器URL地址
-        /// 保存到本地数据库，类型设置为CloudServerCert
+        /// 保存到本地数据库，类型设置为CareService
         /// 
         /// 功能流程：
         /// 1. 弹出添加服务器对话框
@@ -2954,8 +2955,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 
                     NLogHelper.LogInfo($"屏老板：添加自定义服务器，地址：{newAddress}");
 
-                    // 类型设置为CloudServerCert（Care服务器）
-                    var cloudNTPServerEntity = new CustomServerEntity(newAddress, DateTime.Now, null, NTPServiceType.CloudServerCert);
+                    // 类型设置为CareService（Care服务器）
+                    var cloudNTPServerEntity = new CustomServerEntity(newAddress, DateTime.Now, null, NTPServiceType.CareService);
                     if (new TimeManagerService(amt).AddCustomServer(cloudNTPServerEntity))
                     {
                         NLogHelper.LogInfo($"屏老板：自定义服务器添加成功，地址：{newAddress}");
@@ -3014,7 +3015,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 {
                     // An unknown pasted node is stored as a custom server and then looked up again
                     // in the rebuilt list.
-                    var cloudNTPServerEntity = new CustomServerEntity(finalUrl, DateTime.Now, null, NTPServiceType.Normal);
+                    var cloudNTPServerEntity = new CustomServerEntity(finalUrl, DateTime.Now, null, NTPServiceType.Service);
                     if (new TimeManagerService(amt).AddCustomServer(cloudNTPServerEntity))
                     {
                         UpdateServerList();
@@ -3053,7 +3054,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             {
                 if (!(BoosServerComboBoxList != null && BoosServerComboBoxList.Any(x => x.IsCustom && string.Equals(x.Value?.TrimEnd('/'), finalUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))))
                 {
-                    var cloudNTPServerEntity = new CustomServerEntity(finalUrl, DateTime.Now, null, NTPServiceType.CloudServerCert);
+                    var cloudNTPServerEntity = new CustomServerEntity(finalUrl, DateTime.Now, null, NTPServiceType.CareService);
                     if (new TimeManagerService(amt).AddCustomServer(cloudNTPServerEntity))
                     {
                         UpdateCareServerList();

@@ -185,7 +185,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 
         public bool IsTimerrunning = false;
 
-        public FourGViewModel FourGVM { get; set; }
+        public FourGViewModel FourGVM { get; set; } = new FourGViewModel();
 
         #region 联网
         private bool _isParamEnabled = false;
@@ -560,7 +560,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 
             var manager = WebSocketManager.Instance;
             manager.UnregisterTopicHandler(sn, MessageTopic.device_net, WsHandlerTag);
-            manager.UnregisterTopicHandler(sn, MessageTopic.device_gps, WsHandlerTag);
+            manager.UnregisterTopicHandler(sn, MessageTopic.monitor_gps_data, WsHandlerTag);
         }
 
         public override void OnUnLoad()
@@ -853,6 +853,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             set => SetProperty(ref _isNDAddEnable, value, true);
         }
 
+        public int NewRowIndex
+        {
+            get => _newRowIndex;
+            set => SetProperty(ref _newRowIndex, value, true);
+        }
+
         public bool IsDetectionBtnEnabled
         {
             get => _isDetectionBtnEnabled;
@@ -1133,7 +1139,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     //有线接口
                     DeviceModel? model = (DeviceModel as TreeDeviceItemModel)?.DeviceModel;
                     MonitorControlTrackingUtil
-                        .TrackDeviceAction(TerminalControlOperationType.WiredInterface, model, isSuccess, "", result?.OriginalMessage ?? String.Empty);
+                        .TrackDeviceAction(TerminalControlOperationType.NetworkSettings, model, isSuccess, "", result?.OriginalMessage ?? String.Empty);
                     
                     if (isSuccess)
                     {
@@ -2013,7 +2019,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 return;
             }
             //监听GPS数据
-            WebSocketManager.Instance.RegisterTopicHandler(device.DeviceModel?.Sn, MessageTopic.GPS, true,
+            WebSocketManager.Instance.RegisterTopicHandler(device.DeviceModel?.Sn, MessageTopic.monitor_gps_data, true,
                             (topic, sn, data) =>
                             {
                                 // The handler can outlive a device switch, so messages whose SN
@@ -2023,7 +2029,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                                     NLogHelper.LogDebug($"收到消息:GPS message，DeviceModel?.SN != sn");
                                     return;
                                 }
-                                if (topic == MessageTopic.GPS.ToString())
+                                if (topic == MessageTopic.monitor_gps_data.ToString())
                                 {
                                     // The payload is UTF-8 JSON wrapping WSGpsInfo. A null message or
                                     // null data is logged and leaves WSGpsModel unchanged.
@@ -3061,7 +3067,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         if (deviceItemVM.DeviceModel.IpBeans != null)
                         {
                             var beam = deviceItemVM.DeviceModel.IpBeans.Find(x => x.ip == DeviceModel.IpAddress);
-                            if (beam?.type == DeviceConnectType.eWiredConnect)
+                            if (beam?.type == DeviceConnectType.ETH0)
                             {
                                 NLogHelper.LogDebug("二次确认-有线-匹配成功");
                                 flag = true;
@@ -3083,7 +3089,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         if (deviceItemVM.DeviceModel.IpBeans != null)
                         {
                             var beam = deviceItemVM.DeviceModel.IpBeans.Find(x => x.ip == DeviceModel.IpAddress);
-                            if (beam?.type == DeviceConnectType.eAPConnect)
+                            if (beam?.type == DeviceConnectType.AP)
                             {
                                 NLogHelper.LogDebug("二次确认-AP-匹配成功");
                                 flag = true;
@@ -3103,7 +3109,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         if (deviceItemVM.DeviceModel.IpBeans != null)
                         {
                             var beam = deviceItemVM.DeviceModel.IpBeans.Find(x => x.ip == DeviceModel.IpAddress);
-                            if (beam?.type == DeviceConnectType.eWifiConnect)
+                            if (beam?.type == DeviceConnectType.WLAN)
                             {
                                 NLogHelper.LogDebug("二次确认-WIFI-匹配成功");
                                 flag = true;

@@ -116,7 +116,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 // The action is tracked on both success and failure. The message falls back from
                 // OriginalMessage to Message to an empty string.
                 Brireria.UI.MonitorControl.Helper.MonitorControlTrackingUtil.TrackDeviceAction(
-                    Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.RestartTimeSet,
+                    Brireria.Base.TrackingPoint.Models.Enums.TerminalControlOperationType.ScheduledReboot,
                     deviceModel,
                     isSuccess,
                     "",

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Config;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Practices.Composite.Presentation.Commands;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.Base.FrameRouter.ViewModel;
 using Brireria.Base.Utils.Helper;

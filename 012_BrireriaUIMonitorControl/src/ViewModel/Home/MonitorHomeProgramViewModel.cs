@@ -211,7 +211,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             if (e.Data is not string sn || sn != _selectedDeviceSn) return;
 
             //列表中存在U盘即插即播节目时刷新
-            if (ProgramList.Any(x => x.DeviceProgramSource == (int)DeviceProgramType.FromReceiveCenter))
+            if (ProgramList.Any(x => x.DeviceProgramSource == (int)ProgramSource.UDisk))
             {
                 NLogHelper.LogInfo(LogModuleType.Usb,
                     $"{sn} OnUdiskMountStatusChangedAction found usb plug-and-play item, refresh list vmHash={GetHashCode()}");
@@ -321,10 +321,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
                 if (byIdentifier != null) return byIdentifier;
             }
 
-            if (!string.IsNullOrEmpty(playEvent.Name) && playEvent.Type == (int)DeviceProgramType.FromReceiveCenter)
+            if (!string.IsNullOrEmpty(playEvent.Name) && playEvent.Type == (int)ProgramSource.UDisk)
             {
                 var usbCandidates = ProgramList
-                    .Where(x => x.DeviceProgramSource == (int)DeviceProgramType.FromReceiveCenter &&
+                    .Where(x => x.DeviceProgramSource == (int)ProgramSource.UDisk &&
                                 string.Equals(x.Name, playEvent.Name, StringComparison.Ordinal)).ToList();
                 if (usbCandidates.Count == 1) return usbCandidates[0];
             }
@@ -334,10 +334,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
 
         private bool IsAmbiguousUsbProgramName(WSPlayEvent playEvent)
         {
-            if (string.IsNullOrEmpty(playEvent.Name) || playEvent.Type != (int)DeviceProgramType.FromReceiveCenter)
+            if (string.IsNullOrEmpty(playEvent.Name) || playEvent.Type != (int)ProgramSource.UDisk)
                 return false;
             return ProgramList.Count(x =>
-                x.DeviceProgramSource == (int)DeviceProgramType.FromReceiveCenter &&
+                x.DeviceProgramSource == (int)ProgramSource.UDisk &&
                 string.Equals(x.Name, playEvent.Name, StringComparison.Ordinal)) > 1;
         }
 
@@ -364,7 +364,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             if (deviceModel != null)
             {
                 _selectedDeviceSn = deviceModel.Sn;
-                CurrentDeviceModel = deviceModel;
+                amt = deviceModel;
                 SelectDeviceModel = new TreeDeviceItemModel(deviceModel);
                 DeviceList.Add(SelectDeviceModel);
             }
@@ -484,7 +484,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
                     // UsbType programs are never listed. Duration arrives in milliseconds. A value
                     // under one second, such as 800 ms, formats as "00:00" and is shown as "---".
                     var newlyAdded = (data.programInfos ?? new List<ProgramInfo>()).Where(x =>
-                            x.programType != DeviceProgramType.UsbType)
+                            x.programType != DeviceProgramType.usbType)
                         .Select(x => new PlayListData
                         {
                             Uuid = x?.id ?? "",
@@ -495,12 +495,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
                                     : FormatSeconds.FormatSecondsConvert(x.programBaseInfo.duration / 1000)
                                 : "---",
                             ProgramType = SelectDeviceModel?.DeviceModel?.IsJtDevice() == true
-                                ? ProgramType.File
-                                : ProgramType.WebH5,
+                                ? ProgramType.JtProgram
+                                : ProgramType.Common,
                             Name = x?.name ?? "",
                             StatusCode = x?.statusCode ?? 0,
                             DeviceProgramSource = x?.source ?? 0,
-                            IsSchedule = x?.programType == DeviceProgramType.Schedule,
+                            IsSchedule = x?.programType == DeviceProgramType.schedule,
                             Thumbpath = x?.thumbnailUrl ?? ""
                         });
 
@@ -563,9 +563,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
         {
             // Receive-center (plug-and-play) programs cannot be played or paused by hand. A
             // warning is shown and no command is sent.
-            if (playListData.DeviceProgramSource == (int)DeviceProgramType.FromReceiveCenter)
+            if (playListData.DeviceProgramSource == (int)ProgramSource.UDisk)
             {
-                var msg = playListData.StatusCode == (int)DevicePlayStatusCode.IsPlaying
+                var msg = playListData.StatusCode == (int)ProgramStatusCode.PROGRAM_STATUS_PLAYING
                     ? ResourceDictionaryManager.GetResource("Program_usb_plugplay_no_manual_pause")
                     : ResourceDictionaryManager.GetResource("Program_usb_plugplay_no_manual_play");
                 ResultBox.Instance.ShowResult(msg, ResultType.Warning, 3);
@@ -576,9 +576,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             _clickChangePlayStatus = true;
             // StatusCode selects the action: playing pauses, paused resumes, and anything else
             // starts playback.
-            if (playListData.StatusCode == (int)DevicePlayStatusCode.IsPlaying)
+            if (playListData.StatusCode == (int)ProgramStatusCode.PROGRAM_STATUS_PLAYING)
                 PauseProgram(playListData);
-            else if (playListData.StatusCode == (int)DevicePlayStatusCode.IsPause)
+            else if (playListData.StatusCode == (int)ProgramStatusCode.PROGRAM_STATUS_PAUSE)
                 ResumeProgram(playListData);
             else
                 PlayProgram(playListData);
@@ -597,7 +597,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             PlayControlService.Instance.SetDeviceModel(SelectDeviceModel.DeviceModel);
             PlayControlService.Instance.StartPlay(result =>
             {
-                MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ClickPlayProgram,
+                MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ProgramOnDemand,
                     SelectDeviceModel?.DeviceModel, result.IsSuccess, playListData.Identifier,
                     result.OriginalMessage ?? string.Empty);
                 if (result.IsSuccess)
@@ -627,11 +627,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             PlayControlService.Instance.SetDeviceModel(SelectDeviceModel.DeviceModel);
             PlayControlService.Instance.ResumePlay(result =>
             {
-                MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ClickResume,
+                MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ResumePlay,
                     SelectDeviceModel?.DeviceModel, result.IsSuccess, playListData.Identifier,
                     result.OriginalMessage ?? string.Empty);
                 if (result.IsSuccess)
-                    playListData.StatusCode = (int)DevicePlayStatusCode.IsPlaying;
+                    playListData.StatusCode = (int)ProgramStatusCode.PROGRAM_STATUS_PLAYING;
                 else
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_play_fail"),
                         ResultType.Error, 3);
@@ -651,11 +651,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             PlayControlService.Instance.SetDeviceModel(SelectDeviceModel.DeviceModel);
             PlayControlService.Instance.PausePlay(result =>
             {
-                MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ClickPause,
+                MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.PausePlay,
                     SelectDeviceModel?.DeviceModel, result.IsSuccess, playListData.Identifier,
                     result.OriginalMessage ?? string.Empty);
                 if (result.IsSuccess)
-                    playListData.StatusCode = (int)DevicePlayStatusCode.IsPause;
+                    playListData.StatusCode = (int)ProgramStatusCode.PROGRAM_STATUS_PAUSE;
                 else
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_pause_fail"),
                         ResultType.Error, 3);

@@ -2,6 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.Base.FrameRouter.ViewModel;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll;
 using Brireria.Bll.Model.Device;
@@ -98,6 +99,16 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
             this.AddControlViewKeyedScoped<PowerControlView>(MonitorHomeSettingDetailsViewType.PowerScheduleControl);
             this.AddControlViewKeyedScoped<PowerControlView>(MonitorHomeSettingDetailsViewType.PowerControl);
             this.AddControlViewKeyedScoped<CloudServerControlView>(MonitorHomeSettingDetailsViewType.CloudServerControl);
+            // The home cards navigate with their own keys; each is served by the view of its feature.
+            this.AddControlViewKeyedScoped<NetworkControlView>(MonitorHomeSettingDetailsViewType.Network);
+            this.AddControlViewKeyedScoped<CloudServerControlView>(MonitorHomeSettingDetailsViewType.CloudServer);
+            this.AddControlViewKeyedScoped<ScreenCtrlSettingTimeView>(MonitorHomeSettingDetailsViewType.TimeSynchronization);
+            this.AddControlViewKeyedScoped<ControlPictureView>(MonitorHomeSettingDetailsViewType.ImageAndSound);
+            this.AddControlViewKeyedScoped<ControlPictureView>(MonitorHomeSettingDetailsViewType.ScreenState);
+            this.AddControlViewKeyedScoped<ProgramControlPage>(MonitorHomeSettingDetailsViewType.FreezeFrame);
+            this.AddControlViewKeyedScoped<ExternalDeviceView>(MonitorHomeSettingDetailsViewType.ChildDevice);
+            this.AddControlViewKeyedScoped<PowerControlView>(MonitorHomeSettingDetailsViewType.Restart);
+            this.AddControlViewKeyedScoped<PowerControlView>(MonitorHomeSettingDetailsViewType.RelayPowerSupply);
 
             // Built once, after every registration; a view registered after this line would not be
             // resolvable.

@@ -2,6 +2,7 @@ using Base.MessageCenter;
 using Config;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Newtonsoft.Json;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.FrameRouter.ViewModel;
 using Brireria.Base.Log;
 using Brireria.Base.Network.WebSocket;
@@ -65,12 +66,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
             {
                 // Demo handling applies only in terminal-control work mode. In any other mode,
                 // demo devices take the normal path.
-                if (CommonAppConfig.AppCurrentWorkModel != AppWorkModel.TerminalControl)
+                if (CommonAppConfig.AppCurrentWorkModel != AppWorkModel.Demo)
                 {
                     return false;
                 }
 
-                return Device?.DeviceType == DeviceType.DemoMode;
+                return Device?.DeviceType == DeviceType.VirtualDevice;
             }
         }
 
@@ -99,7 +100,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         public ObservableCollection<PortUIMode> PortItems
         {
             get => _portItems;
-            set => SetProperty(ref _portItems, value, broadcast: true);
+            set => SetProperty(ref _portItems, value);
         }
 
         public int PortCount
@@ -122,7 +123,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         public bool MappingStaus
         {
             get => _mappingStaus;
-            set => SetProperty(ref _mappingStaus, value, broadcast: true);
+            set => SetProperty(ref _mappingStaus, value);
         }
 
         private System.Windows.Input.ICommand _refreshCommand;
@@ -154,7 +155,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         public Visibility ScanBoardVisble
         {
             get => _scanBoardVisble;
-            set => SetProperty(ref _scanBoardVisble, value, broadcast: true);
+            set => SetProperty(ref _scanBoardVisble, value);
         }
 
         private System.Windows.Input.ICommand _scanBoardVisbleCommand;
@@ -257,7 +258,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         public ObservableCollection<ComboBoxReduType> ReduComboBoxList
         {
             get => _reduComboBoxList;
-            set => SetProperty(ref _reduComboBoxList, value, broadcast: true);
+            set => SetProperty(ref _reduComboBoxList, value);
         }
 
         private ComboBoxReduType _selectedRedu = new ComboBoxReduType();
@@ -269,7 +270,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
             get => _selectedRedu;
             set
             {
-                SetProperty(ref _selectedRedu, value, broadcast: true);
+                SetProperty(ref _selectedRedu, value);
                 // The record keeps the last real choice, so that a language change can reselect it
                 // after the lists are rebuilt. A null value leaves the record unchanged.
                 if (value != null && value.Value != _selectedReduRecord)
@@ -286,7 +287,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         public ObservableCollection<ComboBoxReduType> DisplayControlList
         {
             get => _displsyControlList;
-            set => SetProperty(ref _displsyControlList, value, broadcast: true);
+            set => SetProperty(ref _displsyControlList, value);
         }
 
         private ComboBoxReduType _displayControl = new ComboBoxReduType();
@@ -298,7 +299,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
             get => _displayControl;
             set
             {
-                SetProperty(ref _displayControl, value, broadcast: true);
+                SetProperty(ref _displayControl, value);
                 // Setting the selection while loading does not send a command to the device. The
                 // record below is still updated.
                 if (!_isLoading)
@@ -315,7 +316,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         public DrawingImage CurrentDisplayType
         {
             get => _currentDisplayType;
-            set => SetProperty(ref _currentDisplayType, value, broadcast: true);
+            set => SetProperty(ref _currentDisplayType, value);
         }
         private bool _isShowLoading;
         public bool IsShowLoading
@@ -323,7 +324,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
             get => _isShowLoading;
             set
             {
-                SetProperty(ref _isShowLoading, value, broadcast: true);
+                SetProperty(ref _isShowLoading, value);
                 // The blur radius follows the spinner: 10 while loading and 0 otherwise.
                 EffectRadius = value ? 10 : 0;
                 if (!value)
@@ -2369,7 +2370,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
         /// </summary>
         private void TrackScreenTopologyApply(bool success, string reason = "", string value = "")
         {
-            MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ScreenTopologyApply,
+            MonitorControlTrackingUtil.TrackDeviceAction(TerminalControlOperationType.ScreenTopology,
                 Device, success, value, reason);
         }
 

@@ -63,7 +63,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             return _operationId;
         }
 
-        private BatchQuickConfigDeviceTaskState _state = BatchQuickConfigDeviceTaskState.Idle;
+        private BatchQuickConfigDeviceTaskState _state = BatchQuickConfigDeviceTaskState.NotStarted;
 
         public BatchQuickConfigDeviceTaskState State
         {
@@ -226,12 +226,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
                     case BatchQuickConfigDeviceTaskState.Success:
                         StatusText = ResourceDictionaryManager.GetResource("Program_Import_SuccessTip");
                         break;
-                    case BatchQuickConfigDeviceTaskState.Failed:
+                    case BatchQuickConfigDeviceTaskState.PreCheckFailed:
                         StatusText = BatchQuickConfigHelper.GetImportFailedStatusText();
                         FailureReason = progress.StatusMessage ?? string.Empty;
                         ShowFailureReason = true;
                         break;
-                    case BatchQuickConfigDeviceTaskState.Error:
+                    case BatchQuickConfigDeviceTaskState.ImportFailed:
                         StatusText = BatchQuickConfigHelper.GetImportFailedStatusText();
                         // When results exist, the user can open per-item details; otherwise the
                         // row shows the single status message inline.
@@ -313,21 +313,21 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
         /// 批量导入任务卡片展示的终态（失败、异常处理、已取消）。与「导入失败」筛选页签口径一致。
         /// </summary>
         public static bool IsFailedTabState(BatchQuickConfigDeviceTaskState state) =>
-            state is BatchQuickConfigDeviceTaskState.Failed
-                or BatchQuickConfigDeviceTaskState.Error
+            state is BatchQuickConfigDeviceTaskState.PreCheckFailed
+                or BatchQuickConfigDeviceTaskState.ImportFailed
                 or BatchQuickConfigDeviceTaskState.Cancelled;
 
         /// <summary>
         /// 对齐 program-npoi §3.2.2：仅异常处理与已取消可在块工具栏上点击「重试」。
         /// </summary>
         public static bool IsRetryableState(BatchQuickConfigDeviceTaskState state) =>
-            state is BatchQuickConfigDeviceTaskState.Error or BatchQuickConfigDeviceTaskState.Cancelled;
+            state is BatchQuickConfigDeviceTaskState.ImportFailed or BatchQuickConfigDeviceTaskState.Cancelled;
 
         /// <summary>
         /// 对齐 program-npoi §3.2.2：非导入中且非空闲（含待导入）方可整行「清空」。
         /// </summary>
         public static bool IsClearableState(BatchQuickConfigDeviceTaskState state) =>
-            state != BatchQuickConfigDeviceTaskState.Idle &&
+            state != BatchQuickConfigDeviceTaskState.NotStarted &&
             state != BatchQuickConfigDeviceTaskState.Importing &&
             state != BatchQuickConfigDeviceTaskState.Pending;
 

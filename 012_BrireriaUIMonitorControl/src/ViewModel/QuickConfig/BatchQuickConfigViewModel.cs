@@ -259,7 +259,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             FilterTab switch
             {
                 1 => DeviceTasks.Where(t =>
-                    t.State == BatchQuickConfigDeviceTaskState.Running || t.State == BatchQuickConfigDeviceTaskState.Pending),
+                    t.State == BatchQuickConfigDeviceTaskState.Importing || t.State == BatchQuickConfigDeviceTaskState.Pending),
                 2 => DeviceTasks.Where(t => BatchQuickConfigHelper.IsFailedTabState(t.State)),
                 3 => DeviceTasks.Where(t => t.State == BatchQuickConfigDeviceTaskState.Success),
                 _ => DeviceTasks
@@ -268,7 +268,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
         public int AllCount => DeviceTasks.Count;
 
         public int RunningCount =>
-            DeviceTasks.Count(t => t.State == BatchQuickConfigDeviceTaskState.Running || t.State == BatchQuickConfigDeviceTaskState.Pending);
+            DeviceTasks.Count(t => t.State == BatchQuickConfigDeviceTaskState.Importing || t.State == BatchQuickConfigDeviceTaskState.Pending);
 
         public int FailedCount =>
             DeviceTasks.Count(t => BatchQuickConfigHelper.IsFailedTabState(t.State));
@@ -706,24 +706,24 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
 
         private static bool IsTerminalProgressState(BatchQuickConfigDeviceTaskState state) =>
             state == BatchQuickConfigDeviceTaskState.Success
-            || state == BatchQuickConfigDeviceTaskState.Failed
+            || state == BatchQuickConfigDeviceTaskState.PreCheckFailed
             || state == BatchQuickConfigDeviceTaskState.Cancelled
-            || state == BatchQuickConfigDeviceTaskState.TimedOut;
+            || state == BatchQuickConfigDeviceTaskState.ImportFailed;
 
         /// <summary>行已处于终态时，忽略残留的 Running 回调。</summary>
         private static bool ShouldIgnoreStaleBatchProgress(
             BatchQuickConfigDeviceTaskState currentRowState,
             BatchQuickConfigDeviceProgress progress) =>
-            progress.State == BatchQuickConfigDeviceTaskState.Running
+            progress.State == BatchQuickConfigDeviceTaskState.Importing
             && (currentRowState == BatchQuickConfigDeviceTaskState.Success
-                || currentRowState == BatchQuickConfigDeviceTaskState.Failed
+                || currentRowState == BatchQuickConfigDeviceTaskState.PreCheckFailed
                 || currentRowState == BatchQuickConfigDeviceTaskState.Cancelled
-                || currentRowState == BatchQuickConfigDeviceTaskState.TimedOut);
+                || currentRowState == BatchQuickConfigDeviceTaskState.ImportFailed);
 
         private static bool DoesStateAffectFilter(BatchQuickConfigDeviceTaskState previous, BatchQuickConfigDeviceTaskState current)
         {
             static bool IsRunning(BatchQuickConfigDeviceTaskState s) =>
-                s == BatchQuickConfigDeviceTaskState.Running || s == BatchQuickConfigDeviceTaskState.Pending;
+                s == BatchQuickConfigDeviceTaskState.Importing || s == BatchQuickConfigDeviceTaskState.Pending;
 
             static bool IsFailedTab(BatchQuickConfigDeviceTaskState s) =>
                 BatchQuickConfigHelper.IsFailedTabState(s);
@@ -848,7 +848,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
 
             // Only Pending or Running rows can be cancelled. MarkUserCancelled makes
             // OnDeviceProgress ignore further batch reports for the row.
-            if (task.State == BatchQuickConfigDeviceTaskState.Running || task.State == BatchQuickConfigDeviceTaskState.Pending)
+            if (task.State == BatchQuickConfigDeviceTaskState.Importing || task.State == BatchQuickConfigDeviceTaskState.Pending)
             {
                 task.MarkUserCancelled();
                 RefreshTabCounts();
@@ -893,7 +893,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             var retryableRows = rows
                 .Where(r => r.CanRetry
                             && r.State != BatchQuickConfigDeviceTaskState.Pending
-                            && r.State != BatchQuickConfigDeviceTaskState.Running)
+                            && r.State != BatchQuickConfigDeviceTaskState.Importing)
                 .ToList();
 
             if (retryableRows.Count == 0)
@@ -1005,7 +1005,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
                             ApplyRetryProgressIfCurrent(row, operationId, new BatchQuickConfigDeviceProgress
                             {
                                 Device = row.Device,
-                                State = BatchQuickConfigDeviceTaskState.Running,
+                                State = BatchQuickConfigDeviceTaskState.Importing,
                                 ProgressCurrent = 0,
                                 ProgressTotal = failedKeys.Count
                             });
@@ -1044,7 +1044,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
                             ApplyRetryProgressIfCurrent(row, operationId, new BatchQuickConfigDeviceProgress
                             {
                                 Device = row.Device,
-                                State = hasFailure ? BatchQuickConfigDeviceTaskState.Failed : BatchQuickConfigDeviceTaskState.Success,
+                                State = hasFailure ? BatchQuickConfigDeviceTaskState.ImportFailed : BatchQuickConfigDeviceTaskState.Success,
                                 ProgressCurrent = selectedKeys.Count,
                                 ProgressTotal = selectedKeys.Count,
                                 ImportResults = mergedResults
@@ -1094,7 +1094,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
                         ApplyRetryProgressIfCurrent(row, operationId, new BatchQuickConfigDeviceProgress
                         {
                             Device = row.Device,
-                            State = BatchQuickConfigDeviceTaskState.Failed,
+                            State = BatchQuickConfigDeviceTaskState.ImportFailed,
                             StatusMessage = ex.Message,
                             ImportResults = previousResults
                         });
@@ -1211,7 +1211,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             // The running flag comes from row states only. It becomes false once no row is Pending
             // or Running, even if a background task has not yet returned.
             IsImportRunning = DeviceTasks.Any(t =>
-                t.State == BatchQuickConfigDeviceTaskState.Running
+                t.State == BatchQuickConfigDeviceTaskState.Importing
                 || t.State == BatchQuickConfigDeviceTaskState.Pending);
         }
 

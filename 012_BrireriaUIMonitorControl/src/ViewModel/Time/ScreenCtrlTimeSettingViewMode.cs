@@ -75,7 +75,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         private void UnregisterGpsDataTopicForSn(string sn)
         {
             if (string.IsNullOrEmpty(sn)) { return; }
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.msg_gps_data, GpsWebSocketTag);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.monitor_gps_data, GpsWebSocketTag);
         }
 
         /// <summary>
@@ -1091,7 +1091,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             }
             WebSocketManager.Instance.RegisterTopicHandler(
                 amt?.Sn,
-                MessageTopic.msg_gps_data,
+                MessageTopic.monitor_gps_data,
                 true,
                 (topic, sn, data) =>
                 {
@@ -1104,7 +1104,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                         return;
                     }
 
-                    if (topic == MessageTopic.msg_gps_data.ToString())
+                    if (topic == MessageTopic.monitor_gps_data.ToString())
                     {
                         var payload = System.Text.Encoding.UTF8.GetString(data.ToArray());
                         NLogHelper.LogDebug(LogModuleType.U3SDevice,
@@ -1253,7 +1253,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             if (parameter is ComboBoxMenuItem comboBoxMenu && amt != null)
             {
                 NTPServiceType? deviceSn = comboBoxMenu.Data is string dataStr && !string.IsNullOrEmpty(dataStr)
-                    ? NTPServiceType.DeviceServer : null;
+                    ? NTPServiceType.MasterDeviceService : null;
 
                 new TimeManagerService(amt).DeletedServers(
                     new ServerAddress()
@@ -1316,7 +1316,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         {
             if (amt == null) return;
 
-            AddCustomServer view = new View.AddCustomServer();
+            View.CloudServer.AddCustomServer view = new View.CloudServer.AddCustomServer();
 
             //传递列表数据
             var viewModel = ((AddServerViewModel)view.DataContext);
@@ -1331,7 +1331,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                 {
                     // A server added by the user has no device serial number and is stored as a
                     // URL server.
-                    var customServer = new CustomServerEntity(newAddress, DateTime.Now, null, NTPServiceType.UrlServer);
+                    var customServer = new CustomServerEntity(newAddress, DateTime.Now, null, NTPServiceType.Service);
                     if (new TimeManagerService(amt).AddCustomServer(customServer))
                     {
                         view.Close();
@@ -1896,7 +1896,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                 // 读取内置json配置时区信息
                 _originalTimeZoneList =
                     TimeZoneTool.GetTimeZoneList(
-                        TimeZoneTool.GetDeviceTimeZoneType(plateform), amt?.SFConfig?.ConfigInfo.TimeControl.UnifiedTimeZoneV1);
+                        TimeZoneTool.GetDeviceTimeZoneType(plateform), amt?.SFConfig?.ConfigInfo.TimeControl.UnifiedTimeZoneV1 == true);
 
                 var culture = new Dictionary<string, string>
                 {
@@ -2065,7 +2065,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                 // This equals IsDisplayLora && Lora enabled in TMS mode, so the device counts as
                 // Lora primary only when the Lora option is shown.
                 OpenLoraPrimaryTimeService = !(!IsDisplayLora || config.Lora is not
-                    { Enable: true, Mode: ModeType.TMS });
+                    { Enable: true, Mode: ModeType.MASTER });
             }
 
             updateCorrectTime(config);
@@ -2105,7 +2105,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             if (config.Lora.Enable && IsSupportLora)
             {
                 CorrectTimeType = CorrectTimeTypeEnum.Lora;
-                if (config.Lora.Mode == ModeType.TMS)
+                if (config.Lora.Mode == ModeType.MASTER)
                 {
                     if (!IsRadioNtpChecked && !IsRadioGPSChecked)
                     {
@@ -2550,7 +2550,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                     NLogHelper.LogInfo(LogModuleType.U3SDevice,
                         $"[{amt.Sn}] 本地NTP列表无当前设备，开始新增 DeviceSN={amt.Sn}");
                     var customServer = new CustomServerEntity(amt.IpAddress, DateTime.Now, amt.Sn,
-                        NTPServiceType.DeviceServer);
+                        NTPServiceType.MasterDeviceService);
                     if (new TimeManagerService(amt).AddCustomServer(customServer))
                     {
                         NLogHelper.LogInfo(LogModuleType.U3SDevice,
@@ -2601,14 +2601,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
 
             var options = new TimeConfigOptions
             {
-                CorrectTimeType = CorrectTimeType,
+                CorrectTimeType = (TimeSyncType)CorrectTimeType,
                 NtpEnable = IsRadioNtpChecked,
                 NtpServer = SelectedNTPServer?.Value,
                 NtpDeviceSN = SelectedNTPServer?.Data?.ToString(),
                 NtpLocal = SelectedNTPServer?.Data != null,
                 GpsEnable = IsRadioGPSChecked,
                 LoraEnable = IsRadioLoraChecked || OpenLoraPrimaryTimeService,
-                LoraMode = OpenLoraPrimaryTimeService ? ModeType.TMS : ModeType.slave,
+                LoraMode = OpenLoraPrimaryTimeService ? ModeType.MASTER : ModeType.SLAVE,
                 LoraGroupId = RFManageInfo.GroupID,
                 LoraChannel = RFManageInfo.Channel,
                 LoraAddress = RFManageInfo.Address,
@@ -2643,7 +2643,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         {
             if (IsRadioLoraChecked)
             {
-                RFManageInfo.Mode = RFModel.slave;
+                RFManageInfo.Mode = RFModel.SLAVE;
                 if (!LoraPGroupIDVertify())
                 {
                     return false;
@@ -2651,7 +2651,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             }
             else if (OpenLoraPrimaryTimeService)
             {
-                RFManageInfo.Mode = RFModel.master;
+                RFManageInfo.Mode = RFModel.MASTER;
                 if (!LoraSGroupIDVertify())
                 {
                     return false;
@@ -2789,7 +2789,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         private async void OnSetNTPServiceSuc()
         {
             // NTP服务器信息修改
-            CustomServerEntity customServer = new CustomServerEntity(amt.IpAddress, DateTime.Now, amt.Sn, NTPServiceType.DeviceServer);
+            CustomServerEntity customServer = new CustomServerEntity(amt.IpAddress, DateTime.Now, amt.Sn, NTPServiceType.MasterDeviceService);
             var result = new TimeManagerService(amt).AddCustomServer(customServer);
             if (result)
             {
@@ -2851,7 +2851,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                     return false;
                 }
 
-                config.Lora.Mode = ModeType.slave;
+                config.Lora.Mode = ModeType.SLAVE;
             }
             else if (OpenLoraPrimaryTimeService)
             {
@@ -2860,7 +2860,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                     return false;
                 }
 
-                config.Lora.Mode = ModeType.TMS;
+                config.Lora.Mode = ModeType.MASTER;
             }
 
             config.Ntp = ntp;

@@ -168,7 +168,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // Written to the field, not the property, so no change notification is raised
                     // for the new confirmed value.
                     _rollBACKValue = _audioValue;
-                    MonitorControlTrackingUtil.TrackVolume(ControlPageName.LineBroadcastControlPage, deviceModel, audioValue, true);
+                    MonitorControlTrackingUtil.TrackVolume(ControlPageName.DeviceControl, deviceModel, audioValue, true);
                 }
                 else
                 {
@@ -178,7 +178,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // Puts the slider back to the last confirmed value after a failed set.
                     AudioValue = _rollBACKValue;
                     ResultBox.Instance.ShowResult(message, ResultType.Error);
-                    MonitorControlTrackingUtil.TrackVolume(ControlPageName.LineBroadcastControlPage, deviceModel, audioValue, false, result?.OriginalMessage ?? string.Empty);
+                    MonitorControlTrackingUtil.TrackVolume(ControlPageName.DeviceControl, deviceModel, audioValue, false, result?.OriginalMessage ?? string.Empty);
                 }
             });
         }

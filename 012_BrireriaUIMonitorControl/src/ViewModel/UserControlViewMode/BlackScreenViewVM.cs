@@ -285,7 +285,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 var success = result != null && result.IsSuccess;
                 // Every attempt is tracked, successful or not, together with the device's original
                 // message.
-                MonitorControlTrackingUtil.TrackScreenStatus(ControlPageName.LineBroadcastControlPage, deviceModel, statusData, success, result?.OriginalMessage ?? string.Empty);
+                MonitorControlTrackingUtil.TrackScreenStatus(ControlPageName.DeviceControl, deviceModel, statusData, success, result?.OriginalMessage ?? string.Empty);
                 if (success != true)
                 {
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("ScreenStatus_SendFail"), ResultType.Error);

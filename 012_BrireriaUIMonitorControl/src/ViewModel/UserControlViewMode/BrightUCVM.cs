@@ -163,7 +163,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         {
             // A result that fails or has no data shows the error panel and leaves the mode string
             // as it is.
-            _ = BrightnessService.Instance.GetModel((result) =>
+            BrightnessService.Instance.GetModel((result) =>
             {
                 if (result is { IsSuccess: true })
                 {
@@ -180,7 +180,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
         private void GetBrightValue()
         {
-            _ = BrightnessService.Instance.GetScreenBrightness((result) =>
+            BrightnessService.Instance.GetScreenBrightness((result) =>
             {
                 // When the read fails, the slider shows 50 and the error panel lets the operator
                 // retry.
@@ -401,7 +401,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // rollback value.
                     _rollBACKbrightValue = nextBrightnessValue;
                     NLogHelper.LogDebug($"亮度设置成功: {nextBrightnessValue}");
-                    MonitorControlTrackingUtil.TrackBrightness(ControlPageName.动态控制, deviceModel, actTemp, true);
+                    MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, deviceModel, actTemp, true);
                     return;
                 }
                 else if (result.Code == 37)              // 不符合设置条件
@@ -409,7 +409,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     BrightnessValue = _rollBACKbrightValue;
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Lora_SyncTip"), ResultType.Warning);
                     NLogHelper.LogError($"亮度设置失败 Lora_SyncTip: {nextBrightnessValue}");
-                    MonitorControlTrackingUtil.TrackBrightness(ControlPageName.动态控制, deviceModel, actTemp, false, result.OriginalMessage ?? string.Empty);
+                    MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, deviceModel, actTemp, false, result.OriginalMessage ?? string.Empty);
                     return;
                 }
 
@@ -417,7 +417,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             BrightnessValue = _rollBACKbrightValue;
             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_Brightness_Set_fail"), ResultType.Warning);
             NLogHelper.LogError($"亮度设置失败: {nextBrightnessValue}");
-            MonitorControlTrackingUtil.TrackBrightness(ControlPageName.动态控制, deviceModel, actTemp, false, result?.OriginalMessage ?? string.Empty);
+            MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, deviceModel, actTemp, false, result?.OriginalMessage ?? string.Empty);
         }
     }
 }

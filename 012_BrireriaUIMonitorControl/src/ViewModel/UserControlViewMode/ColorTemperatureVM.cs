@@ -172,14 +172,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // Stores the UI value, which is the step index in simple mode, so the rollback
                     // value matches what the slider shows.
                     _rollBACKValue = colorTemp;
-                    MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.动态控制, deviceModel, actTemp, true);
+                    MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.DeviceControl, deviceModel, actTemp, true);
                 }
                 else
                 {
                     ColorTemperature = _rollBACKValue;
                     ResultBox.Instance.ShowResult(
                         ResourceDictionaryManager.GetResource("ColorTemperature_SetFail"), ResultType.Warning);
-                    MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.动态控制, deviceModel, actTemp, false, result?.OriginalMessage ?? string.Empty);
+                    MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.DeviceControl, deviceModel, actTemp, false, result?.OriginalMessage ?? string.Empty);
                 }
                 // Runs after both success and failure so the debouncer is released.
                 resultAction?.Invoke();

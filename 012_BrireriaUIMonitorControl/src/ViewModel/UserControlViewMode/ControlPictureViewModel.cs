@@ -884,8 +884,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // 使用防抖器处理亮度设置
             _brightDebouncer.Debounce(
                 action: ProcessNextBrightnessCommand,
-                value: brightnessValue,
-                shouldProcessImmediately: brightnessValue != 0);
+                p: brightnessValue,
+                isCheckParametersEquals: brightnessValue != 0);
         }
 
         /// <summary>
@@ -932,7 +932,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         // view subscribes only to the "_SCREENSHOT" variants, so its own
                         // publication does not come back to it.
                         MessageCenter.Instance.Publish("DEVICE_BRIGHTNESS_CHANGED", new MessageEventArgs("DEVICE_BRIGHTNESS_CHANGED", new KeyValuePair<string, int>(amt?.Sn, (int)nextBrightnessValue)));
-                        MonitorControlTrackingUtil.TrackBrightness(ControlPageName.ScreenControl, amt, (int)nextBrightnessValue, true);
+                        MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, amt, (int)nextBrightnessValue, true);
                         return;
                     }
 
@@ -944,7 +944,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         BrightnessValue = _rollBACKbrightValue;
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Lora_SyncTip"), ResultType.Fail);
                         NLogHelper.LogError($"亮度设置失败 Lora_SyncTip: {nextBrightnessValue}");
-                        MonitorControlTrackingUtil.TrackBrightness(ControlPageName.ScreenControl, amt, (int)nextBrightnessValue, false, result.OriginalMessage ?? string.Empty);
+                        MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, amt, (int)nextBrightnessValue, false, result.OriginalMessage ?? string.Empty);
                         return;
                     }
 
@@ -953,7 +953,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         BrightnessValue = _rollBACKbrightValue;
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("ScreenShotText_HDRTooltip"), ResultType.Fail);
                         NLogHelper.LogError($"亮度设置失败 ScreenShotText_HDRTooltip: {nextBrightnessValue}");
-                        MonitorControlTrackingUtil.TrackBrightness(ControlPageName.ScreenControl, amt, (int)nextBrightnessValue, false, result.OriginalMessage ?? string.Empty);
+                        MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, amt, (int)nextBrightnessValue, false, result.OriginalMessage ?? string.Empty);
                         return;
                     }
                 }
@@ -961,7 +961,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 BrightnessValue = _rollBACKbrightValue;
                 ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_Brightness_Set_fail"), ResultType.Fail);
                 NLogHelper.LogError($"亮度设置失败: {nextBrightnessValue}");
-                MonitorControlTrackingUtil.TrackBrightness(ControlPageName.ScreenControl, amt, (int)nextBrightnessValue, false, result?.OriginalMessage ?? string.Empty);
+                MonitorControlTrackingUtil.TrackBrightness(ControlPageName.DeviceControl, amt, (int)nextBrightnessValue, false, result?.OriginalMessage ?? string.Empty);
             }
             UiUpdateAction();
         }
@@ -1095,8 +1095,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // 使用防抖器处理色温设置
                 _colorTempDebouncer.Debounce(
                 action: SetColorTemperatureImpl,  // 自定义处理方法
-                value: colorTemp,                // 传递值
-                shouldProcessImmediately: false);    // 不立即执行
+                p: colorTemp,                // 传递值
+                isCheckParametersEquals: false);    // 不比较参数：回滚后再设同一值也会发送
             }
         }
 
@@ -1124,13 +1124,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         MessageCenter.Instance.Publish("DEVICE_COLORTEMPERATURE_CHANGED",
                             new MessageEventArgs("DEVICE_COLORTEMPERATURE_CHANGED",
                                 new KeyValuePair<string, int>(amt?.Sn, date.Value)));
-                        MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.ScreenControl, amt, date.Value, true);
+                        MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.DeviceControl, amt, date.Value, true);
                     }
                     else
                     {
                         ColorTemperature = _rollBACKColorTValue;
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetFailedTip"), ResultType.Fail);
-                        MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.ScreenControl, amt, date.Value, false, result?.OriginalMessage ?? string.Empty);
+                        MonitorControlTrackingUtil.TrackColorTemperature(ControlPageName.DeviceControl, amt, date.Value, false, result?.OriginalMessage ?? string.Empty);
                     }
                     action?.Invoke();
                 });
@@ -1634,7 +1634,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     {
                         bool isSuccess = result != null && result.IsSuccess;
                         // Tracking runs for both success and failure, before any toast is shown.
-                        MonitorControlTrackingUtil.TrackScreenStatus(ControlPageName.ScreenControl, amt, statusData, isSuccess, result?.OriginalMessage ?? string.Empty);
+                        MonitorControlTrackingUtil.TrackScreenStatus(ControlPageName.DeviceControl, amt, statusData, isSuccess, result?.OriginalMessage ?? string.Empty);
                         if (result == null || !result.IsSuccess)
                         {
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetFailedTip"), ResultType.Fail);
@@ -1766,8 +1766,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // is truncated to int, for example 37.9 → 37.
             _setVolumnValueDebouncer.Debounce(
                 action: SetAudioValue,  // 自定义处理方法
-                value: (int)AudioValue,                // 传递值
-                shouldProcessImmediately: true);
+                p: (int)AudioValue,                // 传递值
+                isCheckParametersEquals: true);
         }
 
         /// <summary>
@@ -1837,7 +1837,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         // confirmed, without a property-change notification.
                         _audioValueBack = _audioValue;
                         MessageCenter.Instance.Publish("DEVICE_AUDIO_CHANGED", new MessageEventArgs("DEVICE_AUDIO_CHANGED", new KeyValuePair<string, int>(amt?.Sn, (int)_audioValue)));
-                        MonitorControlTrackingUtil.TrackVolume(ControlPageName.ScreenControl, amt, audioValue, true);
+                        MonitorControlTrackingUtil.TrackVolume(ControlPageName.DeviceControl, amt, audioValue, true);
                         return;
                     }
 
@@ -1852,7 +1852,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // non-success result and code 37. The fail message was chosen above.
                     AudioValue = _audioValueBack;
                     ResultBox.Instance.ShowResult(message, ResultType.Fail);
-                    MonitorControlTrackingUtil.TrackVolume(ControlPageName.ScreenControl, amt, audioValue, false, result?.OriginalMessage ?? string.Empty);
+                    MonitorControlTrackingUtil.TrackVolume(ControlPageName.DeviceControl, amt, audioValue, false, result?.OriginalMessage ?? string.Empty);
                 }
             });
         }

@@ -87,7 +87,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             string ctrlType = ResourceDictionaryManager.GetResource("Control_Restart");
             RebootData rebootData = new RebootData();
             // Every selected device goes through the same Restart delegate in one batch.
-            bool res = await BatchOperation<RebootData>(Restart, rebootData, ctrlType, ctrlDetail, null, TerminalControlOperationType.Restart, null);
+            bool res = await BatchOperation<RebootData>(Restart, rebootData, ctrlType, ctrlDetail, null, TerminalControlOperationType.Reboot, null);
             return res;
         }
         private static async Task<(DeviceModel, int)> Restart(DeviceModel deviceModel, RebootData rebootData)

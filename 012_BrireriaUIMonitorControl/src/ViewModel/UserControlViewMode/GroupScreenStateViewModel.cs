@@ -360,7 +360,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             }
 
             return _deviceModels.Any(device =>
-                device.Status == DeviceStatus.StatusValid &&
+                device.Status == DeviceStatus.OnlineLogged &&
                 IsSupportAutoBrightness(device.SFConfig));
         }
 
@@ -428,7 +428,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // The tracking record stores brightness as an integer. For example, a ratio of 57.0 is
             // logged as {"Brightness":57}.
             return await BatchOperation<BrightValue>(SetSingleBrightness, info, itemName, opName, null,
-                TerminalControlOperationType.BlLevelConfig, customTrackValueBuilder: v => JsonConvert.SerializeObject(new
+                TerminalControlOperationType.Brightness, customTrackValueBuilder: v => JsonConvert.SerializeObject(new
                 {
                     Brightness = (int)v.Ratio,
                 }));
@@ -513,7 +513,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var itemName = ResourceDictionaryManager.GetResource("Control_ColorTemperature");
             return await BatchOperation<ColorTemperatureData>(SetSingleColorTemperature, colorTemperatureData, itemName, opName,
                  req => req != null && req.ConfigInfo.ColorTemperature,
-                 TerminalControlOperationType.ColorTempCtrl,
+                 TerminalControlOperationType.ColorTemperature,
                  customTrackValueBuilder: data => JsonConvert.SerializeObject(new
                  {
                      ColorTemperature = data.Value,
@@ -578,14 +578,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 {
                     var statusData = new ScreenStatusData();
                     // NormalChecked selects the state to send. Status names are upper-cased, so
-                    // Display is sent as "DISPLAY".
+                    // NORMAL is sent as "NORMAL".
                     if (NormalChecked)
                     {
-                        statusData.Status = StatusModel.Display.ToString().ToUpper();
+                        statusData.Status = StatusModel.NORMAL.ToString().ToUpper();
                     }
                     else
                     {
-                        statusData.Status = StatusModel.Standby.ToString().ToUpper();
+                        statusData.Status = StatusModel.BLACK.ToString().ToUpper();
                     }
                     await OnSetScreenState(statusData);
                 }, (arg) => { return true; });
@@ -596,7 +596,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         {
             var opName = ResourceDictionaryManager.GetResource("Control_SetScreenStateDetail");
             var itemName = ResourceDictionaryManager.GetResource("Control_ScreenState");
-            await BatchOperation(SetSingleScreenState, statusData, itemName, opName, null, TerminalControlOperationType.ClockAndBootConfig,
+            await BatchOperation(SetSingleScreenState, statusData, itemName, opName, null, TerminalControlOperationType.ScreenStatus,
                 BuildScreenStatusTrackValue);
         }
 
@@ -652,7 +652,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var opName = ResourceDictionaryManager.GetResource("Control_SetScreenStateDetail");
             var itemName = ResourceDictionaryManager.GetResource("Control_ScreenState");
             return await BatchOperation(SetSingleScreenStateMode, mode, itemName, opName, null,
-                TerminalControlOperationType.ClockAndBootConfig, BuildScreenStatusModeTrackValue);
+                TerminalControlOperationType.ScreenStatus, BuildScreenStatusModeTrackValue);
         }
 
         private static async Task<(DeviceModel Device, int Result)> SetSingleScreenStateMode(DeviceModel deviceModel,
@@ -713,7 +713,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var opName = ResourceDictionaryManager.GetResource("Control_SetScreenStateDetail");
             var itemName = ResourceDictionaryManager.GetResource("Control_ScreenState");
             return await BatchOperation(OnSetSingleTimingScreenState, brightSolution, itemName, opName,
-                null, TerminalControlOperationType.ClockAndBootConfig,
+                null, TerminalControlOperationType.ScreenStatus,
                 customTrackValueBuilder: _ => JsonConvert.SerializeObject(new
                 {
                     ScreenStatus = "定时",
@@ -794,7 +794,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // Only devices whose configuration reports voice support receive the volume. A null
             // configuration is excluded.
             return await BatchOperation<int>(SetSingleVolume, volumeNum, itemName, opName,
-                req => req != null && req.ConfigInfo.Voice, TerminalControlOperationType.VolumeConfig, customTrackValueBuilder: v => JsonConvert.SerializeObject(new
+                req => req != null && req.ConfigInfo.Voice, TerminalControlOperationType.Volume, customTrackValueBuilder: v => JsonConvert.SerializeObject(new
                 {
                     Volume = v
                 }));
@@ -811,9 +811,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private static string BuildScreenStatusTrackValue(ScreenStatusData data)
             => JsonConvert.SerializeObject(new
             {
-                ScreenStatus = OperationTypeConverter.ToChineseString(string.Equals(data.Status, StatusModel.Display.ToString(), StringComparison.OrdinalIgnoreCase)
-                    ? ScreenStatus.NormalDisplay
-                    : ScreenStatus.BlackScreen)
+                ScreenStatus = OperationTypeConverter.ToChineseString(string.Equals(data.Status, StatusModel.NORMAL.ToString(), StringComparison.OrdinalIgnoreCase)
+                    ? ScreenStatus.On
+                    : ScreenStatus.Off)
             });
 
         /// <summary>

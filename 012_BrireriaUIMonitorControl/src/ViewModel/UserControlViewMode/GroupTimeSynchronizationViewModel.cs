@@ -13,6 +13,7 @@ using Brireria.UI.Common.Component.Controls;
 using Brireria.UI.Common.View;
 using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.View;
+using Brireria.UI.MonitorControl.View.CloudServer;
 using Brireria.UI.MonitorControl.ViewModel.Home;
 using Brireria.UI.MonitorControl.ViewModel.Time;
 using System;
@@ -501,7 +502,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // Stored as a client-type custom server stamped with the current local time.
                     // The dialog closes only when saving succeeds, so the user can retry after a
                     // failure.
-                    CustomServerEntity localServer = new CustomServerEntity(newAddress, DateTime.Now, null, Brireria.Core.Device.Model.Device.NTPServiceType.Client);
+                    CustomServerEntity localServer = new CustomServerEntity(newAddress, DateTime.Now, null, Brireria.Core.Device.Model.Device.NTPServiceType.Service);
                     if (new TimeManagerService().AddCustomServer(localServer))
                     {
                         addCustomServer.Close();
@@ -1060,14 +1061,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var isLocalNtpDevice = SelectedNTPServer?.Data?.ToString() == deviceModel.Sn;
             return new TimeConfigOptions
             {
-                CorrectTimeType = CorrectTimeType,
+                CorrectTimeType = (TimeSyncType)CorrectTimeType,
                 NtpEnable = CorrectTimeType == CorrectTimeTypeEnum.NTP,
                 NtpServer = isLocalNtpDevice ? "" : SelectedNTPServer?.Value ?? "",
                 NtpDeviceSN = isLocalNtpDevice ? deviceModel.Sn : SelectedNTPServer?.Data?.ToString() ?? "",
                 NtpLocal = SelectedNTPServer?.Data != null,
                 GpsEnable = IsRadioGPSChecked,
                 LoraEnable = IsRadioLoraChecked,
-                LoraMode = ModeType.Slave,
+                LoraMode = ModeType.SLAVE,
                 LoraGroupId = GroupID,
                 LoraChannel = RFManageInfo.Channel,
                 LoraAddress = RFManageInfo.Address,
@@ -1098,7 +1099,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 case DeviceStatus.Offline:
                     Details.Add(new DeviceOperation() { DeviceName = deviceModel.AliasName, FailureReason = ResourceDictionaryManager.GetResource("ScreenShotText_Offline") });
                     break;
-                case DeviceStatus.Logout:
+                case DeviceStatus.OnlineNotLogged:
                     Details.Add(new DeviceOperation() { DeviceName = deviceModel.AliasName, FailureReason = ResourceDictionaryManager.GetResource("ScreenShotText_LogOut") });
                     break;
                 default:

@@ -49,7 +49,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             TerminalControlOperationType? trackType = null, Func<T, string> customTrackValueBuilder = null)
         {
             var devices = _deviceModels?
-                .Where(x => x != null && x.Status == DeviceStatus.StatusValid && (filter == null || filter(x.SFConfig)))
+                .Where(x => x != null && x.Status == DeviceStatus.OnlineLogged && (filter == null || filter(x.SFConfig)))
                 .ToList() ?? new List<DeviceModel>();
             if (devices.Count == 0)
             {

@@ -171,7 +171,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // success is tracked.
             if (!success)
             {
-                TrackPc(TerminalControlOperationType.ApplyPlaySettings, false, "", reason);
+                TrackPc(TerminalControlOperationType.PlaySettings, false, "", reason);
                 _playSettingsApplyRemaining = 0;
                 return;
             }
@@ -182,7 +182,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             _playSettingsApplyRemaining--;
             if (_playSettingsApplyRemaining == 0)
             {
-                TrackPc(TerminalControlOperationType.ApplyPlaySettings, true);
+                TrackPc(TerminalControlOperationType.PlaySettings, true);
             }
         }
 
@@ -346,6 +346,17 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 }
             
 
+                // The base section's items follow the device's function config: volume, sync
+                // play, rotation, preset picture / backup preset program; the section shows when
+                // any of them is supported.
+                var configInfo = currentDevice.SFConfig.ConfigInfo;
+                IsSupportVolume = configInfo.Voice;
+                IsSupportSyncPlay = configInfo.SyncPlay;
+                IsSupportRotation = configInfo.Rotation?.IsSupport == true;
+                IsSupportPresetPicture = playManage.PresetPicture;
+                IsSupportBackupsAndPresetProgram = playManage.BackupsAndPresetProgram;
+                IsSupportCustomizeImage = playManage.CustomizeImage;
+                IsSuportBase = IsSupportVolume || IsSupportSyncPlay || IsSupportRotation || IsSupportPicture || IsSupportBootAnimation;
                 LoadBaseInfo();
 
                 // IsNoItem is true only when every section is hidden, which shows the empty
@@ -376,7 +387,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // whose config has a play manager.
                 var ok = currentDevice is not null && currentDevice.SFConfig?.ConfigInfo.PlayManager is not null;
                 TrackPc(
-                    TerminalControlOperationType.RefreshPlaySettings,
+                    TerminalControlOperationType.ReadPlayConfig,
                     ok,
                     reason: ok ? string.Empty : "未找到设备播放功能列表");
             }
@@ -1688,7 +1699,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
                                 // Tracking and the completion notice run for both outcomes, before
                                 // the success branch and the failure branch split.
-                                TrackPc(TerminalControlOperationType.开机LOGO, isSuccess, LogoImageName, a?.OriginalMessage ?? string.Empty);
+                                TrackPc(TerminalControlOperationType.ClickBootLogo, isSuccess, LogoImageName, a?.OriginalMessage ?? string.Empty);
                                 NotifyPlaySettingsApplyCompleted(isSuccess, a?.OriginalMessage ?? string.Empty);
 
                                 // The backup is updated only on success. Because of that, picking
@@ -2073,7 +2084,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                   }
                                   return;
                               });
-                }, SolutionType.创建并发布新的节目);
+                }, SolutionType.OwnSolution);
             });
         }
 
@@ -2109,7 +2120,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             IsBaseBtnRotating = false;
                             var isSuccess = a != null && a.IsSuccess;
 
-                            TrackPc(TerminalControlOperationType.预置图片, isSuccess, LogoPresetImageName, a?.OriginalMessage ?? string.Empty);
+                            TrackPc(TerminalControlOperationType.ClickPresetImage, isSuccess, LogoPresetImageName, a?.OriginalMessage ?? string.Empty);
                             NotifyPlaySettingsApplyCompleted(isSuccess, a?.OriginalMessage ?? string.Empty);
 
                             // PresetImageLogoBack now references the same object as
@@ -2339,6 +2350,18 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     }
                 });
             }
+            if (IsSupportRotation)
+            {
+                PlayControlService.Instance.ReadRotation(result =>
+                {
+                    if (result is { IsSuccess: true, Data: not null })
+                    {
+                        // The device reports degrees; RotationList holds 0°/90°/180°/270°.
+                        SelectRotationBack = result.Data.RotationValue / 90 % 4;
+                        SelectRotation = SelectRotationBack;
+                    }
+                });
+            }
             if (IsSupportPresetPicture)
             {
                 GetPresetLOGO();
@@ -2479,6 +2502,76 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         public void OnValueChangeCommand(object obj)
         {
             SetAudio((int)AudioValue);
+        }
+
+        /// <summary>
+        /// 基础应用中的音量：成功后该值成为新的回读值
+        /// </summary>
+        private void SetAudioValue(double audioValue)
+        {
+            PlayControlService.Instance.SetVolume((int)audioValue, result =>
+            {
+                var isSuccess = result is { IsSuccess: true };
+                TrackPc(TerminalControlOperationType.Volume, isSuccess, ((int)audioValue).ToString(), result?.OriginalMessage ?? string.Empty);
+                NotifyPlaySettingsApplyCompleted(isSuccess, result?.OriginalMessage ?? string.Empty);
+                ApplyBaseResult(isSuccess, result?.Code, () => AudioValueBack = audioValue);
+            });
+        }
+
+        /// <summary>
+        /// 拖动音量条时立即下发，不经过基础应用
+        /// </summary>
+        private void SetAudio(int audioValue)
+        {
+            PlayControlService.Instance.SetVolume(audioValue, result =>
+            {
+                var isSuccess = result is { IsSuccess: true };
+                TrackPc(TerminalControlOperationType.Volume, isSuccess, audioValue.ToString(), result?.OriginalMessage ?? string.Empty);
+                ApplyBaseResult(isSuccess, result?.Code, () => AudioValueBack = audioValue);
+            });
+        }
+
+        private void SetSyncPlay()
+        {
+            bool syncPlay = SyncPlay;
+            PlayControlService.Instance.SetSyncPlay(syncPlay, result =>
+            {
+                var isSuccess = result is { IsSuccess: true };
+                NotifyPlaySettingsApplyCompleted(isSuccess, result?.OriginalMessage ?? string.Empty);
+                ApplyBaseResult(isSuccess, result?.Code, () => SyncPlayBack = syncPlay);
+            });
+        }
+
+        /// <summary>
+        /// RotationList 的序号 0..3 对应 0°/90°/180°/270°
+        /// </summary>
+        private void SetRotation()
+        {
+            int rotation = SelectRotation;
+            PlayControlService.Instance.SetRotation(rotation * 90, result =>
+            {
+                var isSuccess = result is { IsSuccess: true };
+                TrackPc(TerminalControlOperationType.ClickProgramRotate, isSuccess, RotationList?.ElementAtOrDefault(rotation) ?? string.Empty, result?.OriginalMessage ?? string.Empty);
+                NotifyPlaySettingsApplyCompleted(isSuccess, result?.OriginalMessage ?? string.Empty);
+                ApplyBaseResult(isSuccess, result?.Code, () =>
+                {
+                    SelectRotationBack = rotation;
+                    SelectRotationImage = false;
+                });
+            });
+        }
+
+        /// <summary>
+        /// 基础设置单项的结果：成功时更新回读值，失败时提示（超时与其他错误分开）
+        /// </summary>
+        private static void ApplyBaseResult(bool isSuccess, int? code, Action onSuccess)
+        {
+            if (isSuccess)
+            {
+                onSuccess();
+                return;
+            }
+            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(code == -1004 ? "ScreenCtl_SetErrorTimeout" : "ScreenCtl_SetReturnErrorCode"), ResultType.Failed);
         }
 
         #endregion
@@ -2758,11 +2851,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         IsSingleBtnRotating = false;
                         
                         // 埋点
-                        TerminalControlOperationType target = IsSingleOpen ? TerminalControlOperationType.PlayConfigurationEnable : TerminalControlOperationType.PlayConfigurationDisable;
+                        TerminalControlOperationType target = IsSingleOpen ? TerminalControlOperationType.EnableUsbSimpleProgram : TerminalControlOperationType.DisableUsbSimpleProgram;
                         bool isSuccess = info is { IsSuccess: true };
                         TrackPc(target, isSuccess, "", info?.OriginalMessage ?? string.Empty);
                         // 编辑
-                        TrackPc(TerminalControlOperationType.EditPlaySettings, isSuccess,
+                        TrackPc(TerminalControlOperationType.InputPlaySettings, isSuccess,
                             BuildInputPlaySettingsTrackingValue(), info?.OriginalMessage ?? string.Empty);
 
                         // The sent config becomes the new baseline only on success. On failure the
@@ -3323,13 +3416,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 var success = result != null && result.IsSuccess;
                 // The outcome is tracked before the result is shown, and a null result is recorded
                 // as a failure with an empty message.
-                TrackPc(TerminalControlOperationType.InputTextBoxSettings, success, "", result?.OriginalMessage ?? string.Empty);
+                TrackPc(TerminalControlOperationType.InputPlaySettings, success, "", result?.OriginalMessage ?? string.Empty);
                 // The pending play-settings counter is reset whatever the result, so a failed
                 // write does not leave it waiting.
                 _playSettingsApplyRemaining = 0;
                 if (result != null && result.IsSuccess)
                 {
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"));
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"), ResultType.Success);
                 }
                 else
                 {
@@ -3559,7 +3652,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     this.IsVirtualConnectionBack = this.IsVirtualConnection;
                     this.TimeThresholdBack = this.TimeThreshold;
                     this.PlayProgramNumberBack = this.PlayProgramNumber;
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_VirtualConnectionSetSuccessTip"));
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_VirtualConnectionSetSuccessTip"), ResultType.Success);
                 }
                 else
                 {
@@ -3816,8 +3909,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         // The open/close event depends on the protocol. Legacy uses the Enable
                         // checkbox, and newer devices treat mode 0 as closed and any other mode as
                         // open.
-                        TrackPc(IsLegacySplice ? (IsMutiScreenOpen ? TerminalControlOperationType.InputAutoSpliceOpen : TerminalControlOperationType.InputAutoSpliceClose) : (SelectedSpliceMode == 0 ? TerminalControlOperationType.InputAutoSpliceClose : TerminalControlOperationType.InputAutoSpliceOpen), success, "", info?.OriginalMessage ?? string.Empty);
-                        TrackPc(TerminalControlOperationType.InputHardwareAcceleration, success, BuildInputPlaySettingsTrackingValue(), info?.OriginalMessage ?? string.Empty);
+                        TrackPc(IsLegacySplice ? (IsMutiScreenOpen ? TerminalControlOperationType.EnableMultiScreenSplice : TerminalControlOperationType.DisableMultiScreenSplice) : (SelectedSpliceMode == 0 ? TerminalControlOperationType.DisableMultiScreenSplice : TerminalControlOperationType.EnableMultiScreenSplice), success, "", info?.OriginalMessage ?? string.Empty);
+                        TrackPc(TerminalControlOperationType.InputPlaySettings, success, BuildInputPlaySettingsTrackingValue(), info?.OriginalMessage ?? string.Empty);
 
 
                         if (success)
@@ -3828,7 +3921,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             manageInfo.IsMasterDevice = LastAutoSpliceManageInfo?.IsMasterDevice;
                             LastAutoSpliceManageInfo = manageInfo;
                             NLogHelper.LogDebug("设置多屏拼接成功:");
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_MutiScreenSetSuccessTip"));
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_MutiScreenSetSuccessTip"), ResultType.Success);
                             RefreshMutiScreenApplyButtonEnabled();
                             return;
                         }
@@ -3861,7 +3954,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         /// <param name="obj"></param>
         public void OnOfflinePictureCmd(object obj)
         {
-            TrackPc(TerminalControlOperationType.DownOfflinePic);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickOfflineImage, PlayControlService.Instance.DeviceModel);
             // Picking and upload run in order: choose a file, check it is at most 1920×1080, copy
             // it into the boot preset folder, then ask the device for an upload path and send it.
             System.Windows.Forms.OpenFileDialog openfile = new System.Windows.Forms.OpenFileDialog();
@@ -4064,7 +4157,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                                 // The tracking call carries the result, the local
                                                 // path and the device message, which is empty when
                                                 // there is no result.
-                                                TrackPc(TerminalControlOperationType.DownOfflinePic,
+                                                TrackPc(TerminalControlOperationType.ClickOfflineImage,
                                                     isOk,
                                                     currentFullPath,
                                                     result?.OriginalMessage ?? "");

@@ -408,29 +408,31 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
             PowerService.Instance.GetRelayPowerInfo(result =>
             {
-                if (result is { IsSuccess: true, Data: not null })
+                // The motherboard relay is the first entry of the device's relay list.
+                var relay = result is { IsSuccess: true, Data: not null } ? result.Data.RelayStatus?.FirstOrDefault() : null;
+                if (relay != null)
                 {
                     // Clearing here discards every button, including the card buttons, so the
                     // multifunction list has to be read again after this.
                     PowerButtonModels.Clear();
 
                     // 母板电源和屏体电源是一样的！都是继电器
-                    if (result.Data.Name == "屏体电源")
+                    if (relay.Name == "屏体电源")
                     {
-                        result.Data.Name = ResourceDictionaryManager.GetResource("Control_ScreenPower");
+                        relay.Name = ResourceDictionaryManager.GetResource("Control_ScreenPower");
                     }
 
-                    RelayPowerName = result.Data.Name;
+                    RelayPowerName = relay.Name;
                     var powerActionList = new ObservableCollection<bool>();
                     // The relay reports Status 1 for on, so it starts as a single on/off entry.
-                    powerActionList.Add(result.Data.Status == 1);
-                    var powerButtonModel = new PowerButtonModel(result.Data.Name, powerActionList);
+                    powerActionList.Add(relay.Status == 1);
+                    var powerButtonModel = new PowerButtonModel(relay.Name, powerActionList);
                     powerButtonModel.DeviceType = 0;
                     powerButtonModel.PowerModeList.Add(new OnePowerMode()
                     {
                         ConnectIndex = -1,
                         PortIndex = -1,
-                        PowerIndex = result.Data.PowerIndex
+                        PowerIndex = relay.PowerIndex
                     });
                     // 母板电源处理成功
                     PowerButtonModels.Add(powerButtonModel);
@@ -881,6 +883,32 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 dialogWindow.ShowDialog();
             }
         }
+
+        /// <summary>
+        /// Confirmed restart of the current device; as on the power page, a real device is shown
+        /// disconnected 3 seconds after a successful request.
+        /// </summary>
+        private void SendRestart()
+        {
+            string? snTemp = CurrentDeviceModel?.Sn;
+            var deviceType = CurrentDeviceModel?.DeviceType;
+            RebootService.Instance.Reboot(async (result) =>
+            {
+                bool isSuccess = result != null && result.IsSuccess;
+                MonitorControlTrackingUtil.TrackReboot(ControlPageName.DeviceControl, CurrentDeviceModel, isSuccess, result?.OriginalMessage ?? string.Empty);
+                if (!isSuccess)
+                {
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("RestartFailed"), ResultType.Fail, 3);
+                    return;
+                }
+                if (deviceType != DeviceType.VirtualDevice && !string.IsNullOrEmpty(snTemp))
+                {
+                    await Task.Delay(3000);
+                    DeviceManager.Instance.UpdateDeviceStatusInfo(snTemp, new DeviceUpdateModel(DeviceStatus.Disconnected));
+                    MessageCenter.Instance.Publish(this, new MessageEventArgs("Restarting", snTemp), System.Windows.Threading.DispatcherPriority.DataBind);
+                }
+            });
+        }
        
 
         #region private method
@@ -888,18 +916,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
         public async Task<bool> GetMode() 
         {
-            // Device-specific builder table. CP5943 reuses the CP5035A builder. A missing device
-            // or an unlisted type fails the whole load.
+            // Builder table by device type: terminals (and virtual devices) get the Power and
+            // Standby buttons with statuses and label policies. A missing device fails the load.
             Dictionary<DeviceType, Func<Task<bool>>> taskMap = new Dictionary<DeviceType, Func<Task<bool>>>()
             {
-                { DeviceType.CP6878S, SetCP6878sPowerButtonModels },
-                { DeviceType.CP5625, SetCP5625PowerButtonModels },
-                { DeviceType.CP5035A, SetCP5035APowerButtonModels },
-                { DeviceType.CP5943,SetCP5035APowerButtonModels },
-                { DeviceType.CP5630,SetCP5630PowerButtonModels },
-                { DeviceType.CP5631,SetCP5631PowerButtonModels }
+                { DeviceType.Terminal, SetCP5035APowerButtonModels },
+                { DeviceType.VirtualDevice, SetCP5035APowerButtonModels }
             };
-            if (!taskMap.TryGetValue(CurrentDeviceModel?.DeviceType ?? DeviceType.OTHER, out Func<Task<bool>> taskFunc))
+            if (CurrentDeviceModel == null || !taskMap.TryGetValue(CurrentDeviceModel.DeviceType, out Func<Task<bool>> taskFunc))
             {
                 NLogHelper.LogError($"GetMode  deviceType is{CurrentDeviceModel?.DeviceType}");
                 return false;
@@ -1155,7 +1179,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var result = await PowerService.Instance.GetFunDelayTimeAsync();
             if (result is { IsSuccess: true })
             {
-                DelayTime = result.Data;
+                DelayTime = result.Data?.DelayTime ?? 0;
                 SetTipStatus();
                 return true;
             }
@@ -1258,7 +1282,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // In timing mode Power is forced off when an enabled ScreenOff policy exists.
                 // Otherwise it is set on only when RelayPowerStatus is true, and left unchanged
                 // when it is not.
-                if (powerLabelList?.FirstOrDefault(m => m.Type == DeviceState.ScreenOff.ToString())?.Enable == true)
+                if (powerLabelList?.FirstOrDefault(m => m.Type == "ScreenOff")?.Enable == true)
                 {
                     powerButtonModel.Status= false;
                 }

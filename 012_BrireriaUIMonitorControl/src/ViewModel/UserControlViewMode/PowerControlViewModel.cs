@@ -332,18 +332,18 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             {
                 bool isSuccess = result != null && result.IsSuccess;
                 string errorMessage = result?.OriginalMessage ?? string.Empty;
-                MonitorControlTrackingUtil.TrackReboot(ControlPageName.Control,CurrentDeviceModel, isSuccess, errorMessage);
+                MonitorControlTrackingUtil.TrackReboot(ControlPageName.DeviceControl,CurrentDeviceModel, isSuccess, errorMessage);
                 if (isSuccess)
                 {
-                    // For LCAST the device status is not simulated. For other devices the UI is
+                    // For a virtual device the status is not simulated. For other devices the UI is
                     // marked disconnected after 3 seconds and a "Restarting" message is published.
-                    if (deviceType != DeviceType.LCAST)
+                    if (deviceType != DeviceType.VirtualDevice)
                     {
                         await Task.Delay(3000);
                         if (!string.IsNullOrEmpty(snTemp))
                         {
                             //3s内不会更新，模拟重启状态
-                            DeviceManager.Instance.UpdateDeviceStatusInfo(snTemp, new DeviceUpdateModel(DeviceStatus.Disconnect));
+                            DeviceManager.Instance.UpdateDeviceStatusInfo(snTemp, new DeviceUpdateModel(DeviceStatus.Disconnected));
                             MessageCenter.Instance.Publish(this, new MessageEventArgs("Restarting", snTemp), System.Windows.Threading.DispatcherPriority.DataBind);
                         }
                     }
@@ -372,7 +372,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             {
                 if (result != null && result.IsSuccess)
                 {
-                    _powerCommonViewModel.DelayTime = result.Data;
+                    _powerCommonViewModel.DelayTime = result.Data?.DelayTime ?? 0;
                     tcs.SetResult(true);
                 }
                 else
@@ -384,9 +384,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         }
         private void OnTimeingOpera(object obj)
         {
-            PowerTimeSetOldView powerTimeSetView = new PowerTimeSetOldView();
-            PowerTimeSetOldVM dataContext = (PowerTimeSetOldVM)powerTimeSetView.DataContext;
+            PowerTimeSetView powerTimeSetView = new PowerTimeSetView();
+            PowerTimeSetVM dataContext = (PowerTimeSetVM)powerTimeSetView.DataContext;
             dataContext.PowerTypeList = _powerCommonViewModel.PowerButtonModels;
+            dataContext.LoadData();
             powerTimeSetView.ShowDialog();
             // Timing mode is turned on only after a confirmed save. Setting it recomputes the
             // button states.

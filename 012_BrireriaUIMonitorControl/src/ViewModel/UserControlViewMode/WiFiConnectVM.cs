@@ -133,7 +133,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             {
                 return;
             }
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.WifiConnectState, WsHandlerTag);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.wifi_connect_state_changed, WsHandlerTag);
         }
 
 
@@ -152,9 +152,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             _wifiConnectStateSubscriptionSn = sn;
 
             // 注册WiFi展示画面状态订阅 
-            WebSocketManager.Instance.RegisterTopicHandler(treeDeviceItemModel.DeviceModel?.Sn, MessageTopic.WifiConnectState, true, (topic, utSn, data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(treeDeviceItemModel.DeviceModel?.Sn, MessageTopic.wifi_connect_state_changed, true, (topic, utSn, data) =>
             {
-                if (topic == MessageTopic.WifiConnectState.ToString())
+                if (topic == MessageTopic.wifi_connect_state_changed.ToString())
                 {
                     // 处理 WiFi展示画面状态订阅 数据
                     var msg = iJsonConvert.DeserializeObject<WSMessage<WSNetworkWifiState>>(Encoding.UTF8.GetString(data.Span));
@@ -173,27 +173,27 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             WifiConfigInfo info = this.CurrentWifiList?.Find(x => x.Name == this.WiFiAccount);
                             if (info is not null)
                             {
-                                if (wsStateModel.State == WifiConnectState.Connected)
+                                if (wsStateModel.State == WifiConnectState.WIFI_CONNECT_STATE_SUCCESS)
                                 {
                                     info.State = brireria.Core.Device.Control.NetWork.AccessPointState.Connected;
                                     NLogHelper.LogInfo($"WIFI连接成功:{WiFiAccount}");
                                 }
-                                else if(wsStateModel.State == WifiConnectState.ConnectFailed)
+                                else if(wsStateModel.State == WifiConnectState.WIFI_CONNECT_STATE_FAILED)
                                 {
                                     info.State = brireria.Core.Device.Control.NetWork.AccessPointState.Failed;
                                     NLogHelper.LogInfo($"WIFI连接失败:{WiFiAccount}");
                                 }
-                                else if (wsStateModel.State == WifiConnectState.Disconnected)
+                                else if (wsStateModel.State == WifiConnectState.WIFI_DISCONNECT_STATE_SUCCESS)
                                 {
                                     info.State = brireria.Core.Device.Control.NetWork.AccessPointState.Disconnected;
                                     NLogHelper.LogInfo($"WIFI断开成功:{WiFiAccount}");
                                 }
-                                else if (wsStateModel.State == WifiConnectState.DisconnectFailed)
+                                else if (wsStateModel.State == WifiConnectState.WIFI_DISCONNECT_STATE_FAILED)
                                 {
                                     info.State = brireria.Core.Device.Control.NetWork.AccessPointState.Failed;
                                     NLogHelper.LogInfo($"WIFI断开失败:{WiFiAccount}");
                                 }
-                                else if (wsStateModel.State == WifiConnectState.ConnectFailedWithPasswordError)
+                                else if (wsStateModel.State == WifiConnectState.WIFI_CONNECT_PWD_ERROR)
                                 {
                                     info.State = brireria.Core.Device.Control.NetWork.AccessPointState.PasswordError;
                                     NLogHelper.LogInfo($"WIFI连接失败密码错误:{WiFiAccount}");

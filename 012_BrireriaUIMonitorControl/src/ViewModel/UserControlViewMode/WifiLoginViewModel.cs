@@ -126,7 +126,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         {
             if (string.IsNullOrEmpty(sn))
                 return;
-            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.WIFI_CONNECT_STATE_CHANGED, WsHandlerTag);
+            WebSocketManager.Instance.UnregisterTopicHandler(sn, MessageTopic.wifi_connect_state_changed, WsHandlerTag);
         }
         /// <summary>
         /// Remembers the serial number so Dispose can remove this handler later. A state push
@@ -138,9 +138,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             if (string.IsNullOrEmpty(deviceSn))
                 return;            
             _wifiConnectStateSubscriptionSn = deviceSn;
-            WebSocketManager.Instance.RegisterTopicHandler(deviceSn, MessageTopic.WIFI_CONNECT_STATE_CHANGED, true, (string topic, string utSn, ReadOnlyMemory<byte> data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(deviceSn, MessageTopic.wifi_connect_state_changed, true, (string topic, string utSn, ReadOnlyMemory<byte> data) =>
             {
-                if(topic == MessageTopic.WIFI_CONNECT_STATE_CHANGED.ToString())
+                if(topic == MessageTopic.wifi_connect_state_changed.ToString())
                 {
                     var message = iJsonConvert.DeserializeObject<WSMessage<WSNetworkWifiState>>(Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogInfo($"WebSocket-WIFI收到消息:{message}");
@@ -155,32 +155,32 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             WifiConfigInfo wifiConfigInfo = CurrentWifiList?.Find(x => x.Name == WifiAccountName);
                             if (wifiConfigInfo != null)
                             {
-                                if (wifiInfo.State == WifiConnectState.CONNECT_SUCCESS)
+                                if (wifiInfo.State == WifiConnectState.WIFI_CONNECT_STATE_SUCCESS)
                                 {
                                     wifiConfigInfo.State = AccessPointState.Connected;
                                     NLogHelper.LogInfo("WebSocket-WIFI连接成功:" + WifiAccountName);
                                 }
-                                else if (wifiInfo.State == WifiConnectState.CONNECT_FAIL)
+                                else if (wifiInfo.State == WifiConnectState.WIFI_CONNECT_STATE_FAILED)
                                 {
-                                    wifiConfigInfo.State = AccessPointState.Connect_Fail;
+                                    wifiConfigInfo.State = AccessPointState.Failed;
                                     NLogHelper.LogInfo("WebSocket-WIFI连接失败:" + WifiAccountName);
                                 }
-                                else if (wifiInfo.State == WifiConnectState.DISCONNECT_SUCCESS)
+                                else if (wifiInfo.State == WifiConnectState.WIFI_DISCONNECT_STATE_SUCCESS)
                                 {
-                                    wifiConfigInfo.State = AccessPointState.Saved;
+                                    wifiConfigInfo.State = AccessPointState.Configured;
                                     NLogHelper.LogInfo("WebSocket-WIFI断开成功:" + WifiAccountName);
                                 }
-                                else if (wifiInfo.State == WifiConnectState.DISCONNECT_FAIL)
+                                else if (wifiInfo.State == WifiConnectState.WIFI_DISCONNECT_STATE_FAILED)
                                 {
                                     // A failed disconnect is treated the same as a failed connect,
                                     // so a waiting CheckDeviceConnection stops with the password
                                     // error text.
-                                    wifiConfigInfo.State = AccessPointState.Connect_Fail;
+                                    wifiConfigInfo.State = AccessPointState.Failed;
                                     NLogHelper.LogInfo("WebSocket-WIFI断开失败:" + WifiAccountName);
                                 }
-                                else if (wifiInfo.State == WifiConnectState.PWD_ERROR)
+                                else if (wifiInfo.State == WifiConnectState.WIFI_CONNECT_PWD_ERROR)
                                 {
-                                    wifiConfigInfo.State = AccessPointState.PWDError;
+                                    wifiConfigInfo.State = AccessPointState.PasswordError;
                                     NLogHelper.LogInfo("WebSocket-WIFI连接失败密码错误:" + WifiAccountName);
                                 }
                                 else
@@ -340,7 +340,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     NLogHelper.LogDebug($"连接WIFI【{WifiAccountName}】接口返回【失败】:{result?.Code}");
                     IsSending = false;
                 }
-            }, null);
+            });
         }
         /// <summary>
         /// Total time allowed for the device to report Connected or a failure after the connect
@@ -349,7 +349,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private static TimeSpan maxWaitingTime = TimeSpan.FromSeconds(15);
         /// <summary>
         /// Busy-waits with no delay until a list newer than the start of the call shows the target
-        /// network as Connected (true), or as PWDError or Connect_Fail (false). Any other state
+        /// network as Connected (true), or as PasswordError or Failed (false). Any other state
         /// keeps waiting. After 15 s it sets the timeout message and returns false.
         /// </summary>
         private bool CheckDeviceConnection()
@@ -374,7 +374,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             return true;
 
                         }
-                        else if (wifiConfigInfo.State == AccessPointState.PWDError || wifiConfigInfo.State == AccessPointState.Connect_Fail)
+                        else if (wifiConfigInfo.State == AccessPointState.PasswordError || wifiConfigInfo.State == AccessPointState.Failed)
                         {
                             ConfirmPasswordError = ResourceDictionaryManager.GetResource("ScreenCtl_SetErrorPwd");
                             NLogHelper.LogError($"连接WIFI【{WifiAccountName}】【{wifiConfigInfo.State.ToString()}】");

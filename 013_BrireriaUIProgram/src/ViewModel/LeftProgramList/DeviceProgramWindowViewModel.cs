@@ -341,11 +341,11 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 var isCreate = CreateNewProgram(selectProgram);
                 // Tracking is recorded whether or not the create succeeded, with the outcome
                 // passed in isCreate.
-                var terminalType = OperationTypeConverter.ToTerminalTypeString(TerminalType.All);
+                var terminalType = OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer);
                 var solutionSizeType = "指定终端"; // Frontend fixed value, not from ResourceDictionary
 
                 TrackingPointManager.Instance.TryTrackProgramManagement(
-                    ProgramManagementOperationType.ImportPlayboxProgram,
+                    ProgramManagementOperationType.DeviceImportProgram,
                     () =>
                     {
                         return TrackingPointBuilder.BuildDeviceImportProgramProperties(

@@ -178,7 +178,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     // the stored and shown IDs as they were.
                     viewModel.CallBack = res =>
                     {
-                        if (res == GeneralPromptBoxResultType.Sure)
+                        if (res == GeneralPromptBoxResultType.Confirm)
                         {
                             EditJtProgramId(uuid, viewModel.NumberContext, program);
                         }
@@ -297,7 +297,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         {
             // When the device is not online, the marks are cleared rather than left as they were,
             // so the slots never show a state read from a device that is no longer reachable.
-            if (DeviceModel is not { Status: DeviceStatus.Online })
+            if (DeviceModel is not { Status: DeviceStatus.OnlineLogged })
             {
                 ClearShowImage();
                 return;
@@ -391,7 +391,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         {
             // An offline or connecting device starts the login action instead of sending the
             // remove request, and the slot mark is left unchanged.
-            if (DeviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.Connecting)
+            if (DeviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginAction?.Invoke();
                 return; 

@@ -329,7 +329,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
 
         private string GetTerminalType()
         {
-            return OperationTypeConverter.ToTerminalTypeString(TerminalType.TMDevice);
+            return OperationTypeConverter.ToTerminalTypeString(TerminalType.Tplayer);
         }
 
 
@@ -440,7 +440,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 NLogHelper.LogError("DeviceModel is null");
                 return;
             }
-            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.LowPower)
+            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginAction?.Invoke();
                 return;
@@ -1865,7 +1865,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     // Play mode takes precedence over copy mode for the tracked value. With
                     // neither set, the value is empty.
                     var value = playmode ? "即插即播" : (copymode ? "拷贝播放" : "");
-                    TrackProgramManagement(ProgramManagementOperationType.UDiskExport, playlistData.Name, result, result ? "" : "U盘播放失败", value);
+                    TrackProgramManagement(ProgramManagementOperationType.UsbPlay, playlistData.Name, result, result ? "" : "U盘播放失败", value);
                     if (result)
                     {
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_SuccessTip") as string, ResultType.Success);
@@ -2100,7 +2100,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 return false;
             }
 
-            playListData!.GroupType = ProgramGroupEnum.Unused;//与场景编辑器一致：默认节目归属未使用编组
+            playListData!.GroupType = ProgramGroupEnum.Other;//与场景编辑器一致：默认节目归属未使用编组
             var newProgramModel = new ProgramModel(
                 playListData.Name,
                 playListData.DesktopUpdatetime,
@@ -2262,7 +2262,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 if (playListData.ImportTaskStatus == 1 || playListData.ImportTaskStatus == 2)
                 {
                     task.Status = ProgramImportFromDeviceTaskStatus.ImportFailed;
-                    task.FailCode = ProgramImportFromDeviceFailCode.Timeout;
+                    task.FailCode = ProgramImportFromDeviceFailCode.TaskInterrupt;
                 }
                 NormalSingleton<ProgramImportFromDeviceTaskManager>.Instance.AddTaskRecord(task);
             }

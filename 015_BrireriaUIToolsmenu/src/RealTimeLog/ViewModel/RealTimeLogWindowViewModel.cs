@@ -625,15 +625,15 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
             return true;
         }
 
-        // Type 5 (Other) is also accepted; any other unknown value maps to -1, so nothing is
+        // Type 5 (Lora) is also accepted; any other unknown value maps to -1, so nothing is
         // shown.
         var expectedType = logType switch
         {
-            1 => LogType.System,
-            2 => LogType.GPIO,
-            3 => LogType.Command,
-            4 => LogType.Disk,
-            5 => LogType.Other,
+            1 => LogType.TCP,
+            2 => LogType.UDP,
+            3 => LogType.SerialPort,
+            4 => LogType.Sensor,
+            5 => LogType.Lora,
             _ => (LogType)(-1)
         };
 
@@ -987,7 +987,7 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
             _currentDeviceState.Logs.Add(new RealTimeLogEntry
             {
                 Timestamp = DateTime.Now,
-                Type = LogType.System,
+                Type = LogType.Info,
                 Message = message
             });
             // Appending a system line rebuilds the whole document rather than adding one run,

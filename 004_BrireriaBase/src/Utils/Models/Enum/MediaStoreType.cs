@@ -41,4 +41,8 @@ public enum MediaStoreType
     /// NONE
     /// </summary>
     NONE = 8,
+    /// <summary>
+    /// 音频
+    /// </summary>
+    AUDIO = 9,
 }

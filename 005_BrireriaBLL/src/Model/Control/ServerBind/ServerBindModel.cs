@@ -69,6 +69,11 @@ public enum ServerBindingStatusCode
     /// 未知错误
     /// </summary>
     OtherError = -1,
+
+    /// <summary>
+    /// 跳过绑定：配置已保存，待设备联网后自动绑定（与 ServerBindingCareStatusCode.Save 同值）
+    /// </summary>
+    Skip = 2,
 }
 
 /// <summary>
@@ -111,8 +116,8 @@ public enum ServerCareCode
     /// <summary>
     /// Explicit codes 0 to 9; keep them fixed because they may be exchanged with devices or stored.
     /// Codes 6 to 9 name the failing binding step, separate from the ServerBindingStatusCode
-    /// values, which skip 2, 3 and 5 and use -1 for unknown; ServerBindingCareStatusCode reuses 0,
-    /// 1 and 4 but gives ServerError 5, not 6, so the two enums cannot be cast into each other.
+    /// values, which skip 3 and 5, use 2 for a skipped (saved) bind and -1 for unknown;
+    /// ServerBindingCareStatusCode reuses 0, 1, 2 and 4 but gives ServerError 5, not 6, so the two enums cannot be cast into each other.
     /// </summary>
     NotBind = 0,
     Checking = 1,

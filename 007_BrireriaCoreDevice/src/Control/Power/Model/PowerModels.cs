@@ -9,8 +9,11 @@ namespace Brireria.Core.Device.Control.Power.Model
     /// </summary>
     public class PowerMode
     {
+        /// <summary>
+        /// 1 定时开关机，0 手动
+        /// </summary>
         [JsonProperty("mode")]
-        public string Mode { get; set; }
+        public int Mode { get; set; }
     }
 
     /// <summary>

@@ -108,16 +108,16 @@ public class Resolutions
 public class HdmiInfo
 {
     [JsonProperty("minScaleWidth")]
-    public int MinScaleWidth { get; set; }
+    public int? MinScaleWidth { get; set; }
 
     [JsonProperty("maxScaleWidth")]
-    public int MaxScaleWidth { get; set; }
+    public int? MaxScaleWidth { get; set; }
 
     [JsonProperty("minScaleHeight")]
-    public int MinScaleHeight { get; set; }
+    public int? MinScaleHeight { get; set; }
 
     [JsonProperty("maxScaleHeight")]
-    public int MaxScaleHeight { get; set; }
+    public int? MaxScaleHeight { get; set; }
 
     [JsonProperty("minWidth")]
     public int MinWidth { get; set; }
@@ -209,6 +209,11 @@ public class VideoConditions
 /// </summary>
 public class ResulutionData
 {
+    public ResulutionData(string resolution)
+    {
+        Resolution = resolution;
+    }
+
     [JsonProperty("resolution")]
     public string Resolution { get; set; }
 }
@@ -244,4 +249,10 @@ public class EDIDConfig
 
     [JsonProperty("fieldRate")]
     public int FieldRate { get; set; }
+
+    /// <summary>
+    /// 设置所针对的输入源编号
+    /// </summary>
+    [JsonProperty("sourceIndex")]
+    public int sourceIndex { get; set; }
 }

@@ -18,3 +18,14 @@ public class WSNetworkState : WSBaseData
     [JsonProperty("networkType")]
     public int NetworkType { get; set; }
 }
+
+/// <summary>
+/// <see cref="WSNetworkState.NetworkType"/> 的取值：0 未连接，1 有线，2 无线，3 4G
+/// </summary>
+public enum NetworkType
+{
+    Unconnected = 0,
+    Wired = 1,
+    Wireless = 2,
+    Cellular4G = 3
+}

@@ -40,10 +40,20 @@ namespace Brireria.Core.Program.Models.JsonModel.AnalogClockMedia
     public class ClockScale
     {
         public RichText.TextProperty TextAttributes { get; set; } = new();
+
+        /// <summary>
+        /// Colour of the hour marks; the text colour falls back to it.
+        /// </summary>
+        public string Color { get; set; }
     }
 
     public class ClockImage
     {
         public string Drawable { get; set; }
+
+        /// <summary>
+        /// Whether the hand is shown (used for the second hand).
+        /// </summary>
+        public bool? IsEnable { get; set; }
     }
 }

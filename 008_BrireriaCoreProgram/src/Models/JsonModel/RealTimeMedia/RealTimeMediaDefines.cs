@@ -61,6 +61,26 @@ namespace Brireria.Core.Program.Models.JsonModel.RealTimeMedia
             yield return Item("$CO2", "Label_CO2", ["ppm"]);
         }
 
+        /// <summary>
+        /// Weather readings: current temperature ($c), temperature range ($t), weather ($w), wind
+        /// ($b: scale, km/h or mph, as JtWeatherWidget reads its UnitIndex) and humidity ($h). A Jt
+        /// widget shows one line, so only the current temperature and the weather are selected.
+        /// </summary>
+        public static IEnumerable<EnvironmentDataItem> SetWeatherDefault(bool isJt)
+        {
+            EnvironmentDataItem Weather(string key, string resourceKey, List<string> units, bool jt)
+            {
+                var item = Item(key, resourceKey, units);
+                item.IsSelected = !isJt || jt;
+                return item;
+            }
+            yield return Weather("$c", "PLMWeather_Temperature", ["℃", "℉"], true);
+            yield return Weather("$t", "PLMWeather_Temperature", ["℃", "℉"], false);
+            yield return Weather("$w", "Program_weather", null, true);
+            yield return Weather("$b", "Label_WindSpeed", [ResourceDictionaryManager.GetResource("Level", "级"), "km/h", "mph"], false);
+            yield return Weather("$h", "PLMWeather_Humidity", ["%"], false);
+        }
+
         private static EnvironmentDataItem Item(string key, string resourceKey, List<string> units) => new()
         {
             Key = key,

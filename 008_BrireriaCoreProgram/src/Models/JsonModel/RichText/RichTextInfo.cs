@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Brireria.Base.Uitls.Models;
 using Brireria.Core.Program.Models.Enums;
+using Newtonsoft.Json;
 
 namespace Brireria.Core.Program.Models.JsonModel.RichText;
 
@@ -126,15 +127,34 @@ public class TextProperty
     public int LetterSpacing { get; set; }
 }
 
+/// <summary>
+/// A font; every change is announced and then passed to PropertyChangedAction.
+/// </summary>
 public class CustomFont : ViewModelBase
 {
-    public ObservableCollection<string> Family { get; set; } = new();
+    private ObservableCollection<string> _family = new();
+    private int _size;
+    private CustomFontStyle _style;
+    private bool _isUnderline;
 
-    public int Size { get; set; }
+    public ObservableCollection<string> Family { get => _family; set => SetProperty(ref _family, value); }
 
-    public CustomFontStyle Style { get; set; }
+    public int Size { get => _size; set => SetProperty(ref _size, value); }
 
-    public bool IsUnderline { get; set; }
+    public CustomFontStyle Style { get => _style; set => SetProperty(ref _style, value); }
+
+    public bool IsUnderline { get => _isUnderline; set => SetProperty(ref _isUnderline, value); }
+
+    /// <summary>
+    /// Runs after the listeners of a font change.
+    /// </summary>
+    [JsonIgnore]
+    public Action? PropertyChangedAction { get; set; }
+
+    protected override void PropertyChangedCompleted(string propertyName)
+    {
+        PropertyChangedAction?.Invoke();
+    }
 }
 
 /// <summary>

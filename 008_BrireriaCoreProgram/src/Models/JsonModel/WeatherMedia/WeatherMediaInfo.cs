@@ -33,9 +33,9 @@ public class WeatherMediaInfo : ViewModelBase
 
     public long? RefreshPeriod { get; set; }
 
-    public bool? IsShowInOneLine { get; set; }
+    public bool IsShowInOneLine { get; set; }
 
-    public bool? IsShowUnit { get; set; }
+    public bool IsShowUnit { get; set; }
 
     public ScrollEffect Effects { get; set; } = new();
 
@@ -53,7 +53,10 @@ public class WeatherMediaInfo : ViewModelBase
 
     public string Language { get; set; }
 
-    public string WeatherSource { get; set; }
+    /// <summary>
+    /// Source of the city code (1 for the city search of the weather service).
+    /// </summary>
+    public int WeatherSource { get; set; }
 
     public AreaAttribute AreaAttribute { get; set; } = new();
 
@@ -63,6 +66,14 @@ public class WeatherMediaInfo : ViewModelBase
     public string Temperature { get; set; }
 
     public string CurTemperature { get; set; }
+
+    /// <summary>
+    /// An empty city takes the stored city code, which the city search also accepts.
+    /// </summary>
+    public void SetCodeValue()
+    {
+        AreaAttribute.City = CityNewCode;
+    }
 
     /// <summary>
     /// Builds Regular from the selected items (NewName when set), one "name:key" line each, or on

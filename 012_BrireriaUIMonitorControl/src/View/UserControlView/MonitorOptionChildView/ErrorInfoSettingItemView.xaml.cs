@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Common.Helper;
@@ -28,7 +29,7 @@ namespace Brireria.UI.MonitorControl.View.UserControlView.MonitorOptionChildView
         {
             if (deviceImg.Visibility == Visibility.Visible)
             {
-                NavigateToDeviceOperationLog(0, TerminalControlOperationType.DisplayDeviceLog);
+                NavigateToDeviceOperationLog(0, TerminalControlOperationType.ViewDeviceAlarm);
                 return;
             }
 
@@ -50,7 +51,7 @@ namespace Brireria.UI.MonitorControl.View.UserControlView.MonitorOptionChildView
         {
             if (programImg.Visibility == Visibility.Visible)
             {
-                NavigateToDeviceOperationLog(0, TerminalControlOperationType.DisplayProgramLog);
+                NavigateToDeviceOperationLog(0, TerminalControlOperationType.ViewProgramAlarm);
                 return;
             }
 
@@ -68,12 +69,12 @@ namespace Brireria.UI.MonitorControl.View.UserControlView.MonitorOptionChildView
         /// </summary>
         private void DeviceMoreButton_Click(object sender, RoutedEventArgs e)
         {
-            NavigateToDeviceOperationLog(null, TerminalControlOperationType.DisplayDeviceLog);
+            NavigateToDeviceOperationLog(null, TerminalControlOperationType.ViewDeviceAlarm);
         }
 
         private void ProgramMoreButton_Click(object sender, RoutedEventArgs e)
         {
-            NavigateToDeviceOperationLog(null, TerminalControlOperationType.DisplayProgramLog);
+            NavigateToDeviceOperationLog(null, TerminalControlOperationType.ViewProgramAlarm);
         }
 
         /// <summary>

@@ -90,7 +90,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
                 // records nothing.
                 foreach (var device in _deviceModels)
                 {
-                    MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.群控_截图, device);
+                    MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickClearStorage, device);
                 }
             }
 
@@ -115,7 +115,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
             // Cleared before the dialog opens so failures from an earlier run are never reported
             // again.
             Details.Clear();
-            ShowDialogSelectTypeWindow(DialogType.常规对话框,
+            ShowDialogSelectTypeWindow(DialogType.Confirm,
                 ResourceDictionaryManager.GetResource("Control_ClearTips"),
                 observable,
                 async (dialogSelectedItem) =>
@@ -222,8 +222,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
                     }
 
                     MonitorControlTrackingUtil.TrackOperationResult(
-                        TerminalControlOperationType.群控_清除节目,
-                        ControlPageName.群控群控组件,
+                        TerminalControlOperationType.ClearStorage,
+                        ControlPageName.GroupControl,
                         deviceModel,
                         result.IsSuccess,
                         string.Empty,
@@ -258,8 +258,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
                     }
 
                     MonitorControlTrackingUtil.TrackOperationResult(
-                        TerminalControlOperationType.群控_清除节目,
-                        ControlPageName.群控群控组件,
+                        TerminalControlOperationType.ClearStorage,
+                        ControlPageName.GroupControl,
                         deviceModel,
                         result.IsSuccess,
                         string.Empty,

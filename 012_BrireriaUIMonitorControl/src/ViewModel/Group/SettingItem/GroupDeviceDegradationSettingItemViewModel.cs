@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.UI.Common.Component;
 using Brireria.UI.Device.Models.Upgrade;
 
@@ -54,7 +55,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Group.SettingItem
         {
             var dic = new Dictionary<string, object>()
                 {
-                    {"UpgradeMethodType",UpgradeMethodType.群控 }
+                    {"UpgradeMethodType",UpgradeMethodType.LocalDegrade }
                 };
 
             //跳转到升级页面

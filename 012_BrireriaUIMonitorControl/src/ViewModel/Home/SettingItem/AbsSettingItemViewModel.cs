@@ -229,33 +229,33 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             switch (GetDetailsPageViewType())
             {
                 case MonitorHomeSettingDetailsViewType.SignalConfig:
-                    return TerminalControlOperationType.Control_Setting_SignalConfiguration;
+                    return TerminalControlOperationType.ClickVideoSource;
                 case MonitorHomeSettingDetailsViewType.VolumeControl:
-                    return TerminalControlOperationType.Control_Setting_VolumeControl;
+                    return TerminalControlOperationType.Volume;
                 case MonitorHomeSettingDetailsViewType.PowerControl:
-                    return TerminalControlOperationType.Control_Setting_PowerControl;
+                    return TerminalControlOperationType.ClickPowerManagement;
                 // Temperature/humidity control and conditioner share one tracking type.
                 case MonitorHomeSettingDetailsViewType.ScreenTempHumidityControl:
-                    return TerminalControlOperationType.Control_Setting_Conditioner_Open;
+                    return TerminalControlOperationType.PeripheralSettings;
                 case MonitorHomeSettingDetailsViewType.Conditioner:
-                    return TerminalControlOperationType.Control_Setting_Conditioner_Open;
+                    return TerminalControlOperationType.PeripheralSettings;
                 case MonitorHomeSettingDetailsViewType.TimeSync:
-                    return TerminalControlOperationType.Control_Setting_TimeSync;
+                    return TerminalControlOperationType.ClickTimeSynchronization;
                 case MonitorHomeSettingDetailsViewType.CloudServer:
-                    return TerminalControlOperationType.Control_SettingDevice_CloudServer_Go;
+                    return TerminalControlOperationType.BindCloudPlatform;
                 case MonitorHomeSettingDetailsViewType.PowerSchedule:
-                    return TerminalControlOperationType.Control_Setting_Power_Schedule;
+                    return TerminalControlOperationType.ClickPowerManagement;
                 case MonitorHomeSettingDetailsViewType.SystemSetting:
-                    return TerminalControlOperationType.Control_Setting_SystemSetting;
+                    return TerminalControlOperationType.ClickSystemSetting;
                 case MonitorHomeSettingDetailsViewType.AboutScreen:
-                    return TerminalControlOperationType.Control_Setting_About;
+                    return TerminalControlOperationType.ClickAboutScreen;
                 case MonitorHomeSettingDetailsViewType.BrightnessControl:
-                    return TerminalControlOperationType.Control_Setting_BrightnessControl;
+                    return TerminalControlOperationType.Brightness;
                 case MonitorHomeSettingDetailsViewType.ExceptionReminder:
-                    return TerminalControlOperationType.Control_Setting_ExceptionAlarm;
+                    return TerminalControlOperationType.ViewDeviceAlarm;
                 // Any page type not listed is tracked as a system-setting click.
                 default:
-                    return TerminalControlOperationType.Control_Setting_SystemSetting;
+                    return TerminalControlOperationType.ClickSystemSetting;
             }
         }
     }

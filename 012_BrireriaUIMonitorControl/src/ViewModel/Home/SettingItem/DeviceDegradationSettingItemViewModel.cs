@@ -43,7 +43,7 @@ public class DeviceDegradationSettingItemViewModel: AbsSettingItemViewModel
         // what that page reads.
         var param = new Dictionary<string, object>()
         {
-            {"UpgradeMethodType", UpgradeMethodType.Degradation}
+            {"UpgradeMethodType", UpgradeMethodType.LocalDegrade}
         };
             
         // When the main window router is null, the click does nothing beyond the tracking event.

@@ -40,7 +40,7 @@ public class DeviceOperationLogSettingItemViewModel: AbsSettingItemViewModel
     protected override void OnMoreClickAction(object obj)
     {
         // The click is tracked first, so it is recorded even when no monitor router is set.
-        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.DeviceOperationLog, amt);
+        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickRuntimeRecord, amt);
 
         // The log page receives the search type as a plain int under "index", so its enum value
         // must be cast.

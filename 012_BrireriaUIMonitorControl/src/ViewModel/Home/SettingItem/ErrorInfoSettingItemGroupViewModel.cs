@@ -1,4 +1,5 @@
 using BLL.Program;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Log;
 using Brireria.Base.Network.WebSocket;
 using Brireria.Base.Utils.Models;
@@ -188,20 +189,20 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         public void InitDeviceSubscribes(DeviceModel deviceModel)
         {
             //webWosocket 订阅show_fpga_info消息 监控主板FPGA状态消息
-            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.Sn, MessageTopic.show_fpga_info, true, (topic, sn, data) =>
+            WebSocketManager.Instance.RegisterTopicHandler(deviceModel.Sn, MessageTopic.monitor_fpga_status, true, (topic, sn, data) =>
             {
-                if (topic == MessageTopic.show_fpga_info.ToString())
+                if (topic == MessageTopic.monitor_fpga_status.ToString())
                 {
                     var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WSFpgaState>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug("收到消息:" + msg.ToString());
-                    var tData = msg.GetData();
+                    var tData = msg.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
                         NLogHelper.LogDebug("收到消息:" + tData.ToString());
                         var monitorInfo = new MonitorInfo();
                         monitorInfo.WarnInfoType = WarnInfoEnum.FPGA_Load_Status_On_SendingCard;
-                        monitorInfo.State = tData.State ? StateEnum.Normal : StateEnum.Abnormal;
+                        monitorInfo.State = tData.State ? StateEnum.Normal : StateEnum.HightError;
                         monitorInfo.Value = string.Empty;
                         AddOrUpdate(deviceModel, monitorInfo);
                     }
@@ -218,7 +219,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                         NLogHelper.LogDebug("收到消息:" + retStr);
                         var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WSMemoryInfo>>(System.Text.Encoding.UTF8.GetString(data.Span));
                         NLogHelper.LogDebug("收到消息:" + msg?.ToString());
-                        var tData = msg?.GetData();
+                        var tData = msg?.data;
                         if (tData != null)
                         {
                             MarkWebSocketSupportedByEvidence(deviceModel.Sn);
@@ -231,7 +232,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                             monitorInfo.Value = $"{memory}";
                             monitorInfo.WarnInfoType = WarnInfoEnum.Memory;
                             monitorInfo.Unit = "%";
-                            monitorInfo.State = memory > 95 ? StateEnum.Abnormal : StateEnum.Normal;
+                            monitorInfo.State = memory > 95 ? StateEnum.HightError : StateEnum.Normal;
                             AddOrUpdate(deviceModel, monitorInfo);
                         }
                     }
@@ -362,7 +363,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                         monitorInfo.Value = $"{tData.Value}";
                         monitorInfo.WarnInfoType = WarnInfoEnum.ChassisFan;
                         monitorInfo.Unit = "r/m";
-                        monitorInfo.State = tData.IsAbnormality ? StateEnum.Abnormal : StateEnum.Normal;
+                        monitorInfo.State = tData.IsAbnormality ? StateEnum.HightError : StateEnum.Normal;
                         AddOrUpdate(deviceModel, monitorInfo);
                     }
                 }
@@ -688,17 +689,17 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                                     {
                                         case 0:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo0");
-                                            programAbnormal.MediaType = MediaTypeEnum.HDMIIN;
+                                            programAbnormal.MediaType = MediaTypeEnum.HDMI;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_HDMIIN");
                                             break;
                                         case 1:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo1");
-                                            programAbnormal.MediaType = MediaTypeEnum.DataBase;
+                                            programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 2:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo2");
-                                            programAbnormal.MediaType = MediaTypeEnum.DataBase;
+                                            programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 3:
@@ -718,42 +719,42 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                                             break;
                                         case 6:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo6");
-                                            programAbnormal.MediaType = MediaTypeEnum.Html;
+                                            programAbnormal.MediaType = MediaTypeEnum.HTML;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 7:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo7");
-                                            programAbnormal.MediaType = MediaTypeEnum.Html;
+                                            programAbnormal.MediaType = MediaTypeEnum.HTML;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 8:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo8");
-                                            programAbnormal.MediaType = MediaTypeEnum.Html;
+                                            programAbnormal.MediaType = MediaTypeEnum.HTML;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 9:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo9");
-                                            programAbnormal.MediaType = MediaTypeEnum.Weather;
+                                            programAbnormal.MediaType = MediaTypeEnum.SIMPLE_WEATHER;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_weather");
                                             break;
                                         case 10:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo10");
-                                            programAbnormal.MediaType = MediaTypeEnum.Weather;
+                                            programAbnormal.MediaType = MediaTypeEnum.SIMPLE_WEATHER;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_weather");
                                             break;
                                         case 11:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo11");
-                                            programAbnormal.MediaType = MediaTypeEnum.MEDIA;
+                                            programAbnormal.MediaType = MediaTypeEnum.RT_MEDIA;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RT_MEDIA");
                                             break;
                                         case 12:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo12");
-                                            programAbnormal.MediaType = MediaTypeEnum.DataBase;
+                                            programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 13:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo13");
-                                            programAbnormal.MediaType = MediaTypeEnum.DataBase;
+                                            programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 14:
@@ -763,17 +764,17 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                                             break;
                                         case 15:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo15");
-                                            programAbnormal.MediaType = MediaTypeEnum.Html;
+                                            programAbnormal.MediaType = MediaTypeEnum.HTML;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 16:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo16");
-                                            programAbnormal.MediaType = MediaTypeEnum.RSS;
+                                            programAbnormal.MediaType = MediaTypeEnum.SIMPLE_RSS;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RSS");
                                             break;
                                         case 17:
                                             programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo17");
-                                            programAbnormal.MediaType = MediaTypeEnum.RSS;
+                                            programAbnormal.MediaType = MediaTypeEnum.SIMPLE_RSS;
                                             programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RSS");
                                             break;
                                     }
@@ -946,7 +947,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             IsSupportWebsocket = false;
             // The observable collections are cleared through the UI dispatcher because the view
             // binds to them.
-            Helper.TaskAsyncHelper.ToUiDispatcher(
+            Brireria.Base.Utils.Helper.TaskAsyncHelper.ToUiDispatcher(
                 () =>
                 {
                     BaseViewModel.MonitorDeviceInfos.Clear();

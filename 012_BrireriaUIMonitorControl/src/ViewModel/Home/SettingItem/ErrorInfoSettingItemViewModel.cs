@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using brireria.Core.Device.Model.Device;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.Log;
 using Brireria.Base.Network.WebSocket;
 using Brireria.Base.TrackingPoint.Models.Enums;
@@ -251,9 +252,9 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
         // Without an SN there is nothing to subscribe to, so no handler is added.
         if (string.IsNullOrEmpty(sn))
             return;
-        WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.PlayEvent, false, async (topic, sn, data) =>
+        WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.play_event, false, async (topic, sn, data) =>
         {
-            if (topic == MessageTopic.PlayEvent.ToString())
+            if (topic == MessageTopic.play_event.ToString())
             {
                 var wsMessage =
                     Brireria.Base.Utils.Helper.iJsonConvert
@@ -332,14 +333,14 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
             return;
 
         //订阅主题FPGA加载状态
-        WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.fpga_load_status, true, (topic, sn, data) =>
+        WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.monitor_fpga_status, true, (topic, sn, data) =>
         {
-            if (topic == MessageTopic.fpga_load_status.ToString())
+            if (topic == MessageTopic.monitor_fpga_status.ToString())
             {
                 var wsMessage = Brireria.Base.Utils.Helper.iJsonConvert
                     .DeserializeObject<WSMessage<WSFpgaState>>(Encoding.UTF8.GetString(data.Span));
                 NLogHelper.LogDebug("收到消息:" + wsMessage);
-                var tData = wsMessage.GetData();
+                var tData = wsMessage.data;
                 if (tData != null)
                 {
                     MarkWebSocketSupportedByEvidence();
@@ -369,7 +370,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                     var wsMessage = Brireria.Base.Utils.Helper.iJsonConvert
                         .DeserializeObject<WSMessage<WSMemoryInfo>>(Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug("收到消息:" + wsMessage);
-                    var tData = wsMessage?.GetData();
+                    var tData = wsMessage?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence();
@@ -466,11 +467,11 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
 
 
         //订阅网口异常device_out_port_net
-        WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.device_out_port_net, true,
+        WebSocketManager.Instance.RegisterTopicHandler(sn, MessageTopic.devive_out_port_net, true,
             (topic, sn, data) =>
             {
                 string result = null;
-                if (topic == MessageTopic.device_out_port_net.ToString())
+                if (topic == MessageTopic.devive_out_port_net.ToString())
                 {
                     var wsMessage = Brireria.Base.Utils.Helper.iJsonConvert
                         .DeserializeObject<WSMessage<List<PortInfo>>>(Encoding.UTF8.GetString(data.Span));
@@ -796,7 +797,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo0");
-                                        programAbnormal.MediaType = MediaTypeEnum.HdmiIn;
+                                        programAbnormal.MediaType = MediaTypeEnum.HDMI;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_HDMIIN");
@@ -806,7 +807,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo1");
-                                        programAbnormal.MediaType = MediaTypeEnum.ResTextTable;
+                                        programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_DataBase");
@@ -816,7 +817,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo2");
-                                        programAbnormal.MediaType = MediaTypeEnum.ResTextTable;
+                                        programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_DataBase");
@@ -825,7 +826,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo3");
-                                        programAbnormal.MediaType = MediaTypeEnum.StreamVideo;
+                                        programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_STREAM_VIDEO");
@@ -834,7 +835,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo4");
-                                        programAbnormal.MediaType = MediaTypeEnum.StreamVideo;
+                                        programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_STREAM_VIDEO");
@@ -844,7 +845,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo5");
-                                        programAbnormal.MediaType = MediaTypeEnum.StreamVideo;
+                                        programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_STREAM_VIDEO");
@@ -853,7 +854,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo6");
-                                        programAbnormal.MediaType = MediaTypeEnum.Html;
+                                        programAbnormal.MediaType = MediaTypeEnum.HTML;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_Html");
@@ -862,7 +863,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo7");
-                                        programAbnormal.MediaType = MediaTypeEnum.Html;
+                                        programAbnormal.MediaType = MediaTypeEnum.HTML;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_Html");
@@ -871,7 +872,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo8");
-                                        programAbnormal.MediaType = MediaTypeEnum.Html;
+                                        programAbnormal.MediaType = MediaTypeEnum.HTML;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_Html");
@@ -880,7 +881,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo9");
-                                        programAbnormal.MediaType = MediaTypeEnum.Weather;
+                                        programAbnormal.MediaType = MediaTypeEnum.SIMPLE_WEATHER;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_weather");
@@ -889,7 +890,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo10");
-                                        programAbnormal.MediaType = MediaTypeEnum.Weather;
+                                        programAbnormal.MediaType = MediaTypeEnum.SIMPLE_WEATHER;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_weather");
@@ -898,7 +899,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo11");
-                                        programAbnormal.MediaType = MediaTypeEnum.HdmiOut;
+                                        programAbnormal.MediaType = MediaTypeEnum.RT_MEDIA;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_RT_MEDIA");
@@ -907,7 +908,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo12");
-                                        programAbnormal.MediaType = MediaTypeEnum.ResTextTable;
+                                        programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_DataBase");
@@ -916,7 +917,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo13");
-                                        programAbnormal.MediaType = MediaTypeEnum.ResTextTable;
+                                        programAbnormal.MediaType = MediaTypeEnum.DATABASE;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_DataBase");
@@ -925,7 +926,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo14");
-                                        programAbnormal.MediaType = MediaTypeEnum.StreamVideo;
+                                        programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_STREAM_VIDEO");
@@ -934,7 +935,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo15");
-                                        programAbnormal.MediaType = MediaTypeEnum.Html;
+                                        programAbnormal.MediaType = MediaTypeEnum.HTML;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_Html");
@@ -943,7 +944,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo16");
-                                        programAbnormal.MediaType = MediaTypeEnum.RSS;
+                                        programAbnormal.MediaType = MediaTypeEnum.SIMPLE_RSS;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_RSS");
@@ -952,7 +953,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
                                         programAbnormal.AbnormalDetailStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "Monitor_Widget_ErrorInfo17");
-                                        programAbnormal.MediaType = MediaTypeEnum.RSS;
+                                        programAbnormal.MediaType = MediaTypeEnum.SIMPLE_RSS;
                                         programAbnormal.AbnormalTypeStr =
                                             Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource(
                                                 "PlayList_Edit_RSS");
@@ -1089,7 +1090,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
     {
         // Both navigation methods open the MonitorControl route with index 0. Only the tracked
         // entry type differs between them.
-        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.EquipmentEntrance, SelectDevice);
+        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ViewDeviceAlarm, SelectDevice);
 
         RouterManager.Instance.MonitorRouter?.NavigateTo(MonitorRouterName.MonitorControl,
             new() { { "index", 0 } });
@@ -1097,7 +1098,7 @@ public class ErrorInfoSettingItemViewModel : AbsSettingItemViewModel
 
     public void NavigateToProgramAlarmLog()
     {
-        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ProgramEntrance, SelectDevice);
+        MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ViewProgramAlarm, SelectDevice);
 
         RouterManager.Instance.MonitorRouter?.NavigateTo(MonitorRouterName.MonitorControl,
             new() { { "index", 0 } });

@@ -42,20 +42,20 @@ internal static class ErrorInfoWebSocketRegistration
         }
 
         var ws = WebSocketManager.Instance;
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_upgrade_state_change, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_connect, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_audio_scp_sn_abnormal, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_abnormal_power_supply, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.screen_compatibility, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.screen_source_scp_sn_unsupport, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_fan_speed, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_error_alarm_state, tag);
-        ws.UnregisterTopicHandler(sn, MessageTopic.device_abnormal_temperature, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.monitor_fpga_status, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.monitor_memory_info, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.monitor_cpu_temperature, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.monitor_board_temperature, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.devive_out_port_net, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.monitor_fan_speed, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.play_event, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.media_success, tag);
+        ws.UnregisterTopicHandler(sn, MessageTopic.media_error, tag);
     }
 }
 
 /// <summary>
-/// Home card showing the current input source; it follows source_current and source_current_state
+/// Home card showing the current input source; it follows screen_source_change and screen_source_state_change
 /// for the selected device.
 /// </summary>
 public class InputSourceSettingItemViewModel : AbsSettingItemViewModel
@@ -189,12 +189,12 @@ public class InputSourceSettingItemViewModel : AbsSettingItemViewModel
         }
 
         var wsManager = WebSocketManager.Instance;
-        wsManager.UnregisterTopicHandler(sn, MessageTopic.source_current, WsHandlerTag);
-        wsManager.UnregisterTopicHandler(sn, MessageTopic.source_current_state, WsHandlerTag);
+        wsManager.UnregisterTopicHandler(sn, MessageTopic.screen_source_change, WsHandlerTag);
+        wsManager.UnregisterTopicHandler(sn, MessageTopic.screen_source_state_change, WsHandlerTag);
     }
 
     /// <summary>
-    /// Every source_current message triggers a debounced full reload, even when the topic or serial
+    /// Every screen_source_change message triggers a debounced full reload, even when the topic or serial
     /// does not match.
     /// </summary>
     private void SubScribe()
@@ -203,10 +203,10 @@ public class InputSourceSettingItemViewModel : AbsSettingItemViewModel
         {
             return;
         }
-        WebSocketManager.Instance.RegisterTopicHandler(amt?.Sn, MessageTopic.source_current, false,
+        WebSocketManager.Instance.RegisterTopicHandler(amt?.Sn, MessageTopic.screen_source_change, false,
             (topic, sn, data) =>
             {
-                if (topic == MessageTopic.source_current.ToString())
+                if (topic == MessageTopic.screen_source_change.ToString())
                 {
                     if (sn.Equals(amt?.Sn))
                     {
@@ -229,10 +229,10 @@ public class InputSourceSettingItemViewModel : AbsSettingItemViewModel
 
                 GetDatas();
             }, WsHandlerTag);
-        WebSocketManager.Instance.RegisterTopicHandler(amt?.Sn, MessageTopic.source_current_state, false,
+        WebSocketManager.Instance.RegisterTopicHandler(amt?.Sn, MessageTopic.screen_source_state_change, false,
             (topic, sn, data) =>
             {
-                if (topic == MessageTopic.source_current_state.ToString())
+                if (topic == MessageTopic.screen_source_state_change.ToString())
                 {
                     WSMessage<WSScreenSourceStateChange> deviceNetMessage =
                         iJsonConvert.DeserializeObject<WSMessage<WSScreenSourceStateChange>>(

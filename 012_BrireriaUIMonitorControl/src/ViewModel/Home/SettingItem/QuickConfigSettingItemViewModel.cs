@@ -42,7 +42,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             // missing device are ignored.
             if (amt != null && amt.Status == DeviceStatus.OnlineLogged)
             {
-                MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.MFN_Grid_QuickConfigButton, amt);
+                MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickQuickConfig, amt);
                 // Does nothing until SetShowQuickConfigDialogAction has supplied a handler.
                 _showQuickConfigDialogAction?.Invoke(amt);
             }

@@ -42,7 +42,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
 
         protected override void OnCardClickAction(object obj)
         {
-            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.MFN_Grid_ReStatr, amt);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickRestart, amt);
             var dialogWindow = new DialogWindow(true);
             if (dialogWindow.DataContext is DialogBoxViewModel dialog)
             {
@@ -65,7 +65,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                     }
                     else
                     {
-                        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_RelayPowerSupplySetFailed"));
+                        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_RelayPowerSupplySetFailed"), ResultType.Error);
                     }
                     // Runs on both success and failure so the spinner never stays on.
                     IsLoading = false;

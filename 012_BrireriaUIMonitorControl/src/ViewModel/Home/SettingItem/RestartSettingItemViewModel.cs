@@ -47,7 +47,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
 
         protected override void OnCardClickAction(object obj)
         {
-            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.MFN_Grid_ReStatr,amt);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickRestart,amt);
             var dialogWindow = new DialogWindow(true);
             if (dialogWindow.DataContext is DialogBoxViewModel dialog)
             {
@@ -79,11 +79,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 var msg = result?.OriginalMessage ?? string.Empty;
                 // Records every outcome, success or failure, with the device's message, or an
                 // empty one when there is none.
-                MonitorControlTrackingUtil.TrackReboot(ControlPageName.HomePage, amt, flag, msg);
+                MonitorControlTrackingUtil.TrackReboot(ControlPageName.DeviceControl, amt, flag, msg);
                 if (flag)
                 {
-                    // VP-6970 PBOXP-XSM1H 不显示离线状态
-                    if (deviceType != DeviceType.PBoxP_XSM1H)
+                    // 虚拟设备重启后不显示离线状态
+                    if (deviceType != DeviceType.VirtualDevice)
                     {
                         // Waits 3 s before marking the device offline and announcing "Restarting"
                         // to subscribers.
@@ -95,7 +95,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 }    
                 else
                 {
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("RestartFailed"));
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("RestartFailed"), ResultType.Error);
                 }
             });
         }

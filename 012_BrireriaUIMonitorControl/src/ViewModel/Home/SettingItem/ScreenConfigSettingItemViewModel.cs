@@ -1,4 +1,5 @@
 using Config;
+using Brireria.Base.FrameRouter.Service;
 using Brireria.Base.TrackingPoint.Models.Enums;
 using Brireria.Base.Utils.Helper;
 using brireria.Core.Device.Model.Device;
@@ -38,7 +39,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
 
         protected override void OnMoreClickAction(object obj)
         {
-            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.MFN_Grid_ScreenConfigButton, amt);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ScreenTopology, amt);
             // If no monitor router exists, the click is tracked but no navigation happens.
             RouterManager.Instance.MonitorRouter?.NavigateTo(MonitorRouterName.ScreenConfig);
         }

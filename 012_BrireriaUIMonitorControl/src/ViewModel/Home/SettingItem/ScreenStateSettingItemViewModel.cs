@@ -3,6 +3,7 @@ using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device.Control;
 using brireria.Core.Device.Model.Device;
 using Brireria.UI.Common.Component;
+using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Config;
 using Brireria.Base.Log;
@@ -69,9 +70,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                         if (data is not null)
                         {
                             _screenStatusData = data;
-                            // Any status other than "OPEN" is shown as a black screen.
-                            CurrentStatusDesc = ResourceDictionaryManager.GetResource(data.Status == "OPEN" ? "Control_NormalDisplay" : "BlackScreen");
-                            currentStatusDescResourceStr= data.Status == "OPEN" ? "Control_NormalDisplay" : "BlackScreen";
+                            // Any status other than "NORMAL" is shown as a black screen.
+                            CurrentStatusDesc = ResourceDictionaryManager.GetResource(data.Status == "NORMAL" ? "Control_NormalDisplay" : "BlackScreen");
+                            currentStatusDescResourceStr= data.Status == "NORMAL" ? "Control_NormalDisplay" : "BlackScreen";
                            tcs.TrySetResult(true);
                             return;
                         }
@@ -103,7 +104,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
 
         protected override void OnCardClickAction(object obj)
         {
-            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.MFN_Setting_Status, amt);
+            MonitorControlTrackingUtil.TrackDeviceEntryClick(TerminalControlOperationType.ClickScreenStatus, amt);
             // Cleared inside the set callback, so the spinner stays on until the service answers.
             IsLoading = true;
             SetBlackScreenValue();
@@ -112,38 +113,38 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         private void SetBlackScreenValue()
         {
             var statusData = new ScreenStatusData();
-            // With no known state the request asks for "OPEN", so the first click after a failed
+            // With no known state the request asks for "NORMAL", so the first click after a failed
             // read turns the display on.
             if(_screenStatusData!=null)
             {
-                if(_screenStatusData.Status==StatusModel.OPEN.ToString().ToUpper())
+                if(_screenStatusData.Status==StatusModel.NORMAL.ToString().ToUpper())
                 {
-                    statusData.Status = StatusModel.CLOSE.ToString().ToUpper();
+                    statusData.Status = StatusModel.BLACK.ToString().ToUpper();
                 }
                 else
                 {
-                    statusData.Status = StatusModel.OPEN.ToString().ToUpper();
+                    statusData.Status = StatusModel.NORMAL.ToString().ToUpper();
                 }
             }
             else
             {
-                statusData.Status = StatusModel.OPEN.ToString().ToUpper();
+                statusData.Status = StatusModel.NORMAL.ToString().ToUpper();
             }
             ScreenStatusService.Instance.SetScreenState(statusData,result =>
             {
                 var flag = result is { IsSuccess: true };
-                MonitorControlTrackingUtil.TrackScreenStatus(ControlPageName.HomePage, amt, statusData, flag, result?.OriginalMessage ?? string.Empty);
+                MonitorControlTrackingUtil.TrackScreenStatus(ControlPageName.DeviceControl, amt, statusData, flag, result?.OriginalMessage ?? string.Empty);
                 if (!flag)
                 {
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_ScreenStateSetFailed"));
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_ScreenStateSetFailed"), ResultType.Error);
                 }
                 else
                 {
                     // The stored state and the text change only after the device confirms, so a
                     // failed set leaves both as they were.
                     _screenStatusData = statusData;
-                    CurrentStatusDesc = ResourceDictionaryManager.GetResource(statusData.Status=="OPEN" ? "Control_NormalDisplay" : "BlackScreen");
-                    currentStatusDescResourceStr= statusData.Status=="OPEN" ? "Control_NormalDisplay" : "BlackScreen";
+                    CurrentStatusDesc = ResourceDictionaryManager.GetResource(statusData.Status=="NORMAL" ? "Control_NormalDisplay" : "BlackScreen");
+                    currentStatusDescResourceStr= statusData.Status=="NORMAL" ? "Control_NormalDisplay" : "BlackScreen";
                 }
                 IsLoading = false;
             });

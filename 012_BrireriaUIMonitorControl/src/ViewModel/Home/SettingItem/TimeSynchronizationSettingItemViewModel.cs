@@ -164,7 +164,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                     _currentTimeSynchronizationModeToolTipTextKey = "Monitor_NtpS";
                 }
             }
-            else if (config.Lora?.Enable is true && config.Lora?.Mode is ModeType.Slave)
+            else if (config.Lora?.Enable is true && config.Lora?.Mode is ModeType.SLAVE)
             {
                 // A Lora slave counts only if the device reports Lora support; otherwise the tile
                 // falls back to manual.
@@ -209,7 +209,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             // after the icon chosen here.
             TimeManagerService amTimeManagerService1 = new TimeManagerService(amt);
             amTimeManagerService1.GetNTPServiceInfo(OnGetNtpServiceInfoSuccess, OnGetNtpServiceFailed);
-            if (config.Lora?.Enable is true && config.Lora?.Mode is ModeType.Master)
+            if (config.Lora?.Enable is true && config.Lora?.Mode is ModeType.MASTER)
             {
                 if (amt?.SFConfig?.ConfigInfo?.RadioFrequencyManage is { IsSupportLoraInfo: true })
                 {

@@ -702,23 +702,23 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
                     SetFixedTextFontFamily();
                     break;
                 //  3.字体颜色
-                case nameof(MediaInfo.SelectedTextColor):
+                case "SelectedTextColor":
                     SetWidgetFontColor2();
                     previewWidget?.SetTextColor(MediaInfo.TextInfo.TextColor);
                     break;
-                case nameof(MediaInfo.IsWidgetBoldChecked):
+                case "IsWidgetBoldChecked":
                     var fontWeight = MediaInfo.FontWeight;
                     // 判断是否是Bold
                     bool isBold = fontWeight.ToString() == FontWeights.Bold.ToString();
                     previewWidget?.SetBold(isBold);
                     break;
-                case nameof(MediaInfo.IsWidgetItalicChecked):
+                case "IsWidgetItalicChecked":
                     var widgetFontStyle = MediaInfo.FontStyle;
                     // 判断是否是Italic
                     bool isItalic = widgetFontStyle.ToString() == FontStyles.Oblique.ToString();
                     previewWidget?.SetItalic(isItalic);
                     break;
-                case nameof(MediaInfo.IsWidgetUnderlineChecked):
+                case nameof(MediaInfo.IsTextUnderLine):
                     MediaInfo.ValueTextInfo.Font.IsUnderline = MediaInfo.IsTextUnderLine;
                     MediaInfo.UnitTextInfo.Font.IsUnderline = MediaInfo.IsTextUnderLine;
                     MediaInfo.FixedTextInfo.TextInfo.Font.IsUnderline = MediaInfo.IsTextUnderLine;
@@ -746,16 +746,16 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring
                     previewWidget?.SetTemperatureUnit(MediaInfo.SelectedTempProbeUnit.Mvalue);
                     previewWidget?.SetRegularContents(MediaInfo.getRegularContents());
                     break;
-                case nameof(MediaInfo.SelectTempStyle):
+                case "SelectTempStyle":
                     previewWidget?.SetRegularContents(MediaInfo.getRegularContents());
                     break;
-                case nameof(MediaInfo.SelectedWindSpeedUnit):
+                case "SelectedWindSpeedUnit":
                     previewWidget?.SetRegularContents(MediaInfo.getRegularContents());
                     break;
-                case nameof(MediaInfo.SelectedTemptureUnit):
+                case nameof(MediaInfo.TemperatureUnit):
                     previewWidget?.SetRegularContents(MediaInfo.getRegularContents());
                     break;
-                case nameof(MediaInfo.SelectedPressureUnit):
+                case "SelectedPressureUnit":
                     previewWidget?.SetRegularContents(MediaInfo.getRegularContents());
                     break;
                 // 页面切换时间变化

@@ -192,7 +192,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
                 SpeedStep = TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.Speed;
                 // Every load forces scrolling to flat movement with speed-by-pixel off, whatever
                 // the stored values were.
-                TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.MoveType = MoveType.Flat;
+                TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.MoveType = MoveType.PAN_LEFT;
                 TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.SpeedByPixelEnable = false;
             }
         }
@@ -271,7 +271,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
                     // Scrolling always uses flat movement with speed-by-pixel off, the same as on
                     // load.
                     TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.MoveType =
-                        (MoveType)Enum.Parse(typeof(MoveType), MoveType.Flat.ToString());
+                        (MoveType)Enum.Parse(typeof(MoveType), MoveType.PAN_LEFT.ToString());
                         TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect.SpeedByPixelEnable = false;
                     break;
                 case nameof(SpeedStep):

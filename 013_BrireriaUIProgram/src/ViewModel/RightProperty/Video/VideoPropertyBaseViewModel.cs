@@ -26,8 +26,8 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Video
             get { return _videoVolume; }
             set
             {
-                // The third argument, synchronize: true, is passed to the base SetProperty.
-                SetProperty(ref _videoVolume, value, synchronize: true);
+                // The third argument (isCheckEquals: true) is passed to the base SetProperty.
+                SetProperty(ref _videoVolume, value, true);
             }
         }
 

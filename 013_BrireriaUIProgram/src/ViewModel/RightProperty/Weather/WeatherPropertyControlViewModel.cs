@@ -443,11 +443,11 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                     SetFont(PreviewWidget);
                     break;
                 case "SpeedLevel":
-                    MediaInfo.Effects.Speed = (float)MediaInfo.SpeedLevel;
+                    MediaInfo.Effects.Speed = (int)MediaInfo.SpeedLevel;
                     PreviewWidget?.SetDisplayStyle(MediaInfo);
                     break;
                 case "SpeedPx":
-                    MediaInfo.Effects.Speed = (float)MediaInfo.SpeedPx;
+                    MediaInfo.Effects.Speed = (int)MediaInfo.SpeedPx;
                     PreviewWidget?.SetDisplayStyle(MediaInfo);
                     break;
             }
@@ -559,11 +559,11 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                 return;
             if (MediaInfo.Effects.SpeedByPixelEnable)
             { 
-                MediaInfo.Effects.Speed = (float)MediaInfo.SpeedPx;
+                MediaInfo.Effects.Speed = (int)MediaInfo.SpeedPx;
             }
             else
             {
-                MediaInfo.Effects.Speed = (float)MediaInfo.SpeedLevel;
+                MediaInfo.Effects.Speed = (int)MediaInfo.SpeedLevel;
             }
             GetPreview()?.SetDisplayStyle(MediaInfo);
             // This saves widget data without writing MediaInfo back to Metadata first. That write

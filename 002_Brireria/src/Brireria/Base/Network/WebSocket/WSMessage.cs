@@ -8,6 +8,14 @@ namespace Brireria.Base.Network.WebSocket
         public string topic { get; set; }
 
         public T data { get; set; }
+
+        /// <summary>
+        /// 报文的data部分；报文没有data时为默认值
+        /// </summary>
+        public T GetData()
+        {
+            return data;
+        }
     }
 
     /// <summary>

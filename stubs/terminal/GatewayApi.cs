@@ -106,6 +106,9 @@ internal sealed class GatewayApi(TerminalServer server)
             case V1 + "/running/log/zip/check":
             case V1 + "/sys/log/zip/check": return Reply(ZipCheck());
             case V1 + "/sys/log/clear": S.ClearLog(); return Reply(null);
+            case V1 + "/jt/traffic":
+            case V1 + "/jt/traffic/udp": // traffic-sign commands: {"trafficData": base64 bytes}, first byte the opcode
+                return Reply(new JsonObject { ["trafficData"] = Convert.ToBase64String(Traffic(Convert.FromBase64String(Str(Value(req), "trafficData")))) });
             case V1 + "/monitor/history/record":
             case V1 + "/monitor/history/alter": return Reply(LogRecords(req));
             case "/terminal/emergency/v1/ssh/service/status": return Setting(req, V1 + "/ssh/service/status");
@@ -920,7 +923,7 @@ internal sealed class GatewayApi(TerminalServer server)
             entry.Write(text);
         }
         S.PutFile(_lastRunningZip, ms.ToArray());
-        return Reply(new JsonObject { ["generalUrl"] = _lastRunningText, ["zipUrl"] = _lastRunningZip });
+        return Reply(new JsonObject { ["generalUrl"] = _lastRunningText, ["zipUrl"] = _lastRunningZip, ["path"] = _lastRunningZip });
     }
 
     private JsonObject ZipCheck() => new()
@@ -940,5 +943,37 @@ internal sealed class GatewayApi(TerminalServer server)
             .Select(l => (JsonNode?)new JsonObject { ["time"] = l[..Math.Min(19, l.Length)], ["content"] = l.Length > 20 ? l[20..] : "" })
             .ToArray();
         return new JsonObject { ["total"] = lines.Count, ["records"] = new JsonArray(records) };
+    }
+
+    // ---------------------------------------------------------------- traffic-sign commands
+
+    private byte[] _publicSdk = [0, 0, 0, 0, 0, 0, 0];
+    private byte _protocol;
+    private byte _encryption;
+    private byte[] _encryptionKey = new byte[8];
+
+    /// <summary>
+    /// Public server (set 0 / get 2), switching protocol (set 4 / get 6) and encryption (set 0x70, get 0xEF 12 1):
+    /// a set answers its opcode + 1 and 1 (0 when refused), a get answers what was set.
+    /// </summary>
+    private byte[] Traffic(byte[] q)
+    {
+        switch (q.Length == 0 ? -1 : q[0])
+        {
+            case 0 when q.Length == 8: _publicSdk = q[1..]; return [1, 1];
+            // Read back as the device code parses it: mode, the IP low byte first, the port, two spare bytes.
+            case 2: return [3, _publicSdk[0], _publicSdk[4], _publicSdk[3], _publicSdk[2], _publicSdk[1], _publicSdk[5], _publicSdk[6], 0, 0];
+            case 4 when q.Length == 2: _protocol = q[1]; return [5, 1];
+            case 6: return [7, _protocol];
+            // 0x70 mode 0 password 0x91 0x21 new key(8) 0x91 0x21 old key(8); leaving an encrypted mode needs the old key.
+            case 0x70 when q.Length >= 23:
+                if (_encryption != 0 && !q[^8..].SequenceEqual(_encryptionKey)) return [0x71, 0];
+                _encryption = q[1];
+                _encryptionKey = q[^18..^10];
+                return [0x71, 1];
+            // The terminal reports modes above 1 one higher.
+            case 0xEF when q.Length == 4 && q[1] == 12: return [0xEF, 12, 1, (byte)(_encryption > 1 ? _encryption + 1 : _encryption)];
+            default: throw new FormatException("unknown traffic command");
+        }
     }
 }

@@ -64,7 +64,36 @@ public sealed class TerminalState
         Seed("/terminal/core/v1/color-temperature", new JsonObject { ["colorTemperature"] = 6500 });
         Seed("/terminal/core/v1/color-temperature/range", new JsonObject { ["minValue"] = 2000, ["maxValue"] = 10000 });
         Seed("/terminal/core/v1/screen/power/display/control", new JsonObject { ["state"] = 0 });
-        Seed("/terminal/core/v1/power/relay", new JsonObject { ["relayStatus"] = new JsonArray(new JsonObject { ["name"] = "relay1", ["status"] = 1, ["powerIndex"] = 0 }) });
+        Seed("/terminal/core/v1/power/relay", new JsonObject
+        {
+            ["relayStatus"] = new JsonArray(
+                new JsonObject { ["name"] = "Power", ["status"] = 1, ["powerIndex"] = 0 },
+                new JsonObject { ["name"] = "Standby", ["status"] = 0, ["powerIndex"] = 1 }),
+        });
+        Seed("/terminal/core/v1/power/mode", new JsonObject { ["mode"] = 0 });
+        Seed("/terminal/core/v1/power/function", new JsonObject
+        {
+            ["funStatusInfos"] = new JsonArray(new JsonObject
+            {
+                ["connectIndex"] = 0, ["portIndex"] = 0,
+                ["powesrInfo"] = new JsonArray(new JsonObject { ["powerIndex"] = 0, ["type"] = "POWER", ["powerName"] = "power1", ["status"] = 0 }),
+            }),
+        });
+        // A 4G module with a physical SIM card, connected.
+        Seed("/terminal/core/v1/network/mobile/module", new JsonObject
+        {
+            ["imei"] = "860000000000001", ["model"] = "StandIn-4G", ["version"] = "1.0", ["isSupportSoftSim"] = false, ["moduleType"] = 1,
+        });
+        Seed("/terminal/core/v1/network/mobile/hardware/state", new JsonObject { ["enable"] = true });
+        Seed("/terminal/core/v1/network/mobile/sim", new JsonObject { ["simMode"] = 2 });
+        Seed("/terminal/core/v1/network/mobile/config", new JsonObject
+        {
+            ["basicConfigs"] = new JsonObject { ["mobileData"] = true, ["dataRoaming"] = false, ["enable4G"] = true },
+            ["advanced"] = new JsonObject { ["networkType"] = 0, ["APN"] = new JsonObject { ["providerName"] = "" } },
+        });
+        Seed("/terminal/core/v1/network/mobile/apn", new JsonObject { ["APNs"] = new JsonArray() });
+        Seed("/terminal/core/v1/network/mobile/flight", new JsonObject { ["enable"] = false });
+        Seed("/terminal/core/v1/network/mobile/status", new JsonObject { ["mobileNetState"] = 1, ["netType"] = 4 });
         Seed("/terminal/core/v1/video/source", new JsonObject { ["source"] = 0 });
         Seed("/terminal/core/v1/video/source/list", new JsonObject
         {

@@ -139,13 +139,14 @@ public class DeviceServiceJobTests
             service.RegisterDevice(Sn, "127.0.0.1");
             using var device = new TcpClient();
             await device.ConnectAsync("127.0.0.1", port);
-            var body = Encoding.UTF8.GetBytes("{\"time\":1000,\"type\":3,\"obj\":\"sensor ok\"}");
+            var body = Encoding.UTF8.GetBytes("{\"time\":1000,\"type\":1,\"obj\":\"udp ok\"}");
             await device.GetStream().WriteAsync(BitConverter.GetBytes((short)body.Length).Concat(body).ToArray());
 
             var (sn, entry) = await received.Task.WaitAsync(TimeSpan.FromSeconds(20));
             Assert.Equal(Sn, sn);
-            Assert.Equal(LogType.Sensor, entry.Type);
-            Assert.EndsWith("sensor ok", entry.Message);
+            Assert.Equal(LogType.UDP, entry.Type);
+            Assert.Contains("] UDP: ", entry.FullText);
+            Assert.Contains("] INFO: ", new RealTimeLogEntry { Type = LogType.Info, Message = "started" }.FullText);
         }
         finally
         {

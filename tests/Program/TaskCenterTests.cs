@@ -3,6 +3,7 @@ using Brireria.Tests.Base;
 
 namespace Brireria.Tests.Program;
 
+[Collection("TaskCenter")]
 public class TaskCenterTests
 {
     static TaskCenterTests() => _ = BaseTestFolders.Root;

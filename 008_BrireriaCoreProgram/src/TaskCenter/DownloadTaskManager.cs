@@ -1,3 +1,6 @@
+using Base.MessageCenter;
+using Config;
+
 namespace Brireria.Core.TaskCenter;
 
 /// <summary>
@@ -11,6 +14,8 @@ public class DownloadTaskManager : TaskManagerBase
 
     private DownloadTaskManager()
     {
+        // The download task centre's topics are the task centre's under the download prefix.
+        TaskStatusChanged += (_, e) => MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.DOWNLOAD_TASK_CENTER_MESSAGE_PREFIX + MessageType.TASK_CENTER_TASK_STATUS_CHANGED, e.Task));
     }
 
     public static DownloadTaskManager GetInstance() => Instance;

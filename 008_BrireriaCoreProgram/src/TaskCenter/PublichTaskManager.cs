@@ -48,6 +48,15 @@ public class PublichTaskManager : TaskManagerBase
     public static PublichTaskManager GetInstance() => Instance;
 
     /// <summary>
+    /// Queues the task again and announces the retry, so the program editor drops its publish error.
+    /// </summary>
+    public override void RetryTask(TaskMetadata task)
+    {
+        base.RetryTask(task);
+        MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.TASK_CENTER_RETRY_MESSAGE, task));
+    }
+
+    /// <summary>
     /// Blocks until the transcoding slot is free and takes it; throws OperationCanceledException
     /// when <paramref name="token"/> is cancelled first. ReleaseTranscoding gives it back.
     /// </summary>

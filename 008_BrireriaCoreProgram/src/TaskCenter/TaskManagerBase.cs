@@ -78,7 +78,7 @@ public abstract class TaskManagerBase
     /// <summary>
     /// Queues the task again with a new cancellation source.
     /// </summary>
-    public void RetryTask(TaskMetadata task)
+    public virtual void RetryTask(TaskMetadata task)
     {
         if (task == null)
         {

@@ -1,5 +1,10 @@
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
+using Brireria.Core.Device.Control.JTTraffic;
+using brireria.Core.Device;
+using brireria.Core.Device.Model.Device;
+using Brireria.UI.Common.Enum;
+using Brireria.UI.Common.View;
 using Brireria.UI.Toolsmenu.ViewModel;
 using System;
 using System.Text.RegularExpressions;
@@ -16,11 +21,16 @@ namespace Brireria.UI.Toolsmenu.View
     public partial class Encryption
     {
         private SysLogSettingViewModel currentViewModel;
+        private readonly IJTRepository jtRepository;
 
-        public Encryption()
+        public Encryption(DeviceModel deviceModel = null)
         {
             InitializeComponent();
             currentViewModel = DataContext as SysLogSettingViewModel;
+            jtRepository = new DeviceControlRepositories(deviceModel).JTRepository;
+            // Modes as JTRepository.GetEncryption reports them (0 none, then 1 and 2); LevelBack is the
+            // terminal's current mode, Level the one to set.
+            LevelBack.ItemsSource = Level.ItemsSource = new[] { "0", "1", "2" };
             // The confirm button starts disabled and is enabled only after a text change passes
             // validate().
             ConfirmButton.IsEnabled = false;
@@ -29,6 +39,21 @@ namespace Brireria.UI.Toolsmenu.View
         private void CloseWindow(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
+        {
+            var encryption = new global::Brireria.Core.Device.Model.JTTraffic.Encryption
+            {
+                Encry = byte.Parse((string)Level.SelectedValue),
+                Password = PasswordImageBoxPWD2.Password,
+                PasswordKey = PasswordImageBoxPWD.Password,
+                OldPasswordKey = PasswordImageBoxPWDold.Password
+            };
+            jtRepository?.SetEncryption(encryption, result =>
+            {
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(result.IsSuccess ? "Debug_SetSuccessTip" : "Debug_SetFailedTip"), result.IsSuccess ? ResultType.Success : ResultType.Error);
+            });
         }
 
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)

@@ -1,6 +1,12 @@
 using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.UI.Common.Component.Controls;
+using Brireria.Core.Device.Control.JTTraffic;
+using Brireria.Core.Device.Model.JTTraffic;
+using brireria.Core.Device;
+using brireria.Core.Device.Model.Device;
+using Brireria.UI.Common.Enum;
+using Brireria.UI.Common.View;
 using Brireria.UI.Toolsmenu.ViewModel;
 using System.Net;
 using System.Windows;
@@ -15,11 +21,27 @@ namespace Brireria.UI.Toolsmenu.View
     public partial class PublicSDK
     {
         private SysLogSettingViewModel currentViewModel;
+        private readonly IJTRepository jtRepository;
+        private PublicSdk current;
 
-        public PublicSDK()
+        public PublicSDK(DeviceModel deviceModel = null)
         {
             InitializeComponent();
             currentViewModel = DataContext as SysLogSettingViewModel;
+            jtRepository = new DeviceControlRepositories(deviceModel).JTRepository;
+            // IsClient as PublicSdk names it: 1 server, 2 client (3 and 4 are reserved).
+            Level.ItemsSource = new[] { 1, 2 };
+            // The window shows no port, so the terminal's own port is sent back unchanged.
+            jtRepository?.GetPublicSDK(result => current = result.Data);
+        }
+
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
+        {
+            var publicSdk = new PublicSdk { IsClient = (int)Level.SelectedValue, IP = IpAddress.IP, Port = current?.Port ?? 0 };
+            jtRepository?.SetPublicSDK(publicSdk, result =>
+            {
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(result.IsSuccess ? "Debug_SetSuccessTip" : "Debug_SetFailedTip"), result.IsSuccess ? ResultType.Success : ResultType.Error);
+            });
         }
 
         private void CloseWindow(object sender, RoutedEventArgs e)

@@ -1006,12 +1006,12 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         //已经打开了，则隐藏，重新创建
         if (Encryption == null || !Encryption.IsVisible)
         {
-            Encryption = new Encryption();
+            Encryption = new Encryption((oldDeviceTreeItemModel as TreeDeviceItemModel)?.DeviceModel);
         }
         else
         {
             Encryption.Hide();
-            Encryption = new Encryption();
+            Encryption = new Encryption((oldDeviceTreeItemModel as TreeDeviceItemModel)?.DeviceModel);
         }
 
         Encryption.Owner = Application.Current.MainWindow;
@@ -1051,12 +1051,12 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         //已经打开了，则隐藏，重新创建
         if (PublicSDK == null || !PublicSDK.IsVisible)
         {
-            PublicSDK = new PublicSDK();
+            PublicSDK = new PublicSDK((oldDeviceTreeItemModel as TreeDeviceItemModel)?.DeviceModel);
         }
         else
         {
             PublicSDK.Hide();
-            PublicSDK = new PublicSDK();
+            PublicSDK = new PublicSDK((oldDeviceTreeItemModel as TreeDeviceItemModel)?.DeviceModel);
         }
 
         PublicSDK.Owner = Application.Current.MainWindow;

@@ -109,6 +109,7 @@ internal sealed class GatewayApi(TerminalServer server)
             case V1 + "/jt/traffic":
             case V1 + "/jt/traffic/udp": // traffic-sign commands: {"trafficData": base64 bytes}, first byte the opcode
                 return Reply(new JsonObject { ["trafficData"] = Convert.ToBase64String(Traffic(Convert.FromBase64String(Str(Value(req), "trafficData")))) });
+            case V1 + "/jt/partial": return PartialUpdate(Value(req));
             case V1 + "/monitor/history/record":
             case V1 + "/monitor/history/alter": return Reply(LogRecords(req));
             case "/terminal/emergency/v1/ssh/service/status": return Setting(req, V1 + "/ssh/service/status");
@@ -947,6 +948,17 @@ internal sealed class GatewayApi(TerminalServer server)
 
     // ---------------------------------------------------------------- traffic-sign commands
 
+    private const string PartialUpdateDir = "/sdcard/partial";
+
+    /// <summary>Partial update {index, operation Send|Remove, content base64}: one file a slot.</summary>
+    private HttpResponse PartialUpdate(JsonNode? v)
+    {
+        var path = $"{PartialUpdateDir}/{Str(v, "index")}";
+        if (Str(v, "operation") == "Remove") return S.DeleteFile(path) ? Reply(null) : Fail(NotFound, "no partial update at " + path);
+        S.PutFile(path, Convert.FromBase64String(Str(v, "content")));
+        return Reply(null);
+    }
+
     private byte[] _publicSdk = [0, 0, 0, 0, 0, 0, 0];
     private byte _protocol;
     private byte _encryption;
@@ -973,6 +985,10 @@ internal sealed class GatewayApi(TerminalServer server)
                 return [0x71, 1];
             // The terminal reports modes above 1 one higher.
             case 0xEF when q.Length == 4 && q[1] == 12: return [0xEF, 12, 1, (byte)(_encryption > 1 ? _encryption + 1 : _encryption)];
+            // File name list of a file type: the partial-update slots in use (type 1) as a JSON array; other types hold none here.
+            case 185 when q.Length == 2:
+                var slots = q[1] == 1 ? S.FilePaths.Where(f => f.StartsWith(PartialUpdateDir + "/", StringComparison.Ordinal)).Select(f => f[(PartialUpdateDir.Length + 1)..]).ToArray() : [];
+                return [185, .. Encoding.UTF8.GetBytes(JsonSerializer.Serialize(slots))];
             default: throw new FormatException("unknown traffic command");
         }
     }

@@ -3,6 +3,8 @@ using Config.Upgrade;
 
 namespace Brireria.Tests.Base;
 
+// In the cloud collection: sign-in tests change the cloud user name this test reads.
+[Collection("Cloud")]
 public class ConfigTests
 {
     static ConfigTests() => _ = BaseTestFolders.Root;

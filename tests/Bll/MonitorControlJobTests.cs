@@ -2,7 +2,6 @@ using System.Text.Json.Nodes;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device;
 using Brireria.Bll.Device.Control;
-using Brireria.Bll.Device.Model.AMT;
 using Brireria.Bll.Device.Model.AMT.Enums;
 using Brireria.Bll.Model.Control.ServerBind;
 using Brireria.Bll.Model.Device;

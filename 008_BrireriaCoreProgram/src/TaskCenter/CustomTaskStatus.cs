@@ -3,7 +3,8 @@ namespace Brireria.Core.TaskCenter;
 /// <summary>
 /// State of a task-centre task. Each executor reports the stages of its own work (publish,
 /// log download, 4G log, self-check report, program protocol, video merge), so the names of all
-/// of them stand here.
+/// of them stand here. The names callers use for one end state (done, failed) are one value,
+/// so a task an executor reports as Success shows where a page looks for Complete.
 /// </summary>
 public enum CustomTaskStatus
 {
@@ -45,17 +46,17 @@ public enum CustomTaskStatus
     压缩,
     下载结果,
     Complete,
-    Completed,
-    Succeeded,
-    Success,
-    Finished,
-    DownLoadSuccess,
-    TaskIsSucceed,
-    执行完成,
+    Completed = Complete,
+    Succeeded = Complete,
+    Success = Complete,
+    Finished = Complete,
+    DownLoadSuccess = Complete,
+    TaskIsSucceed = Complete,
+    执行完成 = Complete,
     TaskCompletedWithErrors,
     Failed,
-    Faile,
-    DownLoadFailed,
-    TaskIsFail,
-    执行失败
+    Faile = Failed,
+    DownLoadFailed = Failed,
+    TaskIsFail = Failed,
+    执行失败 = Failed
 }

@@ -31,6 +31,7 @@ namespace Brireria.UI.Toolsmenu.View
             // Modes as JTRepository.GetEncryption reports them (0 none, then 1 and 2); LevelBack is the
             // terminal's current mode, Level the one to set.
             LevelBack.ItemsSource = Level.ItemsSource = new[] { "0", "1", "2" };
+            LevelBack.SelectedIndex = Level.SelectedIndex = 0;
             // The confirm button starts disabled and is enabled only after a text change passes
             // validate().
             ConfirmButton.IsEnabled = false;

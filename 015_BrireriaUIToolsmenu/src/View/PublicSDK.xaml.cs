@@ -31,6 +31,9 @@ namespace Brireria.UI.Toolsmenu.View
             jtRepository = new DeviceControlRepositories(deviceModel).JTRepository;
             // IsClient as PublicSdk names it: 1 server, 2 client (3 and 4 are reserved).
             Level.ItemsSource = new[] { 1, 2 };
+            Level.SelectedIndex = 0;
+            // Enabled once IpAddressControl reports a valid address.
+            ConfirmButton.IsEnabled = false;
             // The window shows no port, so the terminal's own port is sent back unchanged.
             jtRepository?.GetPublicSDK(result => current = result.Data);
         }

@@ -60,12 +60,12 @@ namespace Brireria.UI.MonitorControl.DataConvert
                         if (data.Conditions[i].EndTime == null)
                         {
                             bjInfo.IsPermanent = true;
-                            bjInfo.EndDate = "4016-06-06 23:59:59";
+                            bjInfo.EndDate = "4016-06-06";
                         }
                         else if (data.Conditions[i].EndTime.Contains("4016"))
                         {
                             bjInfo.IsPermanent = true;
-                            bjInfo.EndDate = "4016-06-06 23:59:59";
+                            bjInfo.EndDate = "4016-06-06";
                         }
                         else
                         {

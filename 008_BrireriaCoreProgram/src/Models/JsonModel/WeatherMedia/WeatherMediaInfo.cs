@@ -76,10 +76,11 @@ public class WeatherMediaInfo : ViewModelBase
     }
 
     /// <summary>
-    /// Builds Regular from the selected items (NewName when set), one "name:key" line each, or on
-    /// one line separated by spaces when <paramref name="isShowInOneLine"/>.
+    /// Builds Regular from the selected items (NewName when set), one "name:key" line each, as the
+    /// environment widget does; JT and normal programs take the same template (one-line display is
+    /// the widget's own IsShowInOneLine).
     /// </summary>
-    public void SetRegular(List<EnvironmentDataItem> items, bool isShowInOneLine)
+    public void SetRegular(List<EnvironmentDataItem> items, bool isJt)
     {
         var text = new StringBuilder();
         foreach (var item in items ?? [])
@@ -91,7 +92,7 @@ public class WeatherMediaInfo : ViewModelBase
             text.Append(string.IsNullOrWhiteSpace(item.NewName) ? item.Name : item.NewName);
             text.Append(':');
             text.Append(item.Key);
-            text.Append(isShowInOneLine ? " " : "\n");
+            text.Append('\n');
         }
         Regular = text.ToString();
     }

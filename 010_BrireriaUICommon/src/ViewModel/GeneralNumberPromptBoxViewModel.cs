@@ -12,8 +12,8 @@ public class GeneralNumberPromptBoxViewModel : GeneralPromptBoxViewModel
     private int _numberContext;
 
     /// <summary>
-    /// Setting the number also writes its decimal text into TextBoxText. Text typed in the box does
-    /// not flow back into this value.
+    /// Setting the number also writes its decimal text into TextBoxText. The box's input binds to
+    /// this value, so the typed number is what the caller reads on confirm.
     /// </summary>
     public int NumberContext
     {

@@ -80,7 +80,12 @@ public class GeneralPromptBoxViewModel : ViewModelBase
     public bool IsVerificationPassed
     {
         get => _isVerificationPassed;
-        private set => SetProperty(ref _isVerificationPassed, value);
+        private set
+        {
+            // The confirm button is enabled by this flag, so it is told when the flag changes.
+            if (SetProperty(ref _isVerificationPassed, value))
+                (_confirmCommand as DelegateCommand<object>)?.RaiseCanExecuteChanged();
+        }
     }
 
     private string _reminderInformation = string.Empty;

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.Core.Program.Models.JsonModel.Office;
+using Brireria.UI.Program.View.RightProperty;
 using Brireria.UI.Program.ViewModel;
 using Brireria.UI.Program.ViewModel.RightProperty.AnalogClock;
 using Brireria.UI.Program.ViewModel.RightProperty.EnvironmentalMonitoring;
@@ -54,7 +55,7 @@ public class RightPropertyControlManager
             {
                 return null;
             }
-            control = new UserControl { DataContext = viewModel };
+            control = new WidgetPropertyControl { DataContext = viewModel };
             _controls[key] = control;
         }
         if (control.DataContext is WidgetPropertyBaseViewModel vm)

@@ -49,6 +49,15 @@ namespace Brireria.UI.Program.View
         }
 
         /// <summary>
+        /// 确定：勾选结果经 ConfirmCommand 交回（SetListAction(1, 项目)）后关闭
+        /// </summary>
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.ConfirmCommand.Execute(null);
+            this.Close();
+        }
+
+        /// <summary>
         /// 全选
         /// </summary>
         /// <param name="sender"></param>

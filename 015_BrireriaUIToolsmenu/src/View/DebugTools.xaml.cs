@@ -1,4 +1,5 @@
 using Brireria.Base.Log;
+using Brireria.Base.FrameRouter.Attributes;
 using Base.MessageCenter;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Device.DownLoadLog;
@@ -28,6 +29,7 @@ namespace Brireria.UI.Toolsmenu.View
     /// <summary>
     /// DebugTools.xaml 的交互逻辑
     /// </summary>
+    [InjectViewModel(typeof(DebugToolsViewModel))]
     public partial class DebugTools : LifecyclePage
     {
         /// <summary>

@@ -1,4 +1,9 @@
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Brireria.Bll.Model.Device;
 using Main.ViewModel;
 
 namespace Main.View
@@ -33,6 +38,63 @@ namespace Main.View
         private void DeviceTree_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             _viewModel.CurDeviceListViewModel?.ItemSelectedCommand.Execute(e.NewValue);
+        }
+
+        /// <summary>
+        /// 右键：当前屏幕列表按右键的节点生成菜单（TreeView.ContextMenu 绑定 DeviceContextItems）；空白处不弹菜单
+        /// </summary>
+        private void DeviceTree_OnContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            var tree = (TreeView)sender;
+            DependencyObject? element = e.OriginalSource as DependencyObject;
+            while (element != null && element is not TreeViewItem)
+            {
+                element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            }
+            var list = _viewModel.CurDeviceListViewModel;
+            if (list == null || (element as TreeViewItem)?.DataContext is not TreeItemModel item)
+            {
+                e.Handled = true;
+                return;
+            }
+            bool hadMenu = tree.ContextMenu != null;
+            list.ContextMenuOpeningCommand.Execute(item);
+            if (!hadMenu && tree.ContextMenu != null)
+            {
+                // WPF looks for the menu before this handler runs; the first menu is opened here
+                e.Handled = true;
+                tree.ContextMenu.PlacementTarget = tree;
+                tree.ContextMenu.IsOpen = true;
+            }
+        }
+
+        /// <summary>
+        /// 分组重命名框出现时取得焦点并全选
+        /// </summary>
+        private void GroupNameBox_OnIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var box = (TextBox)sender;
+            if (box.IsVisible)
+            {
+                box.Dispatcher.BeginInvoke(DispatcherPriority.Input, () =>
+                {
+                    box.Focus();
+                    box.SelectAll();
+                });
+            }
+        }
+
+        private void GroupNameBox_OnLostFocus(object sender, RoutedEventArgs e)
+        {
+            _viewModel.CurDeviceListViewModel?.GroupRenameCompletedCommand.Execute(((TextBox)sender).DataContext);
+        }
+
+        private void GroupNameBox_OnKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter)
+            {
+                _viewModel.CurDeviceListViewModel?.GroupRenameCompletedCommand.Execute(((TextBox)sender).DataContext);
+            }
         }
     }
 }

@@ -58,6 +58,11 @@ public class IpAddressControl : System.Windows.Controls.Control
     /// </summary>
     private readonly List<Component.Textboxs.IPNumbericTextBox> numbericTextBoxs = [];
 
+    static IpAddressControl()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(IpAddressControl), new FrameworkPropertyMetadata(typeof(IpAddressControl)));
+    }
+
     public IpAddressControl()
     {
         KeyUp += IpAddressControlKeyUp;

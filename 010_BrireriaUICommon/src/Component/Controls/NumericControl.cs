@@ -56,6 +56,11 @@ public class NumericControl : System.Windows.Controls.Control
         set => SetValue(IncrementProperty, value);
     }
 
+    static NumericControl()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(NumericControl), new FrameworkPropertyMetadata(typeof(NumericControl)));
+    }
+
     public override void OnApplyTemplate()
     {
         base.OnApplyTemplate();

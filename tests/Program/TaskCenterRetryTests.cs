@@ -47,6 +47,9 @@ public class TaskCenterRetryTests
             (t.TaskStatus switch { CustomTaskStatus.Loading => loading, CustomTaskStatus.Failed => failed, CustomTaskStatus.Success => done, _ => null })?.Set();
         });
 
+        var tips = new List<object?>();
+        using var tipSubscription = MessageCenter.Instance.Subscribe(MessageType.DOWNLOAD_TASK_CENTER_TIP_MESSAGE, (_, e) => { lock (tips) tips.Add(e.Data); });
+
         var task = manager.AddTask(new CustomTask { TaskType = TaskType.DOWNLOAD_LOG, TaskName = "cancel-retry", DeviceSn = "SN-TEST", TaskContent = "{}" });
         Assert.True(loading.Wait(TimeSpan.FromSeconds(10)));
         manager.CancelTask(task);
@@ -56,6 +59,8 @@ public class TaskCenterRetryTests
         Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
         subscription.Dispose();
         Assert.Equal(2, executor.Runs);
+        SpinWait.SpinUntil(() => { lock (tips) return tips.Count == 2; }, TimeSpan.FromSeconds(5));
+        Assert.Equal([false, true], tips); // the task centre button shows the failure, then the success
         Assert.Equal([(CustomTaskStatus.Loading, 40), (CustomTaskStatus.Failed, 0), (CustomTaskStatus.Waiting, 0), (CustomTaskStatus.Success, 100)], announced);
         Assert.Equal(CustomTaskStatus.Success, TaskCenterDB.Instance.QueryTaskByGuid(task.TaskId)!.TaskStatus);
         manager.RemoveTask(task);

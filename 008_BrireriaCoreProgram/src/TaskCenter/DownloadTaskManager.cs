@@ -16,6 +16,12 @@ public class DownloadTaskManager : TaskManagerBase
     {
         // The download task centre's topics are the task centre's under the download prefix.
         TaskStatusChanged += (_, e) => MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.DOWNLOAD_TASK_CENTER_MESSAGE_PREFIX + MessageType.TASK_CENTER_TASK_STATUS_CHANGED, e.Task));
+        // A task that ends marks the task centre button done (true) or failed (false) until it is opened.
+        TaskStatusChanged += (_, e) =>
+        {
+            if (e.Task.TaskStatus >= CustomTaskStatus.Complete)
+                MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.DOWNLOAD_TASK_CENTER_TIP_MESSAGE, e.Task.TaskStatus == CustomTaskStatus.Complete));
+        };
     }
 
     public static DownloadTaskManager GetInstance() => Instance;

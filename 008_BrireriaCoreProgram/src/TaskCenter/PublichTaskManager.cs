@@ -30,6 +30,11 @@ public class PublichTaskManager : TaskManagerBase
     private void PublishStatus(TaskMetadata task)
     {
         MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.TASK_CENTER_TASK_STATUS_CHANGED, task));
+        if (task.TaskStatus >= CustomTaskStatus.Complete)
+        {
+            // Marks the task centre button done (true) or failed (false) until it is opened.
+            MessageCenter.Instance.Publish(this, new MessageEventArgs(MessageType.TASK_CENTER_TIP_MESSAGE, task.TaskStatus == CustomTaskStatus.Complete));
+        }
         var group = GetAllTasks().Where(t => t.TaskName == task.TaskName).ToList();
         if (group.Count == 0)
         {

@@ -93,14 +93,11 @@ public class DownLoadTaskCenterViewModel : ViewModelBase
         FailedTasksView = new CollectionViewSource { Source = AllTasks }.View;
         FailedTasksView.SortDescriptions.Add(new SortDescription(nameof(TaskMetadata.TaskTime), ListSortDirection.Descending));
 
-        // A task shows on the Running tab in any not-yet-finished state; Success goes to Completed
-        // and Faile to Failed, so a status outside these seven appears only on the All tab.
+        // A task shows on the Running tab in any not-yet-finished state (every state before
+        // Complete, whatever name its executor reports it under); Success goes to Completed and
+        // Faile to Failed.
         RunningTasksView.Filter = item => item is TaskMetadata x
-                                          && (x.TaskStatus == CustomTaskStatus.Wait
-                                              || x.TaskStatus == CustomTaskStatus.Pause
-                                              || x.TaskStatus == CustomTaskStatus.Assign
-                                              || x.TaskStatus == CustomTaskStatus.Start
-                                              || x.TaskStatus == CustomTaskStatus.Conver);
+                                          && x.TaskStatus < CustomTaskStatus.Complete;
 
         CompletedTasksView.Filter = item => item is TaskMetadata x
                                             && x.TaskStatus == CustomTaskStatus.Success;

@@ -144,14 +144,11 @@ namespace Brireria.UI.TaskCenter.ViewModel
             failedTaskView.SortDescriptions.Add(new SortDescription("TaskTime", ListSortDirection.Descending));
             FailedTasksView = failedTaskView;
 
-            // Running covers Publishing, Uploading, Waiting and Draft. A task in any other status
-            // shows only on the All tab.
+            // Running covers every state before Complete (Publishing, Uploading, Waiting, Draft and
+            // the stages the publish executors report: Pending, Connect, Send, running).
             RunningTasksView.Filter = item =>
             {
-                return (item is TaskMetadata metadata && metadata.TaskStatus == CustomTaskStatus.Publishing)
-                || (item is TaskMetadata metadata2 && metadata2.TaskStatus == CustomTaskStatus.Uploading)
-                || (item is TaskMetadata metadata3 && metadata3.TaskStatus == CustomTaskStatus.Waiting)
-                || (item is TaskMetadata metadata4 && metadata4.TaskStatus == CustomTaskStatus.Draft);
+                return item is TaskMetadata metadata && metadata.TaskStatus < CustomTaskStatus.Complete;
             };
 
             CompletedTasksView.Filter = item =>

@@ -15,6 +15,11 @@ namespace Main.View
     {
         private readonly MainPageViewModel _viewModel;
 
+        /// <summary>
+        /// 多选中普通按下的树节点（松开时若未拖动则单选它）
+        /// </summary>
+        private TreeItemModel? _pressedItem;
+
         public MainPage()
         {
             InitializeComponent();
@@ -37,7 +42,59 @@ namespace Main.View
         /// </summary>
         private void DeviceTree_OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
+            // 多选中按下的是已选设备：松开时再按单选处理，按住拖动则整批拖动
+            if (e.NewValue is TreeDeviceItemModel { IsMultiSelected: true } && ReferenceEquals(e.NewValue, _pressedItem))
+            {
+                return;
+            }
             _viewModel.CurDeviceListViewModel?.ItemSelectedCommand.Execute(e.NewValue);
+        }
+
+        /// <summary>
+        /// Ctrl+点击设备：加入或移出多选（ItemMultiSelectCommand），树本身的选中不变；多选中普通按下的项记下，松开时处理
+        /// </summary>
+        private void DeviceTree_OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var list = _viewModel.CurDeviceListViewModel;
+            var item = TreeItemFromSource(e.OriginalSource);
+            _pressedItem = null;
+            if (list == null || item == null)
+            {
+                return;
+            }
+            if ((Keyboard.Modifiers & ModifierKeys.Control) != 0 && item is TreeDeviceItemModel device)
+            {
+                list.ItemMultiSelectCommand.Execute(device);
+                e.Handled = true;
+                return;
+            }
+            if (list.IsMultiSelectMode)
+            {
+                _pressedItem = item;
+            }
+        }
+
+        /// <summary>
+        /// 多选中普通点击（未拖动）一项：回到只选这一项
+        /// </summary>
+        private void DeviceTree_OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var list = _viewModel.CurDeviceListViewModel;
+            if (list != null && list.IsMultiSelectMode && _pressedItem != null && ReferenceEquals(_pressedItem, TreeItemFromSource(e.OriginalSource)))
+            {
+                list.ItemSelectedCommand.Execute(_pressedItem);
+            }
+            _pressedItem = null;
+        }
+
+        private static TreeItemModel? TreeItemFromSource(object source)
+        {
+            DependencyObject? element = source as DependencyObject;
+            while (element != null && element is not TreeViewItem)
+            {
+                element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            }
+            return (element as TreeViewItem)?.DataContext as TreeItemModel;
         }
 
         /// <summary>

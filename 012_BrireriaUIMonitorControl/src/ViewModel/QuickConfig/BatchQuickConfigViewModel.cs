@@ -436,12 +436,15 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
             }
         }
 
+        /// <summary>The open-file filter of quick-config backup files; the one-terminal quick config uses it too.</summary>
+        internal static string BackupFileFilter => $"{ResourceDictionaryManager.GetResource("QuickConfig_ConfigFileFilter")}|*.vnnoxbackup|{ResourceDictionaryManager.GetResource("QuickConfig_AllFilesFilter")}|*.*";
+
         /// <summary>文件页「选择文件」：与整首页「上传配置」选文件一致，解析并进入项目选择。</summary>
         private async Task PickAndImportFileAsync()
         {
             var dialog = new OpenFileDialog
             {
-                Filter = $"{ResourceDictionaryManager.GetResource("QuickConfig_ConfigFileFilter")}|*.vnnoxbackup|{ResourceDictionaryManager.GetResource("QuickConfig_AllFilesFilter")}|*.*",
+                Filter = BackupFileFilter,
                 Title = ResourceDictionaryManager.GetResource("QuickConfig_SelectConfigFile")
             };
 

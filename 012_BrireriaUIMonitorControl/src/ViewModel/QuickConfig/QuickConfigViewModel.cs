@@ -187,7 +187,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
         {
             var dialog = new OpenFileDialog
             {
-                Filter = $"{ResourceDictionaryManager.GetResource("QuickConfig_ConfigFileFilter")}|*.vnnoxbackup|{ResourceDictionaryManager.GetResource("QuickConfig_AllFilesFilter")}|*.*",
+                Filter = BatchQuickConfigViewModel.BackupFileFilter,
                 Title = ResourceDictionaryManager.GetResource("QuickConfig_SelectConfigFile")
             };
             if (dialog.ShowDialog() == true)
@@ -328,7 +328,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
                 var zipPath = await _quickConfigService.ExportAllAsync(_device, new Progress<ConfigProgressInfo>(info => ProgressInfo = info));
                 var dialog = new SaveFileDialog
                 {
-                    Filter = $"{ResourceDictionaryManager.GetResource("QuickConfig_ConfigFileFilter")}|*.vnnoxbackup",
+                    Filter = $"{ResourceDictionaryManager.GetResource("QuickConfig_ConfigFileFilter")}|*{Path.GetExtension(zipPath)}",
                     FileName = Path.GetFileName(zipPath)
                 };
                 if (dialog.ShowDialog() == true)

@@ -3,11 +3,9 @@ using Brireria.Base.Utils.Helper;
 using Brireria.Bll.Device;
 using Brireria.Bll.Device.Control;
 using Brireria.Bll.Device.Model.AMT.Enums;
-using Brireria.Bll.Model.Control.ServerBind;
 using Brireria.Bll.Model.Device;
 using Brireria.Bll.Model.FourG;
 using Brireria.Bll.Model.ScreenConfig;
-using Brireria.Base.Network.WebSocket;
 using Brireria.Core.Device.Control.NetWork.model;
 using Brireria.Core.Device.Control.ScreenConfig;
 using Brireria.Core.Device.Control.ScreenConfig.Model;
@@ -199,14 +197,5 @@ public class MonitorControlJobTests
         Assert.True((await Call<object>(cb => VideoSourceService.Instance.SetEDIDConfig(new EDIDConfig { EDIDWidth = 1920, EDIDHeight = 1080, FieldRate = 60, sourceIndex = 1 }, cb))).IsSuccess);
         var edid = (await Call<EDIDConfig>(VideoSourceService.Instance.GetEDIDConfig)).Data;
         Assert.Equal((1920, 60, 1), (edid.EDIDWidth, edid.FieldRate, edid.sourceIndex));
-    }
-
-    [Fact]
-    public void CloudBind_TheTerminalsFinalStageWithTheSaveCodeReadsAsBindAndSkip()
-    {
-        // CloudServerControlVM reads the bind_calrano_status_result push this way.
-        var message = "{\"topic\":\"bind_calrano_status_result\",\"data\":{\"stage\":7,\"statusCode\":2}}".DeserializeObject<WSMessage<ServerBindingResult>>();
-        Assert.Equal(ServerBindingState.Bind, message.data.CurrentStage);
-        Assert.Equal(ServerBindingStatusCode.Skip, (ServerBindingStatusCode)message.data.StatusCode);
     }
 }

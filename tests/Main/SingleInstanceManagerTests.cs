@@ -3,7 +3,7 @@ using global::Main;
 namespace Brireria.Tests.Main;
 
 /// <summary>
-/// Hand-off of a start URL to the running copy (file compiled in from 016_Main/src, no WPF).
+/// Hand-off of a start URL to the running copy (no WPF).
 /// </summary>
 public class SingleInstanceManagerTests
 {

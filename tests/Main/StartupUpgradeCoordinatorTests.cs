@@ -3,8 +3,8 @@ using Main.Startup;
 namespace Brireria.Tests.Main;
 
 /// <summary>
-/// The start-up upgrade mode that MainWindowViewModel sets and SelfUpgradePage reads (file compiled in
-/// from 016_Main/src/Startup, it touches no WPF type on these paths).
+/// The start-up upgrade mode that MainWindowViewModel sets and SelfUpgradePage reads (it touches no
+/// WPF type on these paths).
 /// </summary>
 public class StartupUpgradeCoordinatorTests
 {

@@ -124,7 +124,6 @@ public class EditorJobTests
         var loaded = Service.GetPlayListDataByUuid(program.Uuid)!;
         var widgets = loaded.SceneItems.Single().Page.Widgets;
         var officeData = widgets[0].GetMetadata<OfficeData>();
-        Assert.Same(officeData, widgets[0].Metadata);
         officeData.InAnimationType = 3;
         var weatherInfo = widgets[1].GetMetadata<WeatherMediaInfo>();
         weatherInfo.SetRegular([

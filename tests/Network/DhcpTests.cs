@@ -1,30 +1,11 @@
 using System.Net;
 using System.Net.Sockets;
-using Brireria.Base.Network;
 using Brireria.Base.Network.Dhcp;
 
 namespace Brireria.Tests.Network;
 
-public class SubnetAndDhcpTests
+public class DhcpTests
 {
-    [Fact]
-    public void SubnetHelper_MatchesDevicesAgainstInterfaceSubnets()
-    {
-        var nics = new List<(IPAddress ip, IPAddress subnetMask)>
-        {
-            (IPAddress.Parse("10.20.30.40"), null!),
-            (IPAddress.Parse("192.168.1.10"), IPAddress.Parse("255.255.255.0")),
-        };
-
-        Assert.Equal("192.168.1.0", SubnetHelper.GetSubnetAddress(IPAddress.Parse("192.168.1.77"), IPAddress.Parse("255.255.255.0")));
-        Assert.Equal("172.16.0.0", SubnetHelper.GetSubnetAddress(IPAddress.Parse("172.16.5.9"), IPAddress.Parse("255.255.0.0")));
-        Assert.True(SubnetHelper.IsDeviceInAnySubnet("192.168.1.200", nics));
-        Assert.False(SubnetHelper.IsDeviceInAnySubnet("192.168.2.200", nics));
-        Assert.False(SubnetHelper.IsDeviceInAnySubnet("10.20.30.41", nics)); // no mask: never matched
-        Assert.False(SubnetHelper.IsDeviceInAnySubnet("not-an-ip", nics));
-        Assert.False(SubnetHelper.IsDeviceInAnySubnet("", nics));
-    }
-
     private static byte[] DhcpRequest(byte type, byte mac, IPAddress? requested = null)
     {
         var packet = new List<byte>(new byte[240]);

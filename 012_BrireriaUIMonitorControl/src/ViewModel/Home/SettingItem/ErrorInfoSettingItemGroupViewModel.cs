@@ -29,6 +29,8 @@ using System.Windows.Threading;
 
 namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
 {
+    using Helper = Brireria.Base.Utils.Helper;
+
     public class ErrorInfoSettingItemGroupViewModel : AbsGroupSettingItemViewModel
     {
         private const string WsHandlerTag = "ErrorInfoSettingItemGroupViewModel";
@@ -44,7 +46,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             }
         }
 
-        private string _noRecordDisplayText = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("MonitoringErrorTip");
+        private string _noRecordDisplayText = Helper.ResourceDictionaryManager.GetResource("MonitoringErrorTip");
 
         private bool _isSupportWebsocket;
 
@@ -159,7 +161,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         private void UpdateNoRecordDisplayText()
         {
             NoRecordDisplayText = IsSupportWebsocket
-                ? Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("MonitoringErrorTip")
+                ? Helper.ResourceDictionaryManager.GetResource("MonitoringErrorTip")
                 : "--";
         }
         /// <summary>
@@ -193,7 +195,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.monitor_fpga_status.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WSFpgaState>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<WSFpgaState>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug("收到消息:" + msg.ToString());
                     var tData = msg.data;
                     if (tData != null)
@@ -217,7 +219,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                     {
                         var retStr = System.Text.Encoding.UTF8.GetString(data.ToArray());
                         NLogHelper.LogDebug("收到消息:" + retStr);
-                        var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WSMemoryInfo>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                        var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<WSMemoryInfo>>(System.Text.Encoding.UTF8.GetString(data.Span));
                         NLogHelper.LogDebug("收到消息:" + msg?.ToString());
                         var tData = msg?.data;
                         if (tData != null)
@@ -247,13 +249,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.monitor_cpu_temperature.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WsCpuTemperature>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<WsCpuTemperature>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
-                        NLogHelper.LogDebug("收到消息:monitor_cpu_temperature" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                        NLogHelper.LogDebug("收到消息:monitor_cpu_temperature" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                         var monitorInfo = new MonitorInfo();
                         monitorInfo.Value = $"{tData.Value}";
                         monitorInfo.WarnInfoType = WarnInfoEnum.CPUChipTemp;
@@ -274,13 +276,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.monitor_board_temperature.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WsCpuTemperature>>(System.Text.Encoding.UTF8.GetString(data.ToArray()));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<WsCpuTemperature>>(System.Text.Encoding.UTF8.GetString(data.ToArray()));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
-                        NLogHelper.LogDebug("收到消息monitor_board_temperature:" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                        NLogHelper.LogDebug("收到消息monitor_board_temperature:" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                         var monitorInfo = new MonitorInfo();
                         monitorInfo.Value = $"{tData.Value}";
                         monitorInfo.WarnInfoType = WarnInfoEnum.MainboardTemp;
@@ -300,13 +302,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 string? str = null;
                 if (topic == MessageTopic.devive_out_port_net.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<List<PortInfo>>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<List<PortInfo>>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
-                        NLogHelper.LogDebug("收到消息devive_out_port_net:" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                        NLogHelper.LogDebug("收到消息devive_out_port_net:" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                         if (tData.Count > 0)
                         {
                             foreach (var item in tData)
@@ -352,13 +354,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.monitor_fan_speed.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WSFanSpeed>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<WSFanSpeed>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
-                        NLogHelper.LogDebug("收到消息monitor_fan_speed:" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                        NLogHelper.LogDebug("收到消息monitor_fan_speed:" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                         var monitorInfo = new MonitorInfo();
                         monitorInfo.Value = $"{tData.Value}";
                         monitorInfo.WarnInfoType = WarnInfoEnum.ChassisFan;
@@ -383,7 +385,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.play_event.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<WSPlayEvent>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<WSPlayEvent>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
@@ -402,7 +404,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                         }
                         else if (tData.PlayType == 0 || tData.PlayType == 1)
                         {
-                            NLogHelper.LogDebug("收到消息play_event:" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                            NLogHelper.LogDebug("收到消息play_event:" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                             List<ProgramMode> programs;
                             if (_programs.ContainsKey(deviceModel.Sn))
                                 programs = _programs[deviceModel.Sn];
@@ -545,13 +547,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.media_success.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<List<WSWidgetErrInfo>>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<List<WSWidgetErrInfo>>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
-                        NLogHelper.LogDebug($"收到消息media_success {deviceModel.Sn}:" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                        NLogHelper.LogDebug($"收到消息media_success {deviceModel.Sn}:" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                         // An empty list is logged and ignored, and it still counts as live-support
                         // evidence. Because of this, an empty success push never clears existing
                         // errors.
@@ -610,13 +612,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             {
                 if (topic == MessageTopic.media_error.ToString())
                 {
-                    var msg = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<WSMessage<List<WSWidgetErrInfo>>>(System.Text.Encoding.UTF8.GetString(data.Span));
+                    var msg = Helper.iJsonConvert.DeserializeObject<WSMessage<List<WSWidgetErrInfo>>>(System.Text.Encoding.UTF8.GetString(data.Span));
                     NLogHelper.LogDebug($"收到消息:{msg}");
                     var tData = msg?.data;
                     if (tData != null)
                     {
                         MarkWebSocketSupportedByEvidence(deviceModel.Sn);
-                        NLogHelper.LogDebug($"收到消息media_error {deviceModel.Sn}:" + Brireria.Base.Utils.Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
+                        NLogHelper.LogDebug($"收到消息media_error {deviceModel.Sn}:" + Helper.iJsonConvert.SerializeObject(tData, Formatting.Indented));
                         if (tData.Count == 0)
                         {
                             NLogHelper.LogInfo($"websocket 节目异常上报数据长度为0");
@@ -688,94 +690,94 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                                     switch (item.ErrorCode)
                                     {
                                         case 0:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo0");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo0");
                                             programAbnormal.MediaType = MediaTypeEnum.HDMI;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_HDMIIN");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_HDMIIN");
                                             break;
                                         case 1:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo1");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo1");
                                             programAbnormal.MediaType = MediaTypeEnum.DATABASE;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 2:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo2");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo2");
                                             programAbnormal.MediaType = MediaTypeEnum.DATABASE;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 3:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo3");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo3");
                                             programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
                                             break;
                                         case 4:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo4");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo4");
                                             programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
                                             break;
                                         case 5:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo5");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo5");
                                             programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
                                             break;
                                         case 6:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo6");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo6");
                                             programAbnormal.MediaType = MediaTypeEnum.HTML;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 7:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo7");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo7");
                                             programAbnormal.MediaType = MediaTypeEnum.HTML;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 8:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo8");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo8");
                                             programAbnormal.MediaType = MediaTypeEnum.HTML;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 9:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo9");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo9");
                                             programAbnormal.MediaType = MediaTypeEnum.SIMPLE_WEATHER;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_weather");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_weather");
                                             break;
                                         case 10:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo10");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo10");
                                             programAbnormal.MediaType = MediaTypeEnum.SIMPLE_WEATHER;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_weather");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_weather");
                                             break;
                                         case 11:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo11");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo11");
                                             programAbnormal.MediaType = MediaTypeEnum.RT_MEDIA;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RT_MEDIA");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RT_MEDIA");
                                             break;
                                         case 12:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo12");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo12");
                                             programAbnormal.MediaType = MediaTypeEnum.DATABASE;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 13:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo13");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo13");
                                             programAbnormal.MediaType = MediaTypeEnum.DATABASE;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_DataBase");
                                             break;
                                         case 14:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo14");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo14");
                                             programAbnormal.MediaType = MediaTypeEnum.STREAM_VIDEO;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_STREAM_VIDEO");
                                             break;
                                         case 15:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo15");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo15");
                                             programAbnormal.MediaType = MediaTypeEnum.HTML;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_Html");
                                             break;
                                         case 16:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo16");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo16");
                                             programAbnormal.MediaType = MediaTypeEnum.SIMPLE_RSS;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RSS");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RSS");
                                             break;
                                         case 17:
-                                            programAbnormal.AbnormalDetailStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo17");
+                                            programAbnormal.AbnormalDetailStr = Helper.ResourceDictionaryManager.GetResource("Monitor_Widget_ErrorInfo17");
                                             programAbnormal.MediaType = MediaTypeEnum.SIMPLE_RSS;
-                                            programAbnormal.AbnormalTypeStr = Brireria.Base.Utils.Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RSS");
+                                            programAbnormal.AbnormalTypeStr = Helper.ResourceDictionaryManager.GetResource("PlayList_Edit_RSS");
                                             break;
                                     }
                                 }
@@ -947,7 +949,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             IsSupportWebsocket = false;
             // The observable collections are cleared through the UI dispatcher because the view
             // binds to them.
-            Brireria.Base.Utils.Helper.TaskAsyncHelper.ToUiDispatcher(
+            Helper.TaskAsyncHelper.ToUiDispatcher(
                 () =>
                 {
                     BaseViewModel.MonitorDeviceInfos.Clear();

@@ -5,7 +5,7 @@ namespace Brireria.Base.DB.UpgradeTask
 {
     /// <summary>
     /// Upgrade of a copied legacy database, starting at the index of its version in the legacy version list.
-    /// The first commit names no layout change between the legacy versions, so the copy is read as it is;
+    /// No layout change between the legacy versions is known, so the copy is read as it is;
     /// a change found later goes here as a step for the versions after the start index.
     /// </summary>
     public class UpgradeTaskFromOld : AbsDbUpgradeTask

@@ -121,7 +121,7 @@ public class RightPropertyControlManager
         }
     }
 
-    /// <summary>Null where the first commit has no view model for that variant.</summary>
+    /// <summary>Null for a variant that has no property view model.</summary>
     private static WidgetPropertyBaseViewModel? CreateViewModel(string kind, bool isJt)
     {
         return kind switch

@@ -1,6 +1,6 @@
 // Stand-in for the GongSolutions.Wpf.DragDrop library, which no registry here serves: the adorner
-// base class that draws over the drop target while dragging, and the stock insert, highlight and
-// hint adorners.
+// base class that draws over the drop target while dragging, and the stock insert and hint
+// adorners.
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -60,29 +60,6 @@ namespace GongSolutions.Wpf.DragDrop
     }
 
     /// <summary>
-    /// A rectangle round the target item.
-    /// </summary>
-    public class DropTargetHighlightAdorner : DropTargetAdorner
-    {
-        public DropTargetHighlightAdorner(UIElement adornedElement, IDropInfo dropInfo)
-            : base(adornedElement, dropInfo)
-        {
-        }
-
-        protected override void OnRender(DrawingContext drawingContext)
-        {
-            var item = DropInfo.VisualTargetItem;
-            if (item == null)
-            {
-                return;
-            }
-
-            var origin = item.TranslatePoint(default, AdornedElement);
-            drawingContext.DrawRectangle(null, Pen, new Rect(origin, item.RenderSize));
-        }
-    }
-
-    /// <summary>
     /// A light wash over the whole drop target, shown while the hint state is active.
     /// </summary>
     public class DropTargetHintAdorner : DropTargetAdorner
@@ -108,8 +85,6 @@ namespace GongSolutions.Wpf.DragDrop
 
     public static class DropTargetAdorners
     {
-        public static Type Highlight => typeof(DropTargetHighlightAdorner);
-
         public static Type Insert => typeof(DropTargetInsertionAdorner);
 
         public static Type Hint => typeof(DropTargetHintAdorner);

@@ -1,6 +1,5 @@
 // Stand-in for the Microsoft.Xaml.Behaviors (XAML Behaviors for WPF) library, which no registry
-// here serves: a behavior attaches to one element, is notified on attach and detach, and is kept
-// in the element's Interaction.Behaviors collection.
+// here serves: a behavior attaches to one element and is notified on attach and detach.
 using System.Windows;
 using System.Windows.Media.Animation;
 
@@ -71,59 +70,5 @@ namespace Microsoft.Xaml.Behaviors
         }
 
         protected T AssociatedObject => (T)AssociatedObjectCore!;
-    }
-
-    /// <summary>
-    /// The behaviors of one element; adding one attaches it, removing one detaches it.
-    /// </summary>
-    public sealed class BehaviorCollection : FreezableCollection<Behavior>
-    {
-        private readonly List<Behavior> _attached = new();
-
-        internal BehaviorCollection()
-        {
-            ((System.Collections.Specialized.INotifyCollectionChanged)this).CollectionChanged += (_, _) => Sync();
-        }
-
-        internal DependencyObject? Owner { get; set; }
-
-        internal void Sync()
-        {
-            foreach (var behavior in _attached.Where(b => !Contains(b)).ToList())
-            {
-                behavior.Detach();
-                _attached.Remove(behavior);
-            }
-
-            if (Owner == null)
-            {
-                return;
-            }
-
-            foreach (var behavior in this.Where(b => !_attached.Contains(b)))
-            {
-                behavior.Attach(Owner);
-                _attached.Add(behavior);
-            }
-        }
-
-        protected override Freezable CreateInstanceCore() => new BehaviorCollection();
-    }
-
-    public static class Interaction
-    {
-        private static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached(
-            "ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new FrameworkPropertyMetadata(null));
-
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
-        {
-            if (obj.GetValue(BehaviorsProperty) is not BehaviorCollection behaviors)
-            {
-                behaviors = new BehaviorCollection { Owner = obj };
-                obj.SetValue(BehaviorsProperty, behaviors);
-            }
-
-            return behaviors;
-        }
     }
 }

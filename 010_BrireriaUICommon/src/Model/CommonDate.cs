@@ -10,11 +10,44 @@ namespace Brireria.UI.Common.Model
     public static class CommonDate
     {
         /// <summary>
+        /// 按序号记录选中日期的重复日期选择
+        /// </summary>
+        public abstract class DaySelect<T> : ViewModelBase, ICloneable where T : DaySelect<T>, new()
+        {
+            protected readonly bool[] _days;
+
+            protected DaySelect(int count)
+            {
+                _days = new bool[count];
+            }
+
+            protected void Set(int index, bool value, [CallerMemberName] string propertyName = null)
+            {
+                if (_days[index] == value)
+                {
+                    return;
+                }
+
+                _days[index] = value;
+                RaisePropertyChanged(propertyName);
+            }
+
+            public object Clone()
+            {
+                var copy = new T();
+                Array.Copy(_days, copy._days, _days.Length);
+                return copy;
+            }
+        }
+
+        /// <summary>
         /// 每周重复时选中的星期（周日到周六）
         /// </summary>
-        public class WeekSelect : ViewModelBase, ICloneable
+        public class WeekSelect : DaySelect<WeekSelect>
         {
-            private readonly bool[] _days = new bool[7];
+            public WeekSelect() : base(7)
+            {
+            }
 
             public bool IsCheckedSun { get => _days[0]; set => Set(0, value); }
 
@@ -29,32 +62,16 @@ namespace Brireria.UI.Common.Model
             public bool IsCheckedFri { get => _days[5]; set => Set(5, value); }
 
             public bool IsCheckedSat { get => _days[6]; set => Set(6, value); }
-
-            private void Set(int index, bool value, [CallerMemberName] string propertyName = null)
-            {
-                if (_days[index] == value)
-                {
-                    return;
-                }
-
-                _days[index] = value;
-                RaisePropertyChanged(propertyName);
-            }
-
-            public object Clone()
-            {
-                var copy = new WeekSelect();
-                Array.Copy(_days, copy._days, _days.Length);
-                return copy;
-            }
         }
 
         /// <summary>
         /// 每月重复时选中的日期（1 号到 31 号）
         /// </summary>
-        public class MonthSelect : ViewModelBase, ICloneable
+        public class MonthSelect : DaySelect<MonthSelect>
         {
-            private readonly bool[] _days = new bool[31];
+            public MonthSelect() : base(31)
+            {
+            }
 
             public bool IsNo1Selected { get => _days[0]; set => Set(0, value); }
 
@@ -117,24 +134,6 @@ namespace Brireria.UI.Common.Model
             public bool IsNo30Selected { get => _days[29]; set => Set(29, value); }
 
             public bool IsNo31Selected { get => _days[30]; set => Set(30, value); }
-
-            private void Set(int index, bool value, [CallerMemberName] string propertyName = null)
-            {
-                if (_days[index] == value)
-                {
-                    return;
-                }
-
-                _days[index] = value;
-                RaisePropertyChanged(propertyName);
-            }
-
-            public object Clone()
-            {
-                var copy = new MonthSelect();
-                Array.Copy(_days, copy._days, _days.Length);
-                return copy;
-            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using brireria.Core.Device.Control.Reboot.Model;
 using brireria.Core.Device.Control.VideoSource.Model;
 using Brireria.UI.MonitorControl.Models;
+using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
 using RebootCondition = brireria.Core.Device.Control.Reboot.Model.Condition;
 using VideoCondition = brireria.Core.Device.Control.VideoSource.Model.Condition;
 
@@ -32,7 +33,7 @@ namespace Brireria.UI.MonitorControl.DataConvert
             {
                 return hdmi;
             }
-            return CopyWithConditions(hdmi, hdmi.AdjustMode, policy.conditions.ToList());
+            return CopyWithConditions(hdmi, policy.conditions.ToList());
         }
 
         /// <summary>
@@ -70,7 +71,7 @@ namespace Brireria.UI.MonitorControl.DataConvert
         internal static VideoSourceConfigData UIToScreen(ObservableCollection<BlackScreenInfo> items, VideoSourceConfigData tempData)
         {
             var source = tempData ?? new VideoSourceConfigData();
-            return CopyWithConditions(source, source.AdjustMode, ToConditions(items));
+            return CopyWithConditions(source, ToConditions(items));
         }
 
         private static ObservableCollection<BlackScreenInfo> ToUI(List<VideoCondition>? conditions, List<InputTimeTempData> hdmiList)
@@ -113,19 +114,11 @@ namespace Brireria.UI.MonitorControl.DataConvert
             return conditions;
         }
 
-        private static VideoSourceConfigData CopyWithConditions(VideoSourceConfigData source, int adjustMode, List<VideoCondition> conditions)
+        private static VideoSourceConfigData CopyWithConditions(VideoSourceConfigData source, List<VideoCondition> conditions)
         {
-            return new VideoSourceConfigData
-            {
-                Type = source.Type,
-                Source = source.Source,
-                AdjustMode = adjustMode,
-                VideoSource = source.VideoSource,
-                IsScale = source.IsScale,
-                OffsetX = source.OffsetX,
-                OffsetY = source.OffsetY,
-                Conditions = conditions
-            };
+            var copy = InputSourceTimeSetVM.CloneV1PayloadWithAdjustMode(source, source.AdjustMode);
+            copy.Conditions = conditions;
+            return copy;
         }
     }
 }

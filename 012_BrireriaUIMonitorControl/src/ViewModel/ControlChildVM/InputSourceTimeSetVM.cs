@@ -246,7 +246,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         /// The conditions list is copied shallowly. A new List is created, but it holds the same
         /// Condition objects as source. A null list becomes an empty one.
         /// </summary>
-        private static VideoSourceConfigData CloneV1PayloadWithAdjustMode(VideoSourceConfigData source, int adjustMode)
+        internal static VideoSourceConfigData CloneV1PayloadWithAdjustMode(VideoSourceConfigData source, int adjustMode)
         {
             return new VideoSourceConfigData
             {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text;
 using Brireria.Base.Uitls.Models;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.Core.Program.Models.JsonModel.RichText;
@@ -82,19 +81,7 @@ public class WeatherMediaInfo : ViewModelBase
     /// </summary>
     public void SetRegular(List<EnvironmentDataItem> items, bool isJt)
     {
-        var text = new StringBuilder();
-        foreach (var item in items ?? [])
-        {
-            if (!item.IsSelected)
-            {
-                continue;
-            }
-            text.Append(string.IsNullOrWhiteSpace(item.NewName) ? item.Name : item.NewName);
-            text.Append(':');
-            text.Append(item.Key);
-            text.Append('\n');
-        }
-        Regular = text.ToString();
+        Regular = EnvironmentDataItem.BuildRegular(items ?? []);
     }
 }
 

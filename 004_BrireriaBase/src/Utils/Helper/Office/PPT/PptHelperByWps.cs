@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper.Office.Word;
 
 namespace Brireria.Base.Utils.Helper.Office.PPT
 {
@@ -20,24 +21,10 @@ namespace Brireria.Base.Utils.Helper.Office.PPT
         public OfficeHelperResultCode GetImages(string filePath, string outputPath, out List<string> outputImages, IOfficeConversionParameters conversionParameters)
         {
             outputImages = new List<string>();
-            if (!ParameterVerification(filePath, outputPath, conversionParameters, out var resultCode))
+            var resultCode = WordHelperByWps.CopySource<PptConversionParameters>(this, filePath, outputPath, conversionParameters, out string tempFile);
+            if (resultCode != OfficeHelperResultCode.Success)
             {
                 return resultCode;
-            }
-            if (conversionParameters is not PptConversionParameters)
-            {
-                return OfficeHelperResultCode.InconsistentRequestParameterTypes;
-            }
-            // The source is copied into the output folder so the application opens a private copy.
-            string tempFile = Path.Combine(outputPath, Path.GetFileName(filePath));
-            try
-            {
-                FileManager.CopyFile(filePath, tempFile);
-            }
-            catch (Exception e)
-            {
-                NLogHelper.LogError("文件复制失败", e);
-                return OfficeHelperResultCode.FileOccupied;
             }
 
             var type = Type.GetTypeFromProgID(ProgId);

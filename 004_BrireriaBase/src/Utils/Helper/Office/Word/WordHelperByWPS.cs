@@ -30,25 +30,10 @@ namespace Brireria.Base.Utils.Helper.Office.Word
         public OfficeHelperResultCode GetImages(string filePath, string outputPath, out List<string> outputImages,IOfficeConversionParameters conversionParameters)
         {
             outputImages = new List<string>();
-            if (!ParameterVerification(filePath, outputPath, conversionParameters,out var resultCode))
+            var resultCode = CopySource<WordConversionParameters>(this, filePath, outputPath, conversionParameters, out string tempFile);
+            if (resultCode != OfficeHelperResultCode.Success)
             {
                 return resultCode;
-            }
-            if (conversionParameters is not WordConversionParameters)
-            {
-                return OfficeHelperResultCode.InconsistentRequestParameterTypes;
-            }
-            // The source is copied into the output folder so the suite opens a private copy; a
-            // copy failure is reported as the file being in use.
-            string tempFile = Path.Combine(outputPath, Path.GetFileName(filePath));
-            try
-            {
-                FileManager.CopyFile(filePath, tempFile);
-            }
-            catch (Exception e)
-            {
-                NLogHelper.LogError("文件复制失败", e);
-                return OfficeHelperResultCode.FileOccupied;
             }
             (List<string> outputImages, OfficeHelperResultCode resultCode) result = ConvertWordToImagesThroughWps((WordConversionParameters)conversionParameters, tempFile, outputPath, _progId);
             // An empty or missing image list means failure, and the inner result code is passed on
@@ -58,6 +43,36 @@ namespace Brireria.Base.Utils.Helper.Office.Word
                 return result.resultCode;
             }
             outputImages = result.outputImages;
+            return OfficeHelperResultCode.Success;
+        }
+
+        /// <summary>
+        /// Checks the arguments and that the parameters are TParameters, then copies the source into
+        /// the output folder (tempFile) for the converter (this one and PptHelperByWps) to open.
+        /// </summary>
+        internal static OfficeHelperResultCode CopySource<TParameters>(IOfficeHelper helper, string filePath, string outputPath, IOfficeConversionParameters conversionParameters, out string tempFile) where TParameters : IOfficeConversionParameters
+        {
+            tempFile = string.Empty;
+            if (!helper.ParameterVerification(filePath, outputPath, conversionParameters,out var resultCode))
+            {
+                return resultCode;
+            }
+            if (conversionParameters is not TParameters)
+            {
+                return OfficeHelperResultCode.InconsistentRequestParameterTypes;
+            }
+            // The source is copied into the output folder so the suite opens a private copy; a
+            // copy failure is reported as the file being in use.
+            tempFile = Path.Combine(outputPath, Path.GetFileName(filePath));
+            try
+            {
+                FileManager.CopyFile(filePath, tempFile);
+            }
+            catch (Exception e)
+            {
+                NLogHelper.LogError("文件复制失败", e);
+                return OfficeHelperResultCode.FileOccupied;
+            }
             return OfficeHelperResultCode.Success;
         }
         public static (List<string> outputImages,OfficeHelperResultCode resultCode) ConvertWordToImagesThroughWps(WordConversionParameters conversionParameters,string pptfile, string saveDirectory = "", string progId = "KWps.Application")

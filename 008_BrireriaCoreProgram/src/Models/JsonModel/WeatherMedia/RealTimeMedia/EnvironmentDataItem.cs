@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text;
 using Brireria.Base.Uitls.Models;
 using Newtonsoft.Json;
 
@@ -44,6 +45,26 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
         /// Decimal places shown ("1" one place).
         /// </summary>
         public string DisplayBit { get; set; }
+
+        /// <summary>
+        /// The display rule Regular of the environment and weather widgets: one "name:key" line per
+        /// selected item (NewName when set).
+        /// </summary>
+        public static string BuildRegular(List<EnvironmentDataItem> lists)
+        {
+            StringBuilder str = new StringBuilder();
+            foreach (var item in lists)
+            {
+                if (item.IsSelected)
+                {
+                    str.Append(string.IsNullOrWhiteSpace(item.NewName) ? item.Name : item.NewName);
+                    str.Append(":");
+                    str.Append(item.Key);
+                    str.Append("\n");
+                }
+            }
+            return str.ToString();
+        }
     }
 
     /// <summary>

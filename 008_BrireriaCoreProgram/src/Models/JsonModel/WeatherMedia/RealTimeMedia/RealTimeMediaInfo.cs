@@ -1367,18 +1367,7 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
             {
                 return;
             }
-            StringBuilder str = new StringBuilder();
-            foreach (var item in lists)
-            {
-                if (item.IsSelected)
-                {
-                    str.Append(string.IsNullOrWhiteSpace(item.NewName) ? item.Name : item.NewName);
-                    str.Append(":");
-                    str.Append(item.Key);
-                    str.Append("\n");
-                }
-            }
-            Regular = str.ToString();
+            Regular = EnvironmentDataItem.BuildRegular(lists);
         }
 
         /// <summary>

@@ -1,0 +1,6 @@
+namespace Brireria.Bll.OldVersionUpgrade
+{
+    public static partial class OldDbDataConvertToNew
+    {
+    }
+}

@@ -64,6 +64,16 @@ namespace Brireria.UI.MonitorControl.View.Time
             }
         }
 
+        /// <summary>
+        /// Deletes the chosen NTP server, then drops it from the list shown once the delete succeeded.
+        /// </summary>
+        private void DeleteServer_Click(object sender, RoutedEventArgs e)
+        {
+            var viewModel = (ScreenCtrlTimeSettingViewMode)this.DataContext;
+            viewModel.DeleteServerCommand.Execute(viewModel.SelectedNTPServer);
+            viewModel.DeleteServerAfterCommand.Execute(null);
+        }
+
        
     }
 }

@@ -1,6 +1,7 @@
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
+using System.Windows;
 
 namespace Brireria.UI.MonitorControl.View.UserControlView
 {
@@ -13,6 +14,21 @@ namespace Brireria.UI.MonitorControl.View.UserControlView
         public InputSourceControlView()
         {
             InitializeComponent();
+        }
+
+        private void InnerSourceConfig_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as InputSourceControlVM)?.OnInnerSouceConfigButtonClick();
+        }
+
+        private void EdidConfig_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as InputSourceControlVM)?.OnEdidConfigButtonClick();
+        }
+
+        private void PlayWindowConfig_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as InputSourceControlVM)?.OnPlayWindowConfigButtonClick();
         }
     }
 }

@@ -1,6 +1,8 @@
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
+using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Brireria.UI.MonitorControl.View.UserControlView
 {
@@ -13,6 +15,18 @@ namespace Brireria.UI.MonitorControl.View.UserControlView
         public NetworkControlView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Typing in an address box tells the view model (IPChangedCommand, in the box's Tag) that
+        /// the user edited the address.
+        /// </summary>
+        private void AddressBox_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (sender is TextBox { Tag: ICommand command } textBox)
+            {
+                command.Execute(textBox.Text);
+            }
         }
     }
 }

@@ -5,13 +5,12 @@ using Brireria.UI.Schedule.View;
 namespace Brireria.UI.Schedule.ViewModel
 {
     /// <summary>
-    /// View model of the schedule page: the shared editor it shows and the login callback used when
-    /// the terminal asks for a login.
+    /// View model of the schedule page: the shared editor it shows, which gets the login callback used
+    /// when the terminal is not logged in.
     /// </summary>
     public class SchedulePageViewModel : INotifyPropertyChanged
     {
         private ScheduleEdit _scheduleEditControl = ScheduleEdit.Instance;
-        private Action? _showLogin;
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
@@ -27,7 +26,7 @@ namespace Brireria.UI.Schedule.ViewModel
 
         public void SetAction(Action showLogin)
         {
-            _showLogin = showLogin;
+            _scheduleEditControl.ViewModel.ShowLogin = showLogin;
         }
     }
 }

@@ -1,7 +1,6 @@
 using BLL.Program;
 using Brireria.Base.Utils.Models;
 using Brireria.Bll.ProgramScheduleCommon;
-using Brireria.Bll.Schedule;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.Tests.Base;
@@ -11,16 +10,17 @@ using Config;
 namespace Brireria.Tests.Bll;
 
 /// <summary>
-/// Playlist and schedule export to a folder (as to a USB stick) and import back from it.
+/// Playlist export to a folder (as to a USB stick) and import back from it; the schedule's is in
+/// ProgramAndScheduleTests' schedule job.
 /// </summary>
 public class ExportImportTests
 {
     static ExportImportTests() => _ = BaseTestFolders.Root;
 
     /// <summary>A one-page program with the page thumbnail the editor saves beside it.</summary>
-    private static PlayListData Sample(string name)
+    internal static PlayListData Sample(string name, MediaTypeEnum type = MediaTypeEnum.PICTURE)
     {
-        var program = ProgramSamples.Program(name, ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
+        var program = ProgramSamples.Program(name, ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(type, 5000)));
         var thumbnail = CommonFolderHelper.GetThumbnailPath(program.SceneItems[0].Uuid + ".jpg", program.Uuid);
         Directory.CreateDirectory(Path.GetDirectoryName(thumbnail)!);
         File.WriteAllBytes(thumbnail, [0xFF, 0xD8, 0xFF, 0xE0, (byte)name.Length]);
@@ -52,31 +52,5 @@ public class ExportImportTests
         Assert.Equal((false, ImportErrorCode.Success), (PlayListImportBLL.StartImport(info, root, [], ref code, null).success, code));
         File.WriteAllText(Path.Combine(root, "command.json"), "broken");
         Assert.False(PlayListImportBLL.ImportPlayList(folder, [], null).result);
-    }
-
-    [Fact]
-    public void ScheduleExportedWithItsProgramsImportsBackAsANewScheduleWithBothEntries()
-    {
-        var schedules = NormalSingleton<ScheduleListService>.Instance;
-        var entries = NormalSingleton<Schedule2PlayListService>.Instance;
-        var name = "week-" + Guid.NewGuid().ToString("N")[..8];
-        var schedule = new ScheduleData { Name = name, Width = 1920, Height = 1080 };
-        Assert.True(schedules.AddScheduleData(schedule));
-        foreach (var (program, cron) in new[] { (Sample(name + "-am"), "0 0 8 ? * 1"), (Sample(name + "-pm"), "0 0 18 ? * 1") })
-        {
-            Assert.True(NormalSingleton<PlayListService>.Instance.AddPlayList(program));
-            Assert.True(entries.AddScheduleRelation(new Schedule2Playlist
-            {
-                ScheduleUuid = schedule.Uuid, PlaylistUuid = program.Uuid, ConstraintName = program.Name, ConstraintCron = cron,
-                ConstraintStartTime = "2025-01-01T00:00:00Z+08:00", ConstraintEndTime = "2030-01-01T00:00:00Z+08:00"
-            }));
-        }
-        var folder = Directory.CreateTempSubdirectory("export-schedule-").FullName;
-        Assert.True(ScheduleExportBLL.ExportSchedule(schedules.GetScheduleDataByUuid(schedule.Uuid), ProgramSamples.Device(), folder, false, null, CancellationToken.None));
-
-        Assert.True(ScheduleImportBLL.ImportSchedule(folder, [], [], null));
-        var imported = schedules.GetScheduleDatas().Single(s => s.Name == name && s.Uuid != schedule.Uuid);
-        Assert.Equal(2, schedules.GetPlayListCountByUuid(imported.Uuid));
-        Assert.Equal(["0 0 18 ? * 1 *", "0 0 8 ? * 1 *"], entries.GetScheduleRelationsByScheduleUuid(imported.Uuid).Select(r => r.ConstraintCron).Order());
     }
 }

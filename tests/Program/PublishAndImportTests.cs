@@ -68,27 +68,6 @@ public sealed class PublishAndImportTests : IDisposable
         Assert.False((bool)published["programBaseInfo"]!["isSchedule"]!);
     }
 
-    [Fact]
-    public async Task ScheduleIsPublishedWithBothProgramsAsOneScheduleEntry()
-    {
-        var device = await LoggedInDevice();
-        var morning = ProgramSamples.Program("morning", ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
-        var evening = ProgramSamples.Program("evening", ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
-        var schedule = new ScheduleData { Name = "day" };
-        schedule.RelationList.Add(new Schedule2Playlist { PlaylistUuid = morning.Uuid, ConstraintName = "am", ConstraintPriority = 10, ConstraintCron = "0 0 8 ? * 1", ConstraintStartTime = "2025-01-01T00:00:00Z+08:00", ConstraintEndTime = "2030-01-01T00:00:00Z+08:00" });
-        schedule.RelationList.Add(new Schedule2Playlist { PlaylistUuid = evening.Uuid, ConstraintName = "pm", ConstraintPriority = 20, ConstraintCron = "0 0 18 ? * 1", ConstraintStartTime = "2025-01-01T00:00:00Z+08:00", ConstraintEndTime = "2030-01-01T00:00:00Z+08:00" });
-        var media = new List<DesUnit>();
-        var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(schedule, device, [morning, evening], ref media);
-
-        var result = await Publish(device, plan, media, new programInfoData { uuid = schedule.Uuid.ToString(), programName = schedule.Name, isSchedule = true });
-
-        Assert.Equal(0, result.Code);
-        var folder = PublishedProgram("day")["uploadUrl"]!.ToString();
-        Assert.Contains(folder + "/playlist1.json", _terminal.State.FilePaths);
-        Assert.Contains(_terminal.State.FilePaths, p => p.StartsWith(folder + "/schedule_constraint"));
-        Assert.True((bool)PublishedProgram("day")["programBaseInfo"]!["isSchedule"]!);
-    }
-
     private static List<(ProgramImportFromDeviceTaskStatus Status, ProgramImportFromDeviceFailCode Fail)> Import(DeviceModel device, ProgramImportFromDeviceTask task)
     {
         var reports = new List<(ProgramImportFromDeviceTaskStatus, ProgramImportFromDeviceFailCode)>();

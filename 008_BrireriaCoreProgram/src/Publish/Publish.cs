@@ -136,7 +136,15 @@ namespace Brireria.Core.Program.Publish
                 NLogHelper.LogError(LogModuleType.TaskCenter, deviceSn + " not exsit");
                 return false;
             }
+            return PublishSchedule(scheduledData, deviceModel, cancelToken, progressCallback, requestCallback);
+        }
 
+        /// <summary>
+        /// 下发节目单到已查到的设备
+        /// </summary>
+        public static bool PublishSchedule(ScheduleData scheduledData, DeviceModel deviceModel, CancellationTokenSource cancelToken,
+            ProgressCallback progressCallback, RequestCallback requestCallback)
+        {
             // The schedule is resolved into its playlists for this device. Failure or a null list
             // aborts before any transcoding.
             if (!NormalSingleton<ScheduleListManager>.Instance.GetPlaylistByScheduleModel(scheduledData, deviceModel,

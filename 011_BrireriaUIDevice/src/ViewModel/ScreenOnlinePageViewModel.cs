@@ -545,7 +545,8 @@ namespace Brireria.UI.Device.ViewModel
             }
             // The schedule view model is reused when the page already has one. Either way it gets
             // the shared ScheduleEdit instance and the login callback. The jump back to the
-            // program page is rebound on every visit so it targets this view model.
+            // program page is rebound on every visit so it targets this view model, and the editor
+            // is given the terminal shown.
             var schedulePage = page as SchedulePage;
             if (schedulePage is not null)
             {
@@ -574,6 +575,7 @@ namespace Brireria.UI.Device.ViewModel
                 {
                     SetProgramPageToUcTerminal(false);
                 };
+                ScheduleEdit.Instance.ViewModel.SelectedTreeItemModel = _treeDeviceItemModel;
             }
             UpdatePage(page);
             NLogHelper.LogInfo(LogModuleType.Log,

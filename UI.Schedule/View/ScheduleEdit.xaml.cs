@@ -1,12 +1,13 @@
 using System;
 using System.Windows.Controls;
+using Brireria.UI.Schedule.ViewModel;
 
 namespace Brireria.UI.Schedule.View
 {
     /// <summary>
     /// The schedule editor, one instance shared by every schedule page; created on first use.
     /// </summary>
-    public class ScheduleEdit : UserControl
+    public partial class ScheduleEdit : UserControl
     {
         private static ScheduleEdit? _instance;
 
@@ -14,9 +15,21 @@ namespace Brireria.UI.Schedule.View
 
         public static bool IsInstanceCreated => _instance != null;
 
+        public ScheduleEdit()
+        {
+            InitializeComponent();
+            DataContext = ViewModel;
+        }
+
+        public ScheduleEditViewModel ViewModel { get; } = new();
+
         /// <summary>
         /// Jumps from the schedule back to the program page; the device page sets it on every visit.
         /// </summary>
-        public Action? SkipProgramPage { get; set; }
+        public Action? SkipProgramPage
+        {
+            get => ViewModel.SkipProgramPage;
+            set => ViewModel.SkipProgramPage = value;
+        }
     }
 }

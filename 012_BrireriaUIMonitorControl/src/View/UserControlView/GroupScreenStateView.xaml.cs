@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+using System.Windows.Input;
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
@@ -13,6 +15,17 @@ namespace Brireria.UI.MonitorControl.View.UserControlView
         public GroupScreenStateView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The colour temperature preset (0-2) is sent when the slider is released, not on every step.
+        /// </summary>
+        private void ColorTemperatureSlider_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (DataContext is GroupScreenStateViewModel viewModel && sender is Slider slider)
+            {
+                viewModel.SetColorTemperatureValue((int)slider.Value);
+            }
         }
     }
 }

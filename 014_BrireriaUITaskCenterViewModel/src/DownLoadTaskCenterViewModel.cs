@@ -175,8 +175,8 @@ public class DownLoadTaskCenterViewModel : ViewModelBase
             {
                 NLogHelper.LogDebug($@"Task_PropertyChanged 任务{task.TaskId} 当前任务状态{task.TaskStatus}");
             }
-            // 刷新视图
-            RefreshAllView();
+            // 刷新视图: statuses change on the task queue's worker thread, the views belong to the UI thread.
+            UiDispatcherHelper.Post(RefreshAllView);
         }
     }
 

@@ -267,8 +267,9 @@ namespace Brireria.UI.TaskCenter.ViewModel
                 }
                 // The four views share AllTasks, and a filter is only re-run on Refresh, so a
                 // status change alone would leave a task on its old tab. Every view is refreshed,
-                // not only the ones the task leaves or enters.
-                RefreshAllView();
+                // not only the ones the task leaves or enters. Statuses change on the task
+                // queue's worker thread, and the views belong to the UI thread.
+                UiDispatcherHelper.Post(RefreshAllView);
             }
         }
 

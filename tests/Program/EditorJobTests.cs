@@ -6,6 +6,7 @@ using Brireria.Bll.OldVersionUpgrade;
 using Brireria.Base.Utils.Helper;
 using Brireria.Core.Device.Model.JTTraffic;
 using Brireria.Base.Utils.Models;
+using Brireria.Core.Program.Convert;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models.Enums;
 using Brireria.Core.Program.Models.JsonModel;
@@ -19,6 +20,7 @@ using Brireria.Core.TaskCenter;
 using Brireria.Tests.Base;
 using Config;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using TerminalStandIn;
 using static Brireria.Tests.Bll.DeviceControlTests;
 
@@ -55,6 +57,10 @@ public class EditorJobTests
         Assert.True(Service.DeletePage(copy, program.Uuid));
         stored = Service.GetPlayListDataByUuid(program.Uuid)!;
         Assert.Equal([(first, 0), (added, 1)], stored.SceneItems.Select(s => (s.Uuid, s.OrderNumber)));
+        // The added page converts for publishing: its page border holds the page's music list.
+        var media = new List<DesUnit>();
+        var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(stored, ProgramSamples.Device(), ref media);
+        Assert.Equal(2, JObject.Parse(plan.Playlists.Single(p => p.FileName == "playlist0.json").Protocol)["sceneItems"]!.Count());
 
         var data = program;
         Assert.True(Service.CopyPlayList(ref data));

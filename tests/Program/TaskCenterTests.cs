@@ -1,5 +1,7 @@
 using Brireria.Core.TaskCenter;
+using Brireria.Core.Program.Models.Enums;
 using Brireria.Tests.Base;
+using Newtonsoft.Json;
 
 namespace Brireria.Tests.Program;
 
@@ -14,7 +16,8 @@ public class TaskCenterTests
         {
             var content = TaskCenterDB.Instance.QueryTaskByGuid(task.TaskId)!.TaskContent;
             onUpdate((CustomTaskStatus.DownLoading, 50, content));
-            onUpdate((CustomTaskStatus.Completed, 100, content));
+            // Ends as the publish executors do: the status tells, the number stays 0.
+            onUpdate((CustomTaskStatus.Completed, 0, content));
         }
     }
 
@@ -35,11 +38,27 @@ public class TaskCenterTests
 
         Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
         Assert.Equal([CustomTaskStatus.DownLoading, CustomTaskStatus.Completed], seen);
-        Assert.Equal(("{\"a\":1}", 100), (task.Message, task.Progress));
+        Assert.Equal(("{\"a\":1}", 100), (task.Message, task.Progress)); // a done task shows a full bar
         Assert.Equal(CustomTaskStatus.Completed, TaskCenterDB.Instance.QueryTaskByGuid(task.TaskId)!.TaskStatus);
         Assert.Equal(40, ITaskExecutor.CalculateOverallProgress(CustomTaskStatus.DownLoading, 50, new() { [CustomTaskStatus.DownLoading] = (30, 50) }));
 
         manager.RemoveTask(task);
         Assert.Null(TaskCenterDB.Instance.QueryTaskByGuid(task.TaskId));
+    }
+
+    [Fact]
+    public void FailedPublishTaskEndsInTheStatusTheEditorTakesForAFailedPublish()
+    {
+        var manager = PublichTaskManager.GetInstance();
+        var program = ProgramSamples.Program("publish-fails", ProgramSamples.Page("TIMES", 1, ProgramSamples.Widget(MediaTypeEnum.PICTURE, 5000)));
+
+        // The executor looks the terminal up in the device list: no terminal has this serial, and in
+        // the tests the list itself (WPF) cannot load, so the task fails either way.
+        var task = manager.AddTask(new CustomTask { TaskType = TaskType.publishCustomProgram, TaskName = program.Name, DeviceSn = "SN-NONE", TaskContent = JsonConvert.SerializeObject(program) });
+
+        Assert.True(SpinWait.SpinUntil(() => task.TaskStatus >= CustomTaskStatus.Complete, TimeSpan.FromSeconds(10)));
+        // The editor shows the error and enables its publish buttons again for this status only.
+        Assert.Equal(CustomTaskStatus.TaskCompletedWithErrors, task.TaskStatus);
+        manager.RemoveTask(task);
     }
 }

@@ -53,10 +53,10 @@ public enum CustomTaskStatus
     DownLoadSuccess = Complete,
     TaskIsSucceed = Complete,
     执行完成 = Complete,
-    TaskCompletedWithErrors,
     Failed,
     Faile = Failed,
     DownLoadFailed = Failed,
     TaskIsFail = Failed,
-    执行失败 = Failed
+    执行失败 = Failed,
+    TaskCompletedWithErrors = Failed
 }

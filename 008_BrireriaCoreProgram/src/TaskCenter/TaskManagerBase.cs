@@ -147,7 +147,8 @@ public abstract class TaskManagerBase
     private void SetStatus(TaskMetadata task, CustomTaskStatus status, int progress, string message)
     {
         task.TaskStatus = status;
-        task.Progress = progress;
+        // Executors end a task with progress 0 and let the status tell; a done task shows a full bar.
+        task.Progress = status == CustomTaskStatus.Complete ? 100 : progress;
         task.Message = message;
         TaskCenterDB.Instance.ModifyTaskStatusByID(task.TaskId, status);
         TaskStatusChanged?.Invoke(this, new TaskStatusChangedEventArgs(task));

@@ -140,8 +140,9 @@ public class RightPropertyControlManager
             "Weather" => new WeatherPropertyControlViewModel(),
             "RealTime" => isJt ? new RealTimeJtPropertyControlViewModel() : new RealTimePropertyControlViewModel(),
             "Timer" => isJt ? new TimerMediaPropertJtViewModel() : new TimerMediaPropertBaseViewModel(),
-            "AnalogClock" => isJt ? new AnalogClockPropertJtViewModel() : null,
-            "Text" => isJt ? new TextJtPropertyControlViewModel() : null,
+            // The analog clock and text panels have one view model each, used for both variants.
+            "AnalogClock" => new AnalogClockPropertJtViewModel(),
+            "Text" => new TextJtPropertyControlViewModel(),
             _ => null
         };
     }

@@ -308,6 +308,8 @@ namespace Brireria.UI.Program.ViewModel
             PartialUpdateView view = new PartialUpdateView();
             if (view.DataContext is PartialUpdateViewModel vm)
             {
+                // The dialog's own publish button sends this program straight to the chosen slot.
+                vm.PlayListModel = PlayListModel;
                 view.ShowDialog();
                 // Only a confirmed dialog publishes. Cancelling or closing it leaves everything
                 // unchanged.

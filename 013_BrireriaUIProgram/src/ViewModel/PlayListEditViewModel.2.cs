@@ -47,7 +47,8 @@ namespace Brireria.UI.Program.ViewModel
             ProgramCheckManager.GetInstance().SetProgramCheckAction(OnProgramCheckDeleteAction);
             MessageCenter.Instance.Subscribe("DeviceReadProgram", OnDeviceReadProgram);
 
-            MessageCenter.Instance.Subscribe("TaskCenter_TaskStatusChanged", OnTaskCenter_TaskStatusChanged);
+            // Statuses change on the publish queue's worker thread; the handler starts a UI timer.
+            MessageCenter.Instance.Subscribe("TaskCenter_TaskStatusChanged", OnTaskCenter_TaskStatusChanged, false, DispatcherPriority.DataBind, MessageDispatchMode.UiThreadAsync);
             MessageCenter.Instance.Subscribe("TaskCenter_TaskGroupProgressChanged", OnTaskCenter_TaskGroupProgressChanged);
             MessageCenter.Instance.Subscribe("TaskCenterRetryMessage", OnTaskCenter_RetryMessageChanged);
             MessageCenter.Instance.Subscribe("AddMediaToScreenMessage", OnAddMediaToScreenAction);

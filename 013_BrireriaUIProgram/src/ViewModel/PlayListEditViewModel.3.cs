@@ -513,9 +513,11 @@ namespace Brireria.UI.Program.ViewModel
 
         private void SetupWidContainerSettingControlViewModel(WidContainerSettingControlViewModel vm)
         {
+            // Selecting a page switches the editor to it (OnPageSelected and the panel's other
+            // page callbacks); the assignments below take over the ones both set.
+            InitializePageSettingCallbacks(vm);
             vm.GetPlayListModelAction = () => PlayListModel;
             vm.GetDeviceModelAction = () => DeviceModel;
-            vm.OnPageChangedAction = HandlePageChanged;
             vm.OnPageAddedAction = HandlePageAdded;
             vm.OnPageDeletedAction = HandlePageDeleted;
             vm.OnPageCopiedAction = HandlePageCopied;
@@ -536,18 +538,6 @@ namespace Brireria.UI.Program.ViewModel
                 SaveData(true);
             };
 
-        }
-
-        private void HandlePageChanged(PageInfo pageInfo)
-        {
-            SelectedSceneListItem.Page.Name = pageInfo.Name;
-            SelectedSceneListItem.Page.BackgroundColor = pageInfo.ColorA;
-            SelectedSceneListItem.Page.BackgroundColorB = pageInfo.ColorB;
-            SelectedSceneListItem.Page.Image = pageInfo.MediumPath;
-            SelectedSceneListItem.Page.BackgroundTransparent = pageInfo.BackgroundTransparent;
-            SelectedSceneListItem.Page.IsEarlyWarningMode = pageInfo.IsEarlyWarningMode;
-            SelectedSceneListItem.Page.AllowPublicPlayer = pageInfo.AllowPublicPlayer;
-            SelectedSceneListItem.Page.AllowAudioStateChangeOnSwitch = pageInfo.AllowAudioStateChangeOnSwitch;
         }
 
         private void HandlePageAdded(Guid copyFromPage, int pageIndex)

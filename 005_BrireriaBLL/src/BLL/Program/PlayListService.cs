@@ -3,6 +3,7 @@ using Brireria.Base.Utils.Models;
 using Brireria.Core.Device.DAL.DBModel;
 using Brireria.Core.Program;
 using Brireria.Core.Program.Model.Data;
+using Brireria.Core.Program.Models.JsonModel;
 using Brireria.Core.Program.ProgramCheck;
 using brireria.Core.Device.Model.Device;
 
@@ -218,6 +219,7 @@ namespace BLL.Program
             var scene = new SceneData { Name = pageName, OrderNumber = order };
             scene.Page.Name = pageName;
             scene.Page.ViewOrder = order;
+            scene.Page.Border = new Border();
             return scene;
         }
 

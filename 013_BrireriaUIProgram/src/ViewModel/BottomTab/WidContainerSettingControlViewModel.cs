@@ -100,11 +100,6 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
         public Func<PlayListData> GetPlayListModelAction { get; set; }
 
         /// <summary>
-        /// 页面改变时的回调函数
-        /// </summary>
-        public Action<PageInfo> OnPageChangedAction { get; set; }
-
-        /// <summary>
         /// 页面添加时的回调函数
         /// </summary>
         public Action<Guid, int> OnPageAddedAction { get; set; }
@@ -190,7 +185,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                     // 只有在非内部设置时才触发回调
                     if (!_isInternalSetting)
                     {
-                        OnPageChangedAction?.Invoke(value);
+                        OnPageSelected?.Invoke(value);
                     }
                 }
             }
@@ -294,7 +289,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
         public void SetSelectedPage(Guid pageUuid)
         {
             // The flag has to be set before SelectedPage is assigned. The finally block clears it
-            // even if a handler throws, so later user selections still raise OnPageChangedAction.
+            // even if a handler throws, so later user selections still raise OnPageSelected.
             _isInternalSetting = true;
             try
             {
@@ -559,7 +554,7 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                 }
 
                 // The host is told about the deletion before the new selection is set. The new
-                // selection then raises OnPageChangedAction as a user change, because
+                // selection then raises OnPageSelected as a user change, because
                 // _isInternalSetting is false.
                 OnPageDeletedAction?.Invoke(pageUuid);
 

@@ -40,6 +40,22 @@ namespace Brireria.UI.Program.Models
             set => SetProperty(ref _serialNumber, value);
         }
 
+        /// <summary>背景色 A / B（渐变时用 B）</summary>
+        public string ColorA { get; set; }
+
+        public string ColorB { get; set; }
+
+        /// <summary>背景图片路径</summary>
+        public string MediumPath { get; set; }
+
+        public bool BackgroundTransparent { get; set; }
+
+        public bool IsEarlyWarningMode { get; set; }
+
+        public bool AllowPublicPlayer { get; set; }
+
+        public bool AllowAudioStateChangeOnSwitch { get; set; }
+
         public bool IsSelected
         {
             get => _isSelected;

@@ -518,6 +518,7 @@ namespace Brireria.UI.Program.ViewModel
             InitializePageSettingCallbacks(vm);
             vm.GetPlayListModelAction = () => PlayListModel;
             vm.GetDeviceModelAction = () => DeviceModel;
+            vm.OnPageChangedAction = HandlePageChanged;
             vm.OnPageAddedAction = HandlePageAdded;
             vm.OnPageDeletedAction = HandlePageDeleted;
             vm.OnPageCopiedAction = HandlePageCopied;
@@ -538,6 +539,18 @@ namespace Brireria.UI.Program.ViewModel
                 SaveData(true);
             };
 
+        }
+
+        private void HandlePageChanged(PageInfo pageInfo)
+        {
+            SelectedSceneListItem.Page.Name = pageInfo.Name;
+            SelectedSceneListItem.Page.BackgroundColor = pageInfo.ColorA;
+            SelectedSceneListItem.Page.BackgroundColorB = pageInfo.ColorB;
+            SelectedSceneListItem.Page.Image = pageInfo.MediumPath;
+            SelectedSceneListItem.Page.BackgroundTransparent = pageInfo.BackgroundTransparent;
+            SelectedSceneListItem.Page.IsEarlyWarningMode = pageInfo.IsEarlyWarningMode;
+            SelectedSceneListItem.Page.AllowPublicPlayer = pageInfo.AllowPublicPlayer;
+            SelectedSceneListItem.Page.AllowAudioStateChangeOnSwitch = pageInfo.AllowAudioStateChangeOnSwitch;
         }
 
         private void HandlePageAdded(Guid copyFromPage, int pageIndex)

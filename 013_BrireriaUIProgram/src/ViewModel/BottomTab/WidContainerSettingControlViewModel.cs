@@ -100,6 +100,11 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
         public Func<PlayListData> GetPlayListModelAction { get; set; }
 
         /// <summary>
+        /// 页面改变时的回调函数
+        /// </summary>
+        public Action<PageInfo> OnPageChangedAction { get; set; }
+
+        /// <summary>
         /// 页面添加时的回调函数
         /// </summary>
         public Action<Guid, int> OnPageAddedAction { get; set; }

@@ -863,17 +863,6 @@ namespace Main
             }
         }
 
-        private void TopMenuItem_Click_1(object sender, RoutedEventArgs e)
-        {
-            // 记录关于我们按钮点击事件
-            TrackingPointManager.Instance.TryTrackSettings(SettingsOperationType.AboutUs, () =>
-            {
-                return TrackingPointBuilder.BuildAboutUsProperties();
-            });
-            AboutWindowNew aboutWindow = new AboutWindowNew();
-            aboutWindow.ShowDialog();
-        }
-
         #region 关闭画布右键菜单
 
         /// <summary>

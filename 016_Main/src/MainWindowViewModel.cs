@@ -46,6 +46,7 @@ using Brireria.Core.Program.Models.JsonModel.DataBase;
 using Brireria.Core.Program.Models.JsonModel.DigitalClockMedia;
 using Brireria.Core.Program.Models.JsonModel.Office;
 using Brireria.Core.Program.Models.JsonModel.RichText;
+using Brireria.Core.Program.Models.JsonModel.RSS;
 using Brireria.Core.Program.Models.JsonModel.Table;
 using Brireria.Core.Program.Models.JsonModel.TimerMedia;
 using Brireria.Core.Program.Models.JsonModel.WeatherMedia;
@@ -857,6 +858,9 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
             case MediaTypeEnum.STREAM_MEDIA:
                 oldDbWidgetData.GetMetadata<SteamMediaData>();
                 break;
+            case MediaTypeEnum.SIMPLE_RSS:
+                oldDbWidgetData.GetMetadata<RssMediaInfo>();
+                break;
             case MediaTypeEnum.TABLE:
                 oldDbWidgetData.GetMetadata<TableInfo>();
                 break;
@@ -1096,12 +1100,12 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         //已经打开了，则隐藏，重新创建
         if (SwitchingProtocol == null || !SwitchingProtocol.IsVisible)
         {
-            SwitchingProtocol = new Brireria.UI.Toolsmenu.View.SwitchingProtocol();
+            SwitchingProtocol = new Brireria.UI.Toolsmenu.View.SwitchingProtocol((oldDeviceTreeItemModel as TreeDeviceItemModel)?.DeviceModel);
         }
         else
         {
             SwitchingProtocol.Hide();
-            SwitchingProtocol = new Brireria.UI.Toolsmenu.View.SwitchingProtocol();
+            SwitchingProtocol = new Brireria.UI.Toolsmenu.View.SwitchingProtocol((oldDeviceTreeItemModel as TreeDeviceItemModel)?.DeviceModel);
         }
 
         SwitchingProtocol.Owner = Application.Current.MainWindow;
@@ -1552,7 +1556,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
     public void OnShowAboutWnd(object obj)
     {
         TrackingPointManager.Instance.TryTrackSettings(SettingsOperationType.AboutUs, () => TrackingPointBuilder.BuildAboutUsProperties());
-        var wnd = new Window();
+        var wnd = new AboutWindowNew();
         wnd.Owner = Application.Current.MainWindow;
         wnd.ShowDialog();
     }
@@ -1972,6 +1976,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                     // because StaysOpen is false.
                     var userPopup = new CloudLoginPopView
                     {
+                        DataContext = this,
                         PlacementTarget = uiElement,
                         Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom,
                         IsOpen = true,

@@ -76,6 +76,38 @@ public class QuickConfigJobTests
         Assert.Equal(30f, await ReadBrightness());
     }
 
+    [Fact]
+    public async Task ImportToOneTerminal_AFailedItemCarriesItsKey_SoThePageReportsTheFailure()
+    {
+        using var terminal = new TerminalServer().Start();
+        var (device, backup) = await ExportAtBrightness30();
+        // A backup that lost the item's file.
+        string fileName;
+        using (var workspace = await QuickConfigImportWorkspace.OpenAsync(backup))
+            fileName = workspace.Metadata.FileMappings["screenState"];
+        using (var zip = System.IO.Compression.ZipFile.Open(backup, System.IO.Compression.ZipArchiveMode.Update))
+            zip.GetEntry(fileName)!.Delete();
+
+        // QuickConfigViewModel finds failures by JsonKey (BuildFailureDetailViewModels).
+        var failed = (await QuickConfigService.Instance.ImportAllAsync(device, backup, ["screenState"])).Single();
+
+        Assert.False(failed.IsSuccess);
+        Assert.Equal("screenState", failed.JsonKey);
+    }
+
+    [Fact]
+    public async Task BatchFileStep_ListsTheItemsWithNoTerminalToFilterBy()
+    {
+        using var terminal = new TerminalServer().Start();
+        var (device, backup) = await ExportAtBrightness30(backupCapable: true);
+
+        // BatchQuickConfigViewModel's file step: handlers from a reference terminal, items for none.
+        QuickConfigService.Instance.EnsureHandlersRegistered(device);
+        var items = await QuickConfigService.Instance.PrepareImportItemsAsync(backup, null, null, CancellationToken.None, applyDeviceCapabilityFilter: false);
+
+        Assert.Contains(items, i => i.JsonKey == "screenState");
+    }
+
     /// <summary>Reports on the caller's thread, unlike Progress&lt;T&gt;.</summary>
     private sealed class SyncProgress<T>(Action<T> report) : IProgress<T>
     {

@@ -18,10 +18,5 @@ namespace Brireria.UI.Common.View
             }
             this.DataContext = new GeneralNumberPromptBoxViewModel();
         }
-
-        private void BtnClose_Click(object sender, RoutedEventArgs e)
-        {
-            this.Close();
-        }
     }
 } 

@@ -16,11 +16,6 @@ namespace Brireria.UI.Common.View
             this.DataContext = new GeneralPromptBoxViewModel(null);
         }
 
-        private void BtnClose_Click(object sender, RoutedEventArgs e)
-        {
-            this.Close();
-        }
-
         /// <summary>
         /// Only the transparent backdrop border closes the window, because the white panel sits
         /// above it.

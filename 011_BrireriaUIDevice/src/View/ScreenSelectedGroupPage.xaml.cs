@@ -74,12 +74,12 @@ namespace Brireria.UI.Device.View
         //失去焦点
         private void Numer_LostFocus(object sender, RoutedEventArgs e)
         {
-            (DataContext as SelectedGroupPageViewModel)!.SetDeviceListBrightnessValue(null);
+            (DataContext as SelectedGroupPageViewModel)!.BrightnessValueChangeCommand.Execute(null);
         }
         // 鼠标抬起
         private void Slider_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            (DataContext as SelectedGroupPageViewModel)!.SetDeviceListBrightnessValue(null);
+            (DataContext as SelectedGroupPageViewModel)!.BrightnessValueChangeCommand.Execute(null);
         }
         #endregion
         #region 拖拽设置音量滑动条
@@ -96,12 +96,12 @@ namespace Brireria.UI.Device.View
         //失去焦点
         private void Numer_VolumeLostFocus(object sender, RoutedEventArgs e)
         {
-            (DataContext as SelectedGroupPageViewModel)!.SetDeviceListVolumeValue(null);
+            (DataContext as SelectedGroupPageViewModel)!.VolumeValueChangeCommand.Execute(null);
         }
         // 鼠标抬起
         private void Slider_VolumePreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            (DataContext as SelectedGroupPageViewModel)!.SetDeviceListVolumeValue(null);
+            (DataContext as SelectedGroupPageViewModel)!.VolumeValueChangeCommand.Execute(null);
         }
         #endregion
         private void Image_ImageFailed(object sender, ExceptionRoutedEventArgs e)

@@ -78,8 +78,7 @@ namespace Brireria.UI.Device.View
         }
 
         /// <summary>
-        /// Unlike the mask-click path, this runs the view model's close callback before closing the
-        /// window.
+        /// This runs the view model's close callback before closing the window.
         /// </summary>
         private void Common_CloseAction()
         {
@@ -279,15 +278,11 @@ namespace Brireria.UI.Device.View
         }
 
         /// <summary>
-        /// Clicking the mask closes the window without the close callback, so no search is started.
+        /// Clicking the mask closes the window like the close button, so the list's search starts again.
         /// </summary>
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var snapshotBeforeClose = GetVisibleWindowSnapshot();
-            NLogHelper.LogDebug(
-                LogModuleType.UI,
-                $"[UI DIALOG] MaskClose start: {nameof(SearchDeviceByIp)} path=Grid_MouseDown skipCloseCallback=true visible=[{snapshotBeforeClose}]");
-            Close();
+            Common_CloseAction();
         }
 
         /// <summary>

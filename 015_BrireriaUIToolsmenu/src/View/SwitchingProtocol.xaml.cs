@@ -1,4 +1,10 @@
 using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper;
+using Brireria.Core.Device.Control.JTTraffic;
+using brireria.Core.Device;
+using brireria.Core.Device.Model.Device;
+using Brireria.UI.Common.Enum;
+using Brireria.UI.Common.View;
 using Brireria.UI.Toolsmenu.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,11 +18,30 @@ namespace Brireria.UI.Toolsmenu.View
     public partial class SwitchingProtocol
     {
         private SysLogSettingViewModel currentViewModel;
+        private readonly IJTRepository jtRepository;
 
-        public SwitchingProtocol()
+        public SwitchingProtocol(DeviceModel deviceModel = null)
         {
             InitializeComponent();
             currentViewModel = DataContext as SysLogSettingViewModel;
+            jtRepository = new DeviceControlRepositories(deviceModel).JTRepository;
+            // The protocol is a raw number (one byte on the wire); the window opens on the terminal's current one.
+            jtRepository?.GetSwitchingProtocol(result =>
+            {
+                if (result.IsSuccess && result.Data != null)
+                {
+                    Dispatcher.Invoke(() => Level.Value = result.Data.Protocol);
+                }
+            });
+        }
+
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
+        {
+            var switchingProtocol = new global::Brireria.Core.Device.Model.JTTraffic.SwitchingProtocol { Protocol = Level.Value };
+            jtRepository?.SetSwitchingProtocol(switchingProtocol, result =>
+            {
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(result.IsSuccess ? "Debug_SetSuccessTip" : "Debug_SetFailedTip"), result.IsSuccess ? ResultType.Success : ResultType.Error);
+            });
         }
 
         private void CloseWindow(object sender, RoutedEventArgs e)

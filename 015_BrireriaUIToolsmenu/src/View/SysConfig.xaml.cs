@@ -1,4 +1,7 @@
 using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper;
+using Brireria.UI.Common.Enum;
+using Brireria.UI.Common.View;
 using Brireria.UI.Common.Component.Controls;
 using Brireria.UI.Toolsmenu.ViewModel;
 using System.Windows;
@@ -15,6 +18,17 @@ namespace Brireria.UI.Toolsmenu.View
         {
             InitializeComponent();
             currentViewModel = DataContext as SysLogSettingViewModel;
+            // Enabled once the terminal's config (or the user) ticks a mode.
+            ConfirmButton.IsEnabled = false;
+            currentViewModel.Load();
+        }
+
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
+        {
+            currentViewModel.Confirm(isSuccess =>
+            {
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(isSuccess ? "Debug_SetSuccessTip" : "Debug_SetFailedTip"), isSuccess ? ResultType.Success : ResultType.Error);
+            });
         }
 
         private void CloseWindow(object sender, RoutedEventArgs e)
@@ -31,7 +45,7 @@ namespace Brireria.UI.Toolsmenu.View
         }
 
         /// <summary>
-        /// Confirm stays enabled while either the Android or the Kernal option is set. The view
+        /// Confirm stays enabled while the Android option (or the Kernal one, not offered) is set. The view
         /// model is used without a null check, so it must come from the XAML DataContext.
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)

@@ -16,10 +16,13 @@ namespace Brireria.UI.Cloud.Login.Views
             LogoutButton.Content = ResourceDictionaryManager.GetResource("Cloud_Logout");
         }
 
+        /// <summary>
+        /// The logout itself is the main window's UserLogoutCommand (the popup's DataContext), which
+        /// also clears the toolbar's login state.
+        /// </summary>
         private void LogoutButton_Click(object sender, RoutedEventArgs e)
         {
             IsOpen = false;
-            CloudLoginManager.Instance.Logout();
         }
     }
 }

@@ -323,14 +323,15 @@ namespace Brireria.Bll.Device.Maintenance
         }
 
         /// <summary>
-        /// Starts one device. When the number of transferring devices has reached the cap, it
-        /// returns without changing anything, so the device stays Waiting and is picked up later by
-        /// GetWaitingStartUpgradeDevice when a slot frees.
+        /// Starts one device. When the number of transferring devices has reached the cap, the
+        /// device is set Waiting (the page marks it Upgrading before the call) and is picked up later
+        /// by GetWaitingStartUpgradeDevice when a slot frees.
         /// </summary>
         public void UpgradeSingle(UpgradeDeviceModel upgradeDevice)
         {
             if (UpgradingCout >= MAX_UPGRADE_COUNT)
             {
+                upgradeDevice.UpgradeState = UpgradeState.Waiting;
                 return;
             }
 

@@ -687,10 +687,9 @@ namespace Brireria.Bll.Device.QuickConfig
                         NLogHelper.LogInfo($"QuickConfig Import start. jsonKey={jsonKey}, filePath={filePath}, tempDir={tempDir}, deviceSn={device?.Sn}, deviceModel={device?.ProductName}", "ImportAllAsync");
                         if (!_handlers.TryGetValue(jsonKey, out IConfigHandler handler))
                         {
-                            // These early failures carry no JsonKey, so callers can only match
-                            // results to keys by position among supported keys.
                             results.Add(new ImportResult
                             {
+                                JsonKey = jsonKey,
                                 IsSuccess = false,
                                 ErrorMessage = ResourceDictionaryManager.GetResource("QuickConfig_ErrNoHandler")
                             });
@@ -702,6 +701,7 @@ namespace Brireria.Bll.Device.QuickConfig
                         {
                             results.Add(new ImportResult
                             {
+                                JsonKey = jsonKey,
                                 IsSuccess = false,
                                 ErrorMessage = ResourceDictionaryManager.GetResource("QuickConfig_ErrNoConfigItem")
                             });
@@ -713,6 +713,7 @@ namespace Brireria.Bll.Device.QuickConfig
                         {
                             results.Add(new ImportResult
                             {
+                                JsonKey = jsonKey,
                                 IsSuccess = false,
                                 ErrorMessage = ResourceDictionaryManager.GetResource("QuickConfig_ErrFileNotFound")
                             });
@@ -728,6 +729,7 @@ namespace Brireria.Bll.Device.QuickConfig
                         {
                             results.Add(new ImportResult
                             {
+                                JsonKey = jsonKey,
                                 IsSuccess = false,
                                 ErrorMessage = ResourceDictionaryManager.GetResource("QuickConfig_ErrNoConfigType")
                             });
@@ -739,6 +741,7 @@ namespace Brireria.Bll.Device.QuickConfig
                         {
                             results.Add(new ImportResult
                             {
+                                JsonKey = jsonKey,
                                 IsSuccess = false,
                                 ErrorMessage = ResourceDictionaryManager.GetResource("QuickConfig_ErrDeserializeFailed")
                             });
@@ -748,6 +751,8 @@ namespace Brireria.Bll.Device.QuickConfig
 
                         // 调用处理器的导入方法
                         var importResult = await handler.ImportAsync(device, tempDir, configItem, cancellationToken);
+                        // Stamped with its key, as the batch path does, so the caller can tell which item failed.
+                        importResult.JsonKey = jsonKey;
                         results.Add(importResult);
                         NLogHelper.LogInfo($"QuickConfig Import done. jsonKey={jsonKey}, IsSuccess={importResult.IsSuccess}, ErrorMessage={importResult.ErrorMessage}", "ImportAllAsync");
 
@@ -763,6 +768,7 @@ namespace Brireria.Bll.Device.QuickConfig
                         NLogHelper.LogError($"导入配置项 {jsonKey} 失败: {ex.Message}", ex);
                         var failedResult = new ImportResult
                         {
+                            JsonKey = jsonKey,
                             IsSuccess = false,
                             ErrorMessage = ex.Message
                         };

@@ -811,11 +811,15 @@ namespace Brireria.Core.Device.Control.JTTraffic
         /// <param name="serverPort">服务器端口</param>
         /// <param name="onResult">回调函数</param>
         public void SendStartLogSocketCommand(string serverIp, int serverPort, Action<ResultData<bool>>? onResult = null)
+            // The direct attempt waits for the terminal's answer, so it runs off the caller's thread.
+            => Task.Run(() => SendStartLogSocket(serverIp, serverPort, onResult));
+
+        private void SendStartLogSocket(string serverIp, int serverPort, Action<ResultData<bool>>? onResult)
         {
             try
             {
                 // 优先使用直接 UDP 通信（不经过网关）
-                if (JtUdpProtocolUtils.SendStartLogSocketCommandDirectUdp(DeviceModel.IpAddress, serverIp, serverPort))
+                if (JtUdpProtocolUtils.SendStartLogSocketCommandDirectUdp(DeviceModel.IpAddress, DeviceModel.TrafficPort, serverIp, serverPort))
                 {
                     onResult?.Invoke(ResultData<bool>.Success(true));
                     return;
@@ -877,11 +881,14 @@ namespace Brireria.Core.Device.Control.JTTraffic
         /// </summary>
         /// <param name="onResult">回调函数</param>
         public void SendStopLogSocketCommand(Action<ResultData<bool>>? onResult = null)
+            => Task.Run(() => SendStopLogSocket(onResult));
+
+        private void SendStopLogSocket(Action<ResultData<bool>>? onResult)
         {
             try
             {
                 // 优先使用直接 UDP 通信（不经过网关）
-                if (JtUdpProtocolUtils.SendStopLogSocketCommandDirectUdp(DeviceModel.IpAddress))
+                if (JtUdpProtocolUtils.SendStopLogSocketCommandDirectUdp(DeviceModel.IpAddress, DeviceModel.TrafficPort))
                 {
                     onResult?.Invoke(ResultData<bool>.Success(true));
                     return;

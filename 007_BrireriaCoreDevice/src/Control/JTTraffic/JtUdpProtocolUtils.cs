@@ -10,35 +10,38 @@ namespace Brireria.Core.Device.Control.JTTraffic
     internal static class JtUdpProtocolUtils
     {
         /// <summary>
-        /// 终端交通协议 UDP 端口（DeviceModel.TrafficPort 的默认值）
+        /// 等终端应答的时长；没有应答即视为直连不可用，由调用方回退到网关
         /// </summary>
-        private const int TrafficPort = 5000;
+        private const int ReplyTimeoutMs = 2000;
 
         private const byte DIAGNOSTICS_OPEN = 34;
         private const byte DIAGNOSTICS_CLOSE = 35;
 
         /// <summary>
-        /// 让终端把日志发往 serverIp:serverPort；地址无效或发送失败时为 false
+        /// 让终端把日志发往 serverIp:serverPort；地址无效、发送失败或终端没有应答时为 false
         /// </summary>
-        public static bool SendStartLogSocketCommandDirectUdp(string deviceIp, string serverIp, int serverPort)
+        public static bool SendStartLogSocketCommandDirectUdp(string deviceIp, int trafficPort, string serverIp, int serverPort)
         {
             if (!IPAddress.TryParse(serverIp, out var server) || server.AddressFamily != AddressFamily.InterNetwork)
             {
                 return false;
             }
             byte[] ip = server.GetAddressBytes();
-            return Send(deviceIp, [DIAGNOSTICS_OPEN, ip[0], ip[1], ip[2], ip[3], (byte)(serverPort & 0xFF), (byte)((serverPort >> 8) & 0xFF)]);
+            return Send(deviceIp, trafficPort, [DIAGNOSTICS_OPEN, ip[0], ip[1], ip[2], ip[3], (byte)(serverPort & 0xFF), (byte)((serverPort >> 8) & 0xFF)]);
         }
 
         /// <summary>
-        /// 让终端停止发送日志
+        /// 让终端停止发送日志；终端没有应答时为 false
         /// </summary>
-        public static bool SendStopLogSocketCommandDirectUdp(string deviceIp)
+        public static bool SendStopLogSocketCommandDirectUdp(string deviceIp, int trafficPort)
         {
-            return Send(deviceIp, [DIAGNOSTICS_CLOSE]);
+            return Send(deviceIp, trafficPort, [DIAGNOSTICS_CLOSE]);
         }
 
-        private static bool Send(string deviceIp, byte[] data)
+        /// <summary>
+        /// True only when the terminal answers: a datagram that left is not yet an accepted command.
+        /// </summary>
+        private static bool Send(string deviceIp, int trafficPort, byte[] data)
         {
             if (!IPAddress.TryParse(deviceIp, out var device))
             {
@@ -47,7 +50,11 @@ namespace Brireria.Core.Device.Control.JTTraffic
             try
             {
                 using var udpClient = new UdpClient(device.AddressFamily);
-                return udpClient.Send(data, data.Length, new IPEndPoint(device, TrafficPort)) == data.Length;
+                udpClient.Client.ReceiveTimeout = ReplyTimeoutMs;
+                udpClient.Connect(device, trafficPort);
+                udpClient.Send(data, data.Length);
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                return udpClient.Receive(ref from).Length > 0;
             }
             catch (SocketException ex)
             {

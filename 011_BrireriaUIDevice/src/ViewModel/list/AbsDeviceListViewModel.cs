@@ -433,6 +433,11 @@ namespace Brireria.UI.Device.ViewModel.List
                 }
                 else
                 {
+                    // 右键的设备即选中的设备：菜单的登录、调试等按选中的设备执行
+                    if (!ReferenceEquals(SelectedTreeItemModel, device))
+                    {
+                        OnItemSelected(device);
+                    }
                     CreateDeviceContextMenu(device);
                 }
             }

@@ -396,11 +396,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
 
                 var progress = new Progress<ConfigProgressInfo>(_ => { });
 
+                // No single terminal at this step, so the items are not filtered by one terminal's capabilities.
                 var items = await _quickConfigService.PrepareImportItemsAsync(
                     filePath,
                     null,
                     progress,
-                    CancellationToken.None).ConfigureAwait(true);
+                    CancellationToken.None,
+                    applyDeviceCapabilityFilter: false).ConfigureAwait(true);
 
                 // A null or empty item list keeps the previous file and items. The view stays on
                 // the file page.

@@ -46,7 +46,10 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
 
         private void OnProgramRowCheckCommand(object obj)
         {
-
+            if (obj is PlayListData program)
+            {
+                SelectDeviceProgram = program;
+            }
         }
 
         #region DeviceProgram

@@ -1013,6 +1013,8 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
             else
             {
                 NLogHelper.LogWarn($"StartLogSocket命令发送失败: {result.Message}");
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("RealTimeLog_ServiceStartFail", null),
+                    ResultType.Warning);
             }
         });
     }

@@ -16,10 +16,11 @@ namespace Brireria.Tests.Toolsmenu;
 [Collection("Terminal")]
 public class ToolsmenuJobTests
 {
-    // The JT repository calls that the Encryption window (SetEncryption) and the PublicSDK window
-    // (GetPublicSDK, SetPublicSDK) make from their code-behind; the windows are WPF and are not run here.
+    // The JT repository calls that the Encryption window (SetEncryption), the PublicSDK window
+    // (GetPublicSDK, SetPublicSDK) and the SwitchingProtocol window (GetSwitchingProtocol,
+    // SetSwitchingProtocol) make from their code-behind; the windows are WPF and are not run here.
     [Fact]
-    public async Task JtRepository_EncryptionAndPublicSdkReachTheTerminal_AndAWrongOldKeyIsRefused()
+    public async Task JtRepository_EncryptionPublicSdkAndProtocolReachTheTerminal_AndAWrongOldKeyIsRefused()
     {
         using var terminal = new TerminalServer().Start();
         var jt = new DeviceControlRepositories(await LoggedInDevice()).JTRepository!;
@@ -34,6 +35,9 @@ public class ToolsmenuJobTests
         Assert.True((await Call<PublicSdk>(cb => jt.SetPublicSDK(sdk, cb))).IsSuccess);
         var readSdk = (await Call<PublicSdk>(jt.GetPublicSDK)).Data;
         Assert.Equal((2, "127.0.0.1", 9000), (readSdk.IsClient, readSdk.IP, readSdk.Port));
+
+        Assert.True((await Call<SwitchingProtocol>(cb => jt.SetSwitchingProtocol(new SwitchingProtocol { Protocol = 3 }, cb))).IsSuccess);
+        Assert.Equal(3, (await Call<SwitchingProtocol>(jt.GetSwitchingProtocol)).Data.Protocol);
     }
 
     [Fact]

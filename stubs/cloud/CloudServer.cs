@@ -1,6 +1,6 @@
 // Stands in for the cloud services the program calls (node lists, sign-in, user info, points,
-// AI agent, desktop/terminal upgrade check, product model config, bind-server REST, tracking
-// upload); the real servers are not rebuilt. Plain HTTP on 127.0.0.1, answers from its own data file (cloud-data.json) and
+// AI agent, desktop/terminal upgrade check and package download, product model config, bind-server
+// REST, tracking upload); the real servers are not rebuilt. Plain HTTP on 127.0.0.1, answers from its own data file (cloud-data.json) and
 // keeps what it receives so a test can read it back.
 using System.IO.Compression;
 using System.Net;
@@ -23,7 +23,7 @@ namespace CloudStandIn
         private const string ApiPrefix = "v1/web-backend-service/";
         private const string AiCreateAuth = "aigc_generateImage";
         private const string NoPermissionCode = "1001005";
-        private const int RestOk = 10000, RestPwdFail = 10001, RestTokenFail = 10202, RestPlayerNameExist = 10210;
+        private const int RestOk = 10000, RestPwdFail = 10001, RestHostFail = 10003, RestTokenFail = 10202, RestPlayerNameExist = 10210;
 
         private readonly string _dataPath;
         private readonly object _sync = new();
@@ -53,6 +53,7 @@ namespace CloudStandIn
             Port = port > 0 ? port : FreePort();
             var text = File.ReadAllText(_dataPath).Replace("{base}", BaseUrl).Replace("{host}", $"127.0.0.1:{Port}");
             _data = JsonNode.Parse(text)!.AsObject();
+            DescribePackages(_data);
             _listener = new HttpListener();
             _listener.Prefixes.Add(BaseUrl + "/");
             _listener.Start();
@@ -97,6 +98,18 @@ namespace CloudStandIn
             var q = rawUrl.IndexOf('?');
             var path = q < 0 ? rawUrl : rawUrl[..q];
             var query = ParseQuery(q < 0 ? "" : rawUrl[(q + 1)..]);
+
+            if (path.StartsWith("/packages/"))
+            {
+                Record(request.HttpMethod, path, body);
+                var package = PackageBytes(Uri.UnescapeDataString(path["/packages/".Length..]));
+                context.Response.StatusCode = package == null ? 404 : 200;
+                context.Response.ContentType = "application/octet-stream";
+                context.Response.ContentLength64 = package?.Length ?? 0;
+                context.Response.OutputStream.Write(package ?? []);
+                context.Response.Close();
+                return;
+            }
 
             int status;
             JsonNode reply;
@@ -163,11 +176,43 @@ namespace CloudStandIn
             }
             if (path.EndsWith("/api/service/nodes")) { return (200, CareNodes(body)); }
             if (path == "/sa") { return Tracking(body); }
-            if (path.StartsWith("/Rest/", StringComparison.OrdinalIgnoreCase)) { return (200, Rest(path, query, body, token)); }
+            if (path.StartsWith("/Rest/", StringComparison.OrdinalIgnoreCase)) { return Rest(path, query, body, token); }
             return (404, Fail(404, "404", "unknown path " + path));
         }
 
         private JsonNode Data(string name) => _data[name]?.DeepClone() ?? new JsonObject();
+
+        /// <summary>The bytes of a package the data file holds under "packageFiles" (its text, UTF-8); null when it holds none.</summary>
+        private byte[]? PackageBytes(string name) =>
+            _data["packageFiles"]?[name] is JsonValue content ? Encoding.UTF8.GetBytes(content.GetValue<string>()) : null;
+
+        /// <summary>
+        /// Each release or package whose url names one of the package files gets that file's MD5 (as "md5",
+        /// or "checksum.md5" where the entry has a checksum) and, where its size is a number, its size in
+        /// bytes, so a download checks out. A size written as text (the desktop release's, in KB) stays.
+        /// </summary>
+        private void DescribePackages(JsonNode? node)
+        {
+            if (node is JsonArray items)
+            {
+                foreach (var item in items) { DescribePackages(item); }
+                return;
+            }
+            if (node is not JsonObject entry) { return; }
+            var url = entry["url"] is JsonValue u ? u.ToString() : "";
+            var bytes = url.Contains("/packages/") ? PackageBytes(url[(url.LastIndexOf('/') + 1)..]) : null;
+            if (bytes != null)
+            {
+                var md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(bytes));
+                if (entry["size"]?.GetValueKind() != System.Text.Json.JsonValueKind.String) { entry["size"] = bytes.Length; }
+                if (entry["checksum"] is JsonObject checksum) { checksum["md5"] = md5; }
+                else { entry["md5"] = md5; }
+            }
+            foreach (var (key, child) in entry.ToList())
+            {
+                if (key != "packageFiles") { DescribePackages(child); }
+            }
+        }
 
         private JsonNode CareNodes(string body)
         {
@@ -200,35 +245,44 @@ namespace CloudStandIn
             return (200, new JsonObject { ["code"] = 0 });
         }
 
-        /// <summary>Bind-server REST: host check, player token, player name check, identifiers.</summary>
-        private JsonNode Rest(string path, Dictionary<string, string> query, string body, string? token)
+        /// <summary>
+        /// Bind-server REST: host check (OK when a server node names this stand-in as its bind host),
+        /// player token (/Rest/players), player name check, identifiers; any other path is 404.
+        /// </summary>
+        private (int, JsonNode) Rest(string path, Dictionary<string, string> query, string body, string? token)
         {
             var name = path["/Rest/".Length..].Trim('/').ToLowerInvariant();
             var json = ParseJson(body);
-            if (name == "host") { return RestStatus(RestOk); }
+            if (name == "host")
+            {
+                var bindHosts = (_data["serverNodes"] as JsonObject ?? new JsonObject())
+                    .SelectMany(lang => lang.Value as JsonArray ?? new JsonArray()).Select(n => n?["bind_host"]?.ToString());
+                return (200, RestStatus(bindHosts.Contains(BaseUrl) ? RestOk : RestHostFail));
+            }
             if (name == "playerexist" || name == "playeridentifier")
             {
                 var account = Account(token);
-                if (account == null) { return RestStatus(RestTokenFail); }
+                if (account == null) { return (200, RestStatus(RestTokenFail)); }
                 if (name == "playerexist")
                 {
                     var playerName = query.GetValueOrDefault("playerName") ?? json?["playerName"]?.GetValue<string>() ?? "";
                     var exists = account["players"]?.AsArray().Any(p => p?.GetValue<string>() == playerName) == true;
-                    return RestStatus(exists ? RestPlayerNameExist : RestOk);
+                    return (200, RestStatus(exists ? RestPlayerNameExist : RestOk));
                 }
                 var number = json?["number"]?.GetValue<int>() ?? 1;
                 var ids = new JsonArray(Enumerable.Range(0, number).Select(_ => (JsonNode?)Guid.NewGuid().ToString("N")).ToArray());
                 var reply = RestStatus(RestOk);
                 reply["data"] = new JsonObject { ["identifierList"] = ids };
-                return reply;
+                return (200, reply);
             }
+            if (name != "players") { return (404, Fail(404, "404", "unknown path " + path)); }
 
             // The player-token request: {"username","password","playerType"}.
             var signedIn = SignInAccount(json?["username"]?.GetValue<string>(), json?["password"]?.GetValue<string>());
-            if (signedIn == null) { return RestStatus(RestPwdFail); }
+            if (signedIn == null) { return (200, RestStatus(RestPwdFail)); }
             var tokenReply = RestStatus(RestOk);
             tokenReply["data"] = new JsonObject { ["token"] = IssueToken(signedIn), ["playerList"] = new JsonArray() };
-            return tokenReply;
+            return (200, tokenReply);
         }
 
         private static JsonObject RestStatus(int status) => new() { ["status"] = new JsonArray(status) };
@@ -343,8 +397,9 @@ namespace CloudStandIn
 
         private static int CompareVersions(string a, string b)
         {
-            static long[] Parts(string v) => v.TrimStart('v', 'V').Split('.', '-', '_')
-                .Select(p => long.TryParse(p, out var n) ? n : 0).ToArray();
+            // The numbers in the text: "V9.0.0" gives 9, 0, 0 and the firmware form "V090000CN0001" gives 90000, 1.
+            static long[] Parts(string v) => System.Text.RegularExpressions.Regex.Matches(v, @"\d+")
+                .Select(m => long.Parse(m.Value)).ToArray();
             var x = Parts(a);
             var y = Parts(b);
             for (var i = 0; i < Math.Max(x.Length, y.Length); i++)

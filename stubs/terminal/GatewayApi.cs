@@ -55,11 +55,31 @@ internal sealed class GatewayApi(TerminalServer server)
         {
             case V1 + "/login/account/modify": return ChangePassword(req);
             case V1 + "/version": return Reply(VersionInfo());
-            case V1 + "/support/function/config": return Reply(SupportedFunctions());
+            case V1 + "/support/function/config": return Reply(new JsonObject { ["version"] = "1", ["config_info"] = S.Capabilities.DeepClone() });
             case V1 + "/screen/name/address": return Reply(ScreenUserInfo());
             case V1 + "/version/userinfo/modify": return ModifyScreenUserInfo(req);
             case V1 + "/execute/reboot": return Reboot(req);
             case V1 + "/time": return Time(req);
+            case V1 + "/time/ntp/service" when req.Method != "GET":
+                // The NTP service switch is kept and answered as the int the program reads: 1 on, 0 off.
+                var ntp = Value(req);
+                S.SetSetting(path, ntp);
+                S.AddLog("ntp service " + (Bool(ntp, "enable") ? "on" : "off"));
+                return Reply(Bool(ntp, "enable") ? 1 : 0);
+            case V1 + "/calrano/bind" when req.Method != "GET": return BindCloud(req);
+            case V1 + "/network/wifi/list": return Reply(WifiList());
+            case V1 + "/network/wifi/connect":
+            case V1 + "/network/wifi/disconnect":
+            case V1 + "/network/wifi/forget": return WifiConnect(path, Str(Value(req), "ssid"));
+            case V1 + "/monitor/ledport/state":
+            case V1 + "/monitor/ledport/state/get": return Reply(LedPorts());
+            case V1 + "/tools/software/installed": return Reply(new JsonObject { ["appInfos"] = new JsonArray([.. S.InstalledApps]) });
+            case V1 + "/tools/software/running": return Reply(new JsonObject { ["appInfos"] = new JsonArray([.. S.RunningApps]) });
+            case V1 + "/tools/software/run":
+            case V1 + "/tools/software/stop":
+            case V1 + "/tools/software/uninstall":
+                string package = Str(Value(req), "packageName");
+                return S.ControlApp(package, path[(path.LastIndexOf('/') + 1)..]) ? Reply(null) : Fail(NotFound, "no such app: " + package);
             case V1 + "/play/control": return PlayControl(req);
             case V1 + "/play/program/playing":
             case V1 + "/play/program/playing/get": return Reply(PlayingInfo());
@@ -110,8 +130,8 @@ internal sealed class GatewayApi(TerminalServer server)
             case V1 + "/jt/traffic/udp": // traffic-sign commands: {"trafficData": base64 bytes}, first byte the opcode
                 return Reply(new JsonObject { ["trafficData"] = Convert.ToBase64String(Traffic(Convert.FromBase64String(Str(Value(req), "trafficData")))) });
             case V1 + "/jt/partial": return PartialUpdate(Value(req));
-            case V1 + "/monitor/history/record":
-            case V1 + "/monitor/history/alter": return Reply(LogRecords(req));
+            case V1 + "/monitor/history/record": return Reply(LogRecords(req, S.OperationRecords, "timeSortOrder"));
+            case V1 + "/monitor/history/alter": return Reply(LogRecords(req, S.AlarmRecords, "alterTimeSort"));
             case "/terminal/emergency/v1/ssh/service/status": return Setting(req, V1 + "/ssh/service/status");
             default:
                 if (path.StartsWith("/terminal/", StringComparison.Ordinal) || path.StartsWith("/api/", StringComparison.Ordinal))
@@ -241,9 +261,22 @@ internal sealed class GatewayApi(TerminalServer server)
         if (refused != null) return Fail(BadRequest, refused);
         S.SetSetting(key, value);
         S.AddLog($"set {key} = {value?.ToJsonString()}");
+        if (Recorded.TryGetValue(key, out var r))
+            S.AddOperationRecord(r.Type, 10, r.Detail, 3000, r.Slot == null ? null : new JsonObject { [r.Slot] = Member(value, r.Member!)?.DeepClone() });
         AfterSetting(key, value);
         return Reply(value);
     }
+
+    /// <summary>Settings whose write goes into the operation log: run-record type and detail, and the value slot it fills from which member.</summary>
+    private static readonly Dictionary<string, (int Type, int Detail, string? Slot, string? Member)> Recorded = new()
+    {
+        [V1 + "/brightness"] = (103, 4003, "Brightness", "ratio"),
+        [V1 + "/color-temperature"] = (103, 4004, "ColorTemp", "colorTemperature"),
+        [V1 + "/screen/power/display/control"] = (103, 4000, "ScreenState", "state"),
+        [V1 + "/video/source"] = (102, 3000, "Source", "source"),
+        [V1 + "/care/bind"] = (108, 9001, null, null),
+        [V1 + "/screen/config"] = (110, 11000, null, null),
+    };
 
     /// <summary>Ranges the terminal enforces on the values it keeps.</summary>
     private string? Validate(string key, JsonNode? value)
@@ -273,9 +306,6 @@ internal sealed class GatewayApi(TerminalServer server)
         {
             case V1 + "/care/bind":
                 server.Push("bind_care_status_result", value);
-                break;
-            case V1 + "/calrano/bind":
-                server.Push("bind_calrano_status_result", value);
                 break;
             case V1 + "/video/source":
                 // The source switched to becomes the current one in the source list.
@@ -323,9 +353,9 @@ internal sealed class GatewayApi(TerminalServer server)
     private HttpResponse ChangePassword(HttpRequest req)
     {
         var body = Value(req);
-        return S.ChangePassword(Str(body, "username"), Str(body, "password"), Str(body, "newPassword"))
-            ? Reply(null)
-            : Fail(LoginFailed, "wrong user name or password");
+        bool changed = S.ChangePassword(Str(body, "username"), Str(body, "password"), Str(body, "newPassword"));
+        S.AddOperationRecord(100, 10, 1001, 3000, done: changed);
+        return changed ? Reply(null) : Fail(LoginFailed, "wrong user name or password");
     }
 
     private JsonObject VersionInfo() => new()
@@ -334,8 +364,8 @@ internal sealed class GatewayApi(TerminalServer server)
         ["productName"] = S.ProductName,
         ["aliasName"] = S.AliasName,
         ["model"] = S.SystemVersion,
-        ["mainVersion"] = S.SystemVersion,
-        ["osVersion"] = S.SystemVersion.TrimStart('V'),
+        ["mainVersion"] = MainVersion(S.SystemVersion),
+        ["osVersion"] = MainVersion(S.SystemVersion),
         ["fpga"] = "1.0.0",
         ["mac"] = S.Mac,
         ["platform"] = S.Platform,
@@ -344,19 +374,17 @@ internal sealed class GatewayApi(TerminalServer server)
         ["supportRegion"] = new JsonArray(new JsonObject { ["region"] = "GLOBAL" }),
     };
 
-    /// <summary>The capability set: the functions this stand-in answers.</summary>
-    private static JsonObject SupportedFunctions() => new()
+    /// <summary>
+    /// The dotted version the app reports, read from the firmware text: "V050000CN0001" gives
+    /// "5.0.0.0001" (two digits a part, then the build after CN); a dotted text keeps its parts.
+    /// </summary>
+    internal static string MainVersion(string firmware)
     {
-        ["version"] = "1",
-        ["config_info"] = new JsonObject
-        {
-            ["REBOOT"] = true, ["SCREENPOWER"] = true, ["SCREENSHOT"] = true, ["TIMEZONE"] = true,
-            ["POWER"] = true, ["RELAYPOWER"] = true, ["COLORTEMPERATURE"] = true, ["PLAYLOG"] = true,
-            ["UPDATE"] = true, ["UpgradeForOta"] = true, ["HttpServer"] = true, ["DISPLAYCONTROL"] = true,
-            ["VIDEO_SOURCE_SWITCH"] = true, ["CARE"] = true, ["CALRANO"] = true, ["ZipRunningLog"] = true,
-            ["Screenshots"] = new JsonObject { ["IsSupport"] = true },
-        },
-    };
+        var parts = firmware.TrimStart('V', 'v').Split("CN");
+        string head = parts[0].Contains('.') ? parts[0]
+            : string.Join(".", Enumerable.Range(0, parts[0].Length / 2).Select(i => int.Parse(parts[0].Substring(2 * i, 2))));
+        return parts.Length > 1 ? $"{head}.{parts[1]}" : head;
+    }
 
     private JsonObject ScreenUserInfo() => new()
     {
@@ -372,7 +400,77 @@ internal sealed class GatewayApi(TerminalServer server)
         S.AliasName = alias;
         if (Member(body, "registerAddress") is JsonObject address) S.SetSetting(V1 + "/screen/name/address", address);
         S.AddLog("alias set to " + alias);
+        S.AddOperationRecord(100, 10, 1000, 3000);
         return Reply(ScreenUserInfo());
+    }
+
+    /// <summary>
+    /// Binding to a cloud server {baseUrl, username, password, data{playerList, token}}: the bind status
+    /// GET calrano/bind reports changes, and the answer is the request's data (the players bound).
+    /// </summary>
+    private HttpResponse BindCloud(HttpRequest req)
+    {
+        var value = Value(req);
+        var data = Member(value, "data");
+        var players = Member(data, "playerList") as JsonArray ?? [];
+        var status = new JsonObject
+        {
+            ["isBind"] = players.Count > 0, ["baseUrl"] = Str(value, "baseUrl"), ["username"] = Str(value, "username"),
+            ["serverPlayerName"] = players.Count > 0 ? Str(players[0], "name") : "",
+        };
+        S.SetSetting(V1 + "/calrano/bind", status);
+        S.AddLog($"cloud bind {status["baseUrl"]} {status["serverPlayerName"]}");
+        S.AddOperationRecord(108, 10, 9000, 3000, done: players.Count > 0);
+        server.Push("bind_calrano_status_result", status);
+        return Reply(data?.DeepClone());
+    }
+
+    /// <summary>The networks the scan finds, none while Wi-Fi is switched off; the connected one has state 2.</summary>
+    private JsonObject WifiList()
+    {
+        bool on = Num(S.GetSetting(V1 + "/network/wifi/enable"), "openState") != 0;
+        var found = on ? S.WifiNetworks : [];
+        return new JsonObject
+        {
+            ["wifiList"] = new JsonArray([.. found.Select((w, i) => (JsonNode?)new JsonObject
+            {
+                ["ssid"] = w.Ssid, ["bssid"] = $"02:00:00:00:01:{i:x2}", ["level"] = w.Level, ["security"] = w.Security,
+                ["state"] = w.Ssid == S.WifiConnectedSsid ? 2 : 0,
+            })]),
+        };
+    }
+
+    /// <summary>connect joins a network the scan finds; disconnect and forget leave the connected one.</summary>
+    private HttpResponse WifiConnect(string path, string ssid)
+    {
+        if (path.EndsWith("/connect", StringComparison.Ordinal))
+        {
+            if (S.WifiNetworks.All(w => w.Ssid != ssid)) return Fail(NotFound, "no such network: " + ssid);
+            S.WifiConnectedSsid = ssid;
+        }
+        else if (S.WifiConnectedSsid == ssid) S.WifiConnectedSsid = "";
+        S.AddLog($"wifi {path[(path.LastIndexOf('/') + 1)..]} {ssid}");
+        S.AddOperationRecord(106, 10, 7002, 3000, new JsonObject { ["Wifi"] = ssid });
+        return Reply(null);
+    }
+
+    /// <summary>
+    /// One entry a LED port: linked (status 1) when the screen configuration puts a cabinet on it, and its
+    /// load the share of a port's 655,360 pixels those cabinets take.
+    /// </summary>
+    private JsonArray LedPorts()
+    {
+        var boards = (Member(S.GetSetting(V1 + "/screen/config"), "screenAttributes") as JsonArray ?? [])
+            .SelectMany(a => Member(a, "scanInfos") as JsonArray ?? []).ToList();
+        return new JsonArray([.. Enumerable.Range(0, S.LedPortCount).Select(i =>
+        {
+            var onPort = boards.Where(b => Num(b, "portIndex") == i).ToList();
+            return (JsonNode?)new JsonObject
+            {
+                ["index"] = i, ["status"] = onPort.Count > 0 ? 1 : 0, ["isMasterPort"] = true, ["belongPort"] = i, ["type"] = 0,
+                ["loadRate"] = onPort.Sum(b => (Num(b, "width") ?? 0) * (Num(b, "height") ?? 0)) / 655360,
+            };
+        })]);
     }
 
     // ---------------------------------------------------------------- device control
@@ -385,10 +483,12 @@ internal sealed class GatewayApi(TerminalServer server)
         if (execution.Length == 0 || execution.Equals("IMMEDIATELY", StringComparison.OrdinalIgnoreCase))
         {
             S.Reboot(Str(value, "reason"));
+            S.AddOperationRecord(104, 10, 5000, 3000);
             return Reply(new JsonObject { ["rebootCount"] = S.RebootCount });
         }
         S.SetSetting(V1 + "/reboot/policy", value);
         S.AddLog("reboot policy set");
+        S.AddOperationRecord(104, 10, 5001, 3001, new JsonObject { ["TaskCount"] = (Member(value, "conditions") as JsonArray)?.Count ?? 0 });
         return Reply(value);
     }
 
@@ -403,13 +503,15 @@ internal sealed class GatewayApi(TerminalServer server)
             string zone = Str(value, "timeZone");
             if (zone.Length > 0) S.TimeZone = zone;
             S.AddLog("time set");
+            S.AddOperationRecord(105, 10, 6000, 3000);
         }
         var now = new DateTimeOffset(S.NowUtc);
+        var offset = S.UtcOffset(S.NowUtc);
         return Reply(new JsonObject
         {
             ["utcTimeMillis"] = now.ToUnixTimeMilliseconds(),
             ["timeZone"] = S.TimeZone,
-            ["gmt"] = "GMT+00:00",
+            ["gmt"] = $"GMT{(offset < TimeSpan.Zero ? '-' : '+')}{offset.Duration():hh\\:mm}",
         });
     }
 
@@ -444,6 +546,8 @@ internal sealed class GatewayApi(TerminalServer server)
         }
         S.AddLog($"play control {action} {S.PlayingIdentifier}");
         var info = PlayingInfo();
+        // play 12, pause 16, stop 17; a resume is a play again
+        S.AddOperationRecord(107, action switch { "pause" => 16, "stop" => 17, _ => 12 }, 8001, 3000, new JsonObject { ["PlayName"] = info["name"]?.ToString() });
         server.Push("play_event", info);
         WritePlayLog(info);
         return Reply(info);
@@ -521,13 +625,25 @@ internal sealed class GatewayApi(TerminalServer server)
     private JsonObject SelfCheckState()
     {
         int done = _selfCheckStarted is { } t ? Math.Min(SelfCheckModules, (int)((DateTime.UtcNow - t).TotalMilliseconds / 250)) : 0;
-        var modules = new JsonArray(Enumerable.Range(1, done).Select(i => (JsonNode?)new JsonObject { ["moduleId"] = i, ["moduleState"] = 0 }).ToArray());
+        var modules = new JsonArray(Enumerable.Range(1, done).Select(i => (JsonNode?)new JsonObject { ["moduleId"] = i, ["moduleState"] = ModuleFails(i) ? 1 : 0 }).ToArray());
         return new JsonObject
         {
             ["checkTime"] = (_selfCheckStarted ?? S.NowUtc).ToString("yyyy-MM-dd HH:mm:ss"), ["completedCheckNum"] = done,
             ["totalCheckNum"] = SelfCheckModules, ["moduleResultList"] = modules, ["state"] = _selfCheckStarted != null && done < SelfCheckModules ? 1 : 0,
         };
     }
+
+    /// <summary>What each module checks (state 0 passes, 1 fails): 1 the screen is on, 2 the storage is not full,
+    /// 3 a wired port has an address, 4 the current video source is linked.</summary>
+    private bool ModuleFails(int module) => module switch
+    {
+        1 => Num(S.GetSetting(V1 + "/screen/power/display/control"), "state") == 3,
+        2 => S.FilePaths.Sum(p => (long)(S.GetFile(p)?.Length ?? 0)) >= server.StorageBytes,
+        3 => (Member(S.GetSetting(V1 + "/network/ethernet"), "ethernets") as JsonArray ?? []).All(e => Str(e, "ip").Length == 0 && !Bool(e, "dhcp")),
+        _ => Member(S.GetSetting(V1 + "/video/source/list"), "videoSourceList") is JsonArray list
+             && list.FirstOrDefault(v => Num(v, "sourceNum") == Num(S.GetSetting(V1 + "/video/source/list"), "currentSource")) is { } current
+             && !Bool(current, "linkStatus"),
+    };
 
     /// <summary>The finished check's report, written once as a small PDF on the terminal's storage.</summary>
     private HttpResponse SelfCheckReport()
@@ -537,7 +653,7 @@ internal sealed class GatewayApi(TerminalServer server)
         if (_selfCheckReport.Length == 0)
         {
             _selfCheckReport = $"/sdcard/selfcheck/report_{S.NowUtc:yyyyMMddHHmmss}.pdf";
-            string text = $"%PDF-1.4\n% self-check {S.Sn} {state["checkTime"]}: {state["completedCheckNum"]}/{SelfCheckModules} modules passed\n%%EOF\n";
+            string text = $"%PDF-1.4\n% self-check {S.Sn} {state["checkTime"]}: {Enumerable.Range(1, SelfCheckModules).Count(m => !ModuleFails(m))}/{SelfCheckModules} modules passed\n%%EOF\n";
             S.PutFile(_selfCheckReport, Encoding.ASCII.GetBytes(text));
         }
         return Reply(new JsonObject { ["checkResult"] = new JsonObject { ["checkResult"] = state, ["pdfPath"] = _selfCheckReport }, ["pdfPath"] = _selfCheckReport });
@@ -571,6 +687,9 @@ internal sealed class GatewayApi(TerminalServer server)
         }
         lock (_transfers) _transfers[identifier] = new JsonObject { ["name"] = name, ["uploadUrl"] = uploadUrl };
         S.AddLog($"transfer start {name} ({need} bytes)");
+        // A publish that does not fit raises the storage alarm (device alarm, detail 101) with the space left in MB.
+        if (need > available)
+            S.AddAlarmRecord(1, 1, 101, new JsonArray(new JsonObject { ["currentData"] = new JsonObject { ["value"] = available / (1024 * 1024), ["unit"] = "M" } }).ToJsonString());
         return Reply(new JsonObject
         {
             ["error"] = need <= available ? "" : "not enough space",
@@ -626,8 +745,10 @@ internal sealed class GatewayApi(TerminalServer server)
         return Reply(new JsonObject { ["errorType"] = 0, ["errorStr"] = "" });
     }
 
+    /// <summary>A program record as the list reports it: its id is the identifier the publish stored, its status whether it plays.</summary>
     private JsonObject WithStatus(JsonObject p)
     {
+        p["id"] = p["identifier"]?.ToString();
         p["statusCode"] = p["identifier"]?.ToString() == S.PlayingIdentifier && S.PlayState == "playing" ? 1 : 0;
         return p;
     }
@@ -701,9 +822,12 @@ internal sealed class GatewayApi(TerminalServer server)
         var solutions = Member(Value(req), "solutions") as JsonArray ?? new JsonArray();
         var ids = solutions.Select(s => Str(s, "identifier")).Where(s => s.Length > 0).ToHashSet();
         var names = solutions.Select(s => Str(s, "name")).Where(s => s.Length > 0).ToHashSet();
-        int removed = S.RemovePrograms(p => ids.Contains(p["identifier"]?.ToString() ?? "") || names.Contains(p["name"]?.ToString() ?? ""));
+        Func<JsonObject, bool> named = p => ids.Contains(p["identifier"]?.ToString() ?? "") || names.Contains(p["name"]?.ToString() ?? "");
+        var gone = S.Programs.Where(named).Select(p => p["name"]?.ToString()).ToList();
+        int removed = S.RemovePrograms(named);
         if (removed == 0) return Fail(NotFound, "no such program");
         S.AddLog($"{removed} program(s) deleted");
+        foreach (var name in gone) S.AddOperationRecord(107, 13, 8001, 3000, new JsonObject { ["PlayName"] = name });
         return Reply(new JsonObject { ["deleted"] = removed });
     }
 
@@ -721,6 +845,7 @@ internal sealed class GatewayApi(TerminalServer server)
             if (S.DeleteFile(file)) removed++;
         }
         S.AddLog($"{removed} media file(s) cleared");
+        S.AddOperationRecord(107, 14, unusedOnly ? 8004 : 8003, 3000);
         return Reply(new JsonObject { ["deleted"] = removed });
     }
 
@@ -827,10 +952,20 @@ internal sealed class GatewayApi(TerminalServer server)
 
     // ---------------------------------------------------------------- upgrade
 
+    /// <summary>
+    /// The package description (package_description.json: PkgVersion, CommonSupportProducts, Size) checked
+    /// against this terminal: message "1013" when the storage left is smaller than the package, 400 when
+    /// the package names products and not this one, else true.
+    /// </summary>
     private HttpResponse VerifyUpgrade(HttpRequest req)
     {
         var value = Value(req);
-        return value == null ? Fail(BadRequest, "upgrade package info missing") : Reply(value);
+        if (value == null) return Fail(BadRequest, "upgrade package info missing");
+        long free = server.StorageBytes - S.FilePaths.Sum(p => (long)(S.GetFile(p)?.Length ?? 0));
+        if ((Num(value, "Size") ?? 0) > free) return Fail(BadRequest, "1013");
+        var products = (Member(value, "CommonSupportProducts") as JsonArray ?? []).Select(p => p?.ToString()).ToList();
+        if (products.Count > 0 && !products.Contains(S.ProductName)) return Fail(BadRequest, "package is not for " + S.ProductName);
+        return Reply(true);
     }
 
     /// <summary>Each task names an uploaded package (sourcePath, optional md5 and version); all must be present.</summary>
@@ -840,6 +975,14 @@ internal sealed class GatewayApi(TerminalServer server)
         if (tasks == null || tasks.Count == 0) return Fail(BadRequest, "tasks missing");
         if (S.UpgradeStatus == "upgrading") return Fail(OtaUpgrading, "an upgrade is running");
         string version = "";
+        var first = tasks[0];
+        if (Str(first, "packageType") == "ApkInstall")
+        {
+            // An app package is installed (named by its file) rather than flashed; the terminal does not reboot.
+            if (S.GetFile(Str(first, "sourcePath")) == null) return Fail(NotFound, "upgrade file not found: " + Str(first, "sourcePath"));
+            S.InstallApp(Path.GetFileNameWithoutExtension(Str(first, "sourcePath")), Str(first, "version"), Bool(first, "startupAfterInstalled"));
+            return Reply(null);
+        }
         foreach (var task in tasks)
         {
             string source = Str(task, "sourcePath");
@@ -850,6 +993,8 @@ internal sealed class GatewayApi(TerminalServer server)
                 return Fail(BadRequest, "md5 mismatch for " + source);
             if (Str(task, "version").Length > 0) version = Str(task, "version");
         }
+        // online 10000, local 10001, downgrade 10002
+        S.AddOperationRecord(109, 10, Bool(first, "isOnlineUpgrade") ? 10000 : Str(first, "updateType") == "DEMOTE" ? 10002 : 10001, 3000);
         RunUpgrade(version);
         return Reply(null);
     }
@@ -865,6 +1010,7 @@ internal sealed class GatewayApi(TerminalServer server)
         if (S.OtaPackage == null) return Fail(NoUpgradePackage, "no upgrade package found");
         if (S.UpgradeStatus == "upgrading") return Fail(OtaUpgrading, "an upgrade is running");
         RunUpgrade(S.OtaPackage["version"]?.ToString() ?? "");
+        S.AddOperationRecord(109, 10, 10000, 3000);
         return new HttpResponse
         {
             Body = Encoding.UTF8.GetBytes(new JsonObject
@@ -935,15 +1081,26 @@ internal sealed class GatewayApi(TerminalServer server)
         ["zipUrl"] = _lastRunningZip,
     };
 
-    private JsonObject LogRecords(HttpRequest req)
+    /// <summary>
+    /// One page of operation or alarm records: startTime/endTime (ms) bound the timestamps, the sort
+    /// parameter orders them (DESC by default), page/pageSize pick the page.
+    /// </summary>
+    private static JsonObject LogRecords(HttpRequest req, IReadOnlyList<JsonObject> all, string sortParam)
     {
-        var lines = S.RunningLog;
-        int pageSize = int.TryParse(req.Param("pageSize", "size"), out var ps) && ps > 0 ? ps : lines.Count;
-        int pageNo = int.TryParse(req.Param("pageNo", "page", "pageNum"), out var pn) && pn > 0 ? pn : 1;
-        var records = lines.Skip((pageNo - 1) * pageSize).Take(pageSize)
-            .Select(l => (JsonNode?)new JsonObject { ["time"] = l[..Math.Min(19, l.Length)], ["content"] = l.Length > 20 ? l[20..] : "" })
-            .ToArray();
-        return new JsonObject { ["total"] = lines.Count, ["records"] = new JsonArray(records) };
+        long from = long.TryParse(req.Param("startTime"), out var f) ? f : long.MinValue;
+        long to = long.TryParse(req.Param("endTime"), out var t) ? t : long.MaxValue;
+        var records = all.Where(r => (long)r["timestamp"]! >= from && (long)r["timestamp"]! <= to).ToList();
+        if (!req.Param(sortParam).Equals("ASC", StringComparison.OrdinalIgnoreCase)) records.Reverse();
+        int pageSize = int.TryParse(req.Param("pageSize", "size"), out var ps) && ps > 0 ? ps : 20;
+        int page = int.TryParse(req.Param("page", "pageNo", "pageNum"), out var pn) && pn > 0 ? pn : 1;
+        return new JsonObject
+        {
+            ["currentPage"] = page,
+            ["totalPages"] = (records.Count + pageSize - 1) / pageSize,
+            ["totalCount"] = records.Count,
+            ["pageSize"] = pageSize,
+            ["records"] = new JsonArray([.. records.Skip((page - 1) * pageSize).Take(pageSize)]),
+        };
     }
 
     // ---------------------------------------------------------------- traffic-sign commands
@@ -964,14 +1121,27 @@ internal sealed class GatewayApi(TerminalServer server)
     private byte _encryption;
     private byte[] _encryptionKey = new byte[8];
 
+    /// <summary>A traffic command and its answer, both also sent to the real-time log while diagnostics are on.</summary>
+    internal byte[] Traffic(byte[] q)
+    {
+        server.RealTimeLog.Frame(q, received: true);
+        byte[] answer = Answer(q);
+        server.RealTimeLog.Frame(answer, received: false);
+        return answer;
+    }
+
     /// <summary>
-    /// Public server (set 0 / get 2), switching protocol (set 4 / get 6) and encryption (set 0x70, get 0xEF 12 1):
+    /// Diagnostics (34 / 35), public server (set 0 / get 2), switching protocol (set 4 / get 6) and encryption (set 0x70, get 0xEF 12 1):
     /// a set answers its opcode + 1 and 1 (0 when refused), a get answers what was set.
     /// </summary>
-    private byte[] Traffic(byte[] q)
+    private byte[] Answer(byte[] q)
     {
         switch (q.Length == 0 ? -1 : q[0])
         {
+            // Diagnostics on (34 ip[4] port lo,hi): connect back there and send the traffic commands and answers; answered
+            // 34 1, or 34 0 when that address cannot be reached. Diagnostics off (35) ends it: 35 1.
+            case 34 when q.Length == 7: return [34, (byte)(server.RealTimeLog.Start(new System.Net.IPAddress(q[1..5]), q[5] | q[6] << 8) ? 1 : 0)];
+            case 35: server.RealTimeLog.Stop(); return [35, 1];
             case 0 when q.Length == 8: _publicSdk = q[1..]; return [1, 1];
             // Read back as the device code parses it: mode, the IP low byte first, the port, two spare bytes.
             case 2: return [3, _publicSdk[0], _publicSdk[4], _publicSdk[3], _publicSdk[2], _publicSdk[1], _publicSdk[5], _publicSdk[6], 0, 0];

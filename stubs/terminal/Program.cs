@@ -1,5 +1,6 @@
 // Stand-in for the LED display terminal (a device, not rebuilt): command line start.
-//   dotnet run --project stubs/terminal -- --port 16674 [--ws-port N] [--udp-port N] [--sn X] [--password X] [--alias X] [--ota-version V] [--no-login]
+//   dotnet run --project stubs/terminal -- --port 16674 [--ws-port N] [--udp-port N] [--traffic-port N] [--sn X] [--password X]
+//     [--alias X] [--version V] [--ota-version V] [--capability Name=true|false]... [--no-login]
 using System.Text.Json.Nodes;
 
 namespace TerminalStandIn;
@@ -11,6 +12,7 @@ public static class Program
         int port = TerminalServer.DefaultHttpsPort;
         int? wsPort = null;
         int udpPort = TerminalServer.DefaultDiscoveryPort;
+        int trafficPort = TerminalServer.DefaultTrafficPort;
         var server = new TerminalServer();
         for (int i = 0; i < args.Length; i++)
         {
@@ -20,6 +22,12 @@ public static class Program
                 case "--port": port = int.Parse(next); i++; break;
                 case "--ws-port": wsPort = int.Parse(next); i++; break;
                 case "--udp-port": udpPort = int.Parse(next); i++; break;
+                case "--traffic-port": trafficPort = int.Parse(next); i++; break;
+                case "--version": server.State.SystemVersion = next; i++; break;
+                case "--capability" when next.Split('=') is [var name, var on] && bool.TryParse(on, out var value):
+                    server.State.SetCapability(name, value);
+                    i++;
+                    break;
                 case "--sn": server.State.Sn = next; i++; break;
                 case "--password": server.State.Password = next; i++; break;
                 case "--alias": server.State.AliasName = next; i++; break;
@@ -33,15 +41,17 @@ public static class Program
                     break;
                 case "--no-login": server.RequireLogin = false; break;
                 default:
-                    Console.Error.WriteLine("usage: --port N [--ws-port N] [--udp-port N] [--sn X] [--password X] [--alias X] [--ota-version V] [--no-login]");
+                    Console.Error.WriteLine("usage: --port N [--ws-port N] [--udp-port N] [--traffic-port N] [--sn X] [--password X] [--alias X] " +
+                                            "[--version V] [--ota-version V] [--capability Name=true|false]... [--no-login]");
                     return 2;
             }
         }
 
         server.Start(port, wsPort ?? (port == 0 ? 0 : port + 1), udpPort,
-            TerminalServer.DefaultApiServicePort, TerminalServer.DefaultTcpPort, TerminalServer.DefaultSyssetTcpPort);
+            TerminalServer.DefaultApiServicePort, TerminalServer.DefaultTcpPort, TerminalServer.DefaultSyssetTcpPort, trafficPort);
         Console.WriteLine($"LED terminal stand-in {server.State.Sn} on 127.0.0.1: gateway https/http {server.HttpsPort}, " +
-                          $"websocket {server.WebSocketPort}, udp search {server.DiscoveryPort}, tcp {server.TcpPort}/{server.SyssetTcpPort}; " +
+                          $"websocket {server.WebSocketPort}, udp search {server.DiscoveryPort}, tcp {server.TcpPort}/{server.SyssetTcpPort}, " +
+                          $"traffic udp {(server.TrafficPort > 0 ? server.TrafficPort : "taken")}; " +
                           $"login {server.State.UserName}/{server.State.Password}. Ctrl+C stops.");
         using var done = new ManualResetEventSlim();
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; done.Set(); };

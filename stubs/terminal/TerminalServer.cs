@@ -1,6 +1,7 @@
 // Stand-in for the LED display terminal (a device, not rebuilt). Listens on 127.0.0.1 only:
 // the gateway port (HTTPS with a self-signed certificate made at start; plain HTTP is accepted on the
-// same port), the WebSocket port, the UDP search port and the two TCP ports discovery announces.
+// same port), the WebSocket port, the UDP search port, the two TCP ports discovery announces and the
+// traffic-protocol UDP port.
 // Tests start it in-process: new TerminalServer().Start(16674) ... Stop().
 using System.Net;
 using System.Net.Security;
@@ -24,6 +25,8 @@ public sealed class TerminalServer : IDisposable
     /// <summary>Main-business TCP port the device code falls back to (TcpConnectManager).</summary>
     public const int DefaultTcpPort = 16606;
     public const int DefaultSyssetTcpPort = 16605;
+    /// <summary>Traffic-protocol UDP port the device code sends straight to (DeviceModel.TrafficPort, JtUdpProtocolUtils).</summary>
+    public const int DefaultTrafficPort = 5000;
 
     private readonly List<TcpListener> _listeners = new();
     private readonly List<Task> _loops = new();
@@ -32,9 +35,11 @@ public sealed class TerminalServer : IDisposable
     private DiscoveryResponder? _discovery;
     private PushChannel? _push;
     private GatewayApi? _api;
+    private TrafficChannel? _traffic;
     private int _tcpConnections;
 
     public TerminalState State { get; } = new();
+    internal RealTimeLog RealTimeLog { get; }
     public IPAddress Address { get; } = IPAddress.Loopback;
 
     /// <summary>Ports actually bound (0 in a request means "pick a free one").</summary>
@@ -44,6 +49,8 @@ public sealed class TerminalServer : IDisposable
     public int ApiServicePort { get; private set; }
     public int TcpPort { get; private set; }
     public int SyssetTcpPort { get; private set; }
+    /// <summary>0 when the traffic port was not opened (not asked for, or taken by another program).</summary>
+    public int TrafficPort { get; private set; }
 
     /// <summary>How often subscribed monitor topics are pushed.</summary>
     public TimeSpan MonitorPushInterval { get; set; } = TimeSpan.FromSeconds(5);
@@ -61,12 +68,14 @@ public sealed class TerminalServer : IDisposable
     public int TcpConnections => _tcpConnections;
     public string CertificateThumbprint => _certificate?.Thumbprint ?? "";
 
-    /// <summary>Starts with the gateway on <paramref name="httpsPort"/>, WebSocket on the next port and the fixed discovery port.</summary>
-    public TerminalServer Start(int httpsPort = DefaultHttpsPort) =>
-        Start(httpsPort, httpsPort == 0 ? 0 : httpsPort + 1, DefaultDiscoveryPort, DefaultApiServicePort, DefaultTcpPort, DefaultSyssetTcpPort);
+    public TerminalServer() => RealTimeLog = new RealTimeLog(this);
 
-    /// <summary>Any port given as -1 is not opened; 0 picks a free port.</summary>
-    public TerminalServer Start(int httpsPort, int webSocketPort, int discoveryPort, int apiServicePort = -1, int tcpPort = -1, int syssetTcpPort = -1)
+    /// <summary>Starts with the gateway on <paramref name="httpsPort"/>, WebSocket on the next port and the fixed discovery and traffic ports.</summary>
+    public TerminalServer Start(int httpsPort = DefaultHttpsPort) =>
+        Start(httpsPort, httpsPort == 0 ? 0 : httpsPort + 1, DefaultDiscoveryPort, DefaultApiServicePort, DefaultTcpPort, DefaultSyssetTcpPort, DefaultTrafficPort);
+
+    /// <summary>Any port given as -1 is not opened; 0 picks a free port. A traffic port another program holds is left unopened (TrafficPort 0).</summary>
+    public TerminalServer Start(int httpsPort, int webSocketPort, int discoveryPort, int apiServicePort = -1, int tcpPort = -1, int syssetTcpPort = -1, int trafficPort = -1)
     {
         if (IsRunning) throw new InvalidOperationException("already running");
         _cts = new CancellationTokenSource();
@@ -87,6 +96,18 @@ public sealed class TerminalServer : IDisposable
                 _discovery = new DiscoveryResponder(this, Address, discoveryPort);
                 DiscoveryPort = _discovery.Port;
             }
+            if (trafficPort >= 0)
+            {
+                try
+                {
+                    _traffic = new TrafficChannel(Address, trafficPort, _api.Traffic);
+                    TrafficPort = _traffic.Port;
+                }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressAlreadyInUse)
+                {
+                    State.AddLog($"traffic port {trafficPort} is taken: traffic commands only through the gateway");
+                }
+            }
         }
         catch
         {
@@ -94,7 +115,7 @@ public sealed class TerminalServer : IDisposable
             Stop();
             throw;
         }
-        State.AddLog($"listening https={HttpsPort} ws={WebSocketPort} udp={DiscoveryPort}");
+        State.AddLog($"listening https={HttpsPort} ws={WebSocketPort} udp={DiscoveryPort} traffic={TrafficPort}");
         return this;
     }
 
@@ -107,6 +128,10 @@ public sealed class TerminalServer : IDisposable
         _listeners.Clear();
         _discovery?.Dispose();
         _discovery = null;
+        _traffic?.Dispose();
+        _traffic = null;
+        TrafficPort = 0;
+        RealTimeLog.Stop();
         _push?.Dispose();
         try { Task.WaitAll(_loops.ToArray(), TimeSpan.FromSeconds(2)); } catch (AggregateException) { }
         _loops.Clear();

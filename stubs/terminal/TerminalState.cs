@@ -1,5 +1,6 @@
 // Stand-in for the LED display terminal (a device, not rebuilt): everything the terminal keeps —
-// identity, account, settings by gateway path, stored files, programs, clock, logs and upgrade.
+// identity, capabilities, account, settings by gateway path, stored files, programs, installed apps,
+// clock, logs (running, operation and alarm records) and upgrade.
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 
@@ -13,6 +14,8 @@ public sealed class TerminalState
     private readonly List<JsonObject> _programs = new();
     private readonly List<string> _runningLog = new();
     private readonly Dictionary<string, string> _tokens = new(StringComparer.Ordinal);
+    private readonly List<JsonObject> _operationRecords = new();
+    private readonly List<JsonObject> _alarmRecords = new();
 
     // ---- identity (what discovery and /version report) ----
     public string Sn { get; set; } = "STANDIN0000000001";
@@ -24,8 +27,48 @@ public sealed class TerminalState
     public string Key { get; set; } = "standin";
     public int ScreenWidth { get; set; } = 1920;
     public int ScreenHeight { get; set; } = 1080;
-    public string SystemVersion { get; set; } = "V5.0.0";
+    /// <summary>Firmware version as the terminal writes it: "V" + two digits a part + "CN" + build (V050000CN0001 = 5.0.0 build 0001).</summary>
+    public string SystemVersion { get; set; } = "V050000CN0001";
     public string Mac { get; set; } = "02:00:00:00:00:01";
+    /// <summary>Wi-Fi networks the terminal's scan finds (network/wifi/list), and the one it is connected to.</summary>
+    public List<(string Ssid, string Security, int Level)> WifiNetworks { get; } = [("standin-wifi", "WPA2", -45), ("standin-guest", "NONE", -70)];
+    public string WifiConnectedSsid { get; set; } = "";
+
+    /// <summary>LED output ports of the sending card (monitor/ledport/state lists one entry a port).</summary>
+    public int LedPortCount { get; set; } = 2;
+
+    /// <summary>
+    /// The capability set support/function/config answers (its config_info): the flags the program
+    /// checks before it offers a job. Change one with SetCapability("Traffic.Monitoring_Control", false).
+    /// Traffic.Protocol_Debugging makes it a traffic-sign terminal (own publish format and pages), so it starts off.
+    /// </summary>
+    public JsonObject Capabilities { get; } = new()
+    {
+        ["REBOOT"] = true, ["SCREENPOWER"] = true, ["SCREENSHOT"] = true, ["TIMEZONE"] = true,
+        ["POWER"] = true, ["RELAYPOWER"] = true, ["COLORTEMPERATURE"] = true, ["PLAYLOG"] = true,
+        ["UPDATE"] = true, ["UpgradeForOta"] = true, ["HttpServer"] = true, ["DISPLAYCONTROL"] = true,
+        ["VIDEO_SOURCE_SWITCH"] = true, ["CARE"] = true, ["CALRANO"] = true, ["ZipRunningLog"] = true,
+        ["Screenshots"] = new JsonObject { ["IsSupport"] = true },
+        ["SelfCheck"] = true, ["DEMOTEOS"] = true, ["UpgProgressForOffline"] = true,
+        ["ScreenConfig"] = new JsonObject { ["IsSupport"] = true },
+        ["Monitoring"] = new JsonObject { ["IsSupport"] = true, ["HistoryRecord"] = true },
+        ["Traffic"] = new JsonObject { ["Monitoring_Control"] = true, ["Protocol_Debugging"] = false },
+        ["ConfigParam"] = new JsonObject { ["IsSupportBackAndRecover"] = true },
+        ["PlayManager"] = new JsonObject { ["IsSupport"] = true, ["ProgramListManager"] = true, ["ProgramImport"] = true },
+    };
+
+    /// <summary>Sets a capability flag by its dotted path, e.g. "Monitoring.HistoryRecord".</summary>
+    public void SetCapability(string path, bool value)
+    {
+        var parts = path.Split('.');
+        JsonObject node = Capabilities;
+        foreach (var part in parts[..^1])
+        {
+            if (node[part] is not JsonObject child) node[part] = child = new JsonObject();
+            node = child;
+        }
+        node[parts[^1]] = value;
+    }
 
     // ---- account ----
     public string UserName { get; set; } = "admin";
@@ -115,7 +158,7 @@ public sealed class TerminalState
             ["type"] = "REBOOT", ["executionType"] = "TIMING", ["reason"] = "", ["conditions"] = new JsonArray(),
         });
         Seed("/terminal/core/v1/screen/config", new JsonObject { ["width"] = ScreenWidth, ["height"] = ScreenHeight });
-        Seed("/terminal/core/v1/calrano/bind", new JsonObject { ["bind"] = false, ["serverUrl"] = "" });
+        Seed("/terminal/core/v1/calrano/bind", new JsonObject { ["isBind"] = false, ["baseUrl"] = "" });
         Seed("/terminal/core/v1/care/bind", new JsonObject { ["bind"] = false, ["serverUrl"] = "" });
         Seed("/terminal/core/v1/sys/log/properties", new JsonObject { ["level"] = "INFO", ["enable"] = true });
         Seed("/terminal/core/v1/font/support", new JsonObject { ["supportFonts"] = new JsonArray() });
@@ -216,6 +259,48 @@ public sealed class TerminalState
 
     public static string Md5Hex(byte[] content) => Convert.ToHexString(MD5.HashData(content)).ToLowerInvariant();
 
+    // ---- installed apps (tools/software/...): the player is a system app (appType 0); installed APKs are user apps (1) ----
+
+    private readonly List<JsonObject> _apps = [new JsonObject { ["packageName"] = "standin.player", ["versionName"] = "1.0.0", ["versionCode"] = 1, ["appType"] = 0 }];
+    private readonly HashSet<string> _runningApps = ["standin.player"];
+
+    public IReadOnlyList<JsonObject> InstalledApps
+    {
+        get { lock (_lock) return _apps.Select(a => (JsonObject)a.DeepClone()).ToList(); }
+    }
+
+    public IReadOnlyList<JsonObject> RunningApps
+    {
+        get { lock (_lock) return _apps.Where(a => _runningApps.Contains(a["packageName"]!.ToString())).Select(a => (JsonObject)a.DeepClone()).ToList(); }
+    }
+
+    /// <summary>Installs (or replaces) a user app; started at once when asked.</summary>
+    public void InstallApp(string packageName, string version, bool start)
+    {
+        lock (_lock)
+        {
+            _apps.RemoveAll(a => a["packageName"]?.ToString() == packageName);
+            _apps.Add(new JsonObject { ["packageName"] = packageName, ["versionName"] = version, ["versionCode"] = _apps.Count + 1, ["appType"] = 1 });
+            if (start) _runningApps.Add(packageName);
+        }
+        AddLog("app installed " + packageName);
+    }
+
+    /// <summary>run / stop / uninstall of an installed app; false when no such app (or, for uninstall, a system app).</summary>
+    public bool ControlApp(string packageName, string action)
+    {
+        lock (_lock)
+        {
+            var app = _apps.FirstOrDefault(a => a["packageName"]?.ToString() == packageName);
+            if (app == null || (action == "uninstall" && (int)app["appType"]! == 0)) return false;
+            if (action == "run") _runningApps.Add(packageName);
+            else _runningApps.Remove(packageName);
+            if (action == "uninstall") _apps.Remove(app);
+        }
+        AddLog($"app {action} {packageName}");
+        return true;
+    }
+
     // ---- programs ----
 
     public IReadOnlyList<JsonObject> Programs
@@ -266,6 +351,67 @@ public sealed class TerminalState
     public void AddLog(string line)
     {
         lock (_lock) _runningLog.Add($"{DateTime.UtcNow + ClockOffset:yyyy-MM-dd HH:mm:ss} {line}");
+    }
+
+    /// <summary>
+    /// One operation-log record for a call that changed the terminal: type/action/detail/subAction name
+    /// the operation as the program's run-record table does, value holds its figures (result 1 = done, 0 = failed).
+    /// </summary>
+    public void AddOperationRecord(int type, int action, int detail, int subAction, JsonObject? value = null, bool done = true)
+    {
+        var record = NewRecord();
+        record["recordType"] = 2;
+        record["type"] = type;
+        record["action"] = action;
+        record["detail"] = detail;
+        record["subAction"] = subAction;
+        record["value"] = value?.ToJsonString() ?? "";
+        record["result"] = done ? 1 : 0;
+        lock (_lock) _operationRecords.Add(record);
+    }
+
+    /// <summary>One alarm record: type 1 device (detail = the monitor item) or 2 program; value holds the reading.</summary>
+    public void AddAlarmRecord(int type, int action, int detail, string value)
+    {
+        var record = NewRecord();
+        record["type"] = type;
+        record["action"] = action;
+        record["detail"] = detail;
+        record["value"] = value;
+        lock (_lock) _alarmRecords.Add(record);
+    }
+
+    private JsonObject NewRecord()
+    {
+        var now = NowUtc;
+        return new JsonObject
+        {
+            ["timestamp"] = new DateTimeOffset(now).ToUnixTimeMilliseconds(),
+            ["timezone"] = TimeZone,
+            ["currentTime"] = (now + UtcOffset(now)).ToString("yyyy-MM-dd HH:mm:ss"),
+            ["recordUuid"] = Guid.NewGuid().ToString(),
+            ["cloudReportState"] = 0,
+        };
+    }
+
+    public IReadOnlyList<JsonObject> OperationRecords
+    {
+        get { lock (_lock) return _operationRecords.Select(r => (JsonObject)r.DeepClone()).ToList(); }
+    }
+
+    public IReadOnlyList<JsonObject> AlarmRecords
+    {
+        get { lock (_lock) return _alarmRecords.Select(r => (JsonObject)r.DeepClone()).ToList(); }
+    }
+
+    /// <summary>Offset of the terminal's time zone (an IANA/system id, or "GMT+hh:mm"); 0 when it names no zone.</summary>
+    public TimeSpan UtcOffset(DateTime utc)
+    {
+        if (TimeZoneInfo.TryFindSystemTimeZoneById(TimeZone, out var zone)) return zone.GetUtcOffset(utc);
+        var m = System.Text.RegularExpressions.Regex.Match(TimeZone, @"^(?:GMT|UTC)([+-])(\d{1,2}):?(\d{2})?$");
+        if (!m.Success) return TimeSpan.Zero;
+        var offset = new TimeSpan(int.Parse(m.Groups[2].Value), m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 0, 0);
+        return m.Groups[1].Value == "-" ? -offset : offset;
     }
 
     public IReadOnlyList<string> RunningLog

@@ -1,5 +1,4 @@
 using System.Net.Sockets;
-using System.Text;
 using Brireria.Bll.Device;
 using Brireria.Bll.Device.Control;
 using Brireria.Bll.Device.Log;
@@ -123,12 +122,15 @@ public class DeviceServiceJobTests
     }
 
     [Fact]
-    public async Task RealTimeLog_LineFromARegisteredDeviceReachesTheCallback()
+    public async Task RealTimeLog_AfterDiagnosticsOnTheTerminalSendsItsTrafficLines()
     {
-        _ = BaseTestFolders.Root;
+        using var terminal = new TerminalServer().Start();
+        // "Diagnostics on" goes straight to UDP port 5000 (JtUdpProtocolUtils); another program holding that port gets it instead.
+        if (terminal.TrafficPort == 0) return;
+        var device = await LoggedInDevice();
         var service = RealTimeLogService.Instance;
-        var received = new TaskCompletionSource<(string Sn, RealTimeLogEntry Entry)>();
-        service.SetLogReceivedCallback((sn, entry) => received.TrySetResult((sn, entry)));
+        var lines = new System.Collections.Concurrent.BlockingCollection<(string Sn, RealTimeLogEntry Entry)>();
+        service.SetLogReceivedCallback((sn, entry) => lines.Add((sn, entry)));
         var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
         listener.Start();
         var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
@@ -137,14 +139,17 @@ public class DeviceServiceJobTests
         try
         {
             service.RegisterDevice(Sn, "127.0.0.1");
-            using var device = new TcpClient();
-            await device.ConnectAsync("127.0.0.1", port);
-            var body = Encoding.UTF8.GetBytes("{\"time\":1000,\"type\":1,\"obj\":\"udp ok\"}");
-            await device.GetStream().WriteAsync(BitConverter.GetBytes((short)body.Length).Concat(body).ToArray());
+            service.SetDeviceModel(device);
+            Assert.True((await Call<bool>(cb => service.SendStartLogSocketCommand("127.0.0.1", port, cb))).IsSuccess);
+            (string Sn, RealTimeLogEntry Entry) Next() => lines.TryTake(out var line, TimeSpan.FromSeconds(20)) ? line : throw new TimeoutException();
 
-            var (sn, entry) = await received.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            // The terminal's answer to "diagnostics on" (34 1), then a command sent after it (get protocol, 6) and its answer.
+            Assert.EndsWith("22 01 ", Next().Entry.Message);
+            new DeviceControlRepositories(device).JTRepository!.GetSwitchingProtocol(_ => { });
+            var (sn, entry) = Next();
             Assert.Equal(Sn, sn);
             Assert.Equal(LogType.UDP, entry.Type);
+            Assert.EndsWith("06 ", entry.Message);
             Assert.Contains("] UDP: ", entry.FullText);
             Assert.Contains("] INFO: ", new RealTimeLogEntry { Type = LogType.Info, Message = "started" }.FullText);
         }

@@ -4,6 +4,12 @@ using Brireria.Bll.Device.Maintenance;
 using Brireria.Bll.Model.Upgrade;
 using Brireria.Core.Device.Model.Upgrade;
 using Brireria.Tests.Base;
+using Brireria.Core.Device.Control.Upgrade.Online;
+using brireria.Core.Device.Model.Auth;
+using brireria.Core.Device.Model.Protocol;
+using brireria.Core.Device.Protocol;
+using CloudStandIn;
+using Config;
 using brireria.Core.Device.Model.Device;
 using TerminalStandIn;
 using static Brireria.Tests.Bll.DeviceControlTests;
@@ -32,11 +38,14 @@ public class MaintenanceJobTests
     private static Task<string> Md5(string path) => Task.FromResult(Convert.ToHexStringLower(MD5.HashData(File.ReadAllBytes(path))));
 
     /// <summary>Runs an executer until the terminal reports the reboot stage (progress 1000) or a failure.</summary>
-    private static async Task<List<(UpgradeState State, long? Progress)>> Run(AbsUpgradeExecuter executer, LocalUpgradeRequest request)
+    private static Task<List<(UpgradeState State, long? Progress)>> Run(AbsUpgradeExecuter executer, LocalUpgradeRequest request) =>
+        Run(callback => executer.OnUpgrade(request, callback));
+
+    internal static async Task<List<(UpgradeState State, long? Progress)>> Run(Action<UpgradeCallback> start)
     {
         var states = new ConcurrentQueue<(UpgradeState, long?)>();
         var done = new TaskCompletionSource();
-        executer.OnUpgrade(request, (state, result) =>
+        start((state, result) =>
         {
             states.Enqueue((state, (result as UpgradeProgress)?.Progress));
             if ((result as UpgradeProgress)?.Progress == 1000 || state.ToString().Contains("Fail")) done.TrySetResult();
@@ -84,5 +93,56 @@ public class MaintenanceJobTests
         UpgradeService.Instance.UpgradeApk(device, Package("app-" + Guid.NewGuid().ToString("N") + ".apk"), true, false, ok => installed.TrySetResult(ok));
 
         Assert.True(await installed.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+    }
+}
+
+/// <summary>Needs both stand-ins and the process-wide BRIRERIA_CLOUD_BASE, so it runs alone, after the parallel collections.</summary>
+[CollectionDefinition("TerminalAndCloud", DisableParallelization = true)]
+public class TerminalAndCloudCollection;
+
+[Collection("TerminalAndCloud")]
+public class OnlineUpgradeJobTests
+{
+    [Fact]
+    public async Task HostDownloadUpgrade_FetchesTheCloudPackage_AndTheTerminalRunsIt()
+    {
+        _ = BaseTestFolders.Root;
+        using var cloud = new CloudServer();
+        cloud.Start();
+        Environment.SetEnvironmentVariable("BRIRERIA_CLOUD_BASE", cloud.BaseUrl);
+        using var terminal = new TerminalServer().Start();
+        var device = await LoggedInDevice();
+        device.Version = GatewayProtocol.Instance.Get<FirmwareVersionInfo>(device, "/terminal/core/v1/version").Data;
+        device.SFConfig = GatewayProtocol.Instance.Get<SupportedFunctionConfig>(device, "/terminal/core/v1/support/function/config").Data;
+        device.ProductName = device.Version.ProductName;
+        var executer = new UpgradeExecuter(device);
+
+        // UpgradeService.SingleOnlineUpgrade: the package the cloud offers for this terminal, to be downloaded into the upgrade folder.
+        var offered = new TaskCompletionSource<ResultData<GetUpgradePackageResult>>();
+        executer.GetUpgradePackafeInfo("cloud.example", r => offered.TrySetResult(r));
+        var package = (await offered.Task.WaitAsync(TimeSpan.FromSeconds(20))).Data;
+        var name = package.Url[(package.Url.LastIndexOf('/') + 1)..];
+        var request = new OnlineUpgradeRequest
+        {
+            LocalPath = Path.Combine(CommonFolderHelper.UpgradePackageFolder, name), UpgradeFileName = name, MD5 = package.Checksum.Md5,
+            Version = package.Version, Size = package.Size, Url = package.Url, IsSystemPackage = package.IsSystemPackage
+        };
+        File.Delete(request.LocalPath);
+
+        // AbsUpgradeExecuter.DownloadFile: the host downloads and checks the package, then goes on (through the WPF
+        // task helper, entered here directly) with Upgrade(request, callback, isOnlineTrigger: true).
+        var downloaded = new TaskCompletionSource<DownloadType>();
+        DownloadUpgradeFileHelper.Instance.OnDownloadComplete += (path, type, _) =>
+        {
+            if (path == request.LocalPath && type != DownloadType.Transferring) downloaded.TrySetResult(type);
+        };
+        DownloadUpgradeFileHelper.Instance.StartDownload(request.LocalPath, new DownloadRequest { Url = request.Url, MD5 = request.MD5, LocalPath = request.LocalPath });
+        Assert.Equal(DownloadType.Success, await downloaded.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+        var upgrade = typeof(AbsUpgradeExecuter).GetMethod("Upgrade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        var states = await MaintenanceJobTests.Run(callback => upgrade.Invoke(executer, [request, callback, true, false]));
+
+        Assert.DoesNotContain(states, s => s.State.ToString().Contains("Fail"));
+        Assert.Contains(states, s => s.State == UpgradeState.TransferCompleted);
+        Assert.Equal(package.Version, terminal.State.SystemVersion);
     }
 }

@@ -4,7 +4,9 @@ using Brireria.Bll.Device.QuickConfig.Batch;
 using Brireria.Bll.Device.QuickConfig.Models;
 using Brireria.Bll.Model.Device;
 using brireria.Core.Device.Control.Brightness.Model;
+using brireria.Core.Device.Model.Auth;
 using brireria.Core.Device.Model.Device;
+using brireria.Core.Device.Protocol;
 using TerminalStandIn;
 using static Brireria.Tests.Bll.DeviceControlTests;
 
@@ -74,6 +76,28 @@ public class QuickConfigJobTests
         Assert.Equal(1, final[device.Sn].ProgressCurrent);
         Assert.Equal(BatchQuickConfigDeviceTaskState.PreCheckFailed, final[offline.Sn].State);
         Assert.Equal(30f, await ReadBrightness());
+    }
+
+    [Fact]
+    public async Task ImportOfEveryItem_TimeSyncIncluded_SucceedsOnATerminalReportingItsVersion()
+    {
+        using var terminal = new TerminalServer().Start();
+        var device = await LoggedInDevice();
+        // What the login reads (GatewayAuthRespository): the firmware version and the capability set.
+        device.Version = GatewayProtocol.Instance.Get<FirmwareVersionInfo>(device, "/terminal/core/v1/version").Data;
+        device.SFConfig = GatewayProtocol.Instance.Get<SupportedFunctionConfig>(device, "/terminal/core/v1/support/function/config").Data;
+        device.ProductName = device.Version.ProductName;
+        QuickConfigService.Instance.EnsureHandlersRegistered(device);
+        var backup = await QuickConfigService.Instance.ExportAllAsync(device);
+
+        // Preparing the import checks the file's firmware version against the terminal's.
+        var keys = (await QuickConfigService.Instance.PrepareImportItemsAsync(backup, device)).Select(i => i.JsonKey).ToList();
+        var results = await QuickConfigService.Instance.ImportAllAsync(device, backup, keys);
+
+        Assert.Contains("timeSync", keys);
+        Assert.Equal(keys.Count, results.Count);
+        Assert.All(keys.Zip(results), r => Assert.True(r.Second.IsSuccess, $"{r.First}: {r.Second.ErrorMessage} " +
+            string.Join(", ", r.Second.SubItemResults.Where(s => !s.IsSuccess).Select(s => s.SubKey + " " + s.ErrorMessage))));
     }
 
     /// <summary>Reports on the caller's thread, unlike Progress&lt;T&gt;.</summary>

@@ -25,6 +25,8 @@ using Brireria.Core.Device.Control.ServerConfig.Model;
 using Brireria.Core.Device.Control.Tools.Model;
 using Brireria.Core.Device.DownLoadLog.PlayLog;
 using Brireria.Core.Device.Log.Mode;
+using Brireria.Core.Device.Log.Model;
+using brireria.Core.Device.Control.Brightness.Model;
 using Brireria.Core.Device.Program.Model;
 using Brireria.Core.Device.SelfCheck.Model;
 using TerminalStandIn;
@@ -214,7 +216,7 @@ public sealed class DeviceControlJobTests : IDisposable
         var repositories = new DeviceControlRepositories(await LoggedIn());
         var version = await Call<ResultData<FirmwareVersionInfo>>(a => repositories.NetWorkRepository!.GetFirmwareVersion(a));
         Assert.Equal(_terminal.State.Sn, version.Data.Sn);
-        Assert.Equal(_terminal.State.SystemVersion, version.Data.TerminalMainVersion);
+        Assert.Equal(_terminal.State.SystemVersion, version.Data.SystemVersion);
 
         var tools = repositories.ToolsRepository!;
         Assert.True((await Call<ResultData<object>>(a => tools.SetADBStateInfo(new ADBModel { Value = ADBModel.USB_AVAILABLE }, a))).IsSuccess);
@@ -233,6 +235,24 @@ public sealed class DeviceControlJobTests : IDisposable
         using var zip = ZipFile.OpenRead(local);
         using var text = new StreamReader(zip.GetEntry("running.log")!.Open());
         Assert.Contains("login 'admin'", text.ReadToEnd());
+    }
+
+    [Fact]
+    public async Task OperationLog_RowsCarryWhatWasDone_NewestFirst()
+    {
+        PutProgramOnTerminal();
+        var repositories = new DeviceControlRepositories(await LoggedIn());
+        Assert.True((await Call<ResultData<BrightValue>>(a => repositories.BrightnessRepository!.SetScreenBrightness(new BrightValue(40), a))).IsSuccess);
+        Assert.True((await Call<ResultData<object>>(repositories.PlayControlRepository!.RestartPlayAll)).IsSuccess);
+
+        var log = (await Call<ResultData<RunRecordQueryResponse>>(a => repositories.LogRepository!.GetRunRecordList(new RunRecordQueryRequest { PageSize = 1 }, a))).Data;
+        Assert.Equal((1, 2, 2L), (log.CurrentPage, log.TotalPages, log.TotalCount));
+        var played = log.Records.Single();
+        Assert.Equal((107, 12, 8001, 1), (played.Type, played.Action, played.Detail, played.Result));
+        Assert.Contains("\"PlayName\":\"clip\"", played.Value);
+        var brightness = (await Call<ResultData<RunRecordQueryResponse>>(a => repositories.LogRepository!.GetRunRecordList(new RunRecordQueryRequest { Page = 2, PageSize = 1 }, a))).Data.Records.Single();
+        Assert.Equal((103, 10, 4003, 3000), (brightness.Type, brightness.Action, brightness.Detail, brightness.SubAction));
+        Assert.Contains("\"Brightness\":40", brightness.Value);
     }
 
     [Fact]

@@ -112,7 +112,12 @@ public sealed class PublishAndImportTests : IDisposable
         var media = new List<DesUnit>();
         var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(program, device, ref media);
         Assert.Equal(0, (await Publish(device, plan, media, new programInfoData { uuid = program.Uuid, programName = program.Name })).Code);
-        var id = PublishedProgram("import")["identifier"]!.ToString();
+        // The id as the terminal's program list hands it to the program page (DeviceProgramWindowViewModel).
+        var programs = new Brireria.Bll.Program.DeviceProgramService();
+        programs.SetDeviceModel(device);
+        var listed = new TaskCompletionSource<ResultData<Brireria.Core.Device.Program.Model.DevicePlayListData>>();
+        programs.GetDeviceProgramList(r => listed.TrySetResult(r), new Dictionary<string, string> { { "page", "1" }, { "pageSize", "20" } });
+        var id = (await listed.Task.WaitAsync(TimeSpan.FromSeconds(20))).Data.programInfos.Single(p => p.name == "import").id;
         var fileName = picture.DataSource;
         File.Delete(source);
 

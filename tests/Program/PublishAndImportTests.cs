@@ -13,7 +13,11 @@ using Brireria.Core.ProgramImport.TaskImpl;
 using brireria.Core.Device;
 using Config;
 using Brireria.Tests.Base;
+using Brireria.UI.Program.Helper;
+using Brireria.UI.Program.Models;
 using TerminalStandIn;
+using BLL.Program;
+using Brireria.Base.Utils.Models;
 using PublishCore = Brireria.Core.Program.Publish.Publish;
 
 namespace Brireria.Tests.Program;
@@ -66,6 +70,52 @@ public sealed class PublishAndImportTests : IDisposable
         Assert.Contains(folder + "/playlist0.json", _terminal.State.FilePaths);
         Assert.Contains(_terminal.State.FilePaths, p => p.EndsWith("/" + media.Single().Md5 + ".png"));
         Assert.False((bool)published["programBaseInfo"]!["isSchedule"]!);
+    }
+
+    [Fact]
+    public async Task NewProgramWithTwoDroppedPicturesATextAndAClock_ArrivesWithBothPicturesAndPlays()
+    {
+        var device = await LoggedInDevice();
+        var service = NormalSingleton<PlayListService>.Instance;
+        // As "New" makes it (less the titles it looks up in the WPF resources): a stored program
+        // whose one page is made as New and Add page make it.
+        var program = new PlayListData { Name = "new-program", Width = 1920, Height = 1080 };
+        Guid pageId = Guid.Empty;
+        int order = 0;
+        Assert.True(service.AddPlayList(program) && service.AddNewPage("page 1", program.Uuid, ref pageId, ref order));
+        program = service.GetPlayListDataByUuid(program.Uuid);
+        // Two pictures dropped on the media list, a text and a clock from the widget bar; the page
+        // adds each as a window of its own.
+        var widgets = new[] { "first", "second" }.Select((name, i) =>
+        {
+            var path = Path.Combine(BaseTestFolders.Root, $"dropped-{name}.png");
+            File.WriteAllBytes(path, [0x89, 0x50, 0x4E, 0x47, (byte)i, 9, 9]);
+            return WidgetDataManager.Instance.CreateWidgetData(new DragWidgetItem<WidgetMediaStore>(WidgetTabType.Media, MediumDropHandler.StoreFile(path)))!;
+        }).Concat(new[] { MediaTypeEnum.RICH_TEXT, MediaTypeEnum.DIGITAL_CLOCK }.Select(type =>
+            WidgetDataManager.Instance.CreateWidgetData(new DragWidgetItem<DragItemData>(WidgetTabType.Other, new DragItemData { MediaType = type }), 1080, ProgramType.Common, 540)!)).ToList();
+        foreach (var widget in widgets)
+        {
+            widget.Layout = ProgramSamples.Layout("0", "0", "960", "540");
+            var window = new WidgetContainerData { Layout = ProgramSamples.Layout("0", "0", "960", "540") };
+            window.Contents.Widgets.Add(widget);
+            program!.SceneItems.Single().Page.WidgetContainers.Add(window);
+        }
+        Assert.True(service.UpdatePlayList(program));
+
+        var stored = service.GetPlayListDataByUuid(program!.Uuid)!;
+        var media = new List<DesUnit>();
+        var plan = ConvertProtocolFactory.CreateProtocolConvert(ProtocolType.Normal).ToJson(stored, device, ref media);
+        var result = await Publish(device, plan, media, new programInfoData { uuid = stored.Uuid, programName = stored.Name });
+
+        Assert.Equal(0, result.Code);
+        var pictures = widgets.Take(2).Select(w => w.DataSource).ToList();
+        Assert.Equal(2, pictures.Distinct().Count());
+        Assert.All(pictures, name => Assert.Contains(_terminal.State.FilePaths, p => p.EndsWith("/" + name)));
+        var published = PublishedProgram(stored.Name);
+        Assert.Equal((published["identifier"]!.ToString(), "playing"), (_terminal.State.PlayingIdentifier, _terminal.State.PlayState));
+        // The clock keeps the settings it was added with.
+        var playlist = System.Text.Encoding.UTF8.GetString(_terminal.State.GetFile(published["uploadUrl"] + "/playlist0.json")!);
+        Assert.Contains("$yyyy-$MM-$dd $HH:$mm:$ss $E", playlist);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using GongSolutions.Wpf.DragDrop;
 using Brireria.Base.Log;
+using Brireria.Base.Utils.Helper;
 using Brireria.UI.Program.DataAccess;
 using Brireria.UI.Program.Models;
 
@@ -26,20 +27,31 @@ namespace Brireria.UI.Program.Helper
         {
             foreach (var file in GetDroppedFiles(dropInfo))
             {
-                var mediaStore = WidgetMediaStore.CreateByFile(file);
-                var manager = MediaStoreManager.GetInstance();
-                var stored = manager.QueryMediaStore(mediaStore);
-                if (stored == null)
-                {
-                    manager.AddMediaStore(mediaStore);
-                    stored = mediaStore;
-                }
+                var stored = StoreFile(file);
                 if (AllFileItems != null && AllFileItems.All(x => x.GuidStr != stored.GuidStr))
                 {
                     AllFileItems.Add(stored);
                 }
                 NLogHelper.LogInfo(LogModuleType.DragDrop, $"MediumDropHandler.Drop {file}");
             }
+        }
+
+        /// <summary>
+        /// The library record of a dropped file; a new one is hashed as the media list's import
+        /// hashes it, since widgets name the file by that hash.
+        /// </summary>
+        public static WidgetMediaStore StoreFile(string file)
+        {
+            var mediaStore = WidgetMediaStore.CreateByFile(file);
+            var manager = MediaStoreManager.GetInstance();
+            var stored = manager.QueryMediaStore(mediaStore);
+            if (stored == null)
+            {
+                mediaStore.Md5 = FileManager.GetMD5WithFilePath(file);
+                manager.AddMediaStore(mediaStore);
+                stored = mediaStore;
+            }
+            return stored;
         }
 
         private static string[] GetDroppedFiles(IDropInfo dropInfo)

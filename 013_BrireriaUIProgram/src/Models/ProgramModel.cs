@@ -2,7 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
+using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.Uitls.Models;
 using Brireria.Core.ProgramImport.Model;
 
@@ -120,6 +122,19 @@ namespace Brireria.UI.Program.Models
 
         /// <summary>重命名确认：参数为 uuid、新名称</summary>
         public Action<string, string> RenameSaveAction { get; set; }
+
+        /// <summary>右键菜单项：参数为菜单项类型（0 复制、1 删除、2 重命名、3 JT 节目 ID、4 导出、5 U 盘播放）</summary>
+        public ICommand RightButtonCommand => _rightButtonCommand ??= new DelegateCommand<object>(type => RightButtonAction?.Invoke(Uuid, System.Convert.ToInt32(type), Name));
+
+        /// <summary>重命名编辑结束：以编辑后的名称确认</summary>
+        public ICommand RenameSaveCommand => _renameSaveCommand ??= new DelegateCommand<object>(_ =>
+        {
+            IsEdit = false;
+            RenameSaveAction?.Invoke(Uuid, Name);
+        });
+
+        private ICommand? _rightButtonCommand;
+        private ICommand? _renameSaveCommand;
 
         /// <summary>名称文字颜色，随主题取 DefaultForeground</summary>
         public Brush? TextBoxForeground => Application.Current?.TryFindResource("DefaultForeground") as Brush;

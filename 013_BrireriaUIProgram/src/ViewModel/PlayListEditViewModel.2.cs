@@ -14,6 +14,8 @@ using Brireria.Core.TaskCenter;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.Common.ViewModel;
+using Brireria.Base.Utils.Models.Enum;
+using Brireria.UI.Program.DataAccess;
 using Brireria.UI.Program.Helper;
 using Brireria.UI.Program.Models;
 using Brireria.UI.Program.ViewModel.BottomTab;
@@ -566,6 +568,9 @@ namespace Brireria.UI.Program.ViewModel
             // lists exist when loading continues.
             EnsureDeferredViewModelInitialization();
             base.OnLoaded();
+            // The editor's media list shows the library as it is now; the text editor is hosted by the page.
+            FileItems = MediaStoreManager.GetInstance().GetAllWidgetMediaStores(Enum.GetValues<MediaStoreType>().ToList());
+            TextEdit ??= new View.TextEditControl();
 
             // Removing the handler before adding it keeps exactly one subscription when OnLoaded
             // runs more than once.

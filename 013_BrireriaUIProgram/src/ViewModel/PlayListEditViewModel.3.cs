@@ -288,6 +288,7 @@ namespace Brireria.UI.Program.ViewModel
                     // no model. A fractional width is truncated, not rounded.
                     MediumDragHandler.ProgramWidth = (int)(PlayListModel?.Width ?? 0);
                     MediumDragHandler.ProgramHeight = (int)(PlayListModel?.Height ?? 0);
+                    MediumDragHandler.ProgramType = PlayListModel?.ProgramType ?? default;
                 }
             }
         }

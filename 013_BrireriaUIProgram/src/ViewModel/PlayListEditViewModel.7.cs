@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -16,6 +17,8 @@ using Brireria.Bll.Model.Device;
 using Brireria.Core.Program.Model.Data;
 using Brireria.Core.Program.Models;
 using Brireria.Core.Program.Models.JsonModel;
+using Brireria.Core.Program.Models.Enums;
+using Base.MessageCenter;
 using Brireria.UI.Common.Enum;
 using Brireria.UI.Common.View;
 using Brireria.UI.Common.ViewModel;
@@ -158,6 +161,81 @@ namespace Brireria.UI.Program.ViewModel
                 MediumDragHandler.AllFileItems = _fileItems;
                 RaisePropertyChanged(nameof(FileItems));
             }
+        }
+
+        /// <summary>素材库页签（图片、视频、GIF）与文档页签的列表</summary>
+        public MediaListControlViewModel MediaListViewModel { get; } = new();
+
+        public DocumentWidgetListControlViewModel DocumentListViewModel { get; } = new();
+
+        /// <summary>组件栏：文本、时钟、天气、环境监测</summary>
+        public List<DragWidgetItem<DragItemData>> WidgetItems { get; } = new[]
+        {
+            MediaTypeEnum.RICH_TEXT, MediaTypeEnum.DIGITAL_CLOCK, MediaTypeEnum.ANALOG_CLOCK, MediaTypeEnum.SIMPLE_WEATHER, MediaTypeEnum.RT_MEDIA
+        }.Select(type => new DragWidgetItem<DragItemData>(WidgetTabType.Other, new DragItemData { MediaType = type })).ToList();
+
+        /// <summary>
+        /// 添加为新窗口，如添加素材消息：参数为素材列表（取其勾选项）、列表项、素材记录或组件栏项
+        /// </summary>
+        public ICommand AddMediaToScreenCommand => _addMediaToScreenCommand ??= new DelegateCommand<object>(obj =>
+        {
+            foreach (var item in PickedItems(obj))
+            {
+                OnAddMediaToScreenAction(this, new MessageEventArgs("AddMediaToScreenMessage", item));
+            }
+        });
+
+        /// <summary>添加到所选窗口，参数同上</summary>
+        public ICommand AddMediaToWindowCommand => _addMediaToWindowCommand ??= new DelegateCommand<object>(obj =>
+        {
+            if (ContainerSelected != null)
+            {
+                AddWidgetsToWindow(ContainerSelected, PickedItems(obj).Select(CreateWidgetData).Where(w => w != null).ToList());
+            }
+        });
+
+        /// <summary>窗口列表的拖入：落在窗口上放进该窗口，落在空白处放进新窗口</summary>
+        public WidgetContainerDropHandler ContainerDropHandler => _containerDropHandler ??= new WidgetContainerDropHandler { Dropped = AddWidgetsToWindow };
+
+        private ICommand _addMediaToScreenCommand;
+        private ICommand _addMediaToWindowCommand;
+        private WidgetContainerDropHandler _containerDropHandler;
+
+        private static List<object> PickedItems(object obj) => obj switch
+        {
+            MediaListControlViewModel list => list.MediaItems.Where(x => x.IsChecked).Select(x => (object)x.ItemData).ToList(),
+            DragWidgetItem<WidgetMediaStore> item => [item.ItemData],
+            null => [],
+            _ => [obj],
+        };
+
+        private WidgetData CreateWidgetData(object item)
+        {
+            if (item is WidgetMediaStore store)
+            {
+                return WidgetDataManager.Instance.CreateWidgetData(new DragWidgetItem<WidgetMediaStore>(WidgetTabType.Media, store));
+            }
+            if (item is DragWidgetItem<DragItemData> { ItemData: not null } widget && playListModel != null)
+            {
+                var size = WidgetDataManager.Instance.GetWidgetWidthAndHeight(widget.ItemData.MediaType, (int)playListModel.Width, (int)playListModel.Height);
+                return WidgetDataManager.Instance.CreateWidgetData(widget, (int)Math.Min(playListModel.Width, playListModel.Height), ProgramType, size.Item2);
+            }
+            return null;
+        }
+
+        /// <summary>组件放进窗口（为 null 时放进半个节目大小的新窗口），如预览区的拖入</summary>
+        private void AddWidgetsToWindow(WidgetContainerData container, List<WidgetData> widgets)
+        {
+            if (widgets.Count == 0 || playListModel == null)
+            {
+                return;
+            }
+            OnAddWidgetToArea(new AddWidgetResult
+            {
+                ParentUuid = (container?.Uuid ?? Guid.NewGuid()).ToString(),
+                Layout = new WidgetLayout { Width = (int)playListModel.Width / 2, Height = (int)playListModel.Height / 2 },
+                WidgetList = widgets,
+            });
         }
 
         public int SelectedTabIndex

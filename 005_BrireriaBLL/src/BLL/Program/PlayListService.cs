@@ -218,6 +218,7 @@ namespace BLL.Program
             var scene = new SceneData { Name = pageName, OrderNumber = order };
             scene.Page.Name = pageName;
             scene.Page.ViewOrder = order;
+            scene.Page.Border = new Brireria.Core.Program.Models.JsonModel.Border();
             return scene;
         }
 

@@ -11,7 +11,10 @@ namespace Brireria.UI.MonitorControl.View.UserControlView.ControlChildView
         public PowerTimeSetView()
         {
             InitializeComponent();
-            DataContext = new PowerTimeSetVM(this);
+            var vm = new PowerTimeSetVM(this);
+            DataContext = vm;
+            // The repeat editor's own week/month defaults go to the repeat model the dialog reads.
+            RepeatView.BrightTimeSetAddVM = vm.RepeatUCViewMode;
         }
     }
 }

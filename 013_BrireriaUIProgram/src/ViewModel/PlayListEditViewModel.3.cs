@@ -556,17 +556,8 @@ namespace Brireria.UI.Program.ViewModel
 
         private void HandlePageAdded(Guid copyFromPage, int pageIndex)
         {
-            var backgroundScene = new BackgroundScene(PlayListModel);
-
-            // Guid.Empty means a blank page. Any other id copies that page's content into the new
-            // page.
-            if (copyFromPage != Guid.Empty)
-            {
-                backgroundScene.CopyFromScene(copyFromPage);
-            }
-
-            PlayListModel.SceneItems.Insert(pageIndex, backgroundScene);
-
+            // The page panel has stored the new page through the service and handed the editor the
+            // reloaded program, so the page is already in PlayListModel.
             RaisePropertyChanged(nameof(PlayListModel));
             RaisePropertyChanged(nameof(SelectedSceneListItem));
             SaveData(true);
@@ -592,15 +583,10 @@ namespace Brireria.UI.Program.ViewModel
         {
             int index = GetSelectSceneIndex(uuid);
             
-            // The copy is inserted directly after its source page. An id that is not found adds
-            // nothing and saves nothing.
+            // The id is the copy the service stored, already in the reloaded PlayListModel. An id
+            // that is not found saves nothing.
             if (index >= 0 && index < PlayListModel.SceneItems.Count)
             {
-                var backgroundScene = new BackgroundScene(PlayListModel);
-                backgroundScene.CopyFromScene(uuid);
-                
-                PlayListModel.SceneItems.Insert(index + 1, backgroundScene);
-
                 RaisePropertyChanged(nameof(PlayListModel));
                 RaisePropertyChanged(nameof(SelectedSceneListItem));
                 SaveData(true);

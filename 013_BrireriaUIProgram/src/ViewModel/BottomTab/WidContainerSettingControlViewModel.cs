@@ -822,6 +822,9 @@ namespace Brireria.UI.Program.ViewModel.BottomTab
                         var updatedPlayListModel = NormalSingleton<global::BLL.Program.PlayListService>.Instance.GetPlayListDataByUuid(emProgramUuid.Uuid);
                         if (updatedPlayListModel != null)
                         {
+                            // As in AddPage, the editor gets the program with the copy first.
+                            OnPlayListModelUpdatedAction?.Invoke(updatedPlayListModel);
+
                             // Rebuilding creates new PageInfo objects, so the copied page is
                             // looked up by its new Guid afterwards.
                             UpdatePages(updatedPlayListModel);

@@ -299,6 +299,9 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Text
         /// <summary>打开文本编辑区（由编辑页设置）</summary>
         public Action<TextPropertyBaseViewModel>? EditTextAction { get; set; }
 
+        /// <summary>面板的"编辑文本"按钮：请编辑页打开本组件的文本编辑区</summary>
+        public System.Windows.Input.ICommand EditTextCommand => new Microsoft.Practices.Composite.Presentation.Commands.DelegateCommand<object>(_ => EditTextAction?.Invoke(this));
+
         /// <summary>当前文本组件的富文本内容</summary>
         public RichTextInfo? TextInfo => SelectWidget?.GetMetadata<RichTextInfo>();
 

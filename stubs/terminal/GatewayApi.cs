@@ -315,11 +315,12 @@ internal sealed class GatewayApi(TerminalServer server)
                 server.Push("screen_source_state_change", value);
                 break;
             case V1 + "/power/relay/status":
-                // Each relay written (by powerIndex) takes the new status in the relay list.
+                // Each relay written (by name, else by powerIndex) takes the new status in the relay list.
                 var relays = S.GetSetting(V1 + "/power/relay")!;
                 foreach (var set in value as JsonArray ?? new JsonArray())
                     foreach (var relay in (JsonArray)relays["relayStatus"]!)
-                        if (Num(relay, "powerIndex") == Num(set, "powerIndex")) relay!["status"] = (int)(Num(set, "status") ?? 0);
+                        if (Str(set, "name") is { Length: > 0 } name ? Str(relay, "name") == name : Num(relay, "powerIndex") == Num(set, "powerIndex"))
+                            relay!["status"] = (int)(Num(set, "status") ?? 0);
                 S.SetSetting(V1 + "/power/relay", relays);
                 break;
             case V1 + "/screen/config":

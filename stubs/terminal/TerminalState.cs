@@ -114,6 +114,12 @@ public sealed class TerminalState
                 new JsonObject { ["name"] = "Standby", ["status"] = 0, ["powerIndex"] = 1 }),
         });
         Seed("/terminal/core/v1/power/mode", new JsonObject { ["mode"] = 0 });
+        // Time correction: no time source until one is chosen (the time page reads this before it writes it).
+        Seed("/terminal/core/v1/time/correct", new JsonObject
+        {
+            ["type"] = "NET_TIMING", ["enable"] = false,
+            ["ntp"] = new JsonObject { ["enable"] = false, ["server"] = "" }, ["gps"] = new JsonObject { ["enable"] = false },
+        });
         Seed("/terminal/core/v1/power/function", new JsonObject
         {
             ["funStatusInfos"] = new JsonArray(new JsonObject

@@ -131,13 +131,21 @@ public class OnlineUpgradeJobTests
 
         // AbsUpgradeExecuter.DownloadFile: the host downloads and checks the package, then goes on (through the WPF
         // task helper, entered here directly) with Upgrade(request, callback, isOnlineTrigger: true).
-        var downloaded = new TaskCompletionSource<DownloadType>();
+        var outcomes = new System.Collections.Concurrent.ConcurrentDictionary<string, TaskCompletionSource<DownloadType>>();
         DownloadUpgradeFileHelper.Instance.OnDownloadComplete += (path, type, _) =>
         {
-            if (path == request.LocalPath && type != DownloadType.Transferring) downloaded.TrySetResult(type);
+            if (type != DownloadType.Transferring && outcomes.TryGetValue(path, out var done)) done.TrySetResult(type);
         };
-        DownloadUpgradeFileHelper.Instance.StartDownload(request.LocalPath, new DownloadRequest { Url = request.Url, MD5 = request.MD5, LocalPath = request.LocalPath });
-        Assert.Equal(DownloadType.Success, await downloaded.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+        Task<DownloadType> Download(string path, string md5)
+        {
+            var done = outcomes.GetOrAdd(path, _ => new TaskCompletionSource<DownloadType>());
+            DownloadUpgradeFileHelper.Instance.StartDownload(path, new DownloadRequest { Url = request.Url, MD5 = md5, LocalPath = path });
+            return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        }
+        // A package whose checksum differs is reported failed (the upgrade page stops waiting).
+        File.Delete(request.LocalPath + ".bad");
+        Assert.Equal(DownloadType.Failed, await Download(request.LocalPath + ".bad", "0"));
+        Assert.Equal(DownloadType.Success, await Download(request.LocalPath, request.MD5));
         var upgrade = typeof(AbsUpgradeExecuter).GetMethod("Upgrade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
         var states = await MaintenanceJobTests.Run(callback => upgrade.Invoke(executer, [request, callback, true, false]));
 

@@ -70,13 +70,14 @@ public sealed class DeviceControlJobTests : IDisposable
         _terminal.State.AddProgram(new JsonObject { ["identifier"] = "p1", ["name"] = "clip", ["programType"] = "program" });
 
     [Fact]
-    public async Task PowerRelay_SwitchedOffIsReadBack()
+    public async Task PowerRelay_SwitchedByNameIsReadBack()
     {
+        // The power page names the relay and its status only.
         var power = new DeviceControlRepositories(await LoggedIn()).PowerRepository!;
-        var set = await Call<ResultData<List<RelayPower>>>(a => power.SetRelayPowerInfo([new RelayPower { PowerIndex = 0, Status = 0 }], a));
+        var set = await Call<ResultData<List<RelayPower>>>(a => power.SetRelayPowerInfo([new RelayPower { Name = "Standby", Status = 1 }], a));
         Assert.True(set.IsSuccess);
         var relays = await Call<ResultData<RelayPowerInfo>>(power.GetRelayPowerInfo);
-        Assert.Equal(0, relays.Data.RelayStatus.Single(r => r.PowerIndex == 0).Status);
+        Assert.Equal((1, 1), (relays.Data.RelayStatus.Single(r => r.Name == "Power").Status, relays.Data.RelayStatus.Single(r => r.Name == "Standby").Status));
     }
 
     [Fact]

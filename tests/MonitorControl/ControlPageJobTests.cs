@@ -61,14 +61,15 @@ public class ControlPageJobTests
     [Fact]
     public async Task Network_WifiJoinReachesTheTerminal_AndTheHotspotSwitchIsReadBack()
     {
-        // The Wi-Fi dialog's confirm sends the network name and password; the hotspot switch is sent as is.
+        // NetworkControlVM switches Wi-Fi on, joins an open network of the list by name and security, and reads the list again.
         using var terminal = new TerminalServer().Start();
         var network = NetWorkService.Instance;
         network.SetDeviceModel(await LoggedInDevice());
 
-        Assert.True((await Call<object>(cb => network.TryConnect("office", "secret-pass", false, "", cb))).IsSuccess);
-        var join = terminal.State.GetSetting("/terminal/core/v1/network/wifi/connect")!;
-        Assert.Equal(("office", "secret-pass"), (join["ssid"]!.ToString(), join["password"]!.ToString()));
+        Assert.True((await Call<object>(cb => network.SetWifiEnabled(true, cb))).IsSuccess);
+        Assert.True((await Call<object>(cb => network.TryConnect("standin-guest", "", false, "NONE", cb))).IsSuccess);
+        var joined = (await Call<WifiDescriptionList>(network.GetWifiList)).Data.WifiList.Single(w => w.State == AccessPointState.Connected);
+        Assert.Equal("standin-guest", joined.SSID);
         Assert.True((await Call<APStatu>(cb => network.SetApStatu(new APStatu { enable = true }, cb))).IsSuccess);
         Assert.True((await Call<APStatu>(network.GetApStatu)).Data.enable);
     }
@@ -76,11 +77,9 @@ public class ControlPageJobTests
     [Fact]
     public async Task TimeSync_ManualTimeWithItsZone_ThenAnNtpServer_AreReadBack()
     {
-        // ScreenCtrlTimeSettingViewMode applies through ApplyTimeConfigAsync, here on a terminal that takes the unified command.
+        // ScreenCtrlTimeSettingViewMode applies through ApplyTimeConfigAsync: the terminal's time correction read, then written.
         using var terminal = new TerminalServer().Start();
         var device = await LoggedInDevice();
-        device.SFConfig = new SupportedFunctionConfig("1");
-        device.SFConfig.ConfigInfo.TimeControl.UnifiedCommand = true;
         var time = new TimeManagerService(device);
         async Task Apply(TimeConfigOptions options) =>
             Assert.Null(await Await<int?>(done => time.ApplyTimeConfigAsync(device, options, () => done(null), code => done(code))));

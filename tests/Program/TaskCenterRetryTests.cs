@@ -54,6 +54,8 @@ public class TaskCenterRetryTests
         Assert.True(loading.Wait(TimeSpan.FromSeconds(10)));
         manager.CancelTask(task);
         Assert.True(failed.Wait(TimeSpan.FromSeconds(10)));
+        // The failure's tip follows its status message on the worker thread; a retry before it would change the status it reads.
+        SpinWait.SpinUntil(() => { lock (tips) return tips.Count == 1; }, TimeSpan.FromSeconds(5));
         manager.RetryTask(task);
 
         Assert.True(done.Wait(TimeSpan.FromSeconds(10)));

@@ -35,15 +35,15 @@ namespace Brireria.UI.MonitorControl.DataConvert
         public static bool IsTypeParseError(RunRecordItem record) => record?.Type == null;
 
         /// <summary>
-        /// 0 is success, any other result is a failure; a record without a result shows "--".
+        /// 1 is success and 0 failure; a record without a result, or with an invalid one (2), shows "--".
         /// </summary>
         public static string GetResultDisplayText(RunRecordItem record)
         {
-            if (record?.Result is not int result)
+            if (record?.Result is not (0 or 1))
             {
                 return ParseErrorText;
             }
-            return result == 0
+            return record.Result == 1
                 ? ResourceDictionaryManager.GetResource("RunRecord_Result_Success", "Success")
                 : ResourceDictionaryManager.GetResource("RunRecord_Result_Failed", "Failed");
         }

@@ -102,15 +102,15 @@ namespace Brireria.Bll.Device.Maintenance
 
         private void DownloadSuccess(string localPath, DownloadRequest downloadRequest, string localPathTemp)
         {
-            // On an MD5 mismatch or rename failure only a log line is written and no callback
-            // fires, so listeners get neither Success nor Failed.
             if (downloadRequest.MD5!=FileManager.GetMD5WithFilePath(localPathTemp))
             {
                 NLogHelper.LogInfo(LogModuleType.Device, $"文件MD5不一致:{localPathTemp}");
+                OnDownloadComplete?.Invoke(localPath, DownloadType.Failed, null);
             }
             else if (!FileHelper.RenameFile(localPathTemp, downloadRequest.LocalPath))
             {
                 NLogHelper.LogInfo(LogModuleType.Device, $"重命名文件失败:{localPathTemp}");
+                OnDownloadComplete?.Invoke(localPath, DownloadType.Failed, null);
             }
             else
             {

@@ -1,6 +1,8 @@
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
+using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
@@ -26,6 +28,17 @@ namespace Brireria.UI.MonitorControl.View.UserControlView
             if (sender is TextBox { Tag: ICommand command } textBox)
             {
                 command.Execute(textBox.Text);
+            }
+        }
+
+        /// <summary>
+        /// The 4G link check is a method of the 4G view model (it prompts first), not a command.
+        /// </summary>
+        private void FourGDetection_Click(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement { DataContext: FourGViewModel fourG })
+            {
+                fourG.Detection();
             }
         }
     }

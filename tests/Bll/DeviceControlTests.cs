@@ -47,6 +47,14 @@ public class DeviceControlTests
         return tcs.Task.WaitAsync(TimeSpan.FromSeconds(20));
     }
 
+    /// <summary>Waits for the one result of a callback-style call that answers with a plain value.</summary>
+    internal static Task<T> Await<T>(Action<Action<T>> start)
+    {
+        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        start(r => done.TrySetResult(r));
+        return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
     [Fact]
     public async Task Brightness_SetThroughTheService_IsReadBackFromTheTerminal()
     {

@@ -34,13 +34,6 @@ namespace Brireria.Tests.Bll;
 [Collection("Terminal")]
 public class MonitorControlJobTests
 {
-    private static Task<T> Await<T>(Action<Action<T>> start)
-    {
-        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        start(r => done.TrySetResult(r));
-        return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
     [Fact]
     public async Task HomeProgramList_PlaysTheClickedProgram_ThenPausesAndResumesIt()
     {

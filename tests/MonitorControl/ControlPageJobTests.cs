@@ -20,13 +20,6 @@ namespace Brireria.Tests.MonitorControl;
 [Collection("Terminal")]
 public class ControlPageJobTests
 {
-    private static Task<T> Await<T>(Action<Action<T>> start)
-    {
-        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        start(r => done.TrySetResult(r));
-        return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
     [Fact]
     public async Task PlayManagement_VolumeSyncPlayAndStandAlonePlayAreReadBack()
     {

@@ -12,13 +12,6 @@ namespace Brireria.Tests.MonitorControl;
 [Collection("Terminal")]
 public class FourGJobTests
 {
-    private static Task<T> Await<T>(Action<Action<T>> start)
-    {
-        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        start(r => done.TrySetResult(r));
-        return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
     [Fact]
     public async Task FourG_AirplaneModeSwitchedOnIsReadBack()
     {

@@ -161,15 +161,15 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
             TabMediaInfoData.Content.DisplayStyle.ScrollAttributes.Effect ??= new ScrollEffect();
             if (TabMediaInfoData.Content.DisplayStyle.Type == SwitchingType.PAGE_SWITCH)
             {
-                IsPageSwitch = true;
+                OnDisplayChanged("Page_Switch");
             }
             else if (TabMediaInfoData.Content.DisplayStyle.Type == SwitchingType.SCROLL)
             {
-                IsScroll = true;
+                OnDisplayChanged("Page_Scroll");
             }
             else
             {
-                IsPageStatic = true;
+                OnDisplayChanged(null);
             }
             RaisePropertyChanged(nameof(IsDurationVisible));
             RaisePropertyChanged(nameof(IsDurationEnabled));

@@ -73,7 +73,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.TimerMedia
         /// </summary>
         private const int InputMaxLength = 20;
 
-        private string _watchDialText;
+        private string _watchDialText = string.Empty;
 
         private TextAttributesBaseViewModel _textFontDataContext;
 
@@ -485,12 +485,13 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.TimerMedia
 
         private void UpdateTextInfo()
         {
+            TextFontDataContext ??= new TextAttributesBaseViewModel { PropertyChangedAction = TextFontPropertyChangedAction };
             // The widget's TextInfo shares the fixed-text info object, so font edits reach both.
             TextFontDataContext.TextPropertyInfo = TimerMedia.FixedTextInfo.TextInfo;
             TimerMedia.TextInfo = TimerMedia.FixedTextInfo.TextInfo;
             // Assigning the caption goes through the length check, so stored text the helper
             // rejects is not shown.
-            WatchDialText = TimerMedia.FixedTextInfo.FixedText;
+            WatchDialText = TimerMedia.FixedTextInfo.FixedText ?? string.Empty;
         }
 
 

@@ -40,9 +40,19 @@ public class SceneData : ViewModelBase
 
     public PageData Page { get; set; } = new();
 
-    public string Rules { get; set; } = "TIMES";
+    private string _rules = "TIMES";
+    public string Rules
+    {
+        get => _rules;
+        set => SetProperty(ref _rules, value);
+    }
 
-    public long RepeatCount { get; set; } = 1;
+    private long _repeatCount = 1;
+    public long RepeatCount
+    {
+        get => _repeatCount;
+        set => SetProperty(ref _repeatCount, value);
+    }
 
     private long? _duration;
     public long? Duration

@@ -36,7 +36,7 @@ public class Border
 
     public string OriginalBorderSource { get; set; }
 
-    public ScrollEffect Effects { get; set; }
+    public ScrollEffect Effects { get; set; } = new();
 
     public AspectRatio AspectRatio { get; set; } = new();
 

@@ -146,11 +146,11 @@ public class MemberValue
     }
 
     /// <summary>
-    /// Colour border styles; Mvalue is Border.Style (0 to 5; higher styles are image borders).
+    /// Colour border styles; Mvalue is Border.Style (1 to 5; 0 is no border, higher styles are image borders).
     /// </summary>
     public static ObservableCollection<MemberValue> GetColorBorderStyles()
     {
-        return new(Enumerable.Range(0, 6).Select(i => Choice($"BorderStyle{i + 1}", (i + 1).ToString(), i, i.ToString())));
+        return new(Enumerable.Range(1, 5).Select(i => Choice($"BorderStyle{i}", i.ToString(), i, i.ToString())));
     }
 
     /// <summary>

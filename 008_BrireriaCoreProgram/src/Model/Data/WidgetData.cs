@@ -78,7 +78,7 @@ public class WidgetData : ViewModelBase
 
     public FoldModel Fold { get; set; }
 
-    public InAnimation InAnimation { get; set; }
+    public InAnimation InAnimation { get; set; } = new();
 
     public OutAnimation OutAnimation { get; set; }
 

@@ -270,17 +270,32 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Text
             set => SetProperty(ref _inAnimationTypeList, value);
         }
 
+        /// <summary>选中的进场动画，写入组件的 InAnimation.Type 并保存</summary>
         public MemberValue? SelectedAnimationType
         {
             get => _selectedAnimationType;
-            set => SetProperty(ref _selectedAnimationType, value);
+            set
+            {
+                if (SetProperty(ref _selectedAnimationType, value) && value != null && SelectWidget?.InAnimation != null)
+                {
+                    SelectWidget.InAnimation.Type = value.Mvalue;
+                    SaveWidgetData();
+                }
+            }
         }
 
-        /// <summary>进场动画最长时长（ms）</summary>
+        /// <summary>进场动画最长时长（ms），写入组件的 InAnimation.Duration 并保存</summary>
         public int MaxInAnimDuration
         {
             get => _maxInAnimDuration;
-            set => SetProperty(ref _maxInAnimDuration, value);
+            set
+            {
+                if (SetProperty(ref _maxInAnimDuration, value) && SelectWidget?.InAnimation != null)
+                {
+                    SelectWidget.InAnimation.Duration = value;
+                    SaveWidgetData();
+                }
+            }
         }
 
         /// <summary>滚动方式</summary>
@@ -290,10 +305,18 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Text
             set => SetProperty(ref _scrollTypeList, value);
         }
 
+        /// <summary>选中的滚动方式，写入富文本的 DisplayStyle.ScrollAttributes.Effect.MoveType 并保存（炫彩文字没有此项）</summary>
         public MemberValue? SelectedScrollType
         {
             get => _selectedScrollType;
-            set => SetProperty(ref _selectedScrollType, value);
+            set
+            {
+                if (SetProperty(ref _selectedScrollType, value) && value != null && SelectWidget?.Metadata is RichTextInfo)
+                {
+                    UpdateTextInfo(info => ((info.Content.DisplayStyle ??= new() { Type = SwitchingType.STATIC }).ScrollAttributes ??= new())
+                        .Effect.MoveType = (MoveType)value.Mvalue);
+                }
+            }
         }
 
         /// <summary>打开文本编辑区（由编辑页设置）</summary>
@@ -336,6 +359,18 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Text
                 RaisePropertyChanged(nameof(TextInfo));
                 SaveWidgetData();
             };
+        }
+
+        /// <summary>载入组件的进场动画、时长与滚动方式（只显示，不回写）</summary>
+        protected override void OnSetWidgetData(WidgetData? widgetData)
+        {
+            _selectedAnimationType = InAnimationTypeList.FirstOrDefault(m => m.Mvalue == widgetData?.InAnimation?.Type);
+            _maxInAnimDuration = (int)(widgetData?.InAnimation?.Duration ?? _maxInAnimDuration);
+            var moveType = (widgetData?.Metadata as RichTextInfo)?.Content.DisplayStyle?.ScrollAttributes?.Effect.MoveType;
+            _selectedScrollType = ScrollTypeList.FirstOrDefault(m => m.Mvalue == (int?)moveType);
+            RaisePropertyChanged(nameof(SelectedAnimationType));
+            RaisePropertyChanged(nameof(MaxInAnimDuration));
+            RaisePropertyChanged(nameof(SelectedScrollType));
         }
 
         /// <summary>所在区域高度变化（像素）；需要随高度调整的文本面板重写</summary>

@@ -38,7 +38,7 @@ public class WeatherMediaInfo : ViewModelBase
 
     public ScrollEffect Effects { get; set; } = new();
 
-    public TextProperty TextInfo { get; set; } = new();
+    public TextProperty TextInfo { get; set; } = new() { TextColor = "#FF0000" };
 
     public bool IsBoldChecked { get; set; }
 

@@ -837,6 +837,12 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Weather
                     // Setting CityName here starts a new search for the selected city's name.
                     MediaInfo.AreaAttribute.City = CityName = SelectedCityItem.City;
                     break;
+                case "SelectedFont":
+                    if (SelectedFont == null)
+                        return;
+                    MediaInfo.TextInfo.Font.Family = new ObservableCollection<string> { SelectedFont.FontFamilyName };
+                    SetFont(simpleWeatherWidgetPreview);
+                    break;
                 case "IsShowInOneLine":
                     MediaInfo.IsShowInOneLine = IsShowInOneLine;
                     SetFont(simpleWeatherWidgetPreview);

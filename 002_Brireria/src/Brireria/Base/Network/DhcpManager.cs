@@ -78,14 +78,15 @@ namespace Brireria.Base.Network
                     if (!hasgateway)
                     {
                         NLogHelper.LogInfo(LogModuleType.Device, $"dhcp start {unicast.Address}");
-                        // Every gatewayless IPv4 address starts a server in turn, and a later
-                        // success replaces an earlier one in _dhcpServerManager.
+                        // Gatewayless IPv4 addresses are tried in turn until one server starts
+                        // and is kept in _dhcpServerManager.
                         Dhcp.DhcpServer dhcpServer = new Dhcp.DhcpServer() { Ip = unicast.Address, NetworkInterface = ni };
                         try
                         {
                             dhcpServer.Start();
                             _dhcpServerManager = dhcpServer;
                             NLogHelper.LogInfo(LogModuleType.Device, $"dhcp start end {unicast.Address}");
+                            return;
                         }
                         catch (Exception ex)
                         {

@@ -34,6 +34,7 @@ namespace Brireria.Base.Network
         private readonly Action _onClientConnected;
         private readonly Action _onClientDisconnected;
         private bool _shouldTriggerDisconnectCallback = true;
+        private volatile TcpClient _currentClient;
 
         /// <summary>
         /// 构造函数
@@ -74,6 +75,7 @@ namespace Brireria.Base.Network
             {
                 // The flag is set before the listener starts so a second Start returns early; the
                 // catch clears it if startup fails.
+                _shouldTriggerDisconnectCallback = true;
                 _isRunning = true;
 
                 // 解析IP地址
@@ -117,6 +119,7 @@ namespace Brireria.Base.Network
             {
                 // 停止TCP监听器
                 _tcpListener?.Stop();
+                _currentClient?.Close();
 
                 NLogHelper.LogInfo("TCP服务器已停止");
             }
@@ -137,6 +140,7 @@ namespace Brireria.Base.Network
                 {
                     // 接受客户端连接
                     var client = _tcpListener.AcceptTcpClient();
+                    _currentClient = client;
 
                     // 获取客户端IP
                     var clientIP = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();

@@ -594,7 +594,8 @@ namespace Brireria.Base.Network.Udp
         //change session listen port number
         public int Start(int port)
         {
-            _listenPort = port;
+            if (_sessionWrapper == null)
+                _listenPort = port;
             AddUDPListenerServer(_listenPort);
             return _listenPort;
         }

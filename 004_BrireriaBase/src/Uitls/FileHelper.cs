@@ -97,8 +97,8 @@ public static class FileHelper
     {
         try
         {
-            // Always searches subfolders; the isSearchChild argument is not used.
-            return GetFileNames(directoryPath, searchPattern, true).Length != 0;
+            // Searches subfolders only when isSearchChild is set.
+            return GetFileNames(directoryPath, searchPattern, isSearchChild).Length != 0;
         }
         catch
         {
@@ -578,8 +578,8 @@ public static class FileHelper
             else
             {
                 DirectoryInfo d = new DirectoryInfo(file);
-                // Recurses only when the subfolder holds files directly.
-                if (d.GetFiles().Length != 0)
+                // Recurses when the subfolder holds any files or folders.
+                if (d.GetFileSystemInfos().Length != 0)
                 {
                     DeleteFolder(d.FullName);// 递归删除子文件夹
                 }
@@ -606,7 +606,7 @@ public static class FileHelper
             {
                 // Substring match against the whole list, so ".do" would also match a ".doc"
                 // entry.
-                if (extName.ToLower().IndexOf(f.Extension.ToLower()) >= 0)
+                if (f.Extension.Length > 0 && extName.ToLower().IndexOf(f.Extension.ToLower()) >= 0)
                 {
                     lst.Add(f);
                 }
@@ -993,7 +993,7 @@ public static class FileHelper
         try
         {
             if (!File.Exists(filePath))
-                return true;
+                return false;
 
             using var stream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             stream.Close();

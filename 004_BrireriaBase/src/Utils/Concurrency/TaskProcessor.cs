@@ -497,8 +497,15 @@ namespace Brireria.Base.Utils.Concurrency
             {
                 if (!taskItem.CancellationTokenSource.IsCancellationRequested)
                 {
-                    taskItem.CancellationTokenSource.Cancel();
-                    cancelledCount++;
+                    try
+                    {
+                        taskItem.CancellationTokenSource.Cancel();
+                        cancelledCount++;
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The task finished meanwhile and its source was already disposed.
+                    }
                 }
             }
 

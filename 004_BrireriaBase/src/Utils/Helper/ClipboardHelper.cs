@@ -47,7 +47,16 @@ public class ClipboardHelper
                 System.Windows.Threading.DispatcherPriority.Background,
                 new Action(() =>
                 {
-                    bool result = SetTextInternal(text);
+                    bool result;
+                    try
+                    {
+                        result = SetTextInternal(text);
+                    }
+                    catch (Exception ex)
+                    {
+                        HandleClipboardException(ex);
+                        result = false;
+                    }
                     callback?.Invoke(result);
                 }));
         }

@@ -42,10 +42,12 @@ public static class ImageCropRenderHelper
             }
             // Scales display units to source pixels: a 200-wide selection on a 400-wide display of
             // a 1000-pixel image gives 500 pixels, truncated toward zero.
-            var cropW = Math.Min(srcW, (int)(selectedArea.Width / displayGrid.Width * srcW));
-            var cropH = Math.Min(srcH, (int)(selectedArea.Height / displayGrid.Height * srcH));
             var cropX = (int)(selectedArea.X / displayGrid.Width * srcW);
             var cropY = (int)(selectedArea.Y / displayGrid.Height * srcH);
+            var cropW = Math.Min(srcW, (int)(selectedArea.Width / displayGrid.Width * srcW) + Math.Min(0, cropX));
+            var cropH = Math.Min(srcH, (int)(selectedArea.Height / displayGrid.Height * srcH) + Math.Min(0, cropY));
+            cropX = Math.Max(0, cropX);
+            cropY = Math.Max(0, cropY);
 
             // Trims the width so the crop ends at the right edge; an offset past the edge leaves
             // it at zero or below and is rejected below.

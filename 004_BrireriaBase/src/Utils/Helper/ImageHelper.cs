@@ -883,17 +883,30 @@ namespace Brireria.Base.Utils.Helper
             return tWindowHdpiSize;
         }
 
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static BitmapSource ToBitmapSource(this Bitmap bmp)
         {
+            IntPtr hBitmap = IntPtr.Zero;
             try
             {
                 // Returns null if conversion fails, so callers must handle null.
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(),
+                hBitmap = bmp.GetHbitmap();
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                     IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             }
             catch (Exception e)
             {
                 // do nothing
+            }
+            finally
+            {
+                if (hBitmap != IntPtr.Zero)
+                {
+                    DeleteObject(hBitmap);
+                }
             }
 
             return null;

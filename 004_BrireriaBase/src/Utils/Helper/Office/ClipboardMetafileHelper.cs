@@ -75,7 +75,7 @@ namespace Brireria.Base.Utils.Helper.Office
                 {
                     if (IsClipboardFormatAvailable(CF_ENHMETAFILE) != 0)
                     {
-                        IntPtr hEMF = GetClipboardData(CF_ENHMETAFILE);
+                        IntPtr hEMF = CopyEnhMetaFile(GetClipboardData(CF_ENHMETAFILE), new IntPtr(0));
                         // The Metafile takes ownership of the handle (deleteEmf true) and is
                         // returned to the caller, who must dispose it; null when the clipboard
                         // cannot be opened or has no enhanced metafile.

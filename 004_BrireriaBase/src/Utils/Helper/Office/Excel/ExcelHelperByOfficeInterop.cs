@@ -202,8 +202,8 @@ namespace Brireria.Base.Utils.Helper.Office.Excel
                 int usedCols = usedRange.Columns.Count;
 
                 // 计算搜索范围（不超过 UsedRange）
-                int searchRows = Math.Min(600, usedRows);
-                int searchCols = Math.Min(50, usedCols);
+                int searchRows = Math.Min(600, usedRange.Row + usedRows - 1);
+                int searchCols = Math.Min(50, usedRange.Column + usedCols - 1);
 
                 NLogHelper.LogInfo($"GetUseRange - UsedRange: {usedRows}行×{usedCols}列, 搜索范围: {searchRows}行×{searchCols}列");
 

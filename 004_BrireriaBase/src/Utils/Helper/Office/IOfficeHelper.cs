@@ -84,6 +84,8 @@ namespace Brireria.Base.Utils.Helper.Office
             // the caller blocks on with Join.
             Thread t = new Thread(() =>
             {
+                try
+                {
                 IDataObject iData = SWF.Clipboard.GetDataObject();
                 if (iData != null
                     && iData.GetDataPresent(DataFormats.MetafilePict))
@@ -112,6 +114,12 @@ namespace Brireria.Base.Utils.Helper.Office
                         SWF.Clipboard.Clear();
                         getSuccess = true;
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    getSuccess = false;
+                    NLogHelper.LogError("GetImageByClipboard 保存失败", ex);
                 }
             });
             t.SetApartmentState(ApartmentState.STA);
@@ -619,9 +627,11 @@ namespace Brireria.Base.Utils.Helper.Office
                         {
                             // Pages are placed in fixed slots of singlePageHeight; the last slot
                             // is clipped to the bitmap height.
-                            System.Drawing.Image PDFPageImage = document.Render(index, width, singlePageHeight, dpi, dpi, true);
-                            //draw PDF page images into one image 
-                            graph.DrawImage(PDFPageImage, 0, index * singlePageHeight, width, Math.Min(singlePageHeight, height - index * singlePageHeight));
+                            using (System.Drawing.Image PDFPageImage = document.Render(index, width, singlePageHeight, dpi, dpi, true))
+                            {
+                                //draw PDF page images into one image 
+                                graph.DrawImage(PDFPageImage, 0, index * singlePageHeight, width, Math.Min(singlePageHeight, height - index * singlePageHeight));
+                            }
                         }
                     }
                     result.Save(outputImagePath, System.Drawing.Imaging.ImageFormat.Png);

@@ -86,10 +86,11 @@ namespace Brireria.Base.Utils.Helper.Office.Word
                 return (null, OfficeHelperResultCode.OfflineAndWpsNotInstalled);
             }
 
-            dynamic? wordApp = Activator.CreateInstance(type);   
+            dynamic? wordApp = null;
             dynamic? document = null;
             try
             {
+                wordApp = Activator.CreateInstance(type);
                 if (wordApp == null)     
                 {
                     NLogHelper.LogDebug("wordApp为null");
@@ -201,7 +202,14 @@ namespace Brireria.Base.Utils.Helper.Office.Word
             {
                 // Close and Quit come before ReleaseComObject; releasing first would drop the
                 // references while the document and application still run.
-                document.Close();
+                try
+                {
+                    document.Close(false);
+                }
+                catch (Exception e)
+                {
+                    NLogHelper.LogError("Close document failed", e);
+                }
             }
 
             if (wordApp != null)

@@ -99,7 +99,7 @@ namespace Brireria.Base.Utils.Helper
             // Only checks that the trimmed text starts and ends with matching brackets or braces;
             // the content is not parsed, so "{x}" passes.
             string reg = @"^(\[.*\]$|\{.*\}$)";
-            return RegexHelper.IsTryMatch(json, reg, System.Text.RegularExpressions.RegexOptions.None);
+            return RegexHelper.IsTryMatch(json, reg, System.Text.RegularExpressions.RegexOptions.Singleline);
         }
         /// <summary>
         /// 已JsonConvert.DeserializeObject，JsonConvert.SerializeObject 压缩到一行 推荐方式

@@ -43,9 +43,15 @@ namespace BLL.Program
 
             // Only successful results are stored, so a failed fetch leaves no entry and the next
             // call asks the device again.
-            if (_cacheData.ContainsKey(dataKey))
+            object? cachedData;
+            bool isCached;
+            lock (_cacheDataLock)
             {
-                ResultData<DevicePlayListData>? resultData = _cacheData[dataKey] as ResultData<DevicePlayListData>;
+                isCached = _cacheData.TryGetValue(dataKey, out cachedData);
+            }
+            if (isCached)
+            {
+                ResultData<DevicePlayListData>? resultData = cachedData as ResultData<DevicePlayListData>;
                 if (resultData != null)
                 {
                     NLogHelper.LogInfo($"Sn={deviceModel.Sn} GetDeviceProgramList 缓存命中 {resultData.Data?.programInfos?.Count}");
@@ -57,22 +63,34 @@ namespace BLL.Program
             {
                 NLogHelper.LogInfo("Sn=" + deviceModel.Sn + " GetDeviceProgramList 未缓存命中 获取新数据");
                 // 线程安全的访问和添加回调到列表
-                if (_deviceRequestingCallbacks.TryGetValue(dataKey, out var callbacks))
+                var newCallbacksList = new List<Action<ResultData<DevicePlayListData>>>() { onResult };
+                bool joined = false;
+                bool added = false;
+                int waitingCount = 0;
+                lock (_requestLock)
                 {
-                    lock (callbacks)
+                    if (_deviceRequestingCallbacks.TryGetValue(dataKey, out var callbacks))
                     {
                         callbacks.Add(onResult);
+                        waitingCount = callbacks.Count;
+                        joined = true;
                     }
-                    NLogHelper.LogInfo($"Sn={deviceModel.Sn} GetDeviceProgramList 复用已有请求，当前等待回调数: {callbacks.Count}");
+                    else
+                    {
+                        // 开始新请求 - 直接添加一个包含当前回调的列表
+                        added = _deviceRequestingCallbacks.TryAdd(dataKey, newCallbacksList);
+                    }
+                }
+                if (joined)
+                {
+                    NLogHelper.LogInfo($"Sn={deviceModel.Sn} GetDeviceProgramList 复用已有请求，当前等待回调数: {waitingCount}");
                     return;
                 }
                 else
                 {
-                    // 开始新请求 - 直接添加一个包含当前回调的列表
-                    var newCallbacksList = new List<Action<ResultData<DevicePlayListData>>>() { onResult };
-                    // If another thread added a list for this key between the check above and this
-                    // call, TryAdd fails and this caller's callback is never invoked.
-                    if (_deviceRequestingCallbacks.TryAdd(dataKey, newCallbacksList))
+                    // The check and the add run under one lock, so only one caller per key
+                    // starts the request and the others join its list.
+                    if (added)
                     {
                         deviceProgramService?.GetDeviceProgramList((result) =>
                         {
@@ -82,26 +100,31 @@ namespace BLL.Program
                                 // The result is cached before the callback list is removed, so a
                                 // caller arriving in between hits the cache instead of starting
                                 // another request.
-                                if (_cacheData.ContainsKey(dataKey))
+                                lock (_cacheDataLock)
                                 {
-                                    _cacheData[dataKey] = result;
-                                }
-                                else
-                                {
-                                    _cacheData.TryAdd(dataKey, result);
+                                    if (_cacheData.ContainsKey(dataKey))
+                                    {
+                                        _cacheData[dataKey] = result;
+                                    }
+                                    else
+                                    {
+                                        _cacheData.TryAdd(dataKey, result);
+                                    }
                                 }
                             }
                             // 再设置回调标志
                             if (_deviceRequestingCallbacks.TryRemove(dataKey, out var completedCallbacks))
                             {
-                                // The lock matches the one used when adding callbacks, so no
-                                // callback is added while the list is being walked.
-                                lock (completedCallbacks)
+                                // The lock matches the one used when adding callbacks, so the copy
+                                // holds every callback that joined before the list was removed.
+                                List<Action<ResultData<DevicePlayListData>>> toInvoke;
+                                lock (_requestLock)
                                 {
-                                    foreach (var callback in completedCallbacks)
-                                    {
-                                        callback(result);
-                                    }
+                                    toInvoke = completedCallbacks.ToList();
+                                }
+                                foreach (var callback in toInvoke)
+                                {
+                                    callback(result);
                                 }
                             }
                         }, paramInfo);
@@ -113,6 +136,7 @@ namespace BLL.Program
         }
 
         private readonly ConcurrentDictionary<string, List<Action<ResultData<DevicePlayListData>>>> _deviceRequestingCallbacks = new();
+        private readonly object _requestLock = new object();
 
         /// <summary>
         /// Always fetches again and overwrites the cached entry on success, even if a cached result
@@ -140,13 +164,16 @@ namespace BLL.Program
                 // 缓存数据
                 if (result.IsSuccess)
                 {
-                    if (_cacheData.ContainsKey(dataKey))
+                    lock (_cacheDataLock)
                     {
-                        _cacheData[dataKey] = result;
-                    }
-                    else
-                    {
-                        _cacheData.TryAdd(dataKey, result);
+                        if (_cacheData.ContainsKey(dataKey))
+                        {
+                            _cacheData[dataKey] = result;
+                        }
+                        else
+                        {
+                            _cacheData.TryAdd(dataKey, result);
+                        }
                     }
                 }
                 tcs.TrySetResult(true);
@@ -161,7 +188,10 @@ namespace BLL.Program
         /// </summary>
         public void ClearDeviceProgramListCache()
         {
-            _cacheData?.Clear();
+            lock (_cacheDataLock)
+            {
+                _cacheData?.Clear();
+            }
             _cacheService?.Clear();
         }
 
@@ -172,12 +202,16 @@ namespace BLL.Program
             // Matches the key layout built by GetCacheKey, removing every parameter variant of
             // this device's play list while leaving its service in place.
             var prefix = sn + ":GetDeviceProgramList:";
-            var keysToRemove = _cacheData.Keys.Where(k => k.StartsWith(prefix)).ToList();
-            foreach (var key in keysToRemove)
-                _cacheData.Remove(key);
+            lock (_cacheDataLock)
+            {
+                var keysToRemove = _cacheData.Keys.Where(k => k.StartsWith(prefix)).ToList();
+                foreach (var key in keysToRemove)
+                    _cacheData.Remove(key);
+            }
         }
 
         private Dictionary<string, object> _cacheData = new Dictionary<string, object>();
+        private readonly object _cacheDataLock = new object();
         private Dictionary<string, DeviceProgramService> _cacheService = new Dictionary<string, DeviceProgramService>();
         private Dictionary<string, string> defaultParamInfo = new Dictionary<string, string>
         {

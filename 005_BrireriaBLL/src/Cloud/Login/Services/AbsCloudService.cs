@@ -79,7 +79,7 @@ namespace Brireria.BLL.Cloud.Login.Services
             // The cached file is used only when its EnAddress list is non-empty. The refresh then
             // runs unawaited, so this call returns the cached data and a later call reads the
             // refreshed file.
-            if (serverNodeLocal != null && serverNodeLocal.CalranoConfig.EnAddress.Count > 0)
+            if (serverNodeLocal != null && serverNodeLocal.CalranoConfig?.EnAddress?.Count > 0)
             {
                 _ = FetchAndCacheServerNodes(serverNodeFilePath);
                 return serverNodeLocal;

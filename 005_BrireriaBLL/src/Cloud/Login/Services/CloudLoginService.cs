@@ -319,7 +319,7 @@ namespace Brireria.BLL.Cloud.Login.Services
                 if (!await CheckSelectServerNode())
                 {
                     NLogHelper.LogInfo(LogModuleType.Cloud, $"Token刷新失败 节点检查失败");
-                    return true;
+                    return false;
                 }
                 var apiResult = await CloudApisRequest.Instance.UpdateServerNode(_selectServerNode).PostAsync<Config.Models.UserTokenModel>("v1/web-backend-service/authorize/refresh");
                 if (apiResult.IsSuccess && apiResult.Data != null)

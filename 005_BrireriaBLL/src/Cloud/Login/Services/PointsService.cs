@@ -19,7 +19,7 @@ namespace Brireria.BLL.Cloud.Login.Services
         {
             var serverNode = await GetCurrentServerNodeAsync();
             if (serverNode == null) return null;
-            TryRefreshToken(serverNode);
+            await TryRefreshToken(serverNode);
 
             if (timezone == null)
                 timezone = Brireria.Base.Utils.Helper.DateTimeHelper.GetCurrentIanaTimeZoneId();
@@ -52,11 +52,11 @@ namespace Brireria.BLL.Cloud.Login.Services
             return null;
         }
 
-        private static void TryRefreshToken(ServerNode serverNode)
+        private static Task<bool> TryRefreshToken(ServerNode serverNode)
         {
             var loginService = new CloudLoginService();
             ((ILoginService)loginService).UpdateSelectServerNode(serverNode);
-            ((ILoginService)loginService).RefreshTokenIfNeededAsync();
+            return ((ILoginService)loginService).RefreshTokenIfNeededAsync();
         }
 
         public async Task<(int TotalCount, List<CreditDetailItem> Items)?> GetDetailAsync(int top = 20, int skip = 0)

@@ -174,9 +174,12 @@ namespace Brireria.Bll.Device
             {
                 // Runs on every exit path, including early returns, cancellation and exceptions.
                 // When automatic capture is supported and enabled, this starts a fresh automatic
-                // chain with a new GUID after each manual capture. That new GUID then supersedes
-                // the one this call registered.
-                TryResumeAutoScreenShot(deviceModelScreenShotInfo);
+                // chain with a new GUID after each manual capture that was not canceled. That new
+                // GUID then supersedes the one this call registered.
+                if (!isCanceled)
+                {
+                    TryResumeAutoScreenShot(deviceModelScreenShotInfo);
+                }
             }
 
             return (isCanceled, isSuccess);
@@ -890,7 +893,7 @@ namespace Brireria.Bll.Device
             try
             {
                 task.Repository.GetScreenShotV2(task.RequestData, _cts.Token)
-                    .ContinueWith(screenShotTask => task.Callback.Invoke(screenShotTask.Result));
+                    .ContinueWith(screenShotTask => task.Callback.Invoke(screenShotTask.IsCompletedSuccessfully ? screenShotTask.Result : null));
             }
             catch (Exception ex)
             {

@@ -565,7 +565,7 @@ namespace Brireria.Bll.Device.Maintenance
         private bool CheckOtaUpgradeState(OtaUpgradeState otaUpgradeState, UpgradeCallback upgradeCallback, bool isLocalUpgrade = false, bool isOnlineTrigger = false)
         {
             var isTrue = true;
-            if (otaUpgradeState.Status == 0)
+            if (otaUpgradeState.Status is 0 or OTA_SEND_UPGRADING_CODE)
             {
                 // Stage 1 is device download. Stages 2 and 5 are upgrading. Stages 3 and 4 are
                 // reboot. Any other stage is reported as a state failure and stops polling.

@@ -32,6 +32,7 @@ public class DegradeExecuter : AbsUpgradeExecuter
     /// </summary>
     private bool _pendingUpgradeReboot = false;
     private bool _upgradeRebootConfirmed = false;
+    private bool _upgradeFinished = false;
     private const int TIMEOUT_MINUTES = 20; // 降级监听消息响应超时时间（分钟）
     /// <summary>降级校验写入描述信息的字段名</summary>
     private const string DEGRADE_VERIFICATION_KEY = "excutionType";
@@ -240,6 +241,8 @@ public class DegradeExecuter : AbsUpgradeExecuter
                 if (upgradeState.IsUpgradeComplete())
                 {
                     _subscribeTimeoutCts?.Cancel();
+                    _upgradeFinished = true;
+                    UnRegisterUpgradeProgressEvent();
                 }
             }, isLocalUpgrade, isOnlineTrigger);
         }, "");
@@ -267,6 +270,7 @@ public class DegradeExecuter : AbsUpgradeExecuter
         // Takes the current status as the baseline so the first change can be read as a
         // transition.
         _deviceStatus = _deviceModel.Status;
+        _upgradeFinished = false;
         NLogHelper.LogInfo(LogModuleType.Device, _deviceModel.Sn + " 开始监听设备状态变化");
 
         MessageCenter.Instance.Subscribe("DeviceStatusChanged", OnDeviceStatusChanged);
@@ -275,6 +279,11 @@ public class DegradeExecuter : AbsUpgradeExecuter
         {
             if (message.Data is DeviceModel device && device.Sn == this._deviceModel.Sn)
             {
+                if (_upgradeFinished)
+                {
+                    MessageCenter.Instance.Unsubscribe("DeviceStatusChanged", OnDeviceStatusChanged);
+                    return;
+                }
                 // The first offline after the restarting stage confirms the reboot, bypasses the
                 // 60-second failure wait and stops listening.
                 if (_pendingUpgradeReboot && !_upgradeRebootConfirmed &&
@@ -290,12 +299,16 @@ public class DegradeExecuter : AbsUpgradeExecuter
                 }
 
                 // Any other change goes through the offline/online check; a failure there
-                // unsubscribes, stops the progress listener and reports UnknownFailed.
+                // unsubscribes, stops the progress listener and reports UnknownFailed unless the
+                // run has already ended.
                 await this.OnDeviceModelChangedAsync(device, () =>
                 {
                     MessageCenter.Instance.Unsubscribe("DeviceStatusChanged", OnDeviceStatusChanged);
                     UnRegisterUpgradeProgressEvent();
-                    upgradeCallback.Invoke(UpgradeState.UnknownFailed);
+                    if (!_upgradeFinished)
+                    {
+                        upgradeCallback.Invoke(UpgradeState.UnknownFailed);
+                    }
                 });
             }
         }

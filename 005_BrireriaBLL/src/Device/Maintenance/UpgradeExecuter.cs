@@ -264,7 +264,7 @@ namespace Brireria.Bll.Device.Maintenance
             if (isSystemPackage)
             {
                 //因为好老设备的v后是小写的，为了方便升级判断，这里捞出纯数字判断System升级是否成功 
-                var tempSystemVersionArr = version.SystemVersion.Split("V");
+                var tempSystemVersionArr = version.SystemVersion.Split(new[] { 'V', 'v' });
                 var tempVersionArr = versionStr.Split("V");
                 return tempSystemVersionArr.Length == 2 && tempVersionArr.Length == 2 && tempSystemVersionArr[1] == tempVersionArr[1];
             }

@@ -732,10 +732,11 @@ namespace Brireria.Bll.Device.Maintenance
         /// <param name="callback"></param>
         public void UpgradeApk(brireria.Core.Device.Model.Device.DeviceModel deviceModel, string file, bool isAutoRun, bool isAutoStart, Action<bool> callback)
         {
-            // When the file is missing the method returns without invoking the callback.
+            // When the file is missing the method reports failure through the callback and returns.
             if (!File.Exists(file))
             {
                 NLogHelper.LogWarn(LogModuleType.Upgrade, $"APK文件不存在: {file}");
+                callback.Invoke(false);
                 return;
             }
 

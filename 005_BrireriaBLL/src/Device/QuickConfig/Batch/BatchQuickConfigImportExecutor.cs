@@ -103,6 +103,7 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
                 // slot is held, so returning here skips the release.
                 if (!acquired)
                 {
+                    Report(onProgress, device, BatchQuickConfigDeviceTaskState.Cancelled);
                     return;
                 }
 

@@ -196,10 +196,9 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                     {
                         var statusResult = await Task.Run(() => GetCareBindStatus());
                         var bindState = statusResult?.Data?.BindState;
-                        // A null status, whether the query failed or no data came back, gives a
-                        // bindState of null. Null is not "0", so the device is treated as bound
-                        // and no bind is attempted. Only an explicit "0" leads to a bind.
-                        bool isBinded = bindState != "0";
+                        // The device counts as bound only when the query succeeded with data and
+                        // the state is not "0". A failed or empty query leads to a bind.
+                        bool isBinded = statusResult != null && statusResult.IsSuccess && statusResult.Data != null && bindState != "0";
                         if (!isBinded)
                         {
                             var careBindResult = await Task.Run(() => BindCareServer(cloudConfig.CareConfig));

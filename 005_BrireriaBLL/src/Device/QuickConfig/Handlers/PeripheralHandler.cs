@@ -221,10 +221,9 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                 result.ErrorMessage = "QuickConfig_ErrSetFailed";
             }
 
-            // Recomputed after the catch, so an exception that interrupts the steps still reports
-            // success if every sub-item added before it succeeded. An empty list counts as
-            // success.
-            result.IsSuccess = result.SubItemResults.Count == 0 || result.SubItemResults.TrueForAll(r => r.IsSuccess);
+            // Combined with the outcome of the catch, so an exception that interrupts the steps
+            // still reports failure. An empty list counts as success.
+            result.IsSuccess = result.IsSuccess && (result.SubItemResults.Count == 0 || result.SubItemResults.TrueForAll(r => r.IsSuccess));
             return result;
         }
 

@@ -268,9 +268,8 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                             string remotePath = "/sdcard/nova/viplex_terminal/uploadTemp/preset_image.png";
                             
                             // The config is pointed at the upload path before the upload.
-                            // UploadImageAsync logs failures instead of throwing, so
-                            // SetPresetImageAsync is still called with this path whatever the
-                            // upload result was.
+                            // A failed upload throws, so SetPresetImageAsync is not called
+                            // with this path and the item is recorded as failed.
                             playConfig.PresetImage.ImagePath = remotePath;
                             playConfig.PresetImage.ImageName = PresetImageFileName;
                             // When a local image file exists, the preset image is always enabled,
@@ -278,7 +277,10 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                             // the exported values are sent unchanged.
                             playConfig.PresetImage.ImageEnable = true;
                             
-                            await UploadImageAsync(srcPath, remotePath);
+                            if (!await TryUploadImageAsync(srcPath, remotePath))
+                            {
+                                throw new InvalidOperationException("QuickConfig_ErrSetFailed");
+                            }
                         }
 
                         var presetImageResult = await SetPresetImageAsync(playConfig.PresetImage);
@@ -380,6 +382,7 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                     {
                         // 如果本地有图片文件，先上传到设备
                         string localImagePath = Path.Combine(importDirectory, OffLineImageFileName);
+                        bool uploadOk = !File.Exists(localImagePath);
                         if (File.Exists(localImagePath))
                         {
                             // 获取文件大小
@@ -405,15 +408,19 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                                     string remotePath = imageFile.uploadPath + "/" + fileName;
                                     
                                     // 上传图片文件
-                                    await UploadImageAsync(localImagePath, remotePath);
+                                    uploadOk = await TryUploadImageAsync(localImagePath, remotePath);
                                   
                                 }
                             }
                         }
 
+                        if (!uploadOk)
+                        {
+                            throw new InvalidOperationException("QuickConfig_ErrSetFailed");
+                        }
+
                         // No set call is made for the offline image; this item only uploads the
-                        // file. It is reported as successful whenever no exception was thrown,
-                        // even if the path lookup failed or the upload result was a failure.
+                        // file. It is reported as failed when the path lookup or the upload fails.
                         result.SubItemResults!.Add(new SubItemImportResult
                         {
                             SubKey = "offLineImage",
@@ -841,6 +848,30 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
             {
                 NLogHelper.LogError($"上传图片失败: {localImagePath}, 错误: {ex.Message}", ex);
             }
+        }
+
+        /// <summary>
+        /// 上传本地图片到设备并返回是否成功
+        /// </summary>
+        private async Task<bool> TryUploadImageAsync(string localImagePath, string remoteImagePath)
+        {
+            var tcs = new TaskCompletionSource<ResultData<GatewayFilePath>>();
+
+            _playControlRepository?.SetFile(localImagePath, remoteImagePath, (ResultData<GatewayFilePath> result) =>
+            {
+                tcs.SetResult(result);
+            }, (HttpProgressCallback?)null);
+
+            var uploadResult = await tcs.Task;
+
+            if (uploadResult == null || !uploadResult.IsSuccess)
+            {
+                NLogHelper.LogDebug($"图片上传失败: {localImagePath} -> {remoteImagePath}, 错误: {uploadResult?.Message}");
+                return false;
+            }
+
+            NLogHelper.LogDebug($"图片上传成功: {localImagePath} -> {remoteImagePath}");
+            return true;
         }
 
         #endregion

@@ -64,7 +64,7 @@ namespace Brireria.Bll.Device.QuickConfig.Handlers
                 if (rebootResult != null && rebootResult.IsSuccess && rebootResult.Data != null)
                 {
                     // 只有当有任务时才导出（空任务不导出）
-                    if (rebootResult.Data.Conditions.Count > 0)
+                    if (rebootResult.Data.Conditions != null && rebootResult.Data.Conditions.Count > 0)
                     {
                         configItem.RebootData = rebootResult.Data;
                     }

@@ -213,22 +213,23 @@ public class ScreenStateHandler : IConfigHandler
             // 亮度配置（亮度模式和亮度值）
             try
             {
+                var brightOk = true;
                 if (screenStateConfig.BrightnessMode != null)
                 {
-                    // Results for the mode and brightness-value writes are discarded. Only an
-                    // exception thrown here marks the brightness sub-item as failed.
-                    _ = await SetBrightnessModeAsync(screenStateConfig.BrightnessMode);
+                    // Results for the mode and brightness-value writes decide whether the
+                    // brightness sub-item is marked as failed, as does an exception thrown here.
+                    brightOk &= (await SetBrightnessModeAsync(screenStateConfig.BrightnessMode)) is { IsSuccess: true };
                 }
                 
                 if (screenStateConfig.Brightness != null)
                 {
-                    _ = await SetScreenBrightnessAsync(screenStateConfig.Brightness);
+                    brightOk &= (await SetScreenBrightnessAsync(screenStateConfig.Brightness)) is { IsSuccess: true };
                 }
 
                 // Auto and timed policies are merged into one write. If only one of them is
                 // present, the other simply adds no conditions to the merged solution. A failed
-                // write clears the overall IsSuccess, but the brightness sub-item below is still
-                // recorded as successful.
+                // write clears the overall IsSuccess, but does not change the brightness sub-item
+                // below.
                 if (screenStateConfig.AutoBrightPolicy != null || screenStateConfig.TimesBrightPolicy != null)
                 {
                     if (!await SetBrightnessSolutionsAsync(screenStateConfig.AutoBrightPolicy, screenStateConfig.TimesBrightPolicy))
@@ -237,11 +238,16 @@ public class ScreenStateHandler : IConfigHandler
                     }
                 }
                 
+                if (!brightOk)
+                {
+                    result.IsSuccess = false;
+                }
                 result.SubItemResults.Add(new SubItemImportResult
                 {
                     SubKey = "brightness",
                     DisplayName = "QuickConfig_BrightnessDetail",
-                    IsSuccess = true
+                    IsSuccess = brightOk,
+                    ErrorMessage = brightOk ? null : "QuickConfig_ErrSetFailed"
                 });
             }
             catch (Exception ex)
@@ -418,7 +424,7 @@ public class ScreenStateHandler : IConfigHandler
     {
         // Each repository call is wrapped in a TaskCompletionSource that completes when the
         // callback fires. If the repository field is null, the call is skipped, the callback never
-        // runs, and awaiting the returned task never completes.
+        // runs, and in most wrappers awaiting the returned task never completes.
         TaskCompletionSource<ResultData<ScreenStatusData>> tcs = new();
         // SetResult throws if the callback fires more than once for the same source. These
         // wrappers therefore rely on each callback being invoked at most once.
@@ -436,6 +442,10 @@ public class ScreenStateHandler : IConfigHandler
     private Task<ResultData<ScreenStatusSolution>>? GetTimingScreenStateAsync()
     {
         TaskCompletionSource<ResultData<ScreenStatusSolution>> tcs = new();
+        if (_screenStatusRepository == null)
+        {
+            tcs.SetResult(null!);
+        }
         _screenStatusRepository?.GetTimingScreenState(result => tcs.SetResult(result));
         return tcs.Task;
     }

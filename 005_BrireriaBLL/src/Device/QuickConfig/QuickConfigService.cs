@@ -268,6 +268,7 @@ namespace Brireria.Bll.Device.QuickConfig
                 // 创建zip文件（文件名带时间戳，避免重复）
                 // 格式：屏幕名称Quickconfig20260203232656.vnnoxbackup
                 string fileNamePrefix = device.AliasName ?? device.Sn ?? "屏幕";
+                fileNamePrefix = string.Concat(fileNamePrefix.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
                 string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss");
                 string zipFileName = $"{fileNamePrefix}Quickconfig{timestamp}.vnnoxbackup";
                 string zipPath = Path.Combine(tempDir, zipFileName);

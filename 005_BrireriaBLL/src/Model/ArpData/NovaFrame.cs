@@ -123,7 +123,7 @@ public class ArpErrorInfo
 public class DeviceSearchData
 {
     [JsonProperty("searchInfo")]
-    public List<DeviceSearchData> SearchInfo { get; set; } = new List<DeviceSearchData>();
+    public List<DeviceSearchResponseData> SearchInfo { get; set; } = new List<DeviceSearchResponseData>();
 }
 
 /// <summary>

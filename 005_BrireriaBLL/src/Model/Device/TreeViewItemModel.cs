@@ -210,6 +210,7 @@ namespace Brireria.Bll.Model.Device
             _level = deviceGroupModel?.Level ?? 1;
             _expand = deviceGroupModel?.Expand ?? false;
             _orderIndex = deviceGroupModel?.OrderIndex ?? 0;
+            Children = children;
         }
         //组ID
         public DeviceGroupModel DeviceGroupModel { get; protected set; }

@@ -893,7 +893,7 @@ namespace Brireria.Bll.OldVersionUpgrade
         private static List<SceneData> GetSceneByUuid(Guid guid, List<OldRelation> playlist2sceneRelations, List<SceneData> sceneDatas)
         {
             var sceneUuids = playlist2sceneRelations.Where(x => x.Parent == guid).Select(x => x.Children).ToList();
-            return sceneDatas.Where(x => sceneUuids.Contains(x.Uuid)).ToList();
+            return sceneDatas.Where(x => x.Page != null && sceneUuids.Contains(x.Uuid)).ToList();
         }
 
         private static PageData GetPageByUuid(Guid guid, List<OldRelation> scene2pageRelations, List<PageData> pageDatas)

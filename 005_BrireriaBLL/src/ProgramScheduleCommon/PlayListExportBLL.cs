@@ -294,8 +294,11 @@ namespace Brireria.Bll.ProgramScheduleCommon
         /// <param name="commandFilePath">命令文件路径</param>
         private static void ExportCommandFile(PlayListData palylistData, string identifier, string commandFilePath, string thumbName)
         {
-            // command.json is built from a new model and then written over any existing file.
+            // command.json keeps the programs of an existing file (not its users) and then is
+            // written back; the new program goes first and is the one to play.
             USBProgramJsonModel commandModel = new USBProgramJsonModel();
+            USBProgramJsonModel existingModel = File.Exists(commandFilePath) ? GetJsonFileData(commandFilePath) : null;
+            commandModel.ProgramInfos = existingModel?.ProgramInfos ?? commandModel.ProgramInfos;
             var item = commandModel.ProgramInfos.FirstOrDefault(x => x.Name == palylistData.Name);
             if (null != item)
             {
@@ -312,14 +315,14 @@ namespace Brireria.Bll.ProgramScheduleCommon
             {
                 Name = palylistData.Name,
                 Identifier = identifier,
-                IsPlay = false,
+                IsPlay = true,
                 IsImport = true,
                 Size = Convert.ToInt64(palylistData.OwnFileSize),
                 Url = palylistData.Name,
                 ThumbnailName = thumbName,
                 Version = "1.0"
             };
-            commandModel.ProgramInfos.Add(programInfo);
+            commandModel.ProgramInfos.Insert(0, programInfo);
             SaveJsonFile(commandModel, commandFilePath);
         }
 

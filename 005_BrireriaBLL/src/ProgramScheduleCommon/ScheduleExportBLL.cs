@@ -41,8 +41,8 @@ namespace Brireria.Bll.ProgramScheduleCommon
             string programRootPath = GetExportPath(selectPath, "");
 
             string commandFilePath = IOPath.Combine(programRootPath, "command.json");
-            // The result is discarded; the existing command file is overwritten at the end
-            // regardless.
+            // The result is discarded; at the end the existing command file keeps its other
+            // entries and any entry with this schedule name is replaced.
             IsExsitProgram(scheduleModel.Name, commandFilePath);
 
             if (!NormalSingleton<ScheduleListService>.Instance.GetPlaylistByScheduleModel(scheduleModel, deviceModel, out var playlistlist) || playlistlist is null)
@@ -120,7 +120,17 @@ namespace Brireria.Bll.ProgramScheduleCommon
             updateProgress?.Invoke(ProgressStatus.MediaCopy, isPlay ? 95 : 100, "");
 
             // 第七步：生成并导出command文件
-            ExportCommandFile(scheduleModel, jsonFileMd5, commandFilePath);
+            try
+            {
+                ExportCommandFile(scheduleModel, jsonFileMd5, commandFilePath);
+            }
+            catch (Exception e)
+            {
+                NLogHelper.LogError("ExportSchedule ExportCommandFile failed", e);
+                updateProgress?.Invoke(ProgressStatus.Failed, 0,
+                    ResourceDictionaryManager.GetResource("Program_Export_Failed"));
+                return false;
+            }
             updateProgress?.Invoke(ProgressStatus.Finish, 100, "");
 
             return true;
@@ -267,11 +277,14 @@ namespace Brireria.Bll.ProgramScheduleCommon
         /// </summary>
         private static void ExportCommandFile(ScheduleData scheduleData,  string identifier, string commandFilePath)
         {
+            // Programs of an existing command file are kept, its users are not.
             var jsonModel = new USBProgramJsonModel();
+            var existingModel = File.Exists(commandFilePath) ? GetJsonFileData(commandFilePath) : null;
+            jsonModel.ProgramInfos = existingModel?.ProgramInfos ?? jsonModel.ProgramInfos;
 
             string thumbnailName = "ScheduleThumb.png";
-            // The model is new here, so this lookup only matters if the constructor preloads
-            // entries; it keeps a single entry per schedule name.
+            // Entries from an existing command file are kept; this lookup keeps a single entry
+            // per schedule name.
             var firstOrDefault = jsonModel.ProgramInfos.FirstOrDefault(x => x.Name == scheduleData.Name);
             if (firstOrDefault != null)
             {
@@ -284,23 +297,26 @@ namespace Brireria.Bll.ProgramScheduleCommon
             {
                 identifier = scheduleData.Uuid.ToString();
             }
-            // Exported entries start as import without play; SaveJsonFile then marks this one to
-            // play because no entry has IsPlay set. SetUDiskPlayCommandFile adjusts the modes
+            // The new entry goes first and is marked to play, so SaveJsonFile clears the play flag
+            // of the entries kept from an earlier export. SetUDiskPlayCommandFile adjusts the modes
             // afterwards.
             var info = new ProgramInfo()
             {
                 Name = scheduleData.Name,
                 Identifier = identifier,
-                IsPlay = false,
+                IsPlay = true,
                 IsImport = true,
                 Size = scheduleData.FileSize,
                 Url = scheduleData.Name,
                 ThumbnailName = thumbnailName,
                 Version = "2.0",
             };
-            jsonModel.ProgramInfos.Add(info);
+            jsonModel.ProgramInfos.Insert(0, info);
             //新增设置默认值
-            SaveJsonFile(jsonModel, commandFilePath, true);
+            if (!SaveJsonFile(jsonModel, commandFilePath, true))
+            {
+                throw new IOException("Write command file failed: " + commandFilePath);
+            }
         }
 
         /// <summary>

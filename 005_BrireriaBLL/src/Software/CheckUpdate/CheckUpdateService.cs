@@ -198,7 +198,9 @@ public class CheckUpdateService : NormalSingleton<CheckUpdateService>
                     }
                 }
 
-                return cacheFolder.GetFiles().FirstOrDefault(x => x.FullName.EndsWith(".exe"))?.FullName;
+                return Directory.Exists(unpackPath)
+                    ? cacheFolder.GetFiles("*", SearchOption.AllDirectories).FirstOrDefault(x => x.FullName.EndsWith(".exe"))?.FullName
+                    : null;
             }
         }
     }

@@ -41,7 +41,7 @@ namespace brireria.Core.Device.Control.Auth
 
         private ConnectResult OnConnectResult(ConnectResult connectResult)
         {
-            // Every result goes through here, so the flag is cleared on each exit path. That
+            // Every result except Connecting goes through here, so the flag is cleared on each exit path. That
             // includes a recursive retry returning early, which clears the flag before the outer
             // call itself returns.
             _isConnecting = false;
@@ -58,7 +58,7 @@ namespace brireria.Core.Device.Control.Auth
             // flag. Only the outermost call sets it, and only the outermost call clears it.
             if (!isRetry && _isConnecting) //如果正在连接中，则不重复连接
             {
-                return OnConnectResult(new Connecting());
+                return new Connecting();
             }
             // 对于非重试情况，立即设置_isConnecting为true
             if (!isRetry)
@@ -158,7 +158,7 @@ namespace brireria.Core.Device.Control.Auth
         {
             if (!isRetry && _isConnecting) //如果正在连接中，则不重复连接
             {
-                return OnConnectResult(new Connecting());
+                return new Connecting();
             }
             // 对于非重试情况，立即设置_isConnecting为true
             if (!isRetry)

@@ -55,6 +55,7 @@ namespace brireria.Core.Device.Control.Publish
         public void Publish(ProgressCallback progressCallback, RequestCallback requestCallback, List<FileDetailInfo> fileDetailInfos, BasePublishRequest basePublishRequest, CancellationTokenSource cancellationTokenSource = null)
         {
             _fileList = fileDetailInfos;
+            _programThumbnailPicPath = fileDetailInfos?.FirstOrDefault(f => f.FileType == FileType.ProgramThumbnailPic)?.FileInfo?.Path ?? string.Empty;
             _progressCallback = progressCallback;
             _requestCallback = requestCallback;
             ProgramBaseInfo programBaseInfo = new ProgramBaseInfo();
@@ -79,9 +80,8 @@ namespace brireria.Core.Device.Control.Publish
                     publishTime = publishRequest.ProgramInfoData.publishTime,
                     isSchedule = publishRequest.ProgramInfoData.isSchedule,
                 };
-                // _programThumbnailPicPath is still empty on a first publish here, because the
-                // file loop below fills it later. The stored thumbnail is the previous publish's
-                // path, if any.
+                // _programThumbnailPicPath holds this publish's thumbnail path, taken from the file
+                // list at the start of Publish, or is empty if the list has none.
                 DemoProgramDicHelper.AddProgramInfo(this.DeviceModel.Sn, new ProgramInfo()
                 {
                     identifier = publishRequest.ProgramInfoData.uuid,
@@ -200,8 +200,8 @@ namespace brireria.Core.Device.Control.Publish
                 }
                 else if (item.FileType == FileType.ProgramThumbnailPic)
                 {
-                    // Only the first thumbnail in sorted order is kept, and a path from an earlier
-                    // publish is never replaced.
+                    // The path chosen at the start of Publish is kept; this only fills it when
+                    // it is still empty.
                     if (string.IsNullOrWhiteSpace(_programThumbnailPicPath))
                     {
                         _programThumbnailPicPath = item.FileInfo.Path;

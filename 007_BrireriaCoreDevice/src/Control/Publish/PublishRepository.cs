@@ -88,9 +88,12 @@ namespace brireria.Core.Device.Control.Publish
             //发布数据
             _programThumbnailPicName = string.Empty;
 
-            // None of the counters, such as _curFileIndex, _transferred, _progress and
-            // _allFileSize, are reset here. A later publish on the same instance starts from the
-            // values the earlier one left behind.
+            // The counters, such as _curFileIndex, _transferred, _progress and _allFileSize, are
+            // reset here, so a later publish on the same instance starts from zero.
+            _curFileIndex = 0;
+            _transferred = 0;
+            _progress = 0;
+            _allFileSize = 0;
             StartTransfer();
         }
 
@@ -127,7 +130,7 @@ namespace brireria.Core.Device.Control.Publish
                     string fileMd5Suffixes = item.FileInfo.Md5Suffixes;
                     long mediaSize = GetTranscodedMediaFileSize(item.FileInfo);
                     // Media are only announced by their MD5 suffix name. The terminal answers with
-                    // the ones it already has.
+                    // the ones it lacks.
                     checkFiles.Add(fileMd5Suffixes);
                     mediafileInfos.Add(new Model.Publish.MediaFileInfo { Name = fileMd5Suffixes, Size = mediaSize });
                     totalMediaSize += mediaSize;
@@ -330,10 +333,10 @@ namespace brireria.Core.Device.Control.Publish
                 {
                     notDownloadedFileList = notDownloadedFileList.Where(file => !_startTransferResponseData.checkFiles.Contains(file.FileInfo.Md5Suffixes)).ToList();//删除服务端已有文件
                 }
-                // Remove is called inside the Where, so each media file the terminal did not
-                // report is taken out of _fileList here. Files the terminal already has stay in
-                // the list. The bytes of the removed files are then subtracted from the total used
-                // for the disk check and for progress.
+                // checkFiles lists the media the terminal lacks. Remove is called inside the Where,
+                // so each media file it did not list (it has it already) is taken out of _fileList
+                // here, and all of them when the list is empty. The bytes of the removed files are
+                // then subtracted from the total used for the disk check and for progress.
                 List<Model.Publish.FileDetailInfo> removeFileList = notDownloadedFileList.Where(item => _fileList.Remove(item)).ToList();//与程序合并，删除下载文件
                 // For example, if _allFileSize is 500 and the removed files come to 300, then 200
                 // is left. That remainder is what CheckSize compares against free space and what
@@ -689,9 +692,14 @@ namespace brireria.Core.Device.Control.Publish
             Brireria.Core.Device.Model.Publish.FontUpdateModel fileModel = new Brireria.Core.Device.Model.Publish.FontUpdateModel([new Brireria.Core.Device.Model.Publish.FontUpdateItem(curFile.FileInfo.Name, Path.GetFileName(romatePath))], true);
             GatewayProtocol.Instance.PutAsync<string>((result) =>
             {
-                // The index only advances on success. If the font update fails, nothing continues
-                // the chain and the publish stays marked as in progress.
+                // A failed font update does not end the publish; the remaining files are still
+                // sent.
                 if (result.IsSuccess == true)
+                {
+                    _curFileIndex++;
+                    TransferNextFile();
+                }
+                else
                 {
                     _curFileIndex++;
                     TransferNextFile();

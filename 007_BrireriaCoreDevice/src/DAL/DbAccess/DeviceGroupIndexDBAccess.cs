@@ -105,11 +105,11 @@ namespace Brireria.Core.Device.DAL.DbAccess
                 }
             }
 
-            // The result of InsertList is not checked; only a failed UpdateList makes the method
+            // A failed InsertList or a failed UpdateList makes the method
             // return false.
-            if (insertItems.Count > 0)
+            if (insertItems.Count > 0 && !InsertList(insertItems))
             {
-                InsertList(insertItems);
+                return false;
             }
 
             if (updateItems.Count > 0 && !UpdateList(updateItems))

@@ -111,9 +111,11 @@ public class DeviceModelDBAccess : DataAccessBase<DAL.DBModel.DeviceModelEntity>
 
         if (entitiesToInsert.Count > 0)
         {
-            // The insert result is not checked, so only a failed batch update makes this method
-            // return false.
-            InsertList(entitiesToInsert);
+            // A failed batch insert makes this method return false, as a failed batch update does.
+            if (!InsertList(entitiesToInsert))
+            {
+                return false;
+            }
         }
 
         if (entitiesToUpdate.Count > 0 && !UpdateList(entitiesToUpdate))

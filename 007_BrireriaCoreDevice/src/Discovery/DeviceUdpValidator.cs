@@ -56,7 +56,7 @@ public class DeviceUdpValidator : IDeviceUdpValidator
     /// <param name="ipAddress">设备IP地址</param>
     /// <param name="port">设备端口</param>
     /// <returns>验证是否成功</returns>
-    public async Task<bool> ValidateDeviceAsync(string ipAddress, int port = 80)
+    public async Task<bool> ValidateDeviceAsync(string ipAddress, int port = DefaultHttpsPort)
     {
         DateTime validateStartAt = DateTime.UtcNow;
         NLogHelper.LogInfo(LogModuleType.Line,

@@ -413,12 +413,20 @@ public class FourGLogDownloadExecutor : ITaskExecutor
 
             // 开始下载
             var tcsDownload = new TaskCompletionSource<bool>();
+            using var downloadCancelRegistration = token.Register(() => tcsDownload.TrySetCanceled());
             long? totalFileSize = null;
 
             // The task awaits only this callback. The device-side cleanup below runs
             // fire-and-forget, and its outcome is only logged.
             logRepo.DownloadLog(localPath, zipPath, (result) =>
             {
+                if (token.IsCancellationRequested)
+                {
+                    NLogHelper.LogWarn($"4G日志：下载已取消，忽略下载结果，TaskId: {task.TaskId}");
+                    tcsDownload.TrySetCanceled();
+                    return;
+                }
+
                 if (result.IsSuccess)
                 {
                     var downloadElapsed = (DateTime.Now - downloadStartTime).TotalSeconds;

@@ -38,10 +38,11 @@ namespace Brireria.Core.Device.DownLoadLog.PlayLog
             CancellationToken cancellationToken = default)
         {
             var tcs = new TaskCompletionSource<ResultData<PlayLogPathMode>>(TaskCreationOptions.RunContinuationsAsynchronously);
-            // The registration is disposed when this method returns, not when the request
-            // completes, so cancellation after return does not cancel the task.
-            using var registration = cancellationToken.Register(() =>
+            // The registration is disposed when the task completes, so cancellation while the
+            // request is pending cancels the task.
+            var registration = cancellationToken.Register(() =>
                 tcs.TrySetCanceled(cancellationToken));
+            tcs.Task.ContinueWith(_ => registration.Dispose(), TaskScheduler.Default);
 
             GatewayProtocol.Instance.GetAsync<PlayLogPathMode>(
                 result => tcs.TrySetResult(result),

@@ -247,10 +247,15 @@ namespace Brireria.Core.Device.Program
 				bool compressSuccess = await tcsCompress.Task;
 				// The empty-path check also covers a successful response whose AbsolutePath is
 				// empty. Nothing was created remotely in that case, so there is nothing to delete.
-				// The failure callback was already invoked inside the compress callback.
+				// When the request itself failed, the failure callback was already invoked inside
+				// the compress callback.
 				if (!compressSuccess || string.IsNullOrEmpty(zipPath))
 				{
 					NLogHelper.LogWarn($"节目协议：压缩请求失败或路径为空，设备SN: {deviceModel?.Sn ?? "未知"}");
+					if (compressSuccess)
+					{
+						requestCallback?.Invoke(ResultData<string>.Create(-1002));
+					}
 					// 压缩失败时不需要删除（因为还没有生成压缩包）
 					return;
 				}

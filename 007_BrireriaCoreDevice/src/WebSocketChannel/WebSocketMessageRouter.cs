@@ -224,8 +224,11 @@ namespace Brireria.Core.Device.WebSocketChannel
 
             foreach (var key in keys)
             {
-                // A key removed after the snapshot makes this indexer throw KeyNotFoundException.
-                _handlers[key](topic, sn, data);
+                // A key removed after the snapshot is skipped.
+                if (_handlers.TryGetValue(key, out var handler))
+                {
+                    handler(topic, sn, data);
+                }
             }
 
             // The global handler runs after the per-device ones; the unregistered-topic log

@@ -265,7 +265,7 @@ namespace Brireria.Core.Program.Convert
                     {
                         return new Relation
                         {
-                            TaskId = 1,
+                            TaskId = taskId,
                             PlaySolutionSource="play_solution.json",
                             ScheduleConstraints = new ConstraintsRelation[]
                        {
@@ -797,13 +797,8 @@ namespace Brireria.Core.Program.Convert
                             // so strip 1 and x 25%. y is then moved down by one program height per
                             // strip.
                             var xP = CustomConvert.ToDouble(wc.Layout.x) / tempFM.RealWidth;
-                            var xNum = 0d;
-                            var numbers = xP.ToString().Split('.');
-                            if (numbers.Length > 1)
-                            {
-                                xNum = CustomConvert.ToDouble(numbers[0]);
-                                xP = CustomConvert.ToDouble($"0.{numbers[1]}");
-                            }
+                            var xNum = Math.Floor(xP);
+                            xP -= xNum;
                             wc.Layout.Setxyzwh($"{xP * 100}%",
                             $"{(CustomConvert.ToDouble(wc.Layout.y) + xNum * playListData.Height) / tempFM.RealHeight * 100}%",
                             $"{CustomConvert.ToDouble(wc.Layout.width) / tempFM.RealWidth * 100}%",
@@ -910,6 +905,8 @@ namespace Brireria.Core.Program.Convert
                                 {
                                     if (t1.Content.BackgroundMusic != null)
                                     {
+                                        t1 = Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(t1);
+                                        e1.Metadata = t1;
                                         long originalBgMusicDuration = t1.Content.BackgroundMusic.Duration;
                                         t1.Content.BackgroundMusic.Duration = t1.Content.BackgroundMusic.Duration * 1000;
                                         NLogHelper.LogDebug(LogModuleType.PROGRAM, $"窗口 {e1.Name} (UUID: {e1.Uuid}) 背景音乐时长转换：{originalBgMusicDuration}秒 -> {t1.Content.BackgroundMusic.Duration}毫秒，窗口媒体播放时长: {e1.Duration}毫秒");
@@ -1276,9 +1273,9 @@ namespace Brireria.Core.Program.Convert
                     var curr = new DesUnit();
                     if (string.IsNullOrWhiteSpace(wm.DataSource))
                     {
-                        // This is return, not continue: a widget with a source path but no
-                        // DataSource ends processing of the rest of this list.
-                        return;
+                        // A widget with a source path but no DataSource is skipped; the rest of
+                        // this list is still processed.
+                        continue;
                     }
                     curr.FileName = wm.DataSource;
                     if (wm.DataSource.Contains("."))
@@ -1703,6 +1700,7 @@ namespace Brireria.Core.Program.Convert
                 if (item.Metadata is not RichTextInfo)
                 {
                     richTextInfo = Brireria.Base.Utils.Helper.iJsonConvert.DeserializeObject<RichTextInfo>(item.Metadata.ToString());
+                    item.Metadata = richTextInfo;
                 }
                 else
                 {
@@ -2016,13 +2014,13 @@ namespace Brireria.Core.Program.Convert
         private bool IsCrossLine(FoldModel foldModel, WidgetData data)
         {
             List<Layout> lines = new List<Layout>();
-            for (int i = 0; i < foldModel.Count; i++)
+            for (int i = 1; i <= foldModel.Count; i++)
             {
                 var lineLayout = new Layout();
                 if (foldModel.Orientation == "HORIZONTAL")
                 {
                     // Fold lines sit at multiples of the device width or height. With Count 1 the
-                    // only line is at 0.
+                    // only line is at the device width.
                     lineLayout.x = (i * foldModel.RealWidth).ToString();
                     lineLayout.y = "0";
                 }

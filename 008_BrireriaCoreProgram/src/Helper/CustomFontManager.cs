@@ -279,7 +279,8 @@ public class CustomFontManager : INotifyPropertyChanged
         // 默认字体直接跳过
         foreach (var font in FontList)
         {
-            // Every font except the default one has its display name cleared. The default font
+            // Every font except the default one has its display name cleared, so that
+            // FontDisplayName works out the name for the current language again. The default font
             // keeps its preset text, "Default Font".
             if (font.FontFamilyName != DefaultFontName)
             {
@@ -287,8 +288,7 @@ public class CustomFontManager : INotifyPropertyChanged
             }
         }
 
-        // After the clearing step, every non-default font shares the empty display name, so all of
-        // them fall into one duplicate group below.
+        // The duplicate groups below compare the names FontDisplayName works out.
         var candidateFonts = new List<(TerminalFontInfo Font, string DisplayName)>();
 
         foreach (var font in FontList)
@@ -747,8 +747,8 @@ public class CustomFontManager : INotifyPropertyChanged
             if (fontDic.TryGetValue(key, out var existing))
             {
                 // 同名字体：优先选取常规字体
-                bool existingIsRegular = IsRegularVariant(existing.FontFamilyName!);
-                bool newIsRegular = IsRegularVariant(fontInfo.FontFamilyName!);
+                bool existingIsRegular = IsRegularVariant(Path.GetFileName(existing.FontPath) ?? string.Empty);
+                bool newIsRegular = IsRegularVariant(Path.GetFileName(fontInfo.FontPath) ?? string.Empty);
                 // This condition is true when both fonts are regular or neither is. In that case
                 // the entry already stored is kept.
                 if ((!existingIsRegular || newIsRegular) && (existingIsRegular || !newIsRegular))

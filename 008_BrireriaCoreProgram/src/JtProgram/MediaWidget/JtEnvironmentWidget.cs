@@ -80,7 +80,7 @@ public class JtEnvironmentWidget : JtWidgetContainer
     /// <summary>
     /// Takes the temperature settings from the "$t" entry, air pressure from "$AP" and wind speed
     /// from "$WS". Any of these left unset when its key is absent are written empty in the
-    /// protocol.
+    /// protocol, except the temperature type, which is written as null.
     /// </summary>
     public override JtTranslatorCode ToTrafficModel<T>(T translateData)
     {
@@ -141,6 +141,6 @@ public class JtEnvironmentWidget : JtWidgetContainer
         // The line is hand-built JSON. Values are inserted without escaping, and isUnderline is
         // lower-cased to produce a JSON boolean.
         return
-            $"environment1={{\"airPressureUnit\":\"{AirPressureUnit}\",\"duration\":{MediaDuration},\"height\":{H},\"regular\":\"{Regular}\",\"temperatureCompensation\":\"{TemperatureCompensation}\",\"temperatureScale\":{TemperatureScale},\"temperatureType\":{TemperatureType},\"temperatureUnit\":\"{TemperatureUnit}\",\"textAttributes\":{{\"font\":{{\"family\":[\"{Family}\"],\"isUnderline\":{(IsUnderline.GetValueOrDefault().ToString().ToLower())},\"size\":{Size},\"style\":\"{Style}\"}},\"textColor\":\"{TextColor}\"}},\"width\":{W},\"windSpeedUnit\":\"{WindSpeedUnit}\",\"x\":{X},\"y\":{Y}}}\r\n";
+            $"environment1={{\"airPressureUnit\":\"{AirPressureUnit}\",\"duration\":{MediaDuration},\"height\":{H},\"regular\":\"{Regular}\",\"temperatureCompensation\":\"{TemperatureCompensation}\",\"temperatureScale\":{TemperatureScale},\"temperatureType\":{(TemperatureType?.ToString() ?? "null")},\"temperatureUnit\":\"{TemperatureUnit}\",\"textAttributes\":{{\"font\":{{\"family\":[\"{Family}\"],\"isUnderline\":{(IsUnderline.GetValueOrDefault().ToString().ToLower())},\"size\":{Size},\"style\":\"{Style}\"}},\"textColor\":\"{TextColor}\"}},\"width\":{W},\"windSpeedUnit\":\"{WindSpeedUnit}\",\"x\":{X},\"y\":{Y}}}\r\n";
     }
 }

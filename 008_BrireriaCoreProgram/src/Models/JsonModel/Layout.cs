@@ -450,10 +450,10 @@ namespace Brireria.Core.Program.Models.JsonModel
 
             // The cast truncates, while ConvertPercentToPixel rounds, so the same percentage can
             // differ by one pixel between the two paths.
-            var xp = (int)((double.Parse(x) * width) / 100);
-            var yp = (int)((double.Parse(y) * height) / 100);
-            var wp = (int)((double.Parse(w) * width) / 100);
-            var hp = (int)((double.Parse(h) * height) / 100);
+            var xp = (int)((double.Parse(x, CultureInfo.InvariantCulture) * width) / 100);
+            var yp = (int)((double.Parse(y, CultureInfo.InvariantCulture) * height) / 100);
+            var wp = (int)((double.Parse(w, CultureInfo.InvariantCulture) * width) / 100);
+            var hp = (int)((double.Parse(h, CultureInfo.InvariantCulture) * height) / 100);
 
             // x and y are assigned before width and height, so each is clamped against the size
             // that is still stored.

@@ -1155,7 +1155,7 @@ public class OverspecManager
             // Waits for the shared transcoding slot so only one batch transcodes at a time.
             // Cancellation while waiting is handled by the outer catch, which skips the release
             // because nothing was acquired.
-            PublichTaskManager.GetInstance().WaitForTranscodingAsync(cancelToken.Token);
+            PublichTaskManager.GetInstance().WaitForTranscodingAsync(cancelToken.Token).GetAwaiter().GetResult();
             
             NLogHelper.LogDebug(LogModuleType.VideoSplit,
                 "VideoSplit TestCase6: Acquired transcoding semaphore (transcode operation)");

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Base.MessageCenter;
 using Brireria.Core.Program.Publish;
 using Config;
@@ -62,10 +63,10 @@ public class PublichTaskManager : TaskManagerBase
     }
 
     /// <summary>
-    /// Blocks until the transcoding slot is free and takes it; throws OperationCanceledException
+    /// Completes when the transcoding slot is free and taken; fails with OperationCanceledException
     /// when <paramref name="token"/> is cancelled first. ReleaseTranscoding gives it back.
     /// </summary>
-    public void WaitForTranscodingAsync(CancellationToken token) => _transcoding.Wait(token);
+    public Task WaitForTranscodingAsync(CancellationToken token) => _transcoding.WaitAsync(token);
 
     public void ReleaseTranscoding()
     {

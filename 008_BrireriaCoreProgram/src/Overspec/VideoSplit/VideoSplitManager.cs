@@ -458,7 +458,7 @@ namespace Brireria.Core.Program.Overspec.VideoSplit
                 // at the same time as another transcoding task. Cancellation while waiting returns
                 // Error_TransCodeCancel before the try/finally, which means there is nothing to
                 // release.
-                PublichTaskManager.GetInstance().WaitForTranscodingAsync(cancelToken.Token);
+                PublichTaskManager.GetInstance().WaitForTranscodingAsync(cancelToken.Token).GetAwaiter().GetResult();
                 NLogHelper.LogDebug(LogModuleType.DISPATCH,
                     $"VideoSplit TestCase6: Acquired transcoding semaphore (split operation)");
             }

@@ -109,11 +109,11 @@ namespace Brireria.Core.Program
 			{
 				foreach (WidgetContainerData widgetContainer in item.Page.WidgetContainers)
 				{
-					if (widgetContainer?.Contents != null)
+					if (widgetContainer?.Contents?.Widgets != null)
 					{
 						long containerDuration = 0;
-						// This loop assumes a non-null Contents has a non-null Widgets list.
-						// NormalizeWidgetRepeatCount checks that case, but this loop does not.
+						// Containers whose Contents has no Widgets list are skipped, as in
+						// NormalizeWidgetRepeatCount.
 						foreach (WidgetData widget in widgetContainer.Contents.Widgets)
 						{
 							long duration = NormalizeWidgetRepeatCountInCalculation(widget);

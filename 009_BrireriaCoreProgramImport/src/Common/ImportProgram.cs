@@ -507,6 +507,10 @@ namespace Brireria.Core.ProgramImport.Common
                         mediaList.Add(desUnit);
                         imageItem.OriginalDataSource = desUnit.Url;
                     }
+                    else if (!File.Exists(imageItem.OriginalDataSource))
+                    {
+                        imageItem.OriginalDataSource = CommonFolderHelper.GetMediaPath(Path.GetFileName(imageItem.DataSource));
+                    }
                     else
                     {
                         NLogHelper.LogInfo("文字点对点图片文件已存在，跳过下载 " + imageItem.OriginalDataSource);

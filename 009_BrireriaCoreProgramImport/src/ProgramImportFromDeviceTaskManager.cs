@@ -147,6 +147,7 @@ public class ProgramImportFromDeviceTaskManager : NormalSingleton<ProgramImportF
         }
         // 执行任务逻辑
         UpdateTaskStatusAndProgress(task, ProgramImportFromDeviceTaskStatus.Importing, 0);
+        var released = 0;
         var importFromDeviceTaskExecutor = new ImportFromDeviceTaskExecutor();
         importFromDeviceTaskExecutor.ExecuteAsync(task, (status, progress, failCode) =>
         {
@@ -157,14 +158,16 @@ public class ProgramImportFromDeviceTaskManager : NormalSingleton<ProgramImportF
                 {
                     UpdateTaskStatusAndProgress(task, ProgramImportFromDeviceTaskStatus.ImportCancel, 0);
                 }
-                _semaphore.Release();
+                if (Interlocked.Exchange(ref released, 1) == 0)
+                    _semaphore.Release();
                 return;
             }
             switch (status)
             {
                 case ProgramImportFromDeviceTaskStatus.ImportSuccess:
                     UpdateTaskStatusAndProgress(task, ProgramImportFromDeviceTaskStatus.ImportSuccess, 100);
-                    _semaphore.Release();
+                    if (Interlocked.Exchange(ref released, 1) == 0)
+                        _semaphore.Release();
                     break;
                 case ProgramImportFromDeviceTaskStatus.Importing:
                     // Maps executor progress 0–100 into 1–98, so 1 means started and 100 is
@@ -173,7 +176,8 @@ public class ProgramImportFromDeviceTaskManager : NormalSingleton<ProgramImportF
                     break;
                 default:
                     UpdateTaskStatusAndProgress(task, ProgramImportFromDeviceTaskStatus.ImportFailed,failCode: failCode);
-                    _semaphore.Release();
+                    if (Interlocked.Exchange(ref released, 1) == 0)
+                        _semaphore.Release();
                     break;
             }
         });

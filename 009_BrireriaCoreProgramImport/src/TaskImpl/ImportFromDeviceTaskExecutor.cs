@@ -48,10 +48,11 @@ public class ImportFromDeviceTaskExecutor
         onUpdateStatusProgress)
     {
 
-        // When the device lookup fails, this returns without invoking onUpdateStatusProgress, so
-        // the caller gets no status for this task.
+        // When the device lookup fails, the task is reported as ImportFailed.
         if (!DeviceManager.Instance.QueryDeviceModelsBySn(task.DeviceSn, out DeviceModel deviceModel))
         {
+            onUpdateStatusProgress?.Invoke(ProgramImportFromDeviceTaskStatus.ImportFailed, 0, ProgramImportFromDeviceFailCode.OtherFail);
+            NLogHelper.LogWarn($"节目导入失败，device not found: {task.DeviceSn}");
             return;
         }
         if (deviceModel == null)
@@ -186,7 +187,7 @@ public class ImportFromDeviceTaskExecutor
             return;
         }
 
-        if (downloadResult == DownloadFileResultEnum.Fail_Network)
+        if (downloadResult == DownloadFileResultEnum.Fail_Network || downloadResult == DownloadFileResultEnum.Fail_RemoteFilePathEmpty)
         {
             onUpdateStatusProgress?.Invoke(ProgramImportFromDeviceTaskStatus.ImportFailed, 0, ProgramImportFromDeviceFailCode.DownloadMediaFail);
             NLogHelper.LogWarn($"节目导入失败 DownloadMedia is fail status:{task.Status}");
@@ -448,7 +449,7 @@ public class ImportFromDeviceTaskExecutor
 
         string remoteFilePath = GetRemotePathForMediaItem(desUnit, context.MediaPathDict, context.RemoteThumbFolder);
         // A media file that is missing from the description fails the whole import with
-        // Fail_RemoteFilePathEmpty. DownloadProgram has no specific branch for this result.
+        // Fail_RemoteFilePathEmpty. DownloadProgram reports it as a media download failure.
         if (string.IsNullOrEmpty(remoteFilePath))
         {
             NLogHelper.LogWarn($"节目导入失败，下载文件失败 code remote file path is empty");
@@ -748,7 +749,7 @@ public class ImportFromDeviceTaskExecutor
         cancelTokenSource = new CancellationTokenSource();
         try
         {
-            PublichTaskManager.GetInstance().WaitForTranscodingAsync(cancelTokenSource.Token);
+            PublichTaskManager.GetInstance().WaitForTranscodingAsync(cancelTokenSource.Token).GetAwaiter().GetResult();
             return true;
         }
         catch (OperationCanceledException)

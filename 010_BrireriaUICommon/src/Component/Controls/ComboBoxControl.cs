@@ -94,10 +94,10 @@ namespace Brireria.UI.Common.Component.Controls
                         DataSoruce.Add(item);
                     }
                 }
-                // ItemsSource must be set through a binding; with no binding, bindingExpression is
-                // null and the next line throws.
+                // ItemsSource is read through its binding; with no binding, bindingExpression is
+                // null and the handler returns.
                 BindingExpression bindingExpression = comboBox.GetBindingExpression(ItemsControl.ItemsSourceProperty);
-                IList list = (IList)bindingExpression.ResolvedSource.GetType().GetProperty(bindingExpression.ResolvedSourcePropertyName)?.GetValue(bindingExpression?.ResolvedSource);
+                IList list = (IList)bindingExpression?.ResolvedSource.GetType().GetProperty(bindingExpression.ResolvedSourcePropertyName)?.GetValue(bindingExpression?.ResolvedSource);
                 if (DataSoruce == null || DataSoruce.Count <= 0 || list == null)
                 {
                     return;
@@ -119,7 +119,10 @@ namespace Brireria.UI.Common.Component.Controls
                                 object dst = Activator.CreateInstance(naVar.GetType());
                                 foreach (PropertyInfo propertyInfo_item in propertyInfo)
                                 {
-                                    propertyInfo_item.SetValue(dst, propertyInfo_item.GetValue(naVar));
+                                    if (propertyInfo_item.CanWrite)
+                                    {
+                                        propertyInfo_item.SetValue(dst, propertyInfo_item.GetValue(naVar));
+                                    }
                                 }
                                 if (dst != null)
                                 {
@@ -172,7 +175,7 @@ namespace Brireria.UI.Common.Component.Controls
                 object selectedItem = comboBox.SelectedItem;
                 string selectText = comboBox.Text;
                 BindingExpression bindingExpression = ((FrameworkElement)comboBox).GetBindingExpression(ItemsControl.ItemsSourceProperty);
-                PropertyInfo propertyInfo = bindingExpression.ResolvedSource.GetType().GetProperty(bindingExpression.ResolvedSourcePropertyName);
+                PropertyInfo propertyInfo = bindingExpression?.ResolvedSource.GetType().GetProperty(bindingExpression.ResolvedSourcePropertyName);
                 if (comboBox.ItemsSource != null && DataSoruce.Count == 0)
                 {
                     foreach (var item in comboBox.ItemsSource)
@@ -245,13 +248,12 @@ namespace Brireria.UI.Common.Component.Controls
                 {
                     var item = DataSoruce[i];
                     currentList.Add(item);
-                    // Stops as soon as the selected item has been found, so any snapshot items
-                    // after it are not added back. For example, with 5 items and the match at
-                    // index 1, only 2 items are restored.
+                    // The first snapshot item matching the selection is selected; every snapshot
+                    // item is still added back.
                     if (selectedItem != null && string.Compare($"{bindPro?.GetValue(item)}", $"{bindPro?.GetValue(selectedItem)}", true) == 0)
                     {
                         SelectedItem = item;
-                        return;
+                        selectedItem = null;
                     }
                 }
             }
@@ -307,12 +309,12 @@ namespace Brireria.UI.Common.Component.Controls
                typeof(bool), typeof(ComboBoxControl));
 
         /// <summary>
-        /// Rebuilds the bound collection from the snapshot on every key release except Enter, Tab
-        /// and Escape, then opens the drop-down.
+        /// Rebuilds the bound collection from the snapshot on every key release except Enter, Tab,
+        /// Escape, and Down while the drop-down is open, then opens the drop-down.
         /// </summary>
         void OnSearchKeyUp(object s, KeyEventArgs e)
         {
-            if (e.Key == Key.Enter || e.Key == Key.Tab || e.Key == Key.Escape)
+            if (e.Key == Key.Enter || e.Key == Key.Tab || e.Key == Key.Escape || (e.Key == Key.Down && IsDropDownOpen))
             {
                 return;
             }
@@ -367,7 +369,12 @@ namespace Brireria.UI.Common.Component.Controls
                 foreach (dynamic naVar in DataSoruce)
                 {
                     // propertyInfo2 comes from the first item's type. If DisplayMemberPath does
-                    // not name a property of that type, it is null and this call throws.
+                    // not name a property of that type, it is null and every item is skipped, as is
+                    // any item not of that type.
+                    if (propertyInfo2 == null || !propertyInfo2.ReflectedType.IsInstanceOfType((object)naVar))
+                    {
+                        continue;
+                    }
                     dynamic tempObject = propertyInfo2.GetValue(naVar);
                     if (tempObject != null && tempObject.ToString().ToUpper().Contains(Text.ToUpper(), StringComparison.OrdinalIgnoreCase))
                     {

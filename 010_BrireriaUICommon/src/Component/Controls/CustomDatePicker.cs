@@ -20,6 +20,25 @@ namespace Brireria.UI.Common.Component.Controls
         public CustomDatePicker() : base()
         {
             GoToTodayCommand = new RelayCommand(t => GoToToday_Click(t));
+            Loaded += CustomDatePicker_Loaded;
+            Unloaded += CustomDatePicker_Unloaded;
+        }
+
+        private void CustomDatePicker_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_textDescriptor != null)
+            {
+                _textDescriptor.RemoveValueChanged(this, OnTextPropertyChanged);
+                _textDescriptor.AddValueChanged(this, OnTextPropertyChanged);
+            }
+        }
+
+        private void CustomDatePicker_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (_textDescriptor != null)
+            {
+                _textDescriptor.RemoveValueChanged(this, OnTextPropertyChanged);
+            }
         }
 
         public DateTime StartDate

@@ -319,9 +319,8 @@ namespace Brireria.UI.Common.Component.Controls
             }
             else if (this.Value >= (this.Maximum - 0.01) && MaxThumbImage != null)
             {
-                // At the maximum the default icon is used, so MaxThumbImage is only a condition
-                // here and is never shown.
-                CurrentLeftIcon = DefaultLeftIcon;
+                // At the maximum the maximum image is shown.
+                CurrentLeftIcon = MaxThumbImage;
             }
             else
             {

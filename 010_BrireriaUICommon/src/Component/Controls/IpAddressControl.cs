@@ -226,7 +226,8 @@ public class IpAddressControl : System.Windows.Controls.Control
         }
         else
         {
-            if (currentNumbericTextBox != null)
+            if (currentNumbericTextBox != null &&
+                e.Key is not (Key.Left or Key.Right or Key.Up or Key.Down or Key.Home or Key.End))
             {
                 var indexOfTextBox2 = numbericTextBoxs.IndexOf(currentNumbericTextBox);
                 // Auto-advance happens only if focus stayed on the same box through the keystroke,

@@ -98,7 +98,7 @@ public class NumericDoubleControl : System.Windows.Controls.Control
     private static void MaxValueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var box = (NumericDoubleControl)d;
-        // Coerces MinValue and Value again after a max change. The real clamping happens in
+        // Coerces MinValue and Value again after a max change. Value clamping happens in
         // OnPropertyChanged below.
         box.CoerceValue(MinValueProperty);
         box.CoerceValue(ValueProperty);
@@ -116,7 +116,14 @@ public class NumericDoubleControl : System.Windows.Controls.Control
     // Using a DependencyProperty as the backing store for MinValue.  This enables animation, styling, binding, etc...
     public static readonly DependencyProperty MinValueProperty =
         DependencyProperty.Register("MinValue", typeof(long), typeof(NumericDoubleControl),
-        new FrameworkPropertyMetadata(0L, MinValueChangedCallback, null));
+        new FrameworkPropertyMetadata(0L, MinValueChangedCallback, coerceMinValueCallback));
+
+    private static object coerceMinValueCallback(DependencyObject d, object value)
+    {
+        var box = (NumericDoubleControl)d;
+        var min = (long)value;
+        return min > box.MaxValue ? box.MaxValue : min;
+    }
     private static void MinValueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         var box = (NumericDoubleControl)d;
@@ -324,12 +331,13 @@ public class NumericDoubleControl : System.Windows.Controls.Control
             return false;
         }
 
-        // Below MinValue is allowed only while decimals are still being typed. So with MinValue
-        // above zero, typing "0" first to reach a larger value can be refused.
+        // Below MinValue is allowed while decimals are still being typed or more integer digits
+        // can follow; LostFocus clamps to MinValue.
         if (ms < MinValue)
         {
             if (text.EndsWith(".", StringComparison.Ordinal)
-                || (dotIdx >= 0 && fracPart.Length < dp))
+                || (dotIdx >= 0 && fracPart.Length < dp)
+                || intPart.Length < maxIntDigits)
             {
                 return true;
             }
@@ -591,6 +599,10 @@ public class NumericDoubleControl : System.Windows.Controls.Control
         }
 
         var dp = GetEffectiveDecimalPlaces();
+        if (raw == (Value / 1000.0f).ToString($"f{dp}", CultureInfo.InvariantCulture))
+        {
+            return;
+        }
         var rounded = System.Math.Round(parsed, dp, MidpointRounding.AwayFromZero);
         var ms = (long)System.Math.Round(rounded * 1000.0, MidpointRounding.AwayFromZero);
         // Clamps to MinValue..MaxValue and writes Value back, so partial entries past the limits

@@ -52,10 +52,13 @@ public class NumericWithNunControl : NumericControl
     protected virtual void PART_TextBox_PreviewKeyDown(object sender, KeyEventArgs e) { }
     protected virtual void PART_TextBox_TextChanged(object sender, TextChangedEventArgs e)
     {
-        // Rewrites Text from inside TextChanged, so whatever the user types is always replaced by
-        // DisplayText or Value. Setting the same text again raises no second TextChanged, so this
-        // does not loop.
-        UpdateTextBoxText();
+        // Rewrites Text from inside TextChanged while the user is not typing in the box, so
+        // DisplayText or Value is shown again. Setting the same text again raises no second
+        // TextChanged, so this does not loop.
+        if (PART_TextBox?.IsKeyboardFocusWithin != true)
+        {
+            UpdateTextBoxText();
+        }
     }
     private void UpdateTextBoxText()
     {

@@ -195,13 +195,13 @@ public class TimeSpanPicker : Control
     }
 
     /// <summary>
-    /// This follows the same clamp-then-check rule as the hour. Minute limits come from the Minutes
-    /// components of MaxTimeSpan and MinTimeSpan, not from the total time.
+    /// This follows the same clamp-then-check rule as the hour. The minute floor comes from the
+    /// Minutes component of MinTimeSpan only while Hour is not above its hour; the total time check applies the maximum.
     /// </summary>
     private int ProcessMinuteValue(int minute)
     {
-        int maxMin = MaxTimeSpan != TimeSpan.Zero ? Math.Min(MaxTimeSpan.Minutes, 59) : 59;
-        int minMin = MinTimeSpan != TimeSpan.Zero ? Math.Max(MinTimeSpan.Minutes, 0) : 0;
+        int maxMin = 59;
+        int minMin = MinTimeSpan != TimeSpan.Zero && Hour <= MinTimeSpan.Hours ? Math.Max(MinTimeSpan.Minutes, 0) : 0;
         maxMin = Math.Max(maxMin, minMin);
         int newMin = Math.Min(Math.Max(minute, minMin), maxMin);
         if (new TimeSpan(Hour, newMin, Second) > MaxTimeSpan)
@@ -214,7 +214,7 @@ public class TimeSpanPicker : Control
 
     private int ProcessSecondValue(int second)
     {
-        int maxSec = MaxTimeSpan != TimeSpan.Zero ? Math.Min(MaxTimeSpan.Seconds, 59) : 59;
+        int maxSec = 59;
         int minSec = 0;
 
         // 如果小时和分钟都不是 0（意味着已经超出最小值），把秒的底线设为 0

@@ -52,10 +52,23 @@ namespace Brireria.UI.Common.Component.Controls
         // 构造函数
         public TopItemComboBox()
         {
-            // The value-change subscriptions hold this instance. They are never removed in the
-            // code shown.
+            // The value-change subscriptions hold this instance. They are added on load and
+            // removed on unload.
+            Loaded += OnLoadedSubscribe;
+            Unloaded += OnUnloadedUnsubscribe;
+        }
+
+        private void OnLoadedSubscribe(object sender, RoutedEventArgs e)
+        {
+            OnUnloadedUnsubscribe(sender, e);
             DependencyPropertyDescriptor.FromProperty(TagProperty, typeof(TopItemComboBox)).AddValueChanged(this, OnTagChanged);
             DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(TopItemComboBox)).AddValueChanged(this, OnTextChanged);
+        }
+
+        private void OnUnloadedUnsubscribe(object sender, RoutedEventArgs e)
+        {
+            DependencyPropertyDescriptor.FromProperty(TagProperty, typeof(TopItemComboBox)).RemoveValueChanged(this, OnTagChanged);
+            DependencyPropertyDescriptor.FromProperty(TextProperty, typeof(TopItemComboBox)).RemoveValueChanged(this, OnTextChanged);
         }
 
         public override void OnApplyTemplate()

@@ -280,7 +280,7 @@ namespace Brireria.UI.Common.Component.Images
                     return await Task.Run(() => LoadFromCache(cachePath), token);
                 }
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
             {
                 TryDeleteCache(tempPath);
                 throw;

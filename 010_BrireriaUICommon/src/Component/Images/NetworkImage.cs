@@ -102,8 +102,8 @@ namespace Brireria.UI.Common.Component.Images
             if (ni.ImageUrlType == "Gateway")
             {
                 // Not awaited. The async continuation resumes on the UI thread, so Source can be
-                // set directly there. There is no cancellation, so if the URL changes, an older
-                // response that arrives later can still overwrite the newer image.
+                // set directly there. There is no cancellation, so a response that arrives after
+                // the URL or type has changed is ignored.
                 _ = LoadGatewayImageImpl(ni, url);
             }
             else if (ni.ImageUrlType == "Local")
@@ -121,6 +121,10 @@ namespace Brireria.UI.Common.Component.Images
             try
             {
                 var data = await GatewayProtocol.Instance.DownloadBytes(url);
+                if (ni.ImageUrl != url || ni.ImageUrlType != "Gateway")
+                {
+                    return;
+                }
                 if (data != null)
                 {
                     var bitmap = new BitmapImage();
@@ -140,14 +144,21 @@ namespace Brireria.UI.Common.Component.Images
             }
             catch (Exception)
             {
-                ni.Source = ni.ErrorImageSource;
+                if (ni.ImageUrl == url && ni.ImageUrlType == "Gateway")
+                {
+                    ni.Source = ni.ErrorImageSource;
+                }
             }
         }
 
         private static void LoadHttpsImageImpl(NetworkImage ni, string url)
         {
-            // A relative or malformed string throws UriFormatException here, and it is not caught.
-            var uri = new Uri(url);
+            // A relative or malformed string shows the error image.
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
+            {
+                ni.Source = ni.ErrorImageSource;
+                return;
+            }
             var bitmap = new BitmapImage();
 
             bitmap.BeginInit();
@@ -173,15 +184,22 @@ namespace Brireria.UI.Common.Component.Images
             }
 
             // File.Exists already ruled out null. The file can still vanish between the check and
-            // the open, and that throws.
-            using var fileStream = new FileStream(LocalPath ?? "", FileMode.Open, FileAccess.Read);
-            var bitmap = new BitmapImage();
-            bitmap.BeginInit();
-            bitmap.CacheOption = BitmapCacheOption.OnLoad;
-            bitmap.StreamSource = fileStream;
-            bitmap.EndInit();
-            bitmap.Freeze();
-            ni.Source = bitmap;
+            // the open; that, or a file that is not a valid image, shows the error image.
+            try
+            {
+                using var fileStream = new FileStream(LocalPath ?? "", FileMode.Open, FileAccess.Read);
+                var bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.StreamSource = fileStream;
+                bitmap.EndInit();
+                bitmap.Freeze();
+                ni.Source = bitmap;
+            }
+            catch (Exception)
+            {
+                ni.Source = ni.ErrorImageSource;
+            }
         }
     }
 }

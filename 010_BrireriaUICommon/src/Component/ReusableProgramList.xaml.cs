@@ -235,10 +235,12 @@ namespace Brireria.UI.Common.Component
                 // 更新 ItemContainerStyle 的 Width Setter
                 if (control.listView.ItemContainerStyle != null)
                 {
-                    // Adds a new Width setter on each change instead of replacing the old one.
+                    // Builds a new style on top of the base style with one Width setter.
                     // Nothing happens while ItemContainerStyle is null.
-                    control.listView.ItemContainerStyle.Setters.Add(
-                        new Setter(WidthProperty, width));
+                    var baseStyle = control.ItemContainerStyle ?? control.listView.ItemContainerStyle;
+                    var style = new Style(baseStyle.TargetType, baseStyle);
+                    style.Setters.Add(new Setter(WidthProperty, width));
+                    control.listView.ItemContainerStyle = style;
                 }
             }
         }
@@ -314,6 +316,7 @@ namespace Brireria.UI.Common.Component
         public ReusableProgramList()
         {
             InitializeComponent();
+            SetValue(SelectedItemsProperty, new ObservableCollection<object>());
             // 订阅 ListView 事件
             listView.PreviewMouseLeftButtonDown += ListView_PreviewMouseLeftButtonDown;
             listView.PreviewMouseRightButtonDown += ListView_PreviewMouseRightButtonDown;
@@ -436,6 +439,7 @@ namespace Brireria.UI.Common.Component
                     if (_selectionManager != null)
                     {
                         IsMultiSelect = _selectionManager.IsMultiSelect();
+                        _skipAnchorUpdate = isShiftPressed;
                         UpdateSelectedProperties();
                     }
 

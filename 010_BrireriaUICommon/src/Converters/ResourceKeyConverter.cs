@@ -110,8 +110,8 @@ public class ResourceKeyConverter : IValueConverter
 
         // 处理其他包含QuickConfig_的情况 - 使用StringBuilder处理多个资源键和其他文本
         var firstIndex = text.IndexOf("QuickConfig_");
-        // This is the single-key path. The text before the key is not appended, so only the
-        // translated key and the text after it are returned.
+        // This is the single-key path. The text before the key, the translated key and the
+        // text after it are returned.
         if (firstIndex >= 0 && text.IndexOf("QuickConfig_", firstIndex + 1) < 0)
         {
             // 只有一个QuickConfig_，可能包含其他文本
@@ -125,11 +125,11 @@ public class ResourceKeyConverter : IValueConverter
             var resource = ResourceDictionaryManager.GetResource(resourcePart);
             if (resource.StartsWith("Not Found"))
             {
-                return resourcePart + remainingText;
+                return text.Substring(0, firstIndex) + resourcePart + remainingText;
             }
             else
             {
-                return resource + remainingText;
+                return text.Substring(0, firstIndex) + resource + remainingText;
             }
         }
         else

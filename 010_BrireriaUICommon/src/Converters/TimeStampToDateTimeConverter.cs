@@ -16,7 +16,7 @@ namespace Brireria.UI.Common.Converters
 
             if (value is long longValue)
             {
-                if (longValue <= 0)
+                if (longValue <= 0 || longValue > DateTimeOffset.MaxValue.ToUnixTimeSeconds())
                     return "--";
 
                 // Taking .DateTime keeps the UTC clock time with no local offset, so 1700000000

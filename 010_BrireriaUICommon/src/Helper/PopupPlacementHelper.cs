@@ -29,14 +29,14 @@ namespace Brireria.UI.Common.Helper
 
         public static System.Windows.Controls.Primitives.CustomPopupPlacementCallback CreateRightAlignAboveCallback(double rightGap = 0d, double verticalOffset = 8d)
         {
-            // x is the same as in CreateRightAlignBelowCallback. y is -popupHeight +
-            // verticalOffset, so the default 8 makes the popup's bottom overlap the target's top
-            // by 8.
+            // x is the same as in CreateRightAlignBelowCallback. y is -popupHeight -
+            // verticalOffset, so the default 8 puts the popup's bottom 8 above the target's
+            // top.
             return (popupSize, targetSize, offset) =>
             {
                 return [
                     new System.Windows.Controls.Primitives.CustomPopupPlacement(
-                        new System.Windows.Point(-popupSize.Width + targetSize.Width + rightGap, -popupSize.Height + verticalOffset),
+                        new System.Windows.Point(-popupSize.Width + targetSize.Width + rightGap, -popupSize.Height - verticalOffset),
                         System.Windows.Controls.Primitives.PopupPrimaryAxis.Vertical)
                 ];
             };

@@ -91,6 +91,8 @@ namespace Brireria.UI.Common.View
         }
         #endregion
 
+        private bool _cancelInvoked;
+
         /// <summary>
         /// 窗口是否关闭
         /// </summary>
@@ -99,21 +101,23 @@ namespace Brireria.UI.Common.View
             // Cancel runs only when no close action was taken, so closing after a confirm does not
             // also report a cancel.
             var vm = (DialogSelectTypeViewModel?)DataContext;
-            if (vm != null && !vm.HasCloseAction)
+            if (vm != null && !vm.HasCloseAction && !_cancelInvoked)
             {
+                _cancelInvoked = true;
                 vm.CancelCallback?.Invoke();
             }
         }
 
         /// <summary>
-        /// Closing has already invoked CancelCallback under the same condition, so the callback can
-        /// run twice on one close.
+        /// Closing may have already invoked CancelCallback under the same condition, so the callback
+        /// runs here only if it has not run yet.
         /// </summary>
         private void GroupWindow_Closed(object sender, EventArgs eventArgs)
         {
             var vm = (DialogSelectTypeViewModel?)DataContext;
-            if (vm != null && !vm.HasCloseAction)
+            if (vm != null && !vm.HasCloseAction && !_cancelInvoked)
             {
+                _cancelInvoked = true;
                 vm.CancelCallback?.Invoke();
             }
         }

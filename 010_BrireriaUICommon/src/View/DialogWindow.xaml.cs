@@ -11,6 +11,7 @@ namespace Brireria.UI.Common.View
     {
         //是否是第一次关闭
         private bool isFirstClose = true;
+        private bool cancelInvoked;
         /// <summary>
         /// Passing isFirstClose false makes the first mouse-down on the overlay leave the window
         /// open.
@@ -96,21 +97,23 @@ namespace Brireria.UI.Common.View
             var vm = (DialogBoxViewModel?)DataContext;
             // CancelCallback runs only when no close action was recorded, so a confirmed close
             // never reports a cancel.
-            if (vm != null && !vm.HasCloseAction)
+            if (vm != null && !vm.HasCloseAction && !cancelInvoked)
             {
+                cancelInvoked = true;
                 vm.CancelCallback?.Invoke();
             }
         }
 
         /// <summary>
-        /// Closed repeats the Closing check, so an unconfirmed close can invoke CancelCallback
-        /// twice.
+        /// Closed repeats the Closing check only when Closing has not already invoked
+        /// CancelCallback, so an unconfirmed close invokes it once.
         /// </summary>
         private void GroupWindow_Closed(object? sender, EventArgs? eventArgs)
         {
             var vm = (DialogBoxViewModel?)DataContext;
-            if (vm != null && !vm.HasCloseAction)
+            if (vm != null && !vm.HasCloseAction && !cancelInvoked)
             {
+                cancelInvoked = true;
                 vm.CancelCallback?.Invoke();
             }
         }

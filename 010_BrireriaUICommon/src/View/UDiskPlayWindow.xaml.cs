@@ -27,9 +27,10 @@ public partial class UDiskPlayWindow : MaskWindow
 
 
         // Removing first ensures the handler is attached once. The event is static, so the handler
-        // keeps this window alive after it closes.
+        // is removed when this window closes.
         Config.CommonAppConfig.AppLanguageChanged -= LanguageChanged;
         Config.CommonAppConfig.AppLanguageChanged += LanguageChanged;
+        Closed += (_, _) => Config.CommonAppConfig.AppLanguageChanged -= LanguageChanged;
 
         PlayMode = false;
         CopyMode = false;
@@ -53,11 +54,13 @@ public partial class UDiskPlayWindow : MaskWindow
 
     private void LanguageChanged(object? sender, Config.LanguageType e)
     {
+        MemoryDevices.TryGetValue(_selectedPath ?? string.Empty, out var selectedRoot);
         GetUSBDrives();
-        // The list is rebuilt, and the name is looked up again because display names change with
-        // the language. If it is gone, the first entry is used, which the desktop entry guarantees
-        // once the rebuild succeeds.
-        SelectedMemoryPath = MemoryPaths.FirstOrDefault(x => x == _selectedPath) ?? MemoryPaths[0];
+        // The list is rebuilt, and the entry is found again by its root path because display names
+        // change with the language. If it is gone, the first entry is used, or nothing when the
+        // list is empty.
+        SelectedMemoryPath = MemoryPaths.FirstOrDefault(x => MemoryDevices.TryGetValue(x, out var root) && root == selectedRoot)
+            ?? MemoryPaths.FirstOrDefault() ?? string.Empty;
     }
 
     private string _selectedMemoryPath = string.Empty;

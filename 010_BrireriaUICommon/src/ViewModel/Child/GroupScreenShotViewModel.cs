@@ -51,11 +51,13 @@ namespace Brireria.UI.Common.ViewModel.Child
         
         private void GroupModelOnGetScreenShot(List<DeviceModel> deviceModelList)
         {
-            // An empty or null list returns before Clear, so the devices and page from the last
-            // non-empty refresh stay on screen.
+            // An empty or null list clears the devices, page and screenshots from the last refresh.
             if (deviceModelList == null || deviceModelList.Count == 0)
             {
                 NLogHelper.LogInfo(LogModuleType.ScreenshotPage, "分组为空");
+                Clear();
+                UpdatePageInfo();
+                OnGetScreenShot();
                 return;
             }
 

@@ -104,8 +104,8 @@ namespace Brireria.UI.Common.ViewModel.Child
                 tasks.Add(GetAudioValue());
             }
 
-            // ConfigInfo is dereferenced here without a null check, unlike the Voice read above.
-            if (deviceModel.SFConfig.ConfigInfo.Resolution.CustomVideoSourceModeSwitching)
+            // ConfigInfo may be null here, as in the Voice read above.
+            if (deviceModel.SFConfig.ConfigInfo?.Resolution.CustomVideoSourceModeSwitching == true)
             {
                 tasks.Add(GetSwitchCustomVideoSourceMode());
             }

@@ -91,6 +91,7 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
             if (_lastSelectedModel is TreeGroupItemModel lastGroup)
             {
                 lastGroup.IsItemSelected = false;
+                UnsubscribeNestedChildren(lastGroup);
                 _lastSelectedModel = null;
             }
             if (deviceModels.Count == 0)
@@ -152,6 +153,10 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
             // be cleared below.
             TreeItemModel? lastSelectedModel = _lastSelectedModel;
             _lastSelectedModel = model;
+            if (lastSelectedModel is TreeGroupItemModel lastSelectedGroup)
+            {
+                UnsubscribeNestedChildren(lastSelectedGroup);
+            }
             if (model == null)
             {
                 if (_selectedTreeItemModel != null)
@@ -209,6 +214,7 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
                 // OnTreeItemSelectChanged. Its devices arrive through UpdateGroupChildrenDevices.
                 _selectedTreeItemModel = null;
                 RaisePropertyChanged(nameof(SelectedTreeItemModel));
+                RegisterDeviceStatusListener(oldSelectTreeItem, null);
                 treeItemModel.IsItemSelected = true;
                 UpdateGroupChildrenDevices(treeItemModel);
                 // Hooks the whole subtree so later adds and removes refresh the list, by way of

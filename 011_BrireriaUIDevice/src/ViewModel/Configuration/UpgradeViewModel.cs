@@ -775,6 +775,7 @@ namespace Brireria.UI.Device.ViewModel.Configuration
                 // not be restored over it.
                 _upgradeService.ClearClosingState();
                 PkgVersionInfoModel? pkgVersionInfoModel = null;
+                _cancellationTokenSource.Cancel();
                 var cancellationTokenSource = new CancellationTokenSource();
                 _cancellationTokenSource = cancellationTokenSource;
                 // Parse the archive off the UI thread. The callback below then runs the per-device
@@ -880,6 +881,10 @@ namespace Brireria.UI.Device.ViewModel.Configuration
             catch (Exception e)
             {
                 NLogHelper.LogError(LogModuleType.Device, "CheckUpgradePackageInfo 取消任务的异常：", e);
+                if (cancellationTokenSource.IsCancellationRequested)
+                {
+                    return;
+                }
             }
 
             // An empty list after a full check means no online device accepts this package, and

@@ -242,6 +242,7 @@ namespace Brireria.UI.Device.ViewModel
             // Any search already running is stopped first, so results from an earlier range do not
             // mix in.
             DeviceListService.StopSearchDevices();
+            Application.Current.Dispatcher.Invoke(() => Devicelist.Clear());
             DeviceListService.StartSearchByIps(startIp, endIp, res =>
             {
                 Application.Current.Dispatcher.Invoke(() =>

@@ -349,7 +349,7 @@ namespace Brireria.UI.Device.ViewModel
                 callback?.Invoke();
                 return;
             }
-            // Cleared only when the last device calls back (index == DeviceControl.Count); an
+            // Cleared only when the last device calls back (index == deviceCount); an
             // exception or missing callback before that would keep every later brightness change
             // blocked.
             setBrightnessFinished = false;
@@ -366,11 +366,12 @@ namespace Brireria.UI.Device.ViewModel
             // current success as already included.
             int sucessDeviceCount = 1;
             // Counts completed callbacks of any outcome; the summary popup is shown only when it
-            // reaches DeviceControl.Count, so every device must call back exactly once for the
-            // loading tip to close.
+            // reaches deviceCount, the device count when the batch started, so every device must
+            // call back exactly once for the loading tip to close.
             int index = 0;
+            int deviceCount = DeviceControl.Count;
             // Every device in DeviceControl is expected to have a BrightnessRepository; if one
-            // lacked it, index could never reach DeviceControl.Count and the loading tip and
+            // lacked it, index could never reach deviceCount and the loading tip and
             // setBrightnessFinished would stay unresolved.
             foreach (var device in DeviceControl)
             {
@@ -402,7 +403,7 @@ namespace Brireria.UI.Device.ViewModel
                             Details.Add(detail);
 
                             Base.Log.NLogHelper.LogError("设置亮度失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置亮度全部设备执行完成，存在失败设备");
@@ -416,11 +417,11 @@ namespace Brireria.UI.Device.ViewModel
                         if (result.IsSuccess)
                         {
                             // The success counter starts at 1 and is only incremented after a
-                            // success is checked, so "sucessDeviceCount == DeviceControl.Count"
+                            // success is checked, so "sucessDeviceCount == deviceCount"
                             // holds on the Nth success. Example: with 3 devices all succeeding,
                             // the checks see 1, 2, 3, and the third success reports overall
                             // success.
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 HideLoadingTips(key);
@@ -432,7 +433,7 @@ namespace Brireria.UI.Device.ViewModel
                                 Base.Log.NLogHelper.LogDebug($"设置亮度任务全部完成且成功 ：{brightnessValue}");
                                 callback?.Invoke();
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置亮度全部设备执行完成，存在失败设备");
@@ -446,7 +447,7 @@ namespace Brireria.UI.Device.ViewModel
                             // Adds one localized failure entry for this device based on its result
                             // code.
                             ParseResultCodeToDetails(result.Code, device.Key);
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 HideLoadingTips(key);
@@ -640,10 +641,14 @@ namespace Brireria.UI.Device.ViewModel
 
 
         /// <summary>
-        /// Indexes GroupDeviceList[0] without checking the count.
+        /// Reads the volume of GroupDeviceList[0]; does nothing when the list is empty.
         /// </summary>
         void VolumeRetryCommand()
         {
+            if (GroupDeviceList.Count == 0)
+            {
+                return;
+            }
             GetVolumeValue(GroupDeviceList[0]);
         }
 
@@ -704,11 +709,12 @@ namespace Brireria.UI.Device.ViewModel
 
             int sucessDeviceCount = 1;
             int index = 0;
+            int deviceCount = DeviceControl.Count;
 
             foreach (var device in DeviceControl)
             {
                 // Devices without a voice capability are reported as not supported without sending
-                // anything; the count still has to reach DeviceControl.Count, so the index
+                // anything; the count still has to reach deviceCount, so the index
                 // increment is posted to the dispatcher.
                 if (device.Key.DeviceModel?.SFConfig?.ConfigInfo?.Voice != true)
                 {
@@ -724,7 +730,7 @@ namespace Brireria.UI.Device.ViewModel
                     {
                         index++;
 
-                        if (index == DeviceControl.Count)
+                        if (index == deviceCount)
                         {
                             setVolumeFinished = true;
                             ControlVolumeEnable = true;
@@ -771,7 +777,7 @@ namespace Brireria.UI.Device.ViewModel
                             };
                             Details.Add(detail);
                             Base.Log.NLogHelper.LogError("设置设备音量失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 setVolumeFinished = true;
                                 Base.Log.NLogHelper.LogError("设置音量任务全部设备执行完成");
@@ -784,7 +790,7 @@ namespace Brireria.UI.Device.ViewModel
 
                         if (result.IsSuccess)
                         {
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
                                 setVolumeFinished = true;
                                 lastSetVolumeValue = volumeValue;
@@ -794,7 +800,7 @@ namespace Brireria.UI.Device.ViewModel
 
                                 resultCallback?.Invoke();
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setVolumeFinished = true;
                                 Base.Log.NLogHelper.LogError("设置音量全部设备执行完成，存在失败设备");
@@ -806,7 +812,7 @@ namespace Brireria.UI.Device.ViewModel
                         else
                         {
                             ParseResultCodeToDetails(result.Code, device.Key);
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 setVolumeFinished = true;
                                 Base.Log.NLogHelper.LogError("设置音量任务全部设备执行完成，存在失败设备");

@@ -149,8 +149,8 @@ namespace Brireria.UI.MonitorControl.DataConvert
             weekdays = new bool[7];
             List<string> retList = new List<string>();
             IsCronValid(cron, ref retList);
-            // A "*" weekday field marks all days. A range such as "2-4" is read by single-digit
-            // positions, so only one-digit bounds work.
+            // A "*" weekday field marks all days. A range such as "2-4" or "MON-WED" is read by
+            // its two bounds.
             if (retList != null && retList[5] != "?")
             {
                 if(retList[5]=="*")
@@ -160,18 +160,21 @@ namespace Brireria.UI.MonitorControl.DataConvert
                         weekdays[i] = true;
                     }
                 }
-                if (retList[5].Contains('-'))
+                else if (retList[5].Contains('-'))
                 {
-                    int temp1 = int.Parse(retList[5][0].ToString());
-                    int temp2 = int.Parse(retList[5][2].ToString());
+                    var bounds = retList[5].Split('-');
+                    int temp1 = int.TryParse(bounds[0], out int b1) ? b1 : WeekConvertInt(bounds[0]);
+                    int temp2 = int.TryParse(bounds[1], out int b2) ? b2 : WeekConvertInt(bounds[1]);
                     for (int i = temp1 - 1; i < temp2; i++)
                     {
                         weekdays[i] = true;
                     }
                 }
-                // Also runs for "*" and for ranges. The parse fails there and is handled by the
-                // catch.
-                GetSelectDayOfWeek(retList[5].Split(','), weekdays);
+                // Runs only for day lists; "*" and ranges are handled above.
+                else
+                {
+                    GetSelectDayOfWeek(retList[5].Split(','), weekdays);
+                }
                 return true;
             }
             return false;
@@ -226,9 +229,8 @@ namespace Brireria.UI.MonitorControl.DataConvert
             }
             catch (Exception ex)
             {
-                // The fallback maps names such as "MON", but it skips the last element (length -
-                // 1) and maps unknown names to Sunday.
-                for (int i = 0; i < length - 1; i++)
+                // The fallback maps names such as "MON", and maps unknown names to Sunday.
+                for (int i = 0; i < length; i++)
                 {
                     weekdays[WeekConvertInt(tempWeekday[i]) - 1] = true;
                 }

@@ -1747,6 +1747,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             else
             {
                 ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_SetFailedTip"), ResultType.Failure);
+                ApplyBtnEnable = true;
             }
 
             TrackingPointManager.Instance.TryTrackTerminalControl(
@@ -1801,17 +1802,24 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
     /// Sends the custom width, height and rate to the device. With immediatelySetUp false, this
     /// only asks the device which resolution it would actually use, and then routes to a
     /// confirmation dialog. With true, it commits the change, and the device may reboot. The rate
-    /// is parsed with int.Parse after removing "Hz", so a frame rate of "---" or a fractional value
-    /// throws before any request is sent.
+    /// is parsed as a whole number after removing "Hz", so a frame rate of "---" or a fractional
+    /// value shows a failure message before any request is sent.
     /// </summary>
     public void SetCustomizeBase(bool immediatelySetUp = false)
     {
+        if (!int.TryParse(_frameRateStr?.Replace("Hz", ""), out int rate))
+        {
+            NLogHelper.LogInfo($"SetCustomize set failed rate {_frameRateStr}");
+            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_SetFailedTip"), ResultType.Failure);
+            ApplyBtnEnable = true;
+            return;
+        }
         var resolution = new RecCustomResolution()
         {
             ImmediatelySetUp = immediatelySetUp,
             Width = CustomerWidth,
             Height = CustomerHeight,
-            Rate = int.Parse(_frameRateStr!.Replace("Hz", "")),
+            Rate = rate,
         };
         VideoSourceService.Instance.SetRecCustomResolution(resolution, result =>
         {
@@ -1932,7 +1940,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
 
     /// <summary>
     /// Asks the user to confirm the resolution the device proposed. Only confirming sends the
-    /// committing request, and cancel does nothing here.
+    /// committing request, and cancel re-enables the Apply button.
     /// </summary>
     private void SetCustomizeSec(string strInfo, bool isReboot = false)
     {
@@ -1941,7 +1949,10 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             ResourceDictionaryManager.GetResource("DialogTitle_Notice"),
             string.Format(tip, strInfo),
             SendCustom,
-            null);
+            () =>
+            {
+                ApplyBtnEnable = true;
+            });
     }
 
     /// <summary>
@@ -2780,8 +2791,14 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
             resolution.EDIDHeight = height;
         }
 
-        // Throws if the frame rate is not a whole number, for example "---".
-        resolution.FieldRate = int.Parse(FrameRateStr.Replace("Hz", ""));
+        // A frame rate that is not a whole number, for example "---", shows a failure message.
+        if (!int.TryParse(FrameRateStr?.Replace("Hz", ""), out int fieldRate))
+        {
+            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_SetFailedTip"), ResultType.Failure);
+            ApplyBtnEnable = true;
+            return;
+        }
+        resolution.FieldRate = fieldRate;
         resolution.sourceIndex = _selectSourceModel.Index;
         // The selection is captured here because the awaits below can let the user, or a reload,
         // change _selectSourceModel.
@@ -2791,6 +2808,7 @@ public class InputSourceBase : Brireria.Base.Uitls.Models.ViewModelBase
         {
             TrackInputSourceConfigApply(false);
             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_SetFailedTip"), ResultType.Failure);
+            ApplyBtnEnable = true;
             return;
         }
 

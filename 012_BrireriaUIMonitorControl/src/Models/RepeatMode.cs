@@ -68,11 +68,11 @@ namespace Brireria.UI.MonitorControl.Models
                 {
                     // With an end date set, a start later than the end is rejected by restoring
                     // the previous start; for example start 10th, end 12th, then start set to 15th
-                    // keeps the 10th. The raised change has already announced the rejected value,
-                    // so bindings may need a later refresh.
+                    // keeps the 10th. The restored value is announced again so bindings show it.
                     if (_effectiveEndDateTime.HasValue && _effectiveStartDateTime > _effectiveEndDateTime)
                     {
                         _effectiveStartDateTime = _originalStartDateTime;
+                        RaisePropertyChanged(nameof(EffectiveStartDateTime));
                     }
                     else if (EffectiveEndDateTime < EffectiveStartDateTime)
                     {

@@ -192,7 +192,9 @@ namespace Brireria.UI.MonitorControl.View.ExternalDevice
                         return true;
                     }
                 }
-                element = VisualTreeHelper.GetParent(element);
+                element = element is Visual || element is System.Windows.Media.Media3D.Visual3D
+                    ? VisualTreeHelper.GetParent(element)
+                    : LogicalTreeHelper.GetParent(element);
             }
             return false;
         }

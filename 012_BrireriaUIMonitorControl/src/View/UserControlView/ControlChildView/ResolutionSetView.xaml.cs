@@ -5,6 +5,7 @@ using Brireria.UI.Common.ViewModel;
 using Brireria.UI.MonitorControl.DataConvert;
 using Brireria.UI.MonitorControl.Models;
 using Brireria.UI.MonitorControl.ViewModel.ControlChildVM;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
 
@@ -225,9 +226,9 @@ namespace Brireria.UI.MonitorControl.View.UserControlView.ControlChildView
                 }
             }
 
-            // Substring match: 1920x1080 also matches any entry containing that text, such as one
-            // with a suffix; the first match wins.
-            var resolution = vm.InputSourceInfo.InResolutionsList.FirstOrDefault(x => x.Contains($"{vm.InputSourceInfo.CustomerWidth}x{vm.InputSourceInfo.CustomerHeight}"));
+            // Match on digit boundaries: 1920x1080 also matches any entry containing that text, such
+            // as one with a suffix; the first match wins.
+            var resolution = vm.InputSourceInfo.InResolutionsList.FirstOrDefault(x => Regex.IsMatch(x, $@"(?<!\d){vm.InputSourceInfo.CustomerWidth}x{vm.InputSourceInfo.CustomerHeight}(?!\d)"));
 
             if (resolution != null)
             {
@@ -284,7 +285,10 @@ namespace Brireria.UI.MonitorControl.View.UserControlView.ControlChildView
                 int height = inputSourceConfigViewModel.InputSourceInfo.CustomerHeight;
                 // If no frame rate is selected, the first listed rate is used, or 60Hz when the
                 // list is empty, so the parse below has input.
-                inputSourceConfigViewModel.InputSourceInfo.FrameRateStr ??= inputSourceConfigViewModel.InputSourceInfo.InRefreshRateList.FirstOrDefault() ?? "60Hz";
+                if (string.IsNullOrEmpty(inputSourceConfigViewModel.InputSourceInfo.FrameRateStr))
+                {
+                    inputSourceConfigViewModel.InputSourceInfo.FrameRateStr = inputSourceConfigViewModel.InputSourceInfo.InRefreshRateList.FirstOrDefault() ?? "60Hz";
+                }
                 // Fractional rates are truncated, e.g. "59.94Hz" becomes 59.
                 int rate = (int)double.Parse(inputSourceConfigViewModel.InputSourceInfo.FrameRateStr.Replace("Hz", string.Empty));
                 int bandWidth = hdmiInfo.MaxBandWidth;

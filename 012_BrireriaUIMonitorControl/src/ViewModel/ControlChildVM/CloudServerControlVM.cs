@@ -1933,7 +1933,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             BindStatusKey = _bindingStatus;
 
             BindStatus = ResourceDictionaryManager.GetResource(_bindingStatus);
-            SeverConfigInfo = info;
+            SeverConfigInfo = info ?? new CalranoConfigModel();
             // The form is editable only while the device reports no binding; a null read-back
             // leaves it editable.
             IsCalranoGridEnabled = !(info?.IsBind ?? false);

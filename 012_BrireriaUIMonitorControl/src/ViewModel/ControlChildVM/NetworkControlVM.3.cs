@@ -113,7 +113,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         {
                             NLogHelper.LogDebug($"用户确认更改Wi-Fi");
                             // The mode switch is awaited before the enable state is sent.
-                            await SetWifiApStatusAsync();
+                            await SetWifiApStatusAsync(IsAPOpen);
                             await SetApStatusAsync();
                         }, () =>
                         {
@@ -125,7 +125,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 }
                 else
                 {
-                    await SetWifiApStatusAsync();
+                    await SetWifiApStatusAsync(IsAPOpen);
                     await SetApStatusAsync();
                 }
             }

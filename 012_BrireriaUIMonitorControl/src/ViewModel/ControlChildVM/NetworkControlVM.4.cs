@@ -488,6 +488,10 @@ public partial class NetworkControlVM : AbsSettingControlViewModel
                     WifiListConnect = new ObservableCollection<WifiConfigInfo>(wifiListconnect.Where(x => x.Name.ToLower().Contains(WIFIFilter.ToLower())));
                 }
             }
+            else
+            {
+                this.WifiListConnect = wifiListconnect;
+            }
             IsWifiListConnectEmpty = WifiListConnect == null || !(WifiListConnect.Count > 0);
             NLogHelper.LogDebug("WIFI已连接是否为空>>>:" + IsWifiListConnectEmpty.ToString());
             if (wifiList.Count > 0)
@@ -500,6 +504,10 @@ public partial class NetworkControlVM : AbsSettingControlViewModel
                 {
                     WifiList = new ObservableCollection<WifiConfigInfo>(wifiList.Where(x => x.Name.ToLower().Contains(WIFIFilter.ToLower())));
                 }
+            }
+            else
+            {
+                this.WifiList = wifiList;
             }
             // True when WifiList is null or has no items.
             IsWifiListEmpty = WifiList == null || !(WifiList.Count > 0);

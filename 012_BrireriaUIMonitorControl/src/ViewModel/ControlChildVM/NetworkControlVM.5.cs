@@ -139,7 +139,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 if (WifiConfigInfo != null)
                 {
                     NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】开始");
-                    NetWorkService.Instance.TryConnect(WifiConfigInfo.Name, WifiConfigInfo.Name, false, "", (resultData) =>
+                    NetWorkService.Instance.TryConnect(WifiConfigInfo.Name, "", false, WifiConfigInfo.Security, (resultData) =>
                     {
                         if (resultData != null && resultData.IsSuccess)
                         {
@@ -290,7 +290,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                                     }
                                     else
                                     {
-                                        NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】失败");
+                                        NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】失败");
                                     }
                                 });
                             }, () =>

@@ -169,6 +169,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         }
 
         public bool IsTimerrunning = false;
+        private volatile int _wifiLoopVersion = 0;
 
         public FourGViewModel FourGVM { get; set; } = new FourGViewModel();
 
@@ -569,11 +570,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
             if (IsTimerrunning == true) return;
 
             IsTimerrunning = true;
+            int loopVersion = ++_wifiLoopVersion;
 
 
             TaskAsyncHelper.Run(() =>
             {
-                while (IsTimerrunning == true)
+                while (IsTimerrunning == true && loopVersion == _wifiLoopVersion)
                 {
                     DateTime start = DateTime.Now;
                     ResultData<WifiDescriptionList> wifiData = NetWorkService.Instance.GetWifiListSync();

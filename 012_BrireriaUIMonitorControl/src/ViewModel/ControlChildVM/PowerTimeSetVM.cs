@@ -1028,6 +1028,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
         {
             TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
             IsSetSucceed = false;
+            if (!AllPowerLabelPolicyList.Any(p => p.Type == PowerType.PowerName))
+            {
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Control_GetInfoFail"), ResultType.Fail);
+                tcs.SetResult(false);
+                return tcs.Task.Result;
+            }
             var allPolicy = CombinePowerLabelPolicy(AllPowerLabelPolicyList, CurrentPowerTimingPolicyList);
             //支持哪个图像设置其对应的电源策略
             if (!await SetPowerLabelPolicyInfo(allPolicy))

@@ -143,6 +143,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
 
         private bool _isLoading;
 
+        private bool _hasPendingReload;
+
+        private TreeDeviceItemModel _pendingReloadDevice = null!;
+
         private bool _isSelectedGroup;
 
         private bool _clickChangePlayStatus;
@@ -417,9 +421,17 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
         private async Task UpdateDeviceProgramList(TreeDeviceItemModel treeDeviceModel, bool isLoadMore)
         {
             NLogHelper.LogInfo("开始UpdateDeviceProgramList");
-            // A request that arrives while a load is running is dropped, not queued. The debounce
-            // keeps most triggers from overlapping.
-            if (_isLoading) return;
+            // A fresh load that arrives while a load is running is queued and runs after it ends;
+            // a load-more is dropped. The debounce keeps most triggers from overlapping.
+            if (_isLoading)
+            {
+                if (!isLoadMore)
+                {
+                    _pendingReloadDevice = treeDeviceModel;
+                    _hasPendingReload = true;
+                }
+                return;
+            }
             _isLoading = true;
             try
             {
@@ -517,6 +529,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
                 _isLoading = false;
                 if (isLoadMore) IsLoadingMore = false;
                 NLogHelper.LogInfo("结束UpdateDeviceProgramList");
+                if (_hasPendingReload)
+                {
+                    _hasPendingReload = false;
+                    InitDeviceProgramList(_pendingReloadDevice);
+                }
             }
         }
 

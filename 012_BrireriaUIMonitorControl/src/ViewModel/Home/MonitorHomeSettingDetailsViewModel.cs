@@ -3,6 +3,7 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 using Brireria.Base.FrameRouter.Attributes;
 using Brireria.Base.FrameRouter.ViewModel;
 using Brireria.Base.FrameRouter.Service;
+using Brireria.Base.Log;
 using Brireria.Base.Utils.Helper;
 using Brireria.Bll;
 using Brireria.Bll.Model.Device;
@@ -281,29 +282,49 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home
         }
 
         /// <summary>
-        /// async void: the loading flag is reset only when the await completes without throwing.
+        /// async void: the loading flag is reset whether or not the await throws.
         /// </summary>
         private async void OnReadBackAction(object obj)
         {
             IsReadLoading = true;
-            if(CurrentView?.DataContext is AbsSettingControlViewModel viewModel)
+            try
             {
-                // A success popup shows only on true; a false result shows nothing from this page.
-                if(await viewModel.OnReadBack())
-                    BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Success, string.Format(ResourceDictionaryManager.GetResource("Common_ReadBackSuccess"), Title));
+                if(CurrentView?.DataContext is AbsSettingControlViewModel viewModel)
+                {
+                    // A success popup shows only on true; a false result shows nothing from this page.
+                    if(await viewModel.OnReadBack())
+                        BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Success, string.Format(ResourceDictionaryManager.GetResource("Common_ReadBackSuccess"), Title));
+                }
             }
-            IsReadLoading = false;
+            catch (Exception ex)
+            {
+                NLogHelper.LogError("OnReadBackAction", ex);
+            }
+            finally
+            {
+                IsReadLoading = false;
+            }
         }
 
         private async void OnApplyAction(object obj)
         {
             IsApplyLoading = true;
-            if (CurrentView?.DataContext is AbsSettingControlViewModel viewModel)
+            try
             {
-                if (await viewModel.OnApply())
-                    BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Success, string.Format(ResourceDictionaryManager.GetResource("Common_ApplySuccess"), Title));
+                if (CurrentView?.DataContext is AbsSettingControlViewModel viewModel)
+                {
+                    if (await viewModel.OnApply())
+                        BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Success, string.Format(ResourceDictionaryManager.GetResource("Common_ApplySuccess"), Title));
+                }
             }
-            IsApplyLoading = false;
+            catch (Exception ex)
+            {
+                NLogHelper.LogError("OnApplyAction", ex);
+            }
+            finally
+            {
+                IsApplyLoading = false;
+            }
         }
 
         /// <summary>

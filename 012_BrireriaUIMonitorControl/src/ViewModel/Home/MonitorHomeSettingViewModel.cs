@@ -218,8 +218,8 @@ public class MonitorHomeSettingViewModel : UiDeviceSelectedViewModel, IRouterVie
 
         if (treeItemModel is TreeDeviceItemModel deviceItemModel)
         {
-            // Reads DeviceModel without a null check, unlike the checks on the next lines.
-            IsHistoryRecord = deviceItemModel.DeviceModel.SFConfig?.ConfigInfo.Monitoring.HistoryRecord ?? false;
+            // Any null along the config path counts as no history record.
+            IsHistoryRecord = deviceItemModel.DeviceModel?.SFConfig?.ConfigInfo?.Monitoring.HistoryRecord ?? false;
 
             IsSupportLedScreenConifg = deviceItemModel.DeviceModel != null
                 && deviceItemModel.DeviceModel.SFConfig != null

@@ -435,7 +435,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                         // Each += goes through the setter, so Percent is recomputed after every
                         // entry. Only the value after the last entry is final.
                         TotalDiskCapacity += item.DiskTotalSize;
-                        UsedDiskCapacity += item.DiskAvailableSize;
+                        UsedDiskCapacity += item.DiskTotalSize - item.DiskAvailableSize;
                     }
                 }                
             });

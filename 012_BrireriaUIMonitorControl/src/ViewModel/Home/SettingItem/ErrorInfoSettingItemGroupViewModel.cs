@@ -108,7 +108,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 ErrorInfoWebSocketRegistration.UnregisterGroupDeviceCard(device.Sn, WsHandlerTag);
             }
 
-            foreach (DeviceModel deviceModel in _deviceModelList)
+            foreach (DeviceModel deviceModel in _deviceModelList.ToList())
             {
                 // The precheck runs again for every device, including those not logged in. This
                 // resets any support that was raised by earlier push evidence.

@@ -25,8 +25,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         private readonly PowerCommonViewModel _powerCommonViewModel = new PowerCommonViewModel();
         private string currentStatusDescResourceStr;
         /// <summary>
-        /// Drives the warning text and the requested state: false asks to turn power off, true asks
-        /// to turn it on.
+        /// Drives the warning text and the requested state: true (power on) asks to turn power off,
+        /// false asks to turn it on.
         /// </summary>
         private bool _isStop;
         public RelayPowerSupplySettingItemViewModel()
@@ -140,6 +140,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             // The relay and function power groups are each read only when the config enables them,
             // and any failed read stops the read-back before the status changes.
             var isStartUp = _powerCommonViewModel.GetPowersStatus();
+            _isStop = isStartUp;
             currentStatusDescResourceStr = isStartUp ? "Control_MFN_Grid_Btn_Open" : "Control_MFN_Grid_Btn_Close";
             CurrentStatusDesc = ResourceDictionaryManager.GetResource(currentStatusDescResourceStr);
 

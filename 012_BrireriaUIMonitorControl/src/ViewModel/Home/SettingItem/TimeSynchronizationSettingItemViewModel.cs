@@ -221,8 +221,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
             }
             IsLoading = false;
 
-            // Subscribing only after the first successful answer means a failed query leaves the
-            // tile with no live updates.
+            // Subscribing on the first answer, successful or failed, keeps the tile receiving live
+            // updates.
             if (!_isSubscribed)
             {
                 _isSubscribed = true;
@@ -233,6 +233,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
         private void OnGetFailed(int errorCode)
         {
             NLogHelper.LogDebug(LogModuleType.MonitorControl, $"[{amt?.Sn}] GetCorrectTimeInfo 异步获取终端对时状态");
+            IsLoading = false;
+            if (!_isSubscribed)
+            {
+                _isSubscribed = true;
+                RegisterSubscribes();
+            }
         }
 
         private void OnGetNtpServiceFailed(int errorCode)

@@ -452,8 +452,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
             UpdateDisplayControlComboBox();
             // Falls back to the first entry when the recorded value is not in the rebuilt list,
             // for example -1 or the custom value 3. The custom entry is lost on a rebuild.
+            bool wasLoading = _isLoading;
+            _isLoading = true;
             DisplayControl = DisplayControlList.FirstOrDefault(x => x.Value == _displayControlRecord) ?? DisplayControlList[0];
             SelectedRedu = ReduComboBoxList.FirstOrDefault(x => x.Value == _selectedReduRecord) ?? ReduComboBoxList[0];
+            _isLoading = wasLoading;
         }
 
         /// <summary>
@@ -553,6 +556,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
             {
                 NLogHelper.LogInfo(
                     $"[LEDScreenConfigTrace] OnTreeItemSelectChanged sn={deviceModel.DeviceModel?.Sn} status={deviceModel.DeviceModel?.Status} vmHash={GetHashCode()}");
+                if (Device != null && !string.IsNullOrEmpty(Device.Sn) && Device.Sn != deviceModel.DeviceModel.Sn)
+                {
+                    WebSocketManager.Instance.UnregisterTopicHandler(
+                        Device.Sn,
+                        MessageTopic.monitor_led_ports_load_info,
+                        "LEDScreen_port_load");
+                }
                 Device = deviceModel.DeviceModel;
                 // A device that is not logged in is still kept as Device, but nothing is read.
                 if (Device.Status != DeviceStatus.OnlineLogged)
@@ -1788,8 +1798,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
                         if (result.Sn == Device?.Sn)
                         {
                             // A successful read with an empty list sets the default count of 7 and
-                            // returns early. That return skips clearing IsGettingPorts and the
-                            // spinner.
+                            // returns early, after clearing IsGettingPorts and handing the spinner
+                            // to the layout read.
                             if (ports != null && ports.Count > 0)
                             {
                                 PortCount = ports.Count;
@@ -1797,6 +1807,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.LEDScreen
                             else
                             {
                                 PortCount = defaultPortCount;
+                                IsGettingPorts = false;
+                                IsShowLoading = IsGettingScreenConfig;
                                 return;
                             }
                             RefreshPortStatus(ports);

@@ -247,9 +247,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.QuickConfig
                         break;
                     case BatchQuickConfigDeviceTaskState.Cancelled:
                         StatusText = BatchQuickConfigHelper.GetImportFailedStatusText();
-                        // This is a resource key, not a display text, unlike the other
-                        // FailureReason values.
-                        FailureReason = "QuickConfig_ImportCancelled";
+                        // The localized cancellation message is shown as the inline reason.
+                        FailureReason = ResourceDictionaryManager.GetResource("QuickConfig_ImportCancelled");
                         ShowFailureReason = true;
                         if (progress.ImportResults != null)
                         {

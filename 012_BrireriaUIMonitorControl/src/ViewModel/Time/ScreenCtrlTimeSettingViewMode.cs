@@ -508,7 +508,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         public bool IsRadioNtpChecked
         {
             get { return _isRadioNtpChecked; }
-            set { SetProperty(ref _isRadioNtpChecked, value); }
+            set { SetProperty(ref _isRadioNtpChecked, value); CheckApplyEnabled(); }
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         public bool IsRadioGPSChecked
         {
             get { return _isRadioGPSChecked; }
-            set { SetProperty(ref _isRadioGPSChecked, value); }
+            set { SetProperty(ref _isRadioGPSChecked, value); CheckApplyEnabled(); }
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         public bool IsRadioLoraChecked
         {
             get { return _isRadioLoraChecked; }
-            set { SetProperty(ref _isRadioLoraChecked, value); }
+            set { SetProperty(ref _isRadioLoraChecked, value); CheckApplyEnabled(); }
         }
 
         /// <summary>
@@ -535,7 +535,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         public bool IsRadioHandChecked
         {
             get { return _isRadioHandChecked; }
-            set { SetProperty(ref _isRadioHandChecked, value); }
+            set { SetProperty(ref _isRadioHandChecked, value); CheckApplyEnabled(); }
         }
 
         /// <summary>
@@ -710,13 +710,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                 }
                 else
                 {
-                    // Turning the base off clears only one primary flag. The chained setters bring
-                    // the rest into line.
+                    // Turning the base off clears both primary flags.
                     if (OpenNTPPrimaryTimeService)
                     {
                         OpenNTPPrimaryTimeService = false;
                     }
-                    else if (OpenLoraPrimaryTimeService)
+                    if (OpenLoraPrimaryTimeService)
                     {
                         OpenLoraPrimaryTimeService = false;
                     }
@@ -1178,6 +1177,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             set
             {
                 SetProperty(ref _selectedNTPServer, value);
+                CheckApplyEnabled();
                 if (value != null)
                 {
                     // Only a change of name updates the record. RefreshNTPServerList and
@@ -1374,8 +1374,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                 return;
             }
 
-            //没有选中 ntp gps
-            if (!IsRadioNtpChecked && !IsRadioGPSChecked)
+            //没有选中任何对时方式
+            if (!IsRadioNtpChecked && !IsRadioGPSChecked && !IsRadioLoraChecked && !IsRadioHandChecked)
             {
                 IsApplyEnabled = false;
                 return;
@@ -1580,6 +1580,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
                 }
 
                 IsSupportSetBaseDevice = NTPService || IsDisplayLora;
+            }
+            else
+            {
+                IsSupportTimeCtr = false;
             }
         }
 
@@ -2352,6 +2356,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             {
                 // 若此时zone返回null，则设置为默认时区
                 SelectedTimeZone = TimeZoneList.First(x => x.Id == "Europe/London");
+                obj.timeZone = SelectedTimeZone.Id;
+                zone = DateTimeZoneProviders.Tzdb.GetZoneOrNull(obj.timeZone);
             }
             // The offset is taken at the present instant, not at the device time, so a device time
             // on the other side of a DST change is shown with today's offset.
@@ -2403,6 +2409,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
         private void UpdateCurrentTime(TimeAndZone obj)
         {
             var zone = DateTimeZoneProviders.Tzdb.GetZoneOrNull(obj.timeZone);
+            if (zone == null) { return; }
             var instant = SystemClock.Instance.GetCurrentInstant();
             ZoneInterval zoneInterval = zone.GetZoneInterval(instant); // 获取指定时区当前时间的偏移数据
 
@@ -2477,6 +2484,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.Time
             else if (IsRadioNtpChecked)
             {
                 CorrectTimeType = CorrectTimeTypeEnum.NTP;
+            }
+            else if (IsRadioLoraChecked)
+            {
+                CorrectTimeType = CorrectTimeTypeEnum.Lora;
             }
             else if (IsSupportGPS)
             {

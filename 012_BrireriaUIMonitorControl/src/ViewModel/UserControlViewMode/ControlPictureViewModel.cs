@@ -92,6 +92,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private string _brightnessModelStr = CommonEnum.AdjustModel.MANUALLY.ToString();
 
         /// <summary>
+        /// Mode shown before the latest mode request, restored when that request fails.
+        /// </summary>
+        private string _rollBackBrightnessModelStr = CommonEnum.AdjustModel.MANUALLY.ToString();
+
+        /// <summary>
         /// 设置的目标亮度模式
         /// </summary>
         public string BrightnessModelStr
@@ -749,7 +754,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             if (Enum.TryParse(modeStr, out CommonEnum.AdjustModel mode))
             {
                 // The requested mode is shown right away, before the device answers.
-                // SetBrightnessModel reapplies it on success but does not revert it on failure.
+                // SetBrightnessModel reapplies it on success and reverts it on failure.
+                _rollBackBrightnessModelStr = BrightnessModelStr;
                 BrightnessModelStr = modeStr;
                 brightnessModel.AdjustModel = mode;
                 await SetBrightnessModel(brightnessModel);
@@ -1305,11 +1311,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     }
                     else
                     {
+                        BrightnessModelStr = _rollBackBrightnessModelStr;
                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetFailedTip"), ResultType.Fail);
                     }
                 }
                 else
                 {
+                    BrightnessModelStr = _rollBackBrightnessModelStr;
                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetFailedTip"), ResultType.Fail);
                 }
             });

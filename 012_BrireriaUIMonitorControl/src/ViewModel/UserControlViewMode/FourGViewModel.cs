@@ -164,6 +164,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 ConnectApn(value, () =>
                 {
                     SetProperty(ref _selectedApnInfo, _selectedApnInfoTemp);
+                    UsedApnName = _selectedApnInfoTemp?.Name ?? "--";
                 });
             }
         }

@@ -603,6 +603,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var syncTaskList = new List<Task>();
             // Guards the Details.Add calls made from parallel device tasks.
             object lockObject = new object();
+            // Keeps the shared service's device model and its sync-play request together.
+            object serviceLock = new object();
             foreach (var deviceModel in _deviceModels)
             {
                 // Devices with unsupported firmware or without sync-play capability are reported,
@@ -628,8 +630,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 // a TaskCompletionSource, so WhenAll waits for every reply.
                 var task = Task.Run(async () =>
                 {
-                    PlayControlService.Instance.SetDeviceModel(deviceModel);
                     var tcs = new TaskCompletionSource<bool>();
+                    lock (serviceLock)
+                    {
+                    PlayControlService.Instance.SetDeviceModel(deviceModel);
                     PlayControlService.Instance.SetSyncPlay(SyncPlay, result =>
                     {
                         try
@@ -668,6 +672,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         }
 
                     });
+                    }
                     await tcs.Task;
                 });
 

@@ -80,7 +80,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                 if (isSuccess)
                                 {
                                     //备份信息保存
-                                    StartingUpLogoBack = StartingUpLogo;
+                                    StartingUpLogoBack = CloneByJson(StartingUpLogo);
                                     NLogHelper.LogDebug("设置开机LOGO成功:");
                                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"), ResultType.Success);
                                 }
@@ -130,6 +130,14 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         }
 
         /// <summary>
+        /// Returns a separate copy of the given object through a JSON round trip.
+        /// </summary>
+        private static T CloneByJson<T>(T source)
+        {
+            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source));
+        }
+
+        /// <summary>
         /// 选择图片
         /// </summary>
         public ICommand SelectPicture => new DelegateCommand<object>(OnSelectPicture, (arg) => true);
@@ -154,8 +162,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 {
                     LogoImagePath = filePath;
                     LogoImageName = Path.GetFileName(filePath);
-                    LogoImageHeight = image.Width;
-                    LogoImageWidth = image.Height;
+                    LogoImageHeight = image.Height;
+                    LogoImageWidth = image.Width;
                     NLogHelper.LogDebug("选择图片成功:" + LogoImageName);
                     // The Bitmap created here is passed in and never disposed in this method.
                     LogoImage = ConvertBitmapToBitmapImage(new Bitmap(filePath));
@@ -249,8 +257,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     LogoPresetImagePath = filePic;
                     LogoPresetImageName = Path.GetFileName(filePic);
                     LogoPresetImageExtension = Path.GetExtension(filePic);
-                    LogoPresetImageHeight = image.Width;
-                    LogoPresetImageWidth = image.Height;
+                    LogoPresetImageHeight = image.Height;
+                    LogoPresetImageWidth = image.Width;
                     NLogHelper.LogDebug("选择图片成功:" + LogoImageName);
                     LogoPresetImage = ConvertBitmapToBitmapImage(new Bitmap(filePic));
                     // Devices with direct preset support receive the file through SetPresetLOGO.
@@ -495,13 +503,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             TrackPc(TerminalControlOperationType.ClickPresetImage, isSuccess, LogoPresetImageName, a?.OriginalMessage ?? string.Empty);
                             NotifyPlaySettingsApplyCompleted(isSuccess, a?.OriginalMessage ?? string.Empty);
 
-                            // PresetImageLogoBack now references the same object as
-                            // PresetImageLogo, not a copy, so later edits to one are seen through
-                            // the other.
+                            // PresetImageLogoBack now holds a copy of PresetImageLogo, so later
+                            // edits to one are not seen through the other.
                             if (isSuccess)
                             {
                                 //备份信息保存
-                                PresetImageLogoBack = PresetImageLogo;
+                                PresetImageLogoBack = CloneByJson(PresetImageLogo);
                                 NLogHelper.LogDebug("设置预置图片成功:");
                                 ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"), ResultType.Success);
                             }

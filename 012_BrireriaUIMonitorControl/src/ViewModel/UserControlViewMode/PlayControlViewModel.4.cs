@@ -386,11 +386,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                     IsChecked_ORIGINAL_RATIO = true;
                                 }
 
-                                // First throws if no entry in AnimationTypeList matches the
-                                // device's InAnimation value, and the rest of this delegate would
-                                // then not run.
+                                // If no entry in AnimationTypeList matches the device's InAnimation
+                                // value, the current selection is kept.
                                 SelectedAnimationType =
-                                    AnimationTypeList.First(p => p.Mvalue == SPManageInfo?.InAnimation);
+                                    AnimationTypeList.FirstOrDefault(p => p.Mvalue == SPManageInfo?.InAnimation)
+                                    ?? SelectedAnimationType;
                             }
 
                             if (null == SPManageInfo)

@@ -83,7 +83,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 BitmapImage image = FileManager.GetImage(filePath);
                 // The check is per side, not per pixel count: 1080×1920 fails because its height
                 // exceeds 1080, while 1920×1080 and anything smaller pass.
-                if (image.Width > 1920 || image.Height > 1080)
+                if (image.PixelWidth > 1920 || image.PixelHeight > 1080)
                 {
                     // The result box is shown through the dispatcher so this check can also run
                     // off the UI thread.

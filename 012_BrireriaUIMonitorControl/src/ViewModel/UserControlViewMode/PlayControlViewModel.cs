@@ -525,7 +525,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private void OnIsHighLevelLoginMessage(object sender, MessageEventArgs e)
         {
             var currentDevice = PlayControlService.Instance.DeviceModel;
-            if (currentDevice.SFConfig is not null)
+            if (currentDevice?.SFConfig?.ConfigInfo.PlayManager is not null)
             {
                 if (currentDevice.SFConfig.ConfigInfo.PlayManager.RenderMode.IsSupport || (!currentDevice.SFConfig.ConfigInfo.PlayManager.RenderMode.IsSupport && currentDevice.SFConfig.ConfigInfo.PlayManager.EnableRenderModeSwitch))
                 {

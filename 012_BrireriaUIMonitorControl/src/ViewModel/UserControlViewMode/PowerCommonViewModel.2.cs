@@ -247,9 +247,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private async Task<bool> SetCP6878sPowerButtonModels()
         {
             var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            // result1 is dereferenced here before its null check below, so a null result throws at
-            // this line.
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData res:{result1.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData res:{result1?.Data}");
             if (result1 != null && result1.Data != null)
             {
                 _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
@@ -281,9 +279,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             // Two reads are made: standby for the timing mode and its status, power for the Power
             // button status. Each status is the first record's IsCurrent, with null giving false.
             var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{result1.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{result1?.Data}");
             var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{result2.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{result2?.Data}");
             if (result1 != null && result1.Data != null) {
                 _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
             }
@@ -316,9 +314,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private async Task<bool> SetCP5035APowerButtonModels()
         {
             var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{result1.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{result1?.Data}");
             var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{result2.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{result2?.Data}");
             if (result1 != null && result1.Data != null)
             {
                 _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
@@ -352,9 +350,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private async Task<bool> SetCP5630PowerButtonModels()
         {
             var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result1:{result1.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result1:{result1?.Data}");
             var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result2:{result2.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result2:{result2?.Data}");
             if (result1 != null && result1.Data != null)
             {
                 _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
@@ -390,9 +388,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         private async Task<bool> SetCP5631PowerButtonModels()
         {
             var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result1:{result1.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result1:{result1?.Data}");
             var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result2:{result2.Data}");
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result2:{result2?.Data}");
             if (result1 != null && result1.Data != null)
             {
                 _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
@@ -486,9 +484,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             {
                 return false;
             }
-            // The collection is appended to itself. The DistinctBy below only removes duplicates
-            // when RelayPower is true, so otherwise the duplicates remain.
-            PowerButtonModels.AddRange(PowerButtonModels);
+            // The DistinctBy below only removes duplicates when RelayPower is true.
             if (PowerService.Instance.GetPowerConfig() is { RelayPower: true })
             {
                 PowerButtonModels.AddRange(relayPowerButtons);

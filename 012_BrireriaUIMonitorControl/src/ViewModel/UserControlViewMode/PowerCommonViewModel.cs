@@ -589,7 +589,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             var tcs = new TaskCompletionSource<bool>();
   
             // 条件一样的放到一个list里面
-            var powerList = mode.PowerModeList.GroupBy(item => item.ConnectIndex)
+            var powerList = mode.PowerModeList.GroupBy(item => new { item.ConnectIndex, item.PortIndex })
                 .Select(group => group.ToList()).ToList();
             var updatettingForSets = new List<FunPowerDataForSet>();
             foreach (var list in powerList)

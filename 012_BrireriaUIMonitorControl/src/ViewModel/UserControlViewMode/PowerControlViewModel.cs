@@ -196,11 +196,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 isSuccess = await GetSwitchCustomVideoSourceMode();
             }
             _isLoading = false;
-            if (isUpdateLoadType)
+            if (isUpdateLoadType || _loadType == LoadType.Loading)
             {
                 LoadType = isSuccess ?LoadType.Loaded : LoadType.Fail;
             }
-            else
+            if (!isUpdateLoadType)
             {
                 if (!isSuccess)
                 {

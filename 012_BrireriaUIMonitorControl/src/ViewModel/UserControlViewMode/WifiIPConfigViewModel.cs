@@ -39,7 +39,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         {
             get { return _enableDHCP; }
             set
-            { SetProperty(ref (_enableDHCP), value, true); }
+            { SetProperty(ref (_enableDHCP), value, true); UpdateUIEnabled(); }
         }
 
         public bool IsParamEnabled
@@ -221,13 +221,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             }
             // Gateway and DNS get no check here; only the address and mask must pass
             // IsValidNetParam.
-            if (!IsValidNetParam(_ip))
+            if (!IsDHCPChecked && !IsValidNetParam(_ip))
             {
                 ResourceDictionaryManager.GetResource("ScreenCtl_NetConfig_IllegalIP");
                 return;
             }
 
-            if (!IsValidNetParam(_subnetMask))
+            if (!IsDHCPChecked && !IsValidNetParam(_subnetMask))
             {
                 ResourceDictionaryManager.GetResource("ScreenCtl_NetConfig_IllegalMask");
                 return;
@@ -237,8 +237,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             WifiIPConfigInfo wifiIPConfig = new WifiIPConfigInfo();
             wifiIPConfig.ssid = this.Ssid;
             wifiIPConfig.security = Security;
-            // isStaticIp takes the DHCP checkbox value as it stands.
-            wifiIPConfig.isStaticIp = IsDHCPChecked;
+            // isStaticIp is the inverse of the DHCP checkbox.
+            wifiIPConfig.isStaticIp = !IsDHCPChecked;
             wifiIPConfig.ip = Ip;
             wifiIPConfig.mask = SubnetMask;
             wifiIPConfig.gateWay = Gateway;

@@ -159,11 +159,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                 {
                                     wifiConfigInfo.State = AccessPointState.Connected;
                                     NLogHelper.LogInfo("WebSocket-WIFI连接成功:" + WifiAccountName);
+                                    _lastTime = DateTime.Now;
                                 }
                                 else if (wifiInfo.State == WifiConnectState.WIFI_CONNECT_STATE_FAILED)
                                 {
                                     wifiConfigInfo.State = AccessPointState.Failed;
                                     NLogHelper.LogInfo("WebSocket-WIFI连接失败:" + WifiAccountName);
+                                    _lastTime = DateTime.Now;
                                 }
                                 else if (wifiInfo.State == WifiConnectState.WIFI_DISCONNECT_STATE_SUCCESS)
                                 {
@@ -177,11 +179,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                     // error text.
                                     wifiConfigInfo.State = AccessPointState.Failed;
                                     NLogHelper.LogInfo("WebSocket-WIFI断开失败:" + WifiAccountName);
+                                    _lastTime = DateTime.Now;
                                 }
                                 else if (wifiInfo.State == WifiConnectState.WIFI_CONNECT_PWD_ERROR)
                                 {
                                     wifiConfigInfo.State = AccessPointState.PasswordError;
                                     NLogHelper.LogInfo("WebSocket-WIFI连接失败密码错误:" + WifiAccountName);
+                                    _lastTime = DateTime.Now;
                                 }
                                 else
                                 {
@@ -204,8 +208,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
         #region
         /// <summary>
-        /// Time of the last polled list update. CheckDeviceConnection only trusts a list that
-        /// arrived after its wait began.
+        /// Time of the last polled list update or pushed outcome. CheckDeviceConnection only
+        /// trusts a list that changed after its wait began.
         /// </summary>
         DateTime _lastTime = DateTime.Now;
         #endregion

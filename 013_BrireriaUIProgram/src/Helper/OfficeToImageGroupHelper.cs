@@ -33,6 +33,10 @@ namespace Brireria.UI.Program.Helper
             else
             {
                 officeData = iJsonConvert.DeserializeObject<OfficeData>(widgetData.Metadata!.ToString()!);
+                if (officeData != null)
+                {
+                    widgetData.Metadata = officeData;
+                }
             }
 
             // An unparsable metadata payload ends here without calling completeCallback, and the

@@ -148,10 +148,10 @@ namespace Brireria.UI.Program.Helper
             }
             WidgetList widgetList = new WidgetList(new List<WidgetData>());
             // Items of the Empty authorize type are dragged together as every checked row. Any
-            // other type drags just the first checked row, which may not be the pressed one.
+            // other type drags just the pressed row.
             List<DragWidgetItem<WidgetMediaStore>> dragItemList = mediaItem.Type == AuthorizeTypeEnum.Empty
                 ? dragItems
-                : new List<DragWidgetItem<WidgetMediaStore>> { dragItems.FirstOrDefault() }.Where(x => x != null).ToList();
+                : new List<DragWidgetItem<WidgetMediaStore>> { mediaItem }.Where(x => x != null).ToList();
             foreach (var dragItem in dragItemList)
             {
                 // Rows without item data, and items for which no widget could be built, are

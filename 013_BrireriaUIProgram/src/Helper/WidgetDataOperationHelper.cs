@@ -239,9 +239,13 @@ public class WidgetDataOperationHelper
         if (tableControl == null) return 0;
         var worksheet = tableControl.CurrentWorksheet;
         int num = worksheet.MaxContentRow;
-        if (worksheet.GetCell(worksheet.MaxContentRow, 0) != null)
+        for (int c = 0; c <= worksheet.MaxContentCol; c++)
         {
-            num += 1;
+            if (worksheet.GetCell(worksheet.MaxContentRow, c) != null)
+            {
+                num += 1;
+                break;
+            }
         }
 
         return num;
@@ -253,9 +257,13 @@ public class WidgetDataOperationHelper
         if (tableControl == null) return 0;
         var worksheet = tableControl.CurrentWorksheet;
         int num = worksheet.MaxContentCol;
-        if (worksheet.GetCell(0, worksheet.MaxContentCol) != null)
+        for (int r = 0; r <= worksheet.MaxContentRow; r++)
         {
-            num += 1;
+            if (worksheet.GetCell(r, worksheet.MaxContentCol) != null)
+            {
+                num += 1;
+                break;
+            }
         }
 
         return num;
@@ -727,6 +735,10 @@ public class WidgetDataOperationHelper
         textAttributes.Clear();
         //得到用户创建的excel文件路径
         string filePath = CreateDataBaseFile($"{widget.Uuid}.xlsx", templateExcelPath);
+        if (string.IsNullOrEmpty(filePath))
+        {
+            return null;
+        }
 
         var dataBaseInfos = new DataBaseInfos();
         var dataBaseContent = dataBaseInfos.Content;

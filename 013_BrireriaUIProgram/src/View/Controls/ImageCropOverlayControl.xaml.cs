@@ -180,7 +180,20 @@ namespace Brireria.UI.Program.View.Controls
 
         private void OverlayCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            var oldDisplayRect = _imageDisplayRect;
             UpdateImageDisplayRect();
+            if (!CropRect.IsEmpty && oldDisplayRect.Width > 0 && oldDisplayRect.Height > 0
+                && _imageDisplayRect.Width > 0 && _imageDisplayRect.Height > 0 && oldDisplayRect != _imageDisplayRect)
+            {
+                double sx = _imageDisplayRect.Width / oldDisplayRect.Width;
+                double sy = _imageDisplayRect.Height / oldDisplayRect.Height;
+                var crop = CropRect;
+                CropRect = new Rect(
+                    _imageDisplayRect.X + (crop.X - oldDisplayRect.X) * sx,
+                    _imageDisplayRect.Y + (crop.Y - oldDisplayRect.Y) * sy,
+                    crop.Width * sx,
+                    crop.Height * sy);
+            }
             if (CropRect.IsEmpty)
                 ResetCropRect();
             else if (_overlayBuilt)
@@ -617,34 +630,34 @@ namespace Brireria.UI.Program.View.Controls
                     rect.Offset(e.HorizontalChange, e.VerticalChange);
                     break;
                 case "NW":
-                    rect = new Rect(rect.Left + e.HorizontalChange, rect.Top + e.VerticalChange,
-                        rect.Width - e.HorizontalChange, rect.Height - e.VerticalChange);
+                    rect = new Rect(new Point(rect.Left + e.HorizontalChange, rect.Top + e.VerticalChange),
+                        rect.BottomRight);
                     break;
                 case "NE":
-                    rect = new Rect(rect.Left, rect.Top + e.VerticalChange,
-                        rect.Width + e.HorizontalChange, rect.Height - e.VerticalChange);
+                    rect = new Rect(new Point(rect.Left, rect.Top + e.VerticalChange),
+                        new Point(rect.Right + e.HorizontalChange, rect.Bottom));
                     break;
                 case "SW":
-                    rect = new Rect(rect.Left + e.HorizontalChange, rect.Top,
-                        rect.Width - e.HorizontalChange, rect.Height + e.VerticalChange);
+                    rect = new Rect(new Point(rect.Left + e.HorizontalChange, rect.Top),
+                        new Point(rect.Right, rect.Bottom + e.VerticalChange));
                     break;
                 case "SE":
-                    rect = new Rect(rect.Left, rect.Top,
-                        rect.Width + e.HorizontalChange, rect.Height + e.VerticalChange);
+                    rect = new Rect(rect.TopLeft,
+                        new Point(rect.Right + e.HorizontalChange, rect.Bottom + e.VerticalChange));
                     break;
                 case "N":
-                    rect = new Rect(rect.Left, rect.Top + e.VerticalChange,
-                        rect.Width, rect.Height - e.VerticalChange);
+                    rect = new Rect(new Point(rect.Left, rect.Top + e.VerticalChange),
+                        rect.BottomRight);
                     break;
                 case "S":
-                    rect.Height += e.VerticalChange;
+                    rect = new Rect(rect.TopLeft, new Point(rect.Right, rect.Bottom + e.VerticalChange));
                     break;
                 case "W":
-                    rect = new Rect(rect.Left + e.HorizontalChange, rect.Top,
-                        rect.Width - e.HorizontalChange, rect.Height);
+                    rect = new Rect(new Point(rect.Left + e.HorizontalChange, rect.Top),
+                        rect.BottomRight);
                     break;
                 case "E":
-                    rect.Width += e.HorizontalChange;
+                    rect = new Rect(rect.TopLeft, new Point(rect.Right + e.HorizontalChange, rect.Bottom));
                     break;
             }
 

@@ -1313,6 +1313,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     return;
                 }
 
+                BumpEditLoadGeneration();
                 LoadEditPage(playListFresh, SceneDataChanged, pageIndex, pageUuid);
                 NLogHelper.LogInfo(
                     LogModuleType.App,
@@ -1733,8 +1734,11 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 .SetValue(ConfigKey_LastProgramExportPath, path);
         }
 
+        private string? _uDiskPlayUuid;
+
         private void UDiskPlay(string uuid, string name)
         {
+            _uDiskPlayUuid = uuid;
             var dialog = new UDiskPlayWindow
             {
                 WindowTitle = ResourceDictionaryManager.GetResource("Program_UDiskPlay") as string,
@@ -1742,6 +1746,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 PlayPassword = GetPlayPassword()
             };
             dialog.ShowDialog();
+            _uDiskPlayUuid = null;
         }
 
         /// <summary>
@@ -1779,9 +1784,12 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                             return;
                         }
                         window.Close();
-                        // Exports SelectedProgram, not the uuid the window was opened for, so the
-                        // export follows the selection at confirm time.
-                        await UDiskExportPlayList(SelectedProgram.Uuid, selectedPath, playmode, copymode, playpassword);
+                        // Exports the program the window was opened for, or the selected program
+                        // when none was given.
+                        var exportUuid = _uDiskPlayUuid ?? SelectedProgram?.Uuid;
+                        if (string.IsNullOrEmpty(exportUuid))
+                            return;
+                        await UDiskExportPlayList(exportUuid, selectedPath, playmode, copymode, playpassword);
                     }
                 }, (arg) => true);
             }

@@ -86,11 +86,11 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             // callback.
             if (jsJT)
             {
-                // The callback is copied at construction time, so setting
-                // SelectJtProgramIdChangeAction afterwards does not reach this child.
+                // The child forwards to the current callback, so setting
+                // SelectJtProgramIdChangeAction afterwards still reaches this child.
                 LocalProgramListUCDataContext = new LocalJTProgramListUCViewModel
                 {
-                    SelectJtProgramIdChangeAction = SelectJtProgramIdChangeAction,
+                    SelectJtProgramIdChangeAction = id => this.SelectJtProgramIdChangeAction?.Invoke(id),
                 };
             }
             else

@@ -372,14 +372,18 @@ namespace Brireria.UI.Program.ViewModel
                     IsHasBorderColor = true;
                     // The first style is selected before InitBorderStyles runs, so the defaults
                     // set there override the width and colours that SetBorderStyle copied in.
-                    BorderStylesSelected = BorderStyles?.FirstOrDefault();
+                    _borderStylesSelected = BorderStyles?.FirstOrDefault();
+                    RaisePropertyChanged(nameof(BorderStylesSelected));
+                    SetBorderStyle(_borderStylesSelected);
                     InitBorderStyles(pre);
                     SaveData();
                     break;
                 case 2:
                     IsHasBorder = true;
                     IsHasBorderColor = false;
-                    PatternStylesSelected = PatternStyles?.FirstOrDefault();
+                    _patternStylesSelected = PatternStyles?.FirstOrDefault();
+                    RaisePropertyChanged(nameof(PatternStylesSelected));
+                    SetPatternBorder(_patternStylesSelected);
                     if (PatternStylesSelected != null)
                     {
                         ContainerSelected.Border.BorderSource = PatternStylesSelected.ImagePath;

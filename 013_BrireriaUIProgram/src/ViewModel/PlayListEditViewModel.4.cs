@@ -329,7 +329,7 @@ namespace Brireria.UI.Program.ViewModel
                         goto ContinueWithoutThumbnail;
                     }
 
-                    string thumbnailPath = CommonFolderHelper.GetThumbnailPath($"{SelectedSceneListItem.Uuid}.jpg", PlayListModel.Uuid);
+                    string thumbnailPath = CommonFolderHelper.GetThumbnailPath($"{captureScene.Uuid}.jpg", PlayListModel.Uuid);
                     // The fast path avoids a second capture and the 500 ms wait when the previous
                     // capture was under 5 seconds ago and its file is already on disk. For
                     // example, with a capture at 10:00:00 and a switch at 10:00:03, the existing

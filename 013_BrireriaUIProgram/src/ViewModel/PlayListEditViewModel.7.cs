@@ -830,7 +830,7 @@ namespace Brireria.UI.Program.ViewModel
             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_SaveSuccess", null), ResultType.Success);
         }
 
-        private void ForceSaveData(bool checkCurrentPage = true, bool recalculatePageDuration = false)
+        private void ForceSaveData(bool checkCurrentPage = true, bool recalculatePageDuration = true)
         {
             SaveData(checkCurrentPage, recalculatePageDuration);
         }
@@ -838,7 +838,7 @@ namespace Brireria.UI.Program.ViewModel
         /// <summary>
         /// 保存节目数据
         /// </summary>
-        public void SaveData(bool checkCurrentPage = true, bool recalculatePageDuration = false)
+        public void SaveData(bool checkCurrentPage = true, bool recalculatePageDuration = true)
         {
             SaveDataCore(checkCurrentPage, recalculatePageDuration);
         }

@@ -111,7 +111,7 @@ namespace Brireria.UI.Program.ViewModel
                 }
             }
             
-            if (SelectedSceneListItem != null)
+            if (recalculatePageDuration && SelectedSceneListItem != null)
             {
                 var pageName = SelectedSceneListItem?.Page?.Name ?? "未知页面";
                 var pageUuid = SelectedSceneListItem?.Uuid ?? Guid.Empty;

@@ -283,12 +283,11 @@ public partial class PlayListEditViewModel : UiDeviceSelectedViewModel
         if (sceneData.Uuid == SelectedSceneListItem?.Uuid)
         {
             // Falls back to the last container in the list. If that container has no widgets,
-            // SelectedWidgetItem keeps its previous value.
+            // SelectedWidgetItem is cleared.
             ContainerSelected = sceneData.Page.WidgetContainers.LastOrDefault();
             if (ContainerSelected != null)
             {
-                if (ContainerSelected.Contents.Widgets.Count > 0)
-                    SelectedWidgetItem = ContainerSelected.Contents.Widgets[0];
+                SelectedWidgetItem = ContainerSelected.Contents.Widgets.FirstOrDefault();
                 PreviewManager.Instance.GetContainerPreview(ContainerSelected.Uuid.ToString()).SetWidgetSelect(true);
             }
             else

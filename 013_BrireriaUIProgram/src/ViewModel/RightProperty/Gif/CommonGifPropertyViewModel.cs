@@ -122,6 +122,12 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Gif
                     if (item != null)
                     {
                         item.RepeatCount = SelectWidget.RepeatCount;
+                        item.Duration = SelectWidget.Duration;
+                        if (item.InAnimation != null && SelectWidget.InAnimation != null)
+                        {
+                            item.InAnimation.Type = SelectWidget.InAnimation.Type;
+                            item.InAnimation.Duration = SelectWidget.InAnimation.Duration;
+                        }
                     }
                     if (previewWidget is GifWidgetPreview gifWidget)
                     {

@@ -134,9 +134,9 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.HTML
             bool programCheckStatusChanged = false;
             switch (e.PropertyName)
             {
-                // Raw string key, not a nameof; it must match the name the widget raises for its
+                // The key must match the name the widget raises for its
                 // duration.
-                case "duration":
+                case nameof(WidgetData.Duration):
                     //特俗时间处理
                     previewWidget?.SetWidgetDuration(SelectWidget.Duration);
                     break;

@@ -41,6 +41,10 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.StreamMedia;
             // subscribe below are skipped.
             if (SelectWidget == null || SelectWidget.Metadata == null) return;
 
+            if (SteamMediaData?.ModelData != null)
+            {
+                SteamMediaData.ModelData.PropertyChanged -= ModelPropertyChanged;
+            }
             var data = SelectWidget.Metadata as SteamMediaData;
             if (data != null)
             {

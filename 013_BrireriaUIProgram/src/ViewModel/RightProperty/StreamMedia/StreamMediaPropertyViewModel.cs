@@ -96,6 +96,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.StreamMedia;
         /// </summary>
         private void InitViewData()
         {
+            if (_steamMediaData != null) _steamMediaData.ModelData.PropertyChanged -= ModelPropertyChanged;
             if (SelectWidget == null || SelectWidget.Metadata == null) return;
             var data = SelectWidget.Metadata as SteamMediaData;
             if (data != null)
@@ -131,9 +132,8 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.StreamMedia;
                     Url = ((SteamMediaData.SteamMediaItem)sender!).Url;
                     programCheck = true;
                     break;
-                // Lower-case name: the "Duration" notification from WidgetData does not match this
-                // case.
-                case "duration":
+                // Matches the "Duration" notification from WidgetData.
+                case "Duration":
                     ((StreamMediaWidgetPreview)PreviewManager.Instance.GetWidgetPreview(SelectWidget.Uuid.ToString()))
                         ?.SetWidgetDuration(SelectWidget.Duration);
                     break;

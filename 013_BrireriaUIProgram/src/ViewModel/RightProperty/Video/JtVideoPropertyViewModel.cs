@@ -59,6 +59,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Video
             // Normalization runs before the handlers are attached, so loading a widget does not
             // trigger a save.
             NormalizeAspectRatioForJt(value);
+            base.OnSetWidgetData(value);
             value.PropertyChanged -= SelectWidgetPropertyChanged;
             value.PropertyChanged += SelectWidgetPropertyChanged;
             if (value.Border?.AspectRatio != null)

@@ -146,9 +146,9 @@ namespace Brireria.UI.Program.qt
                 dictionary.Add("layout", layoutDictionary);
             }
             dictionary.Add("zOrder", containerData.ZOrder);
-            // Layout is dereferenced without a null check here, unlike the checks above.
-            var screenW = containerData.Layout.screenWidth;
-            var screenH = containerData.Layout.screenHeight;
+            // A missing Layout is treated like NaN screen sides.
+            var screenW = containerData.Layout?.screenWidth ?? double.NaN;
+            var screenH = containerData.Layout?.screenHeight ?? double.NaN;
             if (double.IsNaN(screenW)) screenW = 100;
             if (double.IsNaN(screenH)) screenH = 100;
             // Font size is a fifteenth of half the shorter screen side, at least 8: a 1920x1080

@@ -566,6 +566,11 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
 
     private void RefreshLogDisplay()
     {
+        lock (_updateLock)
+        {
+            _pendingLogs.Clear();
+        }
+
         _processedLogCount = 0;
         FormattedLogDocument = GenerateFormattedDocument();
     }
@@ -875,6 +880,13 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
 
         paragraph.Inlines.Add(run);
         _processedLogCount++;
+        while (_processedLogCount > MaxLogCount && paragraph.Inlines.Count > 1)
+        {
+            paragraph.Inlines.Remove(paragraph.Inlines.FirstInline);
+            paragraph.Inlines.Remove(paragraph.Inlines.FirstInline);
+            _processedLogCount--;
+        }
+
         return true;
     }
 
@@ -906,10 +918,13 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
                     lock (_updateLock)
                     {
                         _pendingLogs.Add(logEntry);
-                        // Every new log re-arms the one-shot timer for 100 ms from now, so a
-                        // steady stream keeps postponing the flush until a 100 ms gap appears; the
-                        // timer never repeats by itself.
-                        _updateTimer?.Change(BatchUpdateIntervalMs, Timeout.Infinite);
+                        // Only the first log of a batch arms the one-shot timer for 100 ms from
+                        // now, so a steady stream is still flushed every 100 ms; the timer never
+                        // repeats by itself.
+                        if (_pendingLogs.Count == 1)
+                        {
+                            _updateTimer?.Change(BatchUpdateIntervalMs, Timeout.Infinite);
+                        }
                     }
                 }
             });
@@ -929,13 +944,13 @@ public sealed class RealTimeLogWindowViewModel : ObservableObject, IDisposable
         }
 
         // A source given as an IP address is mapped to a stored serial number. It matches when a
-        // state's LocalIp equals it, or on the first state whenever it equals the current device's
-        // IP.
+        // state's LocalIp equals it, or on the current device's state whenever it equals the
+        // current device's IP.
         if (IPAddress.TryParse(deviceSn, out _))
         {
             foreach (var kvp in _deviceStates)
             {
-                if (kvp.Value.LocalIp == deviceSn || _currentDeviceModel?.IpAddress == deviceSn)
+                if (kvp.Value.LocalIp == deviceSn || (_currentDeviceModel?.IpAddress == deviceSn && kvp.Key == _currentDeviceModel.Sn))
                 {
                     return kvp.Key;
                 }

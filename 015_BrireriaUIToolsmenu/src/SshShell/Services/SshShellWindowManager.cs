@@ -299,9 +299,9 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
         /// </summary>
         private async Task SwitchToDeviceCoreAsync(DeviceModel device)
         {
-            // ConfigureAwait(false) means the code after this may run off the UI thread, so every
-            // view model update below goes through the dispatcher.
-            await _sessionTransitionLock.WaitAsync().ConfigureAwait(false);
+            // The awaits here resume on the caller's context, so the field updates below stay on
+            // the UI thread with the status handler; view model updates still go through the dispatcher.
+            await _sessionTransitionLock.WaitAsync();
             try
             {
                 if (_isClosing || _viewModel == null)
@@ -332,7 +332,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
                     {
                         // Disconnect errors are logged and swallowed so a failed teardown does not
                         // block switching to the new device.
-                        await _viewModel.DisconnectAsync().ConfigureAwait(false);
+                        await _viewModel.DisconnectAsync();
                     }
                     catch (Exception ex)
                     {

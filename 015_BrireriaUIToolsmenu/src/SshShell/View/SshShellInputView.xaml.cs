@@ -447,7 +447,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.View
                 e.Key != Key.Right &&
                 e.Key != Key.Escape &&
                 e.Key != Key.Enter &&
-                e.Key != Key.C &&
+                !(e.Key == Key.C && Keyboard.Modifiers.HasFlag(ModifierKeys.Control)) &&
                 e.Key is not (Key.LeftShift or Key.RightShift or Key.LeftCtrl or Key.RightCtrl or Key.LeftAlt or Key.RightAlt or Key.System))
             {
                 _vm.ResetCompletionState();

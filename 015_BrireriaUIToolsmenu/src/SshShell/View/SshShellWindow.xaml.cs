@@ -63,7 +63,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.View
                     var preference = DwmWindowCornerPreference.DoNotRound;
                     // The size argument must match the enum's size, which is four bytes.
                     DwmSetWindowAttribute(hwnd, DwmWindowAttribute.WindowCornerPreference, ref preference,
-                        Marshal.SizeOf<DwmWindowCornerPreference>());
+                        sizeof(int));
                 }
             }
             catch

@@ -797,7 +797,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.ViewModel
                 var failedItem = _pendingCommandTracker.Fail($"[send error] {ex.Message}");
                 if (failedItem != null)
                 {
-                    AppendHistoryItem(failedItem);
+                    AddHistoryItemSafe(failedItem);
                 }
             }
 

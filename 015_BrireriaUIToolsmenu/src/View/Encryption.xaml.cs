@@ -32,7 +32,7 @@ namespace Brireria.UI.Toolsmenu.View
             // terminal's current mode, Level the one to set.
             LevelBack.ItemsSource = Level.ItemsSource = new[] { "0", "1", "2" };
             LevelBack.SelectedIndex = Level.SelectedIndex = 0;
-            // The confirm button starts disabled and is enabled only after a text change passes
+            // The confirm button starts disabled and is enabled only after a text or level change passes
             // validate().
             ConfirmButton.IsEnabled = false;
         }
@@ -77,6 +77,7 @@ namespace Brireria.UI.Toolsmenu.View
 
         private void Level_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            validateSetBtn();
         }
 
         private void PasswordImageBoxPWD2_TextChanged(object sender, TextChangedEventArgs e)

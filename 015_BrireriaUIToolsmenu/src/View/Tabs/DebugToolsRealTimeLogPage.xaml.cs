@@ -1,6 +1,7 @@
 using Brireria.UI.Common.Component.Lifecycle;
 using Brireria.UI.Toolsmenu.ViewModel;
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -22,10 +23,29 @@ namespace Brireria.UI.Toolsmenu.View.Tabs
             Middle
         }
 
+        private DebugToolsViewModel _subscribedViewModel;
+        private PropertyChangedEventHandler _formattedLogDocumentChangedHandler;
+        private Action _scrollOnLogAppended;
+
         public DebugToolsRealTimeLogPage(DebugToolsViewModel viewModel)
         {
             InitializeComponent();
             DataContext = viewModel;
+            LogRichTextBox.Unloaded += (s, e) => DetachViewModelHandlers();
+        }
+
+        private void DetachViewModelHandlers()
+        {
+            if (_subscribedViewModel == null)
+                return;
+            _subscribedViewModel.PropertyChanged -= _formattedLogDocumentChangedHandler;
+            _subscribedViewModel.LogAppended -= ViewModel_LogAppended;
+            _subscribedViewModel = null;
+        }
+
+        private void ViewModel_LogAppended(object sender, EventArgs e)
+        {
+            _scrollOnLogAppended?.Invoke();
         }
 
         private void StartButton_Click(object sender, RoutedEventArgs e)
@@ -64,7 +84,9 @@ namespace Brireria.UI.Toolsmenu.View.Tabs
                 vm.ClearAllRealTimeLogs();
 
                 // 订阅属性变化以处理FormattedLogDocument的更新
-                vm.PropertyChanged += (s, args) =>
+                DetachViewModelHandlers();
+                _subscribedViewModel = vm;
+                _formattedLogDocumentChangedHandler = (s, args) =>
                 {
                     if (args.PropertyName == nameof(DebugToolsViewModel.FormattedLogDocument))
                     {
@@ -79,9 +101,10 @@ namespace Brireria.UI.Toolsmenu.View.Tabs
                         }), System.Windows.Threading.DispatcherPriority.Loaded);
                     }
                 };
+                vm.PropertyChanged += _formattedLogDocumentChangedHandler;
                 
                 // 订阅LogAppended事件，智能处理新日志滚动
-                vm.LogAppended += (s, args) =>
+                _scrollOnLogAppended = () =>
                 {
                     // 在UI线程执行滚动逻辑
                     Dispatcher.BeginInvoke(new Action(() =>
@@ -98,6 +121,7 @@ namespace Brireria.UI.Toolsmenu.View.Tabs
                         }
                     }), System.Windows.Threading.DispatcherPriority.Loaded);
                 };
+                vm.LogAppended += ViewModel_LogAppended;
 
                 // 初始化显示富文本日志
                 LogRichTextBox.Document = vm.FormattedLogDocument;

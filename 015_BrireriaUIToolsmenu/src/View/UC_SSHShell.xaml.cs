@@ -188,10 +188,16 @@ namespace Brireria.UI.Toolsmenu.View
 
                     var helper = new SSHHelper();
 
+                    var previousConnection = this.Connection;
                     this.Connection = await helper.MakeConnectionAsync(settings, 160, 40);
 
                     Connect(this.Connection.Stream, this.Connection.Settings);
                     root.IsEnabled = true;
+
+                    if (previousConnection?.Client?.IsConnected == true)
+                    {
+                        previousConnection.Client.Disconnect();
+                    }
                 }
                 catch (Exception ex)
                 {

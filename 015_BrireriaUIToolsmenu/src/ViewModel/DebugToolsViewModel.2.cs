@@ -194,11 +194,10 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     // 是IP地址，尝试通过IP找到SN
                     foreach (var kvp in _deviceStates)
                     {
-                        // The second condition ignores kvp, so when the IP equals the current
-                        // device's address, the first entry in the dictionary wins, whichever
-                        // device it belongs to.
+                        // The second condition matches only the current device's own entry when
+                        // the IP equals the current device's address.
                         if (kvp.Value.LocalIp == deviceSn || 
-                            (CurrentDeviceModel?.IpAddress == deviceSn))
+                            (CurrentDeviceModel?.IpAddress == deviceSn && kvp.Key == CurrentDeviceModel.Sn))
                         {
                             actualDeviceSn = kvp.Key;
                             NLogHelper.LogDebug($"通过IP {deviceSn} 找到设备SN: {actualDeviceSn}");

@@ -36,9 +36,9 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         {
             try
             {
-                // GetRandomFileName returns only a name, so this temp file is created relative to
-                // the current working directory.
-                string tempFilePath = System.IO.Path.GetRandomFileName(); //临时文件
+                // GetRandomFileName returns only a name, so this temp file is placed in the
+                // user's temp folder.
+                string tempFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName()); //临时文件
 
                 if (File.Exists(tempFilePath))
                 {
@@ -95,7 +95,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     }
                 }
 
-                string tempFinalZipPath = System.IO.Path.GetRandomFileName();
+                string tempFinalZipPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
 
                 if (File.Exists(tempFinalZipPath))
                 {
@@ -327,7 +327,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
             try
             {
-                // Unlike the static helper, these temp files are placed in the user's temp folder.
+                // As in the static helper, these temp files are placed in the user's temp folder.
                 string tempZipPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
 
                 NLogHelper.LogDebug("临时文件目录：" + tempZipPath);
@@ -624,6 +624,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     NLogHelper.LogError("回读ADB失败！");
                 }
+                tcs.TrySetResult(IsDebugADBChecked);
             });
             return tcs.Task;
         }

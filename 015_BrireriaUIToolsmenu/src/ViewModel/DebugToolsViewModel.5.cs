@@ -122,6 +122,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     NLogHelper.LogError($"回读485串口失败！");
                 }
+                tcs.TrySetResult(result != null && result.IsSuccess && result.Data != null);
             });
 
             return tcs.Task;
@@ -239,6 +240,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 {
                     NLogHelper.LogError($"回读PlayService状态失败！");
                 }
+                tcs.TrySetResult(result != null && result.IsSuccess && result.Data != null);
             });
 
             return tcs.Task;

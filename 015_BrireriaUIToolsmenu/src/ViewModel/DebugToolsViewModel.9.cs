@@ -513,6 +513,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 return;
             }
 
+            var deviceSn = CurrentDeviceModel.Sn;
             ToolsService.Instance.SetDeviceModel(CurrentDeviceModel);
             ToolsService.Instance.GetRunningSoftwareInfo(new Action<ResultData<InstalledAppInfoList>>(runningResult =>
             {
@@ -547,9 +548,9 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     _programListView?.Refresh();
 
                     // 如果需要隐藏遮罩层，则隐藏
-                    if (hideOverlayAfterComplete && CurrentDeviceModel != null)
+                    if (hideOverlayAfterComplete)
                     {
-                        SetDeviceSoftwareOperatingStatus(CurrentDeviceModel.Sn, false);
+                        SetDeviceSoftwareOperatingStatus(deviceSn, false);
                     }
                 });
             }));

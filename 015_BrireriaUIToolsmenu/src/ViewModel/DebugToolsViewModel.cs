@@ -486,6 +486,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             RaisePropertyChanged(nameof(RealTimeLogLocalIp));
             RaisePropertyChanged(nameof(RealTimeLogPort));
             RaisePropertyChanged(nameof(IsRealTimeLogRunning));
+            RaisePropertyChanged(nameof(StartButtonText));
             RaisePropertyChanged(nameof(RealTimeLogType));
             RaisePropertyChanged(nameof(RealTimeLogSearchKeyword));
 

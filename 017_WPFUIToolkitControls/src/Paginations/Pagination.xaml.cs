@@ -536,10 +536,11 @@ namespace WPF.UI.Toolkit.Controls.Paginations
                 // Setting PageSize runs OnTotalCountOrPageSizeChanged, which recomputes TotalPages
                 // and already coerces CurrentPage. The flag stops that callback from syncing the
                 // ComboBox back.
+                int previousPage = CurrentPage;
                 PageSize = newPageSize;
 
                 // 关键：如果当前页超出新总页数，跳转到新总页数
-                if (CurrentPage > TotalPages && TotalPages > 0)
+                if (CurrentPage != previousPage)
                 {
                     CurrentPage = TotalPages;
                     TriggerPageChangedCommand(CurrentPage);

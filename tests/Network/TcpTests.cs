@@ -50,6 +50,35 @@ public class TcpTests
         Assert.Equal(new[] { "127.0.0.1|亮度=80", "127.0.0.1|ok" }, received);
     }
 
+    [Fact]
+    public async Task TcpServer_StopClosesTheIdleClient_AndARestartReportsDisconnectsAgain()
+    {
+        var port = FreePort();
+        var connects = 0;
+        var disconnected = new TaskCompletionSource();
+        using var server = new TcpServer("127.0.0.1", port, (ip, text) => { },
+            onClientConnected: () => Interlocked.Increment(ref connects),
+            onClientDisconnected: () => { if (Volatile.Read(ref connects) == 2) disconnected.TrySetResult(); });
+        server.Start();
+
+        using (var idle = new TcpClient())
+        {
+            await idle.ConnectAsync(IPAddress.Loopback, port);
+            while (Volatile.Read(ref connects) == 0) await Task.Delay(10);
+            server.Stop();
+            // the server side closes the connection, so the client reads its end
+            Assert.Equal(0, await idle.GetStream().ReadAsync(new byte[1]).AsTask().WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        await Task.Delay(200);
+        server.Start();
+        using (var client = new TcpClient())
+        {
+            await client.ConnectAsync(IPAddress.Loopback, port);
+        }
+        await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(5));
+    }
+
     /// <summary>
     /// Terminal side: answers each request frame with the given JSON, echoing the sequence number.
     /// </summary>

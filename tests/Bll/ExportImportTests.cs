@@ -53,4 +53,17 @@ public class ExportImportTests
         File.WriteAllText(Path.Combine(root, "command.json"), "broken");
         Assert.False(PlayListImportBLL.ImportPlayList(folder, [], null).result);
     }
+
+    [Fact]
+    public void TwoPlaylistsExportedToOneFolder_BothAreListed_AndTheLatterPlays()
+    {
+        var folder = Directory.CreateTempSubdirectory("export-two-").FullName;
+        string[] names = ["first-" + Guid.NewGuid().ToString("N")[..8], "second-" + Guid.NewGuid().ToString("N")[..8]];
+        foreach (var name in names)
+            Assert.True(PlayListExportBLL.ExportPlayList(Sample(name), ProgramSamples.Device(), folder, false, null, CancellationToken.None));
+
+        var infos = PlayListImportBLL.GetJsonFileData(Path.Combine(ImportExportShared.GetImportPath(folder), "command.json")).ProgramInfos;
+        Assert.Equal(names.Order(), infos.Select(i => i.Name).Order());
+        Assert.Equal(names[1], infos.Single(i => i.IsPlay).Name);
+    }
 }

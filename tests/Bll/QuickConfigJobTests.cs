@@ -60,6 +60,22 @@ public class QuickConfigJobTests
     }
 
     [Fact]
+    public async Task BatchImport_ATerminalCancelledWhileWaitingForASlot_EndsCancelled()
+    {
+        using var terminal = new TerminalServer().Start();
+        var (device, backup) = await ExportAtBrightness30(backupCapable: true);
+        using var workspace = await QuickConfigImportWorkspace.OpenAsync(backup);
+        using var cancel = new CancellationTokenSource(200);
+        var final = new Dictionary<string, BatchQuickConfigDeviceProgress>();
+
+        // No free slot: the terminal waits until its token is cancelled.
+        await new BatchQuickConfigImportExecutor().RunAsync(workspace, [device], ["screenState"], new SemaphoreSlim(0),
+            p => { lock (final) final[p.Device.Sn] = p; }, _ => cancel.Token);
+
+        Assert.Equal(BatchQuickConfigDeviceTaskState.Cancelled, final[device.Sn].State);
+    }
+
+    [Fact]
     public async Task BatchImport_EndsInSuccessForTheTerminal_AndPreChecksOutAnOfflineOne()
     {
         using var terminal = new TerminalServer().Start();

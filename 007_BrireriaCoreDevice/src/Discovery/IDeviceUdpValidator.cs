@@ -9,5 +9,5 @@ public interface IDeviceUdpValidator
 
     void ClearCachedValidation();
 
-    Task<bool> ValidateDeviceAsync(string ipAddress, int port = 80);
+    Task<bool> ValidateDeviceAsync(string ipAddress, int port = 16674);
 }

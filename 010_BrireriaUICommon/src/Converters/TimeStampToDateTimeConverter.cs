@@ -39,7 +39,7 @@ namespace Brireria.UI.Common.Converters
 
                 // Text is trimmed and parsed as a plain integer. Decimals and text parse to
                 // nothing and show "--".
-                if (long.TryParse(str.Trim(), System.Globalization.NumberStyles.Integer, culture, out var parsed) && parsed > 0)
+                if (long.TryParse(str.Trim(), System.Globalization.NumberStyles.Integer, culture, out var parsed) && parsed > 0 && parsed <= DateTimeOffset.MaxValue.ToUnixTimeSeconds())
                 {
                     return DateTimeOffset.FromUnixTimeSeconds(parsed)
                         .DateTime.ToString("yyyy-MM-dd HH:mm:ss", culture);

@@ -920,6 +920,7 @@ namespace Brireria.UI.Device.ViewModel
             // index. No in-progress flag exists for screen, play or reboot, so a second click can
             // start a batch while the first is pending and both share Details.
             int sucessDeviceCount = 1;
+            int deviceCount = DeviceControl.Count;
             foreach (var device in DeviceControl)
             {
                 if (device.Value.FirstOrDefault(repo => repo is ScreenStatusRepository) is ScreenStatusRepository screenStatusRepository)
@@ -958,7 +959,7 @@ namespace Brireria.UI.Device.ViewModel
                             };
                             Details.Add(detail);
                             Base.Log.NLogHelper.LogError("设置屏幕状态失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置屏幕状态任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -970,14 +971,14 @@ namespace Brireria.UI.Device.ViewModel
                         if (result.IsSuccess)
                         {
                             // All devices reported success, so only the success popup is shown.
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
 
                                 HideLoadingTips(key);
                                 ShowSuccessTips(title);
                                 Base.Log.NLogHelper.LogDebug("设置屏幕状态任务，全部完成，成功！");
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置屏幕状态全部设备执行完成，存在失败设备");
@@ -989,7 +990,7 @@ namespace Brireria.UI.Device.ViewModel
                         {
                             ParseResultCodeToDetails(result.Code, device.Key);
 
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置屏幕状态任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1043,8 +1044,9 @@ namespace Brireria.UI.Device.ViewModel
 
             int index = 0;
             int sucessDeviceCount = 1;
+            int deviceCount = DeviceControl.Count;
             // Each device reports back through its own callback; the popup is shown once, when
-            // index reaches DeviceControl.Count.
+            // index reaches deviceCount.
             foreach (var device in DeviceControl)
             {
                 if (device.Value.FirstOrDefault(repo => repo is PlayControlRepository) is PlayControlRepository playControlRepository)
@@ -1061,7 +1063,7 @@ namespace Brireria.UI.Device.ViewModel
                             };
                             Details.Add(detail);
                             Base.Log.NLogHelper.LogError("设置播放状态任务失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置播放状态任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1072,13 +1074,13 @@ namespace Brireria.UI.Device.ViewModel
 
                         if (result.IsSuccess)
                         {
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
                                 HideLoadingTips(key);
                                 ShowSuccessTips(title);
                                 Base.Log.NLogHelper.LogDebug("设置播放状态任务，全部完成，成功！");
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置全部设备执行完成，存在失败设备");
@@ -1090,7 +1092,7 @@ namespace Brireria.UI.Device.ViewModel
                         {
                             ParseResultCodeToDetails(result.Code, device.Key);
 
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置播放状态任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1136,6 +1138,7 @@ namespace Brireria.UI.Device.ViewModel
 
             int index = 0;
             int sucessDeviceCount = 1;
+            int deviceCount = DeviceControl.Count;
             foreach (var device in DeviceControl)
             {
                 if (device.Value.FirstOrDefault(repo => repo is PlayControlRepository) is PlayControlRepository playControlRepository)
@@ -1152,7 +1155,7 @@ namespace Brireria.UI.Device.ViewModel
                             };
                             Details.Add(detail);
                             Base.Log.NLogHelper.LogError("设置节目暂停任务失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置节目暂停任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1163,13 +1166,13 @@ namespace Brireria.UI.Device.ViewModel
 
                         if (result.IsSuccess)
                         {
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
                                 HideLoadingTips(key);
                                 ShowSuccessTips(title);
                                 Base.Log.NLogHelper.LogDebug("设置节目暂停任务，全部完成，成功！");
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置节目暂停全部设备执行完成，存在失败设备");
@@ -1181,7 +1184,7 @@ namespace Brireria.UI.Device.ViewModel
                         {
                             ParseResultCodeToDetails(result.Code, device.Key);
 
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置节目暂停任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1228,6 +1231,7 @@ namespace Brireria.UI.Device.ViewModel
 
             int index = 0;
             int sucessDeviceCount = 1;
+            int deviceCount = DeviceControl.Count;
             foreach (var device in DeviceControl)
             {
                 if (device.Value.FirstOrDefault(repo => repo is PlayControlRepository) is PlayControlRepository playControlRepository)
@@ -1244,7 +1248,7 @@ namespace Brireria.UI.Device.ViewModel
                             };
                             Details.Add(detail);
                             Base.Log.NLogHelper.LogError("设置从头播任务失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置从头播任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1255,13 +1259,13 @@ namespace Brireria.UI.Device.ViewModel
 
                         if (result.IsSuccess)
                         {
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
                                 HideLoadingTips(key);
                                 ShowSuccessTips(title);
                                 Base.Log.NLogHelper.LogDebug("设置从头播任务，全部完成，成功！");
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置从头播全部设备执行完成，存在失败设备");
@@ -1273,7 +1277,7 @@ namespace Brireria.UI.Device.ViewModel
                         {
                             ParseResultCodeToDetails(result.Code, device.Key);
 
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置从头播任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1325,6 +1329,7 @@ namespace Brireria.UI.Device.ViewModel
 
             int index = 0;
             int sucessDeviceCount = 1;
+            int deviceCount = DeviceControl.Count;
             foreach (var device in DeviceControl)
             {
                 // Every device has a RebootRepository from UpdateTextByDeviceListChanged, so each
@@ -1343,7 +1348,7 @@ namespace Brireria.UI.Device.ViewModel
                             };
                             Details.Add(detail);
                             Base.Log.NLogHelper.LogError("设置重启任务失败");
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置重启任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);
@@ -1354,13 +1359,13 @@ namespace Brireria.UI.Device.ViewModel
 
                         if (result.IsSuccess)
                         {
-                            if (sucessDeviceCount == DeviceControl.Count)
+                            if (sucessDeviceCount == deviceCount)
                             {
                                 HideLoadingTips(key);
                                 ShowSuccessTips(title);
                                 Base.Log.NLogHelper.LogDebug("设置重启任务，全部完成，成功！");
                             }
-                            else if (index == DeviceControl.Count)
+                            else if (index == deviceCount)
                             {
                                 setBrightnessFinished = true;
                                 Base.Log.NLogHelper.LogError("设置重启全部设备执行完成，存在失败设备");
@@ -1372,7 +1377,7 @@ namespace Brireria.UI.Device.ViewModel
                         {
                             ParseResultCodeToDetails(result.Code, device.Key);
 
-                            if (index == DeviceControl.Count)
+                            if (index == deviceCount)
                             {
                                 Base.Log.NLogHelper.LogError("设置重启任务，全部完成，存在失败设备！");
                                 HideLoadingTips(key);

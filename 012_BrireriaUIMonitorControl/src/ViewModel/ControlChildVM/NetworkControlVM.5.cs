@@ -143,11 +143,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     {
                         if (resultData != null && resultData.IsSuccess)
                         {
-                            NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】成功");
+                            NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】成功");
                         }
                         else
                         {
-                            NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】失败");
+                            NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】失败");
                         }
                     });
                 }
@@ -176,11 +176,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                                 {
                                     if (resultData != null && resultData.IsSuccess)
                                     {
-                                        NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】成功");
+                                        NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】成功");
                                     }
                                     else
                                     {
-                                        NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】失败");
+                                        NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】失败");
                                     }
                                 });
                             }, () =>
@@ -196,11 +196,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                             {
                                 if (resultData != null && resultData.IsSuccess)
                                 {
-                                    NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】成功");
+                                    NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】成功");
                                 }
                                 else
                                 {
-                                    NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】失败");
+                                    NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】失败");
                                 }
                             });
                         }
@@ -309,7 +309,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                                 }
                                 else
                                 {
-                                    NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo.Name}】失败");
+                                    NLogHelper.LogDebug($"连接WIFI【{WifiConfigInfo?.Name}】失败");
                                 }
                             });
                         }

@@ -487,9 +487,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem
                 var udiskMount = message?.data;
                 if (udiskMount != null)
                 {
-                    // 增减U盘，实时累计总容量和可用容量
+                    // 增减U盘，实时累计总容量和已用容量
                     TotalDiskCapacity += udiskMount.TotalSize;
-                    UsedDiskCapacity += udiskMount.FreeSize;
+                    UsedDiskCapacity += udiskMount.TotalSize - udiskMount.FreeSize;
                 }
 
                 GetStorageInfo();

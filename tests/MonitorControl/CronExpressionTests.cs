@@ -37,11 +37,14 @@ public class CronExpressionTests
         Assert.Equal(days, string.Join(",", Checked(read)));
     }
 
-    // Weekday fields a terminal may hold: all days, a range, and a six-field cron without year.
+    // Weekday fields a terminal may hold: all days, a range, a six-field cron without year, and
+    // day names.
     [Theory]
     [InlineData("0 0 3 ? * * *", "1,2,3,4,5,6,7")]
     [InlineData("0 0 3 ? * 2-6 *", "2,3,4,5,6")]
     [InlineData("0 30 2 ? * 1,7", "1,7")]
+    [InlineData("0 0 3 ? * MON-WED *", "2,3,4")]
+    [InlineData("0 0 3 ? * MON,WED *", "2,4")]
     public void TerminalWeekdayFieldsReadBackAsWeekly(string cron, string days)
     {
         Assert.Equal("weekly", ReadBackKind(cron, out var read));

@@ -553,9 +553,9 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 if (result != null && result.IsSuccess)
                 {
                     NLogHelper.LogDebug("获取预置图片接口成功:图片路径：" + result?.Data?.ImagePath);
-                    // Both fields share one instance, so the path rewrite below also changes the
-                    // backup.
-                    PresetImageLogoBack = PresetImageLogo = result.Data;
+                    // The backup is a copy, so later edits to PresetImageLogo are not seen through it.
+                    PresetImageLogo = result.Data;
+                    PresetImageLogoBack = CloneByJson(PresetImageLogo);
                     // Every "/mnt" in the path is removed. For example, "/mnt/sdcard/a.png"
                     // becomes "/sdcard/a.png".
                     PresetImageLogo.ImagePath = PresetImageLogo.ImagePath.Replace("/mnt", "");

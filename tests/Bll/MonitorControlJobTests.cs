@@ -11,6 +11,8 @@ using Brireria.Core.Device.Control.ScreenConfig;
 using Brireria.Core.Device.Control.ScreenConfig.Model;
 using Brireria.Core.Device.Model.Device;
 using Brireria.Core.Device.Model.FourG;
+using Brireria.UI.MonitorControl.Models;
+using Brireria.UI.MonitorControl.ViewModel.UserControlViewMode;
 using brireria.Core.Device;
 using brireria.Core.Device.Control;
 using brireria.Core.Device.Control.Brightness.Model;
@@ -114,6 +116,20 @@ public class MonitorControlJobTests
         var relays = (await PowerService.Instance.GetSwitchData(SwitchType.RelayPower))!;
         Assert.Equal(("ON", "OFF"), (relays.Power, relays.Standby));
         Assert.Equal("OFF", (await PowerService.Instance.GetSwitchData(SwitchType.CurPower))!.CurrentPower);
+    }
+
+    [Fact]
+    public async Task PowerRow_OnCardsOfTwoPorts_SendsEachCardItsOwnChannels()
+    {
+        using var terminal = new TerminalServer().Start();
+        PowerService.Instance.SetDeviceModel(await LoggedInDevice());
+        var row = new PowerButtonModel();
+        row.PowerModeList.Add(new OnePowerMode { ConnectIndex = 0, PortIndex = 0, Type = "POWER", PowerIndex = 0 });
+        row.PowerModeList.Add(new OnePowerMode { ConnectIndex = 0, PortIndex = 1, Type = "POWER", PowerIndex = 1 });
+
+        Assert.True(await new PowerCommonViewModel().SetFunPowerInfo(row, 0));
+        var sent = terminal.State.GetSetting("/terminal/core/v1/power/function/status")!.AsArray();
+        Assert.Equal([(0, 0), (1, 1)], sent.Select(c => ((int)c!["portIndex"]!, (int)c["conditions"]![0]!["powerIndex"]!)));
     }
 
     [Fact]

@@ -384,7 +384,7 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
         /// </summary>
         private async Task ClearCurrentDeviceCoreAsync()
         {
-            await _sessionTransitionLock.WaitAsync().ConfigureAwait(false);
+            await _sessionTransitionLock.WaitAsync();
             try
             {
                 // Cancel and unsubscribe before the await, so no status message or auto-connect

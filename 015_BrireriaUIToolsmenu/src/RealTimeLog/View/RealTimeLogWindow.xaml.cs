@@ -60,7 +60,7 @@ public partial class RealTimeLogWindow : MaskWindow
             if (hwnd != IntPtr.Zero)
             {
                 var preference = DwmWindowCornerPreference.DoNotRound;
-                DwmSetWindowAttribute(hwnd, DwmWindowAttribute.WindowCornerPreference, ref preference, Marshal.SizeOf<DwmWindowCornerPreference>());
+                DwmSetWindowAttribute(hwnd, DwmWindowAttribute.WindowCornerPreference, ref preference, sizeof(int));
             }
         }
         catch

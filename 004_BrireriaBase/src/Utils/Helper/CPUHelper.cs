@@ -8,12 +8,12 @@ public static class CPUHelper
     {
         try
         {
-            ManagementClass cimobject1 = new ManagementClass("Win32_Processor");
-            ManagementObjectCollection moc1 = cimobject1.GetInstances();
+            ManagementClass cimobject = new ManagementClass("Win32_Processor");
+            ManagementObjectCollection moc = cimobject.GetInstances();
             string strCpuID = null;
             // Only the first processor instance is read; null is returned when there are none, and
             // "" on any failure.
-            foreach (ManagementObject mo in moc1)
+            foreach (ManagementObject mo in moc)
             {
                 strCpuID = mo.Properties["ProcessorId"].Value.ToString();
                 mo.Dispose();

@@ -93,9 +93,8 @@ public static class DateTimeHelper
         {
             return dateTime;
         }
-        TimeSpan timeSpan1 = TimeSpan.FromSeconds(TotalSecondsOfDay);
         // For example 3661 seconds gives 01:01:01 on the date of dateTime.
-        return dateTime.Date + timeSpan1;
+        return dateTime.Date + TimeSpan.FromSeconds(TotalSecondsOfDay);
     }
 
     /// <summary>

@@ -615,16 +615,16 @@ namespace Brireria.Base.Utils.Helper
         /// 高精度裁剪图像
         /// </summary>
         /// <param name="bitmapSource">图片源</param>
-        /// <param name="cut1">切割区域</param>
+        /// <param name="cutArea">切割区域</param>
         /// <returns>返回bitmap</returns>
-        public static BitmapSource CutImage(BitmapSource bitmapSource, Rect cut1)
+        public static BitmapSource CutImage(BitmapSource bitmapSource, Rect cutArea)
         {
             // Fractional coordinates are truncated toward zero.
             Int32Rect cut = new Int32Rect();
-            cut.X = (int)cut1.X;
-            cut.Y = (int)cut1.Y;
-            cut.Width = (int)cut1.Width;
-            cut.Height = (int)cut1.Height;
+            cut.X = (int)cutArea.X;
+            cut.Y = (int)cutArea.Y;
+            cut.Width = (int)cutArea.Width;
+            cut.Height = (int)cutArea.Height;
             BitmapSource temp = new CroppedBitmap(bitmapSource, cut);
             return System.Windows.Media.Imaging.BitmapFrame.Create(temp);
         }

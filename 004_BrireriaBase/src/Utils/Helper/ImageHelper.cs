@@ -625,8 +625,7 @@ namespace Brireria.Base.Utils.Helper
             cut.Y = (int)cutArea.Y;
             cut.Width = (int)cutArea.Width;
             cut.Height = (int)cutArea.Height;
-            BitmapSource temp = new CroppedBitmap(bitmapSource, cut);
-            return System.Windows.Media.Imaging.BitmapFrame.Create(temp);
+            return System.Windows.Media.Imaging.BitmapFrame.Create(new CroppedBitmap(bitmapSource, cut));
         }
 
         public static void SaveImageToFile1(BitmapSource image, string filePath)

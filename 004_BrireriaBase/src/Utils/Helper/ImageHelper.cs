@@ -765,8 +765,7 @@ namespace Brireria.Base.Utils.Helper
                         newHeight -= Y + newHeight - img.PixelHeight;
                     }
 
-                    var tcutRect = new System.Windows.Int32Rect(X, Y, newWidth, newHeight);
-                    return BitmapFrame.Create(new CroppedBitmap(img, tcutRect));
+                    return BitmapFrame.Create(new CroppedBitmap(img, new System.Windows.Int32Rect(X, Y, newWidth, newHeight)));
                 }
             }
             catch (Exception ex)

@@ -726,7 +726,7 @@ namespace Brireria.Base.Utils.Helper
             return CutImage(bmp, selectedArea, bmpGrid);
         }
 
-        public static BitmapSource CutImage1(string bmpPath, Rect selectedArea, Rect bmpGrid)
+        public static BitmapSource CutImageClamped(string bmpPath, Rect selectedArea, Rect bmpGrid)
         {
             if (!File.Exists(bmpPath))
             {
@@ -772,7 +772,7 @@ namespace Brireria.Base.Utils.Helper
             {
                 long fileSize = 0;
                 try { fileSize = new FileInfo(bmpPath).Length; } catch { }
-                NLogHelper.LogError(LogModuleType.UI, $"CutImage1 failed path={bmpPath} size={fileSize} area={selectedArea} grid={bmpGrid}", ex);
+                NLogHelper.LogError(LogModuleType.UI, $"CutImageClamped failed path={bmpPath} size={fileSize} area={selectedArea} grid={bmpGrid}", ex);
                 return null;
             }
         }
@@ -795,7 +795,7 @@ namespace Brireria.Base.Utils.Helper
                     double height = selectedArea.Height;
                     double usableScreenWidth = bmpGrid.Width;
                     double usableScreenHeight = bmpGrid.Height;
-                    // The same proportional mapping as CutImage1, without clamping. A rectangle
+                    // The same proportional mapping as CutImageClamped, without clamping. A rectangle
                     // outside the bitmap makes CopyPixels throw, which returns null.
                     int newWidth = (int)(width * 1.0 / usableScreenWidth * bmp.PixelWidth);
                     int newHeight = (int)(height * 1.0 / usableScreenHeight * bmp.PixelHeight);

@@ -206,7 +206,7 @@ namespace Brireria.Base.Uitls.Models
         /// <summary>
         /// 自动切片（动态生成分包数据包列表）
         /// </summary>
-        public const byte WHAT_TASK_ARRAY = unchecked((byte)0x99);
+        public const byte WHAT_TASK_ARRAY = 0x99;
 
         /// <summary>
         /// Lora配置（有对时信息）
@@ -366,10 +366,9 @@ namespace Brireria.Base.Uitls.Models
         public const byte ACTION_GET_EX = 0x22;
 
         /// <summary>
-        /// 0x81 is 129, which fits a byte, so the unchecked cast changes nothing; it has the same
-        /// numeric value as WHAT_CHECK_PLAY.
+        /// Has the same numeric value as WHAT_CHECK_PLAY.
         /// </summary>
-        public const byte WHAT_PLAYNORMAL = unchecked((byte)0x81);
+        public const byte WHAT_PLAYNORMAL = 0x81;
         /// <summary>
         /// Has the same value as ACTION_GET (0x05).
         /// </summary>

@@ -1,6 +1,0 @@
-namespace Brireria.Bll.OldVersionUpgrade
-{
-    public static partial class OldDbDataConvertToNew
-    {
-    }
-}

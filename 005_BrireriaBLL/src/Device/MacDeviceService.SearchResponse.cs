@@ -84,7 +84,7 @@ namespace Brireria.Bll.Device
                 existingRequestState.Status = DeviceInfoRequestStatus.WaitingResponse;
                 existingRequestState.SendTime = DateTime.Now;
 
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 不存在，添加设备并发送设备信息请求");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 不存在，添加设备并发送设备信息请求");
                 // A null SN is passed for a new device, unlike the SN passed for a known device
                 // further down.
                 SendGetDeviceInfoArpRequest(liveDevice, arpPacket.SenderProtocolAddress, arpPacket.SenderHardwareAddress,null);
@@ -97,7 +97,7 @@ namespace Brireria.Bll.Device
 
             if (existingDevice.DeviceModel.Status is DeviceStatus.IpWaiting or DeviceStatus.Disconnected)
             {
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 当前状态为{existingDevice.DeviceModel.Status}，继续设备信息请求流程, listSameIpConflict={DeviceManager.Instance.HasIpConflictForDevice(rspSearch.SN)}");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 当前状态为{existingDevice.DeviceModel.Status}，继续设备信息请求流程, listSameIpConflict={DeviceManager.Instance.HasIpConflictForDevice(rspSearch.SN)}");
             }
 
             // 【场景2】设备存在 - 检查是否已发送过设备信息请求
@@ -111,7 +111,7 @@ namespace Brireria.Bll.Device
             {
                 // 设备存在但未发送过设备信息请求 - 需要发送请求
                 needSendRequest = true;
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 已存在但未发包过，准备发送设备信息请求");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 已存在但未发包过，准备发送设备信息请求");
             }
             else if (currentStatus == DeviceInfoRequestStatus.Failed)
             {
@@ -119,32 +119,32 @@ namespace Brireria.Bll.Device
                 if (currentTimeoutCount < 5)
                 {
                     needSendRequest = true;
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 之前的请求已失败（{currentTimeoutCount}/5），允许再次发送设备信息请求");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 之前的请求已失败（{currentTimeoutCount}/5），允许再次发送设备信息请求");
                 }
                 else
                 {
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 已超时{currentTimeoutCount}次，不再尝试重试");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 已超时{currentTimeoutCount}次，不再尝试重试");
                 }
             }
             else if (currentStatus == DeviceInfoRequestStatus.WaitingResponse)
             {
                 // 正在等待设备信息回复，不重复发送
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 正在等待设备信息回复，跳过发送");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 正在等待设备信息回复，跳过发送");
             }
             else if (currentStatus == DeviceInfoRequestStatus.QueuedForProcessing)
             {
                 // 设备信息回包已入队，交给设备信息请求验证流程处理
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 设备信息回包已入队处理中，跳过重发");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 设备信息回包已入队处理中，跳过重发");
             }
             else if (currentStatus == DeviceInfoRequestStatus.SettingNetworkInfo)
             {
                 // 正在设置网络信息，不重复发送设备信息请求
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 正在设置网络信息，跳过发送设备信息请求");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 正在设置网络信息，跳过发送设备信息请求");
             }
             else if (currentStatus == DeviceInfoRequestStatus.QueuedForNetworkProcessing)
             {
                 // 设置网络信息之后的回包已入队，交给后台流程处理
-                NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 第三包回包已入队处理中，跳过发送设备信息请求");
+                NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 第三包回包已入队处理中，跳过发送设备信息请求");
             }
             else if (currentStatus == DeviceInfoRequestStatus.Success)
             {
@@ -153,7 +153,7 @@ namespace Brireria.Bll.Device
                 // IP切换中不允许立即重发ARP请求/网关连通性请求（0.0.0.0阶段无意义且会干扰切换）
                 if (ShouldIgnoreZeroIpDuringIpSwitching(rspSearch.SN, senderIP))
                 {
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 第三包已成功且IP切换中，忽略0.0.0.0触发的ARP重发与连通性守护 senderIP={senderIP}");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 第三包已成功且IP切换中，忽略0.0.0.0触发的ARP重发与连通性守护 senderIP={senderIP}");
                     // Jumping to PostProcess with needSendRequest still false means no request is
                     // sent, but conflict refinement, the IpNotSet mark and the invalid-IP check
                     // still run.
@@ -177,7 +177,7 @@ namespace Brireria.Bll.Device
                             var prevStatus = existingRequestState.Status;
                             existingRequestState.Status = DeviceInfoRequestStatus.NotSent;
                             needSendRequest = true;
-                            NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} IPNotSet且IsNetworkModified=false，重发设备信息请求以触发自动分配，status {prevStatus}->{existingRequestState.Status}");
+                            NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} IPNotSet且IsNetworkModified=false，重发设备信息请求以触发自动分配，status {prevStatus}->{existingRequestState.Status}");
                         }
                     }
                     // 跳过Success分支的连通性检查，直接进入发包逻辑
@@ -204,7 +204,7 @@ namespace Brireria.Bll.Device
                 if (!IsUsableDeviceIp(deviceIpAddress) &&
                     (currentDeviceStatusForSuccess == DeviceStatus.Disconnected || currentDeviceStatusForSuccess == DeviceStatus.IpWaiting))
                 {
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 未分配IP({deviceIpAddress})且当前状态为{currentDeviceStatusForSuccess}，跳过Success分支连通性重发");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 未分配IP({deviceIpAddress})且当前状态为{currentDeviceStatusForSuccess}，跳过Success分支连通性重发");
                     goto PostProcess;
                 }
 
@@ -237,19 +237,19 @@ namespace Brireria.Bll.Device
                         if (IsNetworkSettingInFlight(existingRequestState.Status))
                         {
                             needSendRequest = false;
-                            NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 网络设置流程已开始，忽略历史成功分支的重发判定，status={statusNow}");
+                            NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 网络设置流程已开始，忽略历史成功分支的重发判定，status={statusNow}");
                         }
                         else
                         {
                             existingRequestState.Status = DeviceInfoRequestStatus.NotSent;
                             needSendRequest = true;
-                            NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 历史成功但IP {deviceIpAddress} 不可达，刷新状态并重新发送设备信息请求，status {statusNow}->{existingRequestState.Status}");
+                            NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 历史成功但IP {deviceIpAddress} 不可达，刷新状态并重新发送设备信息请求，status {statusNow}->{existingRequestState.Status}");
                         }
                     }
                 }
                 else
                 {
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 设备信息请求已成功且IP可达，跳过发送");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 设备信息请求已成功且IP可达，跳过发送");
                 }
             }
 
@@ -298,12 +298,12 @@ namespace Brireria.Bll.Device
                         existingRequestState.Status = DeviceInfoRequestStatus.WaitingResponse;
                         existingRequestState.SendTime = DateTime.Now;
                         actuallySending = true;
-                        NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 状态切换 status {statusNow}->{existingRequestState.Status}, sendTime={existingRequestState.SendTime:O}");
+                        NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 状态切换 status {statusNow}->{existingRequestState.Status}, sendTime={existingRequestState.SendTime:O}");
                     }
                 }
                 if (!actuallySending)
                 {
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, skipStatusReason ?? $"设备 {rspSearch.SN} 取消本次设备信息请求重发");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, skipStatusReason ?? $"设备 {rspSearch.SN} 取消本次设备信息请求重发");
                     if (blockedBySettingInFlight)
                     {
                         // While network settings are in flight the method leaves before
@@ -314,7 +314,7 @@ namespace Brireria.Bll.Device
                 }
                 else
                 {
-                    NLogHelper.LogInfo((Brireria.Base.Log.LogModuleType)21, $"设备 {rspSearch.SN} 发送设备信息请求，记录发包时间: {existingRequestState.SendTime}");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 发送设备信息请求，记录发包时间: {existingRequestState.SendTime}");
                     SendGetDeviceInfoArpRequest(liveDevice, arpPacket.SenderProtocolAddress, arpPacket.SenderHardwareAddress,rspSearch.SN);
                 }
             }

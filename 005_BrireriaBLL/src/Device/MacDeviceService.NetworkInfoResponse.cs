@@ -109,7 +109,7 @@ namespace Brireria.Bll.Device
                                 // non-password failure falls to the else branch and ends as
                                 // Failed. The count is only reset by ClearNetworkInfoRetryContext,
                                 // so it carries across replies until then.
-                                if (requestState.NetworkInfoRetryCount <= 5 &&
+                                if (requestState.NetworkInfoRetryCount <= NetworkInfoRequestRetryLimit &&
                                     TryResendNetworkInfoArpRequest(snPair.Key, requestState))
                                 {
                                     // Status goes back to SettingNetworkInfo so the next reply for
@@ -121,7 +121,7 @@ namespace Brireria.Bll.Device
                                     shouldResendThirdPacket = true;
 
                                     NLogHelper.LogWarn(LogModuleType.DeviceMessage,
-                                        $"设备 {snPair.Key} 网络配置确认失败，执行第三包重试（{requestState.NetworkInfoRetryCount}/{5}），错误原因：{errorInfo?.Error}");
+                                        $"设备 {snPair.Key} 网络配置确认失败，执行第三包重试（{requestState.NetworkInfoRetryCount}/{NetworkInfoRequestRetryLimit}），错误原因：{errorInfo?.Error}");
                                 }
                                 else
                                 {
@@ -129,7 +129,7 @@ namespace Brireria.Bll.Device
                                     // cannot be built; the log shows which stored field was
                                     // missing.
                                     NLogHelper.LogWarn(LogModuleType.DeviceMessage,
-                                        $"设备 {snPair.Key} 第三包失败回包后无法继续重试: retry={requestState.NetworkInfoRetryCount}/{5}, hasPayload={requestState.LastNetworkInfoPayload != null}, hasDstIp={requestState.LastNetworkInfoDstIp != null}, hasDstMac={requestState.LastNetworkInfoMacAddress != null}");
+                                        $"设备 {snPair.Key} 第三包失败回包后无法继续重试: retry={requestState.NetworkInfoRetryCount}/{NetworkInfoRequestRetryLimit}, hasPayload={requestState.LastNetworkInfoPayload != null}, hasDstIp={requestState.LastNetworkInfoDstIp != null}, hasDstMac={requestState.LastNetworkInfoMacAddress != null}");
                                     requestState.Status = DeviceInfoRequestStatus.Failed;
                                     ClearNetworkInfoRetryContext(requestState);
                                 }

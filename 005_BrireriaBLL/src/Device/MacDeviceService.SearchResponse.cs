@@ -116,10 +116,10 @@ namespace Brireria.Bll.Device
             else if (currentStatus == DeviceInfoRequestStatus.Failed)
             {
                 // 之前的请求失败了，允许再次尝试（最多重试5次）
-                if (currentTimeoutCount < 5)
+                if (currentTimeoutCount < DeviceInfoRequestRetryLimit)
                 {
                     needSendRequest = true;
-                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 之前的请求已失败（{currentTimeoutCount}/5），允许再次发送设备信息请求");
+                    NLogHelper.LogInfo(LogModuleType.DISPATCH, $"设备 {rspSearch.SN} 之前的请求已失败（{currentTimeoutCount}/{DeviceInfoRequestRetryLimit}），允许再次发送设备信息请求");
                 }
                 else
                 {

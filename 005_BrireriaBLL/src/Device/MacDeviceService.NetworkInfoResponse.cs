@@ -191,11 +191,9 @@ namespace Brireria.Bll.Device
         /// </summary>
         private IPAddress GetDeviceIPAddress(ILiveDevice liveDevice)
         {
-            // The cast assumes every live device also implements IPcapDevice; any other
-            // implementation will throw here.
-            if (((IPcapDevice)liveDevice).MacAddress != null)
+            if (liveDevice.MacAddress != null)
             {
-                return GetDeviceIPAddress(((IPcapDevice)liveDevice).MacAddress);
+                return GetDeviceIPAddress(liveDevice.MacAddress);
             }
             return null;
         }

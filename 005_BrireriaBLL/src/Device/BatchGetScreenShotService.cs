@@ -83,14 +83,14 @@ namespace Brireria.Bll.Device
         private ScreenShotRequestData GetScreenShotRequestData(DeviceModel deviceModel)
         {
             var (screenShotWidth, screenShotHeight) = ImageHelper.GetPicSize(
-                   (int)deviceModel.Width,
-                   (int)deviceModel.Height,
+                   deviceModel.Width,
+                   deviceModel.Height,
                    MAX_SCREENSHOT_WIDTH,
                    MAX_SCREENSHOT_HEIGHT);
             // If the helper returns 0 or less for a dimension, the screen's own value is used
             // uncapped. For example, a returned width of 0 on a 3840-wide screen requests 3840.
-            screenShotWidth = screenShotWidth > 0 ? screenShotWidth : (int)deviceModel.Width;
-            screenShotHeight = screenShotHeight > 0 ? screenShotHeight : (int)deviceModel.Height;
+            screenShotWidth = screenShotWidth > 0 ? screenShotWidth : deviceModel.Width;
+            screenShotHeight = screenShotHeight > 0 ? screenShotHeight : deviceModel.Height;
             return new ScreenShotRequestData(screenShotWidth, screenShotHeight, SCREENSHOT_SUFFIX);
         }
 

@@ -1041,7 +1041,7 @@ namespace Brireria.Bll.Device.QuickConfig
             // The 2000 ms demo budget is spread over the supported items, with a floor of 100 ms
             // each: 4 items wait 500 ms apiece, 40 items wait 100 ms apiece (4 s in all), and an
             // empty list runs no loop at all.
-            int delayPerItem = Math.Max(100, (int)(DemoModeMockDelayMs / Math.Max(1, supportedKeys.Count)));
+            int delayPerItem = Math.Max(100, DemoModeMockDelayMs / Math.Max(1, supportedKeys.Count));
 
             int completedCount = 0;
             foreach (var jsonKey in supportedKeys)

@@ -464,7 +464,7 @@ namespace Brireria.Bll.OldVersionUpgrade
                 // database as a unit. The copy may still be left on disk, and the false return
                 // stops the migration.
                 transaction = connection.BeginTransaction();
-                ((AbsDbUpgradeTask)new UpgradeTaskFromOld(item)).Upgrade(connection);
+                new UpgradeTaskFromOld(item).Upgrade(connection);
                 transaction.Commit();
                 return true;
             }

@@ -72,8 +72,7 @@ namespace Brireria.Bll.Device.Monitor
         {
             // Returns null when no device has been set, so callers must treat null as "not
             // started" rather than as a failure result.
-            var rst = _selfCheckRepository?.StartTestCore();
-            return rst;
+            return _selfCheckRepository?.StartTestCore();
         }
 
         /// <summary>
@@ -82,8 +81,7 @@ namespace Brireria.Bll.Device.Monitor
         public ResultData<TestInfoResult>? GetTestStatusCore()
         {
             // Null here likewise means no device is selected, not an empty status.
-            var rst = _selfCheckRepository?.GetTestStatusCore();
-            return rst;
+            return _selfCheckRepository?.GetTestStatusCore();
         }
 
         /// <summary>

@@ -26,8 +26,7 @@ public class CheckUpdateService : NormalSingleton<CheckUpdateService>
 
         var soft = FileManager.StringFromFile(config);
         if (string.IsNullOrEmpty(soft)) return null;
-        var extendData = iJsonConvert.DeserializeObject<UpdateConfig>(soft);
-        return extendData;
+        return iJsonConvert.DeserializeObject<UpdateConfig>(soft);
     }
 
     /// <summary>

@@ -606,7 +606,7 @@ namespace Brireria.Bll.Device
         /// </summary>
         private void MarkDeviceIpSwitching(string sn, string allocatedIp, DeviceInfoRequestState requestState)
         {
-            // The window reuses the retry cooldown. With a cooldown of 10 the guard ends 10
+            // The window reuses the retry cooldown. With a cooldown of 30 the guard ends 30
             // seconds from now unless it is cleared earlier.
             requestState.IpSwitchingUntilUtc = DateTime.UtcNow.AddSeconds(AutoIpAllocationRetryCooldownSeconds);
             requestState.IpSwitchingAllocatedIp = allocatedIp;

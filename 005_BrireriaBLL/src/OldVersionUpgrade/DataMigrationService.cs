@@ -906,14 +906,14 @@ namespace Brireria.Bll.OldVersionUpgrade
         private static List<WidgetData> GetWidgetsByUuid(Guid guid, List<OldRelation> relations, List<WidgetData> widgetDatas)
         {
             var widgetUuids = relations.Where(x => x.Parent == guid).Select(x => x.Children).ToList();
-            var dd = widgetDatas.Where(x => widgetUuids.Contains(x.Uuid)).ToList();
-            foreach (var widgetData in dd)
+            var childWidgets = widgetDatas.Where(x => widgetUuids.Contains(x.Uuid)).ToList();
+            foreach (var widgetData in childWidgets)
             {
                 // This writes ZOrder onto the shared widget object as a side effect. The order is
                 // the widget's position in widgetDatas among this parent's children (1-based), not
                 // the order of the relation rows. A widget reached from both a container and a
                 // page keeps whichever ZOrder was written last.
-                widgetData.ZOrder = dd.IndexOf(widgetData) + 1;
+                widgetData.ZOrder = childWidgets.IndexOf(widgetData) + 1;
             }
             return widgetDatas.Where(x => widgetUuids.Contains(x.Uuid)).ToList();
         }

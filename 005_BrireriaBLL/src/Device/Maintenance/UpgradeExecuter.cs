@@ -182,8 +182,7 @@ namespace Brireria.Bll.Device.Maintenance
             // 订阅设备连接状态，变更时回调，注意将数据线连出并插入设备时，本地已经有登录的device对象，所以设备状态改变是通过eventbus的方式
             _eventHandler = (_, message) =>
             {
-                var obj = message.Data;
-                if (obj is DeviceModel device)
+                if (message.Data is DeviceModel device)
                     TaskAsyncHelper.RunAsync(async () =>
                     {
                         // isOffline is carried between status events so that a later Online or

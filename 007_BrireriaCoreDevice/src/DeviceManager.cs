@@ -552,7 +552,7 @@ namespace brireria.Core.Device
                 else
                 {
                     bool canGoLoggedViaCapabilities =
-                        device.TerminalEntrancePortHttps == 16674
+                        device.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS
                         && !string.IsNullOrWhiteSpace(device.Token)
                         && !string.IsNullOrWhiteSpace(device.Password)
                         && device.SFConfig != null
@@ -2011,7 +2011,7 @@ namespace brireria.Core.Device
                 //需要确保https端口、token、密码、登录配置信息获取、版本号获取、当前语言区域跟设备的一致
                 if (hasSameIpPeer
                     && oldDeviceModel.Status == brireria.Core.Device.Model.Device.DeviceStatus.OnlineNotLogged
-                    && oldDeviceModel.TerminalEntrancePortHttps == 16674 &&
+                    && oldDeviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS &&
                     !String.IsNullOrWhiteSpace(oldDeviceModel.Token) &&
                     !String.IsNullOrWhiteSpace(oldDeviceModel.Password) &&
                     oldDeviceModel.SFConfig != null &&

@@ -25,7 +25,7 @@ namespace Brireria.Core.Device.Log
                 }
 
                 // 线上实现
-                if (deviceModel.TerminalEntrancePortHttps == 16674)
+                if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                 {
                     return new LogRepository(deviceModel);
                 }

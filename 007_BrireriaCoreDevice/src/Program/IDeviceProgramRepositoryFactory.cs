@@ -19,7 +19,7 @@ namespace Brireria.Core.Device.Program
                 // on HTTPS port 16674, and any other port also gets null.
                 if (deviceModel.DeviceType == DeviceType.VirtualDevice)
                     return new DemoDeviceProgramRepository(deviceModel);
-                else if (deviceModel.TerminalEntrancePortHttps == 16674)
+                else if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                     return new DeviceProgramRepository(deviceModel);
                 else NLogHelper.LogInfo($"IDeviceProgramRepositoryFactory.Create error: deviceModel:{deviceModel.Sn} {deviceModel.TerminalEntrancePortHttps} is null");
             }

@@ -19,7 +19,7 @@ namespace Brireria.Core.Device.SelfCheck
                 }
                 else
                 {
-                    if (model.TerminalEntrancePortHttps == 16674)
+                    if (model.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                     {
                         return new SelfCheckRepository(model);
                     }

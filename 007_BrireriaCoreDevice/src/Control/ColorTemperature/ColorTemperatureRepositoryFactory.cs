@@ -17,7 +17,7 @@ internal class ColorTemperatureRepositoryFactory
             {
                 return new DemoColorTemperatureRepository(deviceModel);
             }
-            else if (deviceModel.TerminalEntrancePortHttps == 16674)
+            else if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
             {
                 // The same config flag that gives the demo its wide range selects the new
                 // repository here.

@@ -51,7 +51,7 @@ namespace Brireria.Core.Device.Control.DisplayControl
             //底层默认用的 16674 端口
             if (baseDeviceModel is DeviceModel deviceModel)
             {
-                if (deviceModel.TerminalEntrancePortHttps == 16674)
+                if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                 {
                     return new DisplayControlRepository(deviceModel);
                 }

@@ -16,7 +16,7 @@ internal class INetWorkRepositoryFactory
             {
                 return new DemoNetWorkRepository(deviceModel);
             }
-            else if (deviceModel.TerminalEntrancePortHttps == 16674)
+            else if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
             {
                 return new NetWorkRepository(deviceModel);
             }

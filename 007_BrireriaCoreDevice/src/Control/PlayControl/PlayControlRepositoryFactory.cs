@@ -11,7 +11,7 @@ internal class PlayControlRepositoryFactory
             // The virtual check runs first, so a virtual device gets the demo backend whatever its
             // port. A null model, a non-DeviceModel or any other port yields null.
             if (deviceModel.DeviceType == DeviceType.VirtualDevice) return new DemoPlayControlRepository(deviceModel);
-            if (deviceModel.TerminalEntrancePortHttps == 16674) return new PlayControlRepository(deviceModel);
+            if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS) return new PlayControlRepository(deviceModel);
         }
 
         return null;

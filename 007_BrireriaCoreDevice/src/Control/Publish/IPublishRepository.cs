@@ -77,7 +77,7 @@ namespace brireria.Core.Device.Control.Publish
                 {
                     return new JtPublishRepository(deviceModel);
                 }
-                else if (deviceModel.TerminalEntrancePortHttps == 16674)
+                else if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                 {
                     return new PublishRepository(deviceModel);
                 }

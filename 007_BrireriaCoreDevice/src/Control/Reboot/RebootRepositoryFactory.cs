@@ -17,7 +17,7 @@ namespace brireria.Core.Device.Control.Reboot
                 {
                     return new DemoRebootRepository(deviceModel);
                 }
-                else if (deviceModel.TerminalEntrancePortHttps == 16674)
+                else if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                 {
                     return new RebootRepository(deviceModel);
                 }

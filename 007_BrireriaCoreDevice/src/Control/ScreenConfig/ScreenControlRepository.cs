@@ -28,7 +28,7 @@ internal class ScreenControlRepositoryFactory
             }
 
             //添加过滤，过滤掉非16674所有其他端口
-            if (deviceModel.TerminalEntrancePortHttps == 16674)
+            if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
             {
                 return new ScreenControlRepository(deviceModel);
             }

@@ -22,7 +22,7 @@ namespace Brireria.Core.Device.Control.ServerConfig
                 if(deviceModel.DeviceType == DeviceType.VirtualDevice)
                     return new DemoServerConfigRepository(deviceModel);
                 
-                else if(deviceModel.TerminalEntrancePortHttps == 16674)
+                else if(deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
                     return new ServerConfigRepository(deviceModel);
             }
 

@@ -53,7 +53,7 @@ namespace Brireria.Core.Device.Control.Upgrade
                 return new HttpServiceOtaUpgradeRepository(deviceModel);
             }
 
-            if (deviceModel.TerminalEntrancePortHttps == 16674)
+            if (deviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
             {
                 NLogHelper.LogInfo(LogModuleType.Device, deviceModel.Sn + " OtaUpgradeRespositoryFactory 网关");
                 return new GatewayOtaUpgradeRepository(deviceModel);

@@ -23,7 +23,7 @@ namespace Brireria.Core.Device.Control.Upgrade
             }
             // Same port test as the OTA factory, so both factories send a given device through the
             // gateway alike.
-            if (deviceM.TerminalEntrancePortHttps == 16674)
+            if (deviceM.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS)
             {
                 NLogHelper.LogInfo(LogModuleType.Device, deviceM.Sn + " UpgradeRepositoryFactory 网关");
                 return new GatewayUpgradeRepository(deviceM);

@@ -104,7 +104,7 @@ namespace brireria.Core.Device.Model.Device
             }
             // Any HTTPS entrance port other than 16674 is rejected before the version is looked
             // at, even when the firmware would pass.
-            if (deviceModel.TerminalEntrancePortHttps != 16674)
+            if (deviceModel.TerminalEntrancePortHttps != DeviceModel.TERMINALENTRANCEPORTHTTPS)
             {
                 NLogHelper.LogInfo($"unsupport deviceModel.TerminalEntrancePortHttps = {deviceModel.TerminalEntrancePortHttps}");
                 return false;

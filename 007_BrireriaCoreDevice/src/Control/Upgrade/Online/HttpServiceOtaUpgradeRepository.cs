@@ -15,7 +15,7 @@ internal class HttpServiceOtaUpgradeRepository(brireria.Core.Device.Model.Device
     /// <summary>
     /// 判断是否是网关端口
     /// </summary>
-    private bool IsGatewayPort => DeviceModel.TerminalEntrancePortHttps == 16674;
+    private bool IsGatewayPort => DeviceModel.TerminalEntrancePortHttps == DeviceModel.TERMINALENTRANCEPORTHTTPS;
 
     #region IOtaUpgradeRespository
 

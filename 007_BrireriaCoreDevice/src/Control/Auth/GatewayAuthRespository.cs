@@ -82,7 +82,7 @@ namespace brireria.Core.Device.Control.Auth
             {
                 NLogHelper.LogError($"登录设备{DeviceModel.Sn} 登录返回 code:{loginResult.Code} data:{loginResult.OriginalData} msg:{loginResult.OriginalMessage}");
                 // 因其他网络等原因导致登录失败重试，避免因网络问题导致设备反复重试登录
-                if (isRetry && loginResult.Code == -1007) 
+                if (isRetry && loginResult.Code == GatewayProtocol.NetworkErrorCode) 
                 {
                     // The device status is read again from DeviceManager rather than from
                     // DeviceModel, so a device that went offline while the retries ran stops the
@@ -184,7 +184,7 @@ namespace brireria.Core.Device.Control.Auth
                 {
                     NLogHelper.LogError(
                         $"异步登录设备{DeviceModel.Sn} 登录返回 code:{loginResult.Code} data:{loginResult.OriginalData} msg:{loginResult.OriginalMessage}");
-                    if (isRetry && loginResult.Code == -1007) // 因其他网络等原因导致登录失败重试，避免因网络问题导致设备反复重试登录
+                    if (isRetry && loginResult.Code == GatewayProtocol.NetworkErrorCode) // 因其他网络等原因导致登录失败重试，避免因网络问题导致设备反复重试登录
                     {
                         var hasQueryDevice =
                             DeviceManager.Instance.QueryDeviceModelsBySn(DeviceModel.Sn, out var deviceModel);

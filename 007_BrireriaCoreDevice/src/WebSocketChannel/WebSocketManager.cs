@@ -772,7 +772,7 @@ namespace Brireria.Core.Device.WebSocketChannel
                 return false;
             var port = deviceModel.TerminalEntrancePortWebSocket > 0
                 ? deviceModel.TerminalEntrancePortWebSocket
-                : 16675;
+                : DeviceModel.TERMINALENTRANCEPORTWEBSOCKET;
             serverUrl = $"ws://{deviceModel.IpAddress}:{port}";
             return true;
         }

@@ -44,15 +44,15 @@ namespace Brireria.Core.Device.Util
         }
 
         /// <summary>
-        /// arg1 is the device serial number, the same value passed to ConnectAsync.
+        /// sn is the device serial number, the same value passed to ConnectAsync.
         /// </summary>
-        private void OnSysConnectError(string arg1, ConnectionInfo info, DetailDescription description)
+        private void OnSysConnectError(string sn, ConnectionInfo info, DetailDescription description)
         {
-            NLogHelper.LogInfo(LogModuleType.Network, $"{arg1} setting：tcp连接失败");
-            CompleteEvent?.Invoke(arg1, TcpConnectErrorCode.Failed, LoginType.Setting);
+            NLogHelper.LogInfo(LogModuleType.Network, $"{sn} setting：tcp连接失败");
+            CompleteEvent?.Invoke(sn, TcpConnectErrorCode.Failed, LoginType.Setting);
             // Uses a generic failure text when the error gives no description.
             var reason = description?.Message ?? "TCP连接失败";
-            SendConnectTerminalTrackingPoint(arg1, false, reason);
+            SendConnectTerminalTrackingPoint(sn, false, reason);
 
         }
 
@@ -60,38 +60,38 @@ namespace Brireria.Core.Device.Util
         /// Disconnects raise CompleteEvent but send no tracking point; only connect successes and
         /// failures are tracked.
         /// </summary>
-        private void OnSysDisconnected(string arg1, ConnectionInfo info)
+        private void OnSysDisconnected(string sn, ConnectionInfo info)
         {
-            NLogHelper.LogInfo(LogModuleType.Network, $"{arg1} setting：tcp断开连接");
-            CompleteEvent?.Invoke(arg1, TcpConnectErrorCode.Disconnect, LoginType.Setting);
+            NLogHelper.LogInfo(LogModuleType.Network, $"{sn} setting：tcp断开连接");
+            CompleteEvent?.Invoke(sn, TcpConnectErrorCode.Disconnect, LoginType.Setting);
         }
 
-        private void OnSysConnected(string arg1, ConnectionInfo info)
+        private void OnSysConnected(string sn, ConnectionInfo info)
         {
-            NLogHelper.LogInfo(LogModuleType.Network, $"{arg1} setting：tcp连接成功");
-            CompleteEvent?.Invoke(arg1, TcpConnectErrorCode.Success, LoginType.Setting);
-            SendConnectTerminalTrackingPoint(arg1, true, string.Empty);
+            NLogHelper.LogInfo(LogModuleType.Network, $"{sn} setting：tcp连接成功");
+            CompleteEvent?.Invoke(sn, TcpConnectErrorCode.Success, LoginType.Setting);
+            SendConnectTerminalTrackingPoint(sn, true, string.Empty);
         }
 
-        private void OnConnectError(string arg1, ConnectionInfo info, DetailDescription description)
+        private void OnConnectError(string sn, ConnectionInfo info, DetailDescription description)
         {
-            NLogHelper.LogInfo(LogModuleType.Network, $"{arg1} Screen：tcp连接失败");
-            CompleteEvent?.Invoke(arg1, TcpConnectErrorCode.Failed, LoginType.Screen);
+            NLogHelper.LogInfo(LogModuleType.Network, $"{sn} Screen：tcp连接失败");
+            CompleteEvent?.Invoke(sn, TcpConnectErrorCode.Failed, LoginType.Screen);
             var reason = description?.Message ?? "TCP连接失败";
-            SendConnectTerminalTrackingPoint(arg1, false, reason);
+            SendConnectTerminalTrackingPoint(sn, false, reason);
         }
 
-        private void OnDisconnected(string arg1, ConnectionInfo info)
+        private void OnDisconnected(string sn, ConnectionInfo info)
         {
-            NLogHelper.LogInfo(LogModuleType.Network, $"{arg1} Screen：tcp断开连接");
-            CompleteEvent?.Invoke(arg1, TcpConnectErrorCode.Disconnect, LoginType.Screen);
+            NLogHelper.LogInfo(LogModuleType.Network, $"{sn} Screen：tcp断开连接");
+            CompleteEvent?.Invoke(sn, TcpConnectErrorCode.Disconnect, LoginType.Screen);
         }
 
-        private void OnConnected(string arg1, ConnectionInfo info)
+        private void OnConnected(string sn, ConnectionInfo info)
         {
-            NLogHelper.LogInfo(LogModuleType.Network, $"{arg1} Screen：tcp连接成功");
-            CompleteEvent?.Invoke(arg1, TcpConnectErrorCode.Success, LoginType.Screen);
-            SendConnectTerminalTrackingPoint(arg1, true, string.Empty);
+            NLogHelper.LogInfo(LogModuleType.Network, $"{sn} Screen：tcp连接成功");
+            CompleteEvent?.Invoke(sn, TcpConnectErrorCode.Success, LoginType.Screen);
+            SendConnectTerminalTrackingPoint(sn, true, string.Empty);
         }
 
         /// <summary>

@@ -598,9 +598,9 @@ namespace Brireria.Core.Program.Convert
                 // The page's container list is rebuilt from listNew, so split containers take the
                 // place of the original one in the same position.
                 scene.Page.WidgetContainers.Clear();
-                foreach (var caativeWc in listNew)
+                foreach (var container in listNew)
                 {
-                    var wclayout = caativeWc.Layout;
+                    var wclayout = container.Layout;
                     // Only pixel layouts are converted; a layout whose x already holds a percent
                     // sign is left alone. Example: x 480 on a 1920-wide program gives 25%, and
                     // height 270 on a 1080-high program gives 25%.
@@ -611,7 +611,7 @@ namespace Brireria.Core.Program.Convert
                             $"{CustomConvert.ToDouble(wclayout.width) / programObj.Width * 100}%",
                             $"{CustomConvert.ToDouble(wclayout.height) / programObj.Height * 100}%");
                     }
-                    scene.Page.WidgetContainers.Add(caativeWc);
+                    scene.Page.WidgetContainers.Add(container);
                 }
             }
             #endregion

@@ -871,22 +871,22 @@ namespace Brireria.Core.Program.Convert
                     NLogHelper.LogDebug(LogModuleType.PROGRAM, $"页面 {scene.Page?.Name} (UUID: {scene.Uuid}) 重复次数为0，已重置为1");
                 }
                 
-                foreach (var e1 in scene.Page.Widgets)
+                foreach (var widget in scene.Page.Widgets)
                 {
-                    if (e1.Type == MediaTypeEnum.ARCH_TEXT.ToString())
+                    if (widget.Type == MediaTypeEnum.ARCH_TEXT.ToString())
                     {
-                        if (e1.Metadata is RichTextInfo t1)
+                        if (widget.Metadata is RichTextInfo richText)
                         {
-                            if (t1.Content != null)
+                            if (richText.Content != null)
                             {
-                                if (t1.Content.BackgroundMusic != null)
+                                if (richText.Content.BackgroundMusic != null)
                                 {
-                                    long originalBgMusicDuration = t1.Content.BackgroundMusic.Duration;
+                                    long originalBgMusicDuration = richText.Content.BackgroundMusic.Duration;
                                     // Background music duration goes from seconds to milliseconds:
                                     // 30 becomes 30000. This runs once per ConvertPlaylist call on
                                     // the round-trip copy, so the source value is not multiplied.
-                                    t1.Content.BackgroundMusic.Duration = t1.Content.BackgroundMusic.Duration * 1000;
-                                    NLogHelper.LogDebug(LogModuleType.PROGRAM, $"窗口 {e1.Name} (UUID: {e1.Uuid}) 背景音乐时长转换：{originalBgMusicDuration}秒 -> {t1.Content.BackgroundMusic.Duration}毫秒，窗口媒体播放时长: {e1.Duration}毫秒");
+                                    richText.Content.BackgroundMusic.Duration = richText.Content.BackgroundMusic.Duration * 1000;
+                                    NLogHelper.LogDebug(LogModuleType.PROGRAM, $"窗口 {widget.Name} (UUID: {widget.Uuid}) 背景音乐时长转换：{originalBgMusicDuration}秒 -> {richText.Content.BackgroundMusic.Duration}毫秒，窗口媒体播放时长: {widget.Duration}毫秒");
                                 }
                             }
                         }
@@ -895,30 +895,30 @@ namespace Brireria.Core.Program.Convert
 
                 foreach (var wc in scene.Page.WidgetContainers)
                 {
-                    foreach (var e1 in wc.Contents.Widgets)
+                    foreach (var widget in wc.Contents.Widgets)
                     {
-                        if (e1.Type == MediaTypeEnum.ARCH_TEXT.ToString())
+                        if (widget.Type == MediaTypeEnum.ARCH_TEXT.ToString())
                         {
-                            if (e1.Metadata is RichTextInfo t1)
+                            if (widget.Metadata is RichTextInfo richText)
                             {
-                                if (t1.Content != null)
+                                if (richText.Content != null)
                                 {
-                                    if (t1.Content.BackgroundMusic != null)
+                                    if (richText.Content.BackgroundMusic != null)
                                     {
-                                        t1 = Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(t1);
-                                        e1.Metadata = t1;
-                                        long originalBgMusicDuration = t1.Content.BackgroundMusic.Duration;
-                                        t1.Content.BackgroundMusic.Duration = t1.Content.BackgroundMusic.Duration * 1000;
-                                        NLogHelper.LogDebug(LogModuleType.PROGRAM, $"窗口 {e1.Name} (UUID: {e1.Uuid}) 背景音乐时长转换：{originalBgMusicDuration}秒 -> {t1.Content.BackgroundMusic.Duration}毫秒，窗口媒体播放时长: {e1.Duration}毫秒");
+                                        richText = Brireria.Base.Utils.Helper.iJsonConvert.CopyObject(richText);
+                                        widget.Metadata = richText;
+                                        long originalBgMusicDuration = richText.Content.BackgroundMusic.Duration;
+                                        richText.Content.BackgroundMusic.Duration = richText.Content.BackgroundMusic.Duration * 1000;
+                                        NLogHelper.LogDebug(LogModuleType.PROGRAM, $"窗口 {widget.Name} (UUID: {widget.Uuid}) 背景音乐时长转换：{originalBgMusicDuration}秒 -> {richText.Content.BackgroundMusic.Duration}毫秒，窗口媒体播放时长: {widget.Duration}毫秒");
                                     }
                                 }
                             }
                         }
-                        else if (e1.Type == MediaTypeEnum.TABLE.ToString())
+                        else if (widget.Type == MediaTypeEnum.TABLE.ToString())
                         {
-                            if (e1.OriginalType == MediaTypeEnum.DATABASE.ToString())
+                            if (widget.OriginalType == MediaTypeEnum.DATABASE.ToString())
                             {
-                                if (e1.GetMetadata<DataBaseInfos>() is DataBaseInfos databaseInfos)
+                                if (widget.GetMetadata<DataBaseInfos>() is DataBaseInfos databaseInfos)
                                 {
                                     if (databaseInfos.Content?.DisplayStyle?.PageSwitchAttributes != null)
                                     {
@@ -931,14 +931,14 @@ namespace Brireria.Core.Program.Convert
                                         if (databaseInfos.Content.DisplayStyle.PageSwitchAttributes.RemainDuration > 900) // 大于900视为毫秒，转换为秒
                                         {
                                             databaseInfos.Content.DisplayStyle.PageSwitchAttributes.RemainDuration = (int)Math.Round(databaseInfos.Content.DisplayStyle.PageSwitchAttributes.RemainDuration / 1000.0);
-                                            NLogHelper.LogDebug(LogModuleType.PROGRAM, $"表格窗口 {e1.Name} (UUID: {e1.Uuid}) 每页时长转换：{originalRemainDuration}毫秒 -> {databaseInfos.Content.DisplayStyle.PageSwitchAttributes.RemainDuration}秒，窗口媒体播放时长: {e1.Duration}毫秒");
+                                            NLogHelper.LogDebug(LogModuleType.PROGRAM, $"表格窗口 {widget.Name} (UUID: {widget.Uuid}) 每页时长转换：{originalRemainDuration}毫秒 -> {databaseInfos.Content.DisplayStyle.PageSwitchAttributes.RemainDuration}秒，窗口媒体播放时长: {widget.Duration}毫秒");
                                         }
                                     }
                                 }
                             }
                             else
                             {
-                                if (e1.GetMetadata<TableInfo>() is TableInfo table)
+                                if (widget.GetMetadata<TableInfo>() is TableInfo table)
                                 {
                                     if (table.Content?.DisplayStyle?.PageSwitchAttributes != null)
                                     {
@@ -948,7 +948,7 @@ namespace Brireria.Core.Program.Convert
                                         if (table.Content.DisplayStyle.PageSwitchAttributes.RemainDuration > 900) // 大于900视为毫秒，转换为秒
                                         {
                                             table.Content.DisplayStyle.PageSwitchAttributes.RemainDuration = (int)Math.Round(table.Content.DisplayStyle.PageSwitchAttributes.RemainDuration / 1000.0);
-                                            NLogHelper.LogDebug(LogModuleType.PROGRAM, $"表格窗口 {e1.Name} (UUID: {e1.Uuid}) 每页时长转换：{originalRemainDuration}毫秒 -> {table.Content.DisplayStyle.PageSwitchAttributes.RemainDuration}秒，窗口媒体播放时长: {e1.Duration}毫秒");
+                                            NLogHelper.LogDebug(LogModuleType.PROGRAM, $"表格窗口 {widget.Name} (UUID: {widget.Uuid}) 每页时长转换：{originalRemainDuration}毫秒 -> {table.Content.DisplayStyle.PageSwitchAttributes.RemainDuration}秒，窗口媒体播放时长: {widget.Duration}毫秒");
                                         }
                                     }
                                 }

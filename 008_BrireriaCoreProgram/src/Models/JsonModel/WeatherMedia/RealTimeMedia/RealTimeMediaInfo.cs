@@ -986,17 +986,17 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
         /// </summary>
         private int CalcRowCount(int height, int fixedTextSize, int labelSize, int valueSize, int unitSize)
         {
-            var t1 = labelSize > valueSize ? labelSize : valueSize;
-            var t2 = t1 > unitSize ? t1 : unitSize;
+            var labelOrValueSize = labelSize > valueSize ? labelSize : valueSize;
+            var tallestSize = labelOrValueSize > unitSize ? labelOrValueSize : unitSize;
             int r = 0;
             // The fixed-text size only counts toward the tallest font when the fixed text is
             // shown, so a large hidden fixed-text font does not shrink the row count.
             if (FixedTextVisibility == Visibility.Visible)
             {
-                t2 = t2 > fixedTextSize ? t2 : fixedTextSize;
+                tallestSize = tallestSize > fixedTextSize ? tallestSize : fixedTextSize;
             }
             // A height of 0 or less gives 0 here, and 0 is then bumped to 1 below.
-            r = height / CalcFontHeight(t2);
+            r = height / CalcFontHeight(tallestSize);
             if (r == 0)
             {
                 r++;

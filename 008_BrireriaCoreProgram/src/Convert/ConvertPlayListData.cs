@@ -68,19 +68,19 @@ namespace Brireria.Core.Program.Convert
         {
             if (model != null)
             {
-                var plackedData = new PlaylistEntity();
-                plackedData.Uuid = model.Uuid;
-                plackedData.Name = model.Name;
-                plackedData.PickPolicy = model.PickPolicy;
-                plackedData.Width = model.Width;
-                plackedData.Height = model.Height;
-                plackedData.Thumbpath = model.Thumbpath;
-                plackedData.Desc = model.Desc;
-                plackedData.RisplayScreen = model.RisplayScreen;
-                plackedData.Series = model.Series;
-                plackedData.Equipment = model.Equipment;
-                plackedData.CreatedTime = model.DesktopCreatetime;
-                plackedData.ProgramType = model.ProgramType;
+                var entity = new PlaylistEntity();
+                entity.Uuid = model.Uuid;
+                entity.Name = model.Name;
+                entity.PickPolicy = model.PickPolicy;
+                entity.Width = model.Width;
+                entity.Height = model.Height;
+                entity.Thumbpath = model.Thumbpath;
+                entity.Desc = model.Desc;
+                entity.RisplayScreen = model.RisplayScreen;
+                entity.Series = model.Series;
+                entity.Equipment = model.Equipment;
+                entity.CreatedTime = model.DesktopCreatetime;
+                entity.ProgramType = model.ProgramType;
 
                 PlayListData? pkgToSave = null;
                 // Copying the concrete JT type keeps its extra fields. Normalizing the copy leaves
@@ -97,7 +97,7 @@ namespace Brireria.Core.Program.Convert
                 if (pkgToSave != null)
                 {
                     Utils.NormalizeWidgetRepeatCount(pkgToSave);
-                    plackedData.PlaylistJson = iJsonConvert.SerializeObject(pkgToSave);
+                    entity.PlaylistJson = iJsonConvert.SerializeObject(pkgToSave);
                 }
                 else
                 {
@@ -107,19 +107,19 @@ namespace Brireria.Core.Program.Convert
 #pragma warning disable CA1416 // 验证平台兼容性
                     if (model is JtPlayListData jtFallback)
                     {
-                        plackedData.PlaylistJson = iJsonConvert.SerializeObject(jtFallback);
+                        entity.PlaylistJson = iJsonConvert.SerializeObject(jtFallback);
                     }
                     else
                     {
-                        plackedData.PlaylistJson = iJsonConvert.SerializeObject(model);
+                        entity.PlaylistJson = iJsonConvert.SerializeObject(model);
                     }
 #pragma warning restore CA1416 // 验证平台兼容性
                 }
                 // Total duration is computed from the model passed in, not from the normalized
                 // copy.
-                plackedData.TotalDuration = Utils.GetTotalDurationByPlayListData(model);
+                entity.TotalDuration = Utils.GetTotalDurationByPlayListData(model);
 
-                return plackedData;
+                return entity;
             }
             // Null input returns null here, unlike ToPlayListData, which returns an empty object.
             return null;

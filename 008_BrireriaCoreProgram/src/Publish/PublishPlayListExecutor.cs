@@ -57,8 +57,7 @@ namespace Brireria.Core.Program.Publish
                             // text, and falls back to an empty string so the Failed report and the
                             // analytics event never receive null.
                             string reason = resultData?.OriginalMessage ?? resultData?.Data?.ToString() ?? string.Empty;
-                            LogModuleType LogModuleType = LogModuleType.Task;
-                            NLogHelper.LogDebug(LogModuleType, $"PublishTaskExecutor TaskId={task.TaskId} DeviceSn={task.DeviceSn} result: IsSuccess={resultData.IsSuccess} " +
+                            NLogHelper.LogDebug(LogModuleType.Task, $"PublishTaskExecutor TaskId={task.TaskId} DeviceSn={task.DeviceSn} result: IsSuccess={resultData.IsSuccess} " +
                                 $"Code={resultData.Code} Message={resultData.Message} OriginalMessage={resultData.OriginalMessage} Data={(resultData.Data == null ? "null" : resultData.Data.ToString())}");
                             if (success)
                             {
@@ -117,8 +116,7 @@ namespace Brireria.Core.Program.Publish
                             }
                             catch (Exception ex)
                             {
-                                LogModuleType nLogModuleType = LogModuleType.Task;
-                                NLogHelper.LogError(nLogModuleType, "发送发布节目埋点失败: TaskId=" + task.TaskId, ex);
+                                NLogHelper.LogError(LogModuleType.Task, "发送发布节目埋点失败: TaskId=" + task.TaskId, ex);
                             }
                         },
                         SolutionType.OwnSolution);

@@ -43,8 +43,7 @@ namespace Brireria.Core.Program.Publish
                         // An empty string stands in for a missing reason so the Failed status
                         // always has non-null extra info.
                         string reason = resultData?.OriginalMessage ?? resultData?.Data?.ToString() ?? string.Empty;
-                        LogModuleType LogModuleType = LogModuleType.Task;
-                        NLogHelper.LogDebug(LogModuleType, $"PublishTaskExecutor TaskId={task.TaskId} DeviceSn={task.DeviceSn} result: IsSuccess={resultData.IsSuccess} " +
+                        NLogHelper.LogDebug(LogModuleType.Task, $"PublishTaskExecutor TaskId={task.TaskId} DeviceSn={task.DeviceSn} result: IsSuccess={resultData.IsSuccess} " +
                             $"Code={resultData.Code} Message={resultData.Message} OriginalMessage={resultData.OriginalMessage} " +
                             $"Data={(resultData.Data == null ? "null" : resultData.Data.ToString())}");
                         if (success)

@@ -421,8 +421,7 @@ namespace Brireria.Core.Program
 
 			if (durations.Count > 0)
 			{
-				long maxDuration = durations.Max();
-				return maxDuration;
+				return durations.Max();
 			}
 
 			return 0;

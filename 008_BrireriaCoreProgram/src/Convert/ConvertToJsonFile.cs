@@ -29,8 +29,7 @@ public class ConvertToJsonFile
         RandomNumberGenerator.Fill(randomBytes);
         // The result lies in [minValue, maxValue) for a positive span. With 1 and 1000 the key is
         // 1 to 999.
-        int randomValue = Math.Abs(BitConverter.ToInt32(randomBytes, 0) % (maxValue - minValue)) + minValue;
-        return randomValue;
+        return Math.Abs(BitConverter.ToInt32(randomBytes, 0) % (maxValue - minValue)) + minValue;
     }
 
     /// <summary>

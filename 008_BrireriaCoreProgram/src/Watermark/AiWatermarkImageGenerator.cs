@@ -46,12 +46,12 @@ namespace Brireria.Core.Program.Watermark
 				// Height is 3% of the shorter side, rounded up and at least 1 px. The width scales
 				// an 88:60 ratio. For example, on a 1920×1080 canvas the height is 33, the width
 				// is ceil(88 × 0.55) = 49, and the margin is ceil(16.5) = 17.
-				int textHeight = Math.Max((int)Math.Ceiling(Math.Min(canvasWidth, canvasHeight) * 0.03), 1);
-				double baseSize = 60.0;
+				int textHeight = Math.Max((int)Math.Ceiling(Math.Min(canvasWidth, canvasHeight) * AiWatermarkConstants.SizeRatio), AiWatermarkConstants.MinWatermarkSizePx);
+				double baseSize = AiWatermarkConstants.IconNativeHeight;
 				double scale = textHeight / baseSize;
 
-				int iconWidth = (int)Math.Ceiling(88.0 * scale);
-				int offset = (int)Math.Ceiling(textHeight * 0.5);
+				int iconWidth = (int)Math.Ceiling(AiWatermarkConstants.IconNativeWidth * scale);
+				int offset = (int)Math.Ceiling(textHeight * AiWatermarkConstants.OffsetRatio);
 				WatermarkPosition pos = (WatermarkPosition)position;
 				var (x, y) = CalculatePosition(
 					canvasWidth,

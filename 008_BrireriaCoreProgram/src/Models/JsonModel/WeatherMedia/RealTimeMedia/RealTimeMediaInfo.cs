@@ -1425,14 +1425,14 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
                         break;
                     case "$WS":
                         string windSpeedUnit = string.IsNullOrWhiteSpace(unit) ? "m/s" : unit;
-                        string unitMDivSWord = ResourceDictionaryManager.GetResource("Level", "级");
+                        string levelWord = ResourceDictionaryManager.GetResource("Level", "级");
                         // Wind speed accepts m/s (0), km/h (1), or the localized "Level" word (2).
                         // Any unrecognized string also maps to 2.
                         int windSpeedUnitIndex = windSpeedUnit switch
                         {
                             "m/s" => 0,
                             "km/h" => 1,
-                            _ when windSpeedUnit == unitMDivSWord => 2,
+                            _ when windSpeedUnit == levelWord => 2,
                             _ => 2 //没有对应上就会使用级
                         };
                         RegularContents.Add(new RegularContentItem(Key: "$WS", UnitIdx: windSpeedUnitIndex, UnitStr: windSpeedUnit, Compensation: 0.0));

@@ -47,8 +47,7 @@ namespace Brireria.Core.Program.Watermark
 				// an 88:60 ratio. For example, on a 1920×1080 canvas the height is 33, the width
 				// is ceil(88 × 0.55) = 49, and the margin is ceil(16.5) = 17.
 				int textHeight = Math.Max((int)Math.Ceiling(Math.Min(canvasWidth, canvasHeight) * AiWatermarkConstants.SizeRatio), AiWatermarkConstants.MinWatermarkSizePx);
-				double baseSize = AiWatermarkConstants.IconNativeHeight;
-				double scale = textHeight / baseSize;
+				double scale = textHeight / AiWatermarkConstants.IconNativeHeight;
 
 				int iconWidth = (int)Math.Ceiling(AiWatermarkConstants.IconNativeWidth * scale);
 				int offset = (int)Math.Ceiling(textHeight * AiWatermarkConstants.OffsetRatio);

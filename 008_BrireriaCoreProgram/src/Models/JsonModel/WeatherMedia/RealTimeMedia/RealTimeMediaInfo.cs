@@ -86,9 +86,9 @@ namespace Brireria.Core.Program.Models.JsonModel.WeatherMedia.RealTimeMedia
             try
             {
                 NLogHelper.LogDebug($"RealTimeMediaInfo LangChanged {e}");
-                var temp = StyleList;
-                var tempList = new List<MemberValue>(temp.Count);
-                foreach (var style in temp)
+                var styles = StyleList;
+                var tempList = new List<MemberValue>(styles.Count);
+                foreach (var style in styles)
                 {
                     tempList.Add(style);
                 }

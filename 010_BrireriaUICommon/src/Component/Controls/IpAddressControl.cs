@@ -155,18 +155,18 @@ public class IpAddressControl : System.Windows.Controls.Control
 
         if (e.Key == Key.Tab)
         {
-            var indexOfTextBox2 = numbericTextBoxs.IndexOf(currentNumbericTextBox);
+            var currentIndex = numbericTextBoxs.IndexOf(currentNumbericTextBox);
             // On the last box Tab is not handled, letting focus leave the control normally.
-            if (indexOfTextBox2 % numbericTextBoxs.Count == numbericTextBoxs.Count -1)
+            if (currentIndex % numbericTextBoxs.Count == numbericTextBoxs.Count -1)
             {
                 return;
             }
-            var num1 = (indexOfTextBox2 + 1) % numbericTextBoxs.Count;
-            numbericTextBoxs[num1].Focus();
-            if(!string.IsNullOrEmpty(numbericTextBoxs[num1].Text))
+            var nextIndex = (currentIndex + 1) % numbericTextBoxs.Count;
+            numbericTextBoxs[nextIndex].Focus();
+            if(!string.IsNullOrEmpty(numbericTextBoxs[nextIndex].Text))
             {
              
-                numbericTextBoxs[num1].SelectAll();
+                numbericTextBoxs[nextIndex].SelectAll();
             }
             e.Handled= true;
         }
@@ -191,17 +191,17 @@ public class IpAddressControl : System.Windows.Controls.Control
             if (currentNumbericTextBox != null && currentNumbericTextBox.Text.Length > 0)
             {
                 ProcessLeadingZeros(currentNumbericTextBox);
-                var indexOfTextBox2 = numbericTextBoxs.IndexOf(currentNumbericTextBox);
-                if (indexOfTextBox2 % numbericTextBoxs.Count == numbericTextBoxs.Count -1)
+                var currentIndex = numbericTextBoxs.IndexOf(currentNumbericTextBox);
+                if (currentIndex % numbericTextBoxs.Count == numbericTextBoxs.Count -1)
                 {
                     return;
                 }
-                var num1 = (indexOfTextBox2 + 1) % numbericTextBoxs.Count;
-                numbericTextBoxs[num1].Focus();
-                if(!string.IsNullOrEmpty(numbericTextBoxs[num1].Text))
+                var nextIndex = (currentIndex + 1) % numbericTextBoxs.Count;
+                numbericTextBoxs[nextIndex].Focus();
+                if(!string.IsNullOrEmpty(numbericTextBoxs[nextIndex].Text))
                 {
 
-                    numbericTextBoxs[num1].SelectAll();
+                    numbericTextBoxs[nextIndex].SelectAll();
                 }
             }
         }
@@ -211,14 +211,14 @@ public class IpAddressControl : System.Windows.Controls.Control
             // caret at its end.
             if (currentNumbericTextBox != null && currentNumbericTextBox.Text.Length == 0)
             {
-                int indexOfTextBox2 = numbericTextBoxs.IndexOf(currentNumbericTextBox);
-                if (indexOfTextBox2 > 0)
+                int currentIndex = numbericTextBoxs.IndexOf(currentNumbericTextBox);
+                if (currentIndex > 0)
                 {
-                    var num1 = (indexOfTextBox2 - 1) % numbericTextBoxs.Count;
-                    numbericTextBoxs[num1].Focus();
-                    if(!string.IsNullOrEmpty(numbericTextBoxs[num1].Text))
+                    var previousIndex = (currentIndex - 1) % numbericTextBoxs.Count;
+                    numbericTextBoxs[previousIndex].Focus();
+                    if(!string.IsNullOrEmpty(numbericTextBoxs[previousIndex].Text))
                     {
-                        numbericTextBoxs[num1].SelectionStart = numbericTextBoxs[num1].Text.Length;
+                        numbericTextBoxs[previousIndex].SelectionStart = numbericTextBoxs[previousIndex].Text.Length;
                     }
                     e.Handled = true;
                 }
@@ -229,10 +229,10 @@ public class IpAddressControl : System.Windows.Controls.Control
             if (currentNumbericTextBox != null &&
                 e.Key is not (Key.Left or Key.Right or Key.Up or Key.Down or Key.Home or Key.End))
             {
-                var indexOfTextBox2 = numbericTextBoxs.IndexOf(currentNumbericTextBox);
+                var currentIndex = numbericTextBoxs.IndexOf(currentNumbericTextBox);
                 // Auto-advance happens only if focus stayed on the same box through the keystroke,
                 // so the key that caused a move does not move again.
-                if(indexOfTextBox2 == indexOfTextBox)
+                if(currentIndex == indexOfTextBox)
                 {
                     string oldText = currentNumbericTextBox.Text;
                     ProcessLeadingZeros(currentNumbericTextBox);
@@ -240,15 +240,15 @@ public class IpAddressControl : System.Windows.Controls.Control
                     // "7".
                     if (oldText.Length >= 3)
                     {
-                        if (indexOfTextBox2 % numbericTextBoxs.Count == numbericTextBoxs.Count -1)
+                        if (currentIndex % numbericTextBoxs.Count == numbericTextBoxs.Count -1)
                         {
                             return;
                         }
-                        var num1 = (indexOfTextBox2 + 1) % numbericTextBoxs.Count;
-                        numbericTextBoxs[num1].Focus();
-                        if (!string.IsNullOrEmpty(numbericTextBoxs[num1].Text))
+                        var nextIndex = (currentIndex + 1) % numbericTextBoxs.Count;
+                        numbericTextBoxs[nextIndex].Focus();
+                        if (!string.IsNullOrEmpty(numbericTextBoxs[nextIndex].Text))
                         {
-                            numbericTextBoxs[num1].SelectAll();
+                            numbericTextBoxs[nextIndex].SelectAll();
                         }
                     }
                 }
@@ -290,20 +290,20 @@ public class IpAddressControl : System.Windows.Controls.Control
 
     private void IPNumbericTextBox_OnPreviewTextChanged(object sender, TextChangedEventArgs e)
     {
-        var frm = sender as Component.Textboxs.IPNumbericTextBox; // 确认哪个控件的内容被更改（如果有多个可编辑的控件）
+        var textBox = sender as Component.Textboxs.IPNumbericTextBox; // 确认哪个控件的内容被更改（如果有多个可编辑的控件）
 
         // Text holding dots is split and written into this box and the ones after it; empty pieces
         // are skipped, and filling stops when pieces or boxes run out.
-        if (PartIpRegex.IsTryMatch(frm.Text))
+        if (PartIpRegex.IsTryMatch(textBox.Text))
         {
-            var portionIpStrs = frm.Text.Split('.');
+            var portionIpStrs = textBox.Text.Split('.');
             // Without a dot there is nothing to spread, so the box keeps its own text.
             if (portionIpStrs.Length == 1) //输入12 则到需要输入后续的.  直接退出
             {
                 return;
             }
 
-            var indexOfTextBox = numbericTextBoxs.IndexOf(frm);
+            var indexOfTextBox = numbericTextBoxs.IndexOf(textBox);
             int j = 0;
 
             for (var i = indexOfTextBox; i < numbericTextBoxs.Count; i++)

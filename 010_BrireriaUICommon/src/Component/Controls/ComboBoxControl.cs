@@ -109,7 +109,7 @@ namespace Brireria.UI.Common.Component.Controls
                     System.Collections.ObjectModel.ObservableCollection<object> ResultOB = new System.Collections.ObjectModel.ObservableCollection<object>();
                     string property = DisplayMemberPath;
                     PropertyInfo[] propertyInfo = DataSoruce[0].GetType().GetProperties();
-                    PropertyInfo propertyInfo2 = DataSoruce[0].GetType().GetProperty(property);
+                    PropertyInfo displayProperty = DataSoruce[0].GetType().GetProperty(property);
                     if (string.IsNullOrEmpty(property))
                     {
                         foreach (dynamic naVar in DataSoruce)
@@ -135,11 +135,11 @@ namespace Brireria.UI.Common.Component.Controls
                     {
                         foreach (dynamic naVar in DataSoruce)
                         {
-                            if (propertyInfo2 == null)
+                            if (displayProperty == null)
                             {
                                 continue;
                             }
-                            dynamic tempObject = propertyInfo2?.GetValue(naVar);
+                            dynamic tempObject = displayProperty?.GetValue(naVar);
                             if (tempObject != null && tempObject.ToString().ToUpper().Contains(Text.ToUpper(), StringComparison.OrdinalIgnoreCase))
                             {
                                 dynamic dst = Activator.CreateInstance(naVar.GetType());
@@ -336,7 +336,7 @@ namespace Brireria.UI.Common.Component.Controls
                 return;
             }
             PropertyInfo[] propertyInfo = DataSoruce[0].GetType().GetProperties();
-            PropertyInfo propertyInfo2 = DataSoruce[0].GetType().GetProperty(property);
+            PropertyInfo displayProperty = DataSoruce[0].GetType().GetProperty(property);
             // Without DisplayMemberPath, each item's ToString() is searched with a case-sensitive
             // match; with it, the named property's text is matched ignoring case.
             if (string.IsNullOrEmpty(property))
@@ -368,14 +368,14 @@ namespace Brireria.UI.Common.Component.Controls
             {
                 foreach (dynamic naVar in DataSoruce)
                 {
-                    // propertyInfo2 comes from the first item's type. If DisplayMemberPath does
+                    // displayProperty comes from the first item's type. If DisplayMemberPath does
                     // not name a property of that type, it is null and every item is skipped, as is
                     // any item not of that type.
-                    if (propertyInfo2 == null || !propertyInfo2.ReflectedType.IsInstanceOfType((object)naVar))
+                    if (displayProperty == null || !displayProperty.ReflectedType.IsInstanceOfType((object)naVar))
                     {
                         continue;
                     }
-                    dynamic tempObject = propertyInfo2.GetValue(naVar);
+                    dynamic tempObject = displayProperty.GetValue(naVar);
                     if (tempObject != null && tempObject.ToString().ToUpper().Contains(Text.ToUpper(), StringComparison.OrdinalIgnoreCase))
                     {
                         dynamic dst = Activator.CreateInstance(naVar.GetType());
@@ -395,13 +395,13 @@ namespace Brireria.UI.Common.Component.Controls
                 }
             }
             BindingExpression bindingExpression = comboBox?.GetBindingExpression(ItemsControl.ItemsSourceProperty);
-            var propertyInfo1 = bindingExpression?.ResolvedSource.GetType().GetProperty(bindingExpression?.ResolvedSourcePropertyName);
-            if (propertyInfo1 == null)
+            var sourceProperty = bindingExpression?.ResolvedSource.GetType().GetProperty(bindingExpression?.ResolvedSourcePropertyName);
+            if (sourceProperty == null)
             {
                 return;
             }
             //获取当前的itemsSource
-            IList currentList = (IList)propertyInfo1.GetValue(bindingExpression?.ResolvedSource);
+            IList currentList = (IList)sourceProperty.GetValue(bindingExpression?.ResolvedSource);
             string InsertText = comboBox.Text;
             // Raised while the list is cleared, so the SelectionChanged handler skips the
             // selection change this causes.
@@ -419,8 +419,8 @@ namespace Brireria.UI.Common.Component.Controls
             }
             // If nothing matches but text was typed, the list stays empty. The full snapshot is
             // shown only when the text is empty.
-            var temp2 = ResultOB.Count > 0 || !string.IsNullOrEmpty(comboBox.Text) ? ResultOB : DataSoruce;
-            foreach (var item in temp2)
+            var shownItems = ResultOB.Count > 0 || !string.IsNullOrEmpty(comboBox.Text) ? ResultOB : DataSoruce;
+            foreach (var item in shownItems)
             {
                 currentList?.Add(item);
             }

@@ -173,7 +173,7 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
                 OnTreeItemSelectChanged(null);
                 RegisterDeviceStatusListener(oldSelectTreeItem, null);
             }
-            else if (model is TreeDeviceItemModel model2)
+            else if (model is TreeDeviceItemModel deviceItem)
             {
                 if (lastSelectedModel is TreeGroupItemModel treeGroupItemModel)
                 {
@@ -182,11 +182,11 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
                 var lastSelectedDeviceSn = (lastSelectedModel as TreeDeviceItemModel)?.SN;
                 // Timing starts only when the device SN changes, so reselecting the same device
                 // does not restart it.
-                if (!string.Equals(lastSelectedDeviceSn, model2.SN, StringComparison.Ordinal))
+                if (!string.Equals(lastSelectedDeviceSn, deviceItem.SN, StringComparison.Ordinal))
                 {
                     var timingLog = DeviceSelectionTimingTracker.Instance.StartSelection(
                         lastSelectedDeviceSn,
-                        model2.SN,
+                        deviceItem.SN,
                         DateTime.UtcNow);
                     NLogHelper.LogInfo(LogModuleType.Ui, timingLog.ToMessage());
                 }
@@ -194,13 +194,13 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
                 // change. The field write does neither.
                 if (notify)
                 {
-                    SelectedTreeItemModel = model2;
+                    SelectedTreeItemModel = deviceItem;
                 }
                 else
                 {
-                    _selectedTreeItemModel = model2;
+                    _selectedTreeItemModel = deviceItem;
                 }
-                SelectedTreeItemModelList = new List<TreeDeviceItemModel>(1) { model2 };
+                SelectedTreeItemModelList = new List<TreeDeviceItemModel>(1) { deviceItem };
                 OnTreeItemSelectChanged(model);
                 RegisterDeviceStatusListener(oldSelectTreeItem, model);
             }
@@ -319,11 +319,11 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
             {
                 deviceList.Add(model);
             }
-            else if (treeItemModel is TreeGroupItemModel model2)
+            else if (treeItemModel is TreeGroupItemModel groupItem)
             {
                 // A group in a multi-selection expands to all devices beneath it.
                 List<TreeDeviceItemModel> deviceModelList = [];
-                GetAllDeviceModel(model2, deviceModelList);
+                GetAllDeviceModel(groupItem, deviceModelList);
                 deviceList.TryAddAll(deviceModelList);
             }
         }
@@ -373,9 +373,9 @@ public abstract class UiDeviceSelectedViewModel : LifecycleViewModelBase
             {
                 deviceModelList.Add(model);
             }
-            else if (item is TreeGroupItemModel model2)
+            else if (item is TreeGroupItemModel groupItem)
             {
-                GetAllDeviceModel(model2, deviceModelList);
+                GetAllDeviceModel(groupItem, deviceModelList);
             }
         }
     }

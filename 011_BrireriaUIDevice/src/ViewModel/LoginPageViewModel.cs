@@ -323,18 +323,18 @@ namespace Brireria.UI.Device.ViewModel
                 // Each branch below only replaces the generic failure text set just above, so an
                 // unmatched result type still shows Device_LoginConnectError with the button
                 // enabled.
-                if (result is PasswordFail combineFail)
+                if (result is PasswordFail passwordFail)
                 {
-                    NLogHelper.LogDebug("登录" + deviceModel.AliasName + "失败，显示密码错误，暂存错误码" + combineFail.ErrorCode);
+                    NLogHelper.LogDebug("登录" + deviceModel.AliasName + "失败，显示密码错误，暂存错误码" + passwordFail.ErrorCode);
                     PasswordErrorContext = Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_PasswordError");
-                    ErrorCode = string.Format(Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_PasswordErrorCode"), combineFail.ErrorCode);
+                    ErrorCode = string.Format(Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_PasswordErrorCode"), passwordFail.ErrorCode);
                     // 缓存时候保存错误码
                     SelectedTreeItemModel.ErrorCode = ErrorCode;
                 }
-                else if (result is ExplosionProofLogin combineFail1)
+                else if (result is ExplosionProofLogin explosionProofLogin)
                 {
-                    NLogHelper.LogDebug("登录" + deviceModel.AliasName + "失败，防爆登录" + combineFail1.WaitingTime);
-                    StartExplosionProofTimer(combineFail1.WaitingTime);
+                    NLogHelper.LogDebug("登录" + deviceModel.AliasName + "失败，防爆登录" + explosionProofLogin.WaitingTime);
+                    StartExplosionProofTimer(explosionProofLogin.WaitingTime);
                 }
                 else if (result is Logined)
                 {
@@ -352,9 +352,9 @@ namespace Brireria.UI.Device.ViewModel
                     NLogHelper.LogDebug("登录失败，屏精灵版本过低");
                     PasswordErrorContext = Base.Utils.Helper.ResourceDictionaryManager.GetResource("RegionalRestrictions_ConnectTip2");
                 }
-                else if (result is OtherFail combineFail2)
+                else if (result is OtherFail otherFail)
                 {
-                    NLogHelper.LogDebug("登录失败，其他错误" + combineFail2.ErrorCode);
+                    NLogHelper.LogDebug("登录失败，其他错误" + otherFail.ErrorCode);
                     PasswordErrorContext = Base.Utils.Helper.ResourceDictionaryManager.GetResource("Device_LoginConnectError");
                 }
                 else

@@ -1138,8 +1138,8 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         {
             if (result)
             {
-                var result1 = new HighLevelLoginView(new HighLoginAuthAction()).ShowDialog();
-                if (result1 == true)
+                var dialogResult = new HighLevelLoginView(new HighLoginAuthAction()).ShowDialog();
+                if (dialogResult == true)
                 {
                     IsHighLevelLogin = true;
                 }
@@ -1262,16 +1262,16 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
         }
 
         oldDeviceTreeItemModel = model;
-        if (model is TreeDeviceItemModel device1)
+        if (model is TreeDeviceItemModel selectedDevice)
         {
             // Unsubscribing before subscribing keeps one handler per serial number when the same
             // device is selected again.
-            MessageCenter.Instance.Unsubscribe("DeviceStatusChanged" + device1.DeviceModel.Sn, OnDeviceStatusChanged);
-            MessageCenter.Instance.Subscribe("DeviceStatusChanged" + device1.DeviceModel.Sn, OnDeviceStatusChanged);
+            MessageCenter.Instance.Unsubscribe("DeviceStatusChanged" + selectedDevice.DeviceModel.Sn, OnDeviceStatusChanged);
+            MessageCenter.Instance.Subscribe("DeviceStatusChanged" + selectedDevice.DeviceModel.Sn, OnDeviceStatusChanged);
             // The advanced menus appear only for an online terminal whose SF config enables
             // Monitoring_Control. Controllers, offline devices and missing configs hide all three.
-            if (device1.DeviceModel != null && device1.DeviceModel.DeviceType == DeviceType.Terminal && device1.DeviceModel.Status == DeviceStatus.OnlineLogged && device1.DeviceModel!.SFConfig != null &&
-                device1.DeviceModel!.SFConfig.ConfigInfo.Traffic.Monitoring_Control)
+            if (selectedDevice.DeviceModel != null && selectedDevice.DeviceModel.DeviceType == DeviceType.Terminal && selectedDevice.DeviceModel.Status == DeviceStatus.OnlineLogged && selectedDevice.DeviceModel!.SFConfig != null &&
+                selectedDevice.DeviceModel!.SFConfig.ConfigInfo.Traffic.Monitoring_Control)
             {
                 IsSupportEncryption = true;
                 IsSupportPublicSDK = true;

@@ -1801,8 +1801,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                 }
             }
 
-            var dic = res;
-            Application.Current.Resources.MergedDictionaries.Add(dic);
+            Application.Current.Resources.MergedDictionaries.Add(res);
 
             CommonAppConfig.UpdateCurrentLanguage(changelangType);
             // Help availability depends on the language, so it is re-checked after every switch.
@@ -1887,8 +1886,7 @@ public class MainWindowViewModel : UiDeviceSelectedViewModel
                         var localLangType = LocalCurrentLanguageHelper.GetLocalLanguageType();
                         if (localLangType != null)
                         {
-                            var locallangType = localLangType.Value;
-                            UpdateLanguage(locallangType);
+                            UpdateLanguage(localLangType.Value);
                         }
                         else
                         {

@@ -763,10 +763,10 @@ namespace Brireria.UI.Device.ViewModel
             if (_treeDeviceItemModel != null && _treeDeviceItemModel.DeviceModel.Status == DeviceStatus.Offline)
             {
                 PagePath = "/UI.Device;component/View/ScreenOfflinePage.xaml";
-                var offlinePage1 = _wpfPageHelper.GetPage(PagePath, "ScreenOfflinePage");
+                var offlinePage = _wpfPageHelper.GetPage(PagePath, "ScreenOfflinePage");
 
-                if (offlinePage1 == null) return;
-                UpdatePage(offlinePage1);
+                if (offlinePage == null) return;
+                UpdatePage(offlinePage);
             }
             else
             {

@@ -112,9 +112,9 @@ namespace Brireria.UI.Device.ViewModel.list
             var editDevice = CreateTopMenuItem(ResourceDictionaryManager.GetResource("Control_EditOne"),
                 this.DeviceEditCommand, itemModel, "RightItemEditDrawingImage", "TextColor1");
             menu.Items.Add(editDevice);
-            var editDevice1 = CreateTopMenuItem(ResourceDictionaryManager.GetResource("Debugging_showdebuglog"),
+            var downloadDeviceLog = CreateTopMenuItem(ResourceDictionaryManager.GetResource("Debugging_showdebuglog"),
                 this.DeviceLogDownLoadCommand, itemModel, "RightItemDownLoadDrawingImage", "TextColor1");
-            menu.Items.Add(editDevice1);
+            menu.Items.Add(downloadDeviceLog);
             // Deleting a single device goes through the same batch command, so it acts on the
             // selection snapshot and not on the item passed here.
             var deleteDevice = CreateTopMenuItem(ResourceDictionaryManager.GetResource("Device_RightItemDelete"),

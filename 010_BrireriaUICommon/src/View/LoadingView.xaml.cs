@@ -81,12 +81,12 @@
               loadingStackPanel.Children.Clear();
               // Missing resources fall back to a transparent background and the default colour.
               var bg   = ResourceDictionaryManager.GetResourceObj<SolidColorBrush>("LoadingAnimControlBg" , null) ?? Brushes.Transparent;
-              var bg1   = ResourceDictionaryManager.GetResourceObj<Color>("LoadingAnimControlLoadingBgColor" , default(Color));
+              var loadingColor   = ResourceDictionaryManager.GetResourceObj<Color>("LoadingAnimControlLoadingBgColor" , default(Color));
               var control = new LoadingAnimationControl
               {
                   BgWidthPercent    = 0.5f ,
                   BackgroundColor   = bg,
-                  LoadingColor = bg1
+                  LoadingColor = loadingColor
               };
               loadingStackPanel.Children.Add(control);
               for (int i = 1 ; i < loadingAnimationSize ; i++)
@@ -95,7 +95,7 @@
                   {
                       Margin          = new Thickness(0 , 18 , 0 , 0) ,
                       BackgroundColor = bg,
-                      LoadingColor = bg1
+                      LoadingColor = loadingColor
                   };
                   loadingStackPanel.Children.Add(loadingAnimationControl);
               }

@@ -918,8 +918,7 @@ namespace WPF.UI.Toolkit.Controls.ItemsControls
             if (node is not ToggleButton) return false;
             if (VisualTreeHelper.GetParent(node) is not ContentPresenter contentPresenter) return false;
 
-            ItemsControl itemsControl = PART_ItemsControl;
-            return itemsControl.ItemContainerGenerator.ItemFromContainer(contentPresenter) != DependencyProperty.UnsetValue;
+            return PART_ItemsControl.ItemContainerGenerator.ItemFromContainer(contentPresenter) != DependencyProperty.UnsetValue;
         }
 
         private void ItemsControl_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -17,9 +17,8 @@ public class LevelToMarginConverter : IMultiValueConverter
         {
             if (int.TryParse(levelValue, out var level)) return new Thickness((level - 1) * 20, 0, 0, 0);
         }
-        else if (values[0] is int i)
+        else if (values[0] is int level)
         {
-            var level = i;
             return new Thickness((level - 1) * 20, 0, 0, 0);
         }
 

@@ -178,18 +178,17 @@ public class NumericDoubleControl : System.Windows.Controls.Control
     /// </summary>
     private static void valueChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var obj = d as NumericDoubleControl;
         var c = d as NumericDoubleControl;
         if (d is not NumericDoubleControl)
         {
             return;
         }
         c.update_TextBox_Text((long)e.NewValue);
-        if (obj == null)
+        if (c == null)
         {
             return;
         }
-        obj.ValueChangeCommandV2?.Execute(null);
+        c.ValueChangeCommandV2?.Execute(null);
     }
 
     private void buttonUp_Click(object sender, RoutedEventArgs e)

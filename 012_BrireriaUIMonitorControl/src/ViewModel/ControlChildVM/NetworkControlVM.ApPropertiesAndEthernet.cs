@@ -572,8 +572,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
 
                 // The power display is read from NetWorkService's device model, not from this
                 // view's DeviceModel, and it is hidden when that value is missing.
-                var isApPower = (bool?)NetWorkService.Instance.DeviceModel?.SFConfig?.ConfigInfo.Network.ApPower;               
-                IsApPowerDisplay = isApPower ?? false;
+                IsApPowerDisplay = NetWorkService.Instance.DeviceModel?.SFConfig?.ConfigInfo.Network.ApPower ?? false;
        
                 IncrementLoadingCount();
                 NetWorkService.Instance.GetWifiApAccount(OnGetApInfoResult);

@@ -29,7 +29,7 @@ public partial class NetworkControlVM : AbsSettingControlViewModel
     {
         // The automatic entry comes first and carries 13, which lies outside the fixed channels 1
         // to 11 listed after it.
-        var askScreenChannelType = new ObservableCollection<MemberValue>
+        return new ObservableCollection<MemberValue>
         {
             new() { Member = ResourceDictionaryManager.GetResource("ScreenCtl_APauto"), Svalue = "13", Mvalue = 13 },
             new() { Member = "1", Svalue = "1", Mvalue = 1 },
@@ -44,19 +44,16 @@ public partial class NetworkControlVM : AbsSettingControlViewModel
             new() { Member = "10", Svalue = "10", Mvalue = 10 },
             new() { Member = "11", Svalue = "11", Mvalue = 11 }
         };
-        return askScreenChannelType;
     }
     // AP Power on Mode
     public ObservableCollection<MemberValue> GetApPowerModeType()
     {
         // Power modes map to Mvalue 0 and 1; Svalue is left unset here, unlike the channel list.
-        var askScreenChannelType = new ObservableCollection<MemberValue>
+        return new ObservableCollection<MemberValue>
         {
             new() { Member = ResourceDictionaryManager.GetResource("ScreenCtl_APgeneral"), Mvalue = 0 },
             new() { Member = ResourceDictionaryManager.GetResource("ScreenCtl_APJIS"), Mvalue = 1 }
         };
-
-        return askScreenChannelType;
     }
 
     #endregion

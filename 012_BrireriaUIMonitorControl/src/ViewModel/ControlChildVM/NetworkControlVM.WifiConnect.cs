@@ -353,7 +353,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                 NLogHelper.LogDebug($"用户确认登录");
                 // The login window is sized to the main window and owned by it, so it covers and
                 // centres on the app.
-                var m = new WifiLogin()
+                var loginWindow = new WifiLogin()
                 {
                     Owner = Application.Current.MainWindow,
                     ResizeMode = ResizeMode.CanResize,
@@ -361,7 +361,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     Height = Application.Current.MainWindow.ActualHeight,
                 };
                 // The view's DataContext must be a WifiLoginViewModel, otherwise the cast throws.
-                var vm = (WifiLoginViewModel)m.DataContext;
+                var vm = (WifiLoginViewModel)loginWindow.DataContext;
                 vm.UpdateScreenInfo(WifiConfigInfo);
                 // The connect-state subscription is registered only when the device model is a
                 // TreeDeviceItemModel, because it needs that model's Sn.
@@ -390,10 +390,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                         curwifi.ConnectingVisibility = false;
                     }
                 };
-                m.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                loginWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 // ShowDialog blocks until the login window closes, so this method returns only
                 // after the user finishes or cancels.
-                m.ShowDialog();
+                loginWindow.ShowDialog();
             }
             else
             {

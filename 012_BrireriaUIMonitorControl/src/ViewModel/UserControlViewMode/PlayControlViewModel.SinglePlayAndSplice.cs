@@ -906,7 +906,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             fromWidth = fromWidth < 1 ? 1 : fromWidth;
             // Uses the property pattern "is > 0", which is false for null, so a null maximum takes
             // the fallback of 8 without a separate null check.
-            int interfaceV = interfaceMaxAmount is > 0 ? interfaceMaxAmount.Value : 8;
+            int interfaceV = interfaceMaxAmount is > 0 ? interfaceMaxAmount.Value : DefaultAutoSpliceMaxAmount;
             int n = fromWidth < interfaceV ? fromWidth : interfaceV;
             return n < 1 ? 1 : n;
         }

@@ -135,10 +135,10 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         {
                             // Only entries with fileType 1 are treated as the offline picture;
                             // when several match, the first one is used.
-                            if (fileList.customFileList.Any(x => x.fileType == 1))
+                            if (fileList.customFileList.Any(x => x.fileType == (int)OfflineFileType.Picture))
                             {
                                 //断网图片
-                                string remoteFullPath = fileList.customFileList.First(x => x.fileType == 1).filePath;
+                                string remoteFullPath = fileList.customFileList.First(x => x.fileType == (int)OfflineFileType.Picture).filePath;
                                 NLogHelper.LogDebug($"断网图片回读，路径成功:{remoteFullPath}");
                                 if (!string.IsNullOrEmpty(remoteFullPath))
                                 {
@@ -210,12 +210,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             FileList fileList = rst.Data;
                             if (fileList != null && fileList.customFileList != null && fileList.customFileList.Count > 0)
                             {
-                                if (fileList.customFileList.Any(x => x.fileType == 1))
+                                if (fileList.customFileList.Any(x => x.fileType == (int)OfflineFileType.Picture))
                                 {
                                     NLogHelper.LogDebug("断网图片下发，远端路径存在");
                                     //断网图片
                                     string remotePath = fileList.customFileList
-                                        .First(x => x.fileType == 1).uploadPath;
+                                        .First(x => x.fileType == (int)OfflineFileType.Picture).uploadPath;
                                     // For NVR devices the path the device returns is ignored and
                                     // the local path is used as the remote folder instead.
                                     if (PlayControlService.Instance.DeviceModel.DeviceType == DeviceType.NVR)

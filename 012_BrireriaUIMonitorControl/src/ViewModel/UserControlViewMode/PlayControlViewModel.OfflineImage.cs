@@ -378,15 +378,15 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         /// </summary>
         private void SetRenderModeDisplayMultiLanguage()
         {
-            foreach (var VARIABLE in RenderModeList)
+            foreach (var renderMode in RenderModeList)
             {
                 // Only Mvalue 0 and 1 get translated names; any other value keeps its current
                 // Member text.
-                VARIABLE.Member = VARIABLE.Mvalue switch
+                renderMode.Member = renderMode.Mvalue switch
                 {
                     0 => ResourceDictionaryManager.GetResource("ScreenCtl_OpenGL"),
                     1 => ResourceDictionaryManager.GetResource("ScreenCtl_SurfaceView"),
-                    _ => VARIABLE.Member
+                    _ => renderMode.Member
                 };
             }
 

@@ -749,7 +749,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         {
                             // The single-screen button is enabled only if some edited value
                             // differs from the last values read from the device. When nothing has
-                            // been read yet, line 692 enables the button.
+                            // been read yet, the else branch below enables the button.
                             if (LastStandAlonePlayManageInfo.Enable != IsSingleOpen ||
                             LastStandAlonePlayManageInfo.Duration != Duration ||
                             LastStandAlonePlayManageInfo.FileMode != FileMode ||

@@ -110,7 +110,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             NLogHelper.LogError("上传开机LOGO图片失败:");
 
                             // When the upload fails, the rotation stops but IsBaseBtnEnabled stays
-                            // false, because line 48 cleared it and this branch never restores it.
+                            // false, because it was cleared above and this branch never restores it.
                             IsBaseBtnRotating = false;
                             NotifyPlaySettingsApplyCompleted(false, result?.OriginalMessage ?? string.Empty);
                         }
@@ -266,8 +266,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     // a playlist. With neither, only the preview is updated.
                     if (IsSupportPresetPicture)
                     {
-                        // Re-selecting the currently applied preset name skips the upload. Compare
-                        // with line 134.
+                        // Re-selecting the currently applied preset name skips the upload.
                         if (LogoPresetImageName != PresetImageLogoBack?.ImageName)
                         {
                             SetPresetLOGO();

@@ -222,8 +222,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                 NLogHelper.LogError($"GetMode  deviceType is{CurrentDeviceModel?.DeviceType}");
                 return false;
             }
-            Task<bool> task = taskFunc();
-            if (!await task)
+            if (!await taskFunc())
             {
                 NLogHelper.LogError($"GetMode TaskException start");
                 return false;

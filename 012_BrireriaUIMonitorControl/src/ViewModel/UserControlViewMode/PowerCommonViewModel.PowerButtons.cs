@@ -245,11 +245,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         /// </summary>
         private async Task<bool> SetCP6878sPowerButtonModels()
         {
-            var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData res:{result1?.Data}");
-            if (result1 != null && result1.Data != null)
+            var standbyResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData res:{standbyResult?.Data}");
+            if (standbyResult != null && standbyResult.Data != null)
             {
-                _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
+                _isTimingMode = standbyResult.Data.FirstOrDefault()?.PowerMode == 1;
             }
             if (_powerConfig != null)
             {
@@ -277,12 +277,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         {
             // Two reads are made: standby for the timing mode and its status, power for the Power
             // button status. Each status is the first record's IsCurrent, with null giving false.
-            var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{result1?.Data}");
-            var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{result2?.Data}");
-            if (result1 != null && result1.Data != null) {
-                _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
+            var standbyResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{standbyResult?.Data}");
+            var powerResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{powerResult?.Data}");
+            if (standbyResult != null && standbyResult.Data != null) {
+                _isTimingMode = standbyResult.Data.FirstOrDefault()?.PowerMode == 1;
             }
             if(_powerConfig != null)
             {
@@ -293,7 +293,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 1,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result2 != null && result2.Data != null && result2.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = powerResult != null && powerResult.Data != null && powerResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
                 PowerButtonModels.Add(new PowerButtonModel
                 {
@@ -302,7 +302,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 3,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result1 != null && result1.Data != null && result1.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = standbyResult != null && standbyResult.Data != null && standbyResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
             }
            
@@ -312,13 +312,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         }
         private async Task<bool> SetCP5035APowerButtonModels()
         {
-            var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{result1?.Data}");
-            var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{result2?.Data}");
-            if (result1 != null && result1.Data != null)
+            var standbyResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result1:{standbyResult?.Data}");
+            var powerResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"GetSwitchUserData result2:{powerResult?.Data}");
+            if (standbyResult != null && standbyResult.Data != null)
             {
-                _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
+                _isTimingMode = standbyResult.Data.FirstOrDefault()?.PowerMode == 1;
             }
             if (_powerConfig != null)
             {
@@ -329,7 +329,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 1,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result2 != null && result2.Data != null && result2.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = powerResult != null && powerResult.Data != null && powerResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
                 PowerButtonModels.Add(new PowerButtonModel
                 {
@@ -338,7 +338,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 3,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result1 != null && result1.Data != null && result1.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = standbyResult != null && standbyResult.Data != null && standbyResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
             }
             
@@ -348,13 +348,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
         private async Task<bool> SetCP5630PowerButtonModels()
         {
-            var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result1:{result1?.Data}");
-            var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result2:{result2?.Data}");
-            if (result1 != null && result1.Data != null)
+            var standbyResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result1:{standbyResult?.Data}");
+            var powerResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5630PowerButtonModels result2:{powerResult?.Data}");
+            if (standbyResult != null && standbyResult.Data != null)
             {
-                _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
+                _isTimingMode = standbyResult.Data.FirstOrDefault()?.PowerMode == 1;
             }
             if (_powerConfig != null)
             {
@@ -365,7 +365,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 1,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result2 != null && result2.Data != null && result2.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = powerResult != null && powerResult.Data != null && powerResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
                 PowerButtonModels.Add(new PowerButtonModel
                 {
@@ -374,7 +374,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 3,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result1 != null && result1.Data != null && result1.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = standbyResult != null && standbyResult.Data != null && standbyResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
             }
            
@@ -386,13 +386,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
 
         private async Task<bool> SetCP5631PowerButtonModels()
         {
-            var result1 = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result1:{result1?.Data}");
-            var result2 = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
-            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result2:{result2?.Data}");
-            if (result1 != null && result1.Data != null)
+            var standbyResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Standby);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result1:{standbyResult?.Data}");
+            var powerResult = await PowerService.Instance.GetSwitchUserData(SwitchType.Power);
+            NLogHelper.LogDebug(LogModuleType.VPlayer, $"SetCP5631PowerButtonModels result2:{powerResult?.Data}");
+            if (standbyResult != null && standbyResult.Data != null)
             {
-                _isTimingMode = result1.Data.FirstOrDefault()?.PowerMode == 1;
+                _isTimingMode = standbyResult.Data.FirstOrDefault()?.PowerMode == 1;
             }
             if (_powerConfig != null)
             {
@@ -403,7 +403,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 1,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result2 != null && result2.Data != null && result2.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = powerResult != null && powerResult.Data != null && powerResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
                 PowerButtonModels.Add(new PowerButtonModel
                 {
@@ -412,7 +412,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     ShowStatus = true,
                     PowerType = 3,
                     NameDisplay = _powerConfig.SwitchConfig,
-                    Status = result1 != null && result1.Data != null && result1.Data.FirstOrDefault()?.IsCurrent == true
+                    Status = standbyResult != null && standbyResult.Data != null && standbyResult.Data.FirstOrDefault()?.IsCurrent == true
                 });
             }
             

@@ -163,9 +163,9 @@ namespace Brireria.UI.MonitorControl.DataConvert
                 else if (retList[5].Contains('-'))
                 {
                     var bounds = retList[5].Split('-');
-                    int temp1 = int.TryParse(bounds[0], out int b1) ? b1 : WeekConvertInt(bounds[0]);
-                    int temp2 = int.TryParse(bounds[1], out int b2) ? b2 : WeekConvertInt(bounds[1]);
-                    for (int i = temp1 - 1; i < temp2; i++)
+                    int startDay = int.TryParse(bounds[0], out int b1) ? b1 : WeekConvertInt(bounds[0]);
+                    int endDay = int.TryParse(bounds[1], out int b2) ? b2 : WeekConvertInt(bounds[1]);
+                    for (int i = startDay - 1; i < endDay; i++)
                     {
                         weekdays[i] = true;
                     }

@@ -62,12 +62,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     if (result?.Code == -1004)
                     {
                         // 设备操作失败,超时无响应
-                        DetectionErrorMsg = ResourceDictionaryManager.GetResource("ScreenCtl_GetNoResponse")?.ToString()!;
+                        DetectionErrorMsg = ResourceDictionaryManager.GetResource("ScreenCtl_GetNoResponse");
                     }
                     else
                     {
                         // 设备操作失败,返回错误码
-                        DetectionErrorMsg = ResourceDictionaryManager.GetResource("ScreenCtl_GetResponseError")?.ToString()!;
+                        DetectionErrorMsg = ResourceDictionaryManager.GetResource("ScreenCtl_GetResponseError");
                     }
                 }
             });
@@ -117,7 +117,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     }
                     else if (networkDetectInfo.Type == 2)
                     {
-                        networkDetectInfo.Address = ResourceDictionaryManager.GetResource("CloudPlatform")?.ToString();
+                        networkDetectInfo.Address = ResourceDictionaryManager.GetResource("CloudPlatform");
                     }
                 }
 
@@ -204,7 +204,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     NLogHelper.LogDebug($"设置网络检测成功");
 
                     //设备默认应用成功
-                    BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Success, ResourceDictionaryManager.GetResource("ScreenCtl_Detection")?.ToString() + ResourceDictionaryManager.GetResource("Debug_SetSuccessTip")?.ToString());
+                    BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Success, ResourceDictionaryManager.GetResource("ScreenCtl_Detection") + ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"));
                 }
                 else
                 {
@@ -217,12 +217,12 @@ namespace Brireria.UI.MonitorControl.ViewModel.ControlChildVM
                     if (result?.Code == -1004)
                     {
                         // 设备操作失败,超时无响应
-                        BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Failed, ResourceDictionaryManager.GetResource("ScreenCtl_Detection")?.ToString() + ResourceDictionaryManager.GetResource("ScreenCtl_SetErrorTimeout")?.ToString());
+                        BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Failed, ResourceDictionaryManager.GetResource("ScreenCtl_Detection") + ResourceDictionaryManager.GetResource("ScreenCtl_SetErrorTimeout"));
                     }
                     else
                     {
                         // 设备操作失败,返回错误码
-                        BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Failed, ResourceDictionaryManager.GetResource("ScreenCtl_Detection")?.ToString() + ResourceDictionaryManager.GetResource("ScreenCtl_SetReturnErrorCode")?.ToString());
+                        BatchOperationResultManager.Instance.ShowPopup(BatchOperationResultBox.OperationStatus.Failed, ResourceDictionaryManager.GetResource("ScreenCtl_Detection") + ResourceDictionaryManager.GetResource("ScreenCtl_SetReturnErrorCode"));
                     }
                 }
             });

@@ -62,17 +62,17 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                             // The logo is applied only after the file upload succeeds, because
                             // StartingUpLogo.ImagePath points at the device copy written by
                             // SetFile.
-                            PlayControlService.Instance.SetStartingUpLogo(StartingUpLogo, (a) =>
+                            PlayControlService.Instance.SetStartingUpLogo(StartingUpLogo, (reply) =>
                             {
                                 IsBaseBtnRotating = false;
                                 // A null reply counts as failure, so every later use of the reply
                                 // goes through ?. to avoid a null dereference.
-                                var isSuccess = a != null && a.IsSuccess;
+                                var isSuccess = reply != null && reply.IsSuccess;
 
                                 // Tracking and the completion notice run for both outcomes, before
                                 // the success branch and the failure branch split.
-                                TrackPc(TerminalControlOperationType.ClickBootLogo, isSuccess, LogoImageName, a?.OriginalMessage ?? string.Empty);
-                                NotifyPlaySettingsApplyCompleted(isSuccess, a?.OriginalMessage ?? string.Empty);
+                                TrackPc(TerminalControlOperationType.ClickBootLogo, isSuccess, LogoImageName, reply?.OriginalMessage ?? string.Empty);
+                                NotifyPlaySettingsApplyCompleted(isSuccess, reply?.OriginalMessage ?? string.Empty);
 
                                 // The backup is updated only on success. Because of that, picking
                                 // the same file name again after a failure still triggers a new
@@ -94,7 +94,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                     // A reply code of -1004 gets the timeout message; any other
                                     // failure, including a null reply, gets the generic error-code
                                     // message.
-                                    if (a?.Code == -1004)
+                                    if (reply?.Code == -1004)
                                     {
                                         ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("ScreenCtl_SetErrorTimeout"), ResultType.Failed);
                                     }
@@ -494,13 +494,13 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                         NLogHelper.LogDebug("上传预置图片成功:");
                         // The preset is applied only after the image is on the device at
                         // PresetImageLogo.ImagePath.
-                        PlayControlService.Instance.SetPresetImage(PresetImageLogo, (a) =>
+                        PlayControlService.Instance.SetPresetImage(PresetImageLogo, (reply) =>
                         {
                             IsBaseBtnRotating = false;
-                            var isSuccess = a != null && a.IsSuccess;
+                            var isSuccess = reply != null && reply.IsSuccess;
 
-                            TrackPc(TerminalControlOperationType.ClickPresetImage, isSuccess, LogoPresetImageName, a?.OriginalMessage ?? string.Empty);
-                            NotifyPlaySettingsApplyCompleted(isSuccess, a?.OriginalMessage ?? string.Empty);
+                            TrackPc(TerminalControlOperationType.ClickPresetImage, isSuccess, LogoPresetImageName, reply?.OriginalMessage ?? string.Empty);
+                            NotifyPlaySettingsApplyCompleted(isSuccess, reply?.OriginalMessage ?? string.Empty);
 
                             // PresetImageLogoBack now holds a copy of PresetImageLogo, so later
                             // edits to one are not seen through the other.
@@ -517,7 +517,7 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                                 // The button is re-enabled only after a failed apply. A failed
                                 // upload leaves it disabled.
                                 IsBaseBtnEnabled = true;
-                                if (a?.Code == -1004)
+                                if (reply?.Code == -1004)
                                 {
                                     ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("ScreenCtl_SetErrorTimeout"), ResultType.Failed);
                                 }
@@ -565,15 +565,15 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
                     }
                     // The screenshot download is asynchronous, and IsBaseLoading may already be
                     // false before it completes.
-                    PlayControlService.Instance?.GetScreenShotStreamAsync(PresetImageLogo.ImagePath, (b) =>
+                    PlayControlService.Instance?.GetScreenShotStreamAsync(PresetImageLogo.ImagePath, (imageBytes) =>
                     {
-                        if (b != null)
+                        if (imageBytes != null)
                         {
                             NLogHelper.LogDebug("预置图片下载成功");
                             BitmapImage bitmap = new BitmapImage();
                             // OnLoad decodes everything during EndInit, so the MemoryStream can be
                             // disposed right after.
-                            using (var ms = new MemoryStream(b))
+                            using (var ms = new MemoryStream(imageBytes))
                             {
                                 bitmap.BeginInit();
                                 bitmap.CacheOption = BitmapCacheOption.OnLoad;

@@ -362,7 +362,7 @@ namespace Brireria.UI.Program.ViewModel
                     TaskCount = progress.TaskCount;
 
                     // 注意：需要计算已完成数量
-                    if (progress.TotalProgress >= MaxRetry)
+                    if (progress.TotalProgress >= FullProgressPercent)
                     {
                         CompletedCount = progress.TaskCount;
                     }

@@ -719,7 +719,7 @@ namespace Brireria.UI.Program.ViewModel
 
         private bool _deferredVmInitCompleted;
 
-        private const int MaxRetry = 100;
+        private const int FullProgressPercent = 100;
         private DispatcherTimer _timer;
 
         private Brireria.UI.Program.Helper.MediumDragHandler _mediumDragHandler;

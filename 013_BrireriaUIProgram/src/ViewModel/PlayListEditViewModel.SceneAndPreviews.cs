@@ -286,7 +286,7 @@ namespace Brireria.UI.Program.ViewModel
         /// <summary>
         /// 布局添加Widget容器到当前场景
         /// </summary>
-        private void AddWidgetConToEditArea(SceneData sceneData, MediaTypeEnum obj,
+        private void AddWidgetConToEditArea(SceneData sceneData, MediaTypeEnum containerType,
             Layout layout = null, int zOrder = -1, bool addPreview = true, LayoutBorder border = null)
         {
             if (sceneData == null)

@@ -305,7 +305,7 @@ namespace Brireria.UI.Program.ViewModel
             }
             // The enum goes through int and back, so WCtype always holds the enum name, such as
             // "None".
-            var type = (MediaTypeEnum)Convert.ToInt32(obj);
+            var type = (MediaTypeEnum)Convert.ToInt32(containerType);
             var widgetContainer = new WidgetContainerData
             {
                 Uuid = Guid.NewGuid(),

@@ -303,13 +303,10 @@ namespace Brireria.UI.Program.ViewModel
                     SelectedSceneListItem.Page.WidgetContainers = [];
                 }
             }
-            // The enum goes through int and back, so WCtype always holds the enum name, such as
-            // "None".
-            var type = (MediaTypeEnum)Convert.ToInt32(containerType);
             var widgetContainer = new WidgetContainerData
             {
                 Uuid = Guid.NewGuid(),
-                WCtype = type.ToString(),
+                WCtype = containerType.ToString(),
                 Name = ResourceDictionaryManager.GetResource("GeneralWindow"),
                 ZOrder = zOrder == -1 ? GetZorderList() + 1 : zOrder
             };

@@ -138,15 +138,15 @@ namespace Brireria.UI.Program.ViewModel
             {
                 widgetData = WidgetDataManager.Instance.CreateWidgetData(new DragWidgetItem<WidgetMediaStore>(WidgetTabType.Media, widget));
             }
-            else if (e.Data is DragWidgetItem<DragItemData> widget2)
+            else if (e.Data is DragWidgetItem<DragItemData> dragWidget)
             {
-                if (widget2.ItemData != null)
+                if (dragWidget.ItemData != null)
                 {
                     // Analog clock widgets keep the size computed for their media type and are
                     // placed at (0, 0) instead of at the cascade position.
-                    isRatio11 = widget2.ItemData.MediaType == MediaTypeEnum.ANALOG_CLOCK;
-                    widgetSize = WidgetDataManager.Instance.GetWidgetWidthAndHeight(widget2.ItemData.MediaType, (int)playListModel.Width, (int)playListModel.Height);
-                    widgetData = WidgetDataManager.Instance.CreateWidgetData(widget2, (int)Math.Min(playListModel.Width, playListModel.Height), ProgramType, widgetSize.Item2);
+                    isRatio11 = dragWidget.ItemData.MediaType == MediaTypeEnum.ANALOG_CLOCK;
+                    widgetSize = WidgetDataManager.Instance.GetWidgetWidthAndHeight(dragWidget.ItemData.MediaType, (int)playListModel.Width, (int)playListModel.Height);
+                    widgetData = WidgetDataManager.Instance.CreateWidgetData(dragWidget, (int)Math.Min(playListModel.Width, playListModel.Height), ProgramType, widgetSize.Item2);
                 }
             }
 

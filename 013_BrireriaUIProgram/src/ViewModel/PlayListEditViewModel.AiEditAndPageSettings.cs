@@ -192,10 +192,10 @@ namespace Brireria.UI.Program.ViewModel
                 h = ContainerSelected.Layout.heightNum;
             }
 
-            // Act captures ContainerSelected as a variable, not its current value. If the
+            // AddToCanvas captures ContainerSelected as a variable, not its current value. If the
             // selection changes before the window calls back, the callback receives the newer
             // container.
-            void Act(string type, string path, bool isAiGenerated) =>
+            void AddToCanvas(string type, string path, bool isAiGenerated) =>
                 OnAiAddToCanvasCallback(type, path, ContainerSelected, widgetItem, isAiGenerated);
 
             // 如果已存在窗体，则重用
@@ -204,13 +204,13 @@ namespace Brireria.UI.Program.ViewModel
                 // An existing window is reused. It is given the new size, reference source and
                 // callback instead of being rebuilt, so the Closed handler is not attached again.
                 await aiAgentWindow.ApplyReferenceContextAsync(
-                    (int)w, (int)h, widgetItem?.OriginalDataSource, Act, programName);
+                    (int)w, (int)h, widgetItem?.OriginalDataSource, AddToCanvas, programName);
                 aiAgentWindow.ShowForReuse();
                 return;
             }
 
             aiAgentWindow = new AiAgentWindow(
-                (int)w, (int)h, widgetItem?.OriginalDataSource, Act, programName);
+                (int)w, (int)h, widgetItem?.OriginalDataSource, AddToCanvas, programName);
 
             // Removing the handler before adding it keeps OnAiAgentWindowClosed attached only
             // once, even if this instance was already wired.

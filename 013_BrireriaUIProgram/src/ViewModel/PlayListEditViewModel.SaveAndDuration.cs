@@ -239,9 +239,7 @@ namespace Brireria.UI.Program.ViewModel
                 }
             }
 
-            var result = NormalSingleton<global::BLL.Program.PlayListService>.Instance.UpdatePlayList(playListModel);
-
-            return result;
+            return NormalSingleton<global::BLL.Program.PlayListService>.Instance.UpdatePlayList(playListModel);
         }
 
         public Action<WidgetData> OnSelectWidgetChanged { get; set; }

@@ -827,8 +827,7 @@ namespace Brireria.UI.Program.ViewModel
                         return null;
                     }
 
-                    var result = iJsonConvert.DeserializeObject<List<LayoutBorderModel>>(content);
-                    return result;
+                    return iJsonConvert.DeserializeObject<List<LayoutBorderModel>>(content);
                 },
                 (list) =>
                 {

@@ -764,8 +764,7 @@ namespace Brireria.UI.Program.ViewModel
 
         private void OnWidgetRectChangeImpl(PreviewWidgetRect rect)
         {
-            var uuid = rect.id;
-            MediaWidgetBase widgetPreview = PreviewManager.Instance.GetWidgetPreviewById(uuid);
+            MediaWidgetBase widgetPreview = PreviewManager.Instance.GetWidgetPreviewById(rect.id);
             if (widgetPreview != null)
             {
                 //容器的尺寸改变，仅仅是layout（包含窗口0的大小和位置layout）

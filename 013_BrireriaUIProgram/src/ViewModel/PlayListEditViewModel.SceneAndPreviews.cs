@@ -178,7 +178,7 @@ namespace Brireria.UI.Program.ViewModel
             }
             PreviewManager.Instance.DisposeAll();
             // The containers are cleared even when no layout was found. In that case the page ends
-            // up with no windows, and line 201 then marks it as a user custom layout.
+            // up with no windows, and the flag set below then marks it as a user custom layout.
             SelectedSceneListItem.Page.WidgetContainers.Clear();
             if (borderModel?.LayoutBorders != null)
             {

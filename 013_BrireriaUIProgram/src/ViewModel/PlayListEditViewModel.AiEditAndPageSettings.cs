@@ -168,7 +168,7 @@ namespace Brireria.UI.Program.ViewModel
             if (!(CommonAppConfig.CloudUserInfo?.HaveAigcGenerateImage ?? false))
             {
                 ResultBox.Instance.ShowResult(
-                    ResourceDictionaryManager.GetResource("Cloud_user_not_permission") as string,
+                    ResourceDictionaryManager.GetResource("Cloud_user_not_permission"),
                     ResultType.WARNING);
                 return;
             }

@@ -305,7 +305,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 AllowNonFileSystemItems = true,
                 IsFolderPicker = true,
                 Multiselect = false,
-                Title = ResourceDictionaryManager.GetResource("Program_EditImport") as string
+                Title = ResourceDictionaryManager.GetResource("Program_EditImport")
             };
 
             var lastPath = GetLastExportPath();
@@ -355,8 +355,8 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         {
             //progress
             ProgressWindow progressWindow = new ProgressWindow();
-            progressWindow.WindowTitle = ResourceDictionaryManager.GetResource("Program_EditImport") as string;
-            progressWindow.StaticText = ResourceDictionaryManager.GetResource("Program_Import_Running") as string;
+            progressWindow.WindowTitle = ResourceDictionaryManager.GetResource("Program_EditImport");
+            progressWindow.StaticText = ResourceDictionaryManager.GetResource("Program_Import_Running");
             progressWindow.IsCancelButtonVisible = false;
             Action<ProgressStatus, int, string> progressChanged = (ProgressStatus taskStatus, int progress, string errorMsg) =>
             {
@@ -373,7 +373,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         }
                         else
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Import_Failed_Retry") as string, ResultType.Error);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Import_Failed_Retry"), ResultType.Error);
                         }
                         return;
                     }
@@ -410,11 +410,11 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         // instead of the success message.
                         if (result.Item2)
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("SelfProgramUpgradeTooltip") as string, ResultType.Warn);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("SelfProgramUpgradeTooltip"), ResultType.Warn);
                         }
                         else
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Import_SuccessTip") as string, ResultType.Success);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Import_SuccessTip"), ResultType.Success);
                         }
                         MessageCenter.Instance.Publish(this, new MessageEventArgs("RefreshMediaList"));
                         MessageCenter.Instance.Publish(this, new MessageEventArgs("RefreshDocumentList"));
@@ -1539,7 +1539,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             if (string.IsNullOrEmpty(newName))
             {
                 ResetPlayListName();
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_RenameEmpty") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_RenameEmpty"), ResultType.Error);
                 return;
             }
 
@@ -1548,14 +1548,14 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             if (!RegexHelper.IsTryMatch(newName, "^[\\p{L}\\p{N}\\p{M} ~!@#\\$^&\\-_+=.]{1,64}$"))
             {
                 ResetPlayListName();
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_RenameFailed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_RenameFailed"), ResultType.Error);
                 return;
             }
 
             if (NormalSingleton<PlayListService>.Instance.CheckProgramNameIsExists(playList.ProgramType, newName))
             {
                 ResetPlayListName();
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_NameExists") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_NameExists"), ResultType.Error);
                 return;
             }
             // A name made only of allowed punctuation, such as "~~", passes the first pattern but
@@ -1563,7 +1563,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             if (RegexHelper.IsTryMatch(newName, "^[\\p{P}\\p{S}]+$"))
             {
                 ResetPlayListName();
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("PureSymbolsNotAllowed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("PureSymbolsNotAllowed"), ResultType.Error);
                 return;
             }
             playList.Name = newName;
@@ -1576,18 +1576,18 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 if (isSuccess)
                 {
                     RenamePlayListNameAction?.Invoke(playList.Uuid, playList.Name);
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameSuccess") as string, ResultType.Success);
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameSuccess"), ResultType.Success);
                 }
                 else
                 {
                     NLogHelper.LogError("Device_RenameFailed！UpdateScheduleNamesByPlaylistUuid error");
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
                 }
             }
             else
             {
                 NLogHelper.LogError("Device_RenameFailed！UpdatePlayList error");
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
             }
         }
 
@@ -1603,7 +1603,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 AllowNonFileSystemItems = true,
                 IsFolderPicker = true,
                 Multiselect = false,
-                Title = ResourceDictionaryManager.GetResource("Program_EditExport") as string
+                Title = ResourceDictionaryManager.GetResource("Program_EditExport")
             };
 
             var lastPath = GetLastExportPath();
@@ -1640,8 +1640,8 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             }
             //progress
             ProgressWindow progressWindow = new ProgressWindow();
-            progressWindow.WindowTitle = ResourceDictionaryManager.GetResource("Program_EditExport") as string;
-            progressWindow.StaticText = ResourceDictionaryManager.GetResource("Program_Export_Running") as string;
+            progressWindow.WindowTitle = ResourceDictionaryManager.GetResource("Program_EditExport");
+            progressWindow.StaticText = ResourceDictionaryManager.GetResource("Program_Export_Running");
             progressWindow.IsCancelButtonVisible = true;
             //取消
             CancellationTokenSource cts = new CancellationTokenSource();
@@ -1651,7 +1651,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 if (dialog.DataContext is DialogBoxViewModel viewModel)
                 {
                     viewModel.SetDialogType(DialogType.Confirm, "");
-                    viewModel.Content = string.Format(ResourceDictionaryManager.GetResource("Program_Export_CancelConfirmTip") as string, playlistData.Name);
+                    viewModel.Content = string.Format(ResourceDictionaryManager.GetResource("Program_Export_CancelConfirmTip"), playlistData.Name);
                     viewModel.ConfirmCallback = () =>
                     {
                         cts.Cancel();
@@ -1673,7 +1673,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         }
                         else
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_Failed") as string, ResultType.Error);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_Failed"), ResultType.Error);
                         }
                     }
                     else
@@ -1706,7 +1706,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                             DeviceModel?.ModelId.ToString() ?? ""));
                     if (result)
                     {
-                        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_SuccessTip") as string, ResultType.Success);
+                        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_SuccessTip"), ResultType.Success);
                     }
                 },
                 false,
@@ -1741,7 +1741,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             _uDiskPlayUuid = uuid;
             var dialog = new UDiskPlayWindow
             {
-                WindowTitle = ResourceDictionaryManager.GetResource("Program_UDiskPlay") as string,
+                WindowTitle = ResourceDictionaryManager.GetResource("Program_UDiskPlay"),
                 ConfirmCommand = UDiskPlayConfirmCommand,
                 PlayPassword = GetPlayPassword()
             };
@@ -1780,7 +1780,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         string selectedPath = window.SelectedPath;
                         if (string.IsNullOrEmpty(playpassword))
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("UDiskPlay_PleaseInputDevicePwd") as string, ResultType.Error);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("UDiskPlay_PleaseInputDevicePwd"), ResultType.Error);
                             return;
                         }
                         window.Close();
@@ -1811,8 +1811,8 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             }
             //progress
             ProgressWindow progressWindow = new ProgressWindow();
-            progressWindow.WindowTitle = ResourceDictionaryManager.GetResource("Program_EditExport") as string;
-            progressWindow.StaticText = ResourceDictionaryManager.GetResource("Program_Export_Running") as string;
+            progressWindow.WindowTitle = ResourceDictionaryManager.GetResource("Program_EditExport");
+            progressWindow.StaticText = ResourceDictionaryManager.GetResource("Program_Export_Running");
             progressWindow.IsCancelButtonVisible = true;
             //取消
             CancellationTokenSource cts = new CancellationTokenSource();
@@ -1822,7 +1822,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 if (dialog.DataContext is DialogBoxViewModel viewModel)
                 {
                     viewModel.SetDialogType(DialogType.Confirm, "");
-                    viewModel.Content = string.Format(ResourceDictionaryManager.GetResource("Program_Export_CancelConfirmTip") as string, playlistData.Name);
+                    viewModel.Content = string.Format(ResourceDictionaryManager.GetResource("Program_Export_CancelConfirmTip"), playlistData.Name);
                     viewModel.ConfirmCallback = () =>
                     {
                         cts.Cancel();
@@ -1844,7 +1844,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         }
                         else
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_Failed") as string, ResultType.Error);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_Failed"), ResultType.Error);
                         }
                     }
                     else
@@ -1876,7 +1876,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     TrackProgramManagement(ProgramManagementOperationType.UsbPlay, playlistData.Name, result, result ? "" : "U盘播放失败", value);
                     if (result)
                     {
-                        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_SuccessTip") as string, ResultType.Success);
+                        ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Program_Export_SuccessTip"), ResultType.Success);
                     }
                 },
                 false,
@@ -1923,7 +1923,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             {
                 TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, true);
                 PostDeletionProcessingOfPrograms(uuid);
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess") as string, ResultType.Success);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess"), ResultType.Success);
             }
             else
             {
@@ -1931,8 +1931,8 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 if (dialog.DataContext is DialogBoxViewModel viewModel)
                 {
                     viewModel.SetDialogType(DialogType.Delete, "");
-                    viewModel.Content = string.Format(ResourceDictionaryManager.GetResource("Program_DeleteTip1") as string ?? "", '"' + name + '"');
-                    viewModel.ContentTip = ResourceDictionaryManager.GetResource("Program_DeleteTip2") as string;
+                    viewModel.Content = string.Format(ResourceDictionaryManager.GetResource("Program_DeleteTip1") ?? "", '"' + name + '"');
+                    viewModel.ContentTip = ResourceDictionaryManager.GetResource("Program_DeleteTip2");
                     viewModel.TipsVisibility = Visibility.Visible;
                     viewModel.ConfirmCallback = () =>
                     {
@@ -1940,7 +1940,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         {
                             TrackProgramManagement(ProgramManagementOperationType.DeleteProgram, name, true);
                             PostDeletionProcessingOfPrograms(uuid);
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess") as string, ResultType.Success);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess"), ResultType.Success);
                         }
                         else
                         {
@@ -1981,12 +1981,12 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             {
                 return;
             }
-            string tip = ResourceDictionaryManager.GetResource("Program_DeleteTip3") as string;
+            string tip = ResourceDictionaryManager.GetResource("Program_DeleteTip3");
             // A single program gets a message that names it. Several programs get a general
             // message.
             if (programModels.Count == 1)
             {
-                tip = string.Format(ResourceDictionaryManager.GetResource("Program_DeleteTip1") as string, programModels[0].Name);
+                tip = string.Format(ResourceDictionaryManager.GetResource("Program_DeleteTip1"), programModels[0].Name);
             }
             var uuids = programModels.Select(r => r.Uuid).ToList();
             DialogWindow dialog = new DialogWindow(true);
@@ -1994,7 +1994,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             {
                 viewModel.SetDialogType(DialogType.Delete, "");
                 viewModel.Content = tip;
-                viewModel.ContentTip = ResourceDictionaryManager.GetResource("Program_DeleteTip2") as string;
+                viewModel.ContentTip = ResourceDictionaryManager.GetResource("Program_DeleteTip2");
                 viewModel.TipsVisibility = Visibility.Visible;
                 viewModel.ConfirmCallback = () =>
                 {
@@ -2036,7 +2036,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                         RefreshInterfaceDisplay(isSelected);
                     }
 
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess") as string, ResultType.Success);
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Common_DeleteSuccess"), ResultType.Success);
                 };
                 dialog.ShowDialog();
             }
@@ -2096,7 +2096,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             if (ResolveAuthoritativeDeviceModel(nameof(TryAddPlayListFromDeviceLoad)) is not { } device)
             {
                 NLogHelper.LogDebug("未选择设备");
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
                 return false;
             }
 
@@ -2104,7 +2104,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             {
                 NLogHelper.LogDebug("创建节目列表CreateDefaultPlayList失败");
                 TrackProgramManagement(ProgramManagementOperationType.NewProgram, "", false, "创建节目失败", solutionHeight: device.Height, solutionWidth: device.Width, solutionSizeType: "指定终端");
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
                 return false;
             }
 
@@ -2370,7 +2370,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         {
             if (isPage)
             {
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
                 return;
             }
             GeneralPromptBox box = new GeneralPromptBox
@@ -2384,11 +2384,11 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
             {
                 var customVerificationResult = new CustomVerificationResult
                 {
-                    ReminderInformation = ResourceDictionaryManager.GetResource("Program_NameExists") as string
+                    ReminderInformation = ResourceDictionaryManager.GetResource("Program_NameExists")
                 };
                 if (isRename)
                 {
-                    viewModel.Title = ResourceDictionaryManager.GetResource("Text_Device_Rename") as string;
+                    viewModel.Title = ResourceDictionaryManager.GetResource("Text_Device_Rename");
                     viewModel.TextBoxText = programName;
                     viewModel.TextBoxCustomVerification = new Func<string, CustomVerificationResult>((res) =>
                     {
@@ -2398,8 +2398,8 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                 }
                 else
                 {
-                    viewModel.Title = ResourceDictionaryManager.GetResource("Common_Copy_Text") as string;
-                    viewModel.SecondTitle = ResourceDictionaryManager.GetResource("DeviceProgram_Name") as string;
+                    viewModel.Title = ResourceDictionaryManager.GetResource("Common_Copy_Text");
+                    viewModel.SecondTitle = ResourceDictionaryManager.GetResource("DeviceProgram_Name");
                     viewModel.SecondHeadVisibility = true;
                     viewModel.TextBoxText = CreateCopyPlayListDataName(programName);
                     viewModel.TextBoxCustomVerification = new Func<string, CustomVerificationResult>((res) =>
@@ -2430,7 +2430,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         {
             if (isPage)
             {
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
                 return;
             }
             if (!string.IsNullOrEmpty(uuid))
@@ -2441,7 +2441,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     return;
                 }
             }
-            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed") as string, ResultType.Error);
+            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameFailed"), ResultType.Error);
         }
 
         /// <summary>
@@ -2483,7 +2483,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     if (!$"{playlist.Width}*{playlist.Height}".Contains(SearchText))
                         PlayLists?.Remove(playlist);
                 }
-                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameSuccess") as string, ResultType.Success);
+                ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameSuccess"), ResultType.Success);
                 return true;
             }
             return false;
@@ -2528,7 +2528,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
                     CopyThumbnail(playlist.Uuid, copyPlayListData.Uuid);
                     ClearSearch();
                     RefreshInterfaceDisplay();
-                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameSuccess") as string, ResultType.Success);
+                    ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RenameSuccess"), ResultType.Success);
                     return true;
                 }
             }
@@ -2548,7 +2548,7 @@ namespace Brireria.UI.Program.ViewModel.LeftProgramList
         {
             if (PlayLists != null)
             {
-                name = name + "_" + ResourceDictionaryManager.GetResource("Program_DuplicateText") as string;
+                name = name + "_" + ResourceDictionaryManager.GetResource("Program_DuplicateText");
                 // 获取节目列表中所属原节目名称，已有的名称最大值
                 List<int> intList = new List<int>();
                 foreach (ProgramModel model in _allProgramModel)

@@ -473,14 +473,13 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         {
             try
             {
-                // The variable is named documentsPath but holds the Desktop folder.
-                string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                if (!Directory.Exists(documentsPath))
+                string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                if (!Directory.Exists(desktopPath))
                 {
-                    Directory.CreateDirectory(documentsPath);
+                    Directory.CreateDirectory(desktopPath);
                 }
-                NLogHelper.LogInfo($"默认下载路径：{documentsPath}");
-                return documentsPath;
+                NLogHelper.LogInfo($"默认下载路径：{desktopPath}");
+                return desktopPath;
             }
             catch (Exception ex)
             {

@@ -159,15 +159,15 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 CanDownloadProgramProtocol = false;
 
                 // 使用 ProgramProtocolPlaybackResolver 解析当前播放上下文（节目标识、下载按钮、节目名）
-                var c = await Bll.Program.ProgramProtocolPlaybackResolver.ResolveAsync(CurrentDeviceModel);
-                CanDownloadProgramProtocol = c.CanDownload;
-                NLogHelper.LogInfo($"节目协议：设备【{CurrentDeviceModel.Sn}】下载按钮可用: {c.CanDownload}，仅局部更新: {c.IsPartialUpdateOnly}");
+                var playback = await Bll.Program.ProgramProtocolPlaybackResolver.ResolveAsync(CurrentDeviceModel);
+                CanDownloadProgramProtocol = playback.CanDownload;
+                NLogHelper.LogInfo($"节目协议：设备【{CurrentDeviceModel.Sn}】下载按钮可用: {playback.CanDownload}，仅局部更新: {playback.IsPartialUpdateOnly}");
 
-                if (!string.IsNullOrEmpty(c.ProgramDisplayName))
+                if (!string.IsNullOrEmpty(playback.ProgramDisplayName))
                 {
-                    NLogHelper.LogInfo($"节目协议：设备【{CurrentDeviceModel.Sn}】当前播放节目identifier: {c.Identifier}, 节目名称: {c.ProgramDisplayName}");
-                    _savedProgramName = c.ProgramDisplayName;
-                    CurrentPlayingProgramName = currentPlayText + "：" + c.ProgramDisplayName;
+                    NLogHelper.LogInfo($"节目协议：设备【{CurrentDeviceModel.Sn}】当前播放节目identifier: {playback.Identifier}, 节目名称: {playback.ProgramDisplayName}");
+                    _savedProgramName = playback.ProgramDisplayName;
+                    CurrentPlayingProgramName = currentPlayText + "：" + playback.ProgramDisplayName;
                 }
                 else
                 {
@@ -176,7 +176,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     // A partial-update-only playback shows "--" with no error tip. Only a real
                     // "nothing playing" reports to a manual click, and it reports a refresh
                     // failure when downloading is still possible.
-                    if (c.IsPartialUpdateOnly)
+                    if (playback.IsPartialUpdateOnly)
                     {
                         NLogHelper.LogInfo("节目协议：设备【" + CurrentDeviceModel.Sn + "】仅局部更新在播，当前播放显示 --");
                     }
@@ -185,7 +185,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                         NLogHelper.LogInfo("节目协议：设备【" + CurrentDeviceModel.Sn + "】当前无节目播放");
                         if (isManualClick)
                         {
-                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(c.CanDownload ? "ProgramProtocol_RefreshFail" : "ProgramProtocol_NoPlayingProgram"), ResultType.Failure, 3);
+                            ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource(playback.CanDownload ? "ProgramProtocol_RefreshFail" : "ProgramProtocol_NoPlayingProgram"), ResultType.Failure, 3);
                         }
                     }
                 }

@@ -454,7 +454,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 ApkFile,
                 isAutoRun: autoRunAfterInstall,
                 isAutoStart: autoStartOnBoot,
-                callback: r =>
+                callback: isSuccess =>
             {
                 // The flag is cleared for the device that started the install before the
                 // device-switch check, so a device that is no longer selected never keeps its
@@ -479,7 +479,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
 
                 SettingsTrackingHelper.Track(SettingsOperationType.SoftwareInstall, apkPackageName);
 
-                if (r)
+                if (isSuccess)
                 {
                     ResultBox.Instance.ShowResult(
                         ResourceDictionaryManager.GetResource("Debug_SetSuccessTip"),

@@ -348,18 +348,18 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RightItemLogLoadFail"), ResultType.Warn);
                         }
                         IsDownLoadingSoftLog = false;
-                    }, (percent, total) =>
+                    }, (bytesTransferred, totalBytes) =>
                     {
                         // Download bytes map onto the remaining 60 points of the bar above the 40
                         // reached while zipping. Example: 500 of 1000 bytes gives 0.5 * 0.6 * 100
                         // = 30. The value is added to DownLoadingSoftPercent on every callback,
                         // not set from a base, so the bar only moves while the running sum stays
                         // under 100; success then sets it to 100.
-                        int view = (int)((double)percent / (double)total * 0.6 * 100);
-                        NLogHelper.LogDebug($"软件日志下载进度 ：{view}");
-                        if (DownLoadingSoftPercent + view < 100)
+                        int downloadPercent = (int)((double)bytesTransferred / (double)totalBytes * 0.6 * 100);
+                        NLogHelper.LogDebug($"软件日志下载进度 ：{downloadPercent}");
+                        if (DownLoadingSoftPercent + downloadPercent < 100)
                         {
-                            DownLoadingSoftPercent += view;
+                            DownLoadingSoftPercent += downloadPercent;
                         }
                     });
                 });
@@ -436,7 +436,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     DownLoadingSysPercent = 40;
                     // The base is captured once, after the zip phase, so progress callbacks always
                     // compute from 40 and never from their own earlier output.
-                    int tempValue = DownLoadingSysPercent;
+                    int basePercent = DownLoadingSysPercent;
 
                     // 下载系统日志文件
                     SysLogFullPath = System.IO.Path.Combine(path, Path.GetFileName(logPath));
@@ -457,17 +457,17 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                             ResultBox.Instance.ShowResult(ResourceDictionaryManager.GetResource("Device_RightItemLogLoadFail"), ResultType.Warn);
                         }
                         IsDownLoadingSysLog = false;
-                    }, (percent, total) =>
+                    }, (bytesTransferred, totalBytes) =>
                     {
                         // Same 60-point mapping as the software log, but here the result is added
-                        // to tempValue, the fixed base of 40, so the bar tracks the true fraction.
+                        // to basePercent, the fixed base of 40, so the bar tracks the true fraction.
                         // Example: 750 of 1000 bytes gives 45, and the bar shows 85; anything that
                         // reaches 100 is capped at 100.
-                        int view = (int)((double)percent / (double)total * 0.6 * 100);
-                        NLogHelper.LogDebug($"系统日志下载进度 ：{view}");
-                        if (tempValue + view < 100)
+                        int downloadPercent = (int)((double)bytesTransferred / (double)totalBytes * 0.6 * 100);
+                        NLogHelper.LogDebug($"系统日志下载进度 ：{downloadPercent}");
+                        if (basePercent + downloadPercent < 100)
                         {
-                            DownLoadingSysPercent = tempValue + view;
+                            DownLoadingSysPercent = basePercent + downloadPercent;
                         }
                         else
                         {

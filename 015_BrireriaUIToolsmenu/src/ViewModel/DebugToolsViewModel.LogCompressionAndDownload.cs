@@ -183,8 +183,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 FileHelper.TryDeleteFile(tempFile);
 
                 // 复制文件到临时位置
-                bool bl = FileHelper.Copy(file, tempFile, true);
-                if (bl)
+                if (FileHelper.Copy(file, tempFile, true))
                 {
                     var relativePath = Path.GetRelativePath(basePath, tempFile);
                     // The entry is named after the copy, so it sits next to the original's path
@@ -280,8 +279,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                      // The bar is forced to 100 on success because the last progress event may
                      // report less.
                      DownLoadingSysPercent = 100;
-                     var resultStr = result.Path;
-                     OpenDownloadFolder(resultStr);
+                     OpenDownloadFolder(result.Path);
                      message = Core.CommonConfig.App.Rsm.Language.Main.Main_Logs;
                  }
                  // The flag is cleared on success and failure alike, which re-enables the button

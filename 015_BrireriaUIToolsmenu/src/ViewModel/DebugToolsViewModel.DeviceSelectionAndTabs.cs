@@ -592,8 +592,6 @@ namespace Brireria.UI.Toolsmenu.ViewModel
             NLogHelper.LogDebug("开始下载软件日志：" + path);
             IsDownLoadingSoftLog = true;
             DownLoadingSoftPercent = 0;
-            // Declared but never assigned or read.
-            var logPath = string.Empty;
             // Every folder of this run is merged into this one zip.
             SoftLogFullPath = Path.Combine(path, (device?.Sn ?? CurrentDeviceModel?.Sn) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip");
             LogService.Instance.GetRunningLogFtpPath(result =>

@@ -269,8 +269,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
         {
             get
             {
-                var deviceModel = CurrentDeviceModel;
-                return deviceModel?.GetIsSupportRealTimeLog() ?? false;
+                return CurrentDeviceModel?.GetIsSupportRealTimeLog() ?? false;
             }
         }
 

@@ -11,6 +11,7 @@ using Brireria.UI.Common.Enum;
 using System.Net.NetworkInformation;
 using brireria.Core.Device.Model.Protocol;
 using Brireria.Base.Log;
+using Brireria.Core.Device.Log.Model;
 using brireria.Core.Device;
 using Brireria.Core.CommonConfig;
 using Brireria.UI.TaskCenter.ViewModel;
@@ -291,7 +292,7 @@ public partial class DebugToolsViewModel : UiDeviceSelectedViewModel
             // Operation 0 starts recording with the duration in seconds; the callback may arrive
             // off the UI thread, so every state change is marshalled through Dispatcher.Invoke
             // before touching bound properties.
-            logRepository.FourGLogOperation(0, recordTimeSeconds, (result) =>
+            logRepository.FourGLogOperation(FourGLogOperationType.StartRecord, recordTimeSeconds, (result) =>
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -494,7 +495,7 @@ public partial class DebugToolsViewModel : UiDeviceSelectedViewModel
         // Operation 1 ends recording with no duration. Every branch of the callback clears the
         // recording flag and re-enables the report switch, so a failed stop never leaves the
         // button stuck.
-        logRepository.FourGLogOperation(1, null, (result) =>
+        logRepository.FourGLogOperation(FourGLogOperationType.StopRecord, null, (result) =>
         {
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {

@@ -115,14 +115,14 @@ namespace Brireria.UI.Toolsmenu.View
         /// </summary>
         private bool validate()
         {
-            bool flag = true;
+            bool isValid = true;
             if (LevelBack != null && Level != null)
             {
                 // object.Equals compares SelectedValue with the string "0", so a value of another
                 // type, such as the number 0, never matches.
                 if (object.Equals(LevelBack.SelectedValue, "0") && object.Equals(Level.SelectedValue, "0"))
                 {
-                    flag = validatePWD();
+                    isValid = validatePWD();
                 }
                 else
                 {
@@ -130,34 +130,34 @@ namespace Brireria.UI.Toolsmenu.View
                     {
                         // Each check runs on its own instead of through a short-circuit &&, so
                         // every field shows or clears its error marker on the same pass.
-                        bool flag2 = validatePWD();
-                        bool flag3 = validateKey();
-                        flag = (flag2 && flag3);
+                        bool isPasswordValid = validatePWD();
+                        bool isKeyValid = validateKey();
+                        isValid = (isPasswordValid && isKeyValid);
                     }
                     else
                     {
                         if (!object.Equals(LevelBack.SelectedValue, "0") && object.Equals(Level.SelectedValue, "0"))
                         {
-                            bool flag4 = validatePWD();
-                            bool flag5 = validateOldKey();
-                            flag = (flag4 && flag5);
+                            bool isPasswordValid = validatePWD();
+                            bool isOldKeyValid = validateOldKey();
+                            isValid = (isPasswordValid && isOldKeyValid);
                         }
                         else
                         {
-                            bool flag6 = validatePWD();
-                            bool flag7 = validateKey();
-                            bool flag8 = validateOldKey();
-                            flag = (flag6 && flag7 && flag8);
+                            bool isPasswordValid = validatePWD();
+                            bool isKeyValid = validateKey();
+                            bool isOldKeyValid = validateOldKey();
+                            isValid = (isPasswordValid && isKeyValid && isOldKeyValid);
                         }
                     }
                 }
             }
             else
             {
-                flag = false;
+                isValid = false;
             }
-            NLogHelper.LogDebug("Encryption validate: " + flag.ToString());
-            return flag;
+            NLogHelper.LogDebug("Encryption validate: " + isValid.ToString());
+            return isValid;
         }
 
 

@@ -8,7 +8,7 @@ namespace brireria.Core.Program.Protocol
     /// </summary>
     public class NodeResultData<T>
     {
-        private const int SUCCESS_CODE = 0;
+        private const int SUCCESS_CODE = 10000;
 
         /// <summary>响应结果构造函数</summary>
         /// <param name="code">响应状态码</param>
@@ -55,7 +55,7 @@ namespace brireria.Core.Program.Protocol
         public T? Data { get; set; }
 
         /// <summary>
-        /// True only when StatusCode is exactly 10000. This comparison does not use SUCCESS_CODE.
+        /// True only when StatusCode is exactly 10000, the SUCCESS_CODE the node server sends.
         /// </summary>
         public bool IsSuccess => StatusCode == 10000;
     }

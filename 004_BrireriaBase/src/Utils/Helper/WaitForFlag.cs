@@ -12,10 +12,10 @@ public static class WaitForFlag
     private static readonly int AsynchronousWaitingTimes = 100;
 
     /// <summary>
-    /// The ints are copied at call time, so changes made elsewhere are never seen; only values
-    /// already all 1 succeed.
+    /// The caller's array is read on each poll, so elements set elsewhere are seen; succeeds once
+    /// all are 1.
     /// </summary>
-    public static bool WaitForSomeFlag(params int[] flags)
+    public static bool WaitForSomeFlag(int[] flags)
     {
         var i = 0;
         for (; i < AsynchronousWaitingTimes; i++)

@@ -15,13 +15,17 @@ namespace Config
             switch (languageType)
             {
                 case LanguageType.ZH:
-                    // The region code is not always the language name: English maps to GB. Other
-                    // languages fall back to the enum name.
+                    // The region code is not always the language name: English maps to GB, Korean
+                    // to KR, Arabic to SA. Other languages fall back to the enum name.
                     return "CN";
                 case LanguageType.TW:
                     return "TW";
                 case LanguageType.EN:
                     return "GB";
+                case LanguageType.KO:
+                    return "KR";
+                case LanguageType.AR:
+                    return "SA";
                 default:
                     return languageType.ToString();
             }

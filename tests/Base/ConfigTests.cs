@@ -39,4 +39,11 @@ public class ConfigTests
             CommonAppConfig.UpdateCurrentThemeType(oldTheme);
         }
     }
+
+    [Fact]
+    public void GetRegion_GivesTheCountryCodesOfKoreanAndArabic()
+    {
+        Assert.Equal("KR", LanguageType.KO.GetRegion());
+        Assert.Equal("SA", LanguageType.AR.GetRegion());
+    }
 }

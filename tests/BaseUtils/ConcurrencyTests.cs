@@ -1,3 +1,4 @@
+using Brireria.Base.Uitls;
 using Brireria.Base.Utils.Concurrency;
 
 namespace Brireria.Tests.BaseUtils;
@@ -67,6 +68,12 @@ public class ConcurrencyTests
         Assert.Equal(second, failure.Id);
         Assert.IsAssignableFrom<OperationCanceledException>(failure.Error);
         Assert.Throws<InvalidOperationException>(() => processor.Enqueue(() => Task.CompletedTask));
+    }
+
+    [Fact]
+    public void FileHelper_GetFileNameNoExtension_KeepsTheDotsBeforeTheExtension()
+    {
+        Assert.Equal("clip.v2", FileHelper.GetFileNameNoExtension(Path.Combine("media", "clip.v2.mp4")));
     }
 
     private static async Task WaitUntil(Func<bool> condition)

@@ -475,8 +475,8 @@ public static class FileHelper
     public static string GetFileNameNoExtension(string filePath)
     {
         FileInfo file = new FileInfo(filePath);
-        // Cuts at the first dot: "a.b.mp4" gives "a".
-        return file.Name.Split('.')[0];
+        // Cuts at the last dot: "a.b.mp4" gives "a.b".
+        return Path.GetFileNameWithoutExtension(file.Name);
     }
 
     /// <summary>

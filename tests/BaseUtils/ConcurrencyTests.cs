@@ -1,5 +1,6 @@
 using Brireria.Base.Uitls;
 using Brireria.Base.Utils.Concurrency;
+using Brireria.Base.Utils.Helper;
 
 namespace Brireria.Tests.BaseUtils;
 
@@ -74,6 +75,12 @@ public class ConcurrencyTests
     public void FileHelper_GetFileNameNoExtension_KeepsTheDotsBeforeTheExtension()
     {
         Assert.Equal("clip.v2", FileHelper.GetFileNameNoExtension(Path.Combine("media", "clip.v2.mp4")));
+    }
+
+    [Fact]
+    public void AudioHelper_ConverteToMillSecond_GivesZeroWhenNoDurationWasRead()
+    {
+        Assert.Equal(0, new AudioHelper().ConverteToMillSecond());
     }
 
     private static async Task WaitUntil(Func<bool> condition)

@@ -28,7 +28,9 @@ public class AudioHelper
 
     public int ConverteToMillSecond()
     {
-        // Expects H:MM:SS; for example 1:02:03 gives (3600 + 120 + 3) * 1000 = 3723000 ms.
+        // Expects H:MM:SS; for example 1:02:03 gives (3600 + 120 + 3) * 1000 = 3723000 ms. No
+        // stored time gives 0.
+        if (string.IsNullOrEmpty(_songTime)) return 0;
         var timeArr = _songTime.Split(':');
         var time = (Convert.ToInt32(timeArr[0]) * 60 * 60 + Convert.ToInt32(timeArr[1]) * 60 + Convert.ToInt32(timeArr[2])) * 1000;
         return time;
@@ -66,10 +68,10 @@ public class AudioHelper
             if (!string.IsNullOrEmpty(stdErr))
             {
                 // Takes the eight characters after "Duration: ", so fractional seconds are
-                // dropped; 00:03:25.40 yields 00:03:25.
+                // dropped; 00:03:25.40 yields 00:03:25. Without an H:MM:SS there the time is empty.
                 stdErr = stdErr.Substring(stdErr.IndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length);
 
-                _songTime = stdErr;
+                _songTime = Regex.Match(stdErr, @"\d+:\d{2}:\d{2}").Value;
             }
         }
 

@@ -20,8 +20,8 @@ public class SecondsToTimeConverter : IValueConverter
         }
         else
         {
-            // A null value is not checked before ToString here.
-            if (!int.TryParse(value.ToString(), out intValue))
+            // A null value fails the parse and is returned unchanged.
+            if (!int.TryParse(value?.ToString(), out intValue))
             {
                 return value;
             }

@@ -9,11 +9,17 @@ namespace Brireria.UI.Common.View
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // This converter returns the result of ConvertToImage, the same as the image
-            // converter.
+            // The state's text, as DeviceModelScreenShotInfo sets it; other states have no text.
             if (value is not null && System.Enum.TryParse(value.ToString(), out ScreenShotState state))
             {
-                return state.ConvertToImage();
+                return state switch
+                {
+                    ScreenShotState.Offline => ResourceDictionaryManager.GetResource("ScreenShotText_Offline"),
+                    ScreenShotState.LogOut => ResourceDictionaryManager.GetResource("ScreenShotText_LogOut"),
+                    ScreenShotState.VersionLow => ResourceDictionaryManager.GetResource("ScreenShotText_VersionLow"),
+                    ScreenShotState.NoProgramPlay => ResourceDictionaryManager.GetResource("ScreenShotText_NoProgramPlay"),
+                    _ => string.Empty
+                };
             }
 
             return null!;

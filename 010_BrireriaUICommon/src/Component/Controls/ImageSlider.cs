@@ -223,9 +223,8 @@ namespace Brireria.UI.Common.Component.Controls
             double offsetX = this.Minimum + clickPosition.X / _trackBackground.ActualWidth * (this.Maximum - this.Minimum);
             offsetX = Math.Max(this.Minimum, Math.Min(this.Maximum, offsetX));
 
-            // The threshold 10 is compared in value units, not pixels, so the width of the mute
-            // zone depends on the Minimum..Maximum range.
-            if (offsetX <= 10)
+            // The mute zone is the first tenth of the range (0..10 on a 0..100 slider).
+            if (offsetX <= this.Minimum + (this.Maximum - this.Minimum) / 10)
             {
                 if (Value == 0)
                 {

@@ -56,9 +56,8 @@ namespace Brireria.UI.MonitorControl.Converters
             {
                 return InputSourceType.Manual;
             }
-            // Unchecking also returns Manual, so a radio button being cleared can write Manual to
-            // the source.
-            return InputSourceType.Manual;
+            // Unchecking leaves the source alone, so the button the user checked keeps its value.
+            return Binding.DoNothing;
         }
     }
 }

@@ -251,6 +251,11 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
             if (obj != null && obj.IsSuccess)
             {
                 Ip = SubnetMask = Gateway = Dns = DnsT = "0.0.0.0";
+                Ip = obj.Data.ip;
+                SubnetMask = obj.Data.mask;
+                Gateway = obj.Data.gateWay;
+                Dns = obj.Data.dns?.ElementAtOrDefault(0);
+                DnsT = obj.Data.dns?.ElementAtOrDefault(1);
             }
             UpdateUIEnabled();
         }

@@ -261,9 +261,8 @@ namespace Brireria.UI.MonitorControl.ViewModel.UserControlViewMode
         }
         private void OnGetWifiIPConfigError(ResultData<object> obj)
         {
-            // _onGetResult is never assigned here, so this call depends on it being set before an
-            // error arrives.
-            _onGetResult.Invoke(false, false);
+            // _onGetResult is never assigned here, so it is called only when set.
+            _onGetResult?.Invoke(false, false);
             SetDefaultParameter();
         }
         private void OnSetWifiIPConfigInfoSuccess(ResultData<object> obj)

@@ -26,12 +26,12 @@ namespace Brireria.UI.Program.Converters
         }
 
         /// <summary>
-        /// 不支持从 bool 反推筛选类型；仅当选中时返回目标筛选类型，否则返回 All。
+        /// 不支持从 bool 反推筛选类型；仅当选中时返回目标筛选类型，取消选中时不回写。
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Enum.TryParse here is case-sensitive, unlike Convert, so the parameter "word" checks
-            // the button but writes back All. Unchecking always writes All.
+            // the button but writes back All. Unchecking writes nothing back.
             if (value is true)
             {
                 var t = parameter?.ToString();
@@ -39,7 +39,7 @@ namespace Brireria.UI.Program.Converters
                     return OfficeFilterType.All;
                 return Enum.TryParse<OfficeFilterType>(t, out var f) ? f : OfficeFilterType.All;
             }
-            return OfficeFilterType.All;
+            return Binding.DoNothing;
         }
     }
 }

@@ -342,7 +342,7 @@ namespace Brireria.UI.Program.ViewModel
         private void OnPublishCommand(object obj)
         {
             // Offline or unknown devices go to login instead of publishing.
-            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.OnlineNotLogged)
+            if (_deviceModel?.Status == DeviceStatus.Offline || DeviceModel?.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginAction?.Invoke();
             }

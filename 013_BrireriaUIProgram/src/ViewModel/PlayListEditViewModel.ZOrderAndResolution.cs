@@ -300,7 +300,7 @@ namespace Brireria.UI.Program.ViewModel
         {
             // A device that is still requesting or is disabled triggers the login action instead
             // of opening the partial update dialog.
-            if (_deviceModel.Status == DeviceStatus.Offline || DeviceModel.Status == DeviceStatus.OnlineNotLogged)
+            if (_deviceModel?.Status == DeviceStatus.Offline || DeviceModel?.Status == DeviceStatus.OnlineNotLogged)
             {
                 LoginAction?.Invoke();
                 return;

@@ -22,6 +22,8 @@ using Config;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TerminalStandIn;
+using Brireria.UI.Program.DataAccess;
+using Brireria.UI.Program.Models;
 using static Brireria.Tests.Bll.DeviceControlTests;
 
 namespace Brireria.Tests.Program;
@@ -144,6 +146,14 @@ public class EditorJobTests
 
         // Preview scroll speed: a pixel speed is kept, a level maps to pixels (default level 3).
         Assert.Equal((25, 160, 0), (AbsWidgetMetadata.GetPreviewSpeedByPix(true, 25), AbsWidgetMetadata.GetPreviewSpeedByPix(false, 3), AbsWidgetMetadata.GetPreviewSpeedByPix(false, 0)));
+    }
+
+    [Fact]
+    public void MediaLibrary_AddingAFileAlreadyStored_ReportsThatNothingWasAdded()
+    {
+        var store = WidgetMediaStore.CreateByFile(Path.Combine(BaseTestFolders.Root, Guid.NewGuid() + ".png"));
+        Assert.True(MediaStoreManager.GetInstance().AddMediaStore(store));
+        Assert.False(MediaStoreManager.GetInstance().AddMediaStore(store));
     }
 }
 

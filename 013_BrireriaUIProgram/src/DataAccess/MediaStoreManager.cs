@@ -32,17 +32,14 @@ namespace Brireria.UI.Program.DataAccess
         {
             try
             {
-                // True only means no exception was thrown; the bool from the database call is not
-                // checked.
-                _mediaStoreDB.AddMediaStore(widgetMediaStore);
+                // False when the database call throws or reports that the record was not added.
+                return _mediaStoreDB.AddMediaStore(widgetMediaStore);
             }
             catch (Exception ex)
             {
                 NLogHelper.LogDebug($"{ex}");
                 return false;
             }
-
-            return true;
         }
 
         /// <summary>
@@ -53,15 +50,14 @@ namespace Brireria.UI.Program.DataAccess
         {
             try
             {
-                // As with add, true means no exception, not that a row changed.
-                _mediaStoreDB.ModifyMediaStore(widgetMediaStore);
+                // As with add, false when the call throws or no row changed.
+                return _mediaStoreDB.ModifyMediaStore(widgetMediaStore);
             }
             catch (Exception ex)
             {
                 NLogHelper.LogDebug($"{ex}");
                 return false;
             }
-            return true;
         }
 
         /// <summary>
@@ -72,15 +68,14 @@ namespace Brireria.UI.Program.DataAccess
         {
             try
             {
-                // As with add, true means no exception, not that a row was deleted.
-                _mediaStoreDB.DeleteMediaStore(widgetMediaStore);
+                // As with add, false when the call throws or the database reports a failure.
+                return _mediaStoreDB.DeleteMediaStore(widgetMediaStore);
             }
             catch (Exception ex)
             {
                 NLogHelper.LogDebug($"{ex}");
                 return false;
             }
-            return true;
         }
 
         /// <summary>

@@ -535,8 +535,7 @@ namespace Brireria.UI.Program.ViewModel
         private static void SetXYWH(Layout layout, double offsetw, double offseth, double height, double width)
         {
             // The limits below use the new screen size but the old x, y, width and height, because
-            // Setxyzwh scales those last. Example: new width 1920 and old container width 960 give
-            // XMax 960.
+            // Setxyzwh scales those last; RefreshMax then recomputes them from the scaled values.
             layout.screenHeight = height;
             layout.screenWidth = width;
             layout.XMax = Convert.ToInt32(Math.Ceiling(layout.screenWidth - Convert.ToDouble(layout.width)));
@@ -549,6 +548,7 @@ namespace Brireria.UI.Program.ViewModel
                             (Convert.ToInt32(Convert.ToDouble(layout.y) * offseth)).ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."),
                             (Convert.ToInt32(Convert.ToDouble(layout.width) * offsetw)).ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."),
                             (Convert.ToInt32(Convert.ToDouble(layout.height) * offseth)).ToString().Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "."));
+            layout.RefreshMax();
         }
 
         #endregion 分辨率调整

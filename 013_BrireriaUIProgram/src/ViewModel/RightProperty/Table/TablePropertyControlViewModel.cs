@@ -615,11 +615,16 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
                 return;
             }
 
+            var widget = SelectWidget;
             var editWindow = TableEditWindow.GetInstance(
                 Convert.ToInt32(SelectWidgetContainer.Layout.width),
                 Convert.ToInt32(SelectWidgetContainer.Layout.height), 
                 filePath, (filePath) =>
                 {
+                    // The editor is not modal, so the panel may show another table by now: it is
+                    // pointed back at the edited widget for the rebuild and returned afterwards.
+                    var selected = SelectWidget;
+                    SelectWidget = widget;
                     // If the editor saved to a different path, the previous source file is deleted
                     // before the widget is rebuilt from the new file.
                     if (filePath != SelectWidget.OriginalDataSource && File.Exists(SelectWidget.OriginalDataSource))
@@ -628,6 +633,7 @@ namespace Brireria.UI.Program.ViewModel.RightProperty.Table
                     }
 
                     UpdateWidgetDataByFile(SelectWidget, filePath);
+                    SelectWidget = selected;
                 });
 
             // The editor gets the same JT flag as the panel.

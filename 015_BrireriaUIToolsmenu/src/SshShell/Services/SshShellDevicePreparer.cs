@@ -101,6 +101,9 @@ namespace Brireria.UI.Toolsmenu.SshShell.Services
                 var timeout = Task.Delay(callbackTimeoutMs, cancellationToken);
                 if (await Task.WhenAny(allTasks, timeout).ConfigureAwait(false) == timeout)
                 {
+                    // One call that succeeded within the timeout is enough; the others are not waited for.
+                    if ((tcsWeb.Task.IsCompleted && tcsWeb.Task.Result) || (tcsWebSys.Task.IsCompleted && tcsWebSys.Task.Result) || (tcsLogcat.Task.IsCompleted && tcsLogcat.Task.Result))
+                        return PrepareResult.Ready;
                     NLogHelper.LogWarn($"SshShellDevicePreparer: device preparation timed out after {callbackTimeoutMs}ms for {device.AliasName}");
                     return PrepareResult.PrepareFailed;
                 }

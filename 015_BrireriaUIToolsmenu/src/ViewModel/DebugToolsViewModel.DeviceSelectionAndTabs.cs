@@ -44,7 +44,6 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                 // actions through RefreshLogAvailabilityBindings.
                 ValidDevice = CurrentDeviceModel.Status == DeviceStatus.OnlineLogged;
                 RefreshLogAvailabilityBindings();
-                RefreshActiveTabData();
                 // The program protocol name is refreshed only for an online device that reports
                 // protocol download support. Otherwise the download is switched off, so an earlier
                 // device's state cannot carry over.
@@ -102,6 +101,7 @@ namespace Brireria.UI.Toolsmenu.ViewModel
                     IsSelectedLogfile = true;
                     MessageCenter.Instance.Publish(this, new MessageEventArgs("DebugTools_SwitchToLogFileTab"));
                 }
+                RefreshActiveTabData();
 
                 // SetIsSupport can navigate the frame to the update page, so it runs after the tab
                 // choice. The bindings are then refreshed again because IsSupport may have

@@ -21,7 +21,7 @@ public class MilliSecondsToTimeConverter : IValueConverter
         {
             milliSeconds = (int)value;
         }
-        else if (!int.TryParse(value.ToString(), out milliSeconds))
+        else if (!int.TryParse(value?.ToString(), out milliSeconds))
         {
             return value;
         }

@@ -66,6 +66,20 @@ public class ToolsmenuJobTests
         Assert.NotEmpty(zip.Entries);
     }
 
+    // DebugToolsViewModel's 4G log recording: start and stop go out as the request model's realtime operations (4, 5).
+    [Fact]
+    public async Task FourGLogRecording_StartAndStopSendTheRealtimeOperations()
+    {
+        using var terminal = new TerminalServer().Start();
+        var log = new DeviceControlRepositories(await LoggedInDevice()).LogRepository!;
+        int Sent() => (int)terminal.State.GetSetting("/terminal/core/v1/log/4g/operation")!["operationType"]!;
+
+        Assert.True((await Call<FourGLogOperationResponse>(cb => log.FourGLogOperation(FourGLogOperationType.StartRecord, 60, cb))).IsSuccess);
+        Assert.Equal(4, Sent());
+        Assert.True((await Call<FourGLogOperationResponse>(cb => log.FourGLogOperation(FourGLogOperationType.StopRecord, null, cb))).IsSuccess);
+        Assert.Equal(5, Sent());
+    }
+
     [Fact]
     public async Task PlayLogExport_RangeWithoutLogsIsRefusedAsEmpty()
     {

@@ -174,7 +174,7 @@ public class FourGLogDownloadExecutor : ITaskExecutor
                     NLogHelper.LogInfo($"4G日志：阶段1-开始记录，TaskId: {task.TaskId}，设备SN: {deviceModel.Sn}，时长: {downloadModel.Duration}分钟");
 
                     var tcsStart = new TaskCompletionSource<bool>();
-                    logRepo.FourGLogOperation(0, recordTimeSeconds, (result) =>
+                    logRepo.FourGLogOperation(FourGLogOperationType.StartRecord, recordTimeSeconds, (result) =>
                     {
                         if (result == null || !result.IsSuccess)
                         {
@@ -242,7 +242,7 @@ public class FourGLogDownloadExecutor : ITaskExecutor
                 var tcsStop = new TaskCompletionSource<bool>();
                 // The result of the stop command is only logged and the task always continues. A
                 // failed stop does not block compression.
-                logRepo.FourGLogOperation(1, null, (result) =>
+                logRepo.FourGLogOperation(FourGLogOperationType.StopRecord, null, (result) =>
                 {
                     if (result == null || !result.IsSuccess)
                     {

@@ -189,9 +189,9 @@ namespace Brireria.Core.Device.Log
             // This mapping is used only in the log text below.
             var operationTypeText = operationType switch
             {
-                1 => "开始记录",
-                2 => "结束记录",
-                3 => "下载",
+                4 => "开始记录",
+                5 => "结束记录",
+                6 => "下载",
                 _ => $"未知({operationType})"
             };
             NLogHelper.LogInfo($"4G日志：DemoLogRepository FourGLogOperation，设备SN: {DeviceModel?.Sn ?? "未知"}，operationType: {operationType}({operationTypeText})，recordTime: {recordTime}");
@@ -201,11 +201,11 @@ namespace Brireria.Core.Device.Log
 
             // These branches only write debug logs. Every operationType, including unknown ones,
             // gets the same success result.
-            if (operationType == 0) // 开始记录
+            if (operationType == FourGLogOperationType.StartRecord) // 开始记录
             {
                 NLogHelper.LogDebug($"4G日志：DemoLogRepository 模拟开始记录成功，recordTime: {recordTime}秒，设备SN: {DeviceModel?.Sn ?? "未知"}");
             }
-            else if (operationType == 1) // 结束记录
+            else if (operationType == FourGLogOperationType.StopRecord) // 结束记录
             {
                 NLogHelper.LogDebug($"4G日志：DemoLogRepository 模拟结束记录成功，设备SN: {DeviceModel?.Sn ?? "未知"}");
             }

@@ -152,9 +152,9 @@ namespace Brireria.Core.Device.Log
                 onResult?.Invoke(ResultData<FourGLogOperationResponse>.Create(-1002));
                 return;
             }
-            // Operation codes: 1 starts recording, 2 ends recording, 3 downloads; any other value
+            // Operation codes: 4 starts recording, 5 ends recording, 6 downloads; any other value
             // is still sent and is only labelled unknown in the log.
-            var op = operationType == 1 ? "开始记录" : operationType == 2 ? "结束记录" : operationType == 3 ? "下载" : $"未知({operationType})";
+            var op = operationType == 4 ? "开始记录" : operationType == 5 ? "结束记录" : operationType == 6 ? "下载" : $"未知({operationType})";
             NLogHelper.LogInfo($"4G日志：调用FourGLogOperation，设备SN: {DeviceModel.Sn}，operationType: {operationType}({op})，recordTime: {recordTime}");
             var data = new FourGLogOperationRequest { OperationType = operationType, RecordTime = recordTime };
             GatewayProtocol.Instance.PostAsync<FourGLogOperationResponse>(new GatewayProtocolCallBack<FourGLogOperationResponse>(result =>

@@ -289,7 +289,7 @@ public partial class DebugToolsViewModel : UiDeviceSelectedViewModel
             }
 
             NLogHelper.LogInfo($"4G日志：先下发开始记录，设备SN: {CurrentDeviceModel.Sn}，Duration: {FourGLogDuration}分钟");
-            // Operation 0 starts recording with the duration in seconds; the callback may arrive
+            // The start operation begins recording with the duration in seconds; the callback may arrive
             // off the UI thread, so every state change is marshalled through Dispatcher.Invoke
             // before touching bound properties.
             logRepository.FourGLogOperation(FourGLogOperationType.StartRecord, recordTimeSeconds, (result) =>
@@ -492,7 +492,7 @@ public partial class DebugToolsViewModel : UiDeviceSelectedViewModel
 
         NLogHelper.LogInfo($"4G日志：下发结束记录命令，设备SN: {CurrentDeviceModel.Sn}");
 
-        // Operation 1 ends recording with no duration. Every branch of the callback clears the
+        // The stop operation ends recording with no duration. Every branch of the callback clears the
         // recording flag and re-enables the report switch, so a failed stop never leaves the
         // button stuck.
         logRepository.FourGLogOperation(FourGLogOperationType.StopRecord, null, (result) =>

@@ -5,8 +5,8 @@ namespace Brireria.Core.Device.Log.Model
     /// </summary>
     public static class FourGLogOperationType
     {
-        public const int StartRecord = 0;
+        public const int StartRecord = 4;
         
-        public const int StopRecord = 1;
+        public const int StopRecord = 5;
     }
 }

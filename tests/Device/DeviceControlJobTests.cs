@@ -274,6 +274,21 @@ public sealed class DeviceControlJobTests : IDisposable
         Assert.Equal("clip", PlayLogDownloadService.ParseJsonLogFile(local).Single().MediaName);
     }
 
+    private sealed class Uploader(DeviceModel device) : brireria.Core.Device.Control.BaseRepository(device)
+    {
+        public void Send(string localPath, Action<ResultData<GatewayFilePath>> onResult) => RetryTransferFile(localPath, "/sdcard/program/x", onResult, _ => { }, default);
+    }
+
+    [Fact]
+    public async Task FileUpload_ThatThrowsOnEveryAttemptIsReportedFailed()
+    {
+        // The publish's file upload of a path that cannot be opened for reading (here a folder): each attempt throws.
+        var uploader = new Uploader(await LoggedIn());
+        var done = new TaskCompletionSource<ResultData<GatewayFilePath>>();
+        uploader.Send(Directory.CreateTempSubdirectory("device-unreadable-").FullName, r => done.TrySetResult(r));
+        Assert.False((await done.Task.WaitAsync(TimeSpan.FromSeconds(80))).IsSuccess); // after three retries 15 s apart
+    }
+
     [Fact]
     public async Task SelfCheck_RunsToTheEnd_AndItsReportDownloads()
     {

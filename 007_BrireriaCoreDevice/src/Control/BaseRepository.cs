@@ -73,9 +73,9 @@ namespace brireria.Core.Device.Control
                 })
                 .ContinueWith(t =>
                 {
-                    // t.Result rethrows if the last attempt still threw, and the callback then
-                    // never runs.
-                    transferFileResult(t.Result);
+                    // A last attempt that still threw is reported as a failed result, so the
+                    // callback always runs.
+                    transferFileResult(t.IsFaulted ? ResultData<GatewayFilePath>.Error(-1, t.Exception?.GetBaseException().Message) : t.Result);
                 });
         }
 

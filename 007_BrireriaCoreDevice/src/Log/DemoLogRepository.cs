@@ -189,8 +189,8 @@ namespace Brireria.Core.Device.Log
             // This mapping is used only in the log text below.
             var operationTypeText = operationType switch
             {
-                4 => "开始记录",
-                5 => "结束记录",
+                FourGLogOperationType.StartRecord => "开始记录",
+                FourGLogOperationType.StopRecord => "结束记录",
                 6 => "下载",
                 _ => $"未知({operationType})"
             };

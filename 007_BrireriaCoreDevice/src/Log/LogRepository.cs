@@ -154,7 +154,7 @@ namespace Brireria.Core.Device.Log
             }
             // Operation codes: 4 starts recording, 5 ends recording, 6 downloads; any other value
             // is still sent and is only labelled unknown in the log.
-            var op = operationType == 4 ? "开始记录" : operationType == 5 ? "结束记录" : operationType == 6 ? "下载" : $"未知({operationType})";
+            var op = operationType == FourGLogOperationType.StartRecord ? "开始记录" : operationType == FourGLogOperationType.StopRecord ? "结束记录" : operationType == 6 ? "下载" : $"未知({operationType})";
             NLogHelper.LogInfo($"4G日志：调用FourGLogOperation，设备SN: {DeviceModel.Sn}，operationType: {operationType}({op})，recordTime: {recordTime}");
             var data = new FourGLogOperationRequest { OperationType = operationType, RecordTime = recordTime };
             GatewayProtocol.Instance.PostAsync<FourGLogOperationResponse>(new GatewayProtocolCallBack<FourGLogOperationResponse>(result =>

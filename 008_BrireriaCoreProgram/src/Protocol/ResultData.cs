@@ -55,9 +55,9 @@ namespace brireria.Core.Program.Protocol
         public T? Data { get; set; }
 
         /// <summary>
-        /// True only when StatusCode is exactly 10000, the SUCCESS_CODE the node server sends.
+        /// True only when StatusCode is exactly SUCCESS_CODE, 10000, the code the node server sends.
         /// </summary>
-        public bool IsSuccess => StatusCode == 10000;
+        public bool IsSuccess => StatusCode == SUCCESS_CODE;
     }
 
     public class Data

@@ -62,7 +62,7 @@ namespace Brireria.Bll.Device.QuickConfig.Batch
         }
 
         /// <summary>
-        /// Each device reports one final state: Cancelled, PreCheckFailed, ImportSucceeded or
+        /// Each device reports one final state: Cancelled, PreCheckFailed, Success or
         /// ImportFailed. Pending shows only when the device had to wait for a slot.
         /// </summary>
         private static async Task ProcessDeviceAsync(

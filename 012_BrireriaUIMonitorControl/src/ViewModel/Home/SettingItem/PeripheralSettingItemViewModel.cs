@@ -6,7 +6,7 @@ using Brireria.UI.Common.Component;
 namespace Brireria.UI.MonitorControl.ViewModel.Home.SettingItem;
 
 /// <summary>
-/// Home card for peripherals; it only keeps the device while the device is online.
+/// Home card for peripherals; it only keeps the device while the device is online and logged in.
 /// </summary>
 public class PeripheralSettingItemViewModel : AbsSettingItemViewModel
 {
@@ -31,7 +31,7 @@ public class PeripheralSettingItemViewModel : AbsSettingItemViewModel
 
     protected override void OnUpdateDeviceModel(DeviceModel deviceModel)
     {
-        // An offline or null model leaves the previous Device in place.
+        // A null model, or one not online and logged in, leaves the previous Device in place.
         if (deviceModel is not null && deviceModel.Status == DeviceStatus.OnlineLogged)
         {
             Device = deviceModel;
